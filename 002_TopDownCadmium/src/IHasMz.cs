@@ -1,0 +1,9 @@
+namespace TopDown.Cadmium;
+
+/// <summary>
+/// Anything that has an m/z value.
+/// </summary>
+public interface IHasMz
+{
+    double Mz { get; }
+}

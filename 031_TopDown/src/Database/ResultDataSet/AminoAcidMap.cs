@@ -1,0 +1,34 @@
+using FluentNHibernate.Mapping;
+
+using NHibernate;
+
+using TopDown.Biochemistry;
+using TopDown.Database.NHibernateEntities;
+
+namespace TopDown.Database.ResultDataSet
+{
+    /// <summary>
+    /// Amino acid map for nh
+    /// </summary>
+    public sealed class AminoAcidMap : ClassMap<AminoAcid>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="AminoAcidMap"/> class.
+        /// </summary>
+        public AminoAcidMap()
+        {
+            // Ids are assigned, not generated, so callers must supply a unique id before saving an
+            // amino acid.
+            Id(x => x.Id).GeneratedBy.Assigned();
+            Map(x => x.Name);
+            Map(x => x.Symbol);
+            Map(x => x.ExtendedSymbol);
+            Map(x => x.MonoisotopicMass);
+            Map(x => x.AverageMass);
+            // Formula must be set; inserting an amino acid with a null formula fails at the
+            // database.
+            Map(x => x.Formula).Not.Nullable();
+            Not.LazyLoad();
+        }
+    }
+}

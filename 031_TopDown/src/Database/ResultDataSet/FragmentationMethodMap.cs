@@ -1,0 +1,23 @@
+using FluentNHibernate.Mapping;
+
+namespace TopDown.Database.ResultDataSet
+{
+    /// <summary>
+    /// Fragmentation Method Map for nh
+    /// </summary>
+    public class FragmentationMethodMap : ClassMap<TopDown.FragmentationMethod>
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="FragmentationMethodMap"/> class.
+        /// </summary>
+        public FragmentationMethodMap()
+        {
+            // Ids are assigned, so each method is saved with its id already set; the PSI
+            // vocabulary term is stored alongside.
+            Id(x => x.Id).GeneratedBy.Assigned();
+            Map(x => x.Description);
+            Map(x => x.PsiControlledVocabulary);
+            Not.LazyLoad();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using TopDown.InstrumentData;
+using TopDown.Proteomics.Isoforms;
+
+namespace GenerateReportHT
+{
+    /// <summary>
+    /// A data file paired with the reader used to open it.
+    /// </summary>
+    public interface IDataFileResult
+    {
+        DataFile DataFile { get; }
+        IInstrumentDataFileReader FileReader { get; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using MathNet.Numerics.LinearAlgebra;
+
+namespace TopDown.Interfaces
+{
+    public interface INeuroPredMethod
+    {
+        /// <summary>
+        /// Implementations predict cut sites over fullSequence, using the given probability matrix.
+        /// </summary>
+        IEnumerable<Digestion.Neuro.CutSite> PredictSites(string fullSequence, int beforeAA, int afterAA, bool onlyBasic, bool ignoreRules, double zValue, double cutProb, Matrix<double> probabilityMatrix);
+    }
+}

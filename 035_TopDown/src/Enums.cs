@@ -1,0 +1,66 @@
+namespace TopDown
+{
+    /// <summary>
+    /// Any is pinned to 6, so 5 has no name and members inserted earlier do not move Any.
+    /// </summary>
+    public enum DetectionType
+    {
+        Unknown,
+        FourierTransform,
+        TimeOfFlight,
+        IonTrap,
+        Astral,
+        Any = 6
+    }
+
+    public enum ScanMode
+    {
+        Unknown,
+        Full,
+        SIM,
+        SRM
+    }
+
+    /// <summary>
+    /// Pairs of complementary fragment ion series; W stands alone.
+    /// </summary>
+    public enum IonPair
+    {
+        AX,
+        BY,
+        CZ,
+        W
+    }
+
+    public enum DataArrayType
+    {
+        Mz,
+        Intensity,
+        Noise,
+        Baseline,
+        Resolution,
+        Score,
+        SampledNoiseMz,
+        SampledNoiseIntensity,
+        SampledNoiseBaseline,
+        Time,
+        ScanNumber
+    }
+
+    public enum PeakDataType
+    {
+        Profile,
+        Centroid,
+        Any
+    }
+
+    public enum ChromatogramTraceType
+    {
+        Unknown,
+        MzRange,
+        TIC,
+        BasePeak,
+        Algorithmic,
+        UvVis
+    }
+}

@@ -1,0 +1,22 @@
+namespace TopDown.Proteomics
+{
+    /// <summary>
+    /// Numbering starts at 1, so default(ProteinFeatureType) is 0 and matches no member.
+    /// </summary>
+    public enum ProteinFeatureType
+    {
+        EndogenousCleavage = 1,
+        SequenceVariation = 2,
+        MonomerSubstitution = 3,
+        ModifiedResidue = 4,
+        InsertionOrDeletion = 5,
+        DisulfideBond = 6,
+        Signal = 7,
+        Propep = 8,
+        Transit = 9,
+        Chain = 10,
+        Peptide = 11,
+        ModifiedResidueCustomMass = 12,
+        ModifiedResidueCustomFormula = 13
+    }
+}

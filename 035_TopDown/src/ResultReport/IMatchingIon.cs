@@ -1,0 +1,22 @@
+using TopDown.Results;
+
+namespace TopDown.ResultReport
+{
+    /// <summary>
+    /// One fragment ion matched between the observed and theoretical m/z values.
+    /// </summary>
+    public interface IMatchingIon
+    {
+        IIonType IonType { get; }
+        
+        double ObservedMz { get; }
+        
+        double TheoreticalMz { get; }
+        
+        int Charge { get; }
+
+        int IonNumber { get; }
+
+        int CleavageSiteIndex { get; }
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace TopDown.ResultReport
+{
+    public interface IResultSetGeneratorOutput
+    {
+        IEnumerable<IResultSet> ResultSets { get; }        
+        IEnumerable<string> DataFilePaths { get; }        
+    }
+}
