@@ -22,12 +22,12 @@ namespace ThermoFisher.CreatePSIFile
       ProgressBarControl = null;
       // The defaults are: no conversion selected, console mode, and a background thread. Callers
       // set only the options their ConversionType reads.
-      ChromatogramType = ChromatogramTypes.TotalIonChromatogram;
-      ConversionType = ConversionTypes.None;
-      ExportScanType = ExportScanTypes.None;
-      SpectralDataType = SpectralDataTypes.None;
-      SrfDataType = SRFDataTypes.CoIsolationInterference;
-      XmlFormatType = XMLFormatTypes.mzML;
+      ChromatogramType = ChromatogramTypes.TicChromatogram;
+      ConversionType = ConversionTypes.NoConversionType;
+      ExportScanType = ExportScanTypes.AllScans;
+      SpectralDataType = SpectralDataTypes.AllSpectralData;
+      SrfDataType = SRFDataTypes.AllSrfData;
+      XmlFormatType = XMLFormatTypes.mzMLFormat;
       ContactEmail = string.Empty;
       ContactName = string.Empty;
       ContactOrganization = string.Empty;
@@ -44,7 +44,7 @@ namespace ThermoFisher.CreatePSIFile
       XmlFilename = string.Empty;
       FirstScan = 0;
       LastScan = 0;
-      AddBraroTecSection = false;
+      AddThermoScientificSection = false;
       ReplaceFile = false;
       ResetCustomerInformation = false;
       Selected = false;
@@ -58,7 +58,7 @@ namespace ThermoFisher.CreatePSIFile
     /// <summary>
     /// Conversion information
     /// </summary>
-    public bool AddBraroTecSection
+    public bool AddThermoScientificSection
     {
       private get;
       set;
@@ -236,8 +236,8 @@ namespace ThermoFisher.CreatePSIFile
     {
       // This first chain only guards the output target. The work itself is selected by the second
       // chain further down. A type missing from this chain starts without any overwrite check.
-      if (ConversionType == ConversionTypes.DTA_to_mzML || ConversionType == ConversionTypes.RAW_to_mzML ||
-          ConversionType == ConversionTypes.SRF_to_mzML)
+      if (ConversionType == ConversionTypes.DtaToMzmlConversion || ConversionType == ConversionTypes.RawToMzmlConversion ||
+          ConversionType == ConversionTypes.SrfToMzmlConversion)
       {
         // Check to see if we need to delete the mzML file
         if (System.IO.File.Exists(XmlFilename))
@@ -282,8 +282,8 @@ namespace ThermoFisher.CreatePSIFile
           }
         }
       }
-      else if (ConversionType == ConversionTypes.SRF_to_PSI ||
-        ConversionType == ConversionTypes.XML_to_SRF)
+      else if (ConversionType == ConversionTypes.DtaToSrfConversion ||
+        ConversionType == ConversionTypes.MzmlToSrfConversion)
       {
         // Check to see if we need to delete the SRF file
         if (System.IO.File.Exists(SrfFilename))
@@ -320,7 +320,7 @@ namespace ThermoFisher.CreatePSIFile
           }
         }
       }
-      else if (ConversionType == ConversionTypes.mzML_to_RAW)
+      else if (ConversionType == ConversionTypes.MzmlToRawConversion)
       {
         // Check to see if we need to delete the .raw file
         if (System.IO.File.Exists(RawFilename))
@@ -370,7 +370,7 @@ namespace ThermoFisher.CreatePSIFile
           }
         }
       }
-      else if (ConversionType == ConversionTypes.SRF_to_DTA)
+      else if (ConversionType == ConversionTypes.MzmlToDtaConversion)
       {
         // Check to see if we need to delete the DTA folder
         if (System.IO.Directory.Exists(DtaFolder))
@@ -402,7 +402,7 @@ namespace ThermoFisher.CreatePSIFile
           }
         }
       }
-      else if (ConversionType == ConversionTypes.Copy_SRF)
+      else if (ConversionType == ConversionTypes.CopySrfConversion)
       {
         // Check to see if we need to delete the SRF file
         if (System.IO.File.Exists(CopiedSrfFile))
@@ -443,12 +443,12 @@ namespace ThermoFisher.CreatePSIFile
 
       // Each branch hooks the status and progress handlers before it starts. Events raised during
       // the conversion then reach the form or the console.
-      if (ConversionType == ConversionTypes.RAW_to_mzML)
+      if (ConversionType == ConversionTypes.RawToMzmlConversion)
       {
         // Get the options for this conversion
         RAWFile oConvert = new RAWFile
         {
-          AddBraroTecSection = AddBraroTecSection,
+          AddThermoScientificSection = AddThermoScientificSection,
           FirstScan = FirstScan,
           LastScan = LastScan,
           OutputFilename = XmlFilename,
@@ -494,7 +494,7 @@ namespace ThermoFisher.CreatePSIFile
           MessageBox.Show(se.Message, "A problem has occurred while processing the RAW file");
         }
       }
-      else if (ConversionType == ConversionTypes.SRF_to_mzML)
+      else if (ConversionType == ConversionTypes.SrfToMzmlConversion)
       {
         // Get the options for this conversion
         SRFFile oConvert = new SRFFile
@@ -512,7 +512,7 @@ namespace ThermoFisher.CreatePSIFile
         // Convert the file
         oConvert.ExportPsiFile(SrfFilename, XmlFilename, XmlFormatType);
       }
-      else if (ConversionType == ConversionTypes.DTA_to_mzML)
+      else if (ConversionType == ConversionTypes.DtaToMzmlConversion)
       {
         // Get the options for this conversion
         DTAFile oConvert = new DTAFile
@@ -529,7 +529,7 @@ namespace ThermoFisher.CreatePSIFile
         // Convert the DTA files
         oConvert.ExportDtaFiles(DtaFolder, XmlFilename, XmlFormatType);
       }
-      else if (ConversionType == ConversionTypes.SRF_to_DTA)
+      else if (ConversionType == ConversionTypes.MzmlToDtaConversion)
       {
         // Get the options for this conversion
         DTAFile oConvert = new DTAFile
@@ -546,7 +546,7 @@ namespace ThermoFisher.CreatePSIFile
         // Convert the DTA files
         oConvert.ImportDtaFiles(DtaFolder, XmlFilename, XmlFormatType);
       }
-      else if (ConversionType == ConversionTypes.mzML_to_RAW)
+      else if (ConversionType == ConversionTypes.MzmlToRawConversion)
       {
         // For the import, XmlFilename is the source and RawFilename is the target. The target was
         // removed by the overwrite check above.
@@ -578,7 +578,7 @@ namespace ThermoFisher.CreatePSIFile
           MessageBox.Show(se.Message, "A problem has occurred while processing the XML file");
         }
       }
-      else if (ConversionType == ConversionTypes.XML_to_SRF)
+      else if (ConversionType == ConversionTypes.MzmlToSrfConversion)
       {
         // Convert mzML to an SRF file
         SRFFile oConvert = new SRFFile();
@@ -586,14 +586,14 @@ namespace ThermoFisher.CreatePSIFile
         oConvert.UpdateProgressHandler += UpdateProgressBarControl;
         oConvert.ImportmzML(SrfFilename, XmlFilename, XmlFormatType);
       }
-      else if (ConversionType == ConversionTypes.SRF_to_DTA)
+      else if (ConversionType == ConversionTypes.MzmlToDtaConversion)
       {
         // Convert SRF to DTA files
         SRFFile oConvert = new SRFFile();
         // This branch runs no progress or status handlers. Its output goes to DtaFolder.
         oConvert.ExportDTAandOUTFiles(SrfFilename, DtaFolder);
       }
-      else if (ConversionType == ConversionTypes.Copy_SRF)
+      else if (ConversionType == ConversionTypes.CopySrfConversion)
       {
         // Wrap/copy SRF file with specified data type
         SRFFile oConvert = new SRFFile();
@@ -601,23 +601,39 @@ namespace ThermoFisher.CreatePSIFile
         // the copy carries.
         oConvert.CopyFile(SrfFilename, CopiedSrfFile, SrfDataType);
       }
-      else if (ConversionType == ConversionTypes.Create_SRF_Params_File)
+      else if (ConversionType == ConversionTypes.CopyParametersFile)
       {
         // Write the SRF params file
         SRFFile oConvert = new SRFFile();
         // This writes the params file for SrfFilename. There is no overwrite prompt for it.
         oConvert.WriteParamsFile(SrfFilename);
       }
-      else if (ConversionType == ConversionTypes.RAW_to_mzML_All)
+      else if (ConversionType == ConversionTypes.DtaToSrfConversion)
+      {
+        // Convert the DTA and OUT files of the folder to an SRF file
+        SRFFile oConvert = new SRFFile();
+        oConvert.UpdateLabelHandler += UpdateStatusControl;
+        oConvert.UpdateProgressHandler += UpdateProgressBarControl;
+        oConvert.ImportDTAandOUTFiles(DtaFolder, SrfFilename);
+      }
+      else if (ConversionType == ConversionTypes.RawToMgfConversion)
+      {
+        // Write the MS/MS scans of the RAW file to an MGF file
+        MGFFile oConvert = new MGFFile();
+        oConvert.UpdateLabelHandler += UpdateStatusControl;
+        oConvert.UpdateProgressHandler += UpdateProgressBarControl;
+        oConvert.ExportMgfFile(RawFilename, OutputFilename);
+      }
+      else if (ConversionType == ConversionTypes.RawFolderToMzmlConversion)
       {
         // Get the options for this conversion
         RAWFile oConvert = new RAWFile
         {
-          AddBraroTecSection = AddBraroTecSection,
+          AddThermoScientificSection = AddThermoScientificSection,
           DataFolder = RawFileFolder,
           SelectedChromatogram = ChromatogramType,
-          SelectedDataTypes = SpectralDataTypes.None,
-          SelectedScans = ExportScanTypes.None
+          SelectedDataTypes = SpectralDataTypes.AllSpectralData,
+          SelectedScans = ExportScanTypes.AllScans
         };
         oConvert.UpdateLabelHandler += UpdateStatusControl;
         oConvert.UpdateProgressHandler += UpdateProgressBarControl;
@@ -643,7 +659,7 @@ namespace ThermoFisher.CreatePSIFile
           MessageBox.Show(se.Message, "A problem has occurred while processing the RAW file(s)");
         }
       }
-      else if (ConversionType == ConversionTypes.Copy_RAW)
+      else if (ConversionType == ConversionTypes.CopyRawFile)
       {
         // Get the options for this copy
         RAWFile oConvert = new RAWFile
@@ -652,7 +668,7 @@ namespace ThermoFisher.CreatePSIFile
           OutputFilename = OutputFilename,
           RawFilename = RawFilename,
           ResetCustomerInformation = ResetCustomerInformation,
-          SelectedDataTypes = SpectralDataTypes.None,
+          SelectedDataTypes = SpectralDataTypes.AllSpectralData,
           SerialNumber = SerialNumber,
           WritePreferredStream = WritePreferredStream
         };
@@ -680,7 +696,7 @@ namespace ThermoFisher.CreatePSIFile
           MessageBox.Show(se.Message, "A problem has occurred while processing the RAW file");
         }
       }
-      else if (ConversionType == ConversionTypes.Copy_RAW_All)
+      else if (ConversionType == ConversionTypes.CopyAllRawFiles)
       {
         // Get the options for this copy
         RAWFile oConvert = new RAWFile
@@ -688,7 +704,7 @@ namespace ThermoFisher.CreatePSIFile
           Customer = Customer,
           DataFolder = RawFileFolder,
           ResetCustomerInformation = ResetCustomerInformation,
-          SelectedDataTypes = SpectralDataTypes.None,
+          SelectedDataTypes = SpectralDataTypes.AllSpectralData,
           SerialNumber = SerialNumber,
           WritePreferredStream = WritePreferredStream
         };

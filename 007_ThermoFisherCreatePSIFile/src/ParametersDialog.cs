@@ -59,11 +59,11 @@ namespace ThermoFisher.CreatePSIFile
         /// </summary>
         public ParametersDialog()
         {
-            this.ChromatogramType = ChromatogramTypes.Undefined;
-            this.ConversionType = ConversionTypes.Undefined;
+            this.ChromatogramType = ChromatogramTypes.NoChromatogram;
+            this.ConversionType = ConversionTypes.NoConversionType;
             this.ExportScanType = ExportScanTypes.AllScans;
-            this.SpectralDataType = SpectralDataTypes.MSData;
-            this.XmlFormatType = XMLFormatTypes.None;
+            this.SpectralDataType = SpectralDataTypes.MsSpectralData;
+            this.XmlFormatType = XMLFormatTypes.NoFormat;
 
             this.InputFile = string.Empty;
             this.OutputFile = string.Empty;
@@ -186,11 +186,11 @@ namespace ThermoFisher.CreatePSIFile
         /// </param>
         private void ClickAddButton(object sender, EventArgs e)
         {
-            var chromatogramType = ChromatogramTypes.Undefined;
-            var conversionType = ConversionTypes.Undefined;
+            var chromatogramType = ChromatogramTypes.NoChromatogram;
+            var conversionType = ConversionTypes.NoConversionType;
             var exportScanType = ExportScanTypes.AllScans;
-            var spectralDataType = SpectralDataTypes.MSData;
-            var format = XMLFormatTypes.DTA;
+            var spectralDataType = SpectralDataTypes.MsSpectralData;
+            var format = XMLFormatTypes.NoFormat;
 
             var dtaFolder = string.Empty;
             var customer = string.Empty;
@@ -249,21 +249,21 @@ namespace ThermoFisher.CreatePSIFile
                     break;
 
                 case "DTA(s) to mzML":
-                    conversionType = ConversionTypes.DTA2XML;
-                    format = XMLFormatTypes.MzML;
+                    conversionType = ConversionTypes.DtaToMzmlConversion;
+                    format = XMLFormatTypes.mzMLFormat;
                     dtaFolder = this.InputFile;
                     xmlFile = this.OutputFile;
                     break;
 
                 case "RAW files folder to mzML":
-                    conversionType = ConversionTypes.RawFiles2Xml;
+                    conversionType = ConversionTypes.RawFolderToMzmlConversion;
                     rawFolder = this.InputFile;
                     if (this.checkboxChromatogram.Checked)
                     {
                         // Determine the chromatogram type.
                         chromatogramType = this.buttonBasePeak.Checked
-                                               ? ChromatogramTypes.BasePeak
-                                               : ChromatogramTypes.TIC;
+                                               ? ChromatogramTypes.BasePeakChromatogram
+                                               : ChromatogramTypes.TicChromatogram;
                     }
 
                     break;
@@ -271,12 +271,12 @@ namespace ThermoFisher.CreatePSIFile
                 // Only the type is set for MGF. No raw file, output file or scan range is copied
                 // into the job, so the queued job carries empty paths.
                 case "RAW to MGF":
-                    conversionType = ConversionTypes.Raw2Dta;
+                    conversionType = ConversionTypes.RawToMgfConversion;
                     break;
 
                 case "RAW to mzML":
-                    conversionType = ConversionTypes.Raw2Xml;
-                    format = XMLFormatTypes.MzML;
+                    conversionType = ConversionTypes.RawToMzmlConversion;
+                    format = XMLFormatTypes.mzMLFormat;
 
                     // Check for the scan type.
                     if (this.buttonAllScans.Checked)
@@ -285,33 +285,33 @@ namespace ThermoFisher.CreatePSIFile
                     }
                     else if (this.buttonMSScans.Checked)
                     {
-                        exportScanType = ExportScanTypes.MsOnly;
+                        exportScanType = ExportScanTypes.MsScans;
                     }
                     else if (this.buttonMSnScans.Checked)
                     {
-                        exportScanType = ExportScanTypes.MsnOnly;
+                        exportScanType = ExportScanTypes.MsnScans;
                     }
 
                     // Check for the spectra/chromatogram data.
                     if (this.buttonMSData.Checked)
                     {
-                        spectralDataType = SpectralDataTypes.MSData;
+                        spectralDataType = SpectralDataTypes.MsSpectralData;
                     }
                     else if (this.buttonPDAData.Checked)
                     {
-                        spectralDataType = SpectralDataTypes.PDAData;
+                        spectralDataType = SpectralDataTypes.PDASpectralData;
                     }
                     else if (this.buttonUVData.Checked)
                     {
-                        spectralDataType = SpectralDataTypes.UVData;
+                        spectralDataType = SpectralDataTypes.UVSpectralData;
                     }
 
                     // Determine the chromatogram type.
                     if (this.checkboxChromatogram.Checked)
                     {
                         chromatogramType = this.buttonBasePeak.Checked
-                                               ? ChromatogramTypes.BasePeak
-                                               : ChromatogramTypes.TIC;
+                                               ? ChromatogramTypes.BasePeakChromatogram
+                                               : ChromatogramTypes.TicChromatogram;
                     }
 
                     // Convert.ToInt32 throws a FormatException on non-numeric text, so a typed
@@ -323,22 +323,22 @@ namespace ThermoFisher.CreatePSIFile
                     break;
 
                 case "SRF to mzML":
-                    conversionType = ConversionTypes.Srf2Xml;
-                    format = XMLFormatTypes.MzML;
+                    conversionType = ConversionTypes.SrfToMzmlConversion;
+                    format = XMLFormatTypes.mzMLFormat;
                     srfFile = this.InputFile;
                     xmlFile = this.OutputFile;
                     break;
 
                 case "mzML to DTA(s)":
-                    conversionType = ConversionTypes.Xml2DTA;
-                    format = XMLFormatTypes.MzML;
+                    conversionType = ConversionTypes.MzmlToDtaConversion;
+                    format = XMLFormatTypes.mzMLFormat;
                     dtaFolder = this.OutputFile;
                     xmlFile = this.InputFile;
                     break;
 
                 case "mzML to RAW":
-                    conversionType = ConversionTypes.Xml2Raw;
-                    format = XMLFormatTypes.MzML;
+                    conversionType = ConversionTypes.MzmlToRawConversion;
+                    format = XMLFormatTypes.mzMLFormat;
                     rawFile = this.OutputFile;
                     xmlFile = this.InputFile;
                     break;
@@ -346,14 +346,14 @@ namespace ThermoFisher.CreatePSIFile
                 // Like the MGF case, only the type is set and no file paths are carried into the
                 // job.
                 case "mzML to SRF":
-                    conversionType = ConversionTypes.Xml2Srf;
+                    conversionType = ConversionTypes.MzmlToSrfConversion;
                     break;
 
                 case "Copy RAW file":
                     rawFile = this.InputFile;
                     outputFile = this.OutputFile;
-                    conversionType = ConversionTypes.RawFileCopy;
-                    spectralDataType = SpectralDataTypes.MSData;
+                    conversionType = ConversionTypes.CopyRawFile;
+                    spectralDataType = SpectralDataTypes.MsSpectralData;
 
                     // The customer-reset and profile options are read only for the two copy
                     // actions. Every other conversion queues them as false, whatever the hidden
@@ -364,8 +364,8 @@ namespace ThermoFisher.CreatePSIFile
 
                 case "Copy All RAW files in folder":
                     rawFolder = this.InputFile;
-                    conversionType = ConversionTypes.RawFileFolderCopy;
-                    spectralDataType = SpectralDataTypes.MSData;
+                    conversionType = ConversionTypes.CopyAllRawFiles;
+                    spectralDataType = SpectralDataTypes.MsSpectralData;
 
                     resetCustomer = this.clearHeaderCheckBox.Checked;
                     profile = this.profileCheckBox.Checked;
@@ -374,7 +374,7 @@ namespace ThermoFisher.CreatePSIFile
 
             // Cases that do not assign a conversion type, including "DTA(s) to SRF", end here with
             // the same message as an empty selection.
-            if (conversionType == ConversionTypes.Undefined)
+            if (conversionType == ConversionTypes.NoConversionType)
             {
                 MessageBox.Show(@"No conversion type has been selected!");
                 return;
@@ -406,7 +406,7 @@ namespace ThermoFisher.CreatePSIFile
                 ConversionType = conversionType,
                 ExportScanType = exportScanType,
                 SpectralDataType = spectralDataType,
-                SrfDataType = SRFDataTypes.Undefined,
+                SrfDataType = SRFDataTypes.AllSrfData,
                 XmlFormatType = format,
                 FirstScan = firstScan,
                 LastScan = lastScan,
@@ -642,7 +642,7 @@ namespace ThermoFisher.CreatePSIFile
             this.Text = @"Northwind Instruments RAW File Utilities (version " + this._fileVersion + @")";
 
             // Get the instrument/device information.
-            if (this.ConversionType == ConversionTypes.Raw2Dta)
+            if (this.ConversionType == ConversionTypes.RawToMgfConversion)
             {
                 var raw = new RAWFile();
                 this._listOfInstruments = raw.CheckRawFile(this.InputFile);
@@ -667,60 +667,60 @@ namespace ThermoFisher.CreatePSIFile
             var sConversionType = "RAW to mzML";
             switch (this.ConversionType)
             {
-                case ConversionTypes.Undefined:
+                case ConversionTypes.NoConversionType:
                     break;
 
-                case ConversionTypes.DTA2SRF:
+                case ConversionTypes.DtaToSrfConversion:
 
                     // Not using DTA2SRF as an option.
-                    if (this.XmlFormatType == XMLFormatTypes.MzML)
+                    if (this.XmlFormatType == XMLFormatTypes.mzMLFormat)
                     {
                         sConversionType = "DTA(s) to mzML";
                     }
 
                     break;
 
-                case ConversionTypes.Raw2Dta:
+                case ConversionTypes.RawToMgfConversion:
 
                     // Not using Raw2DTA as an option.
-                    if (this.XmlFormatType == XMLFormatTypes.MzML)
+                    if (this.XmlFormatType == XMLFormatTypes.mzMLFormat)
                     {
                         sConversionType = "RAW to mzML";
                     }
 
                     break;
 
-                case ConversionTypes.Srf2Xml:
+                case ConversionTypes.SrfToMzmlConversion:
 
                     // Defaults to mzML.
-                    if (this.XmlFormatType == XMLFormatTypes.MzML)
+                    if (this.XmlFormatType == XMLFormatTypes.mzMLFormat)
                     {
                         sConversionType = "SRF to mzML";
                     }
 
                     break;
 
-                case ConversionTypes.Xml2DTA:
+                case ConversionTypes.MzmlToDtaConversion:
 
                     // Defaults to mzML.
-                    if (this.XmlFormatType == XMLFormatTypes.MzML)
+                    if (this.XmlFormatType == XMLFormatTypes.mzMLFormat)
                     {
                         sConversionType = "mzML to DTA(s)";
                     }
 
                     break;
 
-                case ConversionTypes.Xml2Raw:
+                case ConversionTypes.MzmlToRawConversion:
 
                     // Defaults to mzML.
-                    if (this.XmlFormatType == XMLFormatTypes.MzML)
+                    if (this.XmlFormatType == XMLFormatTypes.mzMLFormat)
                     {
                         sConversionType = "mzML to RAW";
                     }
 
                     break;
 
-                case ConversionTypes.Xml2Srf:
+                case ConversionTypes.MzmlToSrfConversion:
 
                     // Not using PepXML2SRF as an option.
                     break;
@@ -742,11 +742,11 @@ namespace ThermoFisher.CreatePSIFile
                     this.buttonAllScans.Checked = true;
                     break;
 
-                case ExportScanTypes.MsOnly:
+                case ExportScanTypes.MsScans:
                     this.buttonMSScans.Checked = true;
                     break;
 
-                case ExportScanTypes.MsnOnly:
+                case ExportScanTypes.MsnScans:
                     this.buttonMSnScans.Checked = true;
                     break;
             }
@@ -754,15 +754,15 @@ namespace ThermoFisher.CreatePSIFile
             // Set the data channel types.
             switch (this.SpectralDataType)
             {
-                case SpectralDataTypes.MSData:
+                case SpectralDataTypes.MsSpectralData:
                     this.buttonMSData.Checked = true;
                     break;
 
-                case SpectralDataTypes.PDAData:
+                case SpectralDataTypes.PDASpectralData:
                     this.buttonPDAData.Checked = true;
                     break;
 
-                case SpectralDataTypes.UVData:
+                case SpectralDataTypes.UVSpectralData:
                     this.buttonUVData.Checked = true;
                     break;
             }
@@ -775,7 +775,7 @@ namespace ThermoFisher.CreatePSIFile
 
             // This relies on Undefined being the lowest enum value, so any real chromatogram type
             // from the caller turns the checkbox on.
-            if (this.ChromatogramType > ChromatogramTypes.Undefined)
+            if (this.ChromatogramType > ChromatogramTypes.NoChromatogram)
             {
                 this.checkboxChromatogram.Checked = true;
             }
@@ -839,75 +839,75 @@ namespace ThermoFisher.CreatePSIFile
                     // can show the wrong paths or blank cells.
                     switch (this.ConversionType)
                     {
-                        case ConversionTypes.DTA2SRF:
+                        case ConversionTypes.DtaToSrfConversion:
 
                             // DTA(s) to SRF
                             row["Input File"] = convertFile.DtaFolder;
                             row["Output File"] = convertFile.SrfFilename;
                             break;
 
-                        case ConversionTypes.DTA2XML:
+                        case ConversionTypes.DtaToMzmlConversion:
 
                             // DTA(s) to mzXML/mzML
                             row["Input File"] = convertFile.DtaFolder;
                             row["Output File"] = convertFile.XmlFilename;
                             break;
 
-                        case ConversionTypes.Raw2Dta:
+                        case ConversionTypes.RawToMgfConversion:
 
                             // RAW to DTA(s)
                             row["Input File"] = convertFile.RawFilename;
                             break;
 
-                        case ConversionTypes.RawFiles2Xml:
+                        case ConversionTypes.RawFolderToMzmlConversion:
 
                             // RAW files to mzXML/mzML
                             row["Input File"] = convertFile.RawFileFolder;
                             break;
 
-                        case ConversionTypes.Raw2Xml:
+                        case ConversionTypes.RawToMzmlConversion:
 
                             // RAW to XML (pepXML/mzXML/mzML)
                             row["Input File"] = convertFile.RawFilename;
                             row["Output File"] = convertFile.XmlFilename;
                             break;
 
-                        case ConversionTypes.Srf2Xml:
+                        case ConversionTypes.SrfToMzmlConversion:
 
                             // SRF to XML (pepXML)
                             row["Input File"] = convertFile.SrfFilename;
                             row["Output File"] = convertFile.XmlFilename;
                             break;
 
-                        case ConversionTypes.Xml2DTA:
+                        case ConversionTypes.MzmlToDtaConversion:
 
                             // XML to DTA(s)
                             row["Input File"] = convertFile.XmlFilename;
                             row["Output File"] = convertFile.DtaFolder;
                             break;
 
-                        case ConversionTypes.Xml2Raw:
+                        case ConversionTypes.MzmlToRawConversion:
 
                             // XML (mzXML/mzML) to RAW file
                             row["Input File"] = convertFile.XmlFilename;
                             row["Output File"] = convertFile.RawFilename;
                             break;
 
-                        case ConversionTypes.Xml2Srf:
+                        case ConversionTypes.MzmlToSrfConversion:
 
                             // XML (mzXML/mzML) to SRF
                             row["Input File"] = convertFile.XmlFilename;
                             row["Output File"] = convertFile.SrfFilename;
                             break;
 
-                        case ConversionTypes.RawFileCopy:
+                        case ConversionTypes.CopyRawFile:
 
                             // Copy a RAW file
                             row["Input File"] = convertFile.RawFilename;
                             row["Output File"] = convertFile.OutputFilename;
                             break;
 
-                        case ConversionTypes.RawFileFolderCopy:
+                        case ConversionTypes.CopyAllRawFiles:
 
                             // Copy all RAW files in a folder
                             row["Input File"] = convertFile.RawFileFolder;
@@ -1032,47 +1032,47 @@ namespace ThermoFisher.CreatePSIFile
                     break;
 
                 case "DTA(s) to SRF":
-                    this.ConversionType = ConversionTypes.DTA2SRF;
+                    this.ConversionType = ConversionTypes.DtaToSrfConversion;
                     break;
 
                 case "DTA(s) to mzML":
-                    this.ConversionType = ConversionTypes.DTA2XML;
+                    this.ConversionType = ConversionTypes.DtaToMzmlConversion;
                     break;
 
                 case "RAW files folder to mzML":
-                    this.ConversionType = ConversionTypes.RawFiles2Xml;
+                    this.ConversionType = ConversionTypes.RawFolderToMzmlConversion;
                     break;
 
                 case "RAW to MGF":
-                    this.ConversionType = ConversionTypes.Raw2Dta;
+                    this.ConversionType = ConversionTypes.RawToMgfConversion;
                     break;
 
                 case "RAW to mzML":
-                    this.ConversionType = ConversionTypes.Raw2Xml;
+                    this.ConversionType = ConversionTypes.RawToMzmlConversion;
                     break;
 
                 case "SRF to mzML":
-                    this.ConversionType = ConversionTypes.Srf2Xml;
+                    this.ConversionType = ConversionTypes.SrfToMzmlConversion;
                     break;
 
                 case "mzML to DTA(s)":
-                    this.ConversionType = ConversionTypes.Xml2DTA;
+                    this.ConversionType = ConversionTypes.MzmlToDtaConversion;
                     break;
 
                 case "mzML to RAW":
-                    this.ConversionType = ConversionTypes.Xml2Raw;
+                    this.ConversionType = ConversionTypes.MzmlToRawConversion;
                     break;
 
                 case "mzML to SRF":
-                    this.ConversionType = ConversionTypes.Xml2Srf;
+                    this.ConversionType = ConversionTypes.MzmlToSrfConversion;
                     break;
 
                 case "Copy RAW file":
-                    this.ConversionType = ConversionTypes.RawFileCopy;
+                    this.ConversionType = ConversionTypes.CopyRawFile;
                     break;
 
                 case "Copy All RAW files in folder":
-                    this.ConversionType = ConversionTypes.RawFileFolderCopy;
+                    this.ConversionType = ConversionTypes.CopyAllRawFiles;
                     break;
             }
         }
@@ -1089,7 +1089,7 @@ namespace ThermoFisher.CreatePSIFile
         private void SelectInputFile(object sender, EventArgs e)
         {
             // Check for batch conversion of DTA(s) to SRF - DTA folder.
-            if (this.ConversionType == ConversionTypes.DTA2SRF)
+            if (this.ConversionType == ConversionTypes.DtaToSrfConversion)
             {
                 var dlgFolder = new FolderBrowserDialog { ShowNewFolderButton = false };
                 // The folder dialog only opens at this fixed path if it exists on the machine. The
@@ -1101,8 +1101,8 @@ namespace ThermoFisher.CreatePSIFile
                     this.textInputFile.Text = this.InputFile;
                 }
             }
-            else if (this.ConversionType == ConversionTypes.RawFiles2Xml
-                     || this.ConversionType == ConversionTypes.RawFileFolderCopy)
+            else if (this.ConversionType == ConversionTypes.RawFolderToMzmlConversion
+                     || this.ConversionType == ConversionTypes.CopyAllRawFiles)
             {
                 var dlgFolder = new FolderBrowserDialog { ShowNewFolderButton = false };
                 dlgFolder.SelectedPath = @"C:\Xcalibur\Data";
@@ -1117,13 +1117,13 @@ namespace ThermoFisher.CreatePSIFile
                 // Single file selection.
                 var dlg = new OpenFileDialog { CheckFileExists = false, Multiselect = false };
                 dlg.InitialDirectory = this._dataFolder;
-                if (this.ConversionType == ConversionTypes.Raw2Dta || this.ConversionType == ConversionTypes.Raw2Xml
-                    || this.ConversionType == ConversionTypes.RawFileCopy)
+                if (this.ConversionType == ConversionTypes.RawToMgfConversion || this.ConversionType == ConversionTypes.RawToMzmlConversion
+                    || this.ConversionType == ConversionTypes.CopyRawFile)
                 {
                     // Extensions based on the file type
                     dlg.Filter = @"RAW file (*.raw)|*.raw";
                 }
-                else if (this.ConversionType == ConversionTypes.Srf2Xml)
+                else if (this.ConversionType == ConversionTypes.SrfToMzmlConversion)
                 {
                     dlg.Filter = @"SRF files (*.srf)|*.srf";
                 }
@@ -1142,7 +1142,7 @@ namespace ThermoFisher.CreatePSIFile
                     this.textInputFile.Text = this.InputFile;
 
                     // Check for the MS device channels.
-                    if (this.ConversionType == ConversionTypes.Raw2Dta)
+                    if (this.ConversionType == ConversionTypes.RawToMgfConversion)
                     {
                         var raw = new RAWFile();
                         this._listOfInstruments = raw.CheckRawFile(this.InputFile);
@@ -1153,7 +1153,7 @@ namespace ThermoFisher.CreatePSIFile
                     }
 
                     // Check for the RAW to mzML conversion.
-                    if (this.ConversionType == ConversionTypes.Raw2Xml)
+                    if (this.ConversionType == ConversionTypes.RawToMzmlConversion)
                     {
                         // Suggest the output file.
                         this.textOutputFile.Text = Path.ChangeExtension(this.InputFile, ".mzML");
@@ -1187,7 +1187,7 @@ namespace ThermoFisher.CreatePSIFile
         private void SelectOutputFile(object sender, EventArgs e)
         {
             // Check for batch conversion of mzXML to DTA(s) - DTA folder.
-            if (this.ConversionType == ConversionTypes.Xml2DTA)
+            if (this.ConversionType == ConversionTypes.MzmlToDtaConversion)
             {
                 var dlgFolder = new FolderBrowserDialog { ShowNewFolderButton = false };
                 dlgFolder.SelectedPath = @"C:\Xcalibur\Sequest";
@@ -1201,18 +1201,18 @@ namespace ThermoFisher.CreatePSIFile
             {
                 // Single file selection.
                 var dlg = new SaveFileDialog { OverwritePrompt = false };
-                if (this.ConversionType == ConversionTypes.Xml2Raw
-                    || this.ConversionType == ConversionTypes.RawFileCopy)
+                if (this.ConversionType == ConversionTypes.MzmlToRawConversion
+                    || this.ConversionType == ConversionTypes.CopyRawFile)
                 {
                     dlg.Filter = @"RAW file (*.raw)|*.raw";
                     dlg.InitialDirectory = this._dataFolder;
                 }
-                else if (this.ConversionType == ConversionTypes.Raw2Dta)
+                else if (this.ConversionType == ConversionTypes.RawToMgfConversion)
                 {
                     dlg.Filter = @"MGF file (*.mgf)|*.mgf";
                     dlg.InitialDirectory = this._dataFolder;
                 }
-                else if (this.ConversionType == ConversionTypes.DTA2SRF)
+                else if (this.ConversionType == ConversionTypes.DtaToSrfConversion)
                 {
                     dlg.Filter = @"SRF files (*.srf)|*.srf";
                     dlg.InitialDirectory = @"C:\Xcalibur\Sequest";

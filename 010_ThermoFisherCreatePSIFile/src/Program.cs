@@ -117,8 +117,8 @@ namespace ThermoFisher.CreatePSIFile
             ChromatogramTypes chromatogramTypes = 0;
             ConversionTypes conversionType = 0;
             ExportScanTypes exportScanTypes = 0;
-            SpectralDataTypes spectralDataTypes = SpectralDataTypes.SpectrumMs;
-            SRFDataTypes srfDataTypes = SRFDataTypes.NoneSelected;
+            SpectralDataTypes spectralDataTypes = SpectralDataTypes.MsSpectralData;
+            SRFDataTypes srfDataTypes = SRFDataTypes.AllSrfData;
             XMLFormatTypes xmlFormatType = 0;
             string outputFilename = string.Empty;
             string rawFilename = string.Empty;
@@ -181,7 +181,7 @@ namespace ThermoFisher.CreatePSIFile
                                 // all
                                 else if (stringToExamine == "-all")
                                 {
-                                    exportScanTypes = ExportScanTypes.ExportAllScans;
+                                    exportScanTypes = ExportScanTypes.AllScans;
                                 }
                                 break;
 
@@ -212,25 +212,25 @@ namespace ThermoFisher.CreatePSIFile
                                 // copy_folder
                                 if (stringToExamine == "-copy_folder")
                                 {
-                                    conversionType = ConversionTypes.CopyRawFolder;
+                                    conversionType = ConversionTypes.CopyAllRawFiles;
                                 }
 
                                 // copy_raw
                                 else if (stringToExamine == "-copy_raw")
                                 {
-                                    conversionType = ConversionTypes.CopyRaw;
+                                    conversionType = ConversionTypes.CopyRawFile;
                                 }
 
                                 // copy_srf
                                 else if (stringToExamine == "-copy_srf")
                                 {
-                                    conversionType = ConversionTypes.CopySrf;
+                                    conversionType = ConversionTypes.CopySrfConversion;
                                 }
 
                                 // copy_params
                                 else if (stringToExamine == "-copy_params")
                                 {
-                                    conversionType = ConversionTypes.CopyParams;
+                                    conversionType = ConversionTypes.CopyParametersFile;
                                 }
                                 break;
 
@@ -255,31 +255,31 @@ namespace ThermoFisher.CreatePSIFile
                                 // data_dta
                                 if (stringToExamine == "-data_dta")
                                 {
-                                    srfDataTypes = SRFDataTypes.DtaData;
+                                    srfDataTypes = SRFDataTypes.DtaSrfData;
                                 }
 
                                 // data_ms
                                 else if (stringToExamine == "-data_ms")
                                 {
-                                    spectralDataTypes = SpectralDataTypes.SpectrumMs;
+                                    spectralDataTypes = SpectralDataTypes.MsSpectralData;
                                 }
 
                                 // data_out
                                 else if (stringToExamine == "-data_out")
                                 {
-                                    srfDataTypes = SRFDataTypes.OutData;
+                                    srfDataTypes = SRFDataTypes.OutSrfData;
                                 }
 
                                 // data_pda
                                 else if (stringToExamine == "-data_pda")
                                 {
-                                    spectralDataTypes = SpectralDataTypes.SpectrumPda;
+                                    spectralDataTypes = SpectralDataTypes.PDASpectralData;
                                 }
 
                                 // data_uv
                                 else if (stringToExamine == "-data_uv")
                                 {
-                                    spectralDataTypes = SpectralDataTypes.SpectrumUv;
+                                    spectralDataTypes = SpectralDataTypes.UVSpectralData;
                                 }
                                 break;
 
@@ -315,19 +315,19 @@ namespace ThermoFisher.CreatePSIFile
                                 // from_dta
                                 if (stringToExamine == "-from_dta")
                                 {
-                                    conversionType = ConversionTypes.DtaToMzml;
+                                    conversionType = ConversionTypes.DtaToMzmlConversion;
                                 }
 
                                 // from_dtaout
                                 else if (stringToExamine == "-from_dtaout")
                                 {
-                                    conversionType = ConversionTypes.DtaOutToSrf;
+                                    conversionType = ConversionTypes.DtaToSrfConversion;
                                 }
 
                                 // from_srf
                                 else if (stringToExamine == "-from_srf")
                                 {
-                                    conversionType = ConversionTypes.SrfToMzml;
+                                    conversionType = ConversionTypes.SrfToMzmlConversion;
                                 }
                                 break;
 
@@ -375,19 +375,19 @@ namespace ThermoFisher.CreatePSIFile
                                 // ms
                                 if (stringToExamine == "-ms")
                                 {
-                                    exportScanTypes = ExportScanTypes.ExportMs;
+                                    exportScanTypes = ExportScanTypes.MsScans;
                                 }
 
                                 // msn
                                 else if (stringToExamine == "-msn")
                                 {
-                                    exportScanTypes = ExportScanTypes.ExportMsn;
+                                    exportScanTypes = ExportScanTypes.MsnScans;
                                 }
 
                                 // mzml
                                 else if (stringToExamine == "-mzml")
                                 {
-                                    xmlFormatType = XMLFormatTypes.XmlMzmlType;
+                                    xmlFormatType = XMLFormatTypes.mzMLFormat;
                                 }
                                 break;
 
@@ -478,37 +478,37 @@ namespace ThermoFisher.CreatePSIFile
                                 // tic
                                 if (stringToExamine == "-tic")
                                 {
-                                    chromatogramTypes = ChromatogramTypes.TotalIonChromatogram;
+                                    chromatogramTypes = ChromatogramTypes.TicChromatogram;
                                 }
 
                                 if (stringToExamine == "-to_dta")
                                 {
-                                    conversionType = ConversionTypes.MzmlToDta;
+                                    conversionType = ConversionTypes.MzmlToDtaConversion;
                                 }
 
                                 if (stringToExamine == "-to_dtaout")
                                 {
-                                    conversionType = ConversionTypes.MzmlToDta;
+                                    conversionType = ConversionTypes.MzmlToDtaConversion;
                                 }
 
                                 else if (stringToExamine == "-to_mgf")
                                 {
-                                    conversionType = ConversionTypes.RawToMgf;
+                                    conversionType = ConversionTypes.RawToMgfConversion;
                                 }
 
                                 else if (stringToExamine == "-to_mzml")
                                 {
-                                    conversionType = ConversionTypes.RawToMzml;
+                                    conversionType = ConversionTypes.RawToMzmlConversion;
                                 }
 
                                 if (stringToExamine == "-to_raw")
                                 {
-                                    conversionType = ConversionTypes.MzmlToRaw;
+                                    conversionType = ConversionTypes.MzmlToRawConversion;
                                 }
 
                                 else if (stringToExamine == "-to_srf")
                                 {
-                                    conversionType = ConversionTypes.MzmlToSrf;
+                                    conversionType = ConversionTypes.MzmlToSrfConversion;
                                 }
                                 break;
 
@@ -683,7 +683,7 @@ namespace ThermoFisher.CreatePSIFile
             // Did we have a command line or we have just the executable name?
             if (useGui)
             {
-
+                System.Windows.Forms.Application.Run(new ParametersDialog());
             }
             else
             {
@@ -727,7 +727,7 @@ namespace ThermoFisher.CreatePSIFile
 
                 // Because Usage ends the process, a run with an input but no conversion option
                 // stops here rather than reaching ConvertFile.
-                if (conversionType == ConversionTypes.NoneSelected)
+                if (conversionType == ConversionTypes.NoConversionType)
                 {
                     Console.WriteLine("No input file format option (raw/srf/mzML) was supplied to the program");
                     Console.WriteLine();
@@ -737,7 +737,7 @@ namespace ThermoFisher.CreatePSIFile
                 // Existence is only checked when the name has more than one character. An empty
                 // name skips the check and the conversion still runs, and a missing file returns
                 // without printing the closing message.
-                if (conversionType == ConversionTypes.RawToMgf && rawFilename.Length > 1)
+                if (conversionType == ConversionTypes.RawToMgfConversion && rawFilename.Length > 1)
                 {
                     if (!File.Exists(rawFilename))
                     {
@@ -746,7 +746,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.RawToMzml && rawFilename.Length > 1)
+                else if (conversionType == ConversionTypes.RawToMzmlConversion && rawFilename.Length > 1)
                 {
                     if (!File.Exists(rawFilename))
                     {
@@ -755,7 +755,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.DtaOutToSrf && dtaFolder.Length > 1)
+                else if (conversionType == ConversionTypes.DtaToSrfConversion && dtaFolder.Length > 1)
                 {
                     if (!Directory.Exists(dtaFolder))
                     {
@@ -764,7 +764,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.DtaToMzml && dtaFolder.Length > 1)
+                else if (conversionType == ConversionTypes.DtaToMzmlConversion && dtaFolder.Length > 1)
                 {
                     if (!Directory.Exists(dtaFolder))
                     {
@@ -773,7 +773,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.MzmlToSrf && xmlFilename.Length > 1)
+                else if (conversionType == ConversionTypes.MzmlToSrfConversion && xmlFilename.Length > 1)
                 {
                     if (!File.Exists(xmlFilename))
                     {
@@ -782,7 +782,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.SrfToMzml && xmlFilename.Length > 1)
+                else if (conversionType == ConversionTypes.MzmlToDtaConversion && xmlFilename.Length > 1)
                 {
                     if (!File.Exists(xmlFilename))
                     {
@@ -791,7 +791,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.MzmlToDta && srfFilename.Length > 1)
+                else if (conversionType == ConversionTypes.SrfToMzmlConversion && srfFilename.Length > 1)
                 {
                     if (!File.Exists(srfFilename))
                     {
@@ -800,7 +800,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.CopySrf && srfFilename.Length > 1)
+                else if (conversionType == ConversionTypes.CopySrfConversion && srfFilename.Length > 1)
                 {
                     if (!File.Exists(srfFilename))
                     {
@@ -809,7 +809,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.CopyParams && srfFilename.Length > 1)
+                else if (conversionType == ConversionTypes.CopyParametersFile && srfFilename.Length > 1)
                 {
                     if (!File.Exists(srfFilename))
                     {
@@ -818,7 +818,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.CopyRaw && rawFilename.Length > 1)
+                else if (conversionType == ConversionTypes.CopyRawFile && rawFilename.Length > 1)
                 {
                     if (!File.Exists(rawFilename))
                     {
@@ -827,7 +827,7 @@ namespace ThermoFisher.CreatePSIFile
                         return;
                     }
                 }
-                else if (conversionType == ConversionTypes.CopyRawFolder && rawFileFolder.Length > 1)
+                else if (conversionType == ConversionTypes.CopyAllRawFiles && rawFileFolder.Length > 1)
                 {
                     if (!Directory.Exists(rawFileFolder))
                     {
@@ -840,7 +840,7 @@ namespace ThermoFisher.CreatePSIFile
                 // When no -N name is given for an SRF copy, the output name is derived from the
                 // input by removing the extension and adding a suffix. For example "run1.srf"
                 // becomes "run1_copied.SRF".
-                if (conversionType == ConversionTypes.CopySrf && copiedSrfFile.Length == 0)
+                if (conversionType == ConversionTypes.CopySrfConversion && copiedSrfFile.Length == 0)
                 {
                     if (srfFilename.Contains(".SRF"))
                     {

@@ -1,0 +1,13 @@
+// Stand-in for the commercial Windows Forms control suite (grid and tab controls), written from
+// its callers; it runs on the framework's own DataGridView and TabControl.
+namespace Infragistics.Win
+{
+    /// <summary>
+    /// The area a gradient is stretched over.
+    /// </summary>
+    public enum GradientAlignment
+    {
+        Default,
+        Element
+    }
+}
