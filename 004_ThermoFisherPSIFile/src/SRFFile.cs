@@ -372,6 +372,21 @@ namespace ThermoFisher.PSIFile
 
                 if (outData != null)
                 {
+                    // Text read from an OUT file is as long as the text; the records store it
+                    // at fixed widths
+                    PeptideEntry blankPeptide = new PeptideEntry();
+                    foreach (PeptideEntry peptide in outData.PeptideList)
+                    {
+                        peptide.Sequence = FixedWidth(peptide.Sequence, blankPeptide.Sequence.Length);
+                        peptide.Description = FixedWidth(peptide.Description, blankPeptide.Description.Length);
+                    }
+
+                    ProteinEntry blankProtein = new ProteinEntry();
+                    foreach (ProteinEntry protein in outData.ProteinList)
+                    {
+                        protein.Description = FixedWidth(protein.Description, blankProtein.Description.Length);
+                    }
+
                     // The record counts are taken from the lists actually written
                     outData.Header.Peptides = (short)outData.PeptideList.Count;
                     outData.Header.Duplicates = (short)outData.ProteinList.Count;
@@ -400,6 +415,17 @@ namespace ThermoFisher.PSIFile
                 target.WriteParams();
                 target.Header.NumberOfParamsLines = target.ParamsFile.Count;
             }
+        }
+
+        /// <summary>
+        /// Returns the text in an array of the given width: cut when longer, padded with NUL
+        /// characters when shorter.
+        /// </summary>
+        private static char[] FixedWidth(char[] text, int width)
+        {
+            char[] field = new char[width];
+            Array.Copy(text, field, Math.Min(text.Length, width));
+            return field;
         }
 
         /// <summary>
