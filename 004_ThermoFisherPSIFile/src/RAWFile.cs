@@ -1161,10 +1161,10 @@ namespace ThermoFisher.PSIFile
         {
             // The method text is exported to tempMethod.txt in the source folder and read back by
             // the writer. The folder must be writable, and an existing file of that name is
-            // overwritten. The path is built with a backslash, so this is a Windows path.
+            // overwritten.
             string[] instrumentNames = _rawfileReader.GetAllInstrumentNamesFromInstrumentMethod();
             string[] instrumentFriendlyNames = _rawfileReader.GetAllInstrumentFriendlyNamesFromInstrumentMethod();
-            string filepath = this._path + @"\tempMethod.txt";
+            string filepath = Path.Combine(this._path, "tempMethod.txt");
 
             _rawfileReader.ExportInstrumentMethod(filepath, true);
             _rawfileWriter.StoreInstrumentMethod(filepath, instrumentNames, instrumentFriendlyNames, true);

@@ -1162,7 +1162,7 @@ namespace ThermoFisher.CreatePSIFile
                         var firstScan = 0;
                         var lastScan = 0;
                         var raw = new RAWFile();
-                        raw.GetScanRange(this.InputFile, ref firstScan, ref lastScan);
+                        raw.GetScanRange(this.InputFile, out firstScan, out lastScan);
                         // The scan boxes are only filled when both numbers are positive, so a
                         // failed read leaves any earlier values in place.
                         if (firstScan > 0 && lastScan > 0)
