@@ -64,9 +64,8 @@ namespace Infragistics.Win.UltraWinGrid
                     table = (DataTable)value;
                 }
 
-                this._view.DataSource = null;
-                this._view.DataMember = (value is DataSet && table != null) ? table.TableName : string.Empty;
-                this._view.DataSource = value;
+                // The shown grid is bound to the table itself
+                this._view.DataSource = table;
 
                 // One band for the table, with one column per data column.
                 this.DisplayLayout.Bands.Clear();
