@@ -8,6 +8,7 @@ using ThermoFisher.CommonCore.Data.Business;
 using ThermoFisher.CommonCore.Data.Interfaces;
 
 using ThermoFisher.CommonCore.RawFileReader;
+using Range = ThermoFisher.CommonCore.Data.Business.Range; // the vendor range, not System.Range (net10.0 build)
 
 namespace ThermoFisher.CommonCore.RawFileWriter
 {
