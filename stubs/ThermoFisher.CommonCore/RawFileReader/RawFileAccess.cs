@@ -98,9 +98,20 @@ namespace ThermoFisher.CommonCore.RawFileReader
             return filter;
         }
 
+        /// <summary>The scan's segmented data; a statistics object given is filled with the scan's statistics.</summary>
         public SegmentedScan GetSegmentedScanFromScanNumber(int scanNumber, ScanStatistics stats)
         {
-            return ScanAt(scanNumber).Data.DeepClone();
+            var record = ScanAt(scanNumber);
+            if (stats != null)
+            {
+                var s = record.Statistics;
+                stats.ScanNumber = s.ScanNumber; stats.StartTime = s.StartTime; stats.TIC = s.TIC; stats.BasePeakMass = s.BasePeakMass;
+                stats.BasePeakIntensity = s.BasePeakIntensity; stats.LowMass = s.LowMass; stats.HighMass = s.HighMass;
+                stats.PacketCount = s.PacketCount; stats.PacketType = s.PacketType; stats.ScanEventNumber = s.ScanEventNumber;
+                stats.SegmentNumber = s.SegmentNumber; stats.IsCentroidScan = s.IsCentroidScan; stats.ShortWavelength = s.ShortWavelength;
+                stats.LongWavelength = s.LongWavelength; stats.ScanType = s.ScanType;
+            }
+            return record.Data.DeepClone();
         }
 
         /// <summary>The centroid stream (empty when the scan has none); reference and exception peaks only when asked for.</summary>
@@ -167,19 +178,27 @@ namespace ThermoFisher.CommonCore.RawFileReader
         public HeaderItem[] GetStatusLogHeaderInformation() { return CopyHeaders(Selected.StatusHeader); }
         public HeaderItem[] GetTuneDataHeaderInformation() { return CopyHeaders(Selected.TuneHeader); }
 
+        /// <summary>The scan's trailer row; empty when the scan (a scan of the file) has none.</summary>
         public object[] GetTrailerExtraValues(int scanNumber)
         {
+            ScanAt(scanNumber);
             var rows = Selected.Trailers;
+            return scanNumber <= rows.Count ? (object[])rows[scanNumber - 1].Clone() : new object[0];
+        }
+
+        /// <summary>
+        /// The scan's trailer row as labels and texts; null when the device has no trailer rows at all,
+        /// ArgumentOutOfRangeException when it has rows but none for this scan.
+        /// </summary>
+        public LogEntry GetTrailerExtraInformation(int scanNumber)
+        {
+            var rows = Selected.Trailers;
+            if (rows.Count == 0) return null;
             if (scanNumber < 1 || scanNumber > rows.Count)
             {
                 throw new ArgumentOutOfRangeException(nameof(scanNumber), "No trailer extra row for scan " + scanNumber);
             }
-            return (object[])rows[scanNumber - 1].Clone();
-        }
-
-        public LogEntry GetTrailerExtraInformation(int scanNumber)
-        {
-            return Format(Selected.TrailerHeader, GetTrailerExtraValues(scanNumber));
+            return Format(Selected.TrailerHeader, (object[])rows[scanNumber - 1].Clone());
         }
 
         public IStatusLogEntry GetStatusLogEntry(int index)

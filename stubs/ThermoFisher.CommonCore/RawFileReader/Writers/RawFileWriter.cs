@@ -81,7 +81,7 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
         {
             if (!File.Exists(methodFilePath))
             {
-                Fail("Method file not found: " + methodFilePath);
+                ErrorMessage = "Method file not found: " + methodFilePath;
                 return false;
             }
             var sections = InstrumentMethodText.Split(File.ReadAllText(methodFilePath));
