@@ -57,9 +57,22 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
             }
         }
 
+        /// <summary>False when the device should not stay in the file (an MS device never prepared).</summary>
+        protected virtual bool KeepDevice
+        {
+            get { return true; }
+        }
+
         public void Dispose()
         {
             if (Session == null) return;
+            if (!KeepDevice)
+            {
+                lock (Session)
+                {
+                    Session.Model.Devices.Remove(Dev);
+                }
+            }
             try
             {
                 RawFileSessions.Save(Session);

@@ -19,6 +19,11 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
             if (Dev != null) Dev.HighestPacketType = highestTypeUsed;
         }
 
+        protected override bool KeepDevice
+        {
+            get { return _prepared; }
+        }
+
         public bool PrepareForRun(IInstrumentDataAccess instrumentData, IMassSpecGenericHeaders genericHeaders, IMassSpecRunHeaderInfo runHeaderInfo, IScanEvents scanEvents)
         {
             bool ok = Do(() =>
@@ -71,7 +76,7 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
                     Noise = data.NoiseData == null ? null : data.NoiseData.Select(n => new NoiseAndBaseline { Mass = n.Mass, Noise = n.Noise, Baseline = n.Baseline }).ToArray(),
                     Frequencies = data.Frequencies == null ? null : (double[])data.Frequencies.Clone()
                 };
-                var stats = data.StatisticsData == null ? new ScanStatistics() : data.StatisticsData.Clone();
+                var stats = data.StatisticsData == null ? StatisticsOf(record) : data.StatisticsData.Clone();
                 stats.ScanNumber = Dev.Scans.Count + 1;
                 record.Statistics = stats;
                 record.Data.ScanNumber = stats.ScanNumber;
@@ -142,6 +147,19 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
                 return false;
             }
             return WriteTrailerExtraData(values);
+        }
+
+        /// <summary>Statistics worked out from the data, for scans written without any.</summary>
+        private static ScanStatistics StatisticsOf(ScanRecord record)
+        {
+            var scan = new Scan { SegmentedScan = record.Data, CentroidScan = record.Centroids };
+            scan.RecalculateStatistics();
+            var stats = scan.ScanStatistics;
+            var masses = scan.HasCentroidStream ? record.Centroids.Masses : record.Data.Positions;
+            stats.LowMass = masses.Length > 0 ? masses.Min() : 0;
+            stats.HighMass = masses.Length > 0 ? masses.Max() : 0;
+            stats.IsCentroidScan = scan.HasCentroidStream;
+            return stats;
         }
 
         private bool Ready()
