@@ -45,7 +45,7 @@ internal static class ProgramRunner
     }
 
     /// <summary>
-    /// Runs a shell script under a fresh Xvfb display (xvfb-run -a).
+    /// Runs a shell script under a fresh Xvfb display (xvfb-run -a) of 1280x1024 pixels.
     /// </summary>
     public static Result RunUnderXvfb(string workFolder, string script)
     {
@@ -60,6 +60,9 @@ internal static class ProgramRunner
             UseShellExecute = false,
         };
         info.ArgumentList.Add("-a");
+        // A screen large enough for the whole dialog, in true colour
+        info.ArgumentList.Add("-s");
+        info.ArgumentList.Add("-screen 0 1280x1024x24");
         info.ArgumentList.Add("bash");
         info.ArgumentList.Add(scriptFile);
         return Start(info, TimeSpan.FromMinutes(4));
