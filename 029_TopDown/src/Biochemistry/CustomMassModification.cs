@@ -11,7 +11,7 @@ namespace TopDown.Biochemistry
     {
         public const double MassIdPrecision = 0.0001;
 
-        private static readonly IModificationType CustomModificationType = new ModificationType(TopDown.ModificationType.Custom, "Custom Mass", CustomModificationColor);
+        private static readonly IModificationType CustomModificationType = new ModificationType(TopDown.Biochemistry.ModificationType.Custom, "Custom Mass", CustomModificationColor);
 
         public CustomMassModification(double deltaMass, string name = null, ICollection<char> allowedResidueSymbols = null)
         {

@@ -21,7 +21,7 @@ public class BinaryChromatogram : IBinaryChromatogram
     /// Array length defaults to 0 and is stored as given, not derived from the data.
     /// </summary>
     public IBinarySpectrumDataArray AddDataArray(DataArrayType dataArrayType, BinaryDataType binaryDataType,
-        byte[] data, int arrayLength = 0, BinaryDataCompressionType compression = BinaryDataCompressionType.None)
+        byte[] data, int arrayLength = 0, BinaryDataCompressionType compression = BinaryDataCompressionType.NoCompression)
     {
         var dataArray = new BinarySpectrumDataArray(binaryDataType, dataArrayType, compression, data, arrayLength);
         DataArrays.Add(dataArray);

@@ -17,7 +17,7 @@ public class BinarySpectrum : IBinarySpectrum
     public ICollection<IBinarySpectrumDataArray> DataArrays { get; set; }
 
     public IBinarySpectrumDataArray AddDataArray(DataArrayType dataArrayType, BinaryDataType binaryDataType,
-        byte[] data, int arrayLength = 0, BinaryDataCompressionType compression = BinaryDataCompressionType.None)
+        byte[] data, int arrayLength = 0, BinaryDataCompressionType compression = BinaryDataCompressionType.NoCompression)
     {
         var dataArray = new BinarySpectrumDataArray(binaryDataType, dataArrayType, compression, data, arrayLength);
         DataArrays.Add(dataArray);

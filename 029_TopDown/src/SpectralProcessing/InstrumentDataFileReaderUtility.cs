@@ -125,7 +125,7 @@ public static class InstrumentDataFileReaderUtility
 			// Sum over an empty array is already 0. The guard keeps this line in step with the
 			// base-peak version below.
 			return x.Intensity.Length == 0 ? 0 : x.Intensity.Sum();
-		}, ChromatogramTraceType.TotalIonCurrent, scanFilter, cancellationToken);
+		}, ChromatogramTraceType.TIC, scanFilter, cancellationToken);
 	}
 
 	/// <summary>
@@ -159,7 +159,7 @@ public static class InstrumentDataFileReaderUtility
 			}
 
 			return sum;
-		}, ChromatogramTraceType.SelectedIonCurrent, scanFilter, cancellationToken);
+		}, ChromatogramTraceType.MzRange, scanFilter, cancellationToken);
 	}
 
 	/// <summary>

@@ -13,10 +13,10 @@ namespace TopDown.SpectralProcessing
         {
             // With no precursor tolerance given, 10 ppm is used; at m/z 500 that allows about
             // 0.005.
-            _precursorTolerance = precursorTolerance ?? Tolerance.Create(10, MassUnit.Ppm);
+            _precursorTolerance = precursorTolerance ?? Tolerance.Create(10, MassUnit.ppm);
             // With no other tolerance given, 0.1 absolute is used for m/z range ends, source
             // fragmentation energy and compensation voltage.
-            _otherTolerances = otherTolerances ?? Tolerance.Create(0.1, MassUnit.Absolute);
+            _otherTolerances = otherTolerances ?? Tolerance.Create(0.1, MassUnit.Da);
         }
 
         public ScanFilterRules(IScanInfo scanInfo, bool includePrecursors = true,

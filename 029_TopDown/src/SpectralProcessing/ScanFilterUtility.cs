@@ -23,10 +23,10 @@ namespace TopDown.SpectralProcessing
             // sign.
             switch (scanFilter.DetectionType)
             {
-                case DetectionType.Orbitrap:
+                case DetectionType.FourierTransform:
                     scanFilterStrings.Add("FTMS");
                     break;
-                case DetectionType.LineIonTrap:
+                case DetectionType.IonTrap:
                     scanFilterStrings.Add("ITMS");
                     break;
                 case DetectionType.TimeOfFlight:
@@ -51,8 +51,8 @@ namespace TopDown.SpectralProcessing
 
             scanFilterStrings.Add("ESI");
 
-            // ScanMode.Other is left out, as is a missing mode.
-            var scanModeString = scanFilter?.ScanMode is not null && scanFilter.ScanMode != ScanMode.Other ? scanFilter?.ScanMode?.ToString() : null;
+            // ScanMode.Unknown is left out, as is a missing mode.
+            var scanModeString = scanFilter?.ScanMode is not null && scanFilter.ScanMode != ScanMode.Unknown ? scanFilter?.ScanMode?.ToString() : null;
             if (scanModeString is not null)
             {
                 scanFilterStrings.Add(scanModeString);

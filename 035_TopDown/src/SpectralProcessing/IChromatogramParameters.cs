@@ -7,7 +7,7 @@ namespace TopDown.SpectralProcessing
     /// </summary>
     public interface IChromatogramParameters
     {
-        Range[] MzRanges { get; }
+        Range<double>[] MzRanges { get; }
         ChromatogramTraceType TraceType { get; }
         IScanFilterRules ScanFilter { get; }
     }

@@ -25,6 +25,10 @@ public interface IScanFilterRules : IComparable<IScanInfo>, IEquatable<IScanInfo
 
 	public double? SourceFragmentationEnergy { get; }
 
+	public PeakDataType? PeakDataType { get; }
+
+	public bool IsNegativeMode { get; }
+
 	#endregion
 
 	#region Instance Methods

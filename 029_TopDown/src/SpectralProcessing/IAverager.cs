@@ -1,0 +1,9 @@
+namespace TopDown.SpectralProcessing
+{
+    /// <summary>
+    /// Averages both profile and centroid spectra.
+    /// </summary>
+    public interface IAverager : IProfileAverager, ICentroidAverager
+    {
+    }
+}

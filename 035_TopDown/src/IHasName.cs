@@ -1,0 +1,7 @@
+namespace TopDown
+{
+    public interface IHasName
+    {
+        string Name { get; }
+    }
+}
