@@ -1,3 +1,5 @@
+using TopDown.Deconvolution;
+
 namespace TopDown.Interfaces
 {
 	public interface ICentroider

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TopDown.Chemistry;
+using TopDownProteomics.Chemistry;
 
 namespace TopDown.Interfaces
 {

@@ -1,4 +1,5 @@
 using Quadruple;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Interfaces
 {

@@ -1,4 +1,5 @@
 using TopDown.Chemistry;
+using TopDownProteomics.Chemistry;
 
 namespace TopDown.Interfaces
 {

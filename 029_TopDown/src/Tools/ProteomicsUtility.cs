@@ -13,6 +13,7 @@ using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
 using Utility = TopDownProteomics.Utility;
+using IResidue = TopDown.Biochemistry.IResidue;
 
 namespace TopDown.Tools
 {
@@ -111,7 +112,7 @@ namespace TopDown.Tools
             }
         }
         
-        public static IEnumerable<IIndexedModificationIdentifier> CreateModificationsFromHash(string hashCode)
+        public static IEnumerable<IIndexedModificationIdentifier> CreateModificationsFromHash(string hashCode, IElementProvider elementProvider = null)
         {
             // Null or empty mirrors the empty string written for no modifications.
             if (string.IsNullOrEmpty(hashCode))
@@ -133,15 +134,17 @@ namespace TopDown.Tools
                 var index = Convert.ToInt32(hashes[i].Substring(atIndex + 1));
                 
                 var type = hashes[i].Substring(0, parseIndex);
-                var value = Convert.ToDouble(hashes[i].Substring(parseIndex + 1, atIndex - parseIndex - 1));
+                var value = hashes[i].Substring(parseIndex + 1, atIndex - parseIndex - 1);
 
+                // Custom formula entries hold the formula text, parsed with the element provider.
                 // For other set IDs the value is cast to an int identifier, which truncates any
                 // fraction.
                 IModificationIdentifier modification = type switch
                 {
-                    "CustomMass" => new CustomMassModification(value, null, null),
-                    "DeltaM" => new DeltaMModification(value),
-                    _ => new ModificationIdentifier(type, (int)value)
+                    "CustomFormula" => new CustomFormulaModification(ChemicalFormula.ParseString(value.AsSpan(), elementProvider)),
+                    "CustomMass" => new CustomMassModification(Convert.ToDouble(value), null, null),
+                    "DeltaM" => new DeltaMModification(Convert.ToDouble(value)),
+                    _ => new ModificationIdentifier(type, (int)Convert.ToDouble(value))
                 };
 
                 var indexedMod = new IndexedModificationIdentifier(modification, index, 1.0);

@@ -12,9 +12,9 @@ namespace TopDown.Biochemistry
         /// <summary>
         /// Gets the mass of the modification, using the <paramref name="massType"/>
         /// </summary>
-        /// <param name="massType">Indicates whether to use the average (<see cref="MassType.Average" />) or monoisotopic (<see cref="MassType.Monoisotopic" />) masses for calculations.</param>
+        /// <param name="massType">Indicates whether to use the average (<see cref="TopDownProteomics.Chemistry.MassType.Average" />) or monoisotopic (<see cref="TopDownProteomics.Chemistry.MassType.Monoisotopic" />) masses for calculations.</param>
         /// <returns>The modified mass.</returns>
-        double GetDeltaMass(MassType massType);
+        double GetDeltaMass(TopDownProteomics.Chemistry.MassType massType);
 
         /// <summary>
         /// A list of zero or more characters representing residues that this modification might be found on.
@@ -22,6 +22,6 @@ namespace TopDown.Biochemistry
         System.Collections.Generic.ICollection<char> AllowedResidueSymbols { get; }
 
         /// <summary>Specifies whether the modification must/may be found at the C or N terminus (or both) of an isoform.</summary>
-        ModificationTerminalSpecificity AllowedTermini { get; }
+        TopDownProteomics.Biochemistry.ModificationTerminalSpecificity AllowedTermini { get; }
     }
 }

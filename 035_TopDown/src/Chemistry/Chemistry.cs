@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TopDownProteomics.Chemistry;
 
 namespace TopDown.Chemistry
 {

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using TopDown.Chemistry;
+using TopDownProteomics.Chemistry;
+using TopDownProteomics.MassSpectrometry;
 
 namespace TopDown.MassSpectrometry
 {

@@ -1,0 +1,16 @@
+namespace TopDown.Proteomics
+{
+    /// <summary>
+    /// The accession, description and sequence of an isoform with a summary of its entry.
+    /// </summary>
+    public interface IProteinIsoformSummary
+    {
+        string AccessionNumber { get; }
+
+        string Description { get; }
+
+        string Sequence { get; }
+
+        IProteinEntrySummary ProteinEntry { get; }
+    }
+}
