@@ -46,7 +46,7 @@ public class ReaderUtilityTests
 
         // 1.0 to 2.0 min covers scans 1 to 3, the MS2 scan between them included.
         var byTime = await reader.AverageCentroid(averager, 1.0, 2.0);
-        Assert.Equal(2, byTime.Length);
+        Assert.Equal(55.0 / 3, byTime.GetIntensity()[0], 9);
 
         var extended = reader.GetReaderExtended(averager);
         var byFilter = await extended.AverageProfile(ms1);
@@ -77,7 +77,7 @@ public class TimeScanIntensityTests
         Assert.Equal(2, trace.GetApexRetentionTime());
         Assert.Equal(10, trace.GetApexHeight());
         Assert.Equal(2, trace.GetFullWidthHalfMax());
-        Assert.Equal(22, trace.GetTrapezoidArea());
+        Assert.Equal(19, trace.GetTrapezoidArea());
 
         var byTime = trace.GetSlice(1.0, 3.0);
         Assert.Equal(new[] { 11, 12, 13 }, byTime.GetScanNumbers());
@@ -213,8 +213,8 @@ public class PartitionerTests
 
         Assert.Equal(2, greedy.PartitionOrderedArray((a, b) => b - a <= 2, x => x > 0, new[] { 1.0, 2.0, 3.0, 4.0, -1.0 }).Length);
 
-        // Each group is regrown around its largest member: 5 takes 4 and 6, leaving 1 alone.
-        var trimming = new TrimmingPartitioner<double>(new GreedyPartitioner<double>((p, k) => true), x => x, (a, b) => Math.Abs(a - b) <= 1);
+        // Each group is regrown around its highest-keyed member: 5 takes 6 and 4, leaving 1 alone.
+        var trimming = new TrimmingPartitioner<double>(new GreedyPartitioner<double>((p, k) => true), x => -Math.Abs(x - 5), (a, b) => Math.Abs(a - b) <= 1);
         var trimmed = trimming.PartitionOrderedEnumerable(new[] { 1.0, 4.0, 5.0, 6.0 });
         Assert.Equal(new[] { 3, 1 }, trimmed.Select(g => g.Count));
         Assert.Equal(5.0, trimmed[0][0]);

@@ -84,7 +84,7 @@ class TestReader : IInstrumentDataFileReader
         [1] = (new TestScanInfo { ScanNumber = 1, RetentionTime = 1.0 }, new TestSpectrum([500, 600, 700], [10, 30, 20])),
         [2] = (new TestScanInfo { ScanNumber = 2, RetentionTime = 1.5, Level = 2,
                 Precursors = new List<IScanPrecursor> { new TestPrecursor { FragmentationMethodId = "HCD", TargetMz = 600, CollisionEnergy = 30 } } },
-            new TestSpectrum([200, 300], [5, 5])),
+            new TestSpectrum([200, 300, 400], [5, 5, 5])),
         [3] = (new TestScanInfo { ScanNumber = 3, RetentionTime = 2.0 }, new TestSpectrum([500, 600, 700], [40, 10, 10])),
     };
 
