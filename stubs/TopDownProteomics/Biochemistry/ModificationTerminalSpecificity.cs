@@ -1,0 +1,15 @@
+// Stand-in for the TopDownProteomics library (outside proteomics library, not served here): written from its callers in this tree.
+using System;
+
+namespace TopDownProteomics.Biochemistry
+{
+    /// <summary>Which protein termini a modification may sit on; flags, Both = N | C.</summary>
+    [Flags]
+    public enum ModificationTerminalSpecificity
+    {
+        None = 0,
+        N = 1,
+        C = 2,
+        Both = N | C
+    }
+}
