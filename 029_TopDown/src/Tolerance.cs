@@ -65,9 +65,12 @@ namespace TopDown
 			return new Range(theoreticalRange.Min - GetTolerance(theoreticalRange.Min), theoreticalRange.Max + GetTolerance(theoreticalRange.Max));
 		}
 
+		/// <summary>
+		/// Value and unit without a space, e.g. "10ppm" or "0.5Da", the form parameter sets store.
+		/// </summary>
 		public override string ToString()
 		{
-			return $"{Value} {Unit}";
+			return Value.ToString(System.Globalization.CultureInfo.InvariantCulture) + Unit;
 		}
 	}
 }

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace TopDown.Tools
+{
+    /// <summary>
+    /// Runs a body over every item in parallel, or one item after another on the calling thread
+    /// when the options allow a single degree of parallelism (which keeps runs repeatable).
+    /// </summary>
+    public static class TaskUtility
+    {
+        private static bool IsSerial(ParallelOptions parallelOptions) => parallelOptions?.MaxDegreeOfParallelism == 1;
+
+        public static void RunParallelOrSerialForEach<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Action<T> body)
+        {
+            RunParallelOrSerialForEach(source, parallelOptions, (item, _) => body(item));
+        }
+
+        /// <summary>
+        /// The loop state lets the body stop or break the loop in both modes.
+        /// </summary>
+        public static void RunParallelOrSerialForEach<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Action<T, ParallelLoopState> body)
+        {
+            if (!IsSerial(parallelOptions))
+            {
+                Parallel.ForEach(source, parallelOptions ?? new ParallelOptions(), body);
+                return;
+            }
+
+            // A one-wide Parallel.ForEach runs the items in order and still gives a loop state.
+            Parallel.ForEach(new OrderedSerial<T>(source), parallelOptions, body);
+        }
+
+        public static async Task RunParallelOrSerialForEachAsync<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Func<T, CancellationToken, ValueTask> body)
+        {
+            var cancellationToken = parallelOptions?.CancellationToken ?? CancellationToken.None;
+
+            if (!IsSerial(parallelOptions))
+            {
+                await Parallel.ForEachAsync(source, parallelOptions ?? new ParallelOptions(), body);
+                return;
+            }
+
+            foreach (var item in source)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                await body(item, cancellationToken);
+            }
+        }
+
+        /// <summary>
+        /// Hands the items out one at a time in their original order.
+        /// </summary>
+        private class OrderedSerial<T> : System.Collections.Concurrent.OrderablePartitioner<T>
+        {
+            private readonly IEnumerable<T> _source;
+
+            public OrderedSerial(IEnumerable<T> source) : base(true, true, true)
+            {
+                _source = source;
+            }
+
+            public override IList<IEnumerator<KeyValuePair<long, T>>> GetOrderablePartitions(int partitionCount)
+            {
+                var partitions = new List<IEnumerator<KeyValuePair<long, T>>> { Enumerate().GetEnumerator() };
+                for (int i = 1; i < partitionCount; i++)
+                {
+                    partitions.Add(((IEnumerable<KeyValuePair<long, T>>)Array.Empty<KeyValuePair<long, T>>()).GetEnumerator());
+                }
+
+                return partitions;
+            }
+
+            private IEnumerable<KeyValuePair<long, T>> Enumerate()
+            {
+                long index = 0;
+                foreach (var item in _source)
+                {
+                    yield return new KeyValuePair<long, T>(index++, item);
+                }
+            }
+        }
+    }
+}
