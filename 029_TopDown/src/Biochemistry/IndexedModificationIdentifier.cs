@@ -1,8 +1,8 @@
 namespace TopDown.Biochemistry
 {
     /// <summary>
-    /// Places a modification identifier at a residue index. Set, id and the modification itself
-    /// are read through the wrapped identifier.
+    /// Places a modification identifier at a residue index, with the prior weight of finding it
+    /// there. Set, id and the modification itself are read through the wrapped identifier.
     /// </summary>
     public class IndexedModificationIdentifier : IIndexedModificationIdentifier
     {
@@ -40,6 +40,11 @@ namespace TopDown.Biochemistry
 
             return result != 0 ? result : ModificationId.CompareTo(other.ModificationId);
         }
+
+        /// <summary>
+        /// Only indexed modification identifiers can be compared.
+        /// </summary>
+        public int CompareTo(object obj) => CompareTo((IIndexedModificationIdentifier)obj);
 
         public override string ToString() => $"{ModificationSetId}:{ModificationId}@{Index}";
     }

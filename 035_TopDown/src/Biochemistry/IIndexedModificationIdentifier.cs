@@ -3,13 +3,10 @@ using System;
 namespace TopDown.Biochemistry
 {
     /// <summary>
-    /// A modification identifier placed at a residue index of a sequence, with the prior weight of
-    /// finding it there. Ordered by index.
+    /// A modification identifier placed at a residue index of a sequence; ordered by index.
     /// </summary>
-    public interface IIndexedModificationIdentifier : IModificationIdentifier, IComparable<IIndexedModificationIdentifier>
+    public interface IIndexedModificationIdentifier : IModificationIdentifier, IComparable<IIndexedModificationIdentifier>, IComparable
     {
         int Index { get; }
-
-        double PriorWeight { get; }
     }
 }
