@@ -9,8 +9,6 @@ namespace TopDown.Proteomics
     {
         string GeneName { get; }
 
-        double PriorWeight { get; }
-
         ICollection<IProteinIsoform> Isoforms { get; }
 
         ICollection<IProteinDatabaseCrossReference> CrossReferences { get; }
