@@ -102,5 +102,49 @@ namespace TopDown.Tools
         {
             return Environment.ProcessorCount;
         }
+
+        /// <summary>
+        /// Text of a database value; null and DBNull give null.
+        /// </summary>
+        public static string GetSafeString(object value)
+        {
+            return value == null || value is DBNull ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// Counts one more item done and reports the share done (0 to 1) when there is a progress
+        /// sink and a known total.
+        /// </summary>
+        public static void IncrementAndReportProgress(IProgress<double> progress, int total, ref int index)
+        {
+            index++;
+            if (progress != null && total > 0)
+            {
+                progress.Report((double)index / total);
+            }
+        }
+
+        public static TOut[] ConvertAll<TIn, TOut>(TIn[] input, Func<TIn, TOut> converter)
+        {
+            return Array.ConvertAll(input, x => converter(x));
+        }
+
+        /// <summary>
+        /// The values' bytes in machine order (little-endian here), as mzML and the report
+        /// databases store arrays.
+        /// </summary>
+        public static byte[] ConvertToByteArray<T>(T[] values) where T : unmanaged
+        {
+            return System.Runtime.InteropServices.MemoryMarshal.AsBytes(values.AsSpan()).ToArray();
+        }
+
+        /// <summary>
+        /// Reads back an array written by ConvertToByteArray; trailing bytes that do not fill a
+        /// whole value are ignored.
+        /// </summary>
+        public static T[] ConvertFromByteArray<T>(byte[] bytes) where T : unmanaged
+        {
+            return System.Runtime.InteropServices.MemoryMarshal.Cast<byte, T>(bytes.AsSpan()).ToArray();
+        }
     }
 }
