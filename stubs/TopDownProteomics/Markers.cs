@@ -1,6 +1,5 @@
 namespace TopDownProteomics.Tools { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.Proforma { internal static class NamespaceMarker {} }
-namespace TopDownProteomics.IO.Uniprot { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.IO.Fasta { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.Digestion { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.TopDownSearch { internal static class NamespaceMarker {} }
@@ -12,7 +11,6 @@ namespace TopDownProteomics.Proteomics.PTMs { internal static class NamespaceMar
 namespace TopDownProteomics.Proteomics.Digestion { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.Objects { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.IO.Serialization { internal static class NamespaceMarker {} }
-namespace TopDownProteomics.IO.Sequence { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.IO.PSM { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.Extensions { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.Data { internal static class NamespaceMarker {} }
