@@ -13,7 +13,7 @@ namespace TopDownProteomics
         /// <summary>Mass of a proton in Da.</summary>
         public const double Proton = 1.007276466;
 
-        public static double ConvertMzToMass(this double mz, int charge, double chargeCarrier = Proton)
+        public static double ConvertMzToMass(double mz, int charge, double chargeCarrier = Proton)
         {
             if (charge == 0)
                 throw new ArgumentException("Charge cannot be zero.", nameof(charge));
@@ -21,20 +21,20 @@ namespace TopDownProteomics
         }
 
         /// <summary>positiveCharge false treats the charge as negative (protons removed).</summary>
-        public static double ConvertMzToMass(this double mz, int charge, bool positiveCharge)
+        public static double ConvertMzToMass(double mz, int charge, bool positiveCharge)
         {
             int z = positiveCharge ? Math.Abs(charge) : -Math.Abs(charge);
             return ConvertMzToMass(mz, z, Proton);
         }
 
-        public static double ConvertMassToMz(this double mass, int charge, double chargeCarrier = Proton)
+        public static double ConvertMassToMz(double mass, int charge, double chargeCarrier = Proton)
         {
             if (charge == 0)
                 throw new ArgumentException("Charge cannot be zero.", nameof(charge));
             return (mass + charge * chargeCarrier) / Math.Abs(charge);
         }
 
-        public static double ConvertMassToMz(this double mass, int charge, bool positiveCharge)
+        public static double ConvertMassToMz(double mass, int charge, bool positiveCharge)
         {
             int z = positiveCharge ? Math.Abs(charge) : -Math.Abs(charge);
             return ConvertMassToMz(mass, z, Proton);

@@ -28,7 +28,7 @@ namespace TopDownProteomics.MassSpectrometry
         public int Charge { get; }
         public double ChargeCarrier { get; }
         public double MonoisotopicMass { get; }
-        public double MonoisotopicMz => MonoisotopicMass.ConvertMassToMz(Charge, ChargeCarrier);
+        public double MonoisotopicMz => Utility.ConvertMassToMz(MonoisotopicMass, Charge, ChargeCarrier);
         public int Length => _mz.Length;
         public double FirstMz => _mz.Length > 0 ? _mz[0] : 0;
         public double LastMz => _mz.Length > 0 ? _mz[_mz.Length - 1] : 0;

@@ -28,7 +28,7 @@ namespace TopDownProteomics.MassSpectrometry
         public IChargedIsotopicDistribution CreateChargedDistribution(int charge, bool positiveCharge = true)
         {
             int z = positiveCharge ? Math.Abs(charge) : -Math.Abs(charge);
-            return new ChargedIsotopicDistribution(MonoisotopicMass, _masses.Select(m => m.ConvertMassToMz(z)).ToArray(),
+            return new ChargedIsotopicDistribution(MonoisotopicMass, _masses.Select(m => Utility.ConvertMassToMz(m, z)).ToArray(),
                 (double[])_intensities.Clone(), z);
         }
 
