@@ -6,6 +6,7 @@ namespace PPL_Interface
 	public enum PPL_Result
 	{
 		OK = 0,
+		PPL_NO_ERROR = OK,
 		Bad_Parameter = 100,
 		No_Memory = 200,
 		Model_Failed = 300,
