@@ -66,7 +66,9 @@ namespace ThermoFisher.CommonCore.Xtraction
 
         public Formula.AdductElement AdductElement { get; set; }
 
-        /// <summary>When not zero, used as the charge-carrier mass instead of AdductElement.</summary>
+        /// <summary>When set, CustomAdductMass is the charge-carrier mass instead of AdductElement's.</summary>
+        public bool UseCustomAdductMass { get; set; }
+
         public double CustomAdductMass { get; set; }
 
         public SubstitutionType SubstitutionStyle { get; set; }
@@ -76,7 +78,7 @@ namespace ThermoFisher.CommonCore.Xtraction
         /// <summary>The charge-carrier mass in use.</summary>
         public double CarrierMass
         {
-            get { return CustomAdductMass != 0 ? CustomAdductMass : Formula.AdductMass(AdductElement); }
+            get { return UseCustomAdductMass ? CustomAdductMass : Formula.AdductMass(AdductElement); }
         }
     }
 }
