@@ -12,14 +12,14 @@ namespace ThermoFisher.ProteinDeconvolution.DataStructure
     public class GroupResultData<T>
     {
         /// <summary>
-        /// ComponentID is written as "ID", while the int property ID is also an XML attribute. Both
-        /// are written under the attribute name "ID", so each needs care when renaming.
+        /// ComponentID is written as "ID"; the int sort key ID is not written, so the two do not
+        /// clash under the attribute name "ID".
         /// </summary>
         [XmlAttribute("ID")]
         public string ComponentID { get; set; }
 
         // For sorting
-        [XmlAttribute] public int ID { get; set; }
+        [XmlIgnore] public int ID { get; set; }
         [XmlAttribute] public double MonoisotopicMass { get; set; }
         [XmlAttribute] public double Intensity { get; set; }
         [XmlAttribute] public double SumIntensity { get; set; }

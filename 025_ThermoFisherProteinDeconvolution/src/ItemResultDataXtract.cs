@@ -4,8 +4,8 @@ using System.Xml.Serialization;
 namespace ThermoFisher.ProteinDeconvolution.DataStructure
 {
     /// <summary>
-    /// One charge-state entry in an Xtract group. IsostopicDistribution is a class marked as an
-    /// attribute, which plain XML attributes cannot hold.
+    /// One charge-state entry in an Xtract group. IsostopicDistribution is a class, so it is
+    /// written as an element.
     /// </summary>
     [Serializable]
     public class ItemResultDataXtract
@@ -34,7 +34,7 @@ namespace ThermoFisher.ProteinDeconvolution.DataStructure
 
         [XmlAttribute] public double DeviationFactorR { get; set; }
 
-        [XmlAttribute] public Spectrum IsostopicDistribution { get; set; }
+        [XmlElement] public Spectrum IsostopicDistribution { get; set; }
 
         [XmlAttribute] public int ItemState { get; set; }
 
