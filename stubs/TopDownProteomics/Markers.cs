@@ -1,3 +1,6 @@
+// Stand-in for the TopDownProteomics library (outside proteomics library, not served here): written from its callers in this tree.
+// Namespaces the tree imports with a using directive but takes no type from: each holds one internal marker so
+// that the using resolves; nothing in them is called.
 namespace TopDownProteomics.Tools { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.Proforma { internal static class NamespaceMarker {} }
 namespace TopDownProteomics.IO.Fasta { internal static class NamespaceMarker {} }
