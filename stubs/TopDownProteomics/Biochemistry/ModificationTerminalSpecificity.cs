@@ -14,6 +14,9 @@ namespace TopDownProteomics.Biochemistry
         N = 1,
         C = 2,
         Both = N | C,
-        Any = Both | 4
+        Any = Both | 4,
+        // The annotator names the two termini this way too.
+        NTerminal = N,
+        CTerminal = C
     }
 }
