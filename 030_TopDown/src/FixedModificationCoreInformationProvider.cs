@@ -8,6 +8,8 @@ using TopDown.Biochemistry;
 using TopDownProteomics.Algorithms;
 using TopDown.Digestion;
 using TopDown.MassSpectrometry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
+using IResidueProvider = TopDownProteomics.Biochemistry.IResidueProvider;
 
 #nullable enable
 

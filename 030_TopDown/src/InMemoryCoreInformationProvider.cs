@@ -4,7 +4,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using TopDown.Biochemistry;
 using TopDown.Digestion;
-using TopDown.ItemSelection.MassSpectrometry;
 using TopDown.MassSpectrometry;
 using TopDown.Tools;
 

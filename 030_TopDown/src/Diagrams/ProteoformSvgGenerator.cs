@@ -4,6 +4,7 @@ using TopDown.Biochemistry;
 using TopDown.Proteomics;
 using TopDown.Results;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 
 namespace TopDown.Diagrams
 {

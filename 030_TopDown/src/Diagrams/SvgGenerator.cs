@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using TopDown.MassSpectrometry;
 using TopDown.Results;
+using IIonType = TopDown.Results.IIonType;
 
 namespace TopDown.Diagrams
 {

@@ -1,5 +1,4 @@
 using System;
-using TopDown.Mass;
 using TopDownProteomics;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.MassSpectrometry;

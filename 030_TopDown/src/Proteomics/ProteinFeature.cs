@@ -334,6 +334,11 @@ namespace TopDown.Proteomics
             return ModificationId.CompareTo(other.ModificationId);
         }
 
+        public int CompareTo(object obj)
+        {
+            return CompareTo(obj as IIndexedModificationIdentifier);
+        }
+
         public bool IsEndogenousCleavage()
         {
             return IsEndogenousCleavage(Type);

@@ -155,6 +155,8 @@ namespace TopDown.Proteomics
 
             public int ModificationId => (_original as IModificationIdentifier).ModificationId;
 
+            public double PriorWeight => _original.PriorWeight;
+
             /// <summary>
             /// Comparison is delegated to the unshifted original, so ordering follows original
             /// positions, not the shifted Index.

@@ -2,6 +2,7 @@ using TopDown.Biochemistry;
 using TopDown.Proteomics;
 using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 
 namespace TopDown.Search
 {

@@ -10,6 +10,7 @@ using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 
 namespace TopDown.Search
 {
@@ -827,6 +828,8 @@ namespace TopDown.Search
                 public string ModificationSetId => _original.ModificationSetId;
 
                 public int ModificationId => _original.ModificationId;
+
+                public double PriorWeight => _original.PriorWeight;
 
                 public int CompareTo(object obj)
                 {

@@ -44,6 +44,11 @@ namespace TopDown.Tools
         public int Index { get; }
 
         /// <summary>
+        /// A modification placed at an index carries no prior of its own: the neutral weight 1.
+        /// </summary>
+        public double PriorWeight => 1;
+
+        /// <summary>
         /// Identifies the unique set of modifications
         /// </summary>
         public IModificationType ModificationType => _modification.ModificationType;

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using TopDown.SpectralProcessing;
+
+namespace TopDown.Search
+{
+    /// <summary>
+    /// What a search looks for: the precursor masses inferred for one target.
+    /// </summary>
+    public interface ITarget
+    {
+        IList<IInferredNeutralMass> Precursors { get; }
+    }
+}
