@@ -829,8 +829,6 @@ namespace TopDown.Search
 
                 public int ModificationId => _original.ModificationId;
 
-                public double PriorWeight => _original.PriorWeight;
-
                 public int CompareTo(object obj)
                 {
                     return _original.CompareTo(obj);

@@ -44,11 +44,6 @@ namespace TopDown.Tools
         public int Index { get; }
 
         /// <summary>
-        /// A modification placed at an index carries no prior of its own: the neutral weight 1.
-        /// </summary>
-        public double PriorWeight => 1;
-
-        /// <summary>
         /// Identifies the unique set of modifications
         /// </summary>
         public IModificationType ModificationType => _modification.ModificationType;
@@ -106,6 +101,11 @@ namespace TopDown.Tools
             // index 3 with id 7 sorts before index 3 with id 9, and both sort before index 4 with
             // any id.
             return Index < other.Index ? - 1 : Index > other.Index ? 1 : ModificationId.CompareTo(other.ModificationId);
+        }
+
+        public int CompareTo(object obj)
+        {
+            return CompareTo(obj as IIndexedModificationIdentifier);
         }
 
         /// <inheritdoc />

@@ -8,7 +8,6 @@ using TopDown;
 using TopDown.Messaging;
 using TopDown.Proteomics;
 using TopDown.Biochemistry;
-using MassType = TopDownProteomics.Chemistry.MassType;
 using IResidue = TopDownProteomics.Biochemistry.IResidue;
 using IResidueProvider = TopDownProteomics.Biochemistry.IResidueProvider;
 
