@@ -4,35 +4,37 @@ using System.IO.Compression;
 namespace TopDown.Tools
 {
     /// <summary>
-    /// Zlib (RFC 1950) packing of binary data arrays, as mzML stores "zlib compression".
+    /// zlib (RFC 1950) packing of binary arrays, the "zlib compression" of mzML.
     /// </summary>
     public static class CompressionUtility
     {
         public static byte[] CompressZlib(byte[] data)
         {
-            using (var output = new MemoryStream())
+            using var output = new MemoryStream();
+            using (var zlib = new ZLibStream(output, CompressionLevel.Optimal, leaveOpen: true))
             {
-                using (var zlib = new ZLibStream(output, CompressionLevel.Optimal, true))
-                {
-                    zlib.Write(data, 0, data.Length);
-                }
-
-                return output.ToArray();
+                zlib.Write(data, 0, data.Length);
             }
+
+            return output.ToArray();
+        }
+
+        public static byte[] DecompressZlib(byte[] data)
+        {
+            using var input = new MemoryStream(data);
+            using var zlib = new ZLibStream(input, CompressionMode.Decompress);
+            using var output = new MemoryStream();
+            zlib.CopyTo(output);
+
+            return output.ToArray();
         }
 
         /// <summary>
-        /// Inflates the data and reads the bytes as values of T.
+        /// Unpacks and reads the bytes as an array of values (e.g. float or double).
         /// </summary>
-        public static T[] DecompressZlib<T>(byte[] data) where T : struct
+        public static T[] DecompressZlib<T>(byte[] data) where T : unmanaged
         {
-            using (var input = new MemoryStream(data))
-            using (var zlib = new ZLibStream(input, CompressionMode.Decompress))
-            using (var output = new MemoryStream())
-            {
-                zlib.CopyTo(output);
-                return Utility.ConvertFromByteArray<T>(output.ToArray());
-            }
+            return Utility.ConvertFromByteArray<T>(DecompressZlib(data));
         }
     }
 }
