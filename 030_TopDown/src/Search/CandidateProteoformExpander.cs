@@ -10,6 +10,7 @@ using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 
 namespace TopDown.Search
 {

@@ -17,6 +17,10 @@ namespace TopDown.Proteomics
         Chain = 10,
         Peptide = 11,
         ModifiedResidueCustomMass = 12,
-        ModifiedResidueCustomFormula = 13
+        ModifiedResidueCustomFormula = 13,
+        /// <summary>
+        /// A folding region: kept in protein coordinates when a digest cuts a piece out.
+        /// </summary>
+        FoldingRegion = 14
     }
 }
