@@ -106,7 +106,7 @@ namespace TopDown.Thermo.Discoverer
         public static CentroidSpectrumWrapper DiscovererMerge(IList<CentroidSpectrumWrapper> mzIntensityDatas)
         {
             // first peak of each list sorted by mz
-            var queue = new PriorityQueue<double, Tuple<int, int>>(new ReverseComparer<double>().Compare);
+            var queue = new TopDown.Collections.PriorityQueue<double, Tuple<int, int>>(new ReverseComparer<double>().Compare);
             ArrayCache[] arrays = new ArrayCache[mzIntensityDatas.Count];
 
             for (int scanIndex = 0; scanIndex < mzIntensityDatas.Count; scanIndex++)

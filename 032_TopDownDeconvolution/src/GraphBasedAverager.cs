@@ -17,7 +17,7 @@ namespace TopDown.Deconvolution
         /// Peaks are taken in reverse comparer order, which is expected to be falling m/z. Each
         /// scan's array is indexed in its own order.
         /// </summary>
-        private PriorityQueue<double, Node> _priorityQueue;
+        private TopDown.Collections.PriorityQueue<double, Node> _priorityQueue;
         private Node[][] _nodeArray;
         private int _scanCount;
 
@@ -35,7 +35,7 @@ namespace TopDown.Deconvolution
             _scanCount = mzIntensityDatas.Count;
             var totalNodes = mzIntensityDatas.Sum(m => m.Length);
 
-            _priorityQueue = new PriorityQueue<double, Node>(totalNodes, new ReverseComparer<double>().Compare);
+            _priorityQueue = new TopDown.Collections.PriorityQueue<double, Node>(totalNodes, new ReverseComparer<double>().Compare);
 
             _nodeArray = new Node[_scanCount][];
             for (var scanIndex = 0; scanIndex < _scanCount; scanIndex++)

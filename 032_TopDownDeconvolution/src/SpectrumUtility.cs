@@ -29,7 +29,7 @@ namespace TopDown.Deconvolution
         public static ICentroidSpectrum Merge(IList<ICentroidSpectrum> mzIntensityDatas)
         {
             // Reversed comparer so the queue yields the smallest m/z first.
-            var queue = new PriorityQueue<double, Tuple<int, int>>(new ReverseComparer<double>().Compare);
+            var queue = new TopDown.Collections.PriorityQueue<double, Tuple<int, int>>(new ReverseComparer<double>().Compare);
             var cache = new ArrayCache[mzIntensityDatas.Count];
             for (var i = 0; i < mzIntensityDatas.Count; i++)
             {

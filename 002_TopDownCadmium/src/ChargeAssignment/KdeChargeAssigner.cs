@@ -9,6 +9,7 @@ using TopDown.Cadmium.Kernel;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
 using TopDownProteomics;
+using Utility = TopDown.Tools.Utility;
 
 namespace TopDown.Cadmium.ChargeAssignment
 {

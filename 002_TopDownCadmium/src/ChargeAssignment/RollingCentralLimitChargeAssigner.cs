@@ -46,7 +46,7 @@ public class RollingCentralLimitChargeAssigner : IChargeAssigner, IRollingCharge
         Array.Sort(cips, (x, y) => x.Mz.CompareTo(y.Mz));
         var binIdx = 0;
         var cipIdx = 0;
-        var tolerance = Tolerance.Create(MzTolerance, MassUnit.Mz);
+        var tolerance = Tolerance.Create(MzTolerance, MassUnit.Da);
         var result = tolerance.IsWithinTolerance(cips[cipIdx].Mz, _mzBins[binIdx].Mz);
         if (result < 0)
         {

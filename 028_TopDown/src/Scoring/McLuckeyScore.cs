@@ -1,6 +1,7 @@
 namespace TopDown.Scoring
 {
     using Biochemistry;
+    using TopDownProteomics.Biochemistry;
     using Search;
     using System.Collections.Generic;
     using TopDown.Results;

@@ -13,7 +13,6 @@ using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
 using Utility = TopDownProteomics.Utility;
-using IResidue = TopDown.Biochemistry.IResidue;
 
 namespace TopDown.Tools
 {

@@ -14,7 +14,7 @@ namespace TopDown.Tools
         /// <summary>
         /// Neutral mass from m/z: (mz - carrier) * charge. The default carrier is a proton.
         /// </summary>
-        public static double ConvertMzToMass(double mz, int charge, double chargeCarrier = ProtonMass)
+        public static double ConvertMzToMass(this double mz, int charge, double chargeCarrier = ProtonMass)
         {
             return (mz - chargeCarrier) * charge;
         }
@@ -27,7 +27,7 @@ namespace TopDown.Tools
             return ConvertMzToMass(mz, charge, positiveCharge ? ProtonMass : -ProtonMass);
         }
 
-        public static double ConvertMassToMz(double mass, int charge, double chargeCarrier = ProtonMass)
+        public static double ConvertMassToMz(this double mass, int charge, double chargeCarrier = ProtonMass)
         {
             return mass / charge + chargeCarrier;
         }

@@ -5,7 +5,6 @@ using NHibernate.Cfg;
 using NHibernate.Tool.hbm2ddl;
 using TopDown.Database.ProteoformMapping;
 using TopDown.Interfaces;
-using MassType = TopDown.MassType;
 using DataFileStatus = TopDown.InstrumentData.DataFileStatus;
 
 namespace TopDown.Database

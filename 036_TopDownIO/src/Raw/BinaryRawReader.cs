@@ -1023,15 +1023,15 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
         return header;
     }
 
-    private TopDown.Range<float>[] ParseMzRanges(BinaryReader reader, uint segmentCount)
+    private TopDown.SpectralProcessing.Range<float>[] ParseMzRanges(BinaryReader reader, uint segmentCount)
     {
         EnsureAvailable(reader, segmentCount, 8);
-        var mzRanges = new TopDown.Range<float>[segmentCount];
+        var mzRanges = new TopDown.SpectralProcessing.Range<float>[segmentCount];
         for (uint i = 0; i < segmentCount; i++)
         {
             var min = reader.ReadSingle();
             var max = reader.ReadSingle();
-            mzRanges[i] = new TopDown.Range<float>(min, max);
+            mzRanges[i] = new TopDown.SpectralProcessing.Range<float>(min, max);
         }
 
         return mzRanges;
@@ -1048,7 +1048,7 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
         public uint tripletStreamSize;
         public uint unknownLong2;
 
-        public TopDown.Range<float>[] MzRanges;
+        public TopDown.SpectralProcessing.Range<float>[] MzRanges;
     }
 
     public InstrumentDataType DetectInstrumentDataMethod()

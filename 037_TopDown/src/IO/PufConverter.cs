@@ -324,13 +324,13 @@ namespace TopDown.IO
 			// ppm) and the precursor window only for type "absolute_mass" (default 100 Da). A
 			// tolerance that is used must carry exactly one "unit" attribute; "Da" means Daltons
 			// and any other value means ppm.
-			parameters.BiomarkerTolerance = ((intactTol == null || pufAnalysis.Type != "biomarker") ? Tolerance.Create(10, MassUnit.PartPerMillion) : Tolerance.Create(Convert.ToDouble(intactTol.Value), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Dalton : MassUnit.PartPerMillion));
-			parameters.PrecursorWindowTolerance = intactTol == null || pufAnalysis.Type != "absolute_mass" ? Tolerance.Create(100, MassUnit.Dalton) : Tolerance.Create(Convert.ToDouble(intactTol.Value), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Dalton : MassUnit.PartPerMillion);
+			parameters.BiomarkerTolerance = ((intactTol == null || pufAnalysis.Type != "biomarker") ? Tolerance.Create(10, MassUnit.ppm) : Tolerance.Create(Convert.ToDouble(intactTol.Value), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm));
+			parameters.PrecursorWindowTolerance = intactTol == null || pufAnalysis.Type != "absolute_mass" ? Tolerance.Create(100, MassUnit.Da) : Tolerance.Create(Convert.ToDouble(intactTol.Value), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm);
 
 			PufSearchParameter hasDeltaM = pufAnalysis.SearchParameters.SingleOrDefault(s => s.Name == "delta_m");
 			parameters.DeltaM = (hasDeltaM == null || Convert.ToBoolean(hasDeltaM.Value));
 			PufSearchParameter fragmentTol = pufAnalysis.SearchParameters.SingleOrDefault(s => s.Name == "fragment_tolerance");
-			parameters.FragmentTolerance = (fragmentTol == null) ? Tolerance.Create(10, MassUnit.PartPerMillion) : Tolerance.Create(Convert.ToDouble(fragmentTol.Value), fragmentTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Dalton : MassUnit.PartPerMillion);
+			parameters.FragmentTolerance = (fragmentTol == null) ? Tolerance.Create(10, MassUnit.ppm) : Tolerance.Create(Convert.ToDouble(fragmentTol.Value), fragmentTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm);
 			var hitCriteria = pufAnalysis.HitCriteria;
 			// A missing Max and a Max of 0 both mean 10 hits.
 			parameters.MaxHitsPerTarget = hitCriteria == null || hitCriteria.Max == 0 ? 10 : hitCriteria.Max;

@@ -7,6 +7,7 @@ using TopDown.Scoring.Lambda;
 using TopDown.Search;
 using TopDown.Interfaces;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 using TopDown.Results;
 using System.Linq;
 using TopDown.Tools;

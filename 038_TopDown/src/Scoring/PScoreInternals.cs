@@ -35,7 +35,7 @@ namespace TopDown.Scoring
 
             // A ppm tolerance is stored as a fraction, 10 ppm giving 1e-5, and is later multiplied
             // by fragment masses.
-            _fragmentToleranceValue = (fragmentTolerance.Unit == MassUnit.Daltons) ? (fragmentTolerance.Value) : (fragmentTolerance.Value * 1e-6);
+            _fragmentToleranceValue = (fragmentTolerance.Unit == MassUnit.Da) ? (fragmentTolerance.Value) : (fragmentTolerance.Value * 1e-6);
 
             _precalculatedTotalCandidates = totalCandidates > 0;
         }
@@ -58,7 +58,7 @@ namespace TopDown.Scoring
             double avgCandidateResidueMass = candidateMass / candidateLength;
 
             double lambda;
-            if (_fragmentTolerance.Unit == MassUnit.Daltons)
+            if (_fragmentTolerance.Unit == MassUnit.Da)
             {
                 lambda = 2 * _fragmentToleranceValue * ((_fragmentCount * candidateLength) - (_fragmentMassSum / avgCandidateResidueMass) + _fragmentCount) / avgCandidateResidueMass;
             }

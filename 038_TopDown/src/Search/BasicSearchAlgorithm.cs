@@ -23,7 +23,7 @@ namespace TopDown.Search
             public Parameters(bool deltaM = false, ITolerance ignoreDeltaMTolerance = null)
             {
                 DeltaM = deltaM;
-                IgnoreDeltaMTolerance = ignoreDeltaMTolerance ?? Tolerance.Create(0,MassUnit.Daltons);
+                IgnoreDeltaMTolerance = ignoreDeltaMTolerance ?? Tolerance.Create(0,MassUnit.Da);
             }
 
 

@@ -4,6 +4,7 @@ using TopDown.Proteomics;
 using TopDown.SpectralProcessing.IsotopicValidation;
 using TopDown.Tools;
 using TopDownProteomics.Tools;
+using TopDownProteomics.MassSpectrometry;
 
 namespace TopDown.Search;
 

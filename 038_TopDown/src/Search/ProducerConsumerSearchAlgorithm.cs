@@ -140,7 +140,7 @@ public class ProducerConsumerSearchAlgorithm : BasicSearchAlgorithmBase, ISearch
             DeltaM = deltaM;
             MinimumMatchingFragments = minimumMatchingFragments;
             // A null argument becomes a 0 Dalton tolerance, matching the "0Da" default.
-            IgnoreDeltaMTolerance = ignoreDeltaMTolerance ?? Tolerance.Create(0, MassUnit.Dalton);
+            IgnoreDeltaMTolerance = ignoreDeltaMTolerance ?? Tolerance.Create(0, MassUnit.Da);
         }
 
         /// <summary>

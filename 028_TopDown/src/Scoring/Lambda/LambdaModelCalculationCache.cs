@@ -106,7 +106,7 @@ namespace TopDown.Scoring.Lambda
         {
             // Any unit other than Dalton is treated as ppm, so a new MassUnit value would silently
             // use the ppm area.
-            if (tolerance.Unit == MassUnit.Dalton)
+            if (tolerance.Unit == MassUnit.Da)
             {
                 return UnitDaArea * (Quad)tolerance.Value;
             }
@@ -118,7 +118,7 @@ namespace TopDown.Scoring.Lambda
 
         public Quad GetUnitArea(MassUnit massUnit)
         {
-            if (massUnit == MassUnit.Dalton)
+            if (massUnit == MassUnit.Da)
             {
                 return UnitDaArea;
             }
@@ -136,7 +136,7 @@ namespace TopDown.Scoring.Lambda
         {
             if (terminus == Terminus.N)
             {
-                if (massUnit == MassUnit.Dalton)
+                if (massUnit == MassUnit.Da)
                 {
                     return UnitDaNCumulativeFragmentAreas;
                 }
@@ -147,7 +147,7 @@ namespace TopDown.Scoring.Lambda
             }
             else
             {
-                if (massUnit == MassUnit.Dalton)
+                if (massUnit == MassUnit.Da)
                 {
                     return UnitDaCCumulativeFragmentAreas;
                 }

@@ -1,6 +1,7 @@
 using Quadruple;
 using TopDown.Interfaces;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 using TopDown.MassSpectrometry;
 
 

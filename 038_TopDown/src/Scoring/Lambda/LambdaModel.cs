@@ -10,6 +10,7 @@ using TopDown.Spectral;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 using TopDownProteomics.Chemistry;
 using static TopDown.Interfaces.IPrecursorModel;
 
@@ -482,7 +483,7 @@ namespace TopDown.Scoring.Lambda
         {
             // Areas are computed at 1 Da, giving a per-unit area that GetTotalArea later scales by
             // the actual tolerance value.
-            var tolerance = Tolerance.Create(1, MassUnit.Dalton);
+            var tolerance = Tolerance.Create(1, MassUnit.Da);
             var fragmentArea = GetFragmentAreas(candidateProteoform, nIonTypes, cIonTypes, tolerance, fragmentMassType, fragmentationMethod);
             return new UnitArea(Quad.Zero, fragmentArea.TotalFragmentArea);
         }

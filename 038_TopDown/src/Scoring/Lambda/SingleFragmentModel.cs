@@ -2,6 +2,7 @@ using System;
 using Quadruple;
 using TopDown.Interfaces;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
 using TopDownProteomics.Chemistry;
 using TopDown.MassSpectrometry;
 

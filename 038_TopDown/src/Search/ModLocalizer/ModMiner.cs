@@ -297,7 +297,7 @@ namespace TopDown.Search.ModLocalizer
                 return null;
 
             List<ICandidateProteoform> candidates = new List<ICandidateProteoform>();
-            Tolerance mzTolerance = Tolerance.Create(10, MassUnit.Dalton);
+            Tolerance mzTolerance = Tolerance.Create(10, MassUnit.Da);
 
             // Sorting by mass fixes the order of the groups and of the candidates they produce.
             modCombos = modCombos.OrderBy(x => x.Item1).ToList();
