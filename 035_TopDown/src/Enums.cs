@@ -44,7 +44,11 @@ namespace TopDown
         SampledNoiseIntensity,
         SampledNoiseBaseline,
         Time,
-        ScanNumber
+        ScanNumber,
+        /// <summary>Charge inferred for each centroid's monoisotopic peak.</summary>
+        Charge,
+        /// <summary>Signal-to-noise ratio of each centroid.</summary>
+        SignalToNoise
     }
 
     public enum PeakDataType

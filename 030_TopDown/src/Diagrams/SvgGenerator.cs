@@ -227,7 +227,7 @@ namespace TopDown.Diagrams
             var ionPair = ionType.IonPair;
             var terminus = ionType.Terminus;
 
-            if ((ionPair == IonPair.A || ionPair == IonPair.B) && terminus == TopDownProteomics.Proteomics.Terminus.N)
+            if ((ionPair == IonPair.AX || ionPair == IonPair.BY) && terminus == TopDownProteomics.Proteomics.Terminus.N)
             {
                 return new[] {
                       new Tuple<int, int>(0, 0),
@@ -238,7 +238,7 @@ namespace TopDown.Diagrams
                       new Tuple<int, int>(0, 2)
                 };
             }
-            else if((ionPair == IonPair.A || ionPair == IonPair.B) && terminus == TopDownProteomics.Proteomics.Terminus.C)
+            else if((ionPair == IonPair.AX || ionPair == IonPair.BY) && terminus == TopDownProteomics.Proteomics.Terminus.C)
             {
                 return new[] {                    
                       new Tuple<int, int>(4, 3),
@@ -249,7 +249,7 @@ namespace TopDown.Diagrams
                       new Tuple<int, int>(6, 3)
                 };
             }
-            else if(ionPair == IonPair.C && terminus == TopDownProteomics.Proteomics.Terminus.N)
+            else if(ionPair == IonPair.CZ && terminus == TopDownProteomics.Proteomics.Terminus.N)
             {
                 return new[] {
                       new Tuple<int, int>(0, 0),
@@ -260,7 +260,7 @@ namespace TopDown.Diagrams
                       new Tuple<int, int>(0, 2)
                 };
             }
-            else if(ionPair == IonPair.C && terminus == TopDownProteomics.Proteomics.Terminus.C)
+            else if(ionPair == IonPair.CZ && terminus == TopDownProteomics.Proteomics.Terminus.C)
             {
                 return new [] {                    
                       new Tuple<int, int>(4, 0),
@@ -279,15 +279,15 @@ namespace TopDown.Diagrams
 
         private string GetFragmentColor(IIonType ionType)
         {
-            if(ionType.IonPair == IonPair.A)
+            if(ionType.IonPair == IonPair.AX)
             {
                 return "green";
             }
-            else if(ionType.IonPair == IonPair.B)
+            else if(ionType.IonPair == IonPair.BY)
             {
                 return "blue";
             }
-            else if(ionType.IonPair == IonPair.C)
+            else if(ionType.IonPair == IonPair.CZ)
             {
                 return "red";
             }

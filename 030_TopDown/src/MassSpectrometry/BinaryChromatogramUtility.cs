@@ -24,15 +24,15 @@ public static class BinaryChromatogramUtility
         int[] scans = null;
         foreach (var array in chromatogram.DataArrays)
         {
-            if (array.DataArrayType == DataArrayType.MeasuredRetentionTimeArray)
+            if (array.DataArrayType == DataArrayType.Time)
             {
                 times = BinarySpectrumUtility.ProcessArray(array);
             }
-            else if (array.DataArrayType == DataArrayType.IntensityArray)
+            else if (array.DataArrayType == DataArrayType.Intensity)
             {
                 intensities = BinarySpectrumUtility.ProcessArray(array);
             }
-            else if (array.DataArrayType == DataArrayType.CustomTimeArray)
+            else if (array.DataArrayType == DataArrayType.ScanNumber)
             {
                 scans = ProcessArray(array);
             }
@@ -40,12 +40,12 @@ public static class BinaryChromatogramUtility
 
         if (times == null)
         {
-            throw new MissingDataArrayException(DataArrayType.MeasuredRetentionTimeArray);
+            throw new MissingDataArrayException(DataArrayType.Time);
         }
 
         if (intensities == null)
         {
-            throw new MissingDataArrayException(DataArrayType.IntensityArray);
+            throw new MissingDataArrayException(DataArrayType.Intensity);
         }
 
         return new TimeScanIntensityData(times, scans, intensities, chromatogram.TraceType);

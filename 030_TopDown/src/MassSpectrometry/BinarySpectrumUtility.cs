@@ -22,35 +22,35 @@ namespace TopDown.MassSpectrometry
             double[] sampledNoiseBaselines = null;
             foreach (var array in spectrum.DataArrays)
             {
-                if (array.DataArrayType == DataArrayType.MzArray)
+                if (array.DataArrayType == DataArrayType.Mz)
                 {
                     mzArray = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.IntensityArray)
+                else if (array.DataArrayType == DataArrayType.Intensity)
                 {
                     intensityArray = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.InferredMonoisotopicChargeArray)
+                else if (array.DataArrayType == DataArrayType.Charge)
                 {
                     chargeArray = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.InferredMonoisotopicMzSignalNoiseRatioArray)
+                else if (array.DataArrayType == DataArrayType.SignalToNoise)
                 {
                     signalNoiseArray = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.InferredMonoisotopicMzResolutionArray)
+                else if (array.DataArrayType == DataArrayType.Resolution)
                 {
                     resolutionArray = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.SampledNoiseMzArray)
+                else if (array.DataArrayType == DataArrayType.SampledNoiseMz)
                 {
                     sampledNoiseMzArray = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.SampledNoiseBaselineArray)
+                else if (array.DataArrayType == DataArrayType.SampledNoiseBaseline)
                 {
                     sampledNoiseBaselines = ProcessArray(array);
                 }
-                else if (array.DataArrayType == DataArrayType.SampledNoiseIntensityArray)
+                else if (array.DataArrayType == DataArrayType.SampledNoiseIntensity)
                 {
                     sampledNoiseIntensityArray = ProcessArray(array);
                 }
@@ -179,14 +179,14 @@ namespace TopDown.MassSpectrometry
             double[] mz = spectrum.GetMz();
             double[] intensities = spectrum.GetIntensity();
             var result = new BinarySpectrum();
-            AddDataArray(mz, result, compressionMode, true, DataArrayType.MzArray);
-            AddDataArray(intensities, result, compressionMode, false, DataArrayType.IntensityArray);
+            AddDataArray(mz, result, compressionMode, true, DataArrayType.Mz);
+            AddDataArray(intensities, result, compressionMode, false, DataArrayType.Intensity);
             if (spectrum is ICentroidSpectrum cent)
             {
                 var resolutions = cent.GetResolution();
                 if (resolutions != null)
                 {
-                    AddDataArray(resolutions, result, compressionMode, false, DataArrayType.InferredMonoisotopicMzResolutionArray);
+                    AddDataArray(resolutions, result, compressionMode, false, DataArrayType.Resolution);
                 }
             }
 
@@ -200,9 +200,9 @@ namespace TopDown.MassSpectrometry
                 double[] noiseMz = spectrum.SampledNoise.GetMz();
                 double[] noiseIntensities = spectrum.SampledNoise.GetIntensity();
                 double[] baselines = spectrum.SampledNoise.GetBaseline();
-                AddDataArray(noiseMz, result, noiseCompressionMode, true, DataArrayType.SampledNoiseMzArray);
-                AddDataArray(noiseIntensities, result, noiseCompressionMode, false, DataArrayType.SampledNoiseIntensityArray);
-                AddDataArray(baselines, result, noiseCompressionMode, false, DataArrayType.SampledNoiseBaselineArray);
+                AddDataArray(noiseMz, result, noiseCompressionMode, true, DataArrayType.SampledNoiseMz);
+                AddDataArray(noiseIntensities, result, noiseCompressionMode, false, DataArrayType.SampledNoiseIntensity);
+                AddDataArray(baselines, result, noiseCompressionMode, false, DataArrayType.SampledNoiseBaseline);
             }
             return result;
         }

@@ -22,7 +22,7 @@ namespace TopDown.Proteomics
         {
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.Variant,
+                Type = ProteinFeatureType.SequenceVariation,
                 StartIndex = startIndex,
                 EndIndex = endIndex,
                 ReplacementSequence = replacementSequence,
@@ -42,7 +42,7 @@ namespace TopDown.Proteomics
         {
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.Variant,
+                Type = ProteinFeatureType.SequenceVariation,
                 FeatureId = id,
                 StartIndex = startIndex,
                 EndIndex = endIndex,
@@ -62,7 +62,7 @@ namespace TopDown.Proteomics
             // Has no isoform filter, so the SNP applies to all isoforms.
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.Snp,
+                Type = ProteinFeatureType.MonomerSubstitution,
                 StartIndex = index,
                 EndIndex = index,
                 ReplacementSequence = replacementAminoAcid,
@@ -80,7 +80,7 @@ namespace TopDown.Proteomics
         {
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.Snp,
+                Type = ProteinFeatureType.MonomerSubstitution,
                 StartIndex = startIndex,
                 EndIndex = endIndex,
                 ReplacementSequence = replacementAminoAcid,
@@ -99,7 +99,7 @@ namespace TopDown.Proteomics
         {
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.InDel,
+                Type = ProteinFeatureType.InsertionOrDeletion,
                 StartIndex = startIndex,
                 EndIndex = endIndex,
                 ReplacementSequence = replacementSequence
@@ -143,7 +143,7 @@ namespace TopDown.Proteomics
             // Start and end are both the index, so a PTM always has a length of 1.
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.Ptm,
+                Type = ProteinFeatureType.ModifiedResidue,
                 StartIndex = index,
                 EndIndex = index,
                 ModificationSetId = modificationSetId,
@@ -213,7 +213,7 @@ namespace TopDown.Proteomics
             // TryGetModification.
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.CustomModificationMass,
+                Type = ProteinFeatureType.ModifiedResidueCustomMass,
                 StartIndex = startIndex,
                 EndIndex = endIndex,
                 ReplacementSequence = customMass,
@@ -241,7 +241,7 @@ namespace TopDown.Proteomics
             // TryGetModification returns false.
             return new ProteinFeature
             {
-                Type = ProteinFeatureType.CustomModificationChemicalFormula,
+                Type = ProteinFeatureType.ModifiedResidueCustomFormula,
                 StartIndex = startIndex,
                 EndIndex = endIndex,
                 ReplacementSequence = customFormula,
@@ -353,10 +353,10 @@ namespace TopDown.Proteomics
             {
                 case ProteinFeatureType.Chain:
                 case ProteinFeatureType.Peptide:
-                case ProteinFeatureType.PreFeaturePeptide:
-                case ProteinFeatureType.MaturePolypeptide:
-                case ProteinFeatureType.PropeptidePeptide:
-                case ProteinFeatureType.SignalPeptide:
+                case ProteinFeatureType.Transit:
+                case ProteinFeatureType.EndogenousCleavage:
+                case ProteinFeatureType.Propep:
+                case ProteinFeatureType.Signal:
                     return true;
                 default:
                     return false;
@@ -365,14 +365,14 @@ namespace TopDown.Proteomics
 
         public bool TryGetModification(out IModification modification)
         {
-            if (Type == ProteinFeatureType.CustomModificationMass)
+            if (Type == ProteinFeatureType.ModifiedResidueCustomMass)
             {
                 // double.Parse uses the current culture and throws on text that is not a number.
                 modification = new CustomMassModification(double.Parse(ReplacementSequence), Description, null);
 
                 return true;
             }
-            else if (Type == ProteinFeatureType.CustomModificationChemicalFormula
+            else if (Type == ProteinFeatureType.ModifiedResidueCustomFormula
                 && InformationProvider != null)
             {
                 modification = new CustomFormulaModification(TopDownProteomics.Chemistry.ChemicalFormula.ParseString(ReplacementSequence.AsSpan(), InformationProvider), Description, null);

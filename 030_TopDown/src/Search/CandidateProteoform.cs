@@ -3,6 +3,7 @@ using TopDown.Proteomics;
 using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
 using IResidue = TopDownProteomics.Biochemistry.IResidue;
+using IResidueProvider = TopDownProteomics.Biochemistry.IResidueProvider;
 
 namespace TopDown.Search
 {

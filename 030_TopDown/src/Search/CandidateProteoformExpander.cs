@@ -108,9 +108,9 @@ namespace TopDown.Search
         /// </summary>
         private IEnumerable<IModifyableResultCandidateProteoform> ApplyTerminalMods(IModifyableResultCandidateProteoform baseCandidate, IEnumerable<IModificationIdentifier> nTerminalModifications, IEnumerable<IModificationIdentifier> cTerminalModifications)
         {
-            foreach (var nTermMod in ApplyTerminalMods(baseCandidate, nTerminalModifications, Terminus.N_Terminus))
+            foreach (var nTermMod in ApplyTerminalMods(baseCandidate, nTerminalModifications, Terminus.N))
             {
-                foreach (var bothTermMod in ApplyTerminalMods(nTermMod, cTerminalModifications, Terminus.C_Terminus))
+                foreach (var bothTermMod in ApplyTerminalMods(nTermMod, cTerminalModifications, Terminus.C))
                 {
                     yield return bothTermMod;
                 }
@@ -157,7 +157,7 @@ namespace TopDown.Search
 
             if (baseCandidate.PossibleModifications != null)
             {
-                foreach (var disulfidePossibility in baseCandidate.PossibleModifications.Where(m => m.Type == ProteinFeatureType.Disulfide))
+                foreach (var disulfidePossibility in baseCandidate.PossibleModifications.Where(m => m.Type == ProteinFeatureType.DisulfideBond))
                 {
                     // New versions are collected in toBeAdded rather than added during the loop.
                     // Adding to the list being enumerated would throw, and it would also let one
@@ -196,7 +196,7 @@ namespace TopDown.Search
 
             // Disulfide features are already expanded above. Removing them keeps the optional loop
             // from treating them as ordinary single-residue modifications.
-            possibleModifications = possibleModifications?.Where(f => f.Type != ProteinFeatureType.Disulfide).ToList();
+            possibleModifications = possibleModifications?.Where(f => f.Type != ProteinFeatureType.DisulfideBond).ToList();
 
             // 1. add in proteoforms with specific modifications already applied
             if (proteinIsoform.AppliedModifications.IsNotNullAndAny())
@@ -204,11 +204,11 @@ namespace TopDown.Search
                 foreach (var appliedMod in proteinIsoform.AppliedModifications)
                 {
                     IModification safeMod;
-                    if (appliedMod.Type == ProteinFeatureType.CustomMassModification)
+                    if (appliedMod.Type == ProteinFeatureType.ModifiedResidueCustomMass)
                     {
                         safeMod = CustomMassModification.CreateFromFeature(appliedMod);
                     } 
-                    else if (appliedMod.Type == ProteinFeatureType.CustomFormulaModification)
+                    else if (appliedMod.Type == ProteinFeatureType.ModifiedResidueCustomFormula)
                     {
                         safeMod = CustomFormulaModification.CreateFromFeature(appliedMod, _coreInformationProvider);
                     }
@@ -246,11 +246,11 @@ namespace TopDown.Search
                 foreach (var uncastModification in partition)
                 {
                     IModification safeMod;
-                    if (uncastModification.Type == ProteinFeatureType.CustomMassModification)
+                    if (uncastModification.Type == ProteinFeatureType.ModifiedResidueCustomMass)
                     {
                         safeMod = CustomMassModification.CreateFromFeature(uncastModification);
                     } 
-                    else if (uncastModification.Type == ProteinFeatureType.CustomFormulaModification)
+                    else if (uncastModification.Type == ProteinFeatureType.ModifiedResidueCustomFormula)
                     {
                         safeMod = CustomFormulaModification.CreateFromFeature(uncastModification, _coreInformationProvider);
                     }
@@ -463,7 +463,7 @@ namespace TopDown.Search
                 return x.Proteoform.Sequence == y.Proteoform.Sequence
                     && x.Proteoform.NTerminalModification == y.Proteoform.NTerminalModification
                     && x.Proteoform.CTerminalModification == y.Proteoform.CTerminalModification
-                    && x.Proteoform.Modifications.CreateHashFromModifications() == y.Proteoform.Modifications.CreateHashFromModifications();
+                    && ProteomicsUtility.CreateHashFromModifications(x.Proteoform.Modifications) == ProteomicsUtility.CreateHashFromModifications(y.Proteoform.Modifications);
                     
             }
 
@@ -475,7 +475,7 @@ namespace TopDown.Search
                 hash.Add(obj.Proteoform.Sequence);
                 hash.Add(obj.Proteoform.NTerminalModification);
                 hash.Add(obj.Proteoform.CTerminalModification);
-                hash.Add(obj.Proteoform.Modifications.CreateHashFromModifications());
+                hash.Add(ProteomicsUtility.CreateHashFromModifications(obj.Proteoform.Modifications));
                 return hash.ToHashCode();
             }
         }
@@ -647,7 +647,7 @@ namespace TopDown.Search
             {
                 _original = original;
                 Residues = residues;
-                if (terminus == Terminus.N_Terminus)
+                if (terminus == Terminus.N)
                 {
                     NTerminalModification = terminalMod;
                     CTerminalModification = original.Proteoform.CTerminalModification;
@@ -705,7 +705,7 @@ namespace TopDown.Search
                 double updatedMonoMass = original.GetMass(MassType.Monoisotopic);
                 double updatedAvgMass = original.GetMass(MassType.Average);
 
-                if (terminus == Terminus.N_Terminus)
+                if (terminus == Terminus.N)
                 {
                     // The terminal modification is recorded on the end residue only in residues
                     // and the terminal properties, not in Modifications. The equality comparer

@@ -68,7 +68,7 @@ namespace TopDown.Search
                     var currentFeatures = new List<IProteinFeature>(isoform.Features);
                     // Only Modified features are checked; features of other types are kept
                     // whatever their identifiers.
-                    currentFeatures.RemoveAll(m => m.Type == ProteinFeatureType.Modified && !IsModificationFound(m));
+                    currentFeatures.RemoveAll(m => m.Type == ProteinFeatureType.ModifiedResidue && !IsModificationFound(m));
                     if (_removeDisulfideBonds)
                     {
                         currentFeatures.RemoveAll(m => m.Type == ProteinFeatureType.DisulfideBond);

@@ -39,7 +39,7 @@ namespace TopDown.Search
         }
 
         private ICandidateProteoformProvider _baseProvider;
-        private Tolerance _precursorTolerance;
+        private ITolerance _precursorTolerance;
         private IDecoyCandidateProteoformFactory _decoyCandidateProteoformFactory;
         private ICoreInformationProvider _coreInformationProvider;
         private ParallelOptions _parallelOptions;

@@ -38,12 +38,12 @@ public class SlidingObservableCandidateProteoformProvider : IObservableTargetSea
         /// </summary>
         public override void EnsureDefaultValues()
         {
-            SetParameter(PrecursorWindowToleranceKey, Tolerance.Create(1000, MassUnit.Parts_Per_Million), false);
+            SetParameter(PrecursorWindowToleranceKey, Tolerance.Create(1000, MassUnit.ppm), false);
         }
     }
 
     private ICandidateProteoformProvider _baseProvider;
-    private Tolerance _precursorTolerance;
+    private ITolerance _precursorTolerance;
     private IDecoyCandidateProteoformFactory _decoyCandidateProteoformFactory;
     private ICoreInformationProvider _coreInformationProvider;
     private ParallelOptions _parallelOptions;

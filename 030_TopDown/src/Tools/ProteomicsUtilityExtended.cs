@@ -33,11 +33,11 @@ namespace TopDown.Tools
         /// <param name="sequence">The protein sequence.</param>
         /// <param name="infoProvider">The PTM information provider.</param>
         /// <returns>The mass of the protein sequence.</returns>
-        public static IDualMass GetUnmodifiedSequenceMass(string sequence, ICoreInformationProvider infoProvider)
+        public static IDualMass GetUnmodifiedSequenceMass(this string sequence, ICoreInformationProvider infoProvider)
         {
             // Water is added once for the free N- and C-termini, so a two-residue sequence weighs
             // water plus both residue masses.
-            double monoMass = infoProvider.GetWaterMass();
+            double monoMass = infoProvider.GetWaterMass(MassType.Monoisotopic);
             double avMass = infoProvider.GetWaterMass(MassType.Average);
 
             // Each character is looked up through the provider, so the sequence must hold only
@@ -76,7 +76,7 @@ namespace TopDown.Tools
         /// <returns>The mass of the protein sequence.</returns>
         public static IDualMass GetProteoformMassFromAminoAcids(Memory<IResidue> aminoAcids, ICoreInformationProvider infoProvider, int leftIndex, int rightIndex)
         {
-            double monoMass = infoProvider.GetWaterMass();
+            double monoMass = infoProvider.GetWaterMass(MassType.Monoisotopic);
             double avMass = infoProvider.GetWaterMass(MassType.Average);
 
             // The range end is exclusive, hence rightIndex + 1. Indices outside the span, or a

@@ -139,11 +139,11 @@ namespace TopDown.Digestion
                         // Mutations are never filtered or capped. Sequence variants are limited by
                         // MaxSNPsPerIsoform, and every other type is limited by MaxPTMsPerIsoform.
                         // Both limits also pass through the modification filter.
-                        if (f.Type == ProteinFeatureType.Mutation)
+                        if (f.Type == ProteinFeatureType.MonomerSubstitution)
                         {
                             sequenceFeatures.Add(f);
                         }
-                        else if (f.Type == ProteinFeatureType.SequenceVariant)
+                        else if (f.Type == ProteinFeatureType.SequenceVariation)
                         {
                             if (IncludeFeature(f, _parameters.MaxSNPsPerIsoform, ref numSequenceFeatures))
                             {
@@ -473,7 +473,7 @@ namespace TopDown.Digestion
                             $"Feature on entry {candidate.Isoform.AccessionNumber} has an invalid start index or end index.");
                     }
 
-                    if (mod.Type == ProteinFeatureType.Modification)
+                    if (mod.Type == ProteinFeatureType.ModifiedResidue)
                     {
                         var proteinMod = informationProvider.GetModification(mod);
                         monoMassToAdd = proteinMod.GetDeltaMass(MassType.Monoisotopic);
@@ -529,7 +529,7 @@ namespace TopDown.Digestion
                             $"Feature on entry {candidate.Isoform.AccessionNumber} has an invalid start index or end index.");
                     }
 
-                    if (mod.Type == ProteinFeatureType.Modification)
+                    if (mod.Type == ProteinFeatureType.ModifiedResidue)
                     {
                         var proteinMod = informationProvider.GetModification(mod);
                         monoMassToAdd = proteinMod.GetDeltaMass(MassType.Monoisotopic);
@@ -591,12 +591,12 @@ namespace TopDown.Digestion
                     EndogenousCleavages = new List<IProteinFeature>(features.Where(x => ProteinFeature.IsEndogenousCleavage(x.Type)));
 
                     SequenceChangingFeatures = new List<IProteinFeature>(features.Where(x =>
-                        x.Type == ProteinFeatureType.Mutation ||
-                        x.Type == ProteinFeatureType.SequenceVariant));
+                        x.Type == ProteinFeatureType.MonomerSubstitution ||
+                        x.Type == ProteinFeatureType.SequenceVariation));
 
                     OtherFeatures = new List<IProteinFeature>(features.Where(x =>
                         x.Type == ProteinFeatureType.DisulfideBond ||
-                        x.Type == ProteinFeatureType.Modification ||
+                        x.Type == ProteinFeatureType.ModifiedResidue ||
                         x.Type == ProteinFeatureType.CrosslinkedResidue ||
                         x.Type == ProteinFeatureType.ConflictingResidue));
 

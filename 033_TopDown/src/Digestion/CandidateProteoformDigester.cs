@@ -103,8 +103,8 @@ namespace TopDown.Digestion
             public override void EnsureDefaultValues()
             {
                 base.EnsureDefaultValues();
-                // overwrite: false keeps any value already set; 4 only fills a missing entry.
-                SetParameter(MaximumPTMsPerProteoformKey, 4, overwrite: false);
+                // overwriteValue: false keeps any value already set; 4 only fills a missing entry.
+                SetParameter(MaximumPTMsPerProteoformKey, 4, overwriteValue: false);
             }
         }
     }

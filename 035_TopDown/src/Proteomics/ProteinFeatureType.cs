@@ -21,6 +21,22 @@ namespace TopDown.Proteomics
         /// <summary>
         /// A folding region: kept in protein coordinates when a digest cuts a piece out.
         /// </summary>
-        FoldingRegion = 14
+        FoldingRegion = 14,
+        /// <summary>
+        /// A residue cross-linked to another (other than a disulfide bond).
+        /// </summary>
+        CrosslinkedResidue = 15,
+        /// <summary>
+        /// A residue that differs between reports of the sequence.
+        /// </summary>
+        ConflictingResidue = 16,
+        /// <summary>
+        /// A sub-sequence predicted by a digest, not read from the database.
+        /// </summary>
+        SubSequence = 17,
+        /// <summary>
+        /// A feature known not to agree with the observed data.
+        /// </summary>
+        KnownIncongruent = 18
     }
 }
