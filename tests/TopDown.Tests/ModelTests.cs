@@ -107,3 +107,19 @@ public class ModelTests
         Assert.Throws<InvalidInstrumentFileNameException>(() => parser.GetBasicInstrumentFileInfo("2024131_jdoe_liver.raw"));
     }
 }
+
+public class CoreInformationCopyTests
+{
+    [Fact]
+    public void InMemoryProvider_CopiesAnotherProvidersTables()
+    {
+        var source = new MockCoreInformationProvider();
+
+        var copy = new InMemoryCoreInformationProvider(source);
+
+        Assert.Equal(source.GetWaterMass(MassType.Monoisotopic), copy.GetWaterMass(MassType.Monoisotopic), 9);
+        Assert.Equal(source.GetResidue('W').GetMass(MassType.Average), copy.GetResidue('W').GetMass(MassType.Average), 9);
+        Assert.Equal(source.GetModifications().Count(), copy.GetModifications().Count());
+        Assert.Equal(source.GetCleavageRules().Single().Description, copy.GetCleavageRules().Single().Description);
+    }
+}

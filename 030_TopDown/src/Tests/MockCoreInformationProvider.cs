@@ -17,6 +17,8 @@ using IModificationSet = TopDown.Biochemistry.IModificationSet;
 using FragmentationMethod = TopDown.MassSpectrometry.FragmentationMethod;
 using IFragmentationMethod = TopDown.MassSpectrometry.IFragmentationMethod;
 using IModificationGroup = TopDown.Biochemistry.IModificationGroup;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
+using IResidueProvider = TopDownProteomics.Biochemistry.IResidueProvider;
 
 namespace TopDown.Tests
 {
