@@ -6,8 +6,8 @@ namespace TopDown.Interfaces
     public interface INeuroPredMethod
     {
         /// <summary>
-        /// Implementations predict cut sites over fullSequence, using the given probability matrix.
+        /// Implementations predict cut sites over fullSequence.
         /// </summary>
-        IEnumerable<Digestion.Neuro.CutSite> PredictSites(string fullSequence, int beforeAA, int afterAA, bool onlyBasic, bool ignoreRules, double zValue, double cutProb, Matrix<double> probabilityMatrix);
+        IEnumerable<Digestion.Neuro.INeuroPredCutSite> PredictSites(string fullSequence, int beforeAA, int afterAA, bool onlyBasic, bool ignoreRules, double zValue, double cutProb);
     }
 }

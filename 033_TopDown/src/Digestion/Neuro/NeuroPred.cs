@@ -4,6 +4,7 @@ using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using System.Collections;
+using TopDown.Interfaces;
 
 namespace TopDown.Digestion.Neuro
 {

@@ -1,3 +1,5 @@
+using TopDown.Interfaces;
+
 namespace TopDown.Digestion.Neuro
 {
     public partial class NeuroPredMethodProvider : INeuroPredMethodProvider

@@ -1,11 +1,10 @@
 using System.Collections.Generic;
+using TopDown.Interfaces;
 
 namespace TopDown.Digestion.Neuro
 {
     public partial class NeuroPredMethodProvider : INeuroPredMethodProvider
     {
-        private string[] _methodNames;
-
         public IEnumerable<string> GetMethodNames()
         {
             return _methodNames;

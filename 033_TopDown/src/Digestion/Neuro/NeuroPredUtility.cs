@@ -1,5 +1,6 @@
 using MathNet.Numerics.Distributions;
 using System.Collections.Generic;
+using TopDown.Interfaces;
 
 namespace TopDown.Digestion.Neuro
 {
