@@ -1,9 +1,10 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
-using BrimerelFisher.CommonCore.Data.Business;
+using ThermoFisher.CommonCore.Data;
+using ThermoFisher.CommonCore.Data.Business;
 
-namespace BrimerelFisher.CommonCore.Element
+namespace ThermoFisher.CommonCore.Element
 {
 	/// <summary>
 	/// Builds a sampled profile spectrum from a list of peaks by adding a tabulated peak shape at
