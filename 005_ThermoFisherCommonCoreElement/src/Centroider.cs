@@ -547,7 +547,9 @@ namespace ThermoFisher.CommonCore.Element
             // Calculate the centroid time using the algorithm
             if (pp.Area != 0)
             {
-                pp.Time = (double)(_profilePosition - pp.Moment / pp.Area);
+                // The cursor has also read the sample after the peak's last one (the lookahead
+                // that ended it), so the peak ends one sample before the cursor.
+                pp.Time = (double)(_profilePosition - 1 - pp.Moment / pp.Area);
             }
             else
             {
