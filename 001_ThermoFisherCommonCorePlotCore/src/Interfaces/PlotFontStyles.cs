@@ -1,0 +1,9 @@
+namespace ThermoFisher.CommonCore.PlotCore.Interfaces
+{
+    public enum PlotFontStyles
+    {
+        Normal,
+        Italic,
+        Oblique
+    }
+}
