@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using ThermoFisher.CommonCore.PlotCore.Interfaces;
+using ThermoFisher.CommonCore.MassSpecPlot;
 
 namespace ThermoFisher.CommonCore.PlotCore
 {

@@ -5,6 +5,8 @@ using System.Text;
 using ThermoFisher.CommonCore.Data;
 using ThermoFisher.CommonCore.Data.Business;
 using ThermoFisher.CommonCore.Data.Interfaces;
+using ThermoFisher.CommonCore.MassSpecPlot;
+using ThermoFisher.CommonCore.PlotCore.Interfaces;
 
 namespace ThermoFisher.CommonCore.PlotCore
 {

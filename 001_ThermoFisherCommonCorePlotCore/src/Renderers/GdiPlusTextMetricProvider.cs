@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Linq;
+using ThermoFisher.CommonCore.PlotCore.Interfaces;
 
 namespace ThermoFisher.CommonCore.PlotCore.Renderers
 {
