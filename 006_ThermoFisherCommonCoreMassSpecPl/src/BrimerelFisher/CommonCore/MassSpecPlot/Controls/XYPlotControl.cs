@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System;
 using System.Drawing;
 
-namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
+namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
 {
     /// <summary>
     /// Plot control for X/Y data.
