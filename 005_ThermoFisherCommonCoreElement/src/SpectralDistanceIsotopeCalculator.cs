@@ -1343,8 +1343,9 @@ namespace ThermoFisher.CommonCore.Element
                 {
                     for (int counter = 0; counter < numberPackets; counter++)
                     {
-                        resultDistance = spectrumDistanceDetails.ContributionPercent(counter) * 100 / contributionSum;
-                        spectrumDistanceDetails.ContributionPercent(counter, resultDistance);
+                        // A local keeps resultDistance, the pattern distance stored below.
+                        double contributionPercent = spectrumDistanceDetails.ContributionPercent(counter) * 100 / contributionSum;
+                        spectrumDistanceDetails.ContributionPercent(counter, contributionPercent);
                     }
                 }
 
