@@ -10,9 +10,9 @@ using System.Collections.Generic;
 /// </summary>
 public static class MSNumpress
 {
-    public const string ACC_NUMPRESS_LINEAR = "MS:1002312";
-    public const string ACC_NUMPRESS_PIC = "MS:1002313";
-    public const string ACC_NUMPRESS_SLOF = "MS:1002314";
+    private const string ACC_NUMPRESS_LINEAR = "MS:1002312";
+    private const string ACC_NUMPRESS_PIC = "MS:1002313";
+    private const string ACC_NUMPRESS_SLOF = "MS:1002314";
 
     /// <summary>
     /// Encodes the first <paramref name="dataSize"/> values with the codec named by the accession.
@@ -207,7 +207,7 @@ public static class MSNumpress
 
     // ---- linear prediction ----
 
-    public static double optimalLinearFixedPoint(double[] data, int dataSize)
+    private static double optimalLinearFixedPoint(double[] data, int dataSize)
     {
         if (dataSize == 0)
             return 0;
@@ -229,7 +229,7 @@ public static class MSNumpress
     /// Header (fixed point, then the first two values as 4-byte little-endian integers), then each
     /// further value as its difference from the straight-line extrapolation of the two before.
     /// </summary>
-    public static byte[] encodeLinear(double[] data, int dataSize, double fixedPoint)
+    private static byte[] encodeLinear(double[] data, int dataSize, double fixedPoint)
     {
         var result = new List<byte>();
         encodeFixedPoint(fixedPoint, result);
@@ -260,7 +260,7 @@ public static class MSNumpress
         return result.ToArray();
     }
 
-    public static double[] decodeLinear(byte[] data, int dataSize)
+    private static double[] decodeLinear(byte[] data, int dataSize)
     {
         if (dataSize == 8)
             return new double[0];
@@ -300,7 +300,7 @@ public static class MSNumpress
     // ---- positive integer compression ----
 
     /// <summary>Each value rounded to a non-negative integer, written as half-bytes.</summary>
-    public static byte[] encodePic(double[] data, int dataSize)
+    private static byte[] encodePic(double[] data, int dataSize)
     {
         var halfBytes = new List<byte>();
         for (int i = 0; i < dataSize; i++)
@@ -314,7 +314,7 @@ public static class MSNumpress
         return result.ToArray();
     }
 
-    public static double[] decodePic(byte[] data, int dataSize)
+    private static double[] decodePic(byte[] data, int dataSize)
     {
         var result = new List<double>();
         var reader = new HalfByteReader(data, 0, dataSize);
@@ -325,7 +325,7 @@ public static class MSNumpress
 
     // ---- short logged float ----
 
-    public static double optimalSlofFixedPoint(double[] data, int dataSize)
+    private static double optimalSlofFixedPoint(double[] data, int dataSize)
     {
         if (dataSize == 0)
             return 0;
@@ -338,7 +338,7 @@ public static class MSNumpress
     }
 
     /// <summary>Header (fixed point), then log(value + 1) per value as a 2-byte little-endian fixed-point number.</summary>
-    public static byte[] encodeSlof(double[] data, int dataSize, double fixedPoint)
+    private static byte[] encodeSlof(double[] data, int dataSize, double fixedPoint)
     {
         var result = new List<byte>();
         encodeFixedPoint(fixedPoint, result);
@@ -351,7 +351,7 @@ public static class MSNumpress
         return result.ToArray();
     }
 
-    public static double[] decodeSlof(byte[] data, int dataSize)
+    private static double[] decodeSlof(byte[] data, int dataSize)
     {
         if (dataSize < 8)
             throw new FormatException("Corrupt numpress slof data: no fixed point.");
