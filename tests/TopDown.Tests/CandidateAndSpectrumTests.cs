@@ -88,3 +88,19 @@ public class BinarySpectrumTests
         }
     }
 }
+
+public class SlidingTests
+{
+    [Fact]
+    public void Slide_FindsTheSubsequenceThatWeighsThePrecursorMass()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        var candidate = CandidateProteoform.CreateWithoutBiologicalInfo(new ChemicalProteoform("GASPVTKLMW"), provider);
+        double sub = "PVTK".Sum(r => provider.GetResidue(r).GetMass(MassType.Monoisotopic)) + provider.GetWaterMass(MassType.Monoisotopic);
+
+        var ranges = new ProteoformSlider().Slide(candidate, sub, Tolerance.Create(5), MassType.Monoisotopic, provider).ToList();
+
+        var range = Assert.Single(ranges);
+        Assert.Equal("PVTK", "GASPVTKLMW".Substring(range.Min, range.Max - range.Min + 1));
+    }
+}
