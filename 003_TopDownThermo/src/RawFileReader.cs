@@ -7,7 +7,8 @@ using ThermoFisher.CommonCore.Data.FilterEnums;
 using ThermoFisher.CommonCore.Data.Interfaces;
 using ThermoFisher.CommonCore.RawFileReader;
 using ThermoFisher.CommonCore.BackgroundSubtraction;
-using Range = TopDown.SpectralProcessing.Range;
+using Range = TopDown.Range;
+using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
 
 namespace TopDown.Thermo
 {
@@ -47,7 +48,7 @@ namespace TopDown.Thermo
         private int _firstScanNumber;
         private int _lastScanNumber;
         /// <summary>
-        /// Source fragmentation energies above this value mark a file as Uvpd25kev in
+        /// Source fragmentation energies above this value mark a file as NozzleSkimmer in
         /// DetectInstrumentDataMethod.
         /// </summary>
         private const double NozzleSkimmerFragmentationEnergyThreshhold = 50;
@@ -247,6 +248,11 @@ namespace TopDown.Thermo
         public IAsyncEnumerable<IScanInfo> GetScanInfos(IScanFilterRules scanFilter = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             return InstrumentDataFileReaderUtility.GetScanInfos(this, scanFilter, cancellationToken);
+        }
+
+        public Task<ICollection<IScanFilterRules>> GetScanFilters(ITolerance precursorTolerance = null, ITolerance otherTolerances = null, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            return InstrumentDataFileReaderUtility.GetScanFilters(this, precursorTolerance, otherTolerances, cancellationToken);
         }
 
         public IAsyncEnumerable<CentroidScanInfo> GetCentroidScans(IScanFilterRules scanFilter = null, CancellationToken cancellationToken = default(CancellationToken))
@@ -484,15 +490,15 @@ namespace TopDown.Thermo
             switch (massAnalyzerType)
             {
                 case MassAnalyzerType.MassAnalyzerFTMS:
-                    return DetectionType.Orbitrap;
+                    return DetectionType.FourierTransform;
                 case MassAnalyzerType.MassAnalyzerTOFMS:
-                    return DetectionType.TOF;
+                    return DetectionType.TimeOfFlight;
                 case MassAnalyzerType.MassAnalyzerITMS:
-                    return DetectionType.MSn;
+                    return DetectionType.IonTrap;
                 case MassAnalyzerType.MassAnalyzerASTMS:
                     return DetectionType.Astral;
                 default:
-                    return DetectionType.NA;
+                    return DetectionType.Unknown;
             }
         }
 
@@ -501,13 +507,13 @@ namespace TopDown.Thermo
             switch (scanModeType)
             {
                 case ScanModeType.Full:
-                    return ScanMode.Scan;
+                    return ScanMode.Full;
                 case ScanModeType.SIM:
-                    return ScanMode.Sim;
+                    return ScanMode.SIM;
                 case ScanModeType.SRM:
-                    return ScanMode.Srm;
+                    return ScanMode.SRM;
                 default:
-                    return ScanMode.Other;
+                    return ScanMode.Unknown;
             }
         }
 
@@ -572,7 +578,7 @@ namespace TopDown.Thermo
         public InstrumentDataType DetectInstrumentDataMethod()
         {
             // Walks the scans in order and stops at the first decisive one, so a long MS1-only
-            // file reads every filter before returning Fticr.
+            // file reads every filter before returning PrecursorOnly.
             for (int i = _firstScanNumber; i <= _lastScanNumber; i++)
             {
                 var scanFilter = _rawFile.GetFilterForScanNumber(i);
@@ -580,18 +586,18 @@ namespace TopDown.Thermo
                 // The first scan that is not an MS1 scan decides the data type
                 if (scanFilter.MSOrder != MSOrderType.Ms)
                 {
-                    return InstrumentDataType.Tof;
+                    return InstrumentDataType.DataDependant;
                 }
 
                 // This should indicate the new experimental Uvpd1 machine...and by corollary all
                 // non-FT machines do not support 25 keV (at least none currently existing).
                 if (scanFilter.SourceFragmentationInfoCount > 0 && scanFilter.GetSourceFragmentationInfo(0) > NozzleSkimmerFragmentationEnergyThreshhold)
                 {
-                    return InstrumentDataType.Uvpd25kev;
+                    return InstrumentDataType.NozzleSkimmer;
                 }
             }
 
-            return InstrumentDataType.Fticr;
+            return InstrumentDataType.PrecursorOnly;
         }
 
         public SampleInformation GetSampleInformation()
@@ -711,14 +717,14 @@ namespace TopDown.Thermo
 
         public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules scanFilter = null, CancellationToken cancellationToken = default(CancellationToken))
         {
-            var parameters = new ChromatogramParameters(ChromatogramTraceType.Tic, scanFilter);
+            var parameters = new ChromatogramParameters(ChromatogramTraceType.TIC, scanFilter);
             return await Task.Run(() => GetChromatogram(parameters));
         }
 
         public async Task<ITimeScanIntensityData> GetSelectedIonChromatogram(TopDown.SpectralProcessing.Range<double> mzRange, IScanFilterRules scanFilter = null, CancellationToken cancellationToken = default(CancellationToken))
         {
             var ranges = new[] { mzRange };
-            var parameters = new ChromatogramParameters(ranges, ChromatogramTraceType.Xic, scanFilter);
+            var parameters = new ChromatogramParameters(ranges, ChromatogramTraceType.MzRange, scanFilter);
             return await Task.Run(() => GetChromatogram(parameters));
         }
 
@@ -816,7 +822,7 @@ namespace TopDown.Thermo
             {
                 return ToleranceUnits.amu;
             }
-            else if (massUnit == MassUnit.Ppm)
+            else if (massUnit == MassUnit.ppm)
             {
                 return ToleranceUnits.ppm;
             }
@@ -842,11 +848,11 @@ namespace TopDown.Thermo
         {
             switch (traceType)
             {
-                case ChromatogramTraceType.Xic:
+                case ChromatogramTraceType.MzRange:
                     return TraceType.MassRange;
                 case ChromatogramTraceType.BasePeak:
                     return TraceType.BasePeak;
-                case ChromatogramTraceType.Tic:
+                case ChromatogramTraceType.TIC:
                     return TraceType.TIC;
                 default:
                     throw new TopDownException("Unknown chromatogram trace type");

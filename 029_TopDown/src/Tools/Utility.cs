@@ -98,6 +98,24 @@ namespace TopDown.Tools
             return double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : fallbackValue;
         }
 
+        /// <summary>
+        /// Converts a value (such as log text or a nullable number) to T with the invariant
+        /// culture; null, DBNull or a value that does not convert gives default(T).
+        /// </summary>
+        public static T GetSafe<T>(object value) where T : struct
+        {
+            if (value == null || value is DBNull)
+                return default(T);
+            try
+            {
+                return (T)Convert.ChangeType(value is string text ? text.Trim() : value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return default(T);
+            }
+        }
+
         public static int GetProcessorCount()
         {
             return Environment.ProcessorCount;

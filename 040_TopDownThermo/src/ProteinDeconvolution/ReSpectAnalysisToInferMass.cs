@@ -9,6 +9,7 @@ using System.Security;
 using ThermoFisher.ProteinDeconvolution.DataStructure;
 using TopDown.Deconvolution;
 using TopDown.Interfaces;
+using IMzSpectrum = TopDown.Deconvolution.IMzSpectrum;
 
 namespace TopDown.Thermo.ProteinDeconvolution
 {

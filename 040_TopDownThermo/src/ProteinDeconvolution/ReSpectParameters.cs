@@ -60,7 +60,7 @@ namespace TopDown.Thermo.ProteinDeconvolution
             ChargeCarrier = "H";
             OutputMassHigh = 100000f;
             OutputMassLow = 5000f;
-            MassTolerance = Tolerance.Create(30.0, MassUnit.PPM);
+            MassTolerance = Tolerance.Create(30.0, MassUnit.ppm);
             // The target peak mass default of 150000 lies above the default OutputMassHigh of
             // 100000.
             TargetPeakMass = 150000f;
@@ -113,7 +113,7 @@ namespace TopDown.Thermo.ProteinDeconvolution
                 IsCalculateXIC = IsCalculateXIC,
                 QualityScoreThreshold = QualityScoreThreshold,
                 MassTolerance = MassTolerance.Value,
-                IsPpmTolerance = MassTolerance.Unit == MassUnit.PPM,
+                IsPpmTolerance = MassTolerance.Unit == MassUnit.ppm,
                 TargetPeakMass = TargetPeakMass,
                 ChargeLow = ChargeLow,
                 ChargeHigh = ChargeHigh,

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using TopDown.Deconvolution;
 using TopDown.Interfaces;
+using IMzSpectrum = TopDown.Deconvolution.IMzSpectrum;
 using TopDown.Thermo.ProteinDeconvolution;
 
 namespace TopDown.Thermo.ProteinDeconvolutionDirect
