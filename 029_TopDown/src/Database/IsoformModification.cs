@@ -1,5 +1,6 @@
 using System;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {

@@ -8,6 +8,6 @@ namespace TopDown.Interfaces
         /// <summary>
         /// Larger results mean a less likely match, because the value is a negative base-10 log.
         /// </summary>
-        double GetNegLog10Likelihood(ICollection<MatchingTheoreticalFragment> matchingFragments, double observedMass, int totalFragments);
+        double GetNegLog10Likelihood(ICollection<IMatchedTheoreticalFragment> matchingFragments, double observedMass, int totalFragments);
     }
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TopDown.Database;
+using TopDown.Proteomics;
 
 namespace TopDown.Interfaces
 {

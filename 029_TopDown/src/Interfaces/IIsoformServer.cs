@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TopDown.Database;
+using TopDown.Proteomics;
 
 namespace TopDown.Interfaces
 {

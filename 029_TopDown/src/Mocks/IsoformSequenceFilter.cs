@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TopDown.Database;
+using TopDown.Proteomics;
 using TopDown.Interfaces;
 
 namespace TopDown.Mocks
@@ -33,7 +33,7 @@ namespace TopDown.Mocks
         {
             // Contains is a linear search over the list, so filtering costs isoforms times
             // sequences.
-            return _isoformProvider.GetProteinIsoforms().Where(i => _sequences.Contains(i.UnmodifiedSequence));
+            return _isoformProvider.GetProteinIsoforms().Where(i => _sequences.Contains(i.Sequence));
         }
 
         public void Dispose()

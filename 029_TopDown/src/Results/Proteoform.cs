@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TopDown.Chemistry;
+using TopDownProteomics.Chemistry;
 using TopDown.Database;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
+using TopDown.Search;
 using TopDown.Tools;
 
 namespace TopDown.Results
@@ -72,6 +75,8 @@ namespace TopDown.Results
 		/// </summary>
 		/// <value>The protein sequence.</value>
 		public string UnmodifiedSequence { get; set; }
+
+		string IProteoformSummary.Sequence => UnmodifiedSequence;
 
 		/// <summary>
 		/// Determines the significance of this proteoform relative to those in the same explanation.

@@ -1,4 +1,4 @@
-using TopDown.Database;
+using TopDown.Proteomics;
 
 namespace TopDown.Results
 {

@@ -66,6 +66,35 @@ namespace TopDown.Search
             return new CandidateProteoform(new ResultChemicalProteoform(chemicalProteoform, dualMass.GetMass(TopDownProteomics.Chemistry.MassType.Monoisotopic), dualMass.GetMass(TopDownProteomics.Chemistry.MassType.Average), new ThrowingBiologicalProteoform()), residues);
         }
 
+        /// <summary>
+        /// Candidate for a proteoform of the older results model: its sequence, residue and
+        /// terminal modifications and its masses are carried over; it has no biological
+        /// information.
+        /// </summary>
+        public static CandidateProteoform Create(Results.Proteoform proteoform, ICoreInformationProvider coreInformationProvider)
+        {
+            var chemicalProteoform = new ChemicalProteoform(proteoform.UnmodifiedSequence)
+            {
+                NTerminalModification = proteoform.NTerminalModification,
+                CTerminalModification = proteoform.CTerminalModification
+            };
+            foreach (var modification in proteoform.Modifications)
+            {
+                chemicalProteoform.AddModification(modification.Index, new ModificationIdentifier(modification.ModificationSetId, modification.ModificationId));
+            }
+
+            var residues = GetResidues(chemicalProteoform, coreInformationProvider);
+            return new CandidateProteoform(new ResultChemicalProteoform(chemicalProteoform, proteoform.MonoisotopicMass, proteoform.AverageMass, new ThrowingBiologicalProteoform()), residues);
+        }
+
+        /// <summary>
+        /// The formula of the whole proteoform: water, the residues and all its modifications.
+        /// </summary>
+        public TopDownProteomics.Chemistry.ChemicalFormula GetChemicalFormula(ICoreInformationProvider coreInformationProvider)
+        {
+            return ProteomicsUtilityExtended.GetChemicalFormula(Proteoform, coreInformationProvider);
+        }
+
         public static CandidateProteoform CreateWithCustomResidues(IResultChemicalProteoform resultChemicalProteoform, IResidue[] residues)
         {
             var residues2 = residues;
