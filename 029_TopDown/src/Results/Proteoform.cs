@@ -114,7 +114,7 @@ namespace TopDown.Results
 		public void AddIsoform(ProteinIsoform isoform)
 		{
 			// The end index is inclusive. For a sequence of length 120 the span is 0 to 119.
-			AddIsoform(isoform, 0, isoform.UnmodifiedSequence.Length - 1);
+			AddIsoform(isoform, 0, isoform.Sequence.Length - 1);
 		}
 
 		/// <summary>
