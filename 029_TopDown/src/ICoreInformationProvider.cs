@@ -11,7 +11,7 @@ namespace TopDown
     /// The reference data a search works with: elements and residues, modifications with their
     /// groups and sets, ion types per fragmentation method, cleavage rules and common masses.
     /// </summary>
-    public interface ICoreInformationProvider : IElementProvider, TopDownProteomics.Biochemistry.IResidueProvider
+    public interface ICoreInformationProvider : IElementProvider, TopDownProteomics.Biochemistry.IResidueProvider, IModificationProvider
     {
         IModification GetModification(IModificationIdentifier modification);
 
