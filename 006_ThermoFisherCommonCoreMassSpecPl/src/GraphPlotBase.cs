@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
+using ThermoFisher.CommonCore.PlotCore.Interfaces;
 using System.Text;
 using System.Windows.Forms;
 

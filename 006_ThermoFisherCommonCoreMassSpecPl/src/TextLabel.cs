@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Text;
-using ThermoFisher.CommonCore.MassSpecPlot.Properties;
 
 // ReSharper disable once CheckNamespace
 namespace ThermoFisher.CommonCore.MassSpecPlot {

@@ -18,5 +18,10 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         public double Position { get; set; }
 
         public double Intensity { get; set; }
+
+        /// <summary>
+        /// The scan the point was read from (chromatogram points).
+        /// </summary>
+        public int ScanPosition { get; set; }
     }
 }

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace ThermoFisher.CommonCore.MassSpecPlot
+{
+    public enum BaseMode
+    {
+        LargestData,
+        LargestDisplayed,
+        LargestAltRange
+    }
+}
