@@ -563,7 +563,10 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 axis.ExponentialScale = _exponentialYScale;
                 if (!string.IsNullOrEmpty(name))
                 {
-                    axis.SetName(name, 0, Math.Max(1, _overlay ? 1 : _traces.Count));
+                    // The name stands clear of the tick labels: its shift is counted in character
+                    // widths, the longest label plus one and a half.
+                    int labelChars = Math.Max(range.High.ToString("0.###").Length, range.Low.ToString("0.###").Length);
+                    axis.SetName(name, Math.Min(9, labelChars) + 1.5, Math.Max(1, _overlay ? 1 : _traces.Count));
                 }
 
                 axis.Draw(graphics);

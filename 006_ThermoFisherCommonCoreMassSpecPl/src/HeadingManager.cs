@@ -8,7 +8,9 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 {
     /// <summary>
     /// Keeps the headings a control sets on its plot, so they can be put back on the plot (for
-    /// example after an undo swaps the plot object) before each draw.
+    /// example after an undo swaps the plot object) before each draw. Only the sides it was given
+    /// are touched; a manager made for a plot takes charge of all four sides, empty, so that
+    /// its first SetHeader clears the plot's headings.
     /// </summary>
     public class HeadingManager
     {
@@ -23,6 +25,10 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         public HeadingManager(GraphPlotBase plot)
         {
             GraphPlot = plot;
+            foreach (HeaderPosition position in Enum.GetValues(typeof(HeaderPosition)))
+            {
+                _headers[position] = null;
+            }
         }
 
         public GraphPlotBase GraphPlot { get; set; }
@@ -37,22 +43,14 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         {
             ToTop = toTop;
             ToBottom = toBottom;
-            if (textBlock == null)
-            {
-                _headers.Remove(position);
-            }
-            else
-            {
-                _headers[position] = textBlock;
-            }
-
+            _headers[position] = textBlock;
             if (GraphPlot != null)
             {
                 GraphPlot.SetHeader(position, textBlock);
             }
         }
 
-        /// <summary>Puts every stored heading (and only those) on the plot.</summary>
+        /// <summary>Puts the heading of every side in its charge on the plot (none clears that side).</summary>
         public void SetHeader()
         {
             if (GraphPlot == null)
@@ -60,11 +58,9 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 return;
             }
 
-            foreach (HeaderPosition position in Enum.GetValues(typeof(HeaderPosition)))
+            foreach (KeyValuePair<HeaderPosition, TextBlock> header in _headers)
             {
-                TextBlock block;
-                _headers.TryGetValue(position, out block);
-                GraphPlot.SetHeader(position, block);
+                GraphPlot.SetHeader(header.Key, header.Value);
             }
         }
     }

@@ -16,7 +16,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         private readonly Dictionary<HeadingManager.HeaderPosition, TextBlock> _headers = new Dictionary<HeadingManager.HeaderPosition, TextBlock>();
         private DrawnRectangle _contained;
         private string _fontFace = "Arial";
-        private double _minFontSize = 6;
+        private double _minFontSize = 6; // points
         private double _maxFontSize = 12;
         private bool _fontLimitsSet;
         private Size _minDrawingSize = new Size(10, 10);
@@ -62,14 +62,15 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         }
 
         /// <summary>
-        /// The face and the smallest and largest sizes of the plot font; the size used grows with
-        /// the plot (one point per 40 pixels of the smaller side) inside these limits.
+        /// The face and the smallest and largest heights of the plot font, in inches (0.13 is
+        /// about 9 points); the size used grows with the plot (one point per 40 pixels of its
+        /// smaller side) inside these limits.
         /// </summary>
         public void SetFontLimits(string faceName, double minFontSize, double maxFontSize)
         {
             _fontFace = string.IsNullOrEmpty(faceName) ? _fontFace : faceName;
-            _minFontSize = Math.Max(1, Math.Min(minFontSize, maxFontSize));
-            _maxFontSize = Math.Max(_minFontSize, maxFontSize);
+            _minFontSize = Math.Max(1, Math.Min(minFontSize, maxFontSize) * 72);
+            _maxFontSize = Math.Max(_minFontSize, maxFontSize * 72);
             _fontLimitsSet = true;
             GraphFont = new Font(_fontFace, (float)_maxFontSize);
         }
