@@ -18,11 +18,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
         public GraphPlotBase GraphPlot { get; set; }
 
-        public int Count
-        {
-            get { return _annotations.Count; }
-        }
-
         /// <summary>Takes new settings; ClearAllAnnotations drops every annotation.</summary>
         public void AnnotationUpdate(AnnotationAttribute attribute)
         {

@@ -52,7 +52,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         public bool ClipIntensityToTrace { get; set; }
 
         /// <summary>The data intensity of an intensity value of this marker on the given scale.</summary>
-        public double DataIntensity(double value, DataScaler yScaler)
+        private double DataIntensity(double value, DataScaler yScaler)
         {
             double y = IntensityScale == ScaleType.Percent ? yScaler.DataLow + value / 100.0 * (yScaler.DataHigh - yScaler.DataLow) : value;
             if (ClipIntensityToTrace)

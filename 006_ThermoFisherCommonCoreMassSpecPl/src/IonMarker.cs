@@ -25,15 +25,5 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 _positions.AddRange(source._positions);
             }
         }
-
-        public ReadOnlyCollection<double> Positions
-        {
-            get { return new ReadOnlyCollection<double>(_positions); }
-        }
-
-        public void Add(double position)
-        {
-            _positions.Add(position);
-        }
     }
 }

@@ -17,10 +17,5 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         {
             get { return new ReadOnlyCollection<IonMarker>(_markers); }
         }
-
-        public void Add(IonMarker marker)
-        {
-            _markers.Add(marker);
-        }
     }
 }

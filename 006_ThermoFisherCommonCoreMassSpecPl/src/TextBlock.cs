@@ -40,11 +40,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         /// <summary>The font of the block; null uses the font of the plot.</summary>
         public Font Font { get; set; }
 
-        public int Count
-        {
-            get { return _items.Count; }
-        }
-
         /// <summary>
         /// Adds text at the column (in characters from the left, or Centred) of the row
         /// (rows may be fractional).

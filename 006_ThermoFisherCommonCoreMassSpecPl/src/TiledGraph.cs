@@ -51,9 +51,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
         public LinearGradientMode PlotBackgroundGradientMode { get; set; }
 
-        /// <summary>The area inside the border and headings that the contained graph drew in last.</summary>
-        public Rectangle ContainedRegion { get; private set; }
-
         public void SetBorderAttributes(bool paintBorder, Color color, bool active)
         {
             PaintBorder = paintBorder;
@@ -192,7 +189,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             inner = PlaceHeader(graphics, font, inner, HeadingManager.HeaderPosition.Bottom, minWidth, minHeight);
             inner = PlaceHeader(graphics, font, inner, HeadingManager.HeaderPosition.Left, minWidth, minHeight);
             inner = PlaceHeader(graphics, font, inner, HeadingManager.HeaderPosition.Right, minWidth, minHeight);
-            ContainedRegion = inner;
             if (_contained != null && inner.Width > 0 && inner.Height > 0)
             {
                 _contained.RectangleRegion = inner;

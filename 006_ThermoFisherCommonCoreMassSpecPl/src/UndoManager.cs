@@ -35,12 +35,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             get { return _redo.Count; }
         }
 
-        public T Current
-        {
-            get { return _current; }
-            set { _current = value; }
-        }
-
         public void Do()
         {
             if (!Enable || _current == null)
