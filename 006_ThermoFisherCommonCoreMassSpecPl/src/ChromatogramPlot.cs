@@ -31,20 +31,18 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         public bool LabelScan { get; set; }
 
         /// <summary>
-        /// Adds a chromatogram with the id (y in absolute units when absoluteScale) and an
-        /// optional title.
+        /// Adds a chromatogram with the id (y in absolute units when absoluteScale). Chromatogram
+        /// traces write no title, so title is not shown.
         /// </summary>
         public void AddTrace(PeaksPointArray peaks, int traceId, bool absoluteScale, string title)
         {
-            XYTrace trace = new XYTrace
+            ChromatogramTrace trace = new ChromatogramTrace
             {
                 TraceId = traceId,
                 PercentYScale = !absoluteScale,
-                Title = title,
-                XValueType = CursorRegion.CursorInputType.CursorTime
+                XYData = peaks
             };
-            trace.SetPeaks(peaks);
-            AddXYTrace(trace);
+            AddTraceWithData(trace, peaks);
         }
 
         /// <summary>The points of the trace at the position, or null.</summary>
@@ -57,6 +55,12 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         public PeaksPointArray GetPeaksForTraceId(int traceId)
         {
             return TraceData(TraceIndexOfId(traceId)) as PeaksPointArray;
+        }
+
+        internal override void PreparePeakLabels(PeaksTrace trace)
+        {
+            trace.LabelTime = LabelTime;
+            trace.LabelScan = LabelScan;
         }
 
         public override object Clone()

@@ -104,11 +104,11 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         }
 
         /// <summary>
-        /// True when the trace reaches y or higher somewhere over the columns x1..x2.
+        /// True when the trace reaches above y (a smaller row) somewhere over the columns x1..x2.
         /// </summary>
         public bool Collides(int x1, int x2, int y)
         {
-            return Above(x1, x2) <= y && HasColumns(x1, x2);
+            return Above(x1, x2) < y && HasColumns(x1, x2);
         }
 
         /// <summary>

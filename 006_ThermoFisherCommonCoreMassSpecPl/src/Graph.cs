@@ -42,6 +42,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         private Color _backdropColor = Color.WhiteSmoke;
         private bool _exponentialYScale;
         private Font _font;
+        private readonly ClashBox _clashBox = new ClashBox();
         private bool _disposed;
 
         internal Graph(ReadOnlyCollection<TraceBase> traces, CursorInput cursor, Amplify amplifier)
@@ -382,6 +383,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 }
 
                 PlotRectangle = plot;
+                _clashBox.Clear();
                 List<Rectangle> slices = LayoutTraces(plot, lineHeight);
                 if (Cursor != null && !Cursor.IsLocked)
                 {
@@ -468,10 +470,17 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             }
 
             trace.TraceNumber = index;
+            if (trace.Collision == null)
+            {
+                trace.Collision = new Collision();
+            }
+
+            trace.ClashBox = _clashBox;
             trace.DrawFont = font;
             trace.Amplifier = Amplifier;
             trace.RectangleRegion = slice;
-            trace.LabelRectangleRegion = Rectangle.FromLTRB(slice.Left, Math.Max(RectangleRegion.Top, slice.Top - lineHeight), slice.Right, slice.Bottom);
+            // Labels may use the gap above the trace's area (up to three lines, within the graph).
+            trace.LabelRectangleRegion = Rectangle.FromLTRB(slice.Left, Math.Max(RectangleRegion.Top, slice.Top - 3 * lineHeight), slice.Right, slice.Bottom);
             trace.ExponentialYScale = _exponentialYScale;
             TraceBase.ScalingInfo scaling = trace.GetScalingMode();
             DoubleRange yData = new DoubleRange(scaling.ScaleFrom, scaling.ScaleTo);

@@ -12,7 +12,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         int Length { get; }
 
         /// <summary>Points past Length that a trace may show beyond the data (none by default).</summary>
-        int CountAdditionalPoints { get; }
+        int CountAdditionalPoints { get; set; }
 
         double X(int index);
 

@@ -25,5 +25,11 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 _positions.AddRange(source._positions);
             }
         }
+
+        /// <summary>The x positions marked.</summary>
+        public ReadOnlyCollection<double> Positions
+        {
+            get { return new ReadOnlyCollection<double>(_positions); }
+        }
     }
 }

@@ -18,10 +18,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             get { return _x.Length; }
         }
 
-        public virtual int CountAdditionalPoints
-        {
-            get { return 0; }
-        }
+        public int CountAdditionalPoints { get; set; }
 
         public double X(int index)
         {

@@ -145,9 +145,14 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         /// </summary>
         internal void AddXYTrace(XYTrace trace)
         {
+            AddTraceWithData(trace, trace.XYData);
+        }
+
+        /// <summary>Adds a trace of data (see AddXYTrace).</summary>
+        internal void AddTraceWithData(TraceBase trace, IXYData data)
+        {
             _traceList.Add(trace);
             SetTraces(new ReadOnlyCollection<TraceBase>(_traceList));
-            IXYData data = trace.XYData;
             if (data != null && data.Length > 0)
             {
                 bool first = _traceList.Count == 1 || XAxisDataMin > XAxisDataMax;
@@ -193,11 +198,62 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
         protected IXYData TraceData(int index)
         {
-            XYTrace trace = index >= 0 && index < _traceList.Count ? _traceList[index] as XYTrace : null;
-            return trace == null ? null : trace.XYData;
+            TraceBase trace = index >= 0 && index < _traceList.Count ? _traceList[index] : null;
+            XYTrace xyTrace = trace as XYTrace;
+            if (xyTrace != null)
+            {
+                return xyTrace.XYData;
+            }
+
+            XYTraceBase peakTrace = trace as XYTraceBase;
+            return peakTrace == null ? null : peakTrace.XYData;
         }
 
         #endregion
+
+        /// <summary>
+        /// Gives a peak trace its colour, line, style and apex label settings. The label
+        /// threshold is a percentage of the trace's base.
+        /// </summary>
+        private void PreparePeaksTrace(PeaksTrace trace, Color color, int index)
+        {
+            trace.TraceColor = color;
+            trace.Thickness = TraceThickness.Count > 0 ? TraceThickness[index % TraceThickness.Count] : 1;
+            trace.TraceDashStyle = TraceDashStyle.Count > 0 ? TraceDashStyle[index % TraceDashStyle.Count] : DashStyle.Solid;
+            trace.SmoothConnectedLines = SmoothConnectedLines;
+            trace.ApexLabelColor = ApexLabelColor;
+            trace.ApexLabelLineColor = ApexLabelLineColor;
+            trace.ApexLabelLineThickness = ApexLabelLineThickness;
+            trace.ApexLabelSmoothJoiningLine = ApexLabelSmoothJoiningLine;
+            trace.LabelDecimals = LabelDecimals;
+            trace.LabelRotated = Rotate;
+            trace.LabelThreshold = trace.TraceBaseValue() * LabelThreshold / 100.0;
+            ChromatogramTrace chromatogramTrace = trace as ChromatogramTrace;
+            if (chromatogramTrace != null)
+            {
+                chromatogramTrace.TraceStyle = XYPlotStyle == Style.Stick ? ChromatogramTrace.Style.Stick : ChromatogramTrace.Style.PointToPoint;
+            }
+
+            PreparePeakLabels(trace);
+        }
+
+        /// <summary>Sets which apex labels a peak trace writes (none here).</summary>
+        internal virtual void PreparePeakLabels(PeaksTrace trace)
+        {
+        }
+
+        /// <summary>The base mode of the plot for every trace (before the graph measures bases).</summary>
+        private void SetBaseModeOfTraces()
+        {
+            foreach (TraceBase trace in _traceList)
+            {
+                if (trace.BaseModeForTrace != BaseMode)
+                {
+                    trace.BaseModeForTrace = BaseMode;
+                    trace.InvalidateNormalization();
+                }
+            }
+        }
 
         #region amplifiers and annotations
 
@@ -255,17 +311,24 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 }
 
                 trace.TraceMarker = AnnotationMarkerList;
-                XYTrace xyTrace = trace as XYTrace;
-                if (xyTrace == null || xyTrace is SymbolTrace)
-                {
-                    continue;
-                }
-
                 Color color = TraceColors.Count > 0 ? TraceColors[i % TraceColors.Count] : DefaultColors[i % DefaultColors.Length];
                 if (SelectedTrace >= 0 && i != SelectedTrace && SelectedTraceHighlightShade > 0 && _traceList.Count > 1)
                 {
                     double pale = Math.Min(100, SelectedTraceHighlightShade) / 100.0;
                     color = Color.FromArgb(color.A, (int)(color.R + (255 - color.R) * pale), (int)(color.G + (255 - color.G) * pale), (int)(color.B + (255 - color.B) * pale));
+                }
+
+                PeaksTrace peaksTrace = trace as PeaksTrace;
+                if (peaksTrace != null)
+                {
+                    PreparePeaksTrace(peaksTrace, color, i);
+                    continue;
+                }
+
+                XYTrace xyTrace = trace as XYTrace;
+                if (xyTrace == null || xyTrace is SymbolTrace)
+                {
+                    continue;
                 }
 
                 xyTrace.TraceColor = color;
@@ -276,6 +339,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             }
 
             SetGraphOverlay(Overlay, Overlay ? Elevation : 0, Overlay ? Skew : 0);
+            SetBaseModeOfTraces();
             SetBackdrop(Backdrop, Color.WhiteSmoke);
             base.Draw(graphics);
         }

@@ -94,6 +94,9 @@ namespace MassSpecPlotExample
             _chromatogram.InitializeChromatogram();
             _chromatogram.AddChromatogramTraces(times, intensities, 2, ref traceCounter);
             _chromatogram.Chromatogram.Overlay = true;
+            _chromatogram.Chromatogram.LabelTime = true;
+            _chromatogram.Chromatogram.LabelThreshold = 10;
+            _chromatogram.Chromatogram.SetLabelGaps(1, 2.5);
             Console.WriteLine("chromatogram traces: " + traceCounter);
 
             double[] x = new double[200];
