@@ -2,6 +2,8 @@ using TopDown.Biochemistry;
 using TopDown.Proteomics;
 using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
+using IResidue = TopDownProteomics.Biochemistry.IResidue;
+using IResidueProvider = TopDownProteomics.Biochemistry.IResidueProvider;
 
 namespace TopDown.Search
 {

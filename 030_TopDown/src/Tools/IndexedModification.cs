@@ -103,6 +103,11 @@ namespace TopDown.Tools
             return Index < other.Index ? - 1 : Index > other.Index ? 1 : ModificationId.CompareTo(other.ModificationId);
         }
 
+        public int CompareTo(object obj)
+        {
+            return CompareTo(obj as IIndexedModificationIdentifier);
+        }
+
         /// <inheritdoc />
         public ChemicalFormula GetChemicalFormula(
             IElementProvider elementProvider)
