@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TopDown.Chemistry;
+using TopDownProteomics.Chemistry;
 using TopDown.Database;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
+using TopDown.Search;
 using TopDown.Tools;
 
 namespace TopDown.Results
@@ -73,6 +76,8 @@ namespace TopDown.Results
 		/// <value>The protein sequence.</value>
 		public string UnmodifiedSequence { get; set; }
 
+		string IProteoformSummary.Sequence => UnmodifiedSequence;
+
 		/// <summary>
 		/// Determines the significance of this proteoform relative to those in the same explanation.
 		/// Peaks with higher priors have higher peak shares.
@@ -109,7 +114,7 @@ namespace TopDown.Results
 		public void AddIsoform(ProteinIsoform isoform)
 		{
 			// The end index is inclusive. For a sequence of length 120 the span is 0 to 119.
-			AddIsoform(isoform, 0, isoform.UnmodifiedSequence.Length - 1);
+			AddIsoform(isoform, 0, isoform.Sequence.Length - 1);
 		}
 
 		/// <summary>

@@ -14,7 +14,7 @@ namespace TopDown.Tools
         /// <summary>
         /// Neutral mass from m/z: (mz - carrier) * charge. The default carrier is a proton.
         /// </summary>
-        public static double ConvertMzToMass(double mz, int charge, double chargeCarrier = ProtonMass)
+        public static double ConvertMzToMass(this double mz, int charge, double chargeCarrier = ProtonMass)
         {
             return (mz - chargeCarrier) * charge;
         }
@@ -27,7 +27,7 @@ namespace TopDown.Tools
             return ConvertMzToMass(mz, charge, positiveCharge ? ProtonMass : -ProtonMass);
         }
 
-        public static double ConvertMassToMz(double mass, int charge, double chargeCarrier = ProtonMass)
+        public static double ConvertMassToMz(this double mass, int charge, double chargeCarrier = ProtonMass)
         {
             return mass / charge + chargeCarrier;
         }
@@ -96,6 +96,24 @@ namespace TopDown.Tools
         public static double GetSafe(string text, double fallbackValue)
         {
             return double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var value) ? value : fallbackValue;
+        }
+
+        /// <summary>
+        /// Converts a value (such as log text or a nullable number) to T with the invariant
+        /// culture; null, DBNull or a value that does not convert gives default(T).
+        /// </summary>
+        public static T GetSafe<T>(object value) where T : struct
+        {
+            if (value == null || value is DBNull)
+                return default(T);
+            try
+            {
+                return (T)Convert.ChangeType(value is string text ? text.Trim() : value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return default(T);
+            }
         }
 
         public static int GetProcessorCount()

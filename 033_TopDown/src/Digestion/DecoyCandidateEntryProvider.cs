@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TopDown.Database;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 
 namespace TopDown.Digestion
 {
