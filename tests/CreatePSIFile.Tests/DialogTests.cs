@@ -20,6 +20,9 @@ public class DialogTests
         string mzml = Path.Combine(folder, "picked.mzML");
 
         string script = $$"""
+            # Mono's file dialog opens on $HOME/Desktop and stops with a message box when it is missing
+            export HOME="{{folder}}"
+            mkdir -p "$HOME/Desktop"
             mono "{{ProgramRunner.Exe}}" -use_gui &
             pid=$!
             timeout 60 xdotool search --sync --onlyvisible --name "RAW File Utilities" > /dev/null || { echo "no dialog"; kill $pid; exit 1; }

@@ -100,9 +100,32 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
             return Ready() && Do(() => Dev.Errors.Add(new KeyValuePair<double, string>(retentionTime, message ?? string.Empty)));
         }
 
+        /// <summary>A row shorter than the trailer header gets each missing column's zero value, so every row has all columns.</summary>
         public bool WriteTrailerExtraData(object[] values)
         {
-            return Ready() && Do(() => Dev.Trailers.Add(Copy(values)));
+            return Ready() && Do(() => Dev.Trailers.Add(Padded(Copy(values), Dev.TrailerHeader)));
+        }
+
+        private static object[] Padded(object[] values, IHeaderItem[] header)
+        {
+            if (values == null || header == null || values.Length >= header.Length) return values;
+            var row = new object[header.Length];
+            Array.Copy(values, row, values.Length);
+            for (int i = values.Length; i < header.Length; i++)
+            {
+                switch (header[i].DataType)
+                {
+                    case GenericDataTypes.CHAR_STRING:
+                    case GenericDataTypes.WCHAR_STRING: row[i] = string.Empty; break;
+                    case GenericDataTypes.TRUEFALSE:
+                    case GenericDataTypes.YESNO:
+                    case GenericDataTypes.ONOFF: row[i] = false; break;
+                    case GenericDataTypes.FLOAT: row[i] = 0f; break;
+                    case GenericDataTypes.DOUBLE: row[i] = 0d; break;
+                    default: row[i] = 0; break;
+                }
+            }
+            return row;
         }
 
         /// <summary>Unpacks the bytes by the trailer header's column types (little-endian, fixed sizes, strings of their set length).</summary>
