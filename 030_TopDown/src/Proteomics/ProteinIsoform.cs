@@ -24,6 +24,7 @@ namespace TopDown.Proteomics
             ContainsNTerminus = true;
             ContainsCTerminus = true;
             PriorWeight = 1.0;
+            CandidateIsoformSequences = new List<ICandidateIsoformSequence>();
         }
 
         public int Id { get; set; }

@@ -11,17 +11,20 @@ public class CandidateIsoformSequenceDigestor : ICandidateIsoformSequenceProvide
     private ICleavageRule _cleavageRule;
     private int _missedCleavages;
     private ICoreInformationProvider _coreInformationProvider;
+    private double _precursorSelectionMaxMass; // highest precursor mass searched (default: the generator's MaximumMassToSearch)
 
     public CandidateIsoformSequenceDigestor(
         TopDown.Search.ICandidateIsoformSequenceProvider original,
         ICleavageRule cleavageRule,
         int missedCleavages,
-        ICoreInformationProvider coreInformationProvider)
+        ICoreInformationProvider coreInformationProvider,
+        double precursorSelectionMaxMass = 70000)
     {
         _original = original;
         _cleavageRule = cleavageRule;
         _missedCleavages = missedCleavages;
         _coreInformationProvider = coreInformationProvider;
+        _precursorSelectionMaxMass = precursorSelectionMaxMass;
     }
 
     public IEnumerable<ICandidateIsoformSequence> GetCandidateIsoformSequences(
@@ -32,11 +35,11 @@ public class CandidateIsoformSequenceDigestor : ICandidateIsoformSequenceProvide
         // A peptide is kept only if its minimum monoisotopic mass is at or under the precursor
         // selection limit and it keeps a terminus, an endogenous cleavage, a sequence variant or a
         // KnownIncongruent feature. Any other peptide is dropped.
-        ProteinDigestor proteinDigestor = new ProteinDigestor(_cleavageRule, _missedCleavages, (peptide, minMass, maxMass) => (minMass.GetMass(MassType.Monoisotopic) <= _coreInformationProvider.PrecursorSelectionMaxMass) && (peptide.ContainsNTerminus || peptide.ContainsCTerminus || peptide.ContainsEndogenousCleavage || peptide.ContainsSequenceVariant || peptide.Features.Any(f => f.Type == ProteinFeatureType.KnownIncongruent)));
+        ProteinDigestor proteinDigestor = new ProteinDigestor(_coreInformationProvider, _cleavageRule, _missedCleavages, (peptide, minMass, maxMass) => (minMass.GetMass(MassType.Monoisotopic) <= _precursorSelectionMaxMass) && (peptide.ContainsNTerminus || peptide.ContainsCTerminus || peptide.ContainsEndogenousCleavage || peptide.ContainsSequenceVariant || peptide.Features.Any(f => f.Type == ProteinFeatureType.KnownIncongruent)));
         // This is lazy: nothing is digested until the caller enumerates the result.
         foreach (ICandidateIsoformSequence originalSequence in _original.GetCandidateIsoformSequences(messenger, cancellationToken, progress))
         {
-            foreach (IPeptide peptide in proteinDigestor.DigestSequence(_cleavageRule, "", " -", 0, originalSequence.Sequence, Array.Empty<string>()))
+            foreach (IPeptide peptide in proteinDigestor.DigestSequence(_cleavageRule, originalSequence.Sequence, originalSequence.PossibleModifications))
             {
                 // MinMass and MaxMass are read at each yield, so each candidate gets the values
                 // the digestor holds when this peptide is produced.
@@ -120,14 +123,14 @@ public class CandidateIsoformSequenceDigestor : ICandidateIsoformSequenceProvide
         public int StartIndex
         {
             // Cut points are relative to the source sequence, so they are shifted by its start.
-            // For example, a StartIndex of 10 and a cut point of 3 give 13.
-            get { return _original.StartIndex + _peptide.NTerminalCutPoint; }
+            // Cut points are 1-based, indices 0-based: a StartIndex of 10 and a cut point of 3 give 12.
+            get { return _original.StartIndex + _peptide.NTerminalCutPoint - 1; }
         }
 
         public int EndIndex
         {
             // This is also offset from the source StartIndex, not from the peptide's own start.
-            get { return _original.StartIndex + _peptide.CTerminalCutPoint; }
+            get { return _original.StartIndex + _peptide.CTerminalCutPoint - 1; }
         }
 
         public double GetMaximumMass(MassType massType)

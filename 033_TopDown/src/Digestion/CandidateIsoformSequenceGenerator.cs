@@ -41,6 +41,29 @@ namespace TopDown.Digestion
             _useMaximumMassToFilterAllFeatures = parameters.UseMaximumMassToFilterAllFeatures;
         }
 
+        /// <summary>
+        /// A generator with the default parameters and no source, for PopulateSequences.
+        /// </summary>
+        public CandidateIsoformSequenceGenerator(ICoreInformationProvider coreInformationProvider)
+            : this(coreInformationProvider, (IEnumerable<IProteinIsoform>)null, new Parameters())
+        {
+        }
+
+        /// <summary>
+        /// Sets each isoform's candidate sequences to the ones generated for it.
+        /// </summary>
+        public void PopulateSequences(IProteinEntry entry)
+        {
+            foreach (var isoform in entry.Isoforms)
+            {
+                PopulateSequences(isoform);
+            }
+        }
+
+        public void PopulateSequences(IProteinIsoform isoform)
+        {
+            isoform.CandidateIsoformSequences = GetCandidateIsoformSequences(new[] { isoform }).ToList();
+        }
 
         public IEnumerable<ICandidateIsoformSequence> GetCandidateIsoformSequences(IMessenger messenger = null, CancellationToken cancellationToken = default(CancellationToken), IProgress<double> progress = null)
         {

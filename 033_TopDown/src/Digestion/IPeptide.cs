@@ -17,5 +17,7 @@ namespace TopDown.Digestion
         bool ContainsNTerminus { get; }
         bool ContainsCTerminus { get; }
         int MissedCleavages { get; }
+        bool ContainsEndogenousCleavage { get; }
+        bool ContainsSequenceVariant { get; }
     }
 }

@@ -29,5 +29,7 @@ namespace TopDown.Digestion
         public bool ContainsNTerminus { get; set; }
         public bool ContainsCTerminus { get; set; }
         public int MissedCleavages { get; set; }
+        public bool ContainsEndogenousCleavage { get; set; }
+        public bool ContainsSequenceVariant { get; set; }
     }
 }

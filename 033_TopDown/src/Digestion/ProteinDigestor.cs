@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
 using TopDown.Proteomics;
+using TopDown.Tools;
 
 
 namespace TopDown.Digestion
@@ -18,8 +19,66 @@ namespace TopDown.Digestion
             MassType = massType;
         }
 
+        /// <summary>
+        /// A digestor that keeps the rule, the missed-cleavage limit and a filter for
+        /// DigestSequence; the filter sees each peptide with its minimum and maximum mass.
+        /// </summary>
+        public ProteinDigestor(ICoreInformationProvider infoProvider, ICleavageRule rule, int maximumMissCleavages,
+            Func<IPeptide, IDualMass, IDualMass, bool> filter, MassType massType = MassType.Monoisotopic) : this(infoProvider, massType)
+        {
+            Rule = rule;
+            MaximumMissCleavages = maximumMissCleavages;
+            Filter = filter;
+        }
+
         public ICoreInformationProvider InfoProvider { get; }
         public MassType MassType { get; }
+        public ICleavageRule Rule { get; }
+        public int MaximumMissCleavages { get; }
+        public Func<IPeptide, IDualMass, IDualMass, bool> Filter { get; }
+
+        /// <summary>
+        /// Mass range of the peptide DigestSequence yielded last.
+        /// </summary>
+        public IDualMass MinMass { get; private set; }
+        public IDualMass MaxMass { get; private set; }
+
+        /// <summary>
+        /// Lazily digests the sequence with the given rule and the digestor's missed-cleavage limit,
+        /// without a mass window; yields only the peptides the filter keeps, and sets MinMass and
+        /// MaxMass to each peptide's range (unmodified mass widened by its modified residues)
+        /// before yielding it.
+        /// </summary>
+        public IEnumerable<IPeptide> DigestSequence(ICleavageRule rule, string sequence, IEnumerable<IProteinFeature> features = null)
+        {
+            foreach (Peptide peptide in DigestProtein(sequence, rule, features, MaximumMissCleavages, 0, double.MaxValue))
+            {
+                peptide.ContainsEndogenousCleavage = peptide.Features.Any(f => ProteinFeature.IsEndogenousCleavage(f.Type));
+                peptide.ContainsSequenceVariant = peptide.Features.Any(f => f.Type == ProteinFeatureType.SequenceVariation);
+
+                IDualMass unmodified = peptide.Sequence.GetUnmodifiedSequenceMass(InfoProvider);
+                double minMono = unmodified.GetMass(MassType.Monoisotopic), minAverage = unmodified.GetMass(MassType.Average);
+                double maxMono = minMono, maxAverage = minAverage;
+                foreach (IProteinFeature feature in peptide.Features.Where(f => f.Type == ProteinFeatureType.ModifiedResidue))
+                {
+                    var modification = InfoProvider.GetModification(feature);
+                    double mono = modification.GetDeltaMass(MassType.Monoisotopic), average = modification.GetDeltaMass(MassType.Average);
+                    if (mono > 0) { maxMono += mono; maxAverage += average; }
+                    else { minMono += mono; minAverage += average; }
+                }
+
+                IDualMass minMass = new MassPair(minMono, minAverage);
+                IDualMass maxMass = new MassPair(maxMono, maxAverage);
+                if (Filter != null && !Filter(peptide, minMass, maxMass))
+                {
+                    continue;
+                }
+
+                MinMass = minMass;
+                MaxMass = maxMass;
+                yield return peptide;
+            }
+        }
 
 
         public List<IPeptide> DigestProtein(string sequence, ICleavageRule rule, IEnumerable<IProteinFeature> features = null,

@@ -15,5 +15,6 @@ namespace TopDown.Proteomics
         bool IsAlternateIsoform { get; }
         bool ContainsNTerminus { get; }
         bool ContainsCTerminus { get; }
+        ICollection<ICandidateIsoformSequence> CandidateIsoformSequences { get; set; }
     }
 }

@@ -1,0 +1,54 @@
+using TopDown.Digestion;
+using TopDown.Interfaces;
+using TopDown.Proteomics;
+using Xunit;
+
+namespace TopDown.Tests;
+
+public class DigestorJoinTests
+{
+    [Fact]
+    public void CandidateDigestor_KeepsTerminalTrypticPeptidesOfAnIsoform()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        ICleavageRule trypsin = provider.GetCleavageRules().Single(r => r.Description == "Trypsin");
+        var entry = new ProteinEntry("P1", "G1", "test");
+        var isoform = entry.CreateIsoform("P1-1", "test", "AAAKPAAARGGGKAAAK");
+        var generator = new CandidateIsoformSequenceGenerator(provider, new[] { isoform }, new CandidateIsoformSequenceGenerator.Parameters());
+
+        var digested = new CandidateIsoformSequenceDigestor(generator, trypsin, 0, provider).GetCandidateIsoformSequences().ToList();
+
+        // the middle piece GGGK reaches neither terminus and is dropped
+        Assert.Equal(new[] { "AAAKPAAAR", "AAAK" }, digested.Select(c => c.Sequence));
+        Assert.Equal(new[] { 13, 16 }, new[] { digested[1].StartIndex, digested[1].EndIndex });
+        Assert.True(digested[0].ContainsNTerminus && !digested[0].ContainsCTerminus);
+        Assert.Equal(18.010565 + 3 * 71.037114 + 128.094963, digested[1].GetMinimumMass(MassType.Monoisotopic), 4);
+    }
+
+    [Fact]
+    public void LazyProvider_FillsTheEntriesCandidateSequences()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        var entry = new ProteinEntry("P2", "G2", "test");
+        var isoform = entry.CreateIsoform("P2-1", "test", "MKLVAAGR");
+
+        var entries = new LazyCandidateEntryProvider(new ListEntryProvider(entry), provider).GetProteinEntries().ToList();
+
+        var candidate = Assert.Single(Assert.Single(Assert.Single(entries).Isoforms).CandidateIsoformSequences);
+        Assert.Equal("MKLVAAGR", candidate.Sequence);
+        Assert.Same(isoform, candidate.Isoform);
+    }
+
+    private class ListEntryProvider : IEntryProvider
+    {
+        private readonly ProteinEntry[] _entries;
+
+        public ListEntryProvider(params ProteinEntry[] entries) { _entries = entries; }
+
+        public event EventHandler<InvalidEntryArgs> InvalidEntry { add { } remove { } }
+        public int GetEntryCount() => _entries.Length;
+        public ProteinEntry GetProteinEntry(string accessionNumber) => _entries.Single(e => e.AccessionNumber == accessionNumber);
+        public IEnumerable<ProteinEntry> GetProteinEntries() => _entries;
+        public void Dispose() { }
+    }
+}
