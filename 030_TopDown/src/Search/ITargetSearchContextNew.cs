@@ -6,5 +6,7 @@ namespace TopDown.Search
     public interface ITargetSearchContextNew
     {
         ITarget Target { get; }
+
+        ITargetMatchInfo TargetMatchInfo { get; }
     }
 }
