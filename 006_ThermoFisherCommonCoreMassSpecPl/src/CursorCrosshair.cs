@@ -52,6 +52,22 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             }
         }
 
+        /// <summary>
+        /// Moves the crosshair to the x value in the region of the trace type that holds it, at
+        /// the region's middle height (nothing when no region holds the value).
+        /// </summary>
+        public void Update(Control control, CursorInput cursorInput, double xValue, CursorRegion.TraceType traceType, CursorPick.Style style)
+        {
+            CursorRegion region = cursorInput == null ? null : cursorInput.Find(xValue, style, traceType);
+            if (region == null)
+            {
+                Clear(control);
+                return;
+            }
+
+            Update(control, region, new Point(region.XCoordinateAtValue(xValue), region.Inner.Top + (region.Inner.Height / 2)));
+        }
+
         /// <summary>Moves the crosshair to point inside region (nothing when disabled).</summary>
         public void Update(Control control, CursorRegion region, Point point)
         {

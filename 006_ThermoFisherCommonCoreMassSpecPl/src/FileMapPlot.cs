@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using ThermoFisher.CommonCore.MassSpecPlot.CursorRegion;
+using static ThermoFisher.CommonCore.MassSpecPlot.CursorRegion;
 
 namespace ThermoFisher.CommonCore.MassSpecPlot
 {

@@ -16,6 +16,12 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             get { return _points[index]; }
         }
 
+        /// <summary>A copy of the points, in position order.</summary>
+        public PeaksPoint[] PointsArray()
+        {
+            return (PeaksPoint[])_points.Clone();
+        }
+
         public void PointsArray(PeaksPoint[] points)
         {
             _points = (PeaksPoint[])(points ?? new PeaksPoint[0]).Clone();
