@@ -98,10 +98,11 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             _baseOfFile = 0;
             FillDataTables(data, scansInFile, allScanTime);
 
-            // Mass spectrometry data takes the bandwidth the source reports. PDA data derives a
-            // band width from the spacing of its first scan, and that call also sets
-            // _firstTraceStart.
+            // Mass spectrometry data takes the bandwidth the source reports, its first band centred
+            // on the whole mass nearest lowMass. PDA data derives a band width from the spacing of
+            // its first scan, and that call also sets _firstTraceStart.
             double massBandwidth = (data.MassSpecData) ? data.Bandwidth : GetWidthOfEachTraceForPda(data, lowMass);
+            if (data.MassSpecData) _firstTraceStart = (int)(lowMass + 0.5) - (massBandwidth / 2.0);
 
             MassBandwidth = massBandwidth;
             _totalTraces = NumberOfTraces(new DoubleRange(lowMass, highMass));

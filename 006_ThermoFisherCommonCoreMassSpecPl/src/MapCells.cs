@@ -71,15 +71,15 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         }
 
         /// <summary>
-        /// The colour of a cell: blue, cyan, green, yellow to red as the fraction rises (or dark
-        /// grey levels for Monochrome).
+        /// The colour of a cell: from white through blue, green and yellow to red as the fraction
+        /// rises (or grey levels from white to black for Monochrome).
         /// </summary>
         public static Color CellColor(double fraction, MapStyleEnums.Style style)
         {
             fraction = Math.Max(0.0, Math.Min(1.0, fraction));
             if (style == MapStyleEnums.Style.Monochrome)
             {
-                int grey = (int)(230 * (1.0 - fraction));
+                int grey = (int)(255 * (1.0 - fraction));
                 return Color.FromArgb(grey, grey, grey);
             }
 
@@ -89,13 +89,54 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             switch (part)
             {
                 case 0:
-                    return Color.FromArgb(0, ramp, 255);
+                    return Color.FromArgb(255 - ramp, 255 - ramp, 255);
                 case 1:
-                    return Color.FromArgb(0, 255, 255 - ramp);
+                    return Color.FromArgb(0, ramp, 255 - ramp);
                 case 2:
                     return Color.FromArgb(ramp, 255, 0);
                 default:
                     return Color.FromArgb(255, 255 - ramp, 0);
+            }
+        }
+
+        /// <summary>
+        /// Draws the mass axis left of the area in place of the intensity axis: the band masses
+        /// (band 0 centred on lowMass) at a round step, with the axis name at the top.
+        /// </summary>
+        public void DrawMassAxis(Graphics graphics, Rectangle area, Rectangle margin, double lowMass, double bandwidth, int bands, string name, Font font, Color background)
+        {
+            if (bands <= 0 || bandwidth <= 0 || area.Height <= 0 || font == null)
+            {
+                return;
+            }
+
+            using (Brush clear = new SolidBrush(background))
+            {
+                graphics.FillRectangle(clear, margin);
+            }
+
+            double bandHeight = area.Height / (double)bands;
+            double step = bandwidth;
+            double[] factors = { 1, 2, 5 };
+            for (int i = 1; i < 30 && (step / bandwidth) * bandHeight < 2.0 * font.Height; i++)
+            {
+                step = factors[i % 3] * Math.Pow(10, i / 3) * bandwidth;
+            }
+
+            using (Pen pen = new Pen(Color.Black))
+            using (Brush text = new SolidBrush(Color.Black))
+            using (StringFormat format = new StringFormat { Alignment = StringAlignment.Far, LineAlignment = StringAlignment.Center })
+            {
+                graphics.DrawLine(pen, area.Left - 1, area.Top, area.Left - 1, area.Bottom);
+                double first = Math.Ceiling(lowMass / step) * step;
+                for (double mass = first; mass <= lowMass + (bands - 1) * bandwidth + 1e-9; mass += step)
+                {
+                    float y = (float)(area.Bottom - (((mass - lowMass) / bandwidth) + 0.5) * bandHeight);
+                    graphics.DrawLine(pen, area.Left - 5, y, area.Left - 1, y);
+                    graphics.DrawString(mass.ToString("0.##"), font, text, new RectangleF(margin.Left, y - font.Height, area.Left - 6 - margin.Left, 2 * font.Height), format);
+                }
+
+                graphics.DrawString(name ?? string.Empty, font, text, new RectangleF(margin.Left, margin.Top, area.Left - 6 - margin.Left, font.Height + 2), format);
             }
         }
     }

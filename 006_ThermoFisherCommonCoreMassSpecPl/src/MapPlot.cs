@@ -108,7 +108,16 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         /// </summary>
         protected void InitTraceList(int numberOfScans, int totalTraces, double startMass, double endMass, double[] scanTime)
         {
+            // Clearing the traces sets the full range; the zoom the plot had is kept.
+            double xStart = XAxisDataStart;
+            double xEnd = XAxisDataEnd;
+            bool fromStart = IsPlotFromStart;
+            bool toEnd = IsPlotToEnd;
             ClearTraceList();
+            XAxisDataStart = xStart;
+            XAxisDataEnd = xEnd;
+            IsPlotFromStart = fromStart;
+            IsPlotToEnd = toEnd;
             _scans = scanTime == null ? 0 : Math.Min(numberOfScans, scanTime.Length);
             _scanTime = scanTime;
             _bands = totalTraces;
@@ -232,7 +241,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         }
 
         /// <summary>
-        /// Draws axes and traces; the Density layout then paints the cells over the plot area.
+        /// Draws axes and traces; the Density layout then paints the cells over the plot area
+        /// and the band masses in place of the intensity axis.
         /// </summary>
         public override void Draw(Graphics graphics)
         {
@@ -247,6 +257,9 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 }
 
                 _plot3d.Draw(graphics, area, _data, _firstBand, _bands, _scanTime, _scans, XAxisDataStart, XAxisDataEnd, TopOfScale(), Style);
+                Font font = GraphFont ?? SystemFonts.DefaultFont;
+                Rectangle margin = Rectangle.FromLTRB(RectangleRegion.Left + 2, area.Top - font.Height - 4, area.Left - 1, area.Bottom + (font.Height / 2) + 1);
+                _plot3d.DrawMassAxis(graphics, area, margin, _lowMass, MassBandwidth, _bands, ZAxisName[0], font, Color.White);
             }
         }
 

@@ -9,8 +9,9 @@ using ThermoFisher.CommonCore.MassSpecPlot.Controls;
 namespace MassSpecPlotExample
 {
     /// <summary>
-    /// A window with the three plot controls of ThermoFisher.CommonCore.MassSpecPlot: a
-    /// chromatogram with two traces, an XY plot and a calibration curve, all with data made here.
+    /// A window with plot controls of ThermoFisher.CommonCore.MassSpecPlot: a chromatogram with
+    /// two traces, an XY plot, a calibration curve and a file map with two ion lines, all with
+    /// data made here.
     /// Once the window is shown it zooms and pans each plot through the controls' own methods and
     /// prints the ranges before and after, then closes after the given number of seconds
     /// (default 3; 0 closes as soon as the zooms are printed). A second argument names a PNG
@@ -42,6 +43,7 @@ namespace MassSpecPlotExample
         private readonly ChromatogramPlotControl _chromatogram = new ChromatogramPlotControl();
         private readonly XYPlotControl _xyPlot = new XYPlotControl();
         private readonly CalibrationCurvePlotControl _calibration = new CalibrationCurvePlotControl();
+        private readonly MapPlotControl _map = new MapPlotControl();
         private readonly System.Windows.Forms.Timer _closeTimer = new System.Windows.Forms.Timer();
         private readonly double _seconds;
         private readonly string _imagePath;
@@ -53,18 +55,22 @@ namespace MassSpecPlotExample
             ExitCode = 1;
             Text = "MassSpecPlot example";
             ClientSize = new Size(900, 700);
-            TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 2 };
+            TableLayoutPanel layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 3 };
             layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
             layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 50));
-            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 50));
+            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 34));
+            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 33));
+            layout.RowStyles.Add(new RowStyle(SizeType.Percent, 33));
             _chromatogram.Dock = DockStyle.Fill;
             _xyPlot.Dock = DockStyle.Fill;
             _calibration.Dock = DockStyle.Fill;
+            _map.Dock = DockStyle.Fill;
             layout.Controls.Add(_chromatogram, 0, 0);
             layout.SetColumnSpan(_chromatogram, 2);
             layout.Controls.Add(_xyPlot, 0, 1);
             layout.Controls.Add(_calibration, 1, 1);
+            layout.Controls.Add(_map, 0, 2);
+            layout.SetColumnSpan(_map, 2);
             Controls.Add(layout);
             LoadData();
             Shown += OnShown;
@@ -136,6 +142,8 @@ namespace MassSpecPlotExample
             calibration.SetIntensityRange(0, 5.5);
             _calibration.FittedCurveColor = Color.Blue;
             _calibration.SetCalculatedAmountMarker(45, 0.02 + 45 * 0.05);
+
+            _map.Map.PrepareData(new LinesMapSource());
         }
 
         private static double Peak(double x, double centre, double width, double height)
@@ -183,6 +191,16 @@ namespace MassSpecPlotExample
                 Render().Dispose();
                 Report("calibration zoomed in x", _calibration.CalibrationCurve);
                 _calibration.ResetScaling();
+
+                using (Bitmap image = Render())
+                {
+                    Report("map", _map.Map);
+                    Console.WriteLine("map coloured pixels: " + ColouredPixels(image, MapArea(image.Size)));
+                }
+
+                _map.ZoomInX();
+                Render().Dispose();
+                Report("map zoomed in x", _map.Map);
                 _chromatogram.ZoomInX();
                 using (Bitmap image = Render())
                 {
@@ -217,13 +235,39 @@ namespace MassSpecPlotExample
             using (Graphics graphics = Graphics.FromImage(image))
             {
                 graphics.Clear(Color.White);
-                int half = image.Height / 2;
-                _chromatogram.Draw(new Rectangle(0, 0, image.Width, half), graphics);
-                _xyPlot.Draw(new Rectangle(0, half, image.Width / 2, image.Height - half), graphics);
-                _calibration.Draw(new Rectangle(image.Width / 2, half, image.Width - image.Width / 2, image.Height - half), graphics);
+                int third = image.Height / 3;
+                _chromatogram.Draw(new Rectangle(0, 0, image.Width, third), graphics);
+                _xyPlot.Draw(new Rectangle(0, third, image.Width / 2, third), graphics);
+                _calibration.Draw(new Rectangle(image.Width / 2, third, image.Width - image.Width / 2, third), graphics);
+                _map.Draw(MapArea(image.Size), graphics);
             }
 
             return image;
+        }
+
+        private static Rectangle MapArea(Size size)
+        {
+            int third = size.Height / 3;
+            return new Rectangle(0, 2 * third, size.Width, size.Height - 2 * third);
+        }
+
+        /// <summary>Pixels in the area of a strong colour (the map's cells; axes and text are grey).</summary>
+        private static int ColouredPixels(Bitmap image, Rectangle area)
+        {
+            int count = 0;
+            for (int y = area.Top; y < area.Bottom; y++)
+            {
+                for (int x = area.Left; x < area.Right; x++)
+                {
+                    Color c = image.GetPixel(x, y);
+                    if (Math.Max(c.R, Math.Max(c.G, c.B)) - Math.Min(c.R, Math.Min(c.G, c.B)) > 150)
+                    {
+                        count++;
+                    }
+                }
+            }
+
+            return count;
         }
 
         private static CursorRegion FirstRegion(CursorInput cursor)
@@ -237,6 +281,62 @@ namespace MassSpecPlotExample
             DoubleRange y = plot.IntensityRange;
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: x {1:0.###} - {2:0.###}, y {3:0.###} - {4:0.###} ({5})",
                 name, x.Low, x.High, y.Low, y.High, plot.NormalMode));
+        }
+    }
+
+    /// <summary>
+    /// Forty scans, 0.1 min apart, of m/z 400 to 420 in steps of 0.5: an ion at m/z 405 that
+    /// elutes at 1.2 min and one at m/z 414 at 2.6 min, over a low flat background.
+    /// </summary>
+    internal class LinesMapSource : MapDataSourceBase
+    {
+        public LinesMapSource()
+        {
+            Scans = 40;
+            FirstSpectrum = 1;
+            LowMass = 400;
+            HighMass = 420;
+            Bandwidth = 1;
+            MassSpecData = true;
+        }
+
+        public override double StartTime(int scan)
+        {
+            return (scan - FirstSpectrum) * 0.1;
+        }
+
+        public override GraphicsScan GetIndex(int scan)
+        {
+            return GetScan(scan);
+        }
+
+        public override GraphicsScan GetScan(int scan)
+        {
+            double time = StartTime(scan);
+            PeaksPoint[] points = new PeaksPoint[41];
+            for (int i = 0; i < points.Length; i++)
+            {
+                double mass = 400 + i * 0.5;
+                double intensity = 100 + Line(time, mass, 1.2, 405, 1e5) + Line(time, mass, 2.6, 414, 6e4);
+                points[i] = new PeaksPoint(mass, intensity);
+            }
+
+            PeaksPointArray readings = new PeaksPointArray();
+            readings.PointsArray(points);
+            GraphicsScan graphicsScan = new GraphicsScan(1) { StartTime = time, LowMass = LowMass, HighMass = HighMass };
+            graphicsScan.SetReadings(readings, readings.Length, 0);
+            return graphicsScan;
+        }
+
+        public override bool PassesFilter(int scan)
+        {
+            return true;
+        }
+
+        private static double Line(double time, double mass, double apex, double ion, double height)
+        {
+            double t = (time - apex) / 0.25;
+            return Math.Abs(mass - ion) < 0.01 ? height * Math.Exp(-0.5 * t * t) : 0;
         }
     }
 }

@@ -77,4 +77,16 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Tests
             Assert.Equal((25.0, 75.0, 0.0, 5.5), zoomed);
         }
     }
+
+        [Fact]
+        public void FileMapShowsTheScansOfItsSourceAsColouredCellsAndZooms()
+        {
+            var full = _run.Ranges("map");
+            Assert.Equal((0.0, 3.9), (full.XLow, full.XHigh));
+            Match m = Regex.Match(_run.Output, @"map coloured pixels: (\d+)");
+            Assert.True(m.Success && int.Parse(m.Groups[1].Value) > 500, _run.Output);
+            var zoomed = _run.Ranges("map zoomed in x");
+            Assert.Equal((0.975, 2.925), (zoomed.XLow, zoomed.XHigh));
+        }
+    }
 }
