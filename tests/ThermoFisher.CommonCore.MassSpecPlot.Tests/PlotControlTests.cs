@@ -76,7 +76,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Tests
             Assert.Equal((0.0, 100.0, 0.0, 5.5), full);
             Assert.Equal((25.0, 75.0, 0.0, 5.5), zoomed);
         }
-    }
 
         [Fact]
         public void FileMapShowsTheScansOfItsSourceAsColouredCellsAndZooms()
