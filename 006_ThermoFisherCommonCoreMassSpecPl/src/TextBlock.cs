@@ -24,6 +24,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             public double Row;
             public Color Color;
             public bool Bold;
+            public bool Appended;
         }
 
         public TextBlock(float widthInCharacters, float lines, Font font)
@@ -50,6 +51,17 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             Lines = Math.Max(Lines, (float)Math.Ceiling(row + 1));
         }
 
+        /// <summary>
+        /// Adds text on the row of the last item, gap characters after where that item ends
+        /// (on row 0 from the left edge when the block is empty).
+        /// </summary>
+        public void Append(string text, double gap, Color color, bool bold)
+        {
+            double row = _items.Count > 0 ? _items[_items.Count - 1].Row : 0;
+            _items.Add(new Item { Text = text ?? string.Empty, Column = gap, Row = row, Color = color, Bold = bold, Appended = true });
+            Lines = Math.Max(Lines, (float)Math.Ceiling(row + 1));
+        }
+
         /// <summary>The pixel size of the block in the given font.</summary>
         public Size Measure(Graphics graphics, Font plotFont)
         {
@@ -69,13 +81,16 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
             float lineHeight = font.GetHeight(graphics);
             float charWidth = graphics.MeasureString("W", font).Width;
+            float lastRight = area.Left;
             foreach (Item item in _items)
             {
                 using (Font itemFont = new Font(font, item.Bold ? FontStyle.Bold : font.Style))
                 using (Brush brush = new SolidBrush(item.Color))
                 {
                     SizeF size = graphics.MeasureString(item.Text, itemFont);
-                    float x = item.Column == Centred ? area.Left + (area.Width - size.Width) / 2 : area.Left + (float)item.Column * charWidth;
+                    float x = item.Appended ? lastRight + (float)item.Column * charWidth
+                        : item.Column == Centred ? area.Left + (area.Width - size.Width) / 2 : area.Left + (float)item.Column * charWidth;
+                    lastRight = x + size.Width;
                     float y = area.Top + (float)item.Row * lineHeight;
                     graphics.DrawString(item.Text, itemFont, brush, x, y);
                 }

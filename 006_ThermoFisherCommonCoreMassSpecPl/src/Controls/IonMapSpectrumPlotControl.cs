@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using ThermoFisher.CommonCore.Data;
 using ThermoFisher.CommonCore.Data.Business;
 using ThermoFisher.CommonCore.Data.ExtensionMethods;
+using ThermoFisher.CommonCore.PlotCore;
 
 namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
 {
