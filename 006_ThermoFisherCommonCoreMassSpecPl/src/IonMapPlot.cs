@@ -208,7 +208,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         {
             get
             {
-                DoubleRange temp = default(DoubleRange);
+                DoubleRange temp = new DoubleRange(0, 0);
 
                 // Unlike Draw, this checks the order first and falls back to 0 to 200 for an order
                 // with no limits.
