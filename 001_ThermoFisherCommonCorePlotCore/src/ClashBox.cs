@@ -49,6 +49,30 @@ namespace ThermoFisher.CommonCore.PlotCore
 
         public ReadOnlyCollection<Box> Boxes => _boxes.AsReadOnly();
 
+        /// <summary>
+        /// Takes a box.
+        /// </summary>
+        public void Add(Box box)
+        {
+            _boxes.Add(box);
+        }
+
+        /// <summary>
+        /// True when the box left..right, top..bottom overlaps a taken one.
+        /// </summary>
+        public bool Test(int left, int right, int top, int bottom)
+        {
+            foreach (var box in _boxes)
+            {
+                if (left <= box.Right && right >= box.Left && top <= box.Bottom && bottom >= box.Top)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
         public void Clear()
         {
             _boxes.Clear();

@@ -41,6 +41,25 @@ namespace ThermoFisher.CommonCore.PlotCore
         }
 
         /// <summary>
+        /// Records the drawn line (x1, y1) to (x2, y2): each column it crosses keeps the higher
+        /// (smaller y) of its height and the line's.
+        /// </summary>
+        public void TraceHeight(int x1, int y1, int x2, int y2)
+        {
+            if (x2 < x1)
+            {
+                TraceHeight(x2, y2, x1, y1);
+                return;
+            }
+
+            for (var x = Math.Max(x1, _left); x <= Math.Min(x2, _right) && _heights.Length != 0; x++)
+            {
+                var y = x2 == x1 ? Math.Min(y1, y2) : (int)(y1 + (double)(x - x1) * (y2 - y1) / (x2 - x1));
+                _heights[x - _left] = Math.Min(_heights[x - _left], y);
+            }
+        }
+
+        /// <summary>
         /// Takes a copy of the profile once the whole trace is drawn; Above answers from this copy,
         /// so that labels placed afterwards all see the same finished trace.
         /// </summary>

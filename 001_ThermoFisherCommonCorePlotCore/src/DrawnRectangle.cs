@@ -12,6 +12,21 @@ namespace ThermoFisher.CommonCore.PlotCore
         public PlotRectangle RectangleRegion { get; set; }
 
         /// <summary>
+        /// Draws the thing on the surface; a bare rectangle draws nothing.
+        /// </summary>
+        public virtual void Draw(IPlotRender render)
+        {
+        }
+
+        /// <summary>
+        /// The rectangle with the given edges.
+        /// </summary>
+        public static PlotRectangle CreateRectangle(int left, int top, int right, int bottom)
+        {
+            return new PlotRectangle(left, top, right - left, bottom - top);
+        }
+
+        /// <summary>
         /// Pen width for a line of thickness pixels on this surface (at least 1).
         /// </summary>
         public static double GetPenWidth(IPlotRender render, double thickness = 1.0)

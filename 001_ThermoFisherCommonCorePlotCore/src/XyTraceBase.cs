@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using System.Text;
 using System.Collections.Generic;
+using ThermoFisher.CommonCore.MassSpecPlot;
 using ThermoFisher.CommonCore.PlotCore.Interfaces;
 
 namespace ThermoFisher.CommonCore.PlotCore

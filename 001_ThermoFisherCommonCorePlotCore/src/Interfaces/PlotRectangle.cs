@@ -25,6 +25,11 @@ namespace ThermoFisher.CommonCore.PlotCore.Interfaces
 
         public int Height { get; set; }
 
+        /// <summary>
+        /// The resolution the rectangle is meant for, in dots per inch (0: the surface's own).
+        /// </summary>
+        public double CustomDpi { get; set; }
+
         public int Left => X;
 
         public int Top => Y;
