@@ -14,6 +14,7 @@ namespace ThermoFisher.CommonCore.PlotCore
     {
         private bool _baseLocked;
         private double _lockedBase;
+        private PlotRectangle _labelRectangleRegion;
 
         /// <summary>
         /// The Y scale of a trace: the percentages of the base at the bottom and top of the plot
@@ -58,9 +59,13 @@ namespace ThermoFisher.CommonCore.PlotCore
         public PlotFont DrawFont { get; set; }
 
         /// <summary>
-        /// The area labels may use (often larger than RectangleRegion).
+        /// The area labels may use (often larger than RectangleRegion); RectangleRegion until set.
         /// </summary>
-        public PlotRectangle LabelRectangleRegion { get; set; }
+        public PlotRectangle LabelRectangleRegion
+        {
+            get => _labelRectangleRegion.Width > 0 ? _labelRectangleRegion : RectangleRegion;
+            set => _labelRectangleRegion = value;
+        }
 
         public BaseMode BaseModeForTrace { get; set; }
 
