@@ -60,32 +60,12 @@ namespace PlotCoreExample
                     yAxis.SetDataRange(0, maxIntensity, true);
                     yAxis.Draw(new PlotStringFormat { Alignment = PlotTextAlignment.Right, LineAlignment = PlotStringAlignment.Center });
 
-                    // The spectrum trace: one stick per centroid, labelled with the builder's lines.
-                    var tracePen = new PlotPen(PlotColor.FromRgb(0, 0, 160), 2);
-                    var sticks = masses.Select((m, i) =>
-                    {
-                        double x = left + (m - lowMass) / (highMass - lowMass) * (right - left);
-                        double y = bottom - intensities[i] / maxIntensity * (bottom - top);
-                        return new PlotLine(x, bottom, x, y);
-                    }).ToArray();
-                    render.DrawLines(tracePen, sticks);
-                    var labelBrush = new PlotSolidColorBrush(PlotColor.DarkOliveGreen);
-                    for (int i = 0; i < masses.Length; i++)
-                    {
-                        // Small peaks stay unlabelled so the labels of a cluster do not overlap.
-                        if (intensities[i] < 0.25 * intensities.Max())
-                        {
-                            continue;
-                        }
-                        var lines = labels.AddCustomLabels(TraceId, masses[i], false);
-                        double y = sticks[i].To.Y - 4;
-                        foreach (TextLabelData line in lines.Reverse())
-                        {
-                            PlotSize size = render.MeasureStringExact(line.LabelText, font);
-                            y -= size.Height + 2;
-                            render.DrawText(line.LabelText, font, labelBrush, (int)sticks[i].To.X, (int)y, PlotTextAlignment.Center);
-                        }
-                    }
+                    // The spectrum trace: sticks with the label builder's lines over each apex.
+                    var trace = new SpectrumTrace { RectangleRegion = new PlotRectangle(left, top, right - left, bottom - top), DrawFont = font, TraceId = TraceId, MaxPercent = 110, PeakLabelBuilderInterface = labels };
+                    trace.SetPeaks(new ThermoFisher.CommonCore.PlotCore.PeaksPointArray(masses.Select((m, i) => new ThermoFisher.CommonCore.PlotCore.PeaksPoint(m, intensities[i])).ToArray()));
+                    trace.SetRange(lowMass, highMass, 0, 0);
+                    trace.SetLabeling(true, 4, false, false, false, 2, false, false, 0);
+                    trace.Draw(render);
                     render.DrawText("m/z", font, PlotBrush.Black, (right + left) / 2, bottom + 30, PlotTextAlignment.Center);
                 }
                 bitmap.Save(output, ImageFormat.Png);
