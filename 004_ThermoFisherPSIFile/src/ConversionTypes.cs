@@ -62,5 +62,9 @@ namespace ThermoFisher.PSIFile
         /// Copies all RAW files in a folder to a new location
         /// </summary>
         CopyAllRawFiles,
+        /// <summary>
+        /// Converts an SRF file to DTA and OUT files
+        /// </summary>
+        SrfToDtaAndOut,
     }
 }

@@ -703,7 +703,9 @@ namespace ThermoFisher.PSIFile
             this._path = Path.GetDirectoryName(this._completeFilename);
             this._resolution = _rawfileReader.RunHeader.MassResolution;
             this._sampleId = _rawfileReader.SampleInformation.SampleId;
-            this.UserName = _rawfileReader.FileHeader.WhoCreatedId;
+
+            // A user name set on the base class overrides the file's creator.
+            this.UserName = this.UserName.Length > 0 ? this.UserName : _rawfileReader.FileHeader.WhoCreatedId;
 
             // A sample name set on the base class overrides the file's sample id.
             if (this.Sample.Length > 0)

@@ -370,7 +370,7 @@ namespace ThermoFisher.CreatePSIFile
           }
         }
       }
-      else if (ConversionType == ConversionTypes.MzmlToDtaConversion)
+      else if (ConversionType == ConversionTypes.MzmlToDtaConversion || ConversionType == ConversionTypes.SrfToDtaAndOut)
       {
         // Check to see if we need to delete the DTA folder
         if (System.IO.Directory.Exists(DtaFolder))
@@ -455,15 +455,13 @@ namespace ThermoFisher.CreatePSIFile
           RawFilename = RawFilename,
           SelectedChromatogram = ChromatogramType,
           SelectedDataTypes = SpectralDataType,
-          SelectedScans = ExportScanType
+          SelectedScans = ExportScanType,
+          EMail = ContactEmail,
+          LSId = LsId,
+          Organization = ContactOrganization,
+          Url = ContactUrl,
+          UserName = ContactName
         };
-        // The contact fields are read back from the RAWFile after it is built. They overwrite
-        // whatever the caller set on this object.
-        ContactEmail = oConvert.EMail;
-        LsId = oConvert.LSId;
-        ContactOrganization = oConvert.Organization;
-        ContactUrl = oConvert.Url;
-        ContactName = oConvert.UserName;
         oConvert.UpdateLabelHandler += UpdateStatusControl;
         oConvert.UpdateProgressHandler += UpdateProgressBarControl;
 
@@ -586,7 +584,7 @@ namespace ThermoFisher.CreatePSIFile
         oConvert.UpdateProgressHandler += UpdateProgressBarControl;
         oConvert.ImportmzML(SrfFilename, XmlFilename, XmlFormatType);
       }
-      else if (ConversionType == ConversionTypes.MzmlToDtaConversion)
+      else if (ConversionType == ConversionTypes.SrfToDtaAndOut)
       {
         // Convert SRF to DTA files
         SRFFile oConvert = new SRFFile();

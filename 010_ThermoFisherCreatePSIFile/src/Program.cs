@@ -77,7 +77,7 @@ namespace ThermoFisher.CreatePSIFile
             Console.WriteLine("            -to_dtaout                  convert the SRF file to DTA and OUT files");
             Console.WriteLine("            -to_dta                     convert the mzML file to DTA files");
             Console.WriteLine("            -to_mgf                     convert the RAW file to a MGF file");
-            Console.WriteLine("            -to_mzl                     convert the RAW file to a mzML file");
+            Console.WriteLine("            -to_mzml                    convert the RAW file to a mzML file");
             Console.WriteLine("            -to_raw                     convert the mzML file to a RAW file");
             Console.WriteLine("            -to_srf                     convert the mzML file to a SRF file");
             Console.WriteLine("            -url 'string'               the Url address for the operator.  Must be within double quotes and a space is needed between the command option and string");
@@ -488,7 +488,7 @@ namespace ThermoFisher.CreatePSIFile
 
                                 if (stringToExamine == "-to_dtaout")
                                 {
-                                    conversionType = ConversionTypes.MzmlToDtaConversion;
+                                    conversionType = ConversionTypes.SrfToDtaAndOut;
                                 }
 
                                 else if (stringToExamine == "-to_mgf")

@@ -257,6 +257,37 @@ public class ConversionTests
     }
 
     [Fact]
+    public void SrfToDtaAndOutGivesBackTheSrfsDtaAndOutFiles()
+    {
+        string folder = TestFiles.NewFolder();
+        string srf = MakeSrf(folder);
+        string dtas = Path.Combine(folder, "exported");
+
+        var result = ProgramRunner.Run(folder, "-to_dtaout", "-U" + srf, "-D" + dtas);
+
+        Assert.True(Directory.Exists(dtas), result.Output);
+        Assert.Equal(["run01.10.10.2.dta", "run01.12.12.3.dta"], Directory.GetFiles(dtas, "*.dta").Select(Path.GetFileName).Order());
+        Assert.Equal(["run01.10.10.2.out"], Directory.GetFiles(dtas, "*.out").Select(Path.GetFileName));
+        Assert.Equal("1000.500000 2", File.ReadLines(Path.Combine(dtas, "run01.10.10.2.dta")).First());
+        Assert.Contains("K.PEPTIDER.A", File.ReadAllText(Path.Combine(dtas, "run01.10.10.2.out")));
+    }
+
+    [Fact]
+    public void RawToMzmlWritesTheGivenContactIntoTheMzml()
+    {
+        string folder = TestFiles.NewFolder();
+        string raw = MakeRaw(folder);
+        string mzml = Path.Combine(folder, "contact.mzML");
+
+        var result = ProgramRunner.Run(folder, "-to_mzml", "-R" + raw, "-X" + mzml, "-user", "Ada Lovelace", "-email", "ada@example.org");
+
+        Assert.True(File.Exists(mzml), result.Output);
+        string text = File.ReadAllText(mzml);
+        Assert.Contains("value=\"Ada Lovelace\"", text);
+        Assert.Contains("value=\"ada@example.org\"", text);
+    }
+
+    [Fact]
     public void RawToMgfWritesTheMsMsScans()
     {
         string folder = TestFiles.NewFolder();
@@ -284,6 +315,8 @@ public class ConversionTests
         Assert.Equal(0, help.ExitCode);
         Assert.Contains("ConvertPSIFile usage: [options]", help.Output);
         Assert.Contains("-to_mgf", help.Output);
+        Assert.Contains("-to_mzml ", help.Output);
+        Assert.DoesNotContain("-to_mzl ", help.Output);
         Assert.Equal(0, version.ExitCode);
         Assert.StartsWith("CreatePSIFile version ", version.Output);
         Assert.DoesNotContain("usage", version.Output);
