@@ -27,4 +27,9 @@ public class BayesianChargeFinder(IChargeData chargeEmpiricalData) : IChargeFind
         var result = new ChargeFinderResultSet(chargeFinderResults);
         return result;
     }
+
+    /// <summary>
+    /// A group of slopes is scored at its mean slope.
+    /// </summary>
+    public IChargeFinderResultSet FindCharge(ICollection<double> slopes) => FindCharge(slopes.Average());
 }

@@ -1,4 +1,3 @@
-using TopDown.Parameters;
 namespace TopDown.Cadmium;
 /// <summary>
 /// Holds the display metadata for a parameter; the attribute itself only stores these values.

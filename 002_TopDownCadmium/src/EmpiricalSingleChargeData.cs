@@ -1,6 +1,5 @@
 using MathNet.Numerics.Statistics;
 using System.Linq;
-using TopDown.Extensions;
 
 namespace TopDown.Cadmium;
 

@@ -9,10 +9,6 @@ namespace TopDown.Cadmium.ChargeAssignment
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using TopDown.Core;
-    using TopDown.Core.ChargeDeterminor;
-    using TopDown.Core.Extended.Exceptions;
-    using TopDown.Extended;
     using TopDown.Interfaces;
     using TopDown.Tools;
 

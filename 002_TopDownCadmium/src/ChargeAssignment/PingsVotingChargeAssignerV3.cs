@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Collections;
 using MathNet.Numerics;
 using MathNet.Numerics.Statistics;
-using TopDown.Core;
 using MathNet.Numerics.Distributions;
 using TopDown.SpectralProcessing;
 using TopDown.MassSpectrometry;
@@ -319,8 +318,8 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
         {
             // Fits mean slope against charge with the line forced through zero, so slope =
             // _regSlope · z. Dividing an ion's slope by it gives a fractional charge.
-            return Fit.LineThroughOrigin(_chargeData.SingleChargeDatas.Select(x => (double)x.Charge),
-                _chargeData.SingleChargeDatas.Select(x => x.Mean));
+            return Fit.LineThroughOrigin(_chargeData.SingleChargeDatas.Select(x => (double)x.Charge).ToArray(),
+                _chargeData.SingleChargeDatas.Select(x => x.Mean).ToArray());
         }
 
         private int ChargeFromSlope(double slope)

@@ -174,7 +174,7 @@ namespace TopDown.Cadmium.ChargeAssignment
                             }
                         }
 
-                        chargeList.Add(new WrappingChargeAssignedIon(cips[i], ChargeFinder.FindCharge(bestHighSlopeMatch).BestResult.Charge, 1, 0));
+                        chargeList.Add(new WrappingChargeAssignedIon(cips[i], ChargeFinder.FindCharge(bestHighSlopeMatch, 1).BestResult.Charge, 1, 0));
                     }
                 }
                 else

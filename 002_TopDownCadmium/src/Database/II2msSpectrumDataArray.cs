@@ -1,3 +1,5 @@
+using TopDown.MassSpectrometry;
+
 namespace TopDown.Cadmium.Database;
 
 /// <summary>

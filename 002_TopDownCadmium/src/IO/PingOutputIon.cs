@@ -1,4 +1,3 @@
-using TopDown.MassSpectrometry.Peaks;
 using TopDown.Tools;
 namespace TopDown.Cadmium.IO;
 

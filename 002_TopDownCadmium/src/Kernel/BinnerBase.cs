@@ -1,4 +1,3 @@
-using static TopDown.Constants;
 using TopDown.Tools;
 
 namespace TopDown.Cadmium.Kernel;

@@ -1,5 +1,4 @@
 using TopDown.Tools;
-using static TopDown.Constants;
 
 namespace TopDown.Cadmium.Kernel;
 

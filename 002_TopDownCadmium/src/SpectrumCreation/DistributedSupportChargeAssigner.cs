@@ -78,7 +78,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                         return new FixedSampleRateBinner(0.1, minMass, maxMass, cutOffSigma);
                     }
                 );
-                var creator = new KdeMassSpectrumCreator(parameters, kernelFactory, binnerFactory, parallelOptions:parallelOptions);
+                var creator = new KdeMassSpectrumCreator(parameters, kernelFactory, binnerFactory, po:parallelOptions);
                 var profileSpectrum = creator.Create(temp);
                 var centroidData = new Centroider().CalculateCentroidData(profileSpectrum);
                 // With no peak left, the remaining ambiguous ions are kept with their most likely

@@ -8,7 +8,6 @@ using MathNet.Numerics.Distributions;
 using TopDown.Cadmium.ChargeAssignment;
 using TopDown.Cadmium.Kernel;
 using TopDown.MassSpectrometry;
-using TopDown.Numerics.LinearAlgebra;
 using TopDown.Tools;
 using TopDown.SpectralProcessing;
 using Utility = TopDown.Tools.Utility;

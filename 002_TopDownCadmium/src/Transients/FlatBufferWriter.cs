@@ -1,5 +1,5 @@
 using System.Numerics;
-using FlatBuffers;
+using Google.FlatBuffers;
 using thermofisher.schema.stori;
 using TopDown.Tools;
 

@@ -1,7 +1,5 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 using MathNet.Numerics.LinearAlgebra;
-using TopDown.Core.Extensions;
-using TopDown.Interfaces.Extended;
 using TopDown.MassSpectrometry;
 using TopDown.SpectralProcessing;
 using TopDown.Thermo;

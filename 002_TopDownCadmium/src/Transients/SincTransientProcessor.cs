@@ -1,21 +1,13 @@
 using System;
 using System.Collections.Generic;
-using TopDown.Cadmium.Interfaces;
-using TopDown.Cadmium.Interfaces.Extended;
 using System.Linq;
 using System.Numerics;
 using MathNet.Numerics;
 using System.Diagnostics.CodeAnalysis;
-using TopDown.Cadmium.FTMS;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using TopDown.Cadmium.Processors.Base_Classes;
-using TopDown.Cadmium.ExtensionMethods;
-using TopDown.Cadmium.Utility;
 using System.Threading;
 using System.Threading.Tasks;
-using TopDown.Cadmium.Processors;
-using TopDown.Cadmium.Exceptions;
 using System.Runtime.Intrinsics;
 using System.Runtime.Intrinsics.X86;
 
@@ -392,7 +384,7 @@ namespace TopDown.Cadmium.Transients
                     X[i - (int)LO] = (i - trueApexIndex);
                 }
 
-                var inRangeComplexArray = InterpolatedSection.Section[new Range((int)LO, (int)HI + 1)];
+                var inRangeComplexArray = InterpolatedSection.Section[new System.Range((int)LO, (int)HI + 1)];
                 var phases = new double[inRangeComplexArray.Length];
                 for (int i = 0; i < inRangeComplexArray.Length; ++i)
                 {

@@ -4,10 +4,8 @@ using System.IO.Compression;
 using System.Numerics;
 using System.Runtime.CompilerServices;
 using MathNet.Numerics.Statistics;
-using TopDown.Core.ExtendedInterfaces;
 using thermofisher.schema.stori;
 using TopDown.Interfaces;
-using TopDown.Interfaces.Extended;
 
 namespace TopDown.Cadmium.Transients
 {
@@ -26,7 +24,7 @@ namespace TopDown.Cadmium.Transients
             {
                 // Default tolerance for matching embedded peaks to raw-file centroids; used only
                 // on the embedded path.
-                SetParameter(MatchCentroidTolerance, "10ppm", trySet: false);
+                SetParameter(MatchCentroidTolerance, "10ppm", overwriteValue: true);
             }
         }
         
@@ -44,7 +42,7 @@ namespace TopDown.Cadmium.Transients
             _parameters = parameters ?? new StoriBytesReader.Parameters();
             _mzFilter = mzFilter;
             _aggregator = aggregator;
-            _tolerance = _parameters.GetTolerance(Parameters.MatchCentroidTolerance);
+            _tolerance = (Tolerance)_parameters.GetTolerance(Parameters.MatchCentroidTolerance);
         }
 
         private readonly StoriBytesReader.Parameters _parameters;
@@ -108,7 +106,7 @@ namespace TopDown.Cadmium.Transients
         private TransientInfo ReadFlatBuffer(byte[] bytes, bool needHeights = true, bool needNoise = true)
         {
             var model = thermofisher.schema.stori.Stori
-                .GetRootAsStori(new FlatBuffers.ByteBuffer(bytes));
+                .GetRootAsStori(new Google.FlatBuffers.ByteBuffer(bytes));
             
             // Bind buffer data.
             var frequenciesKHz = model.GetFrequenciesKHzArray();
@@ -325,7 +323,7 @@ namespace TopDown.Cadmium.Transients
         private TransientSummary ReadFlatBufferSummary(byte[] bytes)
         {
             var model = thermofisher.schema.stori.Stori
-                .GetRootAsStori(new FlatBuffers.ByteBuffer(bytes));
+                .GetRootAsStori(new Google.FlatBuffers.ByteBuffer(bytes));
 
             
             // Bind buffer data.

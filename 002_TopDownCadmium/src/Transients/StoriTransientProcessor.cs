@@ -1,11 +1,8 @@
 using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.Runtime.Intrinsics.X86;
-using TopDown.Backpack;
-using TopDown.Manager.Configuration;
 using TopDown.Tools;
 using System.Threading;
-using TopDown.Cadmium.Transients.Yaml;
 
 namespace TopDown.Cadmium.Transients
 {

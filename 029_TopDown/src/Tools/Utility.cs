@@ -99,6 +99,21 @@ namespace TopDown.Tools
         }
 
         /// <summary>
+        /// Text read as T (invariant culture), or the fallback when it does not convert.
+        /// </summary>
+        public static T GetSafe<T>(this string text, T fallbackValue) where T : struct
+        {
+            try
+            {
+                return text == null ? fallbackValue : (T)Convert.ChangeType(text.Trim(), typeof(T), System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return fallbackValue;
+            }
+        }
+
+        /// <summary>
         /// Converts a value (such as log text or a nullable number) to T with the invariant
         /// culture; null, DBNull or a value that does not convert gives default(T).
         /// </summary>

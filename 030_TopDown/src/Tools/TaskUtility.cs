@@ -33,6 +33,19 @@ namespace TopDown.Tools
             Parallel.ForEach(new OrderedSerial<T>(source), parallelOptions, body);
         }
 
+        /// <summary>
+        /// After each item the number of items finished so far is handed to itemDone.
+        /// </summary>
+        public static void RunParallelOrSerialForEach<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Action<T, ParallelLoopState> body, Action<int> itemDone)
+        {
+            int done = 0;
+            RunParallelOrSerialForEach(source, parallelOptions, (item, state) =>
+            {
+                body(item, state);
+                itemDone(Interlocked.Increment(ref done));
+            });
+        }
+
         public static async Task RunParallelOrSerialForEachAsync<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Func<T, CancellationToken, ValueTask> body)
         {
             var cancellationToken = parallelOptions?.CancellationToken ?? CancellationToken.None;

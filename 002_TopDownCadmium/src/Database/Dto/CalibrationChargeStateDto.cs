@@ -1,6 +1,5 @@
 using SQLite;
 using TopDown.Cadmium.IO;
-using TopDown.ThermoDataReader.Readers;
 
 namespace TopDown.Cadmium.Database.Dto
 {

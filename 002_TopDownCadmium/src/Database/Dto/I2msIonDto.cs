@@ -1,8 +1,6 @@
 using SQLite;
 using TopDown.Cadmium.ChargeAssignment;
-using TopDown.Cadmium.Database.Algorithm;
 using TopDown.Cadmium.IO;
-using TopDown.Cadmium.Numerator;
 using TopDown.Tools;
 
 namespace TopDown.Cadmium.Database.Dto

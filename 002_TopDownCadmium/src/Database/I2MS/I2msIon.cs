@@ -1,6 +1,4 @@
 using TopDown.Cadmium.ChargeAssignment;
-using TopDown.Data.Enums;
-using TopDown.Data.Models.I2MS;
 
 namespace TopDown.Cadmium.Database.I2MS
 {

@@ -9,11 +9,9 @@ using TopDown.Cadmium.Database.I2MS;
 using TopDown.Cadmium.Transients;
 using System.Linq;
 using TopDown.Cadmium.ChargeAssignment;
-using TopDown.Tools.Keys;
 using System.Buffers;
 using System.IO.Compression;
 using MathNet.Numerics.LinearAlgebra;
-using TopDown.Database.SQLite.Migrations.I2MS._1._15;
 using System.Reflection;
 using TopDown.Cadmium.IO;
 

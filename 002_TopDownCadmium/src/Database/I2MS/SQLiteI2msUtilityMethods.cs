@@ -13,7 +13,7 @@ namespace TopDown.Cadmium.Database.I2MS
         public static void AddDataArray(double[] input, BinarySpectrum result, mzMLCompressionModes compressionMode, bool isMz, DataArrayType dataArrayType)
         {
             byte[] intermediate;
-            if (compressionMode == mzMLCompressionModes.no || compressionMode == mzMLCompressionModes.zlib)
+            if (compressionMode == mzMLCompressionModes.Not || compressionMode == mzMLCompressionModes.Gzip)
             {
                 intermediate = TopDown.Tools.Utility.ConvertToByteArray(input);
             }
@@ -30,28 +30,28 @@ namespace TopDown.Cadmium.Database.I2MS
             }
 
             // Compression comes after numpress, so a reader has to inflate before decoding.
-            if (compressionMode == mzMLCompressionModes.numpressLinearZlib || compressionMode == mzMLCompressionModes.zlib)
+            if (compressionMode == mzMLCompressionModes.MsNumpressZlib || compressionMode == mzMLCompressionModes.Gzip)
             {
                 intermediate = CompressionUtility.CompressZlib(intermediate);
             }
 
             // Any mode that is not matched below is stored as uncompressed.
             var compressionType = BinaryDataCompressionType.NoCompression;
-            if (compressionMode == mzMLCompressionModes.zlib)
+            if (compressionMode == mzMLCompressionModes.Gzip)
             {
                 compressionType = BinaryDataCompressionType.Zlib;
             }
-            else if (compressionMode == mzMLCompressionModes.numpressLinear)
+            else if (compressionMode == mzMLCompressionModes.MsNumpress)
             {
                 compressionType = isMz
-                    ? BinaryDataCompressionType.NumpressLinearMZ
-                    : BinaryDataCompressionType.NumpressLinearIntensity;
+                    ? BinaryDataCompressionType.NumpressLinear
+                    : BinaryDataCompressionType.NumpressSlof;
             }
-            else if (compressionMode == mzMLCompressionModes.numpressLinearZlib)
+            else if (compressionMode == mzMLCompressionModes.MsNumpressZlib)
             {
                 compressionType = isMz
-                    ? BinaryDataCompressionType.NumpressLinearMZZlib
-                    : BinaryDataCompressionType.NumpressLinearIntensityZlib;
+                    ? BinaryDataCompressionType.ZlibNumpressLinear
+                    : BinaryDataCompressionType.ZlibNumpressSlof;
             }
 
             result.AddDataArray(dataArrayType, BinaryDataType.Float64, intermediate, input.Length, compressionType);

@@ -1,5 +1,3 @@
-using TopDown.Data.Models.I2MS;
-using TopDown.MMath.Indexing;
 
 namespace TopDown.Cadmium.Database.I2MS
 {
