@@ -33,10 +33,17 @@ public class BafReader : IInstrumentDataFileReaderExtended
 
     private SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1);
 
+    /// <summary>
+    /// Averages the reader's spectra for AverageProfile and AverageCentroid; given by the caller, as
+    /// the library itself brings none.
+    /// </summary>
+    private IAverager _averager;
 
-    public BafReader(string filePath)
+
+    public BafReader(string filePath, IAverager averager = null)
     {
         FilePath = filePath;
+        _averager = averager;
         if (Path.GetDirectoryName(filePath) == null) 
             throw new DirectoryNotFoundException("Directory not found.");
         // The native storage must open successfully before the SQLite cache is queried, because
@@ -223,11 +230,11 @@ public class BafReader : IInstrumentDataFileReaderExtended
         int level = spectra.MsLevel == 0 ? 1 : 2;
         var info = new ScanInfo(scanNumber, spectra.RetentionTime)
         {
-            DetectionType = DetectionType.Centroid,
-            PeakDataType = PeakDataType.Triplet,
+            DetectionType = DetectionType.Unknown,
+            PeakDataType = PeakDataType.Any,
             Level = level,
             Resolution = 0,
-            ScanMode = ScanMode.FTMS,
+            ScanMode = ScanMode.Full,
             CompensationVoltage = 1,
             SourceFragmentationEnergy = 1
         };
@@ -266,12 +273,12 @@ public class BafReader : IInstrumentDataFileReaderExtended
 
     public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = new CancellationToken())
     {
-        return await GetChromatogram(ChromatogramTraceType.TotalIonCurrent, scanFilter: scanFilter);
+        return await GetChromatogram(ChromatogramTraceType.TIC, scanFilter: scanFilter);
     }
 
     public async Task<ITimeScanIntensityData> GetBasePeakChromatogram(IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = new CancellationToken())
     {
-        return await GetChromatogram(ChromatogramTraceType.BasePeakIntensity, scanFilter: scanFilter);
+        return await GetChromatogram(ChromatogramTraceType.BasePeak, scanFilter: scanFilter);
     }
 
     private async Task<ITimeScanIntensityData> GetChromatogram(ChromatogramTraceType traceType, Tolerance? massTolerance = null, IScanFilterRules? scanFilter = null)
@@ -317,8 +324,8 @@ public class BafReader : IInstrumentDataFileReaderExtended
         // so no spectrum arrays are read for chromatograms.
         intensities.Add(traceType switch
         {
-            ChromatogramTraceType.TotalIonCurrent => spectra.SumIntensity,
-            ChromatogramTraceType.BasePeakIntensity => spectra.MaxIntensity,
+            ChromatogramTraceType.TIC => spectra.SumIntensity,
+            ChromatogramTraceType.BasePeak => spectra.MaxIntensity,
             _ => throw new NotImplementedException()
         });
     }
@@ -370,6 +377,41 @@ public class BafReader : IInstrumentDataFileReaderExtended
         // This releases the native storage handle; the SQLite connection was already disposed at
         // the end of the constructor.
         baf2sql_array_close_storage(_handle);
+    }
+
+    public Task<ICollection<IScanFilterRules>> GetScanFilters(ITolerance? precursorTolerance = null, ITolerance? otherTolerances = null, CancellationToken cancellationToken = default)
+    {
+        return InstrumentDataFileReaderUtility.GetScanFilters(this, precursorTolerance, otherTolerances, cancellationToken);
+    }
+
+    public async Task<IProfileSpectrum> AverageProfile(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanIndexes, cancellationToken);
+    }
+
+    public async Task<ICentroidSpectrum> AverageCentroid(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanIndexes, cancellationToken);
+    }
+
+    public async Task<IProfileSpectrum> AverageProfile(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanFilter, cancellationToken);
+    }
+
+    public async Task<ICentroidSpectrum> AverageCentroid(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanFilter, cancellationToken);
+    }
+
+    public async Task<IProfileSpectrum> AverageProfile(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, rtStart, rtEnd, cancellationToken);
+    }
+
+    public async Task<ICentroidSpectrum> AverageCentroid(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, rtStart, rtEnd, cancellationToken);
     }
 
     #endregion

@@ -20,6 +20,12 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
     private int _lastScanNumber;
     private bool _hasProfileSpectra;
 
+    /// <summary>
+    /// Averages the reader's spectra for AverageProfile and AverageCentroid; given by the caller, as
+    /// the library itself brings none.
+    /// </summary>
+    private IAverager _averager;
+
     #endregion
 
     #region .ctor
@@ -33,9 +39,10 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
     /// The path is the SQLite metadata file itself, while the native library opens the directory
     /// that holds it.
     /// </summary>
-    public TdfReader(string filePath)
+    public TdfReader(string filePath, IAverager averager = null)
     {
         FilePath = filePath;
+        _averager = averager;
         var directory = Path.GetDirectoryName(filePath) ??
                         throw new DirectoryNotFoundException("Directory not found.");
         _handle = tims_open_v2(directory, 1, 0);
@@ -305,9 +312,9 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
         var frame = _tdfFrames.Where(x => x.Id == scanNumber).First();
         // A MsMsType of 0 is treated as MS1, and any other value as MS2.
         int level = frame.MsMsType == 0 ? 1 : 2;
-        var info = new ScanInfo(scanNumber: scanNumber, scanStartTime: frame.RetentionTime)
+        var info = new ScanInfo(number: scanNumber, retentionTime: frame.RetentionTime)
         {
-            DetectionType = DetectionType.FT,
+            DetectionType = DetectionType.FourierTransform,
             PeakDataType = PeakDataType.Centroid,
             Level = level,
             Resolution = 0,
@@ -373,11 +380,11 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
 
     public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules scanFilter = null,
         CancellationToken cancellationToken = default) =>
-        await GetChromatogram(ChromatogramTraceType.TotalIonCurrent, scanFilter: scanFilter);
+        await GetChromatogram(ChromatogramTraceType.TIC, scanFilter: scanFilter);
 
     public async Task<ITimeScanIntensityData> GetBasePeakChromatogram(IScanFilterRules scanFilter = null,
         CancellationToken cancellationToken = default) =>
-        await GetChromatogram(ChromatogramTraceType.BasePeakCurrent, scanFilter: scanFilter);
+        await GetChromatogram(ChromatogramTraceType.BasePeak, scanFilter: scanFilter);
 
 
     private async Task<ITimeScanIntensityData> GetChromatogram(ChromatogramTraceType traceType,
@@ -429,10 +436,10 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
         double intensity;
         switch (traceType)
         {
-            case ChromatogramTraceType.TotalIonCurrent:
+            case ChromatogramTraceType.TIC:
                 intensity = frame.SummedIntensities;
                 break;
-            case ChromatogramTraceType.BasePeakCurrent:
+            case ChromatogramTraceType.BasePeak:
                 intensity = frame.MaxIntensity;
                 break;
             default:
@@ -476,6 +483,61 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
         InstrumentDataFileReaderUtility.GetSelectedIonChromatogram(this, mzRange, scanFilter, cancellationToken);
 
     #endregion
+
+    /// <summary>
+    /// The width of the isolation window around the frame's precursor (both offsets summed).
+    /// </summary>
+    public async Task<double> GetIsolationWindowWidth(int scanNumber)
+    {
+        var scanInfo = await GetScanInfo(scanNumber);
+        if (scanInfo.Precursors == null || !scanInfo.Precursors.Any())
+        {
+            throw new TopDownException("Cannot find isolation window because there are no precursor ions.");
+        }
+
+        var precursor = scanInfo.Precursors.First();
+        return precursor.IsolationWindowLowerOffset + precursor.IsolationWindowUpperOffset;
+    }
+
+    public Task<DateTime?> GetDateAcquired(CancellationToken token = default)
+    {
+        throw new NotImplementedException();
+    }
+
+    public Task<ICollection<IScanFilterRules>> GetScanFilters(ITolerance? precursorTolerance = null, ITolerance? otherTolerances = null, CancellationToken cancellationToken = default)
+    {
+        return InstrumentDataFileReaderUtility.GetScanFilters(this, precursorTolerance, otherTolerances, cancellationToken);
+    }
+
+    public async Task<IProfileSpectrum> AverageProfile(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanIndexes, cancellationToken);
+    }
+
+    public async Task<ICentroidSpectrum> AverageCentroid(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanIndexes, cancellationToken);
+    }
+
+    public async Task<IProfileSpectrum> AverageProfile(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanFilter, cancellationToken);
+    }
+
+    public async Task<ICentroidSpectrum> AverageCentroid(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanFilter, cancellationToken);
+    }
+
+    public async Task<IProfileSpectrum> AverageProfile(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, rtStart, rtEnd, cancellationToken);
+    }
+
+    public async Task<ICentroidSpectrum> AverageCentroid(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+    {
+        return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, rtStart, rtEnd, cancellationToken);
+    }
 
     private class TdfFrame
     {

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using SQLite;
 using TopDown.MassSpectrometry;
-using TopDown.Routines;
 using TopDown.SpectralProcessing;
 
 namespace TopDown.IO.Tsf
@@ -33,9 +32,16 @@ namespace TopDown.IO.Tsf
         private int _firstScanNumber;
         private int _lastScanNumber;
         private readonly SemaphoreSlim _semaphoreSlim = new(1);
-        public NativeTsfReader(string filePath)
+
+        /// <summary>
+        /// Averages the reader's spectra for AverageProfile and AverageCentroid; given by the caller,
+        /// as the library itself brings none.
+        /// </summary>
+        private IAverager _averager;
+        public NativeTsfReader(string filePath, IAverager averager = null)
         {
             FilePath = filePath;
+            _averager = averager;
             string directory = Path.GetDirectoryName(filePath) ?? throw new DirectoryNotFoundException("Directory not found.");
             // The native library is opened on the containing directory, while SQLite opens the
             // file path itself. Both have to refer to the same acquisition.
@@ -262,11 +268,11 @@ namespace TopDown.IO.Tsf
             }
             var scanInfo = new ScanInfo(scanNumber, frame.RetentionTime)
             {
-                DetectionType = DetectionType.Centroided,
+                DetectionType = DetectionType.Unknown,
                 PeakDataType = PeakDataType.Centroid,
                 Level = level,
                 Resolution = 0,
-                ScanMode = ScanMode.FullScan,
+                ScanMode = ScanMode.Full,
                 CompensationVoltage = 1,
                 SourceFragmentationEnergy = 1
             };
@@ -324,7 +330,7 @@ namespace TopDown.IO.Tsf
 
         public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = default)
         {
-            return await GetChromatogram(ChromatogramTraceType.Total);
+            return await GetChromatogram(ChromatogramTraceType.TIC);
         }
         public async Task<ITimeScanIntensityData> GetBasePeakChromatogram(IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = default)
         {
@@ -359,7 +365,7 @@ namespace TopDown.IO.Tsf
                                         scan.Add(tsfFrame.Id);
                                         double val = traceType switch
                                         {
-                                            ChromatogramTraceType.Total => tsfFrame.SummedIntensities,
+                                            ChromatogramTraceType.TIC => tsfFrame.SummedIntensities,
                                             ChromatogramTraceType.BasePeak => tsfFrame.MaxIntensity,
                                             _ => throw new NotSupportedException()
                                         };
@@ -406,5 +412,40 @@ namespace TopDown.IO.Tsf
         {
             return InstrumentDataFileReaderUtility.GetSelectedIonChromatogram(this, mzRange, scanFilter, cancellationToken);
         }
+        public Task<ICollection<IScanFilterRules>> GetScanFilters(ITolerance? precursorTolerance = null, ITolerance? otherTolerances = null, CancellationToken cancellationToken = default)
+        {
+            return InstrumentDataFileReaderUtility.GetScanFilters(this, precursorTolerance, otherTolerances, cancellationToken);
+        }
+
+        public async Task<IProfileSpectrum> AverageProfile(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanIndexes, cancellationToken);
+        }
+
+        public async Task<ICentroidSpectrum> AverageCentroid(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanIndexes, cancellationToken);
+        }
+
+        public async Task<IProfileSpectrum> AverageProfile(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanFilter, cancellationToken);
+        }
+
+        public async Task<ICentroidSpectrum> AverageCentroid(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanFilter, cancellationToken);
+        }
+
+        public async Task<IProfileSpectrum> AverageProfile(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, rtStart, rtEnd, cancellationToken);
+        }
+
+        public async Task<ICentroidSpectrum> AverageCentroid(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, rtStart, rtEnd, cancellationToken);
+        }
+
     }
 }

@@ -18,6 +18,11 @@ namespace TopDown.IO.Tsf
         int _lastScanNumber;
         bool _hasLineSpectra;
         bool _hasProfileSpectra;
+        /// <summary>
+        /// Averages the reader's spectra for AverageProfile and AverageCentroid; given by the caller,
+        /// as the library itself brings none.
+        /// </summary>
+        IAverager _averager;
         [DllImport("timsdata", CallingConvention = CallingConvention.Cdecl)]
         static extern ulong tsf_open([MarshalAs(UnmanagedType.LPStr)] string filename, int ignore_calibrator_ami);
         [DllImport("timsdata", CallingConvention = CallingConvention.Cdecl)]
@@ -36,9 +41,10 @@ namespace TopDown.IO.Tsf
             IntPtr intensity_array, int len);
 
         SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1);
-        public TsfReader(string filePath)
+        public TsfReader(string filePath, IAverager averager = null)
         {
             FilePath = filePath;
+            _averager = averager;
             var directoryName = Path.GetDirectoryName(filePath) ?? throw new DirectoryNotFoundException("Directory not found.");
             // The native library opens the containing directory, while the SQLite connection below
             // reads filePath itself. The second argument is passed as 1.
@@ -329,11 +335,11 @@ namespace TopDown.IO.Tsf
             int level = frame.MsMsType == 0 ? 1 : 2;
             var info = new ScanInfo(scanNumber, frame.RetentionTime)
             {
-                DetectionType = DetectionType.Profile,
-                PeakDataType = PeakDataType.Unknown,
+                DetectionType = DetectionType.Unknown,
+                PeakDataType = PeakDataType.Any,
                 Level = level,
                 Resolution = 0,
-                ScanMode = ScanMode.FullMs,
+                ScanMode = ScanMode.Full,
                 CompensationVoltage = 1,
                 SourceFragmentationEnergy = 1
             };
@@ -388,12 +394,12 @@ namespace TopDown.IO.Tsf
 
         public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = default)
         {
-            return await GetChromatogram(ChromatogramTraceType.TotalIonCurrent, null, scanFilter);
+            return await GetChromatogram(ChromatogramTraceType.TIC, null, scanFilter);
         }
 
         public async Task<ITimeScanIntensityData> GetBasePeakChromatogram(IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = default)
         {
-            return await GetChromatogram(ChromatogramTraceType.BasePeakIntensity, null, scanFilter);
+            return await GetChromatogram(ChromatogramTraceType.BasePeak, null, scanFilter);
         }
 
         async Task<ITimeScanIntensityData> GetChromatogram(
@@ -453,10 +459,10 @@ namespace TopDown.IO.Tsf
             // type throws.
             switch (traceType)
             {
-                case ChromatogramTraceType.TotalIonCurrent:
+                case ChromatogramTraceType.TIC:
                     intensities.Add(frame.SummedIntensities);
                     break;
-                case ChromatogramTraceType.BasePeakIntensity:
+                case ChromatogramTraceType.BasePeak:
                     intensities.Add(frame.MaxIntensity);
                     break;
                 default:
@@ -506,6 +512,41 @@ namespace TopDown.IO.Tsf
         public Task<ITimeScanIntensityData> GetSelectedIonChromatogram(Range<double> mzRange, IScanFilterRules? scanFilter = null, CancellationToken cancellationToken = default)
         {
             return InstrumentDataFileReaderUtility.GetSelectedIonChromatogram(this, mzRange, scanFilter, cancellationToken);
+        }
+
+        public Task<ICollection<IScanFilterRules>> GetScanFilters(ITolerance? precursorTolerance = null, ITolerance? otherTolerances = null, CancellationToken cancellationToken = default)
+        {
+            return InstrumentDataFileReaderUtility.GetScanFilters(this, precursorTolerance, otherTolerances, cancellationToken);
+        }
+
+        public async Task<IProfileSpectrum> AverageProfile(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanIndexes, cancellationToken);
+        }
+
+        public async Task<ICentroidSpectrum> AverageCentroid(IEnumerable<int> scanIndexes, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanIndexes, cancellationToken);
+        }
+
+        public async Task<IProfileSpectrum> AverageProfile(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, scanFilter, cancellationToken);
+        }
+
+        public async Task<ICentroidSpectrum> AverageCentroid(IScanFilterRules scanFilter, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, scanFilter, cancellationToken);
+        }
+
+        public async Task<IProfileSpectrum> AverageProfile(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageProfile(this, _averager, rtStart, rtEnd, cancellationToken);
+        }
+
+        public async Task<ICentroidSpectrum> AverageCentroid(double rtStart, double rtEnd, CancellationToken cancellationToken = default)
+        {
+            return await InstrumentDataFileReaderUtility.AverageCentroid(this, _averager, rtStart, rtEnd, cancellationToken);
         }
 
         class TsfFrame
