@@ -49,6 +49,8 @@ public class CandidateExpansionTests
     {
         public Target(IInferredNeutralMass precursor) => Precursors = new List<IInferredNeutralMass> { precursor };
         public IList<IInferredNeutralMass> Precursors { get; }
+        public ICollection<IFragmentSet> FragmentSets { get; } = new List<IFragmentSet>();
+        public bool HasPrecursor() => Precursors.Count > 0;
     }
 
     private class NeutralMass : IInferredNeutralMass

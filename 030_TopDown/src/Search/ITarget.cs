@@ -9,5 +9,9 @@ namespace TopDown.Search
     public interface ITarget
     {
         IList<IInferredNeutralMass> Precursors { get; }
+
+        ICollection<IFragmentSet> FragmentSets { get; }
+
+        bool HasPrecursor();
     }
 }
