@@ -14,7 +14,7 @@ namespace TopDown.Database
         /// <summary>
         /// The Warehouses folder sits under the application base directory.
         /// </summary>
-        private readonly string _relativePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @".\Warehouses");
+        private readonly string _relativePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Warehouses");
 
         public SqLiteWarehouseRepository(bool readOnly)
         {
