@@ -4,6 +4,8 @@ using System.Linq;
 using TopDown.Collections;
 using TopDown.Reporting.Statistics;
 using TopDown.Tools;
+using TopDown.ResultReport;
+using TopDown.Results;
 
 namespace TopDown.Reporting
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TopDownProteomics.Chemistry;
+using TopDown.ResultReport;
 
 namespace TopDown.Reporting
 {

@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -13,10 +13,11 @@ using TopDown.Proteomics;
 using TopDown.Reporting.Statistics;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
+using TopDown.ResultReport;
 
 namespace TopDown.Reporting;
 
-public class MSPathFinderResultSetGenerator : IResultSetGenerator
+public class MSPathFinderResultSetGenerator
 {
     private readonly DirectoryInfo _inputDirectoryInfo;
     private readonly DirectoryInfo _outputDirectoryInfo;
@@ -64,7 +65,7 @@ public class MSPathFinderResultSetGenerator : IResultSetGenerator
 
         var accessions = new ConcurrentDictionary<string, object>();
 
-        await fileInfos.RunParallelOrSerialForEachAsync(_po, async (fileInfo, state) =>
+        await TaskUtility.RunParallelOrSerialForEachAsync(fileInfos, _po, async (fileInfo, state) =>
         {
             // Cancellation skips files that have not started yet; a file already being read runs
             // to its end.

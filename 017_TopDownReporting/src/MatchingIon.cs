@@ -1,4 +1,5 @@
-using TopDown.Biochemistry;
+﻿using TopDown.Biochemistry;
+using TopDown.ResultReport;
 
 namespace TopDown.Reporting;
 
@@ -21,6 +22,8 @@ public class MatchingIon : IMatchingIon
     }
 
     public string IonTypeId { get; }
+
+    public TopDown.Results.IIonType IonType { get; set; }
 
     public double ObservedMz { get; }
 

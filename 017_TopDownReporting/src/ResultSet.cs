@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TopDown.ResultReport;
 
 namespace TopDown.Reporting;
 
@@ -28,6 +29,7 @@ public class ResultSet : IResultSet, IResultSetSummary
         ScoreVisibilityFlags = scoreVisibilityFlags;
     }
 
+    public int Id { get; set; }
     public string Name { get; set; }
     public bool IsActive { get; set; }
     /// <summary>
@@ -37,6 +39,7 @@ public class ResultSet : IResultSet, IResultSetSummary
 
     public ICollection<IHitHash> ForwardHits { get; set; }
     public ICollection<IHitHash> DecoyHits { get; set; }
+    public ICollection<IMinimalHit> Hits { get; set; }
 
     /// <summary>
     /// Not set by the constructor, so it stays null until assigned.

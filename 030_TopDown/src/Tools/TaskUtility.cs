@@ -51,6 +51,25 @@ namespace TopDown.Tools
         }
 
         /// <summary>
+        /// As above, reporting the number of items finished after each one, and stopping with the token.
+        /// </summary>
+        public static async Task RunParallelOrSerialForEachAsync<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Func<T, CancellationToken, ValueTask> body, Action<int> progress, CancellationToken cancellationToken)
+        {
+            var options = new ParallelOptions
+            {
+                MaxDegreeOfParallelism = parallelOptions?.MaxDegreeOfParallelism ?? -1,
+                CancellationToken = cancellationToken,
+            };
+
+            var finished = 0;
+            await RunParallelOrSerialForEachAsync(source, options, async (item, token) =>
+            {
+                await body(item, token);
+                progress?.Invoke(Interlocked.Increment(ref finished));
+            });
+        }
+
+        /// <summary>
         /// Hands the items out one at a time in their original order.
         /// </summary>
         private class OrderedSerial<T> : System.Collections.Concurrent.OrderablePartitioner<T>

@@ -8,6 +8,12 @@ namespace TopDown.ResultReport
     public interface IMatchingIon
     {
         IIonType IonType { get; }
+
+        string IonTypeId { get; }
+
+        bool IsDeltaM { get; }
+
+        double? AppliedPpmShift { get; }
         
         double ObservedMz { get; }
         

@@ -9,6 +9,10 @@ namespace TopDown.ResultReport
     {
         ICollection<IMinimalHit> Hits { get; }
 
+        ICollection<TopDown.Reporting.IHitHash> ForwardHits { get; }
+
+        ICollection<TopDown.Reporting.IHitHash> DecoyHits { get; }
+
         ICollection<IResultParameter> Parameters { get; }
     }
 }

@@ -7,6 +7,16 @@ namespace TopDown.ResultReport
     /// </summary>
     public class ResultSetGeneratorOutput: IResultSetGeneratorOutput
     {
+        public ResultSetGeneratorOutput()
+        {
+        }
+
+        public ResultSetGeneratorOutput(IEnumerable<IResultSet> resultSets, IEnumerable<string> dataFilePaths)
+        {
+            ResultSets = resultSets;
+            DataFilePaths = dataFilePaths;
+        }
+
         public IEnumerable<IResultSet> ResultSets { get; set; }
         
         public IEnumerable<string> DataFilePaths { get; set; }

@@ -9,6 +9,8 @@ namespace TopDown.ResultReport
         /// Values start at 1, so a default of 0 is not a valid direction.
         /// </summary>
         LowerIsBetter = 1,
-        HigherIsBetter = 2
+        HigherIsBetter = 2,
+        LowerIndicatesBestMatch = LowerIsBetter,
+        HigherIndicatesBestMatch = HigherIsBetter
     }
 }

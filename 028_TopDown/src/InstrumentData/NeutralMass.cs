@@ -1,0 +1,56 @@
+namespace TopDown.InstrumentData
+{
+    /// <summary>
+    /// A neutral mass observed in a spectrum, with its intensity and score
+    /// </summary>
+    public class NeutralMass
+    {
+        public NeutralMass()
+        {
+        }
+
+        public NeutralMass(double mass, double intensity, int id = 0)
+        {
+            Id = id;
+            Mass = mass;
+            MonoisotopicMass = mass;
+            Intensity = intensity;
+        }
+
+        public NeutralMass(int id, double monoisotopicMass, double averageMass, double intensity)
+        {
+            Id = id;
+            Mass = monoisotopicMass;
+            MonoisotopicMass = monoisotopicMass;
+            AverageMass = averageMass;
+            Intensity = intensity;
+        }
+
+        public virtual int Id { get; set; }
+
+        /// <summary>
+        /// The mass, of the type <see cref="MassType"/> says
+        /// </summary>
+        public virtual double Mass { get; set; }
+
+        public virtual double MonoisotopicMass { get; set; }
+
+        public virtual double AverageMass { get; set; }
+
+        public virtual double Intensity { get; set; }
+
+        public virtual double Score { get; set; }
+
+        public virtual MassType MassType { get; set; }
+
+        /// <summary>
+        /// The averaged scan the mass was found in
+        /// </summary>
+        public virtual int AveragedScanId { get; set; }
+
+        public override string ToString()
+        {
+            return $"{Mass:F4} Da ({MassType}), intensity {Intensity:G4}";
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+
+namespace TopDown.InstrumentData
+{
+    /// <summary>
+    /// A named set of key/value parameters owned by one processing type
+    /// </summary>
+    public class ParameterSet
+    {
+        public ParameterSet()
+        {
+            Parameters = new List<ParameterSetEntry>();
+        }
+
+        public virtual int Id { get; set; }
+
+        public virtual string Name { get; set; }
+
+        public virtual string OwningTypeFullName { get; set; }
+
+        public virtual string OwningInterfaceFullName { get; set; }
+
+        public virtual bool IsDefault { get; set; }
+
+        public virtual bool IsSelected { get; set; }
+
+        public virtual string AdditionalParameter { get; set; }
+
+        public virtual IList<ParameterSetEntry> Parameters { get; set; }
+    }
+}

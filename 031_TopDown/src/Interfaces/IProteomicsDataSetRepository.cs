@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using TopDown.InstrumentData;
+
+namespace TopDown.Interfaces
+{
+    /// <summary>
+    /// Reads and writes the processed data (targets, spectra, masses, analyses) of a project (.pds) file
+    /// </summary>
+    public interface IProteomicsDataSetRepository : IUnitOfWork
+    {
+        void BulkInsertDataFile(DataFile dataFile);
+
+        void BulkInsertSpectrum(int processingRunId, Spectrum spectrum);
+
+        void BulkInsertNeutralMass(int processingRunId, NeutralMass neutralMass);
+
+        IEnumerable<DataFile> GetDataFiles();
+
+        DataFile GetDataFile(int dataFileId);
+
+        IEnumerable<IList<object>> RunRawSQL(string rawSqlQuery);
+    }
+}
