@@ -1,5 +1,4 @@
 using TopDown.Biochemistry;
-using TopDown.MassSpectrometry.Tools;
 using TopDown.Proteomics;
 using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
@@ -161,7 +160,7 @@ namespace TopDown.MassSpectrometry
                 // Indexed by residue symbol minus 'A', so the array needs one slot per letter A to
                 // Z; an empty string means no W ion for that letter.
                 string[] wIonLosses = new string[]{ "", "", "C3H4N", "CHO2", "C2H3O2", "", "", "", "C2H2", "", "C3H8N", "C3H7", "C2H5", "CH2NO", "", "C2H5O", "C2H4NO", "C3H8N3", "HO", "HO", "HSe", "CH3", "", "C3H7", "", ""};
-                IIonType zIonType = coreInformationProvider.GetIonType(IonPair.cz, Terminus.C);
+                IIonType zIonType = coreInformationProvider.GetIonType(IonPair.CZ, Terminus.C);
                 WIonType[] wIonTypes = new WIonType[wIonLosses.Length];
                 for (int i = 0; i < wIonTypes.Length; i++)
                 {
@@ -191,7 +190,7 @@ namespace TopDown.MassSpectrometry
         {
             // Proline filtering applies only to c/z ions; the stored residue is the one at the new
             // N-terminus.
-            if (removeNTerminalProlineCZFragments && ionType.IonPair == IonPair.cz)
+            if (removeNTerminalProlineCZFragments && ionType.IonPair == IonPair.CZ)
             {
                 if (!ShouldGenerateElectronBasedFragment(residue, ionType))
                 {
@@ -220,7 +219,7 @@ namespace TopDown.MassSpectrometry
         {
             // A null ionType means an internal fragment, which is rejected whenever the residue is
             // proline.
-            return residue.Symbol != 'P' || (ionType != null && ionType.IonPair != IonPair.cz);
+            return residue.Symbol != 'P' || (ionType != null && ionType.IonPair != IonPair.CZ);
         }
 
         /// <summary>
@@ -233,7 +232,7 @@ namespace TopDown.MassSpectrometry
             ICollection<IIonType> cTerminalIonTypes = new List<IIonType>();
             foreach (IIonType ionType in ionTypes)
             {
-                if (ionType.IonPair != IonPair.cz)
+                if (ionType.IonPair != IonPair.CZ)
                 {
                     if (ionType.Terminus == Terminus.N)
                     {
@@ -295,7 +294,7 @@ namespace TopDown.MassSpectrometry
             public string Id => "W";
             public string ShortName => "W";
             public Terminus Terminus => Terminus.C;
-            public IonPair IonPair => IonPair.wz;
+            public IonPair IonPair => IonPair.W;
             public string BaseAdditionFormula { get; }
             public string BaseSubtractFormula { get; }
             public string? CustomAdditionFormula { get; }

@@ -49,6 +49,7 @@ public class CandidateExpansionTests
     {
         public Target(IInferredNeutralMass precursor) => Precursors = new List<IInferredNeutralMass> { precursor };
         public IList<IInferredNeutralMass> Precursors { get; }
+        public ICollection<IFragmentSet> FragmentSets { get; } = new List<IFragmentSet>();
     }
 
     private class NeutralMass : IInferredNeutralMass

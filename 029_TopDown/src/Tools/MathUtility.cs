@@ -493,6 +493,22 @@ namespace TopDown.Tools
             throw new DivideByZeroException($"Division of {valueSum} by zero.");
         }
 
+        /// <summary>
+        /// The rank of each value (1 for the smallest); tied values share their average rank.
+        /// </summary>
+        public static IList<double> GetRanks(this IList<double> values)
+        {
+            return MathNet.Numerics.Statistics.Statistics.Ranks(values);
+        }
+
+        /// <summary>
+        /// Pearson correlation coefficient of two equally long lists.
+        /// </summary>
+        public static double CorrelationCoefficient(this IList<double> x, IList<double> y)
+        {
+            return MathNet.Numerics.Statistics.Correlation.Pearson(x, y);
+        }
+
         #endregion
     }
 }

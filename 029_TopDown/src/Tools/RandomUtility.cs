@@ -41,6 +41,34 @@ namespace TopDown.Tools
             return permutation;
         }
 
+        /// <summary>
+        /// One key drawn with probability proportional to its value (the values need not sum to
+        /// one).
+        /// </summary>
+        public static T PickRandom<T>(this IDictionary<T, double> weights)
+        {
+            double total = 0;
+            foreach (var weight in weights.Values)
+            {
+                total += weight;
+            }
+
+            double pick = GetRandomDouble() * total;
+            T last = default;
+            foreach (var pair in weights)
+            {
+                last = pair.Key;
+                pick -= pair.Value;
+                if (pick < 0)
+                {
+                    return pair.Key;
+                }
+            }
+
+            // Rounding can leave a sliver past the last key; that falls to the last key.
+            return last;
+        }
+
         public static void Swap<T>(IList<T> list, int index1, int index2)
         {
             (list[index1], list[index2]) = (list[index2], list[index1]);

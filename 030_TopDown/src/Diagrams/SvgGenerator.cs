@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using TopDown.MassSpectrometry;
 using TopDown.Results;
-using IIonType = TopDown.Results.IIonType;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Diagrams
 {

@@ -10,6 +10,8 @@ namespace TopDown.Search
     /// </summary>
     public interface ICandidateProteoformProvider
     {
-        IEnumerable<ICandidateProteoform> GetCandidates(IEnumerable<ITarget> targets, IMessenger messenger, CancellationToken cancellationToken = default, IProgress<double> progress = null);
+        IEnumerable<ICandidateProteoform> GetCandidates(IEnumerable<ITarget> targets = null, IMessenger messenger = null, CancellationToken cancellationToken = default, IProgress<double> progress = null);
+
+        bool IsCandidateValidForTarget(ICandidateProteoform candidateProteoform, ITarget target);
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace TopDown.Search
 {
     /// <summary>
@@ -8,5 +10,19 @@ namespace TopDown.Search
         ITarget Target { get; }
 
         ITargetMatchInfo TargetMatchInfo { get; }
+
+        IEnumerable<IHit> Hits { get; }
+
+        /// <summary>
+        /// The decoy hits, one collection per decoy trial.
+        /// </summary>
+        IEnumerable<IHit>[] DecoyHits { get; }
+
+        /// <summary>
+        /// decoyTrial is read only when isDecoy is true.
+        /// </summary>
+        void AddHit(IHit hit, bool isDecoy, int decoyTrial);
+
+        bool RemoveHit(IHit hit, bool isDecoy, int decoyTrial);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,7 +14,7 @@ namespace TopDown.Tools
     {
         private static bool IsSerial(ParallelOptions parallelOptions) => parallelOptions?.MaxDegreeOfParallelism == 1;
 
-        public static void RunParallelOrSerialForEach<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Action<T> body)
+        public static void RunParallelOrSerialForEach<T>(this IEnumerable<T> source, ParallelOptions parallelOptions, Action<T> body)
         {
             RunParallelOrSerialForEach(source, parallelOptions, (item, _) => body(item));
         }
@@ -21,8 +22,25 @@ namespace TopDown.Tools
         /// <summary>
         /// The loop state lets the body stop or break the loop in both modes.
         /// </summary>
-        public static void RunParallelOrSerialForEach<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Action<T, ParallelLoopState> body)
+        public static void RunParallelOrSerialForEach<T>(this IEnumerable<T> source, ParallelOptions parallelOptions, Action<T, ParallelLoopState> body, CancellationToken cancellationToken = default)
         {
+            if (cancellationToken.CanBeCanceled)
+            {
+                // A cancelled token stops the loop: items already running finish, no new one starts.
+                var inner = body;
+                body = (item, state) =>
+                {
+                    if (cancellationToken.IsCancellationRequested)
+                    {
+                        state.Stop();
+                        return;
+                    }
+
+                    inner(item, state);
+                };
+            }
+
+
             if (!IsSerial(parallelOptions))
             {
                 Parallel.ForEach(source, parallelOptions ?? new ParallelOptions(), body);
@@ -31,6 +49,24 @@ namespace TopDown.Tools
 
             // A one-wide Parallel.ForEach runs the items in order and still gives a loop state.
             Parallel.ForEach(new OrderedSerial<T>(source), parallelOptions, body);
+        }
+
+        /// <summary>
+        /// Over a partitioner (e.g. a consuming one), serially the items come from one partition.
+        /// </summary>
+        public static void RunParallelOrSerialForEach<T>(this Partitioner<T> source, ParallelOptions parallelOptions, Action<T> body)
+        {
+            if (!IsSerial(parallelOptions))
+            {
+                Parallel.ForEach(source, parallelOptions ?? new ParallelOptions(), body);
+                return;
+            }
+
+            using var partition = source.GetPartitions(1)[0];
+            while (partition.MoveNext())
+            {
+                body(partition.Current);
+            }
         }
 
         public static async Task RunParallelOrSerialForEachAsync<T>(IEnumerable<T> source, ParallelOptions parallelOptions, Func<T, CancellationToken, ValueTask> body)

@@ -14,7 +14,7 @@ namespace TopDown.Results
 
         int IonNumber { get; }
 
-        IIonType IonType { get; }
+        MassSpectrometry.IIonType IonType { get; }
 
         string Name { get; }
 

@@ -8,7 +8,7 @@ namespace TopDown.Results {
     public class MatchedTheoreticalFragment : IMatchedTheoreticalFragment {
         private readonly List<ObservedIonMatch> _matches;
 
-        public MatchedTheoreticalFragment(string name, IIonType ionType)
+        public MatchedTheoreticalFragment(string name, MassSpectrometry.IIonType ionType)
         {
             Name = name;
             IonType = ionType;
@@ -17,7 +17,7 @@ namespace TopDown.Results {
 
         public string Name { get; }
 
-        public IIonType IonType { get; }
+        public MassSpectrometry.IIonType IonType { get; }
 
         public int IonNumber { get; set; }
 

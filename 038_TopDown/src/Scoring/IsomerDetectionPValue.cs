@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Quadruple;
 using TopDown.Biochemistry;
-using TopDown.Counter;
 using TopDown.MassSpectrometry;
 using TopDown.Proteomics;
 using TopDown.Results;
@@ -12,6 +11,7 @@ using TopDown.Search;
 using TopDown.Tools;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Scoring
 {
@@ -233,7 +233,7 @@ namespace TopDown.Scoring
         {
             // The relabelled fragments are shifted again and then followed by the shifted
             // unmatched fragments, so the decoy is scored against every observed peak.
-            var shiftedFragments = ShiftedFragments.CreateFromFragments(coreInformationProvider, newFragments, ionTypes,
+            IShiftedFragments shiftedFragments = ShiftedFragments.CreateFromFragments(coreInformationProvider, newFragments, ionTypes,
                 MassType.Monoisotopic, 0, fragmentTolerance, new ShiftedFragmentFactory());
             shiftedFragments = new ConcatShiftedFragments(shiftedFragments, oldShiftedFragments);
             return new MatcherTargetInfo(precursors, MassType.Monoisotopic, shiftedFragments, MassType.Monoisotopic, "");

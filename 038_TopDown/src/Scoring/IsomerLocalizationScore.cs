@@ -1,4 +1,3 @@
-using TopDown.Counter;
 
 namespace TopDown.Scoring
 {

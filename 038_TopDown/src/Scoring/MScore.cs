@@ -12,6 +12,7 @@ using TopDown.Results;
 using System.Linq;
 using TopDown.Tools;
 using TopDown.Proteomics;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Scoring
 {
@@ -271,11 +272,11 @@ namespace TopDown.Scoring
                 30,
                 worstLikelihood);
             ISingleFragmentModel fragmentModel = GetFragmentModel(hit, tolerance);
-            ILambdaNoiseMass noiseMass = new ConstantCalculateOmegaNoiseMass(hit.Proteoform.Proteoform.GetMass(targetInfo.FragmentMassType));
+            IOmegaNoiseCalculator noiseMass = new ConstantCalculateOmegaNoiseMass(hit.Proteoform.Proteoform.GetMass(targetInfo.FragmentMassType));
             ILambdaWeight weightTheoreticalCount = new FragmentClosenessWeight(0.05);
             double falseDiscoveryRate = 1.0;
-            ITransformation identity = new IdentityTransformation(worstLikelihood);
-            ITransformation linear = new LinearLogSpaceTransformation(
+            ILikelihoodTransformation identity = new IdentityTransformation(worstLikelihood);
+            ILikelihoodTransformation linear = new LinearLogSpaceTransformation(
                 gaussianModel.WorstPrecursorLikelihood,                                           
                 gaussianModel.BestPrecursorLikelihood);
 

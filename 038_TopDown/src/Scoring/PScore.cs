@@ -21,7 +21,7 @@ namespace TopDown.Scoring
         private readonly int _totalFragments;
         private int _totalCandidates;
 
-        public PScore(int totalFragments, double maxFragmentTolerance, int ionCount, int totalCandidates)
+        public PScore(int totalFragments, double maxFragmentTolerance, int ionCount, int totalCandidates = 0)
             {
             _totalFragments = totalFragments;
             // Lambda grows linearly with ion count, tolerance and fragment count, e.g. 3 ions,

@@ -16,7 +16,7 @@ namespace TopDown.Scoring
         private double _fragmentToleranceValue;
         private int _totalCandidates;
         private bool _precalculatedTotalCandidates;
-        public PScoreInternals(IEnumerable<double> fragments, ITolerance fragmentTolerance, int totalCandidates)
+        public PScoreInternals(IEnumerable<double> fragments, ITolerance fragmentTolerance, int totalCandidates = 0)
         {
             _fragmentTolerance = fragmentTolerance;
             _totalCandidates = totalCandidates;

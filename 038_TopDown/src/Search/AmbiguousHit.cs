@@ -252,6 +252,15 @@ public partial class AmbiguousHit : IHit, IWrapper<IHit>
     }
 
     /// <summary>
+    /// The name of one mod inside the hash: its set id and mod id, e.g. "RESID:38", so equal
+    /// mods (by ModEquals) give equal names.
+    /// </summary>
+    private static string GetSingleModStr(IModificationIdentifier mod)
+    {
+        return $"{mod.ModificationSetId}:{mod.ModificationId}";
+    }
+
+    /// <summary>
     /// Identity is the set id and mod id pair, not the mass or formula.
     /// </summary>
     private static bool ModEquals(IModificationIdentifier? mod1, IModificationIdentifier? mod2)

@@ -23,6 +23,15 @@ public partial class AmbiguousHitMerger
         /// </summary>
         public int Count => _possibleHashes.Length;
 
+        /// <summary>
+        /// True when every placement of the other hash is also a placement of this one, so this
+        /// hash can stand for a part of the other.
+        /// </summary>
+        public bool ShouldMergeInto(AmbiguousHit other)
+        {
+            return other._possibleHashes.All(h => _possibleHashes.Contains(h));
+        }
+
         public void AddSubHit(AmbiguousHit ambiguousHit)
         {
             _subHits.Add(ambiguousHit);

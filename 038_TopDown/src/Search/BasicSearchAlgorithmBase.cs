@@ -6,6 +6,7 @@ using TopDown.SpectralProcessing;
 using TopDown.Tools;
 using TopDownProteomics;
 using TopDownProteomics.Chemistry;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search;
 

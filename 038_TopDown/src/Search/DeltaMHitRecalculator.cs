@@ -7,7 +7,6 @@ using TopDown.Results;
 using TopDown.Scoring;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
-using TopDown.Tools.Proteomics;
 using TopDownProteomics;
 using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;

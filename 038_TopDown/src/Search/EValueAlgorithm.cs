@@ -1,6 +1,5 @@
 using Quadruple;
 using System.Linq;
-using TopDown.Interfaces.TopDownProteomics;
 using TopDown.Messaging;
 using System.Collections.Generic;
 using TopDown.Tools;

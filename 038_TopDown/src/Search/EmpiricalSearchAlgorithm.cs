@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using TopDown.Collections;
-using TopDown.Interfaces.TopDownProteomics;
 using TopDown.MassSpectrometry;
 using TopDown.Scoring;
 using TopDown.Tools;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Threading;
 using TopDown.Collections;
-using TopDown.Interfaces.TopDownProteomics;
 
 using System.Runtime.CompilerServices;
 using System;

@@ -5,8 +5,6 @@ using TopDown.Biochemistry;
 using TopDown.MassSpectrometry;
 using TopDown.Messaging;
 using TopDown.Proteomics;
-using TopDown.Separations;
-using TopDown.TandemMass;
 
 namespace TopDown.Search
 {

@@ -1,7 +1,6 @@
 using TopDown.MassSpectrometry;
 using TopDown.Collections;
 using TopDown.Proteomics;
-using TopDown.SpectralProcessing.IsotopicValidation;
 using TopDown.Tools;
 using TopDownProteomics.Tools;
 using TopDownProteomics.MassSpectrometry;

@@ -6,6 +6,7 @@ using TopDown.MassSpectrometry;
 using TopDown.Tools;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Biochemistry;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search
 {

@@ -11,6 +11,7 @@ using TopDown.BasicSearch.NewSearchRunner;
 using TopDown.Messaging;
 using TopDown.Results;
 using TopDownProteomics.Chemistry;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search;
 

@@ -7,6 +7,7 @@ using TopDown.MassSpectrometry;
 using TopDown.Tools;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Proteomics;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search
 {

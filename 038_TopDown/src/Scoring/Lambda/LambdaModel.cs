@@ -6,13 +6,13 @@ using TopDown.Interfaces;
 using TopDown.MassSpectrometry;
 using TopDown.Results;
 using TopDown.Search;
-using TopDown.Spectral;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
 using TopDownProteomics.Biochemistry;
 using IResidue = TopDownProteomics.Biochemistry.IResidue;
 using TopDownProteomics.Chemistry;
 using static TopDown.Interfaces.IPrecursorModel;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Scoring.Lambda
 {

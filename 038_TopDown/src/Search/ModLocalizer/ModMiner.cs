@@ -10,17 +10,13 @@ using TopDown.BasicSearch.NewSearchRunner;
 using TopDown.Search.Scoring.Bayes;
 using TopDownProteomics.Proteomics;
 using TopDown.Results;
-using TopDown.Algorithms.Scoring;
 using TopDown.Proteomics;
 using TopDown.SpectralProcessing;
-using TopDown.Algorithms.SpectrumComparison;
-using TopDown.SpectralProcessing.MassDecon;
 using TopDownProteomics.Chemistry;
 using TopDown.Tools;
-using TopDown.Tools.Extensions;
 using TopDownProteomics;
 using MathNet.Numerics.Distributions;
-using static TopDown.Algorithms.Scoring.ScoreMatching;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 
 namespace TopDown.Search.ModLocalizer
@@ -428,7 +424,7 @@ namespace TopDown.Search.ModLocalizer
         /// Used manually to gather information for a specified localized proteoform. 
         /// </summary>
         /// <param name="coreInformationProvider"></param>
-        public static IMatcherTargetInfo GetTarget(ICoreInformationProvider coreInformationProvider, ITolerance fragmentTolerance, IEnumerable<IInferredNeutralMass> fragmentMasses, IList<IIonType> ionTypes, double experimentalPrecursorMass, double theoreticalPrecursorMass, MassType precursorMassType, bool deltaM)
+        public static IMatcherTargetInfo GetTarget(ICoreInformationProvider coreInformationProvider, ITolerance fragmentTolerance, IEnumerable<IInferredNeutralMass> fragmentMasses, IList<IIonType> ionTypes, double experimentalPrecursorMass, double theoreticalPrecursorMass, MassType precursorMassType, bool deltaM = false)
         {
 
             var shiftedFragments = ShiftedFragments.CreateFromFragments(coreInformationProvider, fragmentMasses, ionTypes.ToArray(), MassType.Monoisotopic, 0, fragmentTolerance, new TolerantShiftedFragmentFactory());

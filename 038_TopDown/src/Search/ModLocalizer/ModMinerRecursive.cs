@@ -7,7 +7,6 @@ using TopDown.Scoring.Lambda;
 using TopDown.Search.Scoring.Bayes;
 using TopDown.Proteomics;
 using TopDown.MassSpectrometry;
-using TopDown.Separations;
 using TopDown.Biochemistry;
 using TopDown.Tools;
 using TopDownProteomics.Chemistry;

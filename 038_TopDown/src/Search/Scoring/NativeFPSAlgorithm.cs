@@ -1,6 +1,5 @@
 using System;
 using TopDown.MassSpectrometry;
-using TopDown.Search.MassSpectrometry;
 using TopDown.Search.ModLocalizer;
 using TopDown.Scoring.Lambda;
 using TopDown.Tools;
@@ -8,6 +7,7 @@ using System.Linq;
 using TopDownProteomics.Biochemistry;
 using System.Threading;
 using TopDown.Results;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search.Scoring
 {

@@ -5,7 +5,6 @@ using modLoc = TopDown.Search.ModLocalizer;
 using TopDown.Results;
 using TopDownProteomics;
 using TopDownProteomics.Chemistry;
-using TopDown.SpectralProcessing.Isotopic;
 
 namespace TopDown.Search.SearchV3
 {

@@ -2,7 +2,7 @@ using Quadruple;
 
 namespace TopDown.Interfaces
 {
-    public interface IIsoformMatcherPrecursorModel
+    public interface IPrecursorModel
     {
         Quad WorstPrecursorLikelihood { get; }
         Quad BestPrecursorLikelihood { get; }

@@ -1,0 +1,7 @@
+namespace TopDown.Search
+{
+    public interface IDecoyAmbiguousProteoformFactory
+    {
+        IAmbiguousProteoform CreateDecoy(IAmbiguousProteoform ambiguousProteoform, ICoreInformationProvider coreInformationProvider);
+    }
+}
