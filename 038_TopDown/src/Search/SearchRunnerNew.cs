@@ -34,11 +34,11 @@ public class SearchRunnerNew : ISearchRunnerNew
     }
     public IEnumerable<ITargetHitsPair> RunSearch(ITarget[] targets, int numDecoyTrials, CancellationToken cancellationToken, IProgress<double>? progress)
     {
-        // This query is lazy; it is enumerated once for the filtered array and again for the
-        // results, so Create runs twice per target and the returned pairs come from contexts that
-        // were never searched.
+        // Materialised once, so the returned pairs come from the contexts that were searched (a
+        // lazy query here made new, empty contexts for the results).
         var targetContexts = targets
-            .Select(t => TargetSearchContextNew.Create(t, _coreInformationProvider, _searchRunnerParameters, numDecoyTrials));
+            .Select(t => TargetSearchContextNew.Create(t, _coreInformationProvider, _searchRunnerParameters, numDecoyTrials))
+            .ToArray();
         // Targets with null or empty fragments are not searched but still appear in the results.
         var targetContextsWithAnyFragments = targetContexts
             .Where(c => c.TargetMatchInfo.Fragments?.Count > 0)
