@@ -4,7 +4,8 @@ using TopDown.SpectralProcessing;
 namespace TopDown.Search
 {
     /// <summary>
-    /// What a search looks for: the precursor masses inferred for one target.
+    /// What a search looks for: the precursor masses inferred for one target and its
+    /// fragments, one set per fragmentation method.
     /// </summary>
     public interface ITarget
     {
