@@ -7,6 +7,7 @@ using TopDown.Biochemistry;
 using TopDown.MassSpectrometry;
 using TopDown.Proteomics;
 using TopDown.Reporting;
+using TopDown.ResultReport;
 using TopDown.Results;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
@@ -161,7 +162,7 @@ class MatchedTheoreticalFragmentDto : IMatchedTheoreticalFragment {
     public int IonNumber { get; set; }
 
     [Ignore]
-    public IIonType IonType { get; set; }
+    public TopDown.MassSpectrometry.IIonType IonType { get; set; }
 
     public string Name { get; set; }
     public double TheoreticalMass { get; set; }
@@ -601,6 +602,9 @@ class ProteinIsoformCandidateDto : IProteinIsoform {
 
     [Ignore]
     public IReadOnlyCollection<IProteinFeature> Features { get; set; }
+
+    [Ignore]
+    public ICollection<ICandidateIsoformSequence> CandidateIsoformSequences { get; set; }
 
     public string AccessionNumber { get; set; }
     public string Description { get; set; }
