@@ -102,7 +102,7 @@ namespace TopDown.Cadmium.ChargeAssignment
             Parallel.For(0, peaks.Length, i =>
             {
                 var peak = peaks[i];
-                var slopeSpectrum = CreateKde(peak.IonsInPeak.Select(x => x.Slope), bandwidth, .0001, slopeSampleRate, _po);
+                var slopeSpectrum = CreateKde(peak.IonsInPeak.Select(x => x.Slope).ToArray(), bandwidth, .0001, slopeSampleRate, _po);
                 double? slope = null;
                 if (slopeSpectrum != null)
                     slope = FindSlopeOrderedPeaks(_centroider, slopeSpectrum, slopeSampleRate, slopeCV).FirstOrDefault()?.ApexSlope;
@@ -300,7 +300,7 @@ namespace TopDown.Cadmium.ChargeAssignment
             var massForRes = 200;
             var dist = new ResolutionBandwidthCalculator(res, massForRes, weight);
             var binFactory = new BinnerFactory((minMass, maxMass, cutoffSigma) =>
-                new FixedSampleRateBinner(sampleRate: mzSampleRate, minMass: minMass, maxMass: maxMass, cutoffSigma: cutoffSigma));
+                new FixedSampleRateBinner(sampleRate: mzSampleRate, minMass: minMass, maxMass: maxMass, cutOffSigma: cutoffSigma));
             var spectrum = new KdeMassSpectrumCreator(pro, new NormalDistFactory(dist), binFactory, po, null);
             return spectrum;
         }

@@ -127,7 +127,7 @@ public class MultiIonEventFilter {
             var ions = GetIonsFromMzPeak(mzPeaks[index], spikeMzSpectrum);
             // The ion range is never empty here, because FindMzPeaks only records a peak after at
             // least one ion was collected. That means CreateKde does not return null for it.
-            var slopeSpectrum = CreateKde(ions.ToArray().Select(x => x.Slope), _slopeKDEBandwidth, 1e-7, _slopeSampleRate);
+            var slopeSpectrum = CreateKde(ions.ToArray().Select(x => x.Slope).ToArray(), _slopeKDEBandwidth, 1e-7, _slopeSampleRate);
             var slopePeaks = FindSlopeOrderedPeaks(centroider, slopeSpectrum);
             // This sorts a span over spikeMzSpectrum, so the slice is reordered in place. The
             // replacements written in FindMultiIonEvents also land in spikeMzSpectrum and reach
@@ -198,7 +198,7 @@ public class MultiIonEventFilter {
                         // The split slope is the original minus (level-1) apex slopes. Example:
                         // slope 300000 at level 3 with apex 100000 becomes 100000, and two more
                         // ions are added, giving three in total.
-                        var newIon = new SingleIon(ion.StoriGroupId, ion.ScanNumber, ion.IonNumber, ion.Mz, ion.Slope - (level - 1) * peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isSpike: true);
+                        var newIon = new SingleIon(ion.StoriGroupId, ion.ScanNumber, ion.IonNumber, ion.Mz, ion.Slope - (level - 1) * peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isMultiIonProduct: true);
                         mzPeakIons[j] = newIon;
                         //The SpikeInRawFileCreator will take care of writing ions that have a non null database Id. All else are thrown out
                         ionsToUpdate.Add(newIon);
@@ -208,12 +208,12 @@ public class MultiIonEventFilter {
                         for (int x = 1; x < level; ++x)
                             //These ions are saved in the database. They will not be loaded into spikeInPeaksZ but will be in the raw file and can be queried using a sql query 
                             //joined on the raw file's ion number and scan number
-                            newIons.Add(new SingleIon(ion.StoriGroupId, ion.ScanNumber, ++MaxIonNumber, ion.Mz, ion.Slope - (level - 1) * peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isSpike: true));
+                            newIons.Add(new SingleIon(ion.StoriGroupId, ion.ScanNumber, ++MaxIonNumber, ion.Mz, ion.Slope - (level - 1) * peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isMultiIonProduct: true));
                     }
                     else {
                         // In apex mode every ion in the range gets exactly the apex slope,
                         // whatever its measured slope was.
-                        var newIon = new SingleIon(ion.StoriGroupId, ion.ScanNumber, ion.IonNumber, ion.Mz, peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isSpike: true);
+                        var newIon = new SingleIon(ion.StoriGroupId, ion.ScanNumber, ion.IonNumber, ion.Mz, peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isMultiIonProduct: true);
                         mzPeakIons[j] = newIon;
                         //The SpikeInRawFileCreator will take care of writing ions that have a non null database Id. All else are thrown out
                         ionsToUpdate.Add(newIon);
@@ -221,7 +221,7 @@ public class MultiIonEventFilter {
                         for (int x = 1; x < level; ++x)
                             //These ions are saved in the database. They will not be loaded into spikeInPeaksZ but will be in the raw file and can be queried using a sql query 
                             //joined on the raw file's ion number and scan number
-                            newIons.Add(new SingleIon(ion.StoriGroupId, ion.ScanNumber, ++MaxIonNumber, ion.Mz, peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isSpike: true));
+                            newIons.Add(new SingleIon(ion.StoriGroupId, ion.ScanNumber, ++MaxIonNumber, ion.Mz, peaks[count].ApexSlope, ion.RSquared, ion.TimeOfBirth, ion.TimeOfDeath, isMultiIonProduct: true));
                     }
                     ++j;
                 }
