@@ -22,6 +22,14 @@ namespace TopDown
         public string Name { get; set; }
 
         /// <summary>
+        /// A new set starts with its default values.
+        /// </summary>
+        protected ParametersBase()
+        {
+            EnsureDefaultValues();
+        }
+
+        /// <summary>
         /// Adds the value of every setting that is missing, leaving values already set alone.
         /// </summary>
         public abstract void EnsureDefaultValues();

@@ -101,11 +101,14 @@ public class HeavySideSectionProcessor
         if (centre - halfWidth < 0 || centre + halfWidth >= section.Length)
             return null;
 
-        var window = section.AsSpan(centre - halfWidth, 2 * halfWidth + 1);
+        // The step's transform is applied as a convolution: bin centre+k meets the matrix column
+        // halfWidth-k, so the window is taken in reverse order.
+        var window = section.AsSpan(centre - halfWidth, 2 * halfWidth + 1).ToArray();
+        Array.Reverse(window);
         var result = new Complex[_matrix.TargetStoriSize];
         if (_matrix.VectorData != null)
         {
-            var packed = VectorUtility.ConvertToVectorPairs(window);
+            var packed = VectorUtility.ConvertToVectorPairs(window.AsSpan());
             for (int t = 0; t < result.Length; t++)
             {
                 result[t] = VectorUtility.DotProductComplex2(packed, _matrix.VectorData[t]);
