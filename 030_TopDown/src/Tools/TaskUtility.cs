@@ -141,6 +141,44 @@ namespace TopDown.Tools
                 return partitions;
             }
 
+            /// <summary>
+            /// Parallel.ForEach asks a partitioner for dynamic partitions; each one draws the next
+            /// item from a single shared enumeration, so the items still come in order.
+            /// </summary>
+            public override bool SupportsDynamicPartitions => true;
+
+            public override IEnumerable<KeyValuePair<long, T>> GetOrderableDynamicPartitions()
+            {
+                return new SharedPartitions(Enumerate().GetEnumerator());
+            }
+
+            private class SharedPartitions : IEnumerable<KeyValuePair<long, T>>
+            {
+                private readonly IEnumerator<KeyValuePair<long, T>> _shared;
+
+                public SharedPartitions(IEnumerator<KeyValuePair<long, T>> shared)
+                {
+                    _shared = shared;
+                }
+
+                public IEnumerator<KeyValuePair<long, T>> GetEnumerator()
+                {
+                    while (true)
+                    {
+                        KeyValuePair<long, T> item;
+                        lock (_shared)
+                        {
+                            if (!_shared.MoveNext())
+                                yield break;
+                            item = _shared.Current;
+                        }
+                        yield return item;
+                    }
+                }
+
+                System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+            }
+
             private IEnumerable<KeyValuePair<long, T>> Enumerate()
             {
                 long index = 0;
