@@ -142,11 +142,15 @@ namespace ThermoFisher.CommonCore.RawFileReader
             };
         }
 
-        /// <summary>The stand-in's format stores no extended blocks, so the list is empty.</summary>
+        /// <summary>The extended blocks written with the scan; none gives an empty list.</summary>
         public IExtendedScanData GetExtendedScanData(int scanNumber)
         {
-            ScanAt(scanNumber);
-            return new ExtendedScanData();
+            var data = new ExtendedScanData();
+            foreach (var segment in ScanAt(scanNumber).Extended ?? new List<IDataSegment>())
+            {
+                data.DataSegments.Add(segment);
+            }
+            return data;
         }
 
         /// <summary>The stand-in's format stores no additional scan bytes, so the array is empty.</summary>

@@ -209,6 +209,8 @@ namespace ThermoFisher.CommonCore.RawFileReader
             }
             w.Write(s.Frequencies != null);
             if (s.Frequencies != null) Doubles(w, s.Frequencies);
+            w.Write(s.Extended?.Count ?? 0);
+            foreach (var e in s.Extended ?? new List<IDataSegment>()) { w.Write(e.Header); w.Write(e.Bytes.Length); w.Write(e.Bytes); }
         }
 
         private static ScanRecord ReadScan(BinaryReader r)
@@ -245,6 +247,12 @@ namespace ThermoFisher.CommonCore.RawFileReader
                 for (int i = 0; i < s.Noise.Length; i++) s.Noise[i] = new NoiseAndBaseline { Mass = r.ReadSingle(), Noise = r.ReadSingle(), Baseline = r.ReadSingle() };
             }
             if (r.ReadBoolean()) s.Frequencies = RDoubles(r);
+            int extended = r.ReadInt32();
+            if (extended > 0)
+            {
+                s.Extended = new List<IDataSegment>(extended);
+                for (int i = 0; i < extended; i++) { var header = r.ReadUInt32(); s.Extended.Add(new DataSegment(header, r.ReadBytes(r.ReadInt32()))); }
+            }
             return s;
         }
 

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ThermoFisher.CommonCore.Data.Business;
+using ThermoFisher.CommonCore.Data.Interfaces;
 
 namespace ThermoFisher.CommonCore.RawFileReader
 {
@@ -16,5 +17,6 @@ namespace ThermoFisher.CommonCore.RawFileReader
         public CentroidStream Centroids;
         public NoiseAndBaseline[] Noise;
         public double[] Frequencies;
+        public List<IDataSegment> Extended;
     }
 }

@@ -16,6 +16,8 @@ namespace ThermoFisher.CommonCore.Data.Business
         public CentroidStream CentroidData { get; set; }
         public NoiseAndBaseline[] NoiseData { get; set; }
         public double[] Frequencies { get; set; }
+        /// <summary>Extended data blocks of the scan (e.g. an instrument's own subsections), each a header and its bytes.</summary>
+        public IList<IDataSegment> ExtendedData { get; set; }
 
         /// <summary>The data of a scan object (for example an averaged scan) under the given event.</summary>
         public static MsInstrumentData FromScanAndEvent(Scan scan, IScanEvent scanEvent)

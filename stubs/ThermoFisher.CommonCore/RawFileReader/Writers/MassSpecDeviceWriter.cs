@@ -74,7 +74,8 @@ namespace ThermoFisher.CommonCore.RawFileReader.Writers
                     Data = data.ScanData != null ? data.ScanData.DeepClone() : data.CentroidData.ToSegmentedScan(),
                     Centroids = data.CentroidData == null ? null : data.CentroidData.DeepClone(),
                     Noise = data.NoiseData == null ? null : data.NoiseData.Select(n => new NoiseAndBaseline { Mass = n.Mass, Noise = n.Noise, Baseline = n.Baseline }).ToArray(),
-                    Frequencies = data.Frequencies == null ? null : (double[])data.Frequencies.Clone()
+                    Frequencies = data.Frequencies == null ? null : (double[])data.Frequencies.Clone(),
+                    Extended = (data as MsInstrumentData)?.ExtendedData?.Select(e => (IDataSegment)new DataSegment(e.Header, (byte[])e.Bytes.Clone())).ToList()
                 };
                 var stats = data.StatisticsData == null ? StatisticsOf(record) : data.StatisticsData.Clone();
                 stats.ScanNumber = Dev.Scans.Count + 1;
