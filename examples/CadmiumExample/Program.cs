@@ -17,7 +17,8 @@ var storiFiles = args.Where(a => a.EndsWith(".stori", StringComparison.OrdinalIg
 string folder;
 if (storiFiles.Count == 0)
 {
-    // A 12 kDa proteoform at charges 10, 12 and 15, one ion of each per scan, in three scans.
+    // A 12 kDa proteoform at charges 10, 12 and 15, one ion of each per scan, in three scans, over
+    // Gaussian noise.
     folder = Path.Combine(Path.GetTempPath(), "CadmiumExample_" + Environment.ProcessId);
     Directory.CreateDirectory(folder);
     var simulator = new TransientSimulator(1.0);
@@ -42,7 +43,7 @@ if (storiFiles.Count == 0)
                 }
             };
         }).ToList();
-        var simulated = simulator.SimulateTransient(ions, sampleInterval, samples * sampleInterval, 128, calB, 0, null, po);
+        var simulated = simulator.SimulateTransient(ions, sampleInterval, samples * sampleInterval, 128, calB, 0, new MathNet.Numerics.Distributions.Normal(0, 2), po);
         simulated.TransientInfo.ScanNumber = scan;
         writer.WriteTransientInfo(Path.Combine(folder, $"scan{scan}.stori"), simulated.TransientInfo, "simulated", scan);
         if (scan == 1)
