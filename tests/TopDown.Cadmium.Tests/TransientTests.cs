@@ -104,4 +104,36 @@ public class TransientTests
         Assert.All(ions, i => Assert.Equal(1, i.ScanNumber));
         Assert.Equal(2, aggregator.GetCount(ThresholdEvent.ScanFilter));
     }
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void MzFilterKeepsOrDropsThePeaksInItsRanges(bool include)
+    {
+        var aggregator = new ThresholdAggregator();
+        var folder = CadmiumSimulation.WriteStoriFolder(CadmiumSimulation.Simulate(1, (12000, 10), (12000, 15)));
+        var around15 = CadmiumSimulation.MzFor(12000, 15);
+        var filter = new MzFilter(include, new[] { new TopDown.Range(around15 - 1, around15 + 1) });
+
+        var read = new StoriBytesReader(filter, aggregator).ReadFlatBuffer(Path.Combine(folder.FullName, "scan1.stori"));
+
+        var peak = Assert.Single(read.Peaks);
+        Assert.Equal(include ? around15 : CadmiumSimulation.MzFor(12000, 10), peak.Mz, 0.01);
+        Assert.Equal(1, aggregator.GetCount(ThresholdEvent.MzFilter));
+    }
+
+    [Fact]
+    public void ArchiveOfStoriFilesIsReadLikeTheirFolder()
+    {
+        var folder = CadmiumSimulation.WriteStoriFolder(CadmiumSimulation.Simulate(1, (12000, 10)), CadmiumSimulation.Simulate(2, (12000, 12)));
+        var archive = Path.Combine(Directory.CreateTempSubdirectory("cadmium").FullName, "HCD_run.zip");
+        System.IO.Compression.ZipFile.CreateFromDirectory(folder.FullName, archive);
+
+        using var provider = FlatBufferProvider.CreateFromArchive(new FileInfo(archive));
+        var ions = new TransientDirectoryProcessor().ProcessDirectory(provider, new StoriBytesReader(), CadmiumSimulation.StoriProcessor(), po: Serial).ToList();
+
+        Assert.Equal(2, provider.GetFileCount());
+        Assert.Equal(new[] { 1, 2 }, ions.Select(i => i.ScanNumber).OrderBy(s => s).ToArray());
+        var range = Assert.Single(provider.GetScanInfoRanges());
+        Assert.Contains("@HCD", range.ScanFilter);
+    }
 }

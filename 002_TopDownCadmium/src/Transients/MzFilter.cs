@@ -1,5 +1,3 @@
-using Range = TopDown.Tools.Range;
-
 namespace TopDown.Cadmium.Transients;
 
 /// <summary>
