@@ -94,7 +94,10 @@ public class ChargeTests
         var voting = new PingsVotingChargeAssigner(chargeData, new PingsVotingChargeAssigner.Parameters(), po: Serial).Assign(ions).ToArray();
         var votingV3 = new PingsVotingChargeAssignerV3(chargeData, new PingsVotingChargeAssignerV3.Parameters(), po: Serial).Assign(ions).ToArray();
 
-        foreach (var assigned in new[] { single, voting, votingV3 })
+        var kde = new KdeChargeAssigner(new KdeChargeAssigner.Parameters(), chargeData, new TopDown.SpectralProcessing.Centroider(), Serial).Assign(ions).ToArray();
+        var sliding = new SlidingChargeAssigner(new MultiSampleChargeFinder(chargeData), 2.0).Assign(ions).ToArray();
+
+        foreach (var assigned in new[] { single, voting, votingV3, kde, sliding })
         {
             Assert.NotEmpty(assigned);
             Assert.All(assigned, a => Assert.InRange(ChargeAssignmentUtility.GetMass(a), 11999.9, 12004.1));
