@@ -23,8 +23,10 @@ public class SearchEngineTests
     /// noise masses, and whose precursor is the sequence's mass.
     /// </summary>
     internal static SearchTarget MakeTarget(string sequence, double precursorShift = 0, params double[] noise)
+        => MakeTarget(new ChemicalProteoform(sequence), precursorShift, noise);
+
+    internal static SearchTarget MakeTarget(ChemicalProteoform proteoform, double precursorShift = 0, params double[] noise)
     {
-        var proteoform = new ChemicalProteoform(sequence);
         var ionTypes = Provider.GetIonTypesByFragmentationMethodId("HCD");
         var fragmentation = TheoreticalFragmentation.CreateFromProteoform(proteoform, ionTypes, Provider, includeInternalFragments: false);
         var fragments = fragmentation.TheoreticalChemicalFragments
