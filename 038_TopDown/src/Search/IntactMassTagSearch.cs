@@ -71,10 +71,10 @@ namespace TopDown.Search
 
             foreach (var match in matches)
             {
-                // Lower scores are better, so decoys with a score at least as high fill the
-                // numerator. Adding one on both sides keeps the p-value above zero: 9 of 99 decoys
-                // gives 10 / 100 = 0.1.
-                match.PValue = (decoyMatches.Count(d => d.Score >= match.Score) + 1.0) / (decoyMatches.Count + 1);
+                // Lower scores are better, so decoys with a score at least as good (as low) fill
+                // the numerator. Adding one on both sides keeps the p-value above zero: 9 of 99
+                // decoys gives 10 / 100 = 0.1.
+                match.PValue = (decoyMatches.Count(d => d.Score <= match.Score) + 1.0) / (decoyMatches.Count + 1);
             }
 
             // A single mass list has no scan, so scan number 0 marks this target.
