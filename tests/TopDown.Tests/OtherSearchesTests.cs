@@ -1,4 +1,8 @@
+using TopDown.Biochemistry;
+using TopDown.Proteomics;
+using TopDown.Scoring;
 using TopDown.Search;
+using TopDown.Search.ModLocalizer;
 using TopDown.SpectralProcessing;
 using Xunit;
 using static TopDown.Tests.SearchEngineTests;
@@ -27,5 +31,69 @@ public class OtherSearchesTests
         Assert.True(hit.DecoyMatches.Count >= 300);
         // Random sequences of the same length almost never fall within 5 mDa of the measured mass.
         Assert.True(match.PValue < 0.05, $"p = {match.PValue}");
+    }
+
+    private static readonly IModification Phospho = Provider.GetModification(new ModificationIdentifier("PSI-MOD", 46));
+
+    private static ChemicalProteoform PhosphoAt(int index)
+    {
+        var proteoform = new ChemicalProteoform(Known);
+        proteoform.AddModification(index, Phospho);
+        return proteoform;
+    }
+
+    private static IMatcherTargetInfo MatcherTarget(IEnumerable<IInferredNeutralMass> fragments, double precursor)
+        => ModMiner.GetTarget(Provider, Tolerance.Create(10), fragments, Provider.GetIonTypesByFragmentationMethodId("HCD").ToList(), precursor, precursor, MassType.Monoisotopic);
+
+    [Fact]
+    public void ModMiner_MineModifications_FindsTheSiteTheFragmentsShow()
+    {
+        var target = MakeTarget(PhosphoAt(12));
+        var fragments = target.FragmentSets.Single().Fragments;
+        var miner = new ModMiner(Tolerance.Create(10), 1, 0, 200, fragments, Known, Provider.GetIonTypesByFragmentationMethodId("HCD").ToList(), target.Precursors[0].Mass, MassType.Monoisotopic);
+        var possibleMods = new List<IModification> { Phospho };
+
+        var candidates = miner.GenerateCandidates(Provider, possibleMods);
+        var scored = miner.MineModifications(Provider, candidates, possibleMods).OrderByDescending(m => m.Net).First();
+
+        Assert.Equal(12, scored.Neti);
+        Assert.Equal(12, scored.Grossi);
+        // The mined mass explains fragments the unmodified form could not.
+        Assert.True(scored.Hit.MatchedTheoreticalFragmentsCount > scored.UnmodifiedHit.MatchedTheoreticalFragmentsCount);
+    }
+
+    [Fact]
+    public void IsomerDetection_OneSiteHasNoConflictsAndTwoSitesAreDetected()
+    {
+        var one = MakeTarget(PhosphoAt(12));
+        var both = one.FragmentSets.Single().Fragments.Concat(MakeTarget(PhosphoAt(16)).FragmentSets.Single().Fragments).ToList();
+        var unmodified = CandidateProteoform.CreateWithoutBiologicalInfo(new ChemicalProteoform(Known), Provider);
+        double precursor = one.Precursors[0].Mass;
+
+        var single = new IsomerDetectionScore().Score(MatcherTarget(one.FragmentSets.Single().Fragments, precursor), unmodified, Tolerance.Create(10), Phospho, Provider, false);
+        var mixture = new IsomerDetectionScore().Score(MatcherTarget(both, precursor), unmodified, Tolerance.Create(10), Phospho, Provider, false);
+
+        Assert.Equal(12, single.MostLikelyModIndex);
+        Assert.Equal(0, single.ConflictCount);
+        Assert.True(mixture.ConflictCount > 0);
+        Assert.True(mixture.Score < single.Score);
+
+        var singleP = new IsomerDetectionPValue().Score(MatcherTarget(one.FragmentSets.Single().Fragments, precursor), unmodified, Tolerance.Create(10), Phospho, Provider, false, 20, new ShuffleCandidateProteoformFactory());
+        var mixtureP = new IsomerDetectionPValue().Score(MatcherTarget(both, precursor), unmodified, Tolerance.Create(10), Phospho, Provider, false, 20, new ShuffleCandidateProteoformFactory());
+        Assert.Equal(20, singleP.NullDistribution.Count());
+        Assert.Equal(1, singleP.PValue);
+        Assert.True(mixtureP.PValue < 0.05);
+    }
+
+    [Fact]
+    public void AmbiguousHitMerger_MergesAnAmbiguousPlacementIntoEachPlacementItAllows()
+    {
+        var merged = new AmbiguousHitMerger().MergeAmbiguousHits(new[] { "[P:46@1,2]", "[P:46@1]", "[P:46@2]", "[P:21@5]" })
+            .ToDictionary(m => m.LeastAmbiguousHash, m => m.Hashes.OrderBy(h => h).ToArray());
+
+        Assert.Equal(3, merged.Count);
+        Assert.Equal(new[] { "[P:46@1,2]", "[P:46@1]" }, merged["[P:46@1]"]);
+        Assert.Equal(new[] { "[P:46@1,2]", "[P:46@2]" }, merged["[P:46@2]"]);
+        Assert.Equal(new[] { "[P:21@5]" }, merged["[P:21@5]"]);
     }
 }
