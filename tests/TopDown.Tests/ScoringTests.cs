@@ -17,7 +17,7 @@ namespace TopDown.Tests;
 /// </summary>
 public class ScoringTests
 {
-    private static MatcherTargetInfo MatcherTarget(SearchTarget target, ITolerance fragmentTolerance)
+    private static MatcherTargetInfo MatcherTarget(MadeTarget target, ITolerance fragmentTolerance)
     {
         var fragments = target.FragmentSets.Single().Fragments;
         var ionTypes = Provider.GetIonTypesByFragmentationMethodId("HCD").ToArray();

@@ -22,10 +22,10 @@ public class SearchEngineTests
     /// A target whose fragments are the b and y ions of the sequence (neutral masses), plus a few
     /// noise masses, and whose precursor is the sequence's mass.
     /// </summary>
-    internal static SearchTarget MakeTarget(string sequence, double precursorShift = 0, params double[] noise)
+    internal static MadeTarget MakeTarget(string sequence, double precursorShift = 0, params double[] noise)
         => MakeTarget(new ChemicalProteoform(sequence), precursorShift, noise);
 
-    internal static SearchTarget MakeTarget(ChemicalProteoform proteoform, double precursorShift = 0, params double[] noise)
+    internal static MadeTarget MakeTarget(ChemicalProteoform proteoform, double precursorShift = 0, params double[] noise)
     {
         var ionTypes = Provider.GetIonTypesByFragmentationMethodId("HCD");
         var fragmentation = TheoreticalFragmentation.CreateFromProteoform(proteoform, ionTypes, Provider, includeInternalFragments: false);
@@ -35,7 +35,7 @@ public class SearchEngineTests
             .Concat(noise.Select(n => new Mass(n, 100)))
             .ToList();
         double precursor = CandidateProteoform.CreateWithoutBiologicalInfo(proteoform, Provider).GetMass(MassType.Monoisotopic) + precursorShift;
-        return new SearchTarget(new Mass(precursor, 1e6), "HCD", fragments);
+        return new MadeTarget(new Mass(precursor, 1e6), "HCD", fragments);
     }
 
     /// <summary>
@@ -105,9 +105,9 @@ public class SearchEngineTests
         public ICollection<IInferredNeutralMass> Fragments { get; }
     }
 
-    internal class SearchTarget : ITarget
+    internal class MadeTarget : ITarget
     {
-        public SearchTarget(IInferredNeutralMass precursor, string method, ICollection<IInferredNeutralMass> fragments)
+        public MadeTarget(IInferredNeutralMass precursor, string method, ICollection<IInferredNeutralMass> fragments)
         {
             Precursors = new List<IInferredNeutralMass> { precursor };
             FragmentSets = new List<IFragmentSet> { new FragmentSet(method, fragments) };

@@ -58,4 +58,33 @@ public class Hit : IHit
     public IDictionary<string, Quadruple.Quad> Scores { get; private set; }
 
     public bool IsDeltaM { get; set; }
+
+    /// <summary>
+    /// The P-score under its key in Scores (the name older callers read); NaN until scored.
+    /// </summary>
+    public double ProbabilityScore
+    {
+        get => GetScore(PScoreAlgorithm.PScoreKey);
+        set => Scores[PScoreAlgorithm.PScoreKey] = value;
+    }
+
+    /// <summary>
+    /// The E-value under its key in Scores; NaN until scored.
+    /// </summary>
+    public double ExpectedValueScore
+    {
+        get => GetScore(EValueAlgorithm.EValueKey);
+        set => Scores[EValueAlgorithm.EValueKey] = value;
+    }
+
+    /// <summary>
+    /// The C-score under its key in Scores; NaN until scored.
+    /// </summary>
+    public double CScore
+    {
+        get => GetScore(CScoreAlgorithm.CScoreKey);
+        set => Scores[CScoreAlgorithm.CScoreKey] = value;
+    }
+
+    private double GetScore(string key) => Scores.TryGetValue(key, out var score) ? (double)score : double.NaN;
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TopDown.Core.FragmentFilter;
 using TopDown.Interfaces;
 
 namespace TopDown.BasicSearch.HighThroughput

@@ -5,7 +5,8 @@ using TopDown.Interfaces;
 
 namespace TopDown.BasicSearch.HighThroughput
 {
-    public class TargetFilterHTNode : IHighThroughputNode
+    // Announces its progress interface, which HighThroughputLogic requires of every node.
+    public class TargetFilterHTNode : IHighThroughputNode, INotifyProgressUpdated
     {
         private readonly int _minFragments;
         private readonly int _maxFragments;

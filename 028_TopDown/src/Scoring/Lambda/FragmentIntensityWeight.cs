@@ -11,11 +11,9 @@ namespace TopDown.Scoring.Lambda
     /// Weights a hit by the rank correlation between predicted match scores and observed peak
     /// intensities.
     /// </summary>
-    public class FragmentIntensityWeight : ILambdaWeight
+    public partial class FragmentIntensityWeight : ILambdaWeight
     {
         private const double MinimumAllowedValue = 1e-300;
-
-        public Quad WorstWeight => MinimumAllowedValue;
 
         public Quad CalculateWeight(MatcherTargetInfo targetInfo, FragmentCoverage hit)
         {
