@@ -27,14 +27,15 @@ namespace TopDown.Search
         private readonly int _numberOfProteoformsInDatabase;
         private readonly Tolerance _precursorTolerance;
 
-        public BasicSearchRunner(SearchParameters searchParameters, ICoreInformationProvider coreInformationProvider, ICandidateProteoformProvider absoluteMassCandidateProteoformProvider, LambdaModel lambdaModel, ParallelOptions parallelOptions = null, int numberOfProteoformsInDatabase = 0)
+        public BasicSearchRunner(SearchParameters searchParameters, ICoreInformationProvider coreInformationProvider, ICandidateProteoformProvider absoluteMassCandidateProteoformProvider, LambdaModel lambdaModel, ParallelOptions parallelOptions = null, int totalProteoformsInDatabase = 0, int caching = 0)
             : base(searchParameters, coreInformationProvider)
         {
             _candidateProteoformProvider = absoluteMassCandidateProteoformProvider;
             _lambdaModel = lambdaModel;
             _searchParameters = searchParameters;
             _parallelOptions = parallelOptions;
-            _numberOfProteoformsInDatabase = numberOfProteoformsInDatabase;
+            // caching (the size of a candidate cache the nodes may ask for) is not used: this runner keeps no cache.
+            _numberOfProteoformsInDatabase = totalProteoformsInDatabase;
             // The precursor tolerance is only set for absolute-mass searches; every use of it is
             // inside that mode.
             if (_searchParameters.AbsoluteMass)
