@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using TopDown.Database;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 using TopDown.Scoring.Lambda;
 using TopDown.Results;
 using TopDown.Tools;
@@ -62,7 +63,7 @@ namespace TopDown.Search
 
         public FragmentCoverage RunSingleCandidate(Target target, ChemicalProteoform proteoform)
         {
-            ICandidateProteoform candidate = CandidateProteoform.Create(proteoform, InformationProvider);
+            ICandidateProteoform candidate = CandidateProteoform.CreateWithoutBiologicalInfo(proteoform, InformationProvider);
             return RunSingleCandidate(target, candidate);
         }
 
@@ -102,7 +103,7 @@ namespace TopDown.Search
             if (parallelOptions == null)
             {
                 int numberOfCandidateProteoformsProcessed = 0;
-                foreach (var candidateProteoform in candidateProteoformProvider.GetCandidateProteoforms())
+                foreach (var candidateProteoform in candidateProteoformProvider.GetCandidateProteoforms(InformationProvider))
                 {
                     ProcessCandidateProteoform(targetInfos, proteoformMatcher, proteoformSlider, candidateProteoform);
                     numberOfCandidateProteoformsProcessed++;
@@ -118,7 +119,7 @@ namespace TopDown.Search
                 int numberOfCandidateProteoformsProcessed = 0;
                 // Each candidate is matched against every target, so targets receive hits from
                 // several threads at once.
-                Parallel.ForEach(candidateProteoformProvider.GetCandidateProteoforms(), parallelOptions, candidateProteoform =>
+                Parallel.ForEach(candidateProteoformProvider.GetCandidateProteoforms(InformationProvider), parallelOptions, candidateProteoform =>
                 {
                     ProcessCandidateProteoform(targetInfos, proteoformMatcher, proteoformSlider, candidateProteoform);
                     Interlocked.Increment(ref numberOfCandidateProteoformsProcessed);
@@ -195,7 +196,7 @@ namespace TopDown.Search
                 var proteoform = candidate.Proteoform;
                 // Unless PTMs are allowed, only forms with no modifications and no terminal
                 // modifications are searched as biomarkers.
-                if (_searchParameters.BiomarkerIncludePtms || (!proteoform.Modifications.Any() && proteoform.NTerminalModification == null && proteoform.CTerminalModification == null))
+                if (_searchParameters.BiomarkerIncludePtms || (!proteoform.Modifications.IsNotNullAndAny() && proteoform.NTerminalModification == null && proteoform.CTerminalModification == null))
                 {
                     var biomarkerHits = ProcessProteoformBiomarker(proteoformMatcher, proteoformSlider, targetInfo, candidate);
                     targetInfo.AddHits(biomarkerHits, isDecoy);

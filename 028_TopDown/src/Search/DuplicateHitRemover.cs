@@ -11,13 +11,13 @@ namespace TopDown.Search
     /// </summary>
     public class DuplicateHitRemover
     {
-        public IEnumerable<FragmentCoverage> RemoveDuplicateHits(IEnumerable<FragmentCoverage> fragmentCoverages, PosteriorProbabilityScore posteriorProbabilityScore, bool rankByCScore)
+        public IEnumerable<FragmentCoverage> RemoveDuplicateHits(IEnumerable<FragmentCoverage> fragmentCoverages, IPosteriorProbabilityScore posteriorProbabilityScore, bool rankByCScore)
         {
             var map = new Dictionary<string, FragmentCoverage>();
             foreach (var currentFragmentCoverage in fragmentCoverages)
             {
                 // Only the first hit's proteoform forms the key, so the key rests on it.
-                var uniqKey = GetUniqueProteoformKey(currentFragmentCoverage.Hits.First().Proteoform);
+                var uniqKey = GetUniqueProteoformKey(currentFragmentCoverage.Hits.First());
 
                 if (map.ContainsKey(uniqKey))
                 {
@@ -38,12 +38,12 @@ namespace TopDown.Search
                     {
                         // The losing coverage's likelihood and prior weight are taken out of the
                         // aggregate, so it counts only the kept hits.
-                        posteriorProbabilityScore.RemoveFromAggregate(existingFragmentCoverage.Hits.First().LikelihoodQuad, existingFragmentCoverage.Hits.First().Proteoform.PriorWeight);
+                        posteriorProbabilityScore.RemoveFromAggregate(existingFragmentCoverage.Hits.First().LikelihoodQuad, 1);
                         map[uniqKey] = currentFragmentCoverage;
                     }
                     else
                     {
-                        posteriorProbabilityScore.RemoveFromAggregate(currentFragmentCoverage.Hits.First().LikelihoodQuad, currentFragmentCoverage.Hits.First().Proteoform.PriorWeight);
+                        posteriorProbabilityScore.RemoveFromAggregate(currentFragmentCoverage.Hits.First().LikelihoodQuad, 1);
                     }
                 }
                 else
@@ -55,11 +55,12 @@ namespace TopDown.Search
             return map.Values;
         }
 
-        private string GetUniqueProteoformKey(IProteoformSummary proteoform)
+        private string GetUniqueProteoformKey(Hit hit)
         {
             // Sequence, modification hash and both terminal modifications, so forms that differ
             // only at one terminus are kept apart.
-            return proteoform.Sequence + "_" + proteoform.HashCode + "_" + (proteoform.NTerminalModification == null ? "" : proteoform.NTerminalModification.ToString()) + "_" + (proteoform.CTerminalModification == null ? "" : proteoform.CTerminalModification.ToString());
+            var proteoform = hit.Proteoform.Proteoform;
+            return proteoform.Sequence + "_" + hit.HashCode + "_" + (proteoform.NTerminalModification == null ? "" : proteoform.NTerminalModification.ToString()) + "_" + (proteoform.CTerminalModification == null ? "" : proteoform.CTerminalModification.ToString());
         }
     }
 }

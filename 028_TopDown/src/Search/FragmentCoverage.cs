@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using TopDown.InstrumentData;
 
 namespace TopDown.Results
 {
@@ -7,6 +9,8 @@ namespace TopDown.Results
     /// </summary>
     public class FragmentCoverage
     {
+        private readonly List<MatchedTheoreticalFragment> _matchingFragments = new List<MatchedTheoreticalFragment>();
+
         public FragmentCoverage()
         {
         }
@@ -26,8 +30,26 @@ namespace TopDown.Results
         /// <summary>
         /// The theoretical fragments of the candidate that matched observed fragments.
         /// </summary>
-        public ICollection<MatchedTheoreticalFragment> MatchingFragments { get; } = new List<MatchedTheoreticalFragment>();
+        public ICollection<MatchedTheoreticalFragment> MatchingFragments => _matchingFragments;
 
-        public int MatchingFragmentsCount => MatchingFragments.Count;
+        public int MatchingFragmentsCount => _matchingFragments.Count;
+
+        public INeutralMassSummary MatchingPrecursor { get; set; }
+
+        public int NTerminalIons { get; set; }
+
+        public int CTerminalIons { get; set; }
+
+        /// <summary>
+        /// How many sequence tags the coverage's matches agree with (sequence-tag searches).
+        /// </summary>
+        public int MatchTagCounts { get; set; }
+
+        public ProcessingRun ProcessingRun { get; set; }
+
+        public void AddMatchingTheoreticalFragments(IEnumerable<MatchedTheoreticalFragment> fragments)
+        {
+            _matchingFragments.AddRange(fragments);
+        }
     }
 }

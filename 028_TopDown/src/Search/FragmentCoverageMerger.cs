@@ -16,7 +16,7 @@ namespace TopDown.Search
         {
             // Coverages group together when they share the same precursor object and the same set
             // of distinct matched fragments, compared by reference and ignoring order.
-            foreach (var groupedFragmentCoverages in fragmentCoverages.GroupBy(_fragmentCoverageEqualityComparer))
+            foreach (var groupedFragmentCoverages in fragmentCoverages.GroupBy(x => x, _fragmentCoverageEqualityComparer))
             {
                 FragmentCoverage mergedFragmentCoverage = null;
 

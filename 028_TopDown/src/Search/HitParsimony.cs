@@ -13,7 +13,7 @@ namespace TopDown.Search
             var parsimonyResults = algorithm.Run(
                 neutralMasses,
                 hits.SelectMany(x=>x.Hits),
-                x => x.FragmentCoverage.MatchingFragments.SelectMany(m => m.Matches).Select(m => m.MatchingFragment),
+                x => x.FragmentCoverage.MatchingFragments.SelectMany(m => m.Matches).Select(m => InferredMassFromSummary.GetSummary(m.MatchingFragment)),
                 h=> rankByCScore ? h.LambdaLikelihoodScore : h.ProbabilityScore);
 
             foreach (var hitScore in parsimonyResults)

@@ -16,6 +16,8 @@ using TopDown.Collections;
 using TopDown.Statistics;
 using TopDown.Database;
 using TopDown.Interfaces;
+using FragmentationMethod = TopDown.MassSpectrometry.IFragmentationMethod;
+using IonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search
 {
@@ -144,8 +146,8 @@ namespace TopDown.Search
             // order of Fragments is left as it was. Hit parsimony reads the sorted list.
             targetInfo.PrepareFragments();
 
-            var shiftedFragments = ShiftedFragments.CreateFromFragments(InformationProvider, fragments, targetInfo.IonTypes, 
-                targetInfo.FragmentMassType, SearchParameters.MaximumFragmentIsotopeOffsets);
+            var shiftedFragments = ShiftedFragments.CreateFromFragments(InformationProvider, fragments.Select(InferredMassFromSummary.Create), targetInfo.IonTypes, 
+                targetInfo.FragmentMassType, SearchParameters.MaximumFragmentIsotopeOffsets, SearchParameters.FragmentTolerance, new ShiftedFragmentFactory());
 
             // With no fragments the tolerance is taken at mass 0, because Max throws on an empty
             // sequence.
@@ -212,17 +214,17 @@ namespace TopDown.Search
                 {
                     if (hit == null) continue;
 
-                    var postProb = posteriorProbabilityScore.ComputePostProbability(hit.LikelihoodQuad, hit.Proteoform.PriorWeight);
+                    var postProb = posteriorProbabilityScore.ComputePostProbability(hit.LikelihoodQuad, 1);
                     hit.PosteriorProbability = postProb;
                     // The confidence is -log10 of the posterior, so 0.01 becomes 2. Quad keeps
                     // precision for posteriors too small for double.
                     hit.LambdaConfidenceScore = -MathUtility.Log(postProb, (Quad)10L);
 
-                    var oneMinusPostProb = posteriorProbabilityScore.ComputeOneMinusPostProb(hit.LikelihoodQuad, hit.Proteoform.PriorWeight);
+                    var oneMinusPostProb = posteriorProbabilityScore.ComputeOneMinusPostProb(hit.LikelihoodQuad, 1);
                     hit.OneMinusPosteriorProbability = oneMinusPostProb;
                     hit.CScore = lambdaModel.CalculateCScore(oneMinusPostProb);
 
-                    hit.LambdaScore = -MathUtility.Log(posteriorProbabilityScore.CalculateLambda(postProb, hit.Proteoform.PriorWeight), (Quad)10L);
+                    hit.LambdaScore = -MathUtility.Log(posteriorProbabilityScore.CalculateLambda(postProb, 1), (Quad)10L);
 
                     // When a q-value calculator is given, it overwrites the posterior-based
                     // LambdaConfidenceScore set above. The TargetInfo overload always passes null,
@@ -263,7 +265,7 @@ namespace TopDown.Search
                     {
                         if (hit.MassDifferenceDaltons != 0)
                         {
-                            var proteoform = hit.Proteoform as ChemicalProteoform;
+                            var proteoform = hit.Proteoform.Proteoform;
                             if (proteoform == null)
                             {
                                 // Only a ChemicalProteoform can be turned into a
@@ -279,7 +281,7 @@ namespace TopDown.Search
                             var candidateProteoform = CandidateProteoform.Create(proteoform, InformationProvider);
 
                             var f = GetProteoformMatcher().Match(matcherTargetInfo, candidateProteoform,
-                                0, hit.Proteoform.Sequence.Length - 1, matcherTargetInfo.Precursors, 
+                                0, proteoform.Sequence.Length - 1, targetInfo.Precursors, 
                                 SearchParameters.FragmentTolerance, lambdaModel, hit.IsBiomarkerHit);
                             targetInfo.AddHit(f, false);
                         }
@@ -301,7 +303,7 @@ namespace TopDown.Search
                     {
                         if (hit.MassDifferenceDaltons != 0)
                         {
-                            var proteoform = hit.Proteoform as ChemicalProteoform;
+                            var proteoform = hit.Proteoform.Proteoform;
                             if (proteoform == null)
                             {
                                 throw new InvalidDataException("Could not cast to Proteoform");
@@ -311,7 +313,7 @@ namespace TopDown.Search
                             var candidateProteoform = CandidateProteoform.Create(proteoform, InformationProvider);
 
                             var f = GetProteoformMatcher().Match(matcherTargetInfo, candidateProteoform,
-                                0, hit.Proteoform.Sequence.Length - 1, matcherTargetInfo.Precursors, 
+                                0, proteoform.Sequence.Length - 1, targetInfo.Precursors, 
                                 SearchParameters.FragmentTolerance, lambdaModel, hit.IsBiomarkerHit);
                             targetInfo.AddHit(f, true);
                         }
@@ -346,12 +348,12 @@ namespace TopDown.Search
             {
                 foreach (var hit in fragmentCoverage.Hits)
                 {
-                    var proteoform = hit.Proteoform as ChemicalProteoform;
+                    var proteoform = hit;
                     // An existing hash is kept. It is computed from the modifications only when
                     // absent.
                     if (proteoform.HashCode == null)
                     {
-                        proteoform.HashCode = EncryptionUtility.CreateProteoformModificationsHash(proteoform.Modifications);
+                        proteoform.HashCode = ProteomicsUtility.CreateHashFromModifications(proteoform.Proteoform.Proteoform.Modifications);
                     }
                 }
             }

@@ -80,6 +80,19 @@ namespace TopDown
         /// <summary>
         /// Each mass once, even when it was observed at several charge states.
         /// </summary>
+        /// <summary>
+        /// The spectra above MS1, i.e. the fragmentation spectra.
+        /// </summary>
+        public IEnumerable<ISpectrumSummary> GetFragmentationSpectra()
+        {
+            return _mappings.Select(m => m.Spectrum).Where(s => s.Level > 1).Distinct();
+        }
+
+        public IEnumerable<INeutralMassSummary> GetNeutralMassesForSpectrum(ISpectrumSummary spectrum)
+        {
+            return _mappings.Where(m => ReferenceEquals(m.Spectrum, spectrum) && m.NeutralMass != null).Select(m => m.NeutralMass).Distinct();
+        }
+
         public IEnumerable<INeutralMassSummary> GetNeutralMassesForLevel(int level)
         {
             return _mappings.Where(m => m.Spectrum.Level == level && m.NeutralMass != null).Select(m => m.NeutralMass).Distinct();

@@ -62,6 +62,11 @@ namespace TopDown.Collections
             return true;
         }
 
+        public void Clear()
+        {
+            _items.Clear();
+        }
+
         public IEnumerator<TValue> GetEnumerator()
         {
             foreach (var item in _items)

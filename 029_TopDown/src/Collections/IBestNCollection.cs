@@ -17,5 +17,7 @@ namespace TopDown.Collections
         bool Add(TKey key, TValue value);
 
         bool Remove(TValue value);
+
+        void Clear();
     }
 }

@@ -86,5 +86,69 @@ public class Hit : IHit
         set => Scores[CScoreAlgorithm.CScoreKey] = value;
     }
 
+    /// <summary>
+    /// The Lambda likelihood of the hit (under the C-score algorithm's likelihood key).
+    /// </summary>
+    public Quadruple.Quad LikelihoodQuad
+    {
+        get => Scores.TryGetValue(CScoreAlgorithm.LikelihoodKey, out var likelihood) ? likelihood : Quadruple.Quad.Zero;
+        set => Scores[CScoreAlgorithm.LikelihoodKey] = value;
+    }
+
+    /// <summary>
+    /// -log10 of the Lambda likelihood; lower is better.
+    /// </summary>
+    public double LambdaLikelihoodScore
+    {
+        get => GetScore(LambdaLikelihoodScoreKey);
+        set => Scores[LambdaLikelihoodScoreKey] = value;
+    }
+
+    public Quadruple.Quad PosteriorProbability
+    {
+        get => Scores.TryGetValue(CScoreAlgorithm.PosteriorProbabilityKey, out var p) ? p : Quadruple.Quad.NaN;
+        set => Scores[CScoreAlgorithm.PosteriorProbabilityKey] = value;
+    }
+
+    public Quadruple.Quad OneMinusPosteriorProbability
+    {
+        get => Scores.TryGetValue(CScoreAlgorithm.OneMinusPostProbKey, out var p) ? p : Quadruple.Quad.NaN;
+        set => Scores[CScoreAlgorithm.OneMinusPostProbKey] = value;
+    }
+
+    public Quadruple.Quad LambdaConfidenceScore
+    {
+        get => Scores.TryGetValue(LambdaConfidenceScoreKey, out var s) ? s : Quadruple.Quad.NaN;
+        set => Scores[LambdaConfidenceScoreKey] = value;
+    }
+
+    public Quadruple.Quad LambdaScore
+    {
+        get => Scores.TryGetValue(LambdaScoreKey, out var s) ? s : Quadruple.Quad.NaN;
+        set => Scores[LambdaScoreKey] = value;
+    }
+
+    public double ParsimonyScore
+    {
+        get => GetScore(ParsimonyScoreKey);
+        set => Scores[ParsimonyScoreKey] = value;
+    }
+
+    public const string LambdaLikelihoodScoreKey = "LambdaLikelihoodScore";
+    public const string LambdaConfidenceScoreKey = "LambdaConfidenceScore";
+    public const string LambdaScoreKey = "LambdaScore";
+    public const string ParsimonyScoreKey = "ParsimonyScore";
+
+    /// <summary>
+    /// The hash of the proteoform's modifications, set by the older search runner to tell
+    /// duplicate hits apart.
+    /// </summary>
+    public string HashCode { get; set; }
+
+    /// <summary>
+    /// The coverage (older results model) this hit belongs to, when it has one.
+    /// </summary>
+    public FragmentCoverage FragmentCoverage { get; set; }
+
     private double GetScore(string key) => Scores.TryGetValue(key, out var score) ? (double)score : double.NaN;
 }

@@ -20,6 +20,7 @@ namespace TopDown.Scoring
         private readonly bool _precalculatedTotalCandidates;
         private readonly int _totalFragments;
         private int _totalCandidates;
+        private readonly bool _deltaM;
 
         public PScore(int totalFragments, double maxFragmentTolerance, int ionCount, int totalCandidates = 0)
             {
@@ -31,6 +32,15 @@ namespace TopDown.Scoring
             // A positive count fixes the candidate total, so IncrementTotalCandidates never
             // changes it; zero or less lets the total build up during the search.
             _precalculatedTotalCandidates = totalCandidates > 0;
+            }
+
+        /// <summary>
+        /// As above; deltaM marks a delta-M search, whose rate Calculate(int) doubles.
+        /// </summary>
+        public PScore(int totalFragments, double maxFragmentTolerance, int ionCount, bool deltaM, int totalCandidates)
+            : this(totalFragments, maxFragmentTolerance, ionCount, totalCandidates)
+            {
+            _deltaM = deltaM;
             }
 
         public PScore(double lambda, int totalFragments, int totalCandidates)
@@ -84,6 +94,19 @@ namespace TopDown.Scoring
             // candidates at once.
             if (!_precalculatedTotalCandidates)
                 Interlocked.Add(ref _totalCandidates, num);
+            }
+
+        public void IncrementTotalCandidates()
+            {
+            IncrementTotalCandidates(1);
+            }
+
+        /// <summary>
+        /// For the search this P-score was made for (delta M or not).
+        /// </summary>
+        public double Calculate(int numMatchingFragments)
+            {
+            return Calculate(numMatchingFragments, _deltaM);
             }
 
         public double Calculate(int numMatchingFragments, bool isDeltaM)

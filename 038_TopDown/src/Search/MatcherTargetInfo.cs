@@ -20,6 +20,25 @@ namespace TopDown.Search
             FragmentationMethodId = fragmentationMethod;
         }
 
+        /// <summary>
+        /// The form the older search runner builds: stored precursor masses, the fragmentation
+        /// method itself, and the P-score and posterior probability score of the target's search.
+        /// </summary>
+        public MatcherTargetInfo(InstrumentData.INeutralMassSummary[] precursors, MassType precursorMassType, IShiftedFragments fragments,
+            MassType fragmentMassType, IFragmentationMethod fragmentationMethod, TopDown.Scoring.PScore pScore, IPosteriorProbabilityScore posteriorProbabilityScore)
+            : this(System.Array.ConvertAll(precursors, InferredMassFromSummary.Create), precursorMassType, fragments, fragmentMassType, fragmentationMethod?.Id)
+        {
+            FragmentationMethod = fragmentationMethod;
+            PScore = pScore;
+            PosteriorProbabilityScore = posteriorProbabilityScore;
+        }
+
+        public IFragmentationMethod FragmentationMethod { get; private set; }
+
+        public TopDown.Scoring.PScore PScore { get; private set; }
+
+        public IPosteriorProbabilityScore PosteriorProbabilityScore { get; private set; }
+
         public IInferredNeutralMass[] Precursors { get; private set; }
         public MassType PrecursorMassType { get; private set; }
         public IShiftedFragments ShiftedFragments { get; private set; }

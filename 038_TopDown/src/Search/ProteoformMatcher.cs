@@ -25,6 +25,8 @@ namespace TopDown.Search
             _coreInformationProvider = coreInformationProvider;
         }
 
+        public ICoreInformationProvider CoreInformationProvider => _coreInformationProvider;
+
         /// <summary>
         /// Fragments stay null when neither terminus produces a match, so the hit can be built with
         /// a null fragment list.

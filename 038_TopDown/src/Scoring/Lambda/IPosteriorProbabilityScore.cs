@@ -20,5 +20,10 @@ namespace TopDown.Scoring.Lambda
         Quad ComputePostProbability(Quad likelihood, double prior = 1);
 
         Quad ComputeOneMinusPostProb(Quad likelihood, double prior = 1);
+
+        /// <summary>
+        /// The posterior over the candidate's share of the total prior weight.
+        /// </summary>
+        Quad CalculateLambda(Quad posteriorProbability, double priorWeight);
     }
 }
