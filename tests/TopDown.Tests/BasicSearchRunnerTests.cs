@@ -118,6 +118,31 @@ public class BasicSearchRunnerTests
         Assert.True(hit.ProbabilityScore < 1e-10);
         Assert.True(double.IsNaN(hit.CScore));
     }
+
+    [Fact]
+    public void DecoyProteoformSearch_RunDecoys_MatchesShuffledFormsWorseThanTheRealOne()
+    {
+        var made = MakeTarget(Known);
+        var tolerance = Tolerance.Create(10);
+        var ionTypes = Provider.GetIonTypesByFragmentationMethodId("HCD").ToArray();
+        var fragments = made.FragmentSets.Single().Fragments;
+        var shifted = ShiftedFragments.CreateFromFragments(Provider, fragments, ionTypes, MassType.Monoisotopic, 0, tolerance, new ShiftedFragmentFactory());
+        var info = new MatcherTargetInfo(new INeutralMassSummary[] { new StoredMass(made.Precursors[0].Mass, 1e6) }, MassType.Monoisotopic, shifted, MassType.Monoisotopic,
+            Provider.GetFragmentationMethod("HCD"), new Scoring.PScore(fragments.Count, tolerance.GetTolerance(fragments.Max(f => f.Mass)), ionTypes.Length, false, 1), new PosteriorProbabilityScore());
+        var mass = CandidateProteoform.CreateWithoutBiologicalInfo(new ChemicalProteoform(Known), Provider);
+        var proteoform = new Proteoform { UnmodifiedSequence = Known, MonoisotopicMass = mass.GetMass(MassType.Monoisotopic), AverageMass = mass.GetMass(MassType.Average) };
+        var search = new DecoyProteoformSearch((LambdaModel)LambdaModel.CreateFromCurrentVersion(Provider), new ProteoformMatcher(1, Provider), Provider);
+
+        var result = search.RunDecoys(info, tolerance, proteoform, 5);
+
+        Assert.Equal(5, result.FragmentCoverages.Count());
+        foreach (var hit in result.FragmentCoverages.SelectMany(c => c.Hits))
+        {
+            Assert.Equal(Known.OrderBy(c => c), hit.Proteoform.Proteoform.Sequence.OrderBy(c => c));
+            Assert.True(hit.MatchedTheoreticalFragmentsCount < 2 * (Known.Length - 2));
+        }
+        Assert.True(result.WorstPossibleLambdaLikelihood > 0);
+    }
 }
 
 internal class StoredMass : INeutralMassSummary

@@ -28,7 +28,7 @@ namespace TopDown.Search
 
         public DecoyResult RunDecoys(MatcherTargetInfo matcherTargetInfo,
             Tolerance fragmentTolerance,
-            ChemicalProteoform proteoform, int number)
+            Proteoform proteoform, int number)
         {
             var hits = new List<FragmentCoverage>();
             var worstPossibleScore = new Quad(0);
@@ -38,11 +38,11 @@ namespace TopDown.Search
             {
                 var shuffledProteoform = proteoform.GetShuffledProteoform();
                 var candidate = CandidateProteoform.Create(shuffledProteoform, _coreInformationProvider);
-                var fragmentCoverage = _proteoformMatcher.Match(matcherTargetInfo, candidate, 0, shuffledProteoform.Sequence.Length - 1, matcherTargetInfo.Precursors, fragmentTolerance, _lambdaModel);
+                var fragmentCoverage = _proteoformMatcher.Match(matcherTargetInfo, candidate, 0, shuffledProteoform.UnmodifiedSequence.Length - 1, matcherTargetInfo.Precursors, fragmentTolerance, _lambdaModel);
                 hits.Add(fragmentCoverage);
                 // Every decoy is scored over the whole candidate length, whether or not it matched
                 // a precursor.
-                var cScore = _lambdaModel.GetTotalArea(matcherTargetInfo, shuffledProteoform.GetMass(matcherTargetInfo.PrecursorMassType), fragmentCoverage.MatchingPrecursor?.Mass, candidate, 0, candidate.Length, fragmentTolerance);
+                var cScore = _lambdaModel.GetTotalArea(matcherTargetInfo, shuffledProteoform.GetMass(matcherTargetInfo.PrecursorMassType), fragmentCoverage.MatchingPrecursor?.Mass, candidate, 0, candidate.Residues.Length, fragmentTolerance);
                 // Keeps the largest score among the decoys as the worst score.
                 MathUtility.ReplaceIfMore(cScore, ref worstPossibleScore);
             }

@@ -17,13 +17,22 @@ namespace TopDown.Search
         public static FragmentCoverage Match(this ProteoformMatcher proteoformMatcher, MatcherTargetInfo targetInfo, ICandidateProteoform candidate,
             int leftIndex, int rightIndex, IList<INeutralMassSummary> precursors, ITolerance fragmentTolerance, ILambdaModel lambdaModel, bool isBiomarker = false)
         {
+            return proteoformMatcher.Match(targetInfo, candidate, leftIndex, rightIndex, precursors?.Select(InferredMassFromSummary.Create).ToList(), fragmentTolerance, lambdaModel, isBiomarker);
+        }
+
+        /// <summary>
+        /// As above, with the precursors as the matcher holds them.
+        /// </summary>
+        public static FragmentCoverage Match(this ProteoformMatcher proteoformMatcher, MatcherTargetInfo targetInfo, ICandidateProteoform candidate,
+            int leftIndex, int rightIndex, IList<SpectralProcessing.IInferredNeutralMass> precursors, ITolerance fragmentTolerance, ILambdaModel lambdaModel, bool isBiomarker = false)
+        {
             // A range shorter than the candidate is matched as a sub-proteoform of that range.
             var proteoform = leftIndex == 0 && rightIndex == candidate.Residues.Length - 1
                 ? candidate
                 : new SubCandidateProteoform(candidate, leftIndex, rightIndex,
                     ProteomicsUtilityExtended.GetProteoformMassFromAminoAcids(candidate.Residues, proteoformMatcher.CoreInformationProvider, leftIndex, rightIndex));
 
-            var hit = (Hit)proteoformMatcher.Match(targetInfo, proteoform, precursors?.Select(InferredMassFromSummary.Create).ToList(), isBiomarker, false);
+            var hit = (Hit)proteoformMatcher.Match(targetInfo, proteoform, precursors, isBiomarker, false);
 
             var fragmentCoverage = new FragmentCoverage();
             if (hit.MatchedTheoreticalFragments != null)
