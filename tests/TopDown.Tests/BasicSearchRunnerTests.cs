@@ -143,6 +143,59 @@ public class BasicSearchRunnerTests
         }
         Assert.True(result.WorstPossibleLambdaLikelihood > 0);
     }
+
+    [Fact]
+    public void ProSightSearchRunner_RunSearch_FindsTheKnownProteoformPerTargetAndSkipsTargetsWithoutFragments()
+    {
+        var factory = new MassWindowFactory(Candidates("QRSFHSKVFSIQRQKAIYATKM", Known, "MKTAYIAKQRQISFVKSHFRSQ", "PEPTIDEKPEPTIDEK"));
+        var runner = new BasicSearch.ProSightSearchRunner(SearchParameters.GetDefaultSearchParameters(), factory, Provider, (LambdaModel)LambdaModel.CreateFromCurrentVersion(Provider));
+        var empty = new Target(500) { Id = 3 };
+        empty.CreateAndAddMapping(new SpectrumSummary(1, 1, null), new StoredMass(5000, 1));
+        var progress = new List<int>();
+        runner.ProgressUpdated += (_, e) => progress.Add(e.Progress);
+
+        var pairs = runner.RunSearch(new[] { OldTarget(1, new ChemicalProteoform(Known)), OldTarget(2, new ChemicalProteoform("PEPTIDEKPEPTIDEK")), empty }).ToList();
+
+        Assert.Equal(new[] { 1, 2 }, pairs.Select(p => p.Target.Id));
+        Assert.Equal(Known, pairs[0].FragmentCoverages.SelectMany(c => c.Hits).OrderBy(h => h.ProbabilityScore).First().Proteoform.Proteoform.Sequence);
+        Assert.Equal("PEPTIDEKPEPTIDEK", pairs[1].FragmentCoverages.Single().Hits.Single().Proteoform.Proteoform.Sequence);
+        Assert.All(pairs.SelectMany(p => p.FragmentCoverages).SelectMany(c => c.Hits), h => Assert.True(h.ExpectedValueScore >= h.ProbabilityScore));
+        Assert.Equal(new[] { 1, 2, 3 }, progress);
+    }
+
+    /// <summary>
+    /// Candidates of a fixed list: within a tolerance of a precursor mass, or all of them.
+    /// </summary>
+    private class MassWindowFactory : ICandidateProteoformProviderFactory
+    {
+        private readonly ICandidateProteoformProvider _all;
+
+        public MassWindowFactory(ICandidateProteoformProvider all) => _all = all;
+
+        public int GetNumberOfCandidatesInDatabase() => _all.GetCandidates().Count();
+
+        public ICandidateProteoformProvider GetProvider(double precursorMass, MassType massType, Tolerance tolerance)
+            => new Window(_all, c => tolerance.IsWithinTolerance(c.GetMass(massType), precursorMass) == 0);
+
+        public ICandidateProteoformProvider GetProvider(MassType massType) => _all;
+
+        private class Window : ICandidateProteoformProvider
+        {
+            private readonly ICandidateProteoformProvider _all;
+            private readonly Func<ICandidateProteoform, bool> _fits;
+
+            public Window(ICandidateProteoformProvider all, Func<ICandidateProteoform, bool> fits)
+            {
+                _all = all;
+                _fits = fits;
+            }
+
+            public IEnumerable<ICandidateProteoform> GetCandidates(IEnumerable<ITarget> targets = null, Messaging.IMessenger messenger = null, CancellationToken cancellationToken = default, IProgress<double> progress = null)
+                => _all.GetCandidates().Where(_fits);
+
+            public bool IsCandidateValidForTarget(ICandidateProteoform candidateProteoform, ITarget target) => _fits(candidateProteoform);
+        }
+    }
 }
 
 internal class StoredMass : INeutralMassSummary

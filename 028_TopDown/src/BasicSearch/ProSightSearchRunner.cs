@@ -10,10 +10,14 @@ using TopDown.Collections;
 using TopDown.Database;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
+using FragmentationMethod = TopDown.MassSpectrometry.IFragmentationMethod;
+using IonType = TopDown.MassSpectrometry.IIonType;
 using TopDown.Results;
 using TopDown.Scoring;
 using TopDown.Scoring.Lambda;
 using TopDown.Search;
+using TopDown.SpectralProcessing;
 using TopDown.Tools;
 
 namespace TopDown.BasicSearch
@@ -128,9 +132,9 @@ namespace TopDown.BasicSearch
             IBestNCollection<double, FragmentCoverage> fragmentCoverages = GetFragmentCoveragesCollection();
             // SingleOrDefault throws if the target has more than one intact mass and yields null
             // if it has none.
-            INeutralMassSummary precursor = targetInfo.Precursors.SingleOrDefault();
+            INeutralMassSummary precursor = InferredMassFromSummary.GetSummary(targetInfo.Precursors.SingleOrDefault());
 
-            ICandidateProteoform candidate = CandidateProteoform.Create(proteoform, InformationProvider);
+            ICandidateProteoform candidate = CandidateProteoform.CreateWithoutBiologicalInfo(proteoform, InformationProvider);
             ProcessProteoformAbsoluteMass(precursor, fragmentMatcher, targetInfo, candidate, fragmentCoverages);
 
             return fragmentCoverages.SingleOrDefault();
@@ -141,8 +145,8 @@ namespace TopDown.BasicSearch
             List<INeutralMassSummary> intactMasses = new List<INeutralMassSummary>(target.GetNeutralMassesForLevel(1));
             // Precursor mass type defaults to monoisotopic when the target has no intact masses;
             // otherwise the first mass decides it.
-            MassType precursorMassType = MassType.Mono;
-            MassType fragmentMassType = MassType.Unknown;
+            MassType precursorMassType = MassType.Monoisotopic;
+            MassType fragmentMassType = MassType.Monoisotopic;
             if (intactMasses.Count > 0)
                 precursorMassType = intactMasses[0].MassType;
             INeutralMassSummary[] precursors = intactMasses.ToArray();
@@ -170,8 +174,8 @@ namespace TopDown.BasicSearch
 
             IonType[] ionTypes = ionTypeHash.ToArray();
             ShiftedFragments shiftedFragments = ShiftedFragments
-                .CreateFromFragments(InformationProvider, fragments, ionTypes, fragmentMassType,
-                    SearchParameters.MaximumFragmentIsotopeOffsets);
+                .CreateFromFragments(InformationProvider, fragments.Select(InferredMassFromSummary.Create), ionTypes, fragmentMassType,
+                    SearchParameters.MaximumFragmentIsotopeOffsets, SearchParameters.FragmentTolerance, new ShiftedFragmentFactory());
             // With no fragments the tolerance is evaluated at mass zero.
             var maxFragmentMass = fragments.Count > 0 ? fragments.Max(x => x.Mass) : 0;
 
@@ -218,12 +222,12 @@ namespace TopDown.BasicSearch
                 if (precursor != null)
                     absoluteProvider = _providerFactory.GetProvider(precursor.Mass, precursor.MassType, SearchParameters.PrecursorWindowTolerance);
                 else
-                    absoluteProvider = _providerFactory.GetProvider(MassType.Unknown);
+                    absoluteProvider = _providerFactory.GetProvider(MassType.Monoisotopic);
                 // The absolute-mass search only considers candidates allowed by the configured
                 // modification list; decoys in each pair are ignored.
                 absoluteProvider = new CandidateProteoformFilter(absoluteProvider, SearchParameters.ModificationList);
 
-                foreach (ICandidateProteoformForwardDecoyPair pair in absoluteProvider.GetCandidateProteoforms())
+                foreach (ICandidateProteoformForwardDecoyPair pair in absoluteProvider.GetCandidateProteoforms(InformationProvider))
                     ProcessProteoformAbsoluteMass(precursor, proteoformMatcher, targetInfo, pair.Forward, fragmentCoverages);
             }
 
@@ -235,14 +239,14 @@ namespace TopDown.BasicSearch
                 else
                     biomarkerProvider = new CandidateProteoformFilter(biomarkerProvider, new System.Collections.ObjectModel.Collection<IModificationIdentifier>());
 
-                foreach (ICandidateProteoformForwardDecoyPair pair in biomarkerProvider.GetCandidateProteoforms())
+                foreach (ICandidateProteoformForwardDecoyPair pair in biomarkerProvider.GetCandidateProteoforms(InformationProvider))
                     ProcessProteoformBiomarker(precursor, proteoformMatcher, proteoformSlider, targetInfo, pair.Forward, fragmentCoverages);
             }
         }
 
         void ProcessProteoformAbsoluteMass(INeutralMassSummary precursor, ProteoformMatcher proteoformMatcher, MatcherTargetInfo targetInfo, ICandidateProteoform candidate, IBestNCollection<double, FragmentCoverage> fragmentCoverages)
         {
-            ChemicalProteoform proteoform = candidate.Proteoform;
+            IResultChemicalProteoform proteoform = candidate.Proteoform;
 
             MatcherTargetInfo targetInfo2;
             // In delta-M mode fragments are shifted by the intact mass difference, on a shallow

@@ -15,7 +15,7 @@ namespace TopDown.Search
     public static class ProteoformMatcherExtensions
     {
         public static FragmentCoverage Match(this ProteoformMatcher proteoformMatcher, MatcherTargetInfo targetInfo, ICandidateProteoform candidate,
-            int leftIndex, int rightIndex, IList<INeutralMassSummary> precursors, ITolerance fragmentTolerance, ILambdaModel lambdaModel, bool isBiomarker = false)
+            int leftIndex, int rightIndex, ICollection<INeutralMassSummary> precursors, ITolerance fragmentTolerance, ILambdaModel lambdaModel, bool isBiomarker = false)
         {
             return proteoformMatcher.Match(targetInfo, candidate, leftIndex, rightIndex, precursors?.Select(InferredMassFromSummary.Create).ToList(), fragmentTolerance, lambdaModel, isBiomarker);
         }

@@ -6,9 +6,10 @@ namespace TopDown.Search
 {
     /// <summary>
     /// A stored neutral mass (the older target model's INeutralMassSummary) seen as an inferred
-    /// neutral mass, so the matcher can take it; Summary gives the stored mass back.
+    /// neutral mass, so the matcher can take it; Summary gives the stored mass back, and the
+    /// object still answers as the stored mass too.
     /// </summary>
-    public class InferredMassFromSummary : IInferredNeutralMass
+    public class InferredMassFromSummary : IInferredNeutralMass, INeutralMassSummary
     {
         public InferredMassFromSummary(INeutralMassSummary summary)
         {
@@ -35,5 +36,9 @@ namespace TopDown.Search
         public ICollection<IInferredChargeState> ChargeStates => null;
 
         public double SumIntensity => Summary.Intensity;
+
+        public int Id => Summary.Id;
+
+        public INeutralMassSummary Clone() => Summary.Clone();
     }
 }

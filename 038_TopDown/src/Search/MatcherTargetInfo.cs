@@ -35,6 +35,11 @@ namespace TopDown.Search
 
         public IFragmentationMethod FragmentationMethod { get; private set; }
 
+        /// <summary>
+        /// The number of observed fragments.
+        /// </summary>
+        public int FragmentCount => ObservedFragmentCount;
+
         public TopDown.Scoring.PScore PScore { get; private set; }
 
         public IPosteriorProbabilityScore PosteriorProbabilityScore { get; private set; }
