@@ -539,6 +539,10 @@ namespace TopDown.Reporting
             public int IsoformAccession { get { return HitHash.IsoformId; } }
             public int EntryAccession { get { return HitHash.EntryId; } }
             public double ScoreForDecoy { get; set; }
+            public IMinimalHit MinimalHit { get; set; }
+            public InstrumentData.DataFile DataFile { get; set; }
+            public Proteomics.ChemicalProteoform ChemicalProteoform { get; set; }
+            public ICollection<InstrumentData.Spectrum> Spectra { get; set; }
 
             public bool IsBetterThan(IMinimalHitWrapper currentBest)
             {

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using TopDown.InstrumentData;
+using TopDown.Proteomics;
+using TopDown.ResultReport;
 using TopDown.Results;
 
 namespace TopDown.Reporting;
@@ -25,4 +28,24 @@ public interface IMinimalHitWrapper
     IQualitativeConfidence CreateAndAddLocalQualitativeConfidence(double pValue, double qValue, AggregationLevel aggregationLevel);
 
     IQualitativeConfidence CreateAndAddGlobalQualitativeConfidence(double globalQValue, AggregationLevel aggregationLevel);
+
+    /// <summary>
+    /// The hit as the result-set generator gave it (what the report stores of it)
+    /// </summary>
+    IMinimalHit MinimalHit { get; set; }
+
+    /// <summary>
+    /// The data file of the hit, once stored in the report
+    /// </summary>
+    DataFile DataFile { get; set; }
+
+    /// <summary>
+    /// The proteoform of the hit, once stored in the report
+    /// </summary>
+    ChemicalProteoform ChemicalProteoform { get; set; }
+
+    /// <summary>
+    /// The spectra of the hit, once stored in the report
+    /// </summary>
+    ICollection<Spectrum> Spectra { get; set; }
 }

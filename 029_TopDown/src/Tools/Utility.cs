@@ -116,6 +116,35 @@ namespace TopDown.Tools
             }
         }
 
+        /// <summary>
+        /// Converts a database value to T (enums from their number); null, DBNull or a value that does not
+        /// convert gives the fallback.
+        /// </summary>
+        public static T GetSafe<T>(this object value, T fallbackValue)
+        {
+            if (value == null || value is DBNull)
+                return fallbackValue;
+            try
+            {
+                var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                if (type.IsEnum)
+                    return (T)Enum.ToObject(type, Convert.ToInt64(value, System.Globalization.CultureInfo.InvariantCulture));
+                return (T)Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
+            {
+                return fallbackValue;
+            }
+        }
+
+        /// <summary>
+        /// Whether the program runs under the Mono runtime
+        /// </summary>
+        public static bool IsRunningOnMono()
+        {
+            return Type.GetType("Mono.Runtime") != null;
+        }
+
         public static int GetProcessorCount()
         {
             return Environment.ProcessorCount;
@@ -124,7 +153,7 @@ namespace TopDown.Tools
         /// <summary>
         /// Text of a database value; null and DBNull give null.
         /// </summary>
-        public static string GetSafeString(object value)
+        public static string GetSafeString(this object value)
         {
             return value == null || value is DBNull ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }

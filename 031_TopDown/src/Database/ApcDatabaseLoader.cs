@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TopDown;
 using TopDown.Digestion;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {

@@ -6,6 +6,7 @@ using TopDown.Database.ProteoformMapping;
 using TopDown.InstrumentData;
 using TopDown.Results;
 using ChargeStateTarget = TopDown.Search.TargetObservedChargeStateMapping;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {

@@ -13,6 +13,7 @@ using TopDown.Database.ProteoformMapping.MySql;
 using TopDown.Database.ProteoformMapping.SQLite;
 using TopDown.Interfaces;
 using TopDown.Tools;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {

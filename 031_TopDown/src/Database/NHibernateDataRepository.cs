@@ -1,3 +1,4 @@
+using TopDown.Results;
 namespace TopDown.Database
 {
     using System;

@@ -21,6 +21,7 @@ using TopDown.Results;
 using TopDown.Scoring;
 using TopDown.Search;
 using TopDown.Tools;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Database
 {

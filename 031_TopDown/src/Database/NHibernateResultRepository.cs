@@ -16,9 +16,14 @@ using NHibernate.Criterion;
 using TopDown.Database.ProteomicsDataSet;
 using TopDown.Digestion;
 using System.Collections.ObjectModel;
+using TopDown.MassSpectrometry;
+using TopDown.Proteomics;
+using TopDown.Reporting;
 
 namespace TopDown.Database
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+
 	/// <summary>
 	/// Result summary repository based on NHibernate.
 	/// (Not intended to be thread-safe)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {

@@ -5,6 +5,8 @@ using TopDown.Database;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
 using TopDown.Results;
+using TopDown.Proteomics;
+using TopDown.Reporting;
 
 namespace GenerateReportHT
 {

@@ -8,6 +8,9 @@ using TopDown.InstrumentData;
 using TopDown.ResultReport;
 using TopDown.Results;
 using TopDown.Search;
+using TopDown.MassSpectrometry;
+using TopDown.Reporting;
+using TopDown.Biochemistry;
 
 // This project is specifically built for NHibernate, and due to the odd coding style of NHibernate, we are going to
 // break our code standards.
@@ -18,6 +21,8 @@ using TopDown.Search;
 
 namespace TopDown.Database.NHibernateEntities
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+
     /// <summary>
     /// A database class for elements
     /// </summary>

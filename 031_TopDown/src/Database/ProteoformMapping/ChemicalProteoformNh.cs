@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TopDown.Database.CandidateWarehouse;
 using TopDown.Biochemistry;
 using TopDown.Results;
+using TopDown.Proteomics;
 
 namespace TopDown.Database.ProteoformMapping
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using TopDown.Proteomics;
 
 namespace TopDown.Database.ProteoformMapping
 {

@@ -1,4 +1,5 @@
 using FluentNHibernate.Mapping;
+using TopDown.Proteomics;
 
 namespace TopDown.Database.ProteoformMapping
 {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TopDown.Database.CandidateWarehouse;
+using TopDown.Proteomics;
 
 namespace TopDown.Database.ProteoformMapping
 {

@@ -2,6 +2,7 @@ using FluentNHibernate;
 using FluentNHibernate.Mapping;
 using NHibernate.Type;
 using TopDown.Biochemistry;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Database.ProteomicsDataSet
 {

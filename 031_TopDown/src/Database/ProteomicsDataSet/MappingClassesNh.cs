@@ -6,6 +6,9 @@ using TopDown.Database;
 using TopDown.Database.NHibernateEntities;
 using TopDown.Results;
 using TopDown.Search;
+using TopDown.InstrumentData;
+using TopDown.MassSpectrometry;
+using TopDown.Proteomics;
 
 namespace TopDown.Database.ProteomicsDataSet
 {

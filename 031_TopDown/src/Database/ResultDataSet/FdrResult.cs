@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TopDown.ResultReport;
+using TopDown.Reporting;
 
 namespace TopDown.Database.ResultDataSet
 {

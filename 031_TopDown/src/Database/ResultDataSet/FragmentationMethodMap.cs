@@ -1,4 +1,5 @@
 using FluentNHibernate.Mapping;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Database.ResultDataSet
 {

@@ -1,6 +1,7 @@
 using FluentNHibernate.Mapping;
 
 using NHibernate.Type;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Database.ResultDataSet
 {

@@ -1,5 +1,6 @@
 using FluentNHibernate.Mapping;
 using TopDown.Database.NHibernateEntities;
+using TopDown.InstrumentData;
 
 namespace TopDown.Database.ResultDataSet
 {

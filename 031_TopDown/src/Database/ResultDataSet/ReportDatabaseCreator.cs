@@ -16,6 +16,8 @@ using TopDown.ResultReport;
 using TopDown.Results;
 using TopDown.Statistics;
 using TopDown.Tools;
+using TopDown.Proteomics;
+using TopDown.Reporting;
 
 namespace TopDown.Database.ResultDataSet
 {
