@@ -1,5 +1,6 @@
 using SQLite;
 using TopDown.Reporting;
+using TopDown.Results;
 
 namespace TopDown.Dto;
 

@@ -1,6 +1,7 @@
 using SQLite;
 using TopDown.Database;
 using TopDown.Reporting;
+using TopDown.ResultReport;
 
 namespace TopDown.Dto
 {

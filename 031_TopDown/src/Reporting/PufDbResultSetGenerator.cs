@@ -10,6 +10,7 @@ using TopDown.Biochemistry;
 using TopDown.Proteomics;
 using TopDown.Search;
 using TopDown.Tools;
+using TopDown.ResultReport;
 using TopDownProteomics.Chemistry;
 
 #pragma warning disable CS1591 // mute "Missing XML comment for publickly visible type or member"
@@ -351,11 +352,11 @@ from AppliedSequenceFeature f;";
                 {
                     result[proteoformId].Add(ProteinFeature.CreateRangeProteinFeature(startIndex, endIndex, type, originalType, description));
                 }
-                else if (type == ProteinFeatureType.Snp)
+                else if (type == ProteinFeatureType.SequenceVariation)
                 {
                     result[proteoformId].Add(ProteinFeature.CreateSnp(startIndex, replacementSequence));
                 }
-                else if (type == ProteinFeatureType.InDel)
+                else if (type == ProteinFeatureType.InsertionOrDeletion)
                 {
                     result[proteoformId].Add(ProteinFeature.CreateInDel(startIndex, endIndex, replacementSequence));
                 }
@@ -446,7 +447,7 @@ from AppliedSequenceFeature f;";
                         {
                             // If the feature is an endogenous cleavage, then we are can set the start and end indexes for
                             // the proteoform.
-                            if (feature.Type == ProteinFeatureType.Propeptide)
+                            if (feature.Type == ProteinFeatureType.Propep)
                             {
                                 result.StartIndex = Math.Max(feature.StartIndex, result.StartIndex);
                                 result.EndIndex = feature.EndIndex;

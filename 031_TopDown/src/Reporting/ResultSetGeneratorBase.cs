@@ -14,10 +14,11 @@ using TopDown.IO;
 using TopDown.Proteomics;
 using TopDown.Search;
 using TopDown.Tools;
+using TopDown.ResultReport;
 
 namespace TopDown.Reporting
 {
-    public abstract class ResultSetGeneratorBase : IResultSetGenerator
+    public abstract class ResultSetGeneratorBase
     {
         protected readonly DirectoryInfo _inputDirectoryInfo;
         protected readonly DirectoryInfo _outputDirectoryInfo;

@@ -2,8 +2,9 @@ using SQLite;
 using TopDown.Dto;
 using TopDown.NamingConvention;
 using TopDown.MassSpectrometry;
-using TopDown.ResultSet.IO;
 using TopDown.SpectralProcessing;
+using TopDown.ResultReport;
+using TopDown.Results;
 
 namespace TopDown.Reporting;
 
@@ -43,7 +44,7 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
                 _conn.Insert(ResultParameterDto.Wrap(item.Name, kvp.Key, kvp.Value));
             }
 
-            var children = item.GetChildParameters()?.ToArray();
+            var children = item.GetChildParameters()?.OfType<ParametersBase>().ToArray();
             if(children != null)
                 LoadParameters(children);
         }
@@ -435,7 +436,7 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
         }
 
         // Arrays are stored uncompressed, one row per data array.
-        var binarySpectrum = BinarySpectrumUtility.CreateBinarySpectrum(spectralData, mzMLCompressionModes.Uncompressed);
+        var binarySpectrum = BinarySpectrumUtility.CreateBinarySpectrum(spectralData, mzMLCompressionModes.Not);
 
         foreach (var array in binarySpectrum.DataArrays)
         {

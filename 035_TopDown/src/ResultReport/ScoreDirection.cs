@@ -11,6 +11,10 @@ namespace TopDown.ResultReport
         LowerIsBetter = 1,
         HigherIsBetter = 2,
         LowerIndicatesBestMatch = LowerIsBetter,
-        HigherIndicatesBestMatch = HigherIsBetter
+        HigherIndicatesBestMatch = HigherIsBetter,
+        Ascending = LowerIsBetter,
+        Descending = HigherIsBetter,
+        MinimizeGoodValues = LowerIsBetter,
+        MaximizeGoodValues = HigherIsBetter
     }
 }
