@@ -22,9 +22,9 @@ namespace TopDown.Database.ResultDataSet
 
         public static IResultRepositoryFactory Open(string dbPath, Action<string> messageHandler = null)
         {
-            // A path starting with two backslashes gets two more prepended before it is handed to
-            // the file configurer.
-            return OpenFromConfiguration(GetSQLiteBaseConfiguration(dbPath.StartsWith(@"\\") ? @"\\" + dbPath : dbPath), messageHandler);
+            // The caller (the viewer's MainViewModel.OpenDataSetProvider) already doubles the
+            // prefix of a network-share path, so the path is handed on unchanged.
+            return OpenFromConfiguration(GetSQLiteBaseConfiguration(dbPath), messageHandler);
         }
         
         private static IResultRepositoryFactory CreateSQLite(string name, FluentConfiguration configuration)
