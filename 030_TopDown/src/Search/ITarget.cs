@@ -12,5 +12,7 @@ namespace TopDown.Search
         IList<IInferredNeutralMass> Precursors { get; }
 
         ICollection<IFragmentSet> FragmentSets { get; }
+
+        bool HasPrecursor();
     }
 }
