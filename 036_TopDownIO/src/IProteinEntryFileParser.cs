@@ -1,11 +1,12 @@
 using System.Collections.Generic;
+using System.Threading;
 
 namespace TopDown.IO
 {
   public interface IProteinEntryFileParser
   {
-    ProteinDatabaseSummary GetSummary(string path);
-    ProteinDatabaseSummary GetSummaryText(string text);
+    IProteinDatabaseSummary GetSummary(string path, CancellationToken token = default);
+    IProteinDatabaseSummary GetSummaryText(string text, CancellationToken token = default);
   }
 
   /// <summary>

@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using TopDown.Core.Search.Graphs;
 using TopDown.IO.Fasta;
 using TopDown.IO.UniProt;
 using TopDown.Proteomics;
 using TopDown.Search;
-using TopDown.Search.Proteoform;
 
 namespace TopDown.IO
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using TopDown.Proteomics;
 using TopDown.Tools;
-using TopDownProteomics.IO.Fasta;
 
 namespace TopDown.IO.Fasta;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using TopDown.Core;
 
 namespace TopDown.IO.UniProt
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TopDown.Core;
 
 namespace TopDown.IO.UniProt
 {
