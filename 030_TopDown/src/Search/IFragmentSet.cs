@@ -4,7 +4,7 @@ using TopDown.SpectralProcessing;
 namespace TopDown.Search
 {
     /// <summary>
-    /// The fragment masses of one target, all from one fragmentation method.
+    /// The observed fragments of a target from one fragmentation method.
     /// </summary>
     public interface IFragmentSet
     {
