@@ -10,7 +10,12 @@ namespace TopDown
         TimeOfFlight,
         IonTrap,
         Astral,
-        Any = 6
+        Any = 6,
+        PhotoMultiplier,
+        MSID_FC,
+        Foil_FC,
+        MCP,
+        HyperDynode
     }
 
     public enum ScanMode
@@ -18,7 +23,10 @@ namespace TopDown
         Unknown,
         Full,
         SIM,
-        SRM
+        SRM,
+        Q1MS,
+        Q3MS,
+        CRM
     }
 
     /// <summary>
@@ -55,7 +63,8 @@ namespace TopDown
     {
         Profile,
         Centroid,
-        Any
+        Any,
+        Unknown
     }
 
     public enum ChromatogramTraceType

@@ -21,5 +21,10 @@ namespace TopDown.InstrumentData
         /// of the precursor and an alternative (e.g. ETD using a trap) is intended.
         /// </summary>
         PrecursorOnly = 2,
+
+        /// <summary>
+        /// The file does not say how its data was acquired.
+        /// </summary>
+        NotSpecified = 3,
     }
 }

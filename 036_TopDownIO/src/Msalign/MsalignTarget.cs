@@ -31,7 +31,7 @@ public class MsalignTarget : ITargetWithSource
         Precursor = new MsalignInferredMass(precursorMass, precursorIntensity, precursorCharge, precursorMz);
         RetentionTime = retentionTime;
         // Fragments are wrapped as monoisotopic inferred masses, each with a single charge state.
-        Fragments = TopDown.Tools.CollectionExtensions.Select(fragments, x => new MsalignInferredMass(x.Item1, x.Item2, x.Item3, null));
+        Fragments = TopDown.Tools.CollectionExtensions.Select<Tuple<double, double, int>, IInferredNeutralMass>(fragments, x => new MsalignInferredMass(x.Item1, x.Item2, x.Item3, null));
         ScanNumbers = scanNumbers;
         FragmentationMethodId = fragmentationMethodId;
         Level = level;

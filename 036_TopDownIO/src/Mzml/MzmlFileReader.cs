@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using System.Xml;
 using TopDown.SpectralProcessing;
+using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
 using TopDown.MassSpectrometry;
 using TopDown;
 using System.Runtime.CompilerServices;
@@ -72,7 +73,7 @@ namespace TopDown.IO.Mzml
 
         public InstrumentDataType DetectInstrumentDataMethod()
         {
-            return InstrumentDataType.NOT_SPECIFIED;
+            return InstrumentDataType.NotSpecified;
         }
         public async Task<IScanInfo> GetScanInfo(int scanNumber, CancellationToken cancellationToken = default)
         {
@@ -325,12 +326,12 @@ namespace TopDown.IO.Mzml
 
         public Task<ITimeScanIntensityData> GetBasePeakChromatogram(IScanFilterRules? filterRules = null, CancellationToken token = default)
         {
-            return CalculateChromatogram(ChromatogramTraceType.BASE_PEAK, filterRules, null, token);
+            return CalculateChromatogram(ChromatogramTraceType.BasePeak, filterRules, null, token);
         }
 
         public Task<ITimeScanIntensityData> GetSelectedIonChromatogram(Range<double> mzRange, IScanFilterRules? filterRules = null, CancellationToken token = default)
         {
-            return CalculateChromatogram(ChromatogramTraceType.SELECTED_IONS, filterRules, mzRange, token);
+            return CalculateChromatogram(ChromatogramTraceType.MzRange, filterRules, mzRange, token);
         }
 
         public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules? filterRules = null, CancellationToken token = default)
@@ -438,7 +439,7 @@ namespace TopDown.IO.Mzml
             var intensities = new List<double>(initialCapacity);
             // The m/z array is needed only for summing within a range. The other traces use
             // intensities alone.
-            var dataArrayTypes = traceType == ChromatogramTraceType.SELECTED_IONS ? new[] { DataArrayType.INTENSITY, DataArrayType.MZ } : new[] { DataArrayType.INTENSITY };
+            var dataArrayTypes = traceType == ChromatogramTraceType.MzRange ? new[] { DataArrayType.Intensity, DataArrayType.Mz } : new[] { DataArrayType.Intensity };
 
             await foreach (var spectrum in GetFilteredMzmlSpectrumElements(scanRange, dataArrayTypes, scanFilter, token))
             {
@@ -448,8 +449,8 @@ namespace TopDown.IO.Mzml
                 double intensity = traceType switch
                 {
                     ChromatogramTraceType.TIC => spectrum.GetTotalIonCurrent(),
-                    ChromatogramTraceType.BASE_PEAK => spectrum.GetBasePeak(),
-                    ChromatogramTraceType.SELECTED_IONS => mzRange.HasValue ? spectrum.GetMzRangeIntensity(mzRange.Value) : throw new InvalidCastException("Mz Range not provided."),
+                    ChromatogramTraceType.BasePeak => spectrum.GetBasePeak(),
+                    ChromatogramTraceType.MzRange => mzRange.HasValue ? spectrum.GetMzRangeIntensity(mzRange.Value) : throw new InvalidCastException("Mz Range not provided."),
                     _ => throw new NotImplementedException()
                 };
 
@@ -1117,7 +1118,7 @@ namespace TopDown.IO.Mzml
                 return (DetectionType)Convert.ToInt32(instrumentConfigurationRef.Substring(2));
             }
 
-            return DetectionType.NotSpecified;
+            return DetectionType.Unknown;
 
         }
 
@@ -1297,7 +1298,7 @@ namespace TopDown.IO.Mzml
 
             DataArrayType? dataArrayType = null;
             BinaryDataType? binaryDataType = null;
-            BinaryDataCompressionType compressionType = BinaryDataCompressionType.None;
+            BinaryDataCompressionType compressionType = BinaryDataCompressionType.NoCompression;
             string? unitAccession = null;
             byte[]? data = null;
 
@@ -1329,11 +1330,11 @@ namespace TopDown.IO.Mzml
 
                         if (accession == "MS:1000514")
                         {
-                            dataArrayType = DataArrayType.MZ;
+                            dataArrayType = DataArrayType.Mz;
                         }
                         else if (accession == "MS:1000515")
                         {
-                            dataArrayType = DataArrayType.INTENSITY;
+                            dataArrayType = DataArrayType.Intensity;
                         }
                         else if (accession == "MS:1002529")
                         {
@@ -1341,19 +1342,19 @@ namespace TopDown.IO.Mzml
                         }
                         else if (accession == "MS:1002743")
                         {
-                            dataArrayType = DataArrayType.NoiseMz;
+                            dataArrayType = DataArrayType.SampledNoiseMz;
                         }
                         else if (accession == "MS:1002744")
                         {
-                            dataArrayType = DataArrayType.NoiseIntensity;
+                            dataArrayType = DataArrayType.SampledNoiseIntensity;
                         }
                         else if (accession == "MS:1002745")
                         {
-                            dataArrayType = DataArrayType.NoiseBaseline;
+                            dataArrayType = DataArrayType.SampledNoiseBaseline;
                         }
                         else if (accession == "MS:1000595")
                         {
-                            dataArrayType = DataArrayType.TIME;
+                            dataArrayType = DataArrayType.Time;
                         }
                         else if (accession == "MS:1000521")
                         {
@@ -1369,15 +1370,15 @@ namespace TopDown.IO.Mzml
                         }
                         else if (accession == "MS:1002312")
                         {
-                            compressionType = BinaryDataCompressionType.MSNumPressLinear;
+                            compressionType = BinaryDataCompressionType.NumpressLinear;
                         }
                         else if (accession == "MS:1002313")
                         {
-                            compressionType = BinaryDataCompressionType.MSNumPressSlof;
+                            compressionType = BinaryDataCompressionType.NumpressSlof;
                         }
                         else if (accession == "MS:1002314")
                         {
-                            compressionType = BinaryDataCompressionType.MSNumPressPic;
+                            compressionType = BinaryDataCompressionType.NumpressPic;
                         }
                     }
                     else if (reader.Name == "userParam" && reader.GetAttribute("name") == "cyralixCustomType")
@@ -1397,15 +1398,15 @@ namespace TopDown.IO.Mzml
                         }
                         else if (customType == "noise m/z")
                         {
-                            dataArrayType = DataArrayType.NoiseMz;
+                            dataArrayType = DataArrayType.SampledNoiseMz;
                         }
                         else if (customType == "noise baseline")
                         {
-                            dataArrayType = DataArrayType.NoiseBaseline;
+                            dataArrayType = DataArrayType.SampledNoiseBaseline;
                         }
                         else if (customType == "noise intensity")
                         {
-                            dataArrayType = DataArrayType.NoiseIntensity;
+                            dataArrayType = DataArrayType.SampledNoiseIntensity;
                         }
                     }
                 }
@@ -1426,7 +1427,7 @@ namespace TopDown.IO.Mzml
         {
             BinaryChromatogram binaryChromatogram = new(traceType);
 
-            var dataTypes = traceType == ChromatogramTraceType.SELECTED_IONS ? new[] { DataArrayType.INTENSITY, DataArrayType.TIME, DataArrayType.MZ } : new[] { DataArrayType.INTENSITY, DataArrayType.TIME };
+            var dataTypes = traceType == ChromatogramTraceType.MzRange ? new[] { DataArrayType.Intensity, DataArrayType.Time, DataArrayType.Mz } : new[] { DataArrayType.Intensity, DataArrayType.Time };
             bool isInSeconds = false;
 
             while (await reader.ReadAsync())
@@ -1448,7 +1449,7 @@ namespace TopDown.IO.Mzml
                         {
                             isInSeconds = true;
                         }
-                        else if (dataArray.DataArrayType == DataArrayType.TIME && dataArray.UnitAccession != _minutesAccession)
+                        else if (dataArray.DataArrayType == DataArrayType.Time && dataArray.UnitAccession != _minutesAccession)
                         {
                             throw new NotSupportedException("Time unit not supported.");
                         }
@@ -1576,7 +1577,7 @@ namespace TopDown.IO.Mzml
             {
 
                 // More than one intensity array makes SingleOrDefault throw.
-                var dataArray = DataArrays.SingleOrDefault(x => x.DataArrayType == DataArrayType.INTENSITY);
+                var dataArray = DataArrays.SingleOrDefault(x => x.DataArrayType == DataArrayType.Intensity);
 
                 if (dataArray is null)
                 {

@@ -12,6 +12,7 @@ using TopDown.Tools;
 using TopDownProteomics.MassSpectrometry;
 using System.Linq;
 using TopDown.SpectralProcessing;
+using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
 
 
 namespace TopDown.IO.Mzml
@@ -118,7 +119,7 @@ namespace TopDown.IO.Mzml
         /// <param name="compressionMode">The compression mode to use in conversion.</param>
         /// <param name="createChromatogram">Creates chromatogram in output file.</param>
         /// <param name="instrumentConfigurations">Mzml instrument configuration settings.</param>
-        public static async Task ConvertToMzml(IInstrumentDataFileReader fileReader, string sourcePath, string targetPath, ICentroider centroider, bool ensureCentroid = false, mzMLCompressionModes compressionMode = mzMLCompressionModes.Zlib, bool createChromatogram = false, Dictionary<string, Dictionary<string, string>> processingParameters = null, ICollection<MzmlInstrumentConfiguration> instrumentConfigurations = null)
+        public static async Task ConvertToMzml(IInstrumentDataFileReader fileReader, string sourcePath, string targetPath, ICentroider centroider, bool ensureCentroid = false, mzMLCompressionModes compressionMode = mzMLCompressionModes.Gzip, bool createChromatogram = false, Dictionary<string, Dictionary<string, string>> processingParameters = null, ICollection<MzmlInstrumentConfiguration> instrumentConfigurations = null)
         {
             var dataProcessings = GenerateDataProcessings(processingParameters, ensureCentroid);
 
@@ -137,7 +138,7 @@ namespace TopDown.IO.Mzml
         /// <param name="compressionMode">The compression mode to use in conversion.</param>
         /// <param name="createChromatogram">Creates chromatogram in output file.</param>
         /// <param name="instrumentConfigurations">Mzml instrument configuration settings.</param>
-        public static async Task ConvertToMzml(IInstrumentDataFileReader fileReader, string sourcePath, string targetPath, ICentroider centroider, ICollection<DataProcessing> dataProcessings, bool ensureCentroid = false, mzMLCompressionModes compressionMode = mzMLCompressionModes.Zlib, bool createChromatogram = false, ICollection<MzmlInstrumentConfiguration> instrumentConfigurations = null)
+        public static async Task ConvertToMzml(IInstrumentDataFileReader fileReader, string sourcePath, string targetPath, ICentroider centroider, ICollection<DataProcessing> dataProcessings, bool ensureCentroid = false, mzMLCompressionModes compressionMode = mzMLCompressionModes.Gzip, bool createChromatogram = false, ICollection<MzmlInstrumentConfiguration> instrumentConfigurations = null)
         {
             FileInfo inputFileInfo;
             // A null or empty path falls back to a placeholder name. That name becomes the mzML
@@ -445,9 +446,9 @@ namespace TopDown.IO.Mzml
                 WriteStartElement("instrumentConfigurationList");
                 WriteAttributeString("count", "3");
 
-                WriteMzmlInstrumentConfiguration(DetectionType.FTICR, "MS:1000079", "fourier transform ion cyclotron resonance mass spectrometer");
-                WriteMzmlInstrumentConfiguration(DetectionType.OTOF, "MS:1000084", "time-of-flight");
-                WriteMzmlInstrumentConfiguration(DetectionType.LIT, "MS:1000083", "radial ejection linear ion trap");
+                WriteMzmlInstrumentConfiguration(DetectionType.FourierTransform, "MS:1000079", "fourier transform ion cyclotron resonance mass spectrometer");
+                WriteMzmlInstrumentConfiguration(DetectionType.TimeOfFlight, "MS:1000084", "time-of-flight");
+                WriteMzmlInstrumentConfiguration(DetectionType.IonTrap, "MS:1000083", "radial ejection linear ion trap");
 
                 WriteEndElement();
             }
@@ -625,7 +626,7 @@ namespace TopDown.IO.Mzml
             }
             // The default configuration always points at the FTICR id, whether or not the caller
             // supplied configurations with that id.
-            WriteAttributeString("defaultInstrumentConfigurationRef", "IC" + ((int)(DetectionType.FTICR)).ToString());
+            WriteAttributeString("defaultInstrumentConfigurationRef", "IC" + ((int)(DetectionType.FourierTransform)).ToString());
             WriteAttributeString("defaultSourceFileRef", "RAW1");
         }
 
@@ -760,7 +761,7 @@ namespace TopDown.IO.Mzml
         /// <param name="info">The scan info.</param>
         /// <param name="peakDataType">The peak data type.</param>
         /// <param name="compressionMode">The compression mode to use in conversion.</param>
-        public void WriteMzmlSpectrum(string id, IMzSpectrum data, IScanInfo info, PeakDataType peakDataType, mzMLCompressionModes compressionMode = mzMLCompressionModes.Zlib)
+        public void WriteMzmlSpectrum(string id, IMzSpectrum data, IScanInfo info, PeakDataType peakDataType, mzMLCompressionModes compressionMode = mzMLCompressionModes.Gzip)
         {
             WriteStartElement("spectrum");
             WriteAttributeString("id", id);
@@ -911,11 +912,11 @@ namespace TopDown.IO.Mzml
                 }
 
                 // Write binary data type.
-                if (dataArray.BinaryDataType == BinaryDataType.Float32bit)
+                if (dataArray.BinaryDataType == BinaryDataType.Float32)
                 {
                     WriteCVParam("MS:1000521", "32-bit float");
                 }
-                else if (dataArray.BinaryDataType == BinaryDataType.Float64bit)
+                else if (dataArray.BinaryDataType == BinaryDataType.Float64)
                 {
                     WriteCVParam("MS:1000523", "64-bit float");
                 }
@@ -941,49 +942,49 @@ namespace TopDown.IO.Mzml
                 {
                     WriteCVParam("MS:1002314", "MS-Numpress short logged float compression");
                 }
-                else if (dataArray.CompressionType == BinaryDataCompressionType.NumpressLinearAndZlib)
+                else if (dataArray.CompressionType == BinaryDataCompressionType.ZlibNumpressLinear)
                 {
                     WriteCVParam("MS:1002746", "MS-Numpress linear prediction compression followed by zlib compression");
                 }
-                else if (dataArray.CompressionType == BinaryDataCompressionType.NumpressPicAndZlib)
+                else if (dataArray.CompressionType == BinaryDataCompressionType.ZlibNumpressPic)
                 {
                     WriteCVParam("MS:1002747", "MS-Numpress positive integer compression followed by zlib compression");
                 }
-                else if (dataArray.CompressionType == BinaryDataCompressionType.NumpressSlofAndZlib)
+                else if (dataArray.CompressionType == BinaryDataCompressionType.ZlibNumpressSlof)
                 {
                     WriteCVParam("MS:1002748", "MS-Numpress short logged float compression followed by zlib compression");
                 }
 
                 // Write binary data array type.
-                if (dataArray.DataArrayType == DataArrayType.MzArray)
+                if (dataArray.DataArrayType == DataArrayType.Mz)
                 {
                     WriteCVParam("MS:1000514", "m/z array", "", "MS", "MS:1000040", "m/z");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.IntensityArray)
+                else if (dataArray.DataArrayType == DataArrayType.Intensity)
                 {
                     WriteCVParam("MS:1000515", "intensity array", "", "MS", "MS:1000131", "number of counts");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.NoiseArray)
+                else if (dataArray.DataArrayType == DataArrayType.Noise)
                 {
                     WriteCVParam("MS:1002742", "noise array");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.BaselineArray)
+                else if (dataArray.DataArrayType == DataArrayType.Baseline)
                 {
                     WriteCVParam("MS:1002530", "baseline array");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.ResolutionArray)
+                else if (dataArray.DataArrayType == DataArrayType.Resolution)
                 {
                     WriteCVParam("MS:1002529", "resolution array");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.NoiseMzArray)
+                else if (dataArray.DataArrayType == DataArrayType.SampledNoiseMz)
                 {
                     WriteCVParam("MS:1002743", "sampled noise m/z array", "", "MS", "MS:1000040", "m/z");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.NoiseIntensityArray)
+                else if (dataArray.DataArrayType == DataArrayType.SampledNoiseIntensity)
                 {
                     WriteCVParam("MS:1002744", "sampled noise intensity array", "", "MS", "MS:1000131", "number of counts");
                 }
-                else if (dataArray.DataArrayType == DataArrayType.BaselineNoiseArray)
+                else if (dataArray.DataArrayType == DataArrayType.SampledNoiseBaseline)
                 {
                     WriteCVParam("MS:1002745", "sampled noise baseline array");
                 }

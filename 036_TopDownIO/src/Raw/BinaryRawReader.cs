@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using Microsoft.AspNetCore.Components;
 using OpenMcdf;
 using System.Diagnostics.CodeAnalysis;
 using System.Numerics;
@@ -10,7 +9,7 @@ using System.Text.Json;
 using TopDown.IO.Raw;
 using TopDown.MassSpectrometry;
 using TopDown.SpectralProcessing;
-using TopDown.StatisticalMethods;
+using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
 using TopDown.Tools;
 
 namespace TopDown.IO.Raw;
@@ -885,9 +884,9 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
         
         if (mz[1] < mz[0])
         {
-            mz.Swap(0, 1);
-            intensity.Swap(0, 1);
-            baseline.Swap(0, 1);
+            RandomUtility.Swap(mz, 0, 1);
+            RandomUtility.Swap(intensity, 0, 1);
+            RandomUtility.Swap(baseline, 0, 1);
         }
     }
 
@@ -1084,20 +1083,45 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
         var textDataPairs = new Dictionary<string, string>();
 
         using Stream ms = new MemoryStream(data);
-        using var compoundFile = new CompoundFile(ms);
+        using var compoundFile = RootStorage.Open(ms);
         foreach (var storageName in _methodInfo.StorageNames)
         {
-            if (compoundFile.GetAllNamedEntries(storageName.Key).FirstOrDefault() is CFStorage cfs)
+            if (FindStorage(compoundFile, storageName.Key) is Storage cfs)
             {
-                textDataPairs[storageName.Value] = Encoding.Unicode.GetString(cfs.GetStream("Text").GetData());
+                textDataPairs[storageName.Value] = Encoding.Unicode.GetString(ReadStreamData(cfs, "Text"));
             }
-            else if (compoundFile.GetAllNamedEntries(storageName.Value).FirstOrDefault() is CFStorage cfs2)
+            else if (FindStorage(compoundFile, storageName.Value) is Storage cfs2)
             {
-                textDataPairs[storageName.Key] = Encoding.Unicode.GetString(cfs2.GetStream("Text").GetData());
+                textDataPairs[storageName.Key] = Encoding.Unicode.GetString(ReadStreamData(cfs2, "Text"));
             }
         }
 
         return textDataPairs;
+    }
+
+    /// <summary>
+    /// The first storage of that name anywhere below the given one, searched depth first.
+    /// </summary>
+    private static Storage FindStorage(Storage parent, string name)
+    {
+        foreach (var entry in parent.EnumerateEntries().Where(x => x.Type == EntryType.Storage))
+        {
+            var child = parent.OpenStorage(entry.Name);
+            if (entry.Name == name)
+                return child;
+            if (FindStorage(child, name) is Storage found)
+                return found;
+        }
+
+        return null;
+    }
+
+    private static byte[] ReadStreamData(Storage storage, string streamName)
+    {
+        using var stream = storage.OpenStream(streamName);
+        using var copy = new MemoryStream();
+        stream.CopyTo(copy);
+        return copy.ToArray();
     }
 
     public IList<ErrorLogEntry> GetErrorLog()
@@ -1265,7 +1289,7 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
     public async Task<ITimeScanIntensityData> GetTotalIonChromatogram(IScanFilterRules? filterRules = null,
         CancellationToken cancellationToken = default)
     {
-        return await GetChromatogram(ChromatogramTraceType.TotalIon, filterRules, cancellationToken);
+        return await GetChromatogram(ChromatogramTraceType.TIC, filterRules, cancellationToken);
     }
 
     private async Task<ITimeScanIntensityData> GetChromatogram(ChromatogramTraceType traceType,
@@ -1287,13 +1311,13 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
             scans.Add(i + 1);
             intensities.Add(traceType switch
             {
-                ChromatogramTraceType.TotalIon => _scanIndices[i].totalCurrent,
+                ChromatogramTraceType.TIC => _scanIndices[i].totalCurrent,
                 ChromatogramTraceType.BasePeak => _scanIndices[i].baseIntensity,
                 _ => throw new NotImplementedException()
             });
         }
 
-        return new TimeScanIntensityFullData(times.ToArray(), scans.ToArray(), intensities.ToArray());
+        return new TimeScanIntensityFullData(times.ToArray(), scans.ToArray(), intensities.ToArray(), traceType);
     }
 
     private async Task<BinaryReader> GetReaderForScanPacket(int scanNumber)
@@ -1613,6 +1637,12 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
 
     public class GenericHeaderPair<T> : IGenericHeaderPair where T : IComparable<T>
     {
+        public GenericHeaderPair(GenericHeaderEntry headerEntry, T value)
+        {
+            HeaderEntry = headerEntry;
+            Value = value;
+        }
+
         public T Value { get; private set; }
 
         public GenericHeaderEntry HeaderEntry { get; }
