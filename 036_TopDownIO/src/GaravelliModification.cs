@@ -102,9 +102,9 @@ namespace TopDown.IO
                 string? numstr = diffFormula.Substring(car + 2, oldHNum > 0 ? oldHNum - car - 2 : diffFormula.Length - car - 2);
                 var numberOfHs = Convert.ToInt32(numstr);
 
-                // Lowers the hydrogen count by one whatever the size or sign of the charge, e.g.
-                // "H 5" becomes "H 4".
-                var replace = "H " + (numberOfHs - 1).ToString();
+                // Removes one hydrogen per unit of charge, as GetChemicalFormula does, e.g.
+                // "H 5" with charge 1 becomes "H 4".
+                var replace = "H " + (numberOfHs - formalCharge).ToString();
                 // Replace changes every occurrence of the matched "H n" text, not only the first.
                 return diffFormula.Replace("H " + numstr, replace);
             }
