@@ -1374,11 +1374,11 @@ namespace TopDown.IO.Mzml
                         }
                         else if (accession == "MS:1002313")
                         {
-                            compressionType = BinaryDataCompressionType.NumpressSlof;
+                            compressionType = BinaryDataCompressionType.NumpressPic;
                         }
                         else if (accession == "MS:1002314")
                         {
-                            compressionType = BinaryDataCompressionType.NumpressPic;
+                            compressionType = BinaryDataCompressionType.NumpressSlof;
                         }
                     }
                     else if (reader.Name == "userParam" && reader.GetAttribute("name") == "cyralixCustomType")
