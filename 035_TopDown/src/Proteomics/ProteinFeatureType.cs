@@ -37,6 +37,38 @@ namespace TopDown.Proteomics
         /// <summary>
         /// A feature known not to agree with the observed data.
         /// </summary>
-        KnownIncongruent = 18
+        KnownIncongruent = 18,
+        MonomerSubstitutionCustom = 19,
+        ModifiedResidueMod = 20,
+        SingleNucleotidePolymorphism = 21,
+        Snp = 22,
+        SNP = 23,
+        Ptm = 24,
+        PostTranslationalModification = 25,
+        Modification = 26,
+        LocalizedAminoAcidModification = 27,
+        Propeptide = 28,
+        PropeptidePart = 29,
+        Disulfide = 30,
+        Variant = 31,
+        SequenceVariant = 32,
+        InDel = 33,
+        Truncation = 34,
+        Extension = 35,
+        Extended = 36,
+        Region = 37,
+        Processed = 38,
+        FeaturedProtein = 39,
+        TransitPeptide = 40,
+        SignalPeptide = 41,
+        MaturePeptide = 42,
+        PeptideEndogenous = 43,
+        ChainEndogenous = 44,
+        ReplacementMass = 45,
+        CustomMass = 46,
+        CustomFormula = 47,
+        CustomModificationMass = 48,
+        CustomModificationFormula = 49,
+        CustomModificationChemicalFormula = 50
     }
 }
