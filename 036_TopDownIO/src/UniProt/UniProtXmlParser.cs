@@ -213,7 +213,9 @@ namespace TopDown.IO.UniProt
                 feature.Variation = string.Empty;
             }
 
-            var location = Child(element, "location");
+            // Positions sit in a location element; a feature written without one carries them
+            // directly.
+            var location = Child(element, "location") ?? element;
             var position = Child(location, "position");
             if (position != null)
             {
