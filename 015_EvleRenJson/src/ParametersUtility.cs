@@ -5,6 +5,7 @@ using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using TopDown;
 
 namespace EvleRen.Json
 {
@@ -103,7 +104,7 @@ namespace EvleRen.Json
 
                     var children = p.GetChildParameters();
                     if (children != null)
-                        foreach (var c in children)
+                        foreach (ParametersBase c in children)
                             c.EnsureDefaultValues();
                 }
             }
