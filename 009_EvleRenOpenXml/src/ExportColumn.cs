@@ -2,6 +2,10 @@ namespace EvleRen.OpenXml;
 
 public class ExportColumn
 {
+    public ExportColumn()
+    {
+    }
+
     public ExportColumn(string header)
     {
         Header = header;

@@ -8,7 +8,7 @@ using System.Windows.Data;
 using EvleRen.OpenXml;
 using EvleRen.Tools;
 
-namespace EvleRen.Windows.Controls
+namespace TopDown.Windows.Controls
 {
     public class AdvancedDataGrid : DataGrid
     {
