@@ -9,10 +9,11 @@ using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using TopDown.FragmentMap.ViewModels;
+using TopDown.FragmentMap.Controls.DetailDialog;
 using TopDown.FragmentMap.ValueConverters;
 using TopDownProteomics.Proteomics;
 using System.Text;
-using TopDown.MassSpectrometry;
+using TopDown.Results;
 
 namespace TopDown.FragmentMap.Controls
 {
@@ -410,23 +411,23 @@ namespace TopDown.FragmentMap.Controls
             if (_sequenceDisplayInfo.Matches != null)
             {
                 var fragmentWidth = _indexWidth * 0.28;
-                DrawFragments(drawingContext, IonPair.A_Pair, fragmentWidth, yOffset, _topBottomPadding);
-                DrawFragments(drawingContext, IonPair.B_Pair, fragmentWidth, yOffset, _topBottomPadding);
-                DrawFragments(drawingContext, IonPair.C_Pair, fragmentWidth, yOffset, _topBottomPadding);
+                DrawFragments(drawingContext, IonPair.AX, fragmentWidth, yOffset, _topBottomPadding);
+                DrawFragments(drawingContext, IonPair.BY, fragmentWidth, yOffset, _topBottomPadding);
+                DrawFragments(drawingContext, IonPair.CZ, fragmentWidth, yOffset, _topBottomPadding);
             }
         }
 
         private Brush GetFragmentBrush(IIonType ionType)
         {
-            if (ionType.IonPair == IonPair.A_Pair)
+            if (ionType.IonPair == IonPair.AX)
             {
                 return _fragGreenBrush;
             }
-            if (ionType.IonPair == IonPair.B_Pair)
+            if (ionType.IonPair == IonPair.BY)
             {
                 return _fragBlueBrush;
             }
-            if (ionType.IonPair == IonPair.C_Pair)
+            if (ionType.IonPair == IonPair.CZ)
             {
                 return _fragRedBrush;
             }
@@ -482,7 +483,7 @@ namespace TopDown.FragmentMap.Controls
             if (ionType.Terminus == Terminus.N)
             {
                 origin = new Point(x + width, y);
-                if (ionType.IonPair == IonPair.A_Pair)
+                if (ionType.IonPair == IonPair.AX)
                 {
                     points =
                     [
@@ -493,7 +494,7 @@ namespace TopDown.FragmentMap.Controls
                         new Point(x, y - (height * 3d / 9))
                     ];
                 }
-                else if (ionType.IonPair == IonPair.B_Pair)
+                else if (ionType.IonPair == IonPair.BY)
                 {
                     points =
                     [
@@ -519,7 +520,7 @@ namespace TopDown.FragmentMap.Controls
             else
             {
                 origin = new Point(x, y + height / 9);
-                if (ionType.IonPair == IonPair.A_Pair)
+                if (ionType.IonPair == IonPair.AX)
                 {
                     points =
                     [
@@ -530,7 +531,7 @@ namespace TopDown.FragmentMap.Controls
                         new Point(x + width / 3d, y + (height / 9))
                     ];
                 }
-                else if (ionType.IonPair == IonPair.B_Pair)
+                else if (ionType.IonPair == IonPair.BY)
                 {
                     points =
                     [

@@ -154,7 +154,7 @@ namespace TopDown.FragmentMap.Controls
                 var mtNtype = m.MatchingTheoreticalFragment.IonType;
                 if (mtNtype.Terminus == Terminus.N)
                 {
-                    if (mtNtype.IonPair == IonPair.A)
+                    if (mtNtype.IonPair == IonPair.AX)
                     {
                         polyNTerminusAX.Visibility = Visibility.Visible;
                         // If several matches share a type, the last non-null Fill wins. A null
@@ -162,14 +162,14 @@ namespace TopDown.FragmentMap.Controls
                         if (m.Fill != null) polyNTerminusAX.Fill = m.Fill;
                     }
 
-                    else if (mtNtype.IonPair == IonPair.B)
+                    else if (mtNtype.IonPair == IonPair.BY)
                     {
                         polyNTerminusBY.Visibility = Visibility.Visible;
                         if (m.Fill != null) polyNTerminusBY.Fill = m.Fill;
                     }
 
 
-                    else if (mtNtype.IonPair == IonPair.C)
+                    else if (mtNtype.IonPair == IonPair.CZ)
                     {
                         polyNTerminusCZ.Visibility = Visibility.Visible;
                         if (m.Fill != null) polyNTerminusCZ.Fill = m.Fill;
@@ -181,20 +181,20 @@ namespace TopDown.FragmentMap.Controls
                 // polygons. Other pair or terminus values show nothing.
                 if (mtNtype.Terminus == Terminus.C)
                 {
-                    if (mtNtype.IonPair == IonPair.A)
+                    if (mtNtype.IonPair == IonPair.AX)
                     {
                         polyCTerminusAX.Visibility = Visibility.Visible;
                         if (m.Fill != null) polyCTerminusAX.Fill = m.Fill;
                     }
 
-                    else if (mtNtype.IonPair == IonPair.B)
+                    else if (mtNtype.IonPair == IonPair.BY)
                     {
                         polyCTerminusBY.Visibility = Visibility.Visible;
                         if (m.Fill != null) polyCTerminusBY.Fill = m.Fill;
                     }
 
 
-                    else if (mtNtype.IonPair == IonPair.C)
+                    else if (mtNtype.IonPair == IonPair.CZ)
                     {
                         polyCTerminusCZ.Visibility = Visibility.Visible;
                         if (m.Fill != null) polyCTerminusCZ.Fill = m.Fill;

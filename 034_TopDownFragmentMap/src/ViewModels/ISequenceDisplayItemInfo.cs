@@ -4,10 +4,7 @@ namespace TopDown.FragmentMap.ViewModels
     using System.Windows;
     using System.Windows.Media;
     using System.Windows.Threading;
-    using TopDown.ImplementationInterfaces;
     using TopDown.MassSpectrometry;
-    using TopDown.Pro;
-    using TopDown.ProgramInterfaces.Mods;
     using TopDownProteomics;
     using TopDownProteomics.IO.PSM;
     using TopDownProteomics.Proteomics;

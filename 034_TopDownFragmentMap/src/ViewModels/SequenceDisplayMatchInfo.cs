@@ -1,0 +1,27 @@
+namespace TopDown.FragmentMap.ViewModels
+{
+    using System.Windows.Media;
+    using TopDown.Results;
+
+    /// <summary>
+    /// A matched fragment ion drawn at its cleavage site.
+    /// </summary>
+    public class SequenceDisplayMatchInfo
+    {
+        public SequenceDisplayMatchInfo(IMatchedTheoreticalFragment matchingTheoreticalFragment)
+        {
+            MatchingTheoreticalFragment = matchingTheoreticalFragment;
+        }
+
+        public IMatchedTheoreticalFragment MatchingTheoreticalFragment { get; }
+
+        public IIonType IonType => MatchingTheoreticalFragment.IonType;
+
+        public int CleavageSiteIndex => MatchingTheoreticalFragment.CleavageSiteIndex;
+
+        /// <summary>
+        /// Fill of the fragment's marker; null keeps the template's colour.
+        /// </summary>
+        public Brush Fill { get; set; }
+    }
+}
