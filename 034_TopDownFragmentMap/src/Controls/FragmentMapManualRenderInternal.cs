@@ -417,7 +417,7 @@ namespace TopDown.FragmentMap.Controls
             }
         }
 
-        private Brush GetFragmentBrush(IIonType ionType)
+        private Brush GetFragmentBrush(TopDown.MassSpectrometry.IIonType ionType)
         {
             if (ionType.IonPair == IonPair.AX)
             {
@@ -471,7 +471,7 @@ namespace TopDown.FragmentMap.Controls
             }
         }
 
-        private static void DrawFragment(DrawingContext drawingContext, Brush brush, double x, double y, double width, double height, IIonType ionType)
+        private static void DrawFragment(DrawingContext drawingContext, Brush brush, double x, double y, double width, double height, TopDown.MassSpectrometry.IIonType ionType)
         {
             // Took too long trying to figure out a way to do this in a math-y way.
             // Figured it's easier to just hard-code it.

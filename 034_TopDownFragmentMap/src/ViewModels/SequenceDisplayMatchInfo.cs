@@ -15,7 +15,7 @@ namespace TopDown.FragmentMap.ViewModels
 
         public IMatchedTheoreticalFragment MatchingTheoreticalFragment { get; }
 
-        public IIonType IonType => MatchingTheoreticalFragment.IonType;
+        public TopDown.MassSpectrometry.IIonType IonType => MatchingTheoreticalFragment.IonType;
 
         public int CleavageSiteIndex => MatchingTheoreticalFragment.CleavageSiteIndex;
 
