@@ -3,9 +3,9 @@ namespace TopDown.SequenceTag
 	using System;
 	using System.Collections.Generic;
 	using System.Linq;
-	using QuickGraph;
-	using QuickGraph.Algorithms;
-	using QuickGraph.Algorithms.RankedShortestPath;
+	using QuikGraph;
+	using QuikGraph.Algorithms;
+	using QuikGraph.Algorithms.RankedShortestPath;
 	using TopDown.Biochemistry;
 	using TopDown.InstrumentData;
 	using TopDown.Interfaces;

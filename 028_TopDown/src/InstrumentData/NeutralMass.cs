@@ -3,7 +3,7 @@ namespace TopDown.InstrumentData
     /// <summary>
     /// A neutral mass observed in a spectrum, with its intensity and score
     /// </summary>
-    public class NeutralMass
+    public class NeutralMass : INeutralMassSummary
     {
         public NeutralMass()
         {

@@ -6,7 +6,7 @@ namespace TopDown.InstrumentData
     /// <summary>
     /// A (possibly averaged) spectrum made from one or more scans, with its stored data arrays
     /// </summary>
-    public class Spectrum
+    public class Spectrum : ISpectrumSummary
     {
         public Spectrum()
         {

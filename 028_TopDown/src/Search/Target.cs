@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using TopDown.InstrumentData;
-using TopDown.SpectralProcessing;
 
 namespace TopDown
 {

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using TopDown.InstrumentData;
+using TopDown.Interfaces;
 
 namespace TopDown.Tools
 {
@@ -163,6 +165,17 @@ namespace TopDown.Tools
         public static T[] ConvertFromByteArray<T>(byte[] bytes) where T : unmanaged
         {
             return System.Runtime.InteropServices.MemoryMarshal.Cast<byte, T>(bytes.AsSpan()).ToArray();
+        }
+
+        public static void SortByMass(this List<INeutralMassSummary> neutralMasses)
+        {
+            // Ascending by mass; equal masses may change places.
+            neutralMasses.Sort((x, y) => x.Mass.CompareTo(y.Mass));
+        }
+
+        public static void Sort(this List<IResidue> aminoAcids, MassType massType)
+        {
+            aminoAcids.Sort((x, y) => x.GetMass(massType).CompareTo(y.GetMass(massType)));
         }
     }
 }

@@ -10,10 +10,5 @@ namespace TopDown.InstrumentData
         double Intensity { get; }
         double Score { get; }
         MassType MassType { get; }
-
-        /// <summary>
-        /// A copy that counts as not yet stored.
-        /// </summary>
-        INeutralMassSummary Clone();
     }
 }

@@ -1,4 +1,4 @@
-namespace TopDown.SpectralProcessing;
+namespace TopDown.InstrumentData;
 
 public interface ISpectrumSummary
 {
@@ -11,7 +11,7 @@ public interface ISpectrumSummary
 	/// <summary>
 	/// One summary can cover several scan headers.
 	/// </summary>
-	public ICollection<IScanInfo> ScanHeaders { get; }
+	public ICollection<IScanHeaderSummary> ScanHeaders { get; }
 
 	#endregion
 }
