@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using TopDown.Deconvolution;
+using TopDown.InstrumentData;
 using TopDown.Interfaces;
 
 namespace TopDown.Thrash
@@ -55,7 +56,7 @@ namespace TopDown.Thrash
             get { return MassType.Average; }
         }
 
-        public PeakDataType PeakDataType { get { return PeakDataType.Centroided; } }
+        public PeakDataType PeakDataType { get { return PeakDataType.Centroid; } }
 
         public ICollection<InferredMass> InferMass(IMzSpectrum averagedData)
         {

@@ -8,6 +8,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 using TopDown.Deconvolution;
+using TopDown.InstrumentData;
 using TopDown.Interfaces;
 
 namespace TopDown.Thrash

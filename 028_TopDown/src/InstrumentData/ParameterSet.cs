@@ -27,5 +27,16 @@ namespace TopDown.InstrumentData
         public virtual string AdditionalParameter { get; set; }
 
         public virtual IList<ParameterSetEntry> Parameters { get; set; }
+
+        /// <summary>
+        /// A key the set lacks is added with its default value, so the set then holds every
+        /// parameter its owner reads; parameterKeys is kept in step.
+        /// </summary>
+        public static void CheckParameter(ISet<string> parameterKeys, ParameterSet parameterSet, string key, string defaultValue)
+        {
+            if (parameterKeys.Contains(key)) return;
+            parameterSet.Parameters.Add(new ParameterSetEntry { Key = key, Value = defaultValue });
+            parameterKeys.Add(key);
+        }
     }
 }
