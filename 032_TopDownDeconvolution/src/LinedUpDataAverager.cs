@@ -78,7 +78,7 @@ namespace TopDown.Deconvolution
             }
             if (noises.Count == mzSpectra.Count)
             {
-                noise = new SampledNoiseAverager().Average(mzSpectra.Select(x => x.SampledNoise));
+                noise = new SampledNoiseAverager().Average(mzSpectra.Select(x => x.SampledNoise).ToList());
             }
             return TrimMzSpectrum(ref mz, ref intensity, positionCounter, noise);
         }

@@ -42,7 +42,7 @@ namespace TopDown.Deconvolution
             {
                 noise = new SampledNoiseAverager().Average(noises);
             }
-            return CentroidSpectrum.CreateFromPeaks(averagedPeaks, noise);
+            return CentroiderResultSpectrum.CreateFromPeaks(averagedPeaks, noise);
         }
 
         private IEnumerable<ICentroidSpectrum> GroupPeaks(ICentroidSpectrum mzIntensityData)

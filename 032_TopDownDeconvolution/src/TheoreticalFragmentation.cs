@@ -6,7 +6,7 @@ using TopDown.Biochemistry;
 using TopDown.Chemistry;
 using TopDown.Interfaces;
 using TopDown.Results;
-using TopDown.Resources.Messages;
+using TopDown.MassSpectrometry;
 using TopDown.Tools;
 
 namespace TopDown.Deconvolution

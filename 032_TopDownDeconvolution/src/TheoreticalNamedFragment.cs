@@ -1,4 +1,5 @@
 using TopDown.Chemistry;
+using TopDown.MassSpectrometry;
 using TopDown.Tools;
 
 namespace TopDown.Deconvolution

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using TopDown.Tools;
 using TopDown.Interfaces;
+using TopDown.InstrumentData;
 
 namespace TopDown.Deconvolution
 {
