@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using TopDown.SpectralProcessing;
 
 namespace TopDown.Deconvolution
 {
@@ -8,7 +9,7 @@ namespace TopDown.Deconvolution
     /// because the helper programs send lists of these back over their output stream.
     /// </summary>
     [Serializable]
-    public class InferredMass
+    public class InferredMass : IMassIntensityPair
     {
         public InferredMass()
         {

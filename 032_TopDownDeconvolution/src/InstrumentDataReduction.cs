@@ -6,6 +6,8 @@ using TopDown.Chemistry;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
 using TopDown.Tools;
+using TopDown.SpectralProcessing;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Deconvolution
 {

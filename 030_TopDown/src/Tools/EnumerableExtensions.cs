@@ -26,5 +26,16 @@ namespace TopDown.Tools
                 collection.Add(item);
             }
         }
+
+        /// <summary>
+        /// Removes every item that matches, from a collection that has no RemoveAll of its own.
+        /// </summary>
+        public static void RemoveAll<T>(this ICollection<T> items, System.Predicate<T> match)
+        {
+            foreach (var item in items.Where(x => match(x)).ToList())
+            {
+                items.Remove(item);
+            }
+        }
     }
 }
