@@ -3,10 +3,11 @@ using System.Linq;
 using System.Collections.Generic;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
-using TopDown.Core;
 
 namespace TopDown.Deconvolution
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+
     /// <summary>
     /// Base for strategies that group MSn scans into targets by precursor m/z and retention time;
     /// subclasses decide which survey scans end up in each target's MS1 spectrum.
@@ -174,7 +175,7 @@ namespace TopDown.Deconvolution
         protected void AddScanHeader(Spectrum spectrum, DataFile dataFile, int scanNumber)
         {
             var scanHeader = dataFile.GetScanHeader(scanNumber);
-            if (!spectrum.ContainsScanHeader(scanHeader)) spectrum.AddScanHeader(scanHeader);
+            if (!spectrum.ContainsScanHeader(scanHeader.ScanIndex)) spectrum.AddScanHeader(scanHeader);
         }
 
         private ICollection<Target> HandleSingleScan(IScanInfo scanInfo, DataFile dataFile, string fragmentationMethodIdOverride)

@@ -5,6 +5,8 @@ using TopDown.InstrumentData;
 
 namespace TopDown.Deconvolution
 {
+    using ScanMode = TopDown.InstrumentData.ScanMode;
+
     /// <summary>
     /// This version uses a constant MS1 window around each precursor instead of the 
     /// Peptide feature finting algorithm to generate the final precursorGrouping. 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
-using TopDown.Core;
 
 namespace TopDown.Deconvolution
 {

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using TopDown.Chemistry;
-using TopDown.Core;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
 

@@ -9,6 +9,9 @@ using TopDown.Tools;
 
 namespace TopDown.Deconvolution
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+    using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
+
 	public class SimpleCrawler: BlockingParallelProducerBase<Target, TargetAveragedDataPair>, ITargetCreator, INotifyProgressUpdated
 	{
 		public SimpleCrawler(CrawlerParameters crawlerParameters, DataReductionParameters dataReductionParameters, ParallelOptions po)

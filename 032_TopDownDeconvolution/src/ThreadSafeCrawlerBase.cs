@@ -9,6 +9,9 @@ using TopDown.Tools;
 
 namespace TopDown.Deconvolution
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+    using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
+
     /// <summary>
     ///     Top-Down Crawler Base.
     /// </summary>
@@ -109,8 +112,8 @@ namespace TopDown.Deconvolution
             {
                 // A grouper supplied in the parameters takes precedence over the default one.
                 var grouper = (CrawlerParameters.PrecursorGrouper == null) ? new PrecursorGrouperOriginal() : CrawlerParameters.PrecursorGrouper;
-                // IsLoPrecursor selects HCD detection; otherwise ETD is used.
-                var detectionType = (precursorGroupParameters.IsLoPrecursor) ? DetectionType.HCD : DetectionType.ETD;
+                // As in SimpleCrawler, the detection type of the other analyzer is left out.
+                var detectionType = (precursorGroupParameters.IsLoPrecursor) ? DetectionType.Low : DetectionType.OrbiOrFtms;
                 targets = grouper.GetPrecursorGroups(precursorGroupParameters.StartScan,
                                        precursorGroupParameters.EndScan,
                                        dataFileReader,
@@ -192,8 +195,8 @@ namespace TopDown.Deconvolution
         /// <summary>
         /// The retention range comes from MS1 scans when present, otherwise from all MS2 scans.
         /// Example: "HCD fragmentation for precursor at m/z 750.25 from retention time (min)
-        /// 12.30-12.80 [ms1 scans: 5,9; ms2 scans: 6,7] with HCD detection." Detection stays HCD
-        /// when there is no MS1.
+        /// 12.30-12.80 [ms1 scans: 5,9; ms2 scans: 6,7] with IonTrap detection." Detection stays Low (the
+        /// ion trap) when there is no MS1, as in SimpleCrawler.
         /// </summary>
         private string GetTargetComment(Target target)
         {
@@ -201,7 +204,7 @@ namespace TopDown.Deconvolution
             double min, max;
             IEnumerable<int> ms1Scans = new int[0];
             IEnumerable<int> scans;
-            var detectionType = DetectionType.HCD;
+            var detectionType = DetectionType.Low;
             var ms1 = target.GetSpectraByLevel(1).SingleOrDefault();
             var ms2s = target.GetSpectraByLevel(2).ToList();
             var fragType = ms2s.First().FragmentationMethodId;

@@ -7,6 +7,8 @@ using TopDown.InstrumentData;
 
 namespace TopDown.Deconvolution
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+
     /// <summary>
     /// Averages each target's precursor and fragment scans, infers masses from them and records
     /// charge-state mappings on the target.
@@ -170,7 +172,7 @@ namespace TopDown.Deconvolution
             }
         }
 
-        private TopDown.Interfaces.IAnalysisToInferMass DeterminePrecursorAim(CrawlerParameters cp, ISpectrumSummary spectrum)
+        private IAnalysisToInferMass DeterminePrecursorAim(CrawlerParameters cp, ISpectrumSummary spectrum)
         {
             // The high-resolution aim is used only if low-resolution precursors are not forced and
             // the spectrum is not low resolution.

@@ -56,11 +56,16 @@ namespace TopDown
             return new Target(mz) { Id = id };
         }
 
-        public TargetObservedChargeStateMapping CreateAndAddMapping(ISpectrumSummary spectrum, INeutralMassSummary neutralMass = null)
+        public TargetObservedChargeStateMapping CreateAndAddMapping(ISpectrumSummary spectrum, INeutralMassSummary neutralMass = null, ChargeStateObservation chargeStateObservation = null)
         {
-            var mapping = new TargetObservedChargeStateMapping(spectrum, neutralMass);
+            var mapping = new TargetObservedChargeStateMapping(spectrum, neutralMass, chargeStateObservation);
             _mappings.Add(mapping);
             return mapping;
+        }
+
+        public bool HasSpectraOfLevel(int level)
+        {
+            return _mappings.Any(m => m.Spectrum.Level == level);
         }
 
         public bool HasPrecursor()

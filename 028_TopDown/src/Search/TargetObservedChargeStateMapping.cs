@@ -8,14 +8,17 @@ namespace TopDown
     /// </summary>
     public class TargetObservedChargeStateMapping
     {
-        public TargetObservedChargeStateMapping(ISpectrumSummary spectrum, INeutralMassSummary neutralMass)
+        public TargetObservedChargeStateMapping(ISpectrumSummary spectrum, INeutralMassSummary neutralMass, ChargeStateObservation chargeStateObservation = null)
         {
             Spectrum = spectrum;
             NeutralMass = neutralMass;
+            ChargeStateObservation = chargeStateObservation;
         }
 
         public ISpectrumSummary Spectrum { get; private set; }
 
         public INeutralMassSummary NeutralMass { get; private set; }
+
+        public ChargeStateObservation ChargeStateObservation { get; private set; }
     }
 }

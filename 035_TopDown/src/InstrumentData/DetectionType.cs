@@ -8,6 +8,15 @@ namespace TopDown.InstrumentData
         Unknown,
         FourierTransform,
         TimeOfFlight,
-        IonTrap
+        IonTrap,
+
+        /// <summary>
+        /// The older names the crawler uses: None matches no scan (nothing to ignore), Low and
+        /// LowRes are the ion trap, OrbiOrFtms the Fourier-transform analyzers.
+        /// </summary>
+        None = -1,
+        Low = IonTrap,
+        LowRes = IonTrap,
+        OrbiOrFtms = FourierTransform
     }
 }

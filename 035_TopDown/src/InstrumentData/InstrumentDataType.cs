@@ -21,5 +21,12 @@ namespace TopDown.InstrumentData
         /// of the precursor and an alternative (e.g. ETD using a trap) is intended.
         /// </summary>
         PrecursorOnly = 2,
+
+        /// <summary>
+        /// The older names the crawlers use for nozzle-skimmer data (precursor and fragment scans
+        /// from the same source).
+        /// </summary>
+        SiriusSquaredNozzleSkimmer = NozzleSkimmer,
+        BothDataSources = NozzleSkimmer,
     }
 }
