@@ -1,7 +1,6 @@
 using SQLite;
 using System.Text;
 using TopDownProteomics.Chemistry;
-using TopDown.Core;
 using TopDown.Interfaces;
 using TopDown.Proteomics;
 using TopDown.Tools;

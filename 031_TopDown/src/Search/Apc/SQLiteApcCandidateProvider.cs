@@ -6,6 +6,7 @@ using TopDown.Biochemistry;
 using TopDown.Dto;
 using TopDown.Messaging;
 using TopDown.Proteomics;
+using TopDown.Scoring.Lambda;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
 using TopDownProteomics;
@@ -48,7 +49,7 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
     /// <summary>
     /// Implementation of <see cref="ICandidateProteoform"/>
     /// </summary>
-    private class CandidateProteoform : ICandidateProteoform
+    private class CandidateProteoform : ICandidateProteoform, IResultChemicalProteoform, IBiologicalProteoform, IProteinIsoformSummary, IProteinEntrySummary
     {
         public CandidateProteoform(IResidue[] residues,
             string sequence,
@@ -198,10 +199,10 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
             base.EnsureDefaultValues();
             // With overwrite set to false, only missing keys are filled, so values supplied by the
             // caller are kept.
-            SetParameter(UnmodifiedCandidatesOnlyKey, false, overwrite: false);
-            SetParameter(IncludeCrossReferencesKey, false, overwrite: false);
-            SetParameter(ProtienEntryAccessionFilterKey, string.Empty, overwrite: false);
-            SetParameter(FilterIsoformsWithProteoforms, true, overwrite: false);
+            SetParameter(UnmodifiedCandidatesOnlyKey, false, overwriteValue: false);
+            SetParameter(IncludeCrossReferencesKey, false, overwriteValue: false);
+            SetParameter(ProtienEntryAccessionFilterKey, string.Empty, overwriteValue: false);
+            SetParameter(FilterIsoformsWithProteoforms, true, overwriteValue: false);
         }
     }
 
@@ -381,24 +382,23 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
                             {
                                 // Custom-modification features stored in the table are rebuilt
                                 // through the ProteinFeature factories. The chemical-formula kind
-                                // also needs the info provider. IsAlwaysPresent is passed as
-                                // hasAmbiguousLocation.
-                                if (feature.Type == ProteinFeatureType.CustomModificationChemicalFormula)
+                                // also needs the info provider.
+                                if (feature.Type == ProteinFeatureType.ModifiedResidueCustomFormula)
                                 {
                                     isoFeatures.Add(ProteinFeature.CreateCustomModificationChemicalFormula(
                                         feature.StartIndex,
                                         feature.EndIndex,
                                         feature.ReplacementSequence,
                                         _infoProvider,
-                                        hasAmbiguousLocation: feature.IsAlwaysPresent,
-                                        description: feature.Description));
+                                        isAlwaysPresent: feature.IsAlwaysPresent,
+                                        name: feature.Description));
                                 }
-                                else if (feature.Type == ProteinFeatureType.CustomModificationMass)
+                                else if (feature.Type == ProteinFeatureType.ModifiedResidueCustomMass)
                                 {
                                     isoFeatures.Add(ProteinFeature.CreateCustomModificationMass(
                                         feature.StartIndex, feature.EndIndex, feature.ReplacementSequence,
-                                        hasAmbiguousLocation: feature.IsAlwaysPresent,
-                                        description: feature.Description));
+                                        isAlwaysPresent: feature.IsAlwaysPresent,
+                                        name: feature.Description));
                                 }
                                 else
                                 {
@@ -578,7 +578,7 @@ inner join Entry e on e.Id = i.EntryId
         }
 
         string? entryAccessionPhrase =
-            _parameters.GetParameter<string>(Parameters.ProtienEntryAccessionFilterKey)!;
+            _parameters.GetParameter(Parameters.ProtienEntryAccessionFilterKey)!;
 
         if (!string.IsNullOrEmpty(entryAccessionPhrase))
         {

@@ -1,5 +1,4 @@
 using SQLite;
-using TopDown.Data;
 using TopDown.Dto;
 using TopDown.Proteomics;
 

@@ -90,7 +90,7 @@ namespace TopDown.Search.BrilaTra
         /// One object serves as the biological, chemical, result, isoform and entry views, and each
         /// of those properties returns this.
         /// </summary>
-        private class CandidateProteoform : ICandidateProteoform
+        private class CandidateProteoform : ICandidateProteoform, IResultChemicalProteoform, IBiologicalProteoform, IProteinIsoformSummary, IProteinEntrySummary
         {
             public CandidateProteoform(IResidue[] residues, string sequence, string fullSequence, IModificationIdentifier nTerminalModification, ICollection<IIndexedModificationIdentifier> modifications, double monoIsotopicMass, double averageMass, string entryAccession, string entryDescription, string isoformAccession, string isoformDescription, int geneId, int startIndex)
             {
