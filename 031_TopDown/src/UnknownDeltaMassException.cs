@@ -1,12 +1,13 @@
 namespace TopDown
 {
     /// <summary>
-    /// Thrown when a modification's delta mass of the asked mass type was never stored.
+    /// Thrown when a modification's delta mass is asked for a mass type the modification has no
+    /// value for.
     /// </summary>
     public class UnknownDeltaMassException : TopDownException
     {
         public UnknownDeltaMassException(string modificationSetId, int modificationId)
-            : base($"Modification {modificationId} of set {modificationSetId} has no delta mass of that type.")
+            : base($"Modification {modificationSetId}:{modificationId} has no delta mass of this mass type.")
         {
             ModificationSetId = modificationSetId;
             ModificationId = modificationId;

@@ -113,6 +113,5 @@ public class SearchEngineTests
 
         public IList<IInferredNeutralMass> Precursors { get; }
         public ICollection<IFragmentSet> FragmentSets { get; }
-        public bool HasPrecursor() => Precursors.Count > 0;
     }
 }
