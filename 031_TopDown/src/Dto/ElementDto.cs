@@ -13,17 +13,17 @@ internal class ElementDto : IElement {
     /// </summary>
     public static ElementDto Wrap(IElement element) {
         return new ElementDto {
-            _monoMass = element.GetMass(MassType.Monoisotopic),
-            _avMass = element.GetMass(MassType.Average),
+            MonoisotopicMass = element.GetMass(MassType.Monoisotopic),
+            AverageMass = element.GetMass(MassType.Average),
             AtomicNumber = element.AtomicNumber,
             Name = element.Name,
             Symbol = element.Symbol,
         };
     }
 
-    // masses
-    private double _monoMass;
-    private double _avMass;
+    // masses (stored as columns, so an element read back keeps them)
+    public double MonoisotopicMass { get; set; }
+    public double AverageMass { get; set; }
 
     // other
     public int AtomicNumber { get; set; }
@@ -41,7 +41,7 @@ internal class ElementDto : IElement {
 
     public double GetMass(MassType massType) {
         // Every mass type other than monoisotopic gives the average mass.
-        return massType is MassType.Monoisotopic ? _monoMass : _avMass;
+        return massType is MassType.Monoisotopic ? MonoisotopicMass : AverageMass;
     }
 
     public int CompareTo(object? obj) {

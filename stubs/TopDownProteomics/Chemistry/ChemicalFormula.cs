@@ -116,7 +116,9 @@ namespace TopDownProteomics.Chemistry
         private static EntityCardinality<IElement>[] Merge(IEnumerable<EntityCardinality<IElement>> elements)
         {
             var order = new List<IElement>();
-            var totals = new Dictionary<IElement, int>();
+            // Elements are told apart by number, symbol and masses, not by their own Equals (which
+            // some callers' element rows do not support).
+            var totals = new Dictionary<IElement, int>(ElementKeyComparer.Instance);
             foreach (var e in elements)
             {
                 if (e.Entity == null)
@@ -132,6 +134,18 @@ namespace TopDownProteomics.Chemistry
             return order.Where(x => totals[x] != 0)
                 .Select(x => new EntityCardinality<IElement>(x, totals[x]))
                 .ToArray();
+        }
+
+        private sealed class ElementKeyComparer : IEqualityComparer<IElement>
+        {
+            public static readonly ElementKeyComparer Instance = new ElementKeyComparer();
+
+            public bool Equals(IElement? x, IElement? y) =>
+                ReferenceEquals(x, y) || (x != null && y != null && x.AtomicNumber == y.AtomicNumber && x.Symbol == y.Symbol
+                    && x.GetMass(MassType.Monoisotopic) == y.GetMass(MassType.Monoisotopic)
+                    && x.GetMass(MassType.Average) == y.GetMass(MassType.Average));
+
+            public int GetHashCode(IElement obj) => HashCode.Combine(obj.AtomicNumber, obj.Symbol);
         }
 
         public IReadOnlyCollection<EntityCardinality<IElement>> GetElements() => _elements;
