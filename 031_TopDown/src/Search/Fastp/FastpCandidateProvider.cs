@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using TopDown.Backend;
 using TopDown.Biochemistry;
-using TopDown.IO.Fasta;
 using TopDown.Messaging;
 using TopDown.Proteomics;
 using TopDown.Scoring.Lambda;
@@ -145,18 +143,18 @@ namespace TopDown.Search.Fastp
                 bool filterIsoformsWithProteoforms = true)
                 : base(precursorTolerance, onlyConsiderSubsequences)
             {
-                // Constructor arguments use forceSet to override any value already stored.
+                // Constructor arguments use overwriteValue to override any value already stored.
                 // EnsureDefaultValues only fills the keys that are still missing when it passes
-                // forceSet as false.
-                SetParameter(UnmodifiedCandidatesOnlyKey, unmodifiedCandidatesOnly, forceSet: true);
-                SetParameter(FilterIsoformsWithProteoforms, filterIsoformsWithProteoforms, forceSet: true);
+                // overwriteValue as false.
+                SetParameter(UnmodifiedCandidatesOnlyKey, unmodifiedCandidatesOnly, overwriteValue: true);
+                SetParameter(FilterIsoformsWithProteoforms, filterIsoformsWithProteoforms, overwriteValue: true);
             }
 
             public override void EnsureDefaultValues()
             {
                 base.EnsureDefaultValues();
-                SetParameter(UnmodifiedCandidatesOnlyKey, false, forceSet: false);
-                SetParameter(IncludeCrossReferencesKey, false, forceSet: false);
+                SetParameter(UnmodifiedCandidatesOnlyKey, false, overwriteValue: false);
+                SetParameter(IncludeCrossReferencesKey, false, overwriteValue: false);
                 SetParameter(ProtienEntryAccessionFilterKey, string.Empty);
                 SetParameter(FilterIsoformsWithProteoforms, true);
             }
