@@ -19,16 +19,16 @@ namespace TopDown.Database.CandidateWarehouse
         /// Copies scalar fields only; the feature collections stay null, so callers fill them
         /// before saving or no feature rows are written.
         /// </summary>
-        public static CandidateIsoformSequenceNh Wrap(CandidateIsoformSequence candidate, ProteinIsoformNh isoform)
+        public static CandidateIsoformSequenceNh Wrap(ICandidateIsoformSequence candidate, ProteinIsoformNh isoform)
         {
             return new CandidateIsoformSequenceNh
             {
                 Isoform = isoform,
                 Sequence = candidate.Sequence,
-                MinimumMonoisotopicMass = candidate.MinimumMonoisotopicMass,
-                MaximumMonoisotopicMass = candidate.MaximumMonoisotopicMass,
-                MinimumAverageMass = candidate.MinimumAverageMass,
-                MaximumAverageMass = candidate.MaximumAverageMass,
+                MinimumMonoisotopicMass = candidate.GetMinimumMass(MassType.Monoisotopic),
+                MaximumMonoisotopicMass = candidate.GetMaximumMass(MassType.Monoisotopic),
+                MinimumAverageMass = candidate.GetMinimumMass(MassType.Average),
+                MaximumAverageMass = candidate.GetMaximumMass(MassType.Average),
                 IsSubsequence = isoform.IsSubsequence,
                 ContainsNTerminus = candidate.ContainsNTerminus,
                 ContainsCTerminus = candidate.ContainsCTerminus,
@@ -176,7 +176,7 @@ namespace TopDown.Database.CandidateWarehouse
             References(x => x.CandidateIsoformSequence).Column("CandidateIsoformSequenceId").Index("IDX_AppliedSequenceFeature_Candidate");
 
             // Type is stored by enum name and may not be null.
-            Map(x => x.Type).CustomType<EnumType<ProteinFeatureType>>().Not.Nullable();
+            Map(x => x.Type).CustomType<EnumType<TopDown.Proteomics.ProteinFeatureType>>().Not.Nullable();
             Map(x => x.StartIndex);
             Map(x => x.EndIndex);
             Map(x => x.ReplacementSequence);
@@ -237,7 +237,7 @@ namespace TopDown.Database.CandidateWarehouse
             // Must match the KeyColumn used for PossibleFeatures on the candidate mapping.
             References(x => x.CandidateIsoformSequence).Column("CandidateIsoformSequenceId").Index("IDX_PossibleFeature_Candidate");
 
-            Map(x => x.Type).CustomType<EnumType<ProteinFeatureType>>().Not.Nullable();
+            Map(x => x.Type).CustomType<EnumType<TopDown.Proteomics.ProteinFeatureType>>().Not.Nullable();
             Map(x => x.StartIndex);
             Map(x => x.EndIndex);
             Map(x => x.ReplacementSequence);

@@ -24,7 +24,7 @@ namespace TopDown.Database.ProteoformMapping
                 .Index("IDX_AppliedSequenceFeature_BiologicalProteoform");
 
             // Not-null enum column stored through EnumType.
-            Map(x => x.Type).CustomType<EnumType<ProteinFeatureType>>().Not.Nullable();
+            Map(x => x.Type).CustomType<EnumType<TopDown.Proteomics.ProteinFeatureType>>().Not.Nullable();
             Map(x => x.StartIndex);
             Map(x => x.EndIndex);
             Map(x => x.ReplacementSequence);

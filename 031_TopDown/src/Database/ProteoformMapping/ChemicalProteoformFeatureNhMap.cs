@@ -22,7 +22,7 @@ namespace TopDown.Database.ProteoformMapping
 
             Id(x => x.Id).GeneratedBy.HiLo("100");
             // Not-null column: Wrap never sets Type, so rows carry the enum default.
-            Map(x => x.Type).CustomType<EnumType<ProteinFeatureType>>().Not.Nullable();
+            Map(x => x.Type).CustomType<EnumType<TopDown.Proteomics.ProteinFeatureType>>().Not.Nullable();
             Map(x => x.StartIndex);
             Map(x => x.EndIndex);
             Map(x => x.ReplacementSequence);

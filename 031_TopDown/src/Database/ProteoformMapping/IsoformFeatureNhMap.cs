@@ -22,7 +22,7 @@ namespace TopDown.Database.ProteoformMapping
 
             Id(x => x.Id).GeneratedBy.HiLo("100");
             // Stored through EnumType, and the column rejects nulls.
-            Map(x => x.Type).CustomType<EnumType<ProteinFeatureType>>().Not.Nullable();
+            Map(x => x.Type).CustomType<EnumType<TopDown.Proteomics.ProteinFeatureType>>().Not.Nullable();
             Map(x => x.StartIndex);
             Map(x => x.EndIndex);
             Map(x => x.ReplacementSequence);

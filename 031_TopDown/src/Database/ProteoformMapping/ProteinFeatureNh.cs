@@ -8,12 +8,12 @@ namespace TopDown.Database.ProteoformMapping
     /// Shared base for stored sequence features; also serves as an indexed modification ordered by
     /// position.
     /// </summary>
-    public class ProteinFeatureNh : IProteinFeature, IIndexedModification, IComparable, IComparable<IIndexedModification>, IModificationIdentifier
+    public class ProteinFeatureNh : IProteinFeature, IIndexedModificationIdentifier, IComparable, IComparable<IIndexedModificationIdentifier>, IModificationIdentifier
     {
         #region Public Properties
 
         public int Id { get; set; }
-        public ProteinFeatureType Type { get; set; }
+        public TopDown.Proteomics.ProteinFeatureType Type { get; set; }
         public string FeatureId { get; set; }
         /// <summary>
         /// A feature's modification index is its start position.
@@ -32,6 +32,8 @@ namespace TopDown.Database.ProteoformMapping
         public string ModificationSetId { get; set; }
         public int ModificationId { get; set; }
         public double PriorWeight { get; set; }
+        public string IsoformAccessionFilter { get; set; }
+        public bool IsAlwaysPresent { get; set; }
 
         #endregion Public Properties
 
@@ -48,7 +50,7 @@ namespace TopDown.Database.ProteoformMapping
             return r;
         }
 
-        public int CompareTo(IIndexedModification other)
+        public int CompareTo(IIndexedModificationIdentifier other)
         {
             if (Index < other.Index)
             {
@@ -63,9 +65,18 @@ namespace TopDown.Database.ProteoformMapping
             return ModificationId.CompareTo(((IModificationIdentifier)other).ModificationId);
         }
 
+        /// <summary>
+        /// A stored feature holds no information provider, so it resolves to no modification.
+        /// </summary>
+        public bool TryGetModification(out IModification modification)
+        {
+            modification = null;
+            return false;
+        }
+
         public int CompareTo(object obj)
         {
-            IIndexedModification mod = obj as IIndexedModification;
+            IIndexedModificationIdentifier mod = obj as IIndexedModificationIdentifier;
 
             // A non-modification or null compares as equal rather than throwing.
             if (mod == null)
