@@ -26,6 +26,8 @@ namespace TopDown.InstrumentData
         /// The file does not say how its data was acquired.
         /// </summary>
         NotSpecified = 3,
+
+        /// <summary>
         /// The older names the crawlers use for nozzle-skimmer data (precursor and fragment scans
         /// from the same source).
         /// </summary>
