@@ -4,6 +4,7 @@ using TopDown;
 using TopDown.Digestion;
 using TopDown.Interfaces;
 using TopDown.Proteomics;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {
