@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using TopDown.Database;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 using TopDown.Search;
 using Xunit;
 
@@ -82,5 +83,28 @@ public class WarehouseTests : IDisposable
         Assert.Throws<InvalidOperationException>(() => composite.RemoveCandidateWarehouse(composite.GetCandidateDatabase("shared")));
         composite.RemoveCandidateWarehouse(added);
         Assert.Equal(new[] { "a" }, adder.CandidateWarehouses.Select(w => w.InternalId));
+    }
+
+    /// <summary>A warehouse loader that keeps the batches it is given.</summary>
+    class BatchLoader : ICandidateWarehouseLoader
+    {
+        public List<List<ProteinEntry>> Batches { get; } = new();
+        public void LoadProteinEntries(IEnumerable<ProteinEntry> proteinEntries) => Batches.Add(proteinEntries.ToList());
+    }
+
+    [Fact]
+    public void ApcDatabaseLoader_HandsTheEntriesToTheWarehouse_WithGeneratedCandidateSequences()
+    {
+        var entry = new ProteinEntry("P00001", "GENE", "test protein");
+        entry.CreateIsoform("P00001-1", "test isoform", "MPEPTIDEK");
+        var loader = new ApcDatabaseLoader();
+        var progress = new List<int>();
+        loader.ProgressUpdated += (_, e) => progress.Add(e.Progress);
+        var warehouse = new BatchLoader();
+
+        loader.LoadCandidateWarehouse(new[] { entry }, 1, warehouse, (IExtendedInformationProvider)null!, autoGenerateCandidates: false);
+        Assert.Same(entry, Assert.Single(Assert.Single(warehouse.Batches)));
+        Assert.Empty(entry.Isoforms.Single().CandidateIsoformSequences);
+        Assert.Equal(new[] { 0, 1 }, progress);
     }
 }
