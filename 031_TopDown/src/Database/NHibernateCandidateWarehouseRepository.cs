@@ -12,6 +12,7 @@ using TopDown.Database.ProteoformMapping;
 using TopDown.Database.ProteoformMapping.MySql;
 using TopDown.Database.ProteoformMapping.SQLite;
 using TopDown.Interfaces;
+using TopDown.Proteomics;
 using TopDown.Tools;
 using TopDown.Proteomics;
 
@@ -157,14 +158,15 @@ namespace TopDown.Database
                         session.Insert(entryNh);
                         foreach (var crossReference in entry.CrossReferences)
                         {
-                            session.Insert(CrossReferenceNh.Wrap(crossReference, entryNh));
+                            session.Insert(CrossReferenceNh.Wrap((ProteinDatabaseCrossReference)crossReference, entryNh));
                         }
 
                         foreach (var entryIsoform in entry.Isoforms)
                         {
-                            var isoformNh = ProteinIsoformNh.Wrap(entryIsoform, entryNh);
+                            var isoformNh = ProteinIsoformNh.Wrap((ProteinIsoform)entryIsoform, entryNh);
                             session.Insert(isoformNh);
-                            foreach (var feature in entryIsoform.Features)
+                            // The built isoform leaves Features null until a feature is added.
+                            foreach (var feature in entryIsoform.Features ?? Array.Empty<IProteinFeature>())
                             {
                                 session.Insert(IsoformProteinFeatureNh.Wrap(feature, isoformNh));
                             }
@@ -264,7 +266,7 @@ namespace TopDown.Database
             {
                 var isoform = isoformNh.Map(entry);
 
-                isoform.Features.AddRange(isoformNh.Features);
+                foreach (var feature in isoformNh.Features) isoform.AddFeature(feature);
                 // A null candidate collection is skipped here as well, so an isoform stored
                 // without candidates reads back with only its features.
                 if (isoformNh.CandidateIsoformSequences == null) continue;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using TopDown.Interfaces;
 using TopDown.Proteomics;
+using TopDown.Proteomics;
 
 namespace TopDown.Database
 {

@@ -152,7 +152,7 @@ namespace TopDown.Database.CandidateWarehouse
                 Description = feature.Description,
                 ModificationSetId = feature.ModificationSetId,
                 ModificationId = feature.ModificationId,
-                PriorWeight = feature.PriorWeight
+                PriorWeight = (feature as ProteinFeature)?.PriorWeight ?? (feature as ProteinFeatureNh)?.PriorWeight ?? 1
             };
         }
 
@@ -215,7 +215,7 @@ namespace TopDown.Database.CandidateWarehouse
                 Description = feature.Description,
                 ModificationSetId = feature.ModificationSetId,
                 ModificationId = feature.ModificationId,
-                PriorWeight = feature.PriorWeight
+                PriorWeight = (feature as ProteinFeature)?.PriorWeight ?? (feature as ProteinFeatureNh)?.PriorWeight ?? 1
             };
         }
 

@@ -27,7 +27,7 @@ namespace TopDown.Database.ProteoformMapping
                 Description = feature.Description,
                 ModificationSetId = ((IModificationIdentifier)feature).ModificationSetId,
                 ModificationId = ((IModificationIdentifier)feature).ModificationId,
-                PriorWeight = ((IIndexedModification)feature).PriorWeight
+                PriorWeight = (feature as TopDown.Proteomics.ProteinFeature)?.PriorWeight ?? (feature as ProteinFeatureNh)?.PriorWeight ?? 1
             };
         }
 

@@ -27,7 +27,7 @@ namespace TopDown.Database.ProteoformMapping
         {
             return new ProteinEntryNh
             {
-                UniProtId = entry.UniProtId,
+                UniProtId = entry.GeneName,
                 AccessionNumber = entry.AccessionNumber,
                 Description = entry.Description,
                 TaxonId = entry.TaxonId,
@@ -41,7 +41,7 @@ namespace TopDown.Database.ProteoformMapping
         public ICollection<ProteinIsoformNh> Isoforms { get; set; }
         public ICollection<CrossReferenceNh> CrossReferences { get; set; }
         public string Description { get; set; }
-        public int TaxonId { get; set; }
+        public int? TaxonId { get; set; }
         public double PriorWeight { get; set; }
 
         /// <summary>
@@ -49,12 +49,8 @@ namespace TopDown.Database.ProteoformMapping
         /// </summary>
         public ProteinEntry Map()
         {
-            return new ProteinEntry
+            return new ProteinEntry(AccessionNumber, UniProtId, Description, TaxonId)
             {
-                UniProtId = UniProtId,
-                AccessionNumber = AccessionNumber,
-                Description = Description,
-                TaxonId = TaxonId,
                 PriorWeight = PriorWeight
             };
         }

@@ -41,9 +41,7 @@ namespace TopDown.Database.ProteoformMapping
         /// </summary>
         public ProteinIsoform Map(ProteinEntry entry)
         {
-            ProteinIsoform isoform = entry.CreateIsoform(AccessionNumber);
-            isoform.Sequence = Sequence;
-            isoform.Description = Description;
+            ProteinIsoform isoform = (ProteinIsoform)entry.CreateIsoform(AccessionNumber, Description, Sequence);
             isoform.IsSubsequence = IsSubsequence;
             isoform.PriorWeight = PriorWeight;
             return isoform;
