@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using TopDown.Tools;
 using TopDown.Interfaces;
-using TopDown.OpenXml;
+using EvleRen.OpenXml;
 using TopDown.ResultReport;
 using TopDown.Viewer.Shared.Providers;
 

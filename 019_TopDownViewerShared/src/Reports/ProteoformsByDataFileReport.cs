@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 
-using TopDown.OpenXml;
+using EvleRen.OpenXml;
 using TopDown.Tools;
 using TopDown.Viewer.Shared.Providers;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-using TopDown.OpenXml;
+using EvleRen.OpenXml;
 using TopDown.Tools;
 using TopDown.Viewer.Shared.Providers;
 

@@ -1,0 +1,9 @@
+namespace TopDown.Viewer.Shared.Messages
+{
+    /// <summary>
+    /// Sent when the viewer options change.
+    /// </summary>
+    public class OptionsChangedMessage
+    {
+    }
+}
