@@ -4,6 +4,8 @@ using System.Linq;
 using TopDown.Collections;
 using TopDown.Reporting.Statistics;
 using TopDown.Tools;
+using TopDown.ResultReport;
+using TopDown.Results;
 
 namespace TopDown.Reporting
 {
@@ -537,6 +539,10 @@ namespace TopDown.Reporting
             public int IsoformAccession { get { return HitHash.IsoformId; } }
             public int EntryAccession { get { return HitHash.EntryId; } }
             public double ScoreForDecoy { get; set; }
+            public IMinimalHit MinimalHit { get; set; }
+            public InstrumentData.DataFile DataFile { get; set; }
+            public Proteomics.ChemicalProteoform ChemicalProteoform { get; set; }
+            public ICollection<InstrumentData.Spectrum> Spectra { get; set; }
 
             public bool IsBetterThan(IMinimalHitWrapper currentBest)
             {
