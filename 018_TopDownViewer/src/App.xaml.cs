@@ -39,19 +39,13 @@ namespace TopDown.Viewer
       }
 
       // With no arguments, activation data may carry the file as a URI; LocalPath turns it into a
-      // file system path.
-      if (AppDomain.CurrentDomain.SetupInformation.ActivationArguments != null)
+      // file system path. On .NET the ClickOnce launcher hands ActivationData[0] on as this variable.
+      var activationData = Environment.GetEnvironmentVariable("ClickOnce_ActivationData_0");
+      if (!string.IsNullOrEmpty(activationData))
       {
-        var activationArguments = AppDomain.CurrentDomain.SetupInformation.ActivationArguments;
-        if (activationArguments.ActivationData != null)
-        {
-          if (activationArguments.ActivationData.Length > 0)
-          {
-            var uri = new Uri(activationArguments.ActivationData[ 0 ]);
-            var filename =  uri.LocalPath;
-            Properties[ StartupFilenamePropertyName ] = filename;
-          }
-        }
+        var uri = new Uri(activationData);
+        var filename =  uri.LocalPath;
+        Properties[ StartupFilenamePropertyName ] = filename;
       }
     }
 
