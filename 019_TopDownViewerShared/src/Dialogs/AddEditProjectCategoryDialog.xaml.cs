@@ -1,5 +1,5 @@
 using System.Windows;
-using TopDown.Results;
+using TopDown.InstrumentData;
 
 namespace TopDown.Viewer.Shared.Dialogs
 {

@@ -1,6 +1,6 @@
 using System.Windows.Media;
 using TopDown.Viewer.Shared.Providers;
-using TopDown.Results;
+using TopDown.Proteomics;
 
 namespace TopDown.Viewer.Shared.HitHandlers
 {

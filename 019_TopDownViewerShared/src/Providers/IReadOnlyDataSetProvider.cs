@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using TopDown.ResultReport;
 using TopDown.Results;
 using TopDown.InstrumentData;
+using TopDown.SpectralProcessing;
 using TopDown.Interfaces;
 
 namespace TopDown.Viewer.Shared.Providers

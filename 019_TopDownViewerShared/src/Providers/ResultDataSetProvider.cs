@@ -6,6 +6,7 @@ using TopDown.ResultReport;
 using TopDown.Results;
 using TopDown.Database;
 using TopDown.InstrumentData;
+using TopDown.SpectralProcessing;
 using TopDown.Interfaces;
 using TopDown.Tools;
 

@@ -1,3 +1,4 @@
+using TopDown.InstrumentData;
 using GalaSoft.MvvmLight;
 
 namespace TopDown.Viewer.Shared.Tools

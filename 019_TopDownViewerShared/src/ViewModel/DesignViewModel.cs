@@ -12,7 +12,6 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Win32;
 using TopDown.Chemistry;
-using TopDown.Core;
 using TopDown.Interfaces;
 using TopDown.InstrumentData;
 using TopDown.ResultReport;

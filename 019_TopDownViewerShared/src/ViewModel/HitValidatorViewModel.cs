@@ -13,7 +13,6 @@ using TopDown.Deconvolution;
 using TopDown.FragmentMap;
 using TopDown.Interfaces;
 using TopDown.InstrumentData;
-using TopDown.Mathematics;
 using TopDown.Results;
 using TopDown.Tools;
 using TopDown.Viewer.Shared.Controls;
@@ -21,7 +20,6 @@ using TopDown.Viewer.Shared.Messages;
 using TopDown.Viewer.Shared.Providers;
 using TopDown.Windows;
 using TopDown.Windows.Controls;
-using TopDown.Windows.Views;
 using Application = System.Windows.Application;
 using Utility = TopDown.Tools.Utility;
 

@@ -6,22 +6,16 @@ using System.Windows.Controls;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using TopDown.Viewer.Shared.Commands;
 using TopDown.Viewer.Shared.HitHandlers;
-using TopDown.Viewer.Shared.HitHandlers.ProteinViewer;
 using TopDown.Viewer.Shared.Messages;
 using TopDown.Viewer.Shared.Viewers;
 using TopDown.Windows;
-using TopDown.DataProvider;
-using TopDown.Windows.Commands;
 using TopDown.ResultReport;
 using System.ComponentModel;
 using System;
-using TopDown.Windows.Dialogs;
 using System.Windows.Data;
 using System.Text.RegularExpressions;
 using System.Net;
-using TopDown.Core.Utils;
 using TopDown.InstrumentData;
 
 namespace TopDown.Viewer.Shared.ViewModel

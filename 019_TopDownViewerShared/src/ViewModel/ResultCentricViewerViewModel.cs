@@ -13,20 +13,17 @@ using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using OxyPlot;
 using TopDown.Chemistry;
-using TopDown.Core;
 using TopDown.FragmentMap;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
 using TopDown.ResultReport;
 using TopDown.Tools;
-using TopDown.Viewer.Shared.Constants;
 using TopDown.Viewer.Shared.HitHandlers;
 using TopDown.Viewer.Shared.Messages;
 using TopDown.Viewer.Shared.Viewers;
 using TopDown.Windows;
 using System.Net;
 using System.Text.RegularExpressions;
-using TopDown.ResultReport.FilterSortPage;
 
 namespace TopDown.Viewer.Shared.ViewModel
 {

@@ -3,6 +3,7 @@ using System.Runtime.CompilerServices;
 using GalaSoft.MvvmLight;
 using TopDown.Deconvolution;
 using TopDown.InstrumentData;
+using TopDown.SpectralProcessing;
 using TopDown.Windows;
 using TopDown.Windows.Controls;
 

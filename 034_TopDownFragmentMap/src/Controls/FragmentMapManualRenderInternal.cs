@@ -13,7 +13,7 @@ using TopDown.FragmentMap.Controls.DetailDialog;
 using TopDown.FragmentMap.ValueConverters;
 using TopDownProteomics.Proteomics;
 using System.Text;
-using TopDown.Results;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.FragmentMap.Controls
 {

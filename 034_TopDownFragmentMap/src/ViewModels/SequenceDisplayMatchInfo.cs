@@ -2,6 +2,7 @@ namespace TopDown.FragmentMap.ViewModels
 {
     using System.Windows.Media;
     using TopDown.Results;
+    using IIonType = TopDown.MassSpectrometry.IIonType;
 
     /// <summary>
     /// A matched fragment ion drawn at its cleavage site.
