@@ -12,7 +12,5 @@ namespace TopDown.Search
         IList<IInferredNeutralMass> Precursors { get; }
 
         ICollection<IFragmentSet> FragmentSets { get; }
-
-        bool HasPrecursor();
     }
 }
