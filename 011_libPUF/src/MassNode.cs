@@ -86,8 +86,8 @@ namespace libPUF
         /// <returns>The mass value of the indicated type</returns>
         public Double getMass(MassType mt)
         {
-            // Any MassType other than Monoisotopic returns the average mass.
-            if (mt == MassType.Monoisotopic) return this.MonoisotopicMass;
+            // Any MassType other than monoisotopic returns the average mass.
+            if (mt == MassType.monoisotopic) return this.MonoisotopicMass;
             else return this.AverageMass;
         }
         #endregion

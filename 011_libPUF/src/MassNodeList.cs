@@ -305,7 +305,7 @@ namespace libPUF
 		public void Sort(MassType mt)
 		{
 			IComparer sorter;
-			if (mt == MassType.Average)
+			if (mt == MassType.average)
 			{
 				sorter = new AverageMassNodeComparer();
 			}

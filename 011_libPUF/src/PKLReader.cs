@@ -29,7 +29,7 @@ namespace libPUF
 		{
 			string tmpstr = ReadLine();
 			Regex r = new Regex(@"(.+)[\t\s]+(.+)[\t\s]+(.+)[\t\s]+(.+)[\t\s]+(.+)");
-			Match m = r.Match(tmpstr);
+			System.Text.RegularExpressions.Match m = r.Match(tmpstr);
 			return new MassNode(Convert.ToDouble(m.Groups[1].Value),
 				Convert.ToDouble(m.Groups[2].Value),
 				Convert.ToDouble(m.Groups[3].Value),
