@@ -6,6 +6,7 @@ using TopDown.MassSpectrometry;
 using TopDown.Tools;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Biochemistry;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.Search
 {
@@ -23,6 +24,8 @@ namespace TopDown.Search
             _biomarkerPriorWeight = biomarkerPriorWeight;
             _coreInformationProvider = coreInformationProvider;
         }
+
+        public ICoreInformationProvider CoreInformationProvider => _coreInformationProvider;
 
         /// <summary>
         /// Fragments stay null when neither terminus produces a match, so the hit can be built with

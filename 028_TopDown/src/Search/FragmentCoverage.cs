@@ -1,0 +1,55 @@
+using System.Collections.Generic;
+using System.Linq;
+using TopDown.InstrumentData;
+
+namespace TopDown.Results
+{
+    /// <summary>
+    /// What a search found for one target.
+    /// </summary>
+    public class FragmentCoverage
+    {
+        private readonly List<MatchedTheoreticalFragment> _matchingFragments = new List<MatchedTheoreticalFragment>();
+
+        public FragmentCoverage()
+        {
+        }
+
+        public FragmentCoverage(Target target)
+        {
+            Target = target;
+        }
+
+        public Target Target { get; set; }
+
+        /// <summary>
+        /// The hits of one candidate proteoform on the target.
+        /// </summary>
+        public ICollection<Hit> Hits { get; } = new List<Hit>();
+
+        /// <summary>
+        /// The theoretical fragments of the candidate that matched observed fragments.
+        /// </summary>
+        public ICollection<MatchedTheoreticalFragment> MatchingFragments => _matchingFragments;
+
+        public int MatchingFragmentsCount => _matchingFragments.Count;
+
+        public INeutralMassSummary MatchingPrecursor { get; set; }
+
+        public int NTerminalIons { get; set; }
+
+        public int CTerminalIons { get; set; }
+
+        /// <summary>
+        /// How many sequence tags the coverage's matches agree with (sequence-tag searches).
+        /// </summary>
+        public int MatchTagCounts { get; set; }
+
+        public ProcessingRun ProcessingRun { get; set; }
+
+        public void AddMatchingTheoreticalFragments(IEnumerable<MatchedTheoreticalFragment> fragments)
+        {
+            _matchingFragments.AddRange(fragments);
+        }
+    }
+}
