@@ -65,6 +65,16 @@ namespace TopDown.InstrumentData
             return observation;
         }
 
+        /// <summary>
+        /// A copy that counts as not yet stored (Id 0)
+        /// </summary>
+        public virtual INeutralMassSummary Clone()
+        {
+            var copy = (NeutralMass)MemberwiseClone();
+            copy.Id = 0;
+            return copy;
+        }
+
         public override string ToString()
         {
             return $"{Mass:F4} Da ({MassType}), intensity {Intensity:G4}";
