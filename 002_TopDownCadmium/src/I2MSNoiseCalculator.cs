@@ -96,8 +96,8 @@ namespace TopDown.Cadmium
             double[] window = new double[windowSize];
             // The window holds at least one point, so mz must not be empty.
             System.Array.Copy(spectrum_intensities, startPoint, window, 0, windowSize);
-            double median = Statistics.Median(window);
-            var stdev = Statistics.StandardDeviation(window);
+            double median = MathNet.Numerics.Statistics.Statistics.Median(window);
+            var stdev = MathNet.Numerics.Statistics.Statistics.StandardDeviation(window);
             double binSize = 1.0;
             if (!double.IsNaN(stdev)) binSize = stdev * 0.004;
             double[] x_array = new double[N_BINS];

@@ -28,6 +28,7 @@ public class ApcDatabaseTests : IDisposable
         public Target(double mass) => Precursors = new List<IInferredNeutralMass> { new NeutralMass(mass) };
         public IList<IInferredNeutralMass> Precursors { get; }
         public ICollection<IFragmentSet> FragmentSets { get; } = new List<IFragmentSet>();
+        public bool HasPrecursor() => Precursors.Count > 0;
     }
 
     class NeutralMass : IInferredNeutralMass

@@ -115,5 +115,6 @@ public class SearchEngineTests
 
         public IList<IInferredNeutralMass> Precursors { get; }
         public ICollection<IFragmentSet> FragmentSets { get; }
+        public bool HasPrecursor() => Precursors.Count > 0;
     }
 }

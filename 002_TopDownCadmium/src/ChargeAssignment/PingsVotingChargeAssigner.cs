@@ -806,7 +806,7 @@ namespace TopDown.Cadmium.ChargeAssignment
                 {
                     topZisNormalValues.Add(evenpair.Value.ChargeStateArray[0]);
                 }
-                var (mean, stddev) = Statistics.MeanStandardDeviation(topZisNormalValues);
+                var (mean, stddev) = MathNet.Numerics.Statistics.Statistics.MeanStandardDeviation(topZisNormalValues);
                 // Keeps values within alpha standard deviations of the mean. The default 2.326 is
                 // the one-sided 99% point of a normal distribution.
                 double min = stddev * -alpha + mean;

@@ -991,7 +991,7 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
             var evenVotesValues = new List<double>(EvenPoll.Count);
             foreach (var newPoll in EvenPoll)
                 evenVotesValues.Add(newPoll.Value.ChargeStateArray[0]);
-            var (mean, sd) = Statistics.MeanStandardDeviation(evenVotesValues);
+            var (mean, sd) = MathNet.Numerics.Statistics.Statistics.MeanStandardDeviation(evenVotesValues);
             // Bins whose share lies more than alpha standard deviations from the mean are removed.
             // For example, mean 0.5 and sd 0.1 keep shares between 0.267 and 0.733.
             var downBounds = sd * -alpha + mean;

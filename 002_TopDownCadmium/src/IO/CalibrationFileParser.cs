@@ -97,7 +97,7 @@ public class CalibrationFileParser
                     }
                     else
                     {
-                        (double meanSlope, double slopeStandardDev) = Statistics.MeanStandardDeviation(ions.Select(x => x.Slope));
+                        (double meanSlope, double slopeStandardDev) = MathNet.Numerics.Statistics.Statistics.MeanStandardDeviation(ions.Select(x => x.Slope));
                         // NaN is checked here and any non-numeric result is rejected, so no NaN
                         // deviation reaches CalibrationChargeState.
                         if(double.IsNaN(slopeStandardDev))

@@ -189,7 +189,7 @@ namespace TopDown.Cadmium.Database.I2MS
             {
                 if (data.Count > 1)
                 {
-                    var stdev = Statistics.StandardDeviation(data);
+                    var stdev = MathNet.Numerics.Statistics.Statistics.StandardDeviation(data);
                     raw.sqlite3_result_double(ctx, stdev);
                 }
                 else
