@@ -166,7 +166,9 @@ namespace TopDown.Deconvolution
 			else
 			{
 				var grouper = CrawlerParameters.PrecursorGrouper ?? new PrecursorGrouperOriginal();
-        var instrumentDataType = CrawlerParameters.IsLoPrecursor ? DetectionType.Low : DetectionType.OrbiOrFtms;
+        // The grouper drops scans of the type it is given, so the analyzer not in use is passed:
+        // high-resolution precursors leave out the low-resolution scans and the reverse.
+        var instrumentDataType = CrawlerParameters.IsLoPrecursor ? DetectionType.OrbiOrFtms : DetectionType.Low;
 				precursorGroups = grouper.GetPrecursorGroups(startScan, endScan, fileReader, DataFile, precursorGroupTolerance, retentionTimeToleranceInMin, instrumentDataType, fragmentationMethodIdOverride).ToList();
 			}
 

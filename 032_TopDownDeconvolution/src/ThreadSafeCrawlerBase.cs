@@ -112,8 +112,8 @@ namespace TopDown.Deconvolution
             {
                 // A grouper supplied in the parameters takes precedence over the default one.
                 var grouper = (CrawlerParameters.PrecursorGrouper == null) ? new PrecursorGrouperOriginal() : CrawlerParameters.PrecursorGrouper;
-                // As in SimpleCrawler, the detection type of the other analyzer is left out.
-                var detectionType = (precursorGroupParameters.IsLoPrecursor) ? DetectionType.Low : DetectionType.OrbiOrFtms;
+                // As in SimpleCrawler, the scans of the analyzer not in use are left out.
+                var detectionType = (precursorGroupParameters.IsLoPrecursor) ? DetectionType.OrbiOrFtms : DetectionType.Low;
                 targets = grouper.GetPrecursorGroups(precursorGroupParameters.StartScan,
                                        precursorGroupParameters.EndScan,
                                        dataFileReader,
