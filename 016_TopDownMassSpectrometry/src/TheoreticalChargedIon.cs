@@ -16,5 +16,12 @@ namespace TopDown.MassSpectrometry
         public TheoreticalChemicalFragment Ion { get; }
 
         public IChargedIsotopicDistribution ChargedIsotopicDistribution { get; }
+
+        public int Charge => ChargedIsotopicDistribution.Charge;
+
+        /// <summary>
+        /// The m/z of the distribution's first (lightest) peak.
+        /// </summary>
+        public double Mz => ChargedIsotopicDistribution.FirstMz;
     }
 }

@@ -171,8 +171,8 @@ namespace TopDown.Deconvolution
             IList<ICollection<Node>> peaks = new List<ICollection<Node>>();
 
             // Find all proximal peaks
-            IDictionary<Node, int> dictionaryOfScc;
-            new ArrayAdjacencyGraph<Node, Edge>(edges.ToAdjacencyGraph<Node, Edge>()).StronglyConnectedComponents(out dictionaryOfScc);
+            IDictionary<Node, int> dictionaryOfScc = new Dictionary<Node, int>();
+            new ArrayAdjacencyGraph<Node, Edge>(edges.ToAdjacencyGraph<Node, Edge>()).StronglyConnectedComponents(dictionaryOfScc);
 
             var multiValueOfScc = new MultiValueDictionary<int, Node>();
             foreach (var pair in dictionaryOfScc)

@@ -103,7 +103,7 @@ namespace TopDown.Deconvolution
             return Validate(spectrum, calc.GenerateChargedIsotopicDistribution(composition, charge), parameters, spectrumStartIndex);
         }
 
-        public IsotopicValidationResult Validate(ICentroidSpectrumFullData spectrum, ChargedIsotopicDistribution theoreticalDistribution, IsotopicValidationParameters parameters, int spectrumStartIndex = 0)
+        public IsotopicValidationResult Validate(ICentroidSpectrumFullData spectrum, IChargedIsotopicDistribution theoreticalDistribution, IsotopicValidationParameters parameters, int spectrumStartIndex = 0)
         {
             // An empty spectrum is rejected here before any window search starts.
             if (spectrum.Length == 0)
@@ -159,8 +159,8 @@ namespace TopDown.Deconvolution
         /// of the two most intense theoretical peaks, and scores the fit. The result carries the
         /// fit scalar, scores, noise and window data.
         /// </summary>
-        private IsFragmentResult IsThisAFragment(ICentroidSpectrumFullData spectrum, ChargedIsotopicDistribution theoFrag1, 
-            ChargedIsotopicDistribution theoFrag2, IsotopicValidationParameters parameters, int charge, bool isConvoluted, int spectrumStartIndex)
+        private IsFragmentResult IsThisAFragment(ICentroidSpectrumFullData spectrum, IChargedIsotopicDistribution theoFrag1, 
+            IChargedIsotopicDistribution theoFrag2, IsotopicValidationParameters parameters, int charge, bool isConvoluted, int spectrumStartIndex)
         {
             /* This function decides whether or not the fragment exists with a reasonable score.
              * Inputs - The experimental spectrum, the theoretical peaks, the validation parameters
@@ -444,7 +444,7 @@ namespace TopDown.Deconvolution
             }
             else
             {
-                IMzIntensityData theorecital1 = theoFrag1;
+                IMzIntensityData theorecital1 = new MzIntensityData(theoFrag1.GetMz(), theoFrag1.GetIntensity());
                 if (isConvoluted)
                 {                   
                     experimentalIsotopeProfileTheorecital2 = new MzIntensityData(theoreticalMass2, theoreticalIntensity2);

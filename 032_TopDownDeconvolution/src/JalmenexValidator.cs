@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using TopDown.Chemistry;
 using TopDown.Interfaces;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Deconvolution
 {
@@ -27,10 +28,10 @@ namespace TopDown.Deconvolution
                 };
                 // Single() throws unless the fragment carries exactly one named fragment.
                 var ionType = name.NamedFragments.Single().IonType;
-                IsotopicDistribution radicalDistribution = null;
-                // For CI ion pairs a hydrogen-shifted distribution is also tried: minus one
+                IIsotopicDistribution radicalDistribution = null;
+                // For CZ ion pairs a hydrogen-shifted distribution is also tried: minus one
                 // hydrogen mass for the N terminus, plus one for the C terminus.
-                if (ionType.IonPair == IonPair.CI)
+                if (ionType.IonPair == IonPair.CZ)
                 {
                     if (ionType.Terminus == Terminus.N)
                     {

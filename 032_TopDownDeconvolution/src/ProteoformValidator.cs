@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TopDown.Chemistry;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Deconvolution
 {

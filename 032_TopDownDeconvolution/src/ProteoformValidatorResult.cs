@@ -1,4 +1,5 @@
 using System.Collections.ObjectModel;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Deconvolution
 {

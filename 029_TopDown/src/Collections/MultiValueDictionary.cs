@@ -30,6 +30,11 @@ namespace TopDown.Collections
         public ICollection<TKey> Keys => _dictionary.Keys;
 
         /// <summary>
+        /// The values of each key, one list per key.
+        /// </summary>
+        public IEnumerable<IList<TValue>> Values => _dictionary.Values;
+
+        /// <summary>
         /// The number of keys.
         /// </summary>
         public int Count => _dictionary.Count;

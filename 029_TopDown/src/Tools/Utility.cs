@@ -167,6 +167,15 @@ namespace TopDown.Tools
             return System.Runtime.InteropServices.MemoryMarshal.Cast<byte, T>(bytes.AsSpan()).ToArray();
         }
 
+        /// <summary>
+        /// The charge at which a neutral mass appears at the given m/z (not rounded): mass / (mz -
+        /// proton), or with the proton's sign turned for negative ions.
+        /// </summary>
+        public static double FindCharge(double mass, double mz, bool positiveCharge)
+        {
+            return mass / (mz - (positiveCharge ? ProtonMass : -ProtonMass));
+        }
+
         public static void SortByMass(this List<INeutralMassSummary> neutralMasses)
         {
             // Ascending by mass; equal masses may change places.
