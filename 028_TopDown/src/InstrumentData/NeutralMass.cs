@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace TopDown.InstrumentData
 {
     /// <summary>
@@ -47,6 +49,21 @@ namespace TopDown.InstrumentData
         /// The averaged scan the mass was found in
         /// </summary>
         public virtual int AveragedScanId { get; set; }
+
+        /// <summary>
+        /// The charge states the mass was seen at
+        /// </summary>
+        public virtual ICollection<ChargeStateObservation> ChargeStateObservations { get; set; } = new List<ChargeStateObservation>();
+
+        /// <summary>
+        /// Records that the mass was seen in the spectrum (charge, m/z and intensity are filled in by the caller)
+        /// </summary>
+        public virtual ChargeStateObservation CreateAndAddChargeStateObservation(ISpectrumSummary spectrum)
+        {
+            var observation = new ChargeStateObservation(this, spectrum);
+            ChargeStateObservations.Add(observation);
+            return observation;
+        }
 
         public override string ToString()
         {
