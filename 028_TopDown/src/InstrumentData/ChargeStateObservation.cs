@@ -5,32 +5,29 @@ namespace TopDown.InstrumentData
     /// </summary>
     public class ChargeStateObservation
     {
-        public ChargeStateObservation()
-        {
-        }
-
         public ChargeStateObservation(NeutralMass neutralMass, ISpectrumSummary spectrum)
         {
             NeutralMass = neutralMass;
             Spectrum = spectrum;
+            MassType = neutralMass.MassType;
         }
 
-        public virtual int Id { get; set; }
+        public int Id { get; set; }
 
-        public virtual NeutralMass NeutralMass { get; set; }
+        public NeutralMass NeutralMass { get; }
 
-        public virtual ISpectrumSummary Spectrum { get; set; }
+        public ISpectrumSummary Spectrum { get; }
 
-        public virtual int Charge { get; set; }
+        public double Mz { get; set; }
 
-        public virtual double Mz { get; set; }
+        public double MzError { get; set; }
 
-        public virtual double MzError { get; set; }
+        public int Charge { get; set; }
 
-        public virtual double Intensity { get; set; }
+        public double Intensity { get; set; }
 
-        public virtual double Score { get; set; }
+        public double Score { get; set; }
 
-        public virtual MassType MassType { get; set; }
+        public MassType MassType { get; set; }
     }
 }
