@@ -1,3 +1,4 @@
+using TopDown.Proteomics;
 using TopDown.Biochemistry;
 using TopDownProteomics.Chemistry;
 

@@ -57,7 +57,7 @@ public class BaseCandidateProteoform: IModifyableResultCandidateProteoform
     public static BaseCandidateProteoform Create(ICandidateIsoformSequence candidateIsoformSequence, ICoreInformationProvider coreInformationProvider)
     {
         var residues = candidateIsoformSequence.Sequence.Select(coreInformationProvider.GetResidue).ToArray();
-        var mass = GetProteoformMassFromAminoAcids(residues, coreInformationProvider);
+        var mass = residues.GetProteoformMassFromAminoAcids(coreInformationProvider);
         // Both masses are requested once here, so any computation or caching happens before the
         // object is shared.
         mass.GetMass(MassType.Monoisotopic);

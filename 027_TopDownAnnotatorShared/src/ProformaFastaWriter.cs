@@ -1,3 +1,4 @@
+using System.IO;
 using TopDown.Biochemistry;
 using TopDown.Proteomics;
 

@@ -13,7 +13,6 @@ using TopDown.Search;
 using TopDownProteomics;
 using TopDownProteomics.Chemistry;
 using System.Text.Json;
-using Syncfusion;
 using Syncfusion.SfSkinManager;
 using System.Dynamic;
 using Syncfusion.UI.Xaml.Grid;
@@ -69,17 +68,11 @@ namespace TopDown.Annotator.Shared
 
         private static ProteoformExpansionParametersViewModel _proteoformExpansionParametersViewModel;
 
-        public string ShowIsoform { get; set; }
 
-        public string ShowProteoform { get; set; }
 
-        public string IsoformGridRowSpan { get; set; }
 
-        public string ShowProteoformRadio { get; set; }
 
-        public string ShowIsoformRadio { get; set; }
 
-        public IsoformViewModel SelectedIsoformViewModel { get; set; }
 
         private ICommand removeCustomPtmCommand { get; set; }
         public ICommand RemoveCustomPtmCommand

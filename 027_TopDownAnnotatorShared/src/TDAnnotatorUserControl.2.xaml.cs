@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using TopDownProteomics.Chemistry;
-using TopDown.Core.Extended;
 using TopDown.Search;
 using TopDown.IO;
 using TopDown.Annotator.Shared.ViewModels;

@@ -639,8 +639,8 @@ namespace TopDown.Annotator.Shared
                     double monoMass = seq.Select(a => _provider.GetResidue(a)).ToArray().AsMemory().GetProteoformMassFromAminoAcids(_provider).GetMass(MassType.Monoisotopic);
                     double avgMass = seq.Select(a => _provider.GetResidue(a)).ToArray().AsMemory().GetProteoformMassFromAminoAcids(_provider).GetMass(MassType.Average);
 
-                    return new ProteoformViewModel(new ProformaChemicalProteoform(seq, monoMass, avgMass), seq, monoMass, monoMass, new List<IIndexedModificationIdentifier>(),
-                            new List<IProteinFeature>(), _provider);
+                    return new ProteoformViewModel(new ProformaChemicalProteoform(seq, monoMass, avgMass, false), seq, monoMass, monoMass, new List<IIndexedModificationIdentifier>(),
+                            new List<IProteinFeature>(), _provider, string.Empty);
                 }
             }
             else

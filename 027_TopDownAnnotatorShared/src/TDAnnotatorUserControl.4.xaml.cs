@@ -12,29 +12,21 @@ using TopDown;
 using static TopDown.Proteomics.IChemicalProteoform;
 using System.Collections.ObjectModel;
 using System.Numerics;
-using TopDown.Database.Interfaces.Digestion;
 using TopDownProteomics.Chemistry;
+using TopDownProteomics.Biochemistry;
 using TopDown.Annotator.Shared.ViewModels;
 using TopDown.Tools;
 using System.Security.Cryptography;
 using TopDownProteomics.ProForma;
 using TopDown.Biochemistry;
 using System.IO;
-using Microsoft.Xaml.Behaviors.Core;
 using System.Data;
-using TopDown.Database.Sqlite;
-using TopDown.Database.Entities.Biochemistry;
-using TopDown.Database.Entities.Digestion;
 using Microsoft.Win32;
 using System.Windows.Automation.Peers;
 using System.Diagnostics;
-using TopDown.Database.Entities.Search;
 using TopDown.Search;
 using TopDownProteomics;
-using TopDown.Tools.Biochemistry;
-using TopDown.Database.Entities.Utilities;
 using IO = TopDown.IO;
-using TopDown.Interfaces.Extended;
 
 namespace TopDown.Annotator.Shared
 {
@@ -66,8 +58,8 @@ namespace TopDown.Annotator.Shared
                     // 100000 parts per billion equals 100 ppm. Only this counting pass limits PTMs
                     // per proteoform. The expander that builds the confirmed list uses the same
                     // tolerance without that limit.
-                    var expander = new CandidateProteoformExpander(new CandidateIsoformSequenceGenerator(InformationProvider, proteinIsoforms, digestionParameters), _provider, new CandidateProteoformExpander.Parameters(Tolerance.Create(100000, MassUnit.PartsPerBillion), maximumPTMsPerProteoform: _proteoformExpansionParametersViewModel.MaximumPTMsPerProteoform));
-                    var proteoforms = expander.GetCandidates();
+                    var expander = new CandidateProteoformExpander(new CandidateIsoformSequenceGenerator(InformationProvider, proteinIsoforms, digestionParameters), _provider, new CandidateProteoformExpander.Parameters(Tolerance.Create(100, MassUnit.ppm), maximumPtmsPerProteoform: _proteoformExpansionParametersViewModel.MaximumPTMsPerProteoform));
+                    var proteoforms = expander.GetCandidates(null);
                     viewModel.ProteoformCount = 0;
                     viewModel.ProteoformCount = proteoforms.Count();
                     // More than 10000 candidates turns on the warning in the confirmation dialog.
@@ -126,16 +118,16 @@ namespace TopDown.Annotator.Shared
                         // Only the first isoform of the new entry is expanded.
                         var proteinIsoformss = new List<ProteinIsoform> { (ProteinIsoform)newIsoformViewModel.Isoforms.First() };
                         {
-                            var digestionParameters = new CandidateIsoformSequenceGenerator.Parameters(_proteoformExpansionParametersViewModel.MaximumPTMsPerIsoform, _proteoformExpansionParametersViewModel.MaximumSNPsPerIsoform, _proteoformExpansionParametersViewModel.MaximumMassToSearch);
-                            var expander = new CandidateProteoformExpander(new CandidateIsoformSequenceGenerator(provider, proteinIsoformss, digestionParameters), provider, new CandidateProteoformExpander.Parameters(Tolerance.Create(100000, MassUnit.PartsPerBillion)));
-                            expander.GetNumProteoformsInDatabase();
-                            var proteoforms = expander.GetCandidates();
-                            int count = proteoforms.Count();
+                            var digestionParameters2 = new CandidateIsoformSequenceGenerator.Parameters(_proteoformExpansionParametersViewModel.MaximumPTMsPerIsoform, _proteoformExpansionParametersViewModel.MaximumSNPsPerIsoform, _proteoformExpansionParametersViewModel.MaximumMassToSearch);
+                            var expander2 = new CandidateProteoformExpander(new CandidateIsoformSequenceGenerator(provider, proteinIsoformss, digestionParameters2), provider, new CandidateProteoformExpander.Parameters(Tolerance.Create(100, MassUnit.ppm)));
+                            expander2.GetNumProteoformsInDatabase();
+                            var proteoforms2 = expander2.GetCandidates(null);
+                            int count = proteoforms2.Count();
 
                             // Every candidate builds its own alteration set and bond list, so
                             // nothing leaks between candidates. The set also collapses identical
                             // alteration strings.
-                            foreach (var candidateProteoform in proteoforms)
+                            foreach (var candidateProteoform in proteoforms2)
                             {
                                 // Feature Modifications
                                 HashSet<string> proteoformPostProcessedAlterations = new HashSet<string>();
@@ -291,7 +283,7 @@ namespace TopDown.Annotator.Shared
                 {
                     // A non-negative delta gets an explicit '+' sign, for example "+15.99". A
                     // negative delta already carries '-'.
-                    double deltaMass = mod.GetDeltaMass();
+                    double deltaMass = mod.GetDeltaMass(MassType.Monoisotopic);
                     if (deltaMass >= 0)
                     {
                         // A missing name becomes an empty Info descriptor, so the mass tag is
@@ -348,7 +340,7 @@ namespace TopDown.Annotator.Shared
                     }
                     else if (mod.ModificationSetId == "CustomMass")
                     {
-                        double deltaMass = mod.GetDeltaMass();
+                        double deltaMass = mod.GetDeltaMass(MassType.Monoisotopic);
                         if (deltaMass >= 0)
                         {
                             // The same sign rule applies: positive and zero deltas get '+',

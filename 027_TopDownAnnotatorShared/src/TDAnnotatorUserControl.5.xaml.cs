@@ -217,7 +217,7 @@ namespace TopDown.Annotator.Shared
                         residues.Add(aa);
                         // Every template mod gets ModificationId -999, so when merging, template
                         // mods are told apart from each other only by set id and name.
-                        var ann = new AnnotatorModification(new Modification(mod.ModificationSet, -999, mod.Name ?? "", mod.Formula, (double)mod.Mass, (double)mod.Mass, residues, 0, new ModificationType(0, "Custom", "ffa500")), aa, 0, 0, 0);
+                        var ann = new AnnotatorModification(new Modification(mod.ModificationSet, -999, mod.Name ?? "", mod.Formula, (double)mod.Mass, (double)mod.Mass, residues, 0, new TopDown.Biochemistry.ModificationType(0, "Custom", "ffa500")), aa, 0, 0, 0);
                         ann.MonoisotopicMass = (double)mod.Mass;
                         var newMod = new PointModificationRoleViewModel
                         {

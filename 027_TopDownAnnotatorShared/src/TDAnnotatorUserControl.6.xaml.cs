@@ -382,7 +382,7 @@ namespace TopDown.Annotator.Shared
                             }
                             else if(pf.Type == ProteinFeatureType.CustomModificationChemicalFormula)
                             {
-                                currentIProteinFeatures.Add(ProteinFeature.CreateCustomModificationChemicalFormula(pf.StartIndex, pf.EndIndex, pf.ReplacementSequence, _provider, iupacName: null, pf.IsAlwaysPresent, pf.Description));
+                                currentIProteinFeatures.Add(ProteinFeature.CreateCustomModificationChemicalFormula(pf.StartIndex, pf.EndIndex, pf.ReplacementSequence, _provider, isoformAccessionFilter: null, pf.IsAlwaysPresent, pf.Description));
                             }
                         }
                     }
@@ -443,7 +443,7 @@ namespace TopDown.Annotator.Shared
                         }
                         else if(pf.Type == ProteinFeatureType.CustomModificationChemicalFormula)
                         {
-                            currentViewIProteinFeatures.Add(ProteinFeature.CreateCustomModificationChemicalFormula(pf.StartIndex, pf.EndIndex, pf.ReplacementSequence, _provider, iupacName: null, pf.IsAlwaysPresent, pf.Description));
+                            currentViewIProteinFeatures.Add(ProteinFeature.CreateCustomModificationChemicalFormula(pf.StartIndex, pf.EndIndex, pf.ReplacementSequence, _provider, isoformAccessionFilter: null, pf.IsAlwaysPresent, pf.Description));
                         }
                     }
                 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Proteomics;
 using System.ComponentModel;
 using System.Numerics;
 using TopDown.Biochemistry;
@@ -10,8 +9,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text.RegularExpressions;
 using TopDown.Annotator.Shared.ViewModels;
-using TopDown.Core;
-using TopDown.Core.Extended.Tools;
 using TopDown.Digestion;
 using TopDown.FragmentMap;
 using TopDown.IO.UniProt;
@@ -20,7 +17,6 @@ using TopDown.Tools;
 using UserControl = System.Windows.Controls.UserControl;
 using System.Windows;
 using System.Windows.Input;
-using TopDown.Proteomics.PTM;
 // ReSharper disable InconsistentNaming
 // ReSharper disable MemberCanBePrivate.Global
 // ReSharper disable ClassWithVirtualMembersNeverInherited.Global
@@ -112,7 +108,7 @@ namespace TopDown.Annotator.Shared
                         {
                             foreach (var modification in aminoAcidViewModel.ModificationLists.PointModificationRoleViewModels.Where(x => x.IsSelected))
                             {
-                                newlistOfFeatures.Add(ProteinFeature.CreatePtm(aminoAcidViewModel.Index, modification.Modification.ModificationSetId, modification.Modification.ModificationId, 1, null, alwaysPresent: modification.IsAlwaysPresent));
+                                newlistOfFeatures.Add(ProteinFeature.CreatePtm(aminoAcidViewModel.Index, modification.Modification.ModificationSetId, modification.Modification.ModificationId, 1, null, isAlwaysPresent: modification.IsAlwaysPresent));
                             }
                         }
 

@@ -1,5 +1,4 @@
 using TopDown.Biochemistry;
-using TopDown.Proforma;
 using TopDownProteomics.Biochemistry;
 using System.Collections.Generic;
 using TopDown.Proteomics;

@@ -10,12 +10,9 @@ using System.Xml;
 using TopDown.Biochemistry;
 using TopDown.IO.UniProt;
 using TopDown.Proteomics;
-using TopDown.Search.Score;
-using TopDown.Util;
 
 using TopDown.Annotator.Shared.ViewModels;
 using TopDownProteomics.IO.Uniprot;
-using TopDown.Proforma;
 using TopDownProteomics.Proforma;
 using System.Text.Json;
 using System.IO;
@@ -23,9 +20,7 @@ using TopDownProteomics.Chemistry;
 using TopDown.Search;
 using UniProtModificationId = TopDownProteomics.IO.Uniprot.UniProtModificationId;
 using TopDownProteomics.Digestion;
-using TopDown.Search.Annotate;
 using System.Security.Policy;
-using TopDown.Proteomics.Identifiers;
 using System.Security.Cryptography;
 using System.Security.AccessControl;
 

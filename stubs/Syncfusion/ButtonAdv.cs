@@ -9,10 +9,19 @@ namespace Syncfusion.Windows.Tools.Controls
         public static readonly DependencyProperty LabelProperty = DependencyProperty.Register(nameof(Label), typeof(string), typeof(ButtonAdv),
             new PropertyMetadata(null, (d, e) => ((ButtonAdv)d).Content = e.NewValue));
 
+        public static readonly DependencyProperty SizeModeProperty = DependencyProperty.Register(nameof(SizeMode), typeof(SizeMode), typeof(ButtonAdv),
+            new PropertyMetadata(SizeMode.Normal));
+
         public string Label
         {
             get => (string)GetValue(LabelProperty);
             set => SetValue(LabelProperty, value);
+        }
+
+        public SizeMode SizeMode
+        {
+            get => (SizeMode)GetValue(SizeModeProperty);
+            set => SetValue(SizeModeProperty, value);
         }
     }
 }

@@ -4,35 +4,23 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Ioc;
-using TopDown.Annotator.Shared.Int.Models;
-using TopDown.Annotator.Shared.Int.ViewModels;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
 using TopDown.Windows;
-using TopDown.Databases.Proteomics;
-using TopDown.ExceptionManagement;
 using System.Windows.Controls;
 using TopDown.Tools;
 using GalaSoft.MvvmLight.Messaging;
-using TopDown.Windows.Behaviors;
 using Syncfusion.SfSkinManager;
 using TopDownProteomics;
-using TopDown.Algorithms;
 using Syncfusion.UI.Xaml.Grid;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.Processing;
-using Syncfusion.UI.Xaml.Charts;
 using TopDown.Database;
-using TopDown.Windows.ViewModels;
 using System.Collections.Concurrent;
 using TopDown.IO;
-using TopDown.Windows.Activities;
-using TopDown.Windows.Data;
 using TopDown.Interfaces;
-using TopDown.Database.Models;
 using TopDownProteomics.Digestion;
 using TopDownProteomics.Data;
-using TopDown.Annotator.Shared.Data;
 
 namespace TopDown.Annotator.Shared.ViewModels
 {

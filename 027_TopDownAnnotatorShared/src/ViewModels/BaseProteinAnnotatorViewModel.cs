@@ -16,15 +16,9 @@ using TopDownProteomics.Chemistry;
 using TopDown.Proteomics;
 using TopDown.Biochemistry;
 using TopDownProteomics.Extensions;
-using TopDown.IO.ParsingProteomeDB;
-using TopDown.IO.TDPortal;
 using System.Numerics;
-using Syncfusion.Windows.Controls;
 using System.Windows.Interop;
-using TopDown.Windows.ViewModels;
 using TopDown.IO.UniProt;
-using TopDown.IO.File;
-using TopDown.Core.TdValidationDay;
 
 namespace TopDown.Annotator.Shared.ViewModels
 {

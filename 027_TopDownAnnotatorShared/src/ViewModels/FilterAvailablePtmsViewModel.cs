@@ -13,7 +13,6 @@ using TopDownProteomics.Chemistry;
 using TopDownProteomics.Processing;
 using System.Windows.Input;
 using TopDownProteomics.Biochemistry;
-using TopDown.Purification;
 
 namespace TopDown.Annotator.Shared.ViewModels
 {

@@ -15,6 +15,11 @@ namespace TopDown.Annotator.Shared.ViewModels
         /// The mass parameter is not used; Mass comes from the chemical proteoform, so
         /// proformaChemicalProteoform must not be null.
         /// </summary>
+        /// <summary>
+        /// The labels of this proteoform, built from its current ProForma text.
+        /// </summary>
+        public ProteoformLabelsViewModel LabelsViewModel => new ProteoformLabelsViewModel(ProformaChemicalProteoform?.Proforma);
+
         public ProteoformViewModel(IProformaChemicalProteoform proformaChemicalProteoform, string sequence, double mass, double unmodifiedMass, ICollection<IIndexedModificationIdentifier> modifications, ICollection<IProteinFeature> disulfides, ICoreInformationProvider provider, string sequenceType, IModificationIdentifier nTermMod = null, IModificationIdentifier cTermMod = null)
         {
             Mass = proformaChemicalProteoform.MonoisotopicMass;

@@ -59,11 +59,19 @@ namespace TopDown.Tools
         /// <param name="aminoAcids">The protein sequence.</param>
         /// <param name="infoProvider">The PTM information provider.</param>
         /// <returns>The mass of the protein sequence.</returns>
-        public static IDualMass GetProteoformMassFromAminoAcids(Memory<IResidue> aminoAcids, ICoreInformationProvider infoProvider)
+        public static IDualMass GetProteoformMassFromAminoAcids(this Memory<IResidue> aminoAcids, ICoreInformationProvider infoProvider)
         {
             // The right index is inclusive, so the whole span is 0 to Length - 1. An empty span
             // gives 0..0, which yields only water.
             return GetProteoformMassFromAminoAcids(aminoAcids, infoProvider, 0, aminoAcids.Length - 1);
+        }
+
+        /// <summary>
+        /// The same for residues held in an array, e.g. sequence.Select(provider.GetResidue).ToArray().
+        /// </summary>
+        public static IDualMass GetProteoformMassFromAminoAcids(this IResidue[] aminoAcids, ICoreInformationProvider infoProvider)
+        {
+            return GetProteoformMassFromAminoAcids(aminoAcids.AsMemory(), infoProvider);
         }
 
         /// <summary>
