@@ -44,19 +44,19 @@ namespace TopDown.Annotator.Shared
             // gives back an empty list.
             if (inputFile.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) | inputFile.EndsWith(".fasta", StringComparison.OrdinalIgnoreCase))
             {
-                return await GenerateUniProtIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GenerateUniProtIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             if (inputFile.EndsWith(".psdb", StringComparison.OrdinalIgnoreCase) == true)
             {
-                return await GeneratePsdbIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GeneratePsdbIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             if (inputFile.EndsWith(".fastp", StringComparison.OrdinalIgnoreCase) == true)
             {
-                return await GenerateFastpIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GenerateFastpIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             if (inputFile.EndsWith(".mzid", StringComparison.OrdinalIgnoreCase) == true)
             {
-                return await GenerateMzidIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GenerateMzidIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             return new List<IsoformViewModel>();
 

@@ -158,7 +158,7 @@ namespace TopDown.Annotator.Shared.Dialogs
                 }
 
                 // The file lives under the user's Documents folder.
-                string file = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + @"\Welveza\custom_modifications.json";
+                string file = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + @"\ExampleVendor\custom_modifications.json";
 
                 // Auto emits a $type entry only where a runtime type differs from its declared
                 // type.
