@@ -24,3 +24,90 @@ public class AnnotatorUtilityTests
         }
     }
 }
+
+public class AnnotatorRoundTripTests
+{
+    private static string TempPath(string extension) => Path.Combine(Path.GetTempPath(), $"annotator-{Guid.NewGuid():N}{extension}");
+
+    private sealed class PhosphoMapper : IUniprotModificationMapper
+    {
+        public bool TryGetModification(string uniprotModification, out TopDown.Biochemistry.IModificationIdentifier modification)
+        {
+            modification = uniprotModification == "Phosphoserine" ? new TopDown.Biochemistry.ModificationIdentifier("PSI-MOD", 46) : null;
+            return modification != null;
+        }
+    }
+
+    [Fact]
+    public async Task UniProtXmlFile_GivesIsoformViewModelsWithTheirFeatures()
+    {
+        string path = TempPath(".xml");
+        File.WriteAllText(path,
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
+            "<uniprot xmlns=\"http://uniprot.org/uniprot\"><entry dataset=\"Swiss-Prot\">\n" +
+            " <accession>Q1</accession><name>TEST_HUMAN</name>\n" +
+            " <protein><recommendedName><fullName>Test</fullName></recommendedName></protein>\n" +
+            " <feature type=\"modified residue\" description=\"Phosphoserine\"><location><position position=\"4\"/></location></feature>\n" +
+            " <sequence length=\"8\" mass=\"900\">MPESIDEK</sequence>\n" +
+            "</entry></uniprot>\n");
+        try
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var viewModel = (await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, new PhosphoMapper(), true)).Single();
+
+            Assert.Equal(("Q1", "MPESIDEK"), (viewModel.Accession, viewModel.Sequence));
+            Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 46 && f.StartIndex == 3);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public async Task FastpFile_GivesOneIsoformPerAccession()
+    {
+        string path = TempPath(".fastp");
+        File.WriteAllText(path, ">pd|P1|one Proforma=1\nMPEPTIDEK\n>pd|P1|one Proforma=2\nMPEPTIDEK\n>pd|P2|two Proforma=1\nMSSGGK\n");
+        try
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var viewModels = await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, null, true);
+
+            Assert.Equal(new[] { "MPEPTIDEK", "MSSGGK" }, viewModels.Select(x => x.Sequence).OrderBy(x => x));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public async Task MzIdentMLFile_GivesItsDatabaseSequencesWithTheirModifications()
+    {
+        string path = TempPath(".mzid");
+        File.WriteAllText(path,
+            "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
+            "<MzIdentML xmlns=\"http://psidev.info/psi/pi/mzIdentML/1.2\">\n" +
+            " <SequenceCollection>\n" +
+            "  <DBSequence id=\"DBSeq_1\" accession=\"P1\"><Seq>MPEPSIDEK</Seq><cvParam accession=\"MS:1001088\" name=\"protein description\" value=\"one\"/></DBSequence>\n" +
+            "  <Peptide id=\"PEP_1\"><PeptideSequence>PEPSIDEK</PeptideSequence>\n" +
+            "   <Modification location=\"4\" monoisotopicMassDelta=\"79.966331\"><cvParam accession=\"UNIMOD:21\" cvRef=\"UNIMOD\" name=\"Phospho\"/></Modification>\n" +
+            "  </Peptide>\n" +
+            "  <PeptideEvidence id=\"PE_1\" dBSequence_ref=\"DBSeq_1\" peptide_ref=\"PEP_1\" start=\"2\" end=\"9\"/>\n" +
+            " </SequenceCollection>\n" +
+            "</MzIdentML>\n");
+        try
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var viewModel = (await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, null, true)).Single();
+
+            Assert.Equal("MPEPSIDEK", viewModel.Sequence);
+            Assert.Equal("P1", viewModel.Accession);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+}
