@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,19 +9,14 @@ using System.Windows.Media.Media3D;
 using SQLite;
 using TopDown.Annotator.Shared.Models;
 using TopDown.Annotator.Shared.ViewModels;
-using TopDown.Annotator.Shared.ViewModels.Tools;
 using TopDown.Biochemistry;
-using TopDown.Database.Apc;
 using TopDown.FragmentMap;
 using TopDown.IO;
 using TopDown.IO.Fasta;
-using TopDown.Layout;
-using TopDown.Mapping;
 using TopDown.Proteomics;
 using TopDown.Search;
 using TopDown.Search.Apc;
 using TopDown.Tools;
-using TopDown.Windows.Dialogs;
 using TopDownProteomics;
 using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
@@ -48,19 +44,19 @@ namespace TopDown.Annotator.Shared
             // gives back an empty list.
             if (inputFile.EndsWith(".xml", StringComparison.OrdinalIgnoreCase) | inputFile.EndsWith(".fasta", StringComparison.OrdinalIgnoreCase))
             {
-                return await GenerateUniProtIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GenerateUniProtIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             if (inputFile.EndsWith(".psdb", StringComparison.OrdinalIgnoreCase) == true)
             {
-                return await GeneratePsdbIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GeneratePsdbIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             if (inputFile.EndsWith(".fastp", StringComparison.OrdinalIgnoreCase) == true)
             {
-                return await GenerateFastpIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GenerateFastpIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             if (inputFile.EndsWith(".mzid", StringComparison.OrdinalIgnoreCase) == true)
             {
-                return await GenerateMzidIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, maxIncludeMass);
+                return await GenerateMzidIsoformViewModels(inputFile, infoProvider, ptmProvider, includeNTermMethionine, maxIncludeMass, massExpansionMass);
             }
             return new List<IsoformViewModel>();
 

@@ -56,7 +56,7 @@ namespace TopDown.InstrumentData
         public virtual ICollection<ChargeStateObservation> ChargeStateObservations { get; set; } = new List<ChargeStateObservation>();
 
         /// <summary>
-        /// Records that the mass was seen in the spectrum at one more charge state; the caller fills in its values
+        /// Records that the mass was seen in the spectrum (charge, m/z and intensity are filled in by the caller)
         /// </summary>
         public virtual ChargeStateObservation CreateAndAddChargeStateObservation(ISpectrumSummary spectrum)
         {
