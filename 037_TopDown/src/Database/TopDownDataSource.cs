@@ -137,10 +137,10 @@ namespace TopDown.Database
             // indexes out of range and throws.
             double[] aaMasses = new double[26];  //assuming 'A' is our lowest amino acid and Z is highest
             double[] aaAvgMasses = new double[26];
-            foreach (var aa in infoProvider.GetAminoAcids())
+            foreach (var aa in infoProvider.GetResidues())
             {
-                aaMasses[aa.Symbol - 'A'] = aa.MonoisotopicMass;
-                aaAvgMasses[aa.Symbol - 'A'] = aa.AverageMass;
+                aaMasses[aa.Symbol - 'A'] = aa.GetMass(MassType.Monoisotopic);
+                aaAvgMasses[aa.Symbol - 'A'] = aa.GetMass(MassType.Average);
             }
 
             // Starting from water accounts for the terminal H and OH. An empty sequence therefore
@@ -167,7 +167,7 @@ namespace TopDown.Database
                     int modId = feature.ModificationId;
 
                     //got to special handle resid's becoming UniMods
-                    if (feature.Type == ProteinFeatureType.Modification)
+                    if (feature.Type == Proteomics.ProteinFeatureType.Modification)
                     {
                         // Every Modification feature is treated as RESID with id 999, whatever its
                         // own ids are.
@@ -199,12 +199,11 @@ namespace TopDown.Database
 
                     // If the modification is unknown, its "(id)" is still written into the
                     // sequence, but no delta mass is added.
-                    var mod = infoProvider.GetModification(setId, modId);
+                    var mod = infoProvider.GetModification(new ModificationIdentifier(setId, modId));
                     if (mod != null)
                     {
-                        var res = infoProvider.GetAminoAcid(aa);
-                        monoMass += mod.GetDeltaMass(res, MassType.Monoisotopic);
-                        avgMass += mod.GetDeltaMass(res, MassType.Average);
+                        monoMass += mod.GetDeltaMass(MassType.Monoisotopic);
+                        avgMass += mod.GetDeltaMass(MassType.Average);
                     }
                 }
 
