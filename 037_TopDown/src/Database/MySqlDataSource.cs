@@ -4,9 +4,8 @@ using MySql.Data.MySqlClient;
 namespace TopDown.Database
 {
     /// <summary>
-    /// Implements the index database on a MySQL server. Every DBIndex table lives in the "db_index"
-    /// schema, and the queries name it explicitly as DB_index, so the connection's default database
-    /// only decides where the connection is opened.
+    /// Implements the index database on a MySQL server. Every DBIndex table lives in the "DB_index"
+    /// schema, one spelling throughout (database names are case-sensitive on Linux servers).
     /// </summary>
     public class MySqlDataSource:TopDownDataSource
     {
@@ -18,7 +17,7 @@ namespace TopDown.Database
         /// </summary>
         Dictionary<string, MySqlConnection> _connections;
 
-        string _DBIndexDatabaseName = "db_index";
+        string _DBIndexDatabaseName = "DB_index";
         /// <summary>
         /// The master database is used only to create db_index, because db_index cannot be the
         /// connection's default database before it exists.
@@ -208,9 +207,9 @@ namespace TopDown.Database
             // Refuses to load into a non-empty table unless overwrite is set. With overwrite, rows
             // are replaced by primary key, not cleared first, so rows whose keys are absent from
             // the file remain.
-            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_Index.aa_mass") != 0 && !overwrite)
+            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_index.aa_mass") != 0 && !overwrite)
             {
-                WriteLine("There are already records in DB_Index.aa_mass.  Aborting load");
+                WriteLine("There are already records in DB_index.aa_mass.  Aborting load");
                 return;
             }
 
@@ -264,13 +263,13 @@ namespace TopDown.Database
             string fieldsTerminatedBy,
             bool overwrite)
         {
-            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_Index.fixed_mod_info") != 0 && !overwrite)
+            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_index.fixed_mod_info") != 0 && !overwrite)
             {
-                WriteLine("There are already records in DB_Index.fixed_mod_info.  Aborting load");
+                WriteLine("There are already records in DB_index.fixed_mod_info.  Aborting load");
                 return;
             }
 
-            string query = GetBulkTableQuery(fromFileName, "DB_Index.fixed_mod_info", fieldsTerminatedBy);
+            string query = GetBulkTableQuery(fromFileName, "DB_index.fixed_mod_info", fieldsTerminatedBy);
 
             ExecuteNonQuery(_DBIndexDatabaseName, query);
         }
@@ -291,13 +290,13 @@ namespace TopDown.Database
             string fieldsTerminatedBy,
             bool overwrite)
         {
-            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_Index.patch_info") != 0 && !overwrite)
+            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_index.patch_info") != 0 && !overwrite)
             {
-                WriteLine("There are already records in DB_Index.patch_info.  Aborting load");
+                WriteLine("There are already records in DB_index.patch_info.  Aborting load");
                 return;
             }
 
-            string query = GetBulkTableQuery(fromFileName, "DB_Index.patch_info", fieldsTerminatedBy);
+            string query = GetBulkTableQuery(fromFileName, "DB_index.patch_info", fieldsTerminatedBy);
 
             ExecuteNonQuery(_DBIndexDatabaseName, query);
         }
@@ -322,13 +321,13 @@ namespace TopDown.Database
             string fieldsTerminatedBy,
             bool overwrite)
         {
-            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_Index.ptm_info") != 0 && !overwrite)
+            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_index.ptm_info") != 0 && !overwrite)
             {
-                WriteLine("There are already records in DB_Index.ptm_info.  Aborting load");
+                WriteLine("There are already records in DB_index.ptm_info.  Aborting load");
                 return;
             }
 
-            string query = GetBulkTableQuery(fromFileName, "DB_Index.ptm_info", fieldsTerminatedBy);
+            string query = GetBulkTableQuery(fromFileName, "DB_index.ptm_info", fieldsTerminatedBy);
 
             ExecuteNonQuery(_DBIndexDatabaseName, query);
         }
@@ -352,13 +351,13 @@ namespace TopDown.Database
             string fieldsTerminatedBy,
             bool overwrite)
         {
-            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_Index.ptm_type") != 0 && !overwrite)
+            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_index.ptm_type") != 0 && !overwrite)
             {
-                WriteLine("There are already records in DB_Index.ptm_type.  Aborting load");
+                WriteLine("There are already records in DB_index.ptm_type.  Aborting load");
                 return;
             }
 
-            string query = GetBulkTableQuery(fromFileName, "DB_Index.ptm_type", fieldsTerminatedBy);
+            string query = GetBulkTableQuery(fromFileName, "DB_index.ptm_type", fieldsTerminatedBy);
 
             ExecuteNonQuery(_DBIndexDatabaseName, query);
         }
@@ -377,9 +376,9 @@ namespace TopDown.Database
             string fieldsTerminatedBy,
             bool overwrite)
         {
-            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_Index.resid_swissprot") != 0 && !overwrite)
+            if (ExecuteScalarInt(_DBIndexDatabaseName, "select count(*) from DB_index.resid_swissprot") != 0 && !overwrite)
             {
-                WriteLine("There are already records in DB_Index.resid_swissprot.  Aborting load");
+                WriteLine("There are already records in DB_index.resid_swissprot.  Aborting load");
                 return;
             }
 

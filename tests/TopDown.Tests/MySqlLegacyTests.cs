@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using MySql.Data.MySqlClient;
+using TopDown.Database;
+using TopDown.Database.MySql.Legacy;
+using Xunit;
+
+namespace TopDown.Tests
+{
+    /// <summary>
+    /// The legacy MySQL protein databases, against the MariaDB server on localhost that .ci/run starts
+    /// (user and password from TOPDOWN_MYSQL_USER / TOPDOWN_MYSQL_PASSWORD, tdlegacy/tdlegacy by default).
+    /// One class, so its tests never run at the same time (they share the DB_index database).
+    /// </summary>
+    public class MySqlLegacyTests : IDisposable
+    {
+        private const string Server = "localhost";
+        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "tdlegacy";
+        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "tdlegacy";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "mysqlidx-" + Guid.NewGuid().ToString("N"));
+
+        public MySqlLegacyTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        private static MySqlConnection Open(string database = null)
+        {
+            var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString(Server, User, Password, database));
+            connection.Open();
+            return connection;
+        }
+
+        private static long Count(MySqlConnection connection, string table)
+        {
+            using var command = new MySqlCommand("select count(*) from " + table, connection);
+            return Convert.ToInt64(command.ExecuteScalar());
+        }
+
+        private string Write(string name, params string[] rows)
+        {
+            var path = Path.Combine(_folder, name);
+            File.WriteAllLines(path, rows);
+            return path;
+        }
+
+        [Fact]
+        public void DBIndex_CreateDatabaseAndLoadData_FillTheIndexTablesFromFiles()
+        {
+            var source = new MySqlDataSource(User, Password, Server);
+            source.DBIndex_CreateDatabase();
+
+            source.DBIndex_LoadData(
+                Write("aa.txt", "1\tGlycine\tGly\tG\t57.02146\t57.0519", "2\tAlanine\tAla\tA\t71.03711\t71.0788"),
+                Write("fixed.txt", "1\tCarbamidomethyl\tC\t57.02146\t57.0513\tIAA"),
+                Write("patch.txt", "patch1\tfirst patch\t1\t0"),
+                Write("ptm.txt", "1\tAA0001\tPhospho\t79.9799\t79.96633\tS\t1\t2\t0", "2\tAA0002\tAcetyl\t42.0367\t42.01057\tK\t1\t3\t1"),
+                Write("ptmtype.txt", "2\tphosphorylation\t79.9799\t79.96633\tMOD_RES\tphospho\tPhosphoprotein\tred"),
+                Write("resid.txt", "1\t1\tPhosphoserine"),
+                "\t",
+                true);
+
+            using var connection = Open("DB_index");
+            Assert.Equal(2, Count(connection, "aa_mass"));
+            Assert.Equal(1, Count(connection, "fixed_mod_info"));
+            Assert.Equal(1, Count(connection, "patch_info"));
+            Assert.Equal(2, Count(connection, "ptm_info"));
+            Assert.Equal(1, Count(connection, "ptm_type"));
+            Assert.Equal(1, Count(connection, "resid_swissprot"));
+            using var command = new MySqlCommand("select monoMass from ptm_info where resid_code = 'AA0002'", connection);
+            Assert.Equal(42.01057, Convert.ToDouble(command.ExecuteScalar()), 5);
+
+            // loading again without overwriting leaves the tables as they are
+            source.DBIndex_LoadData(Write("aa2.txt", "3\tSerine\tSer\tS\t87.03203\t87.0782"), Write("f2.txt"), Write("p2.txt"), Write("ptm2.txt"), Write("t2.txt"), Write("r2.txt"), "\t", false);
+            Assert.Equal(2, Count(connection, "aa_mass"));
+        }
+
+        [Fact]
+        public void CreateBrilaTraDatabase_MakesTheGeneAndProteinFormTables()
+        {
+            const string name = "td_brilatra_test";
+            using (var connection = Open())
+            {
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE IF EXISTS " + name);
+                MySqlLegacyUtility.CreateBrilaTraDatabase(connection, name);
+
+                Assert.Equal("MyISAM", TableEngine(connection, name, "gene"));
+                Assert.Equal("MyISAM", TableEngine(connection, name, "protein_form"));
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into gene (Description) values ('test gene')");
+                Assert.Equal(1, Count(connection, "gene"));
+                Assert.False(string.IsNullOrEmpty(MySqlLegacyUtility.GetVariable(connection, "version")));
+            }
+
+            using (var connection = Open())
+            {
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE " + name);
+            }
+        }
+
+        private static string TableEngine(MySqlConnection connection, string database, string table)
+        {
+            using var command = new MySqlCommand("select engine from information_schema.tables where table_schema = @schema and table_name = @table", connection);
+            command.Parameters.AddWithValue("@schema", database);
+            command.Parameters.AddWithValue("@table", table);
+            return (string)command.ExecuteScalar();
+        }
+    }
+}
