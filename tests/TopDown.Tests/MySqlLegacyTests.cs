@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using MySql.Data.MySqlClient;
 using TopDown.Database;
+using TopDown.Database.MySql;
 using TopDown.Database.MySql.Legacy;
 using Xunit;
 
@@ -101,6 +102,46 @@ namespace TopDown.Tests
             using (var connection = Open())
             {
                 MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE " + name);
+            }
+        }
+
+        [Fact]
+        public void MySqlWarehouseRepository_ListsGetsAndDeletesWarehouses()
+        {
+            const string name = "td_warehouse_test";
+            new MySqlDataSource(User, Password, Server).DBIndex_CreateDatabase();
+            using (var connection = Open("DB_index"))
+            {
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE IF EXISTS " + name);
+                using (var delete = new MySqlCommand("delete from db_info where db_name = @name", connection))
+                {
+                    delete.Parameters.AddWithValue("@name", name);
+                    delete.ExecuteNonQuery();
+                }
+                using (var insert = new MySqlCommand("insert into db_info (db_name, description, organism) values (@name, 'test warehouse', 'human')", connection))
+                {
+                    insert.Parameters.AddWithValue("@name", name);
+                    insert.ExecuteNonQuery();
+                }
+                MySqlLegacyUtility.CreateBrilaTraDatabase(connection, name);
+            }
+
+            var repository = new MySqlWarehouseRepository(User, Password);
+            var warehouse = repository.CandidateWarehouses.Single(x => x.InternalId == name);
+            Assert.Equal("test warehouse", warehouse.Description);
+            Assert.Same(warehouse, repository.GetCandidateDatabase(name));
+            Assert.Throws<NotSupportedException>(() => repository.SaveCandidateWarehouse(warehouse));
+
+            repository.DeleteCandidateWarehouse(name);
+
+            using (var connection = Open("DB_index"))
+            {
+                using var count = new MySqlCommand("select count(*) from db_info where db_name = @name", connection);
+                count.Parameters.AddWithValue("@name", name);
+                Assert.Equal(0L, Convert.ToInt64(count.ExecuteScalar()));
+                using var schema = new MySqlCommand("select count(*) from information_schema.schemata where schema_name = @name", connection);
+                schema.Parameters.AddWithValue("@name", name);
+                Assert.Equal(0L, Convert.ToInt64(schema.ExecuteScalar()));
             }
         }
 

@@ -2,10 +2,8 @@ using System;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using TopDown.Digestion.Legacy;
 using TopDown.Interfaces;
 using TopDown.Search;
-using TopDown.Core;
 
 using TopDown.Database.MySql.Legacy;
 using MySql.Data.MySqlClient;
@@ -62,7 +60,7 @@ namespace TopDown.Database.MySql
 
             try
             {
-            using(MySqlConnection connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString("localhost", _userName, _password, "db_index")))
+            using(MySqlConnection connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString("localhost", _userName, _password, "DB_index")))
                 {
 
                 connection.Open();
@@ -118,7 +116,7 @@ namespace TopDown.Database.MySql
         public void DeleteCandidateWarehouse(string databaseName)
         {
 
-            using (var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString("localhost", _userName, _password, "db_index")))
+            using (var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString("localhost", _userName, _password, "DB_index")))
             {
 
                 connection.Open();
