@@ -145,6 +145,43 @@ namespace TopDown.Tests
             }
         }
 
+        [Fact]
+        public void MaintenanceTools_CheckPackAndReindexAWarehouse()
+        {
+            const string name = "td_maintenance_test";
+            string dataDir;
+            using (var connection = Open())
+            {
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE IF EXISTS " + name);
+                MySqlLegacyUtility.CreateBrilaTraDatabase(connection, name);
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into gene (Description) values ('a'), ('b'), ('c')");
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into protein_form (id, seq, monoMass, avMass, numBases) values (1, 'PEPTIDE', 799.36, 799.83, 7), (2, 'PEPTIDEK', 927.45, 928.0, 8)");
+                // myisampack leaves tables it finds too small alone
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into protein_form (id, seq, monoMass, avMass, numBases) values "
+                    + string.Join(", ", Enumerable.Range(3, 500).Select(i => $"({i}, 'ACDEFGHIKLMNPQRSTVWY', {i}.5, {i}.7, 20)")));
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into gene (Description) values " + string.Join(", ", Enumerable.Range(0, 500).Select(i => $"('gene {i}')")));
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "FLUSH TABLES");
+                dataDir = MySqlLegacyUtility.GetVariable(connection, "datadir");
+            }
+
+            // mysqlcheck, myisampack and myisamchk as the MariaDB packages install them
+            MySqlLegacyUtility.CheckDatabase(name, "", User, Password);
+            MySqlLegacyUtility.Pack(name, "", dataDir);
+            MySqlLegacyUtility.Reindex(name, "", dataDir);
+
+            using (var connection = Open())
+            {
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "FLUSH TABLES");
+                using var format = new MySqlCommand("select row_format from information_schema.tables where table_schema = @schema and table_name = 'protein_form'", connection);
+                format.Parameters.AddWithValue("@schema", name);
+                Assert.Equal("Compressed", (string)format.ExecuteScalar());
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "USE " + name);
+                using var mass = new MySqlCommand("select seq from protein_form where monoMass > 900 and monoMass < 928", connection);
+                Assert.Equal("PEPTIDEK", (string)mass.ExecuteScalar());
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE " + name);
+            }
+        }
+
         private static string TableEngine(MySqlConnection connection, string database, string table)
         {
             using var command = new MySqlCommand("select engine from information_schema.tables where table_schema = @schema and table_name = @table", connection);

@@ -136,8 +136,9 @@ namespace TopDown.Database.MySql.Legacy
         {
             // Compresses only the gene and protein_form MyISAM tables, one after the other; the
             // server should not be writing them while this runs.
-            var mypackFile = Path.Combine(baseDir, @"bin\myisampack.exe");
-            var mypackExe = string.Format("\"{0}\"", mypackFile);
+            // Off Windows the tool the MariaDB/MySQL packages install is run by name from the PATH.
+            var mypackFile = OperatingSystem.IsWindows() ? Path.Combine(baseDir, @"bin\myisampack.exe") : "myisampack";
+            var mypackExe = OperatingSystem.IsWindows() ? string.Format("\"{0}\"", mypackFile) : mypackFile;
 
             {
                 var mypackCommand = string.Format("-v \"{0}\"", Path.Combine(dataDir, dbName, "gene"));
@@ -176,13 +177,16 @@ namespace TopDown.Database.MySql.Legacy
 
         public static void Reindex(string dbName, string baseDir, string dataDir)
         {
-            var mychkFile = Path.Combine(baseDir, @"bin\myisamchk.exe");
-            var mychkExe = string.Format("\"{0}\"", mychkFile);
+            var mychkFile = OperatingSystem.IsWindows() ? Path.Combine(baseDir, @"bin\myisamchk.exe") : "myisamchk";
+            var mychkExe = OperatingSystem.IsWindows() ? string.Format("\"{0}\"", mychkFile) : mychkFile;
 
             {
                 // Repairs and sorts every index file of the database in one myisamchk run, matched
                 // by the wildcard.
                 var mychkCommand = string.Format("-raqS \"{0}\"", Path.Combine(dataDir, dbName) + "\\*.MYI");
+                // Without a shell nothing expands the wildcard off Windows, so the index files are named one by one.
+                if (!OperatingSystem.IsWindows())
+                    mychkCommand = "-raqS " + string.Join(" ", Directory.GetFiles(Path.Combine(dataDir, dbName), "*.MYI").Select(QuoteArgument));
 
                 var myChk = new Process()
                 {
@@ -201,8 +205,8 @@ namespace TopDown.Database.MySql.Legacy
 
         public static void CheckDatabase(string dbName, string baseDir, string user, string pwd)
         {
-            var mycheckFile = Path.Combine(baseDir, @"bin\mysqlcheck.exe");
-            var mycheckExe = string.Format("\"{0}\"", mycheckFile);
+            var mycheckFile = OperatingSystem.IsWindows() ? Path.Combine(baseDir, @"bin\mysqlcheck.exe") : "mysqlcheck";
+            var mycheckExe = OperatingSystem.IsWindows() ? string.Format("\"{0}\"", mycheckFile) : mycheckFile;
 
             {
                 // Each value is quoted for the command line, so spaces in user, password or name
