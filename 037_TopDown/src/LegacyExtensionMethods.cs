@@ -5,6 +5,7 @@ using TopDown.Biochemistry;
 using TopDown.InstrumentData;
 using TopDown.IO;
 using TopDown.Results;
+using TopDownProteomics.Biochemistry;
 
 namespace TopDown
 {

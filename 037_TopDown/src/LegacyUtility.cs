@@ -5,6 +5,7 @@ using TopDown.Database;
 using TopDown.IO;
 using TopDown.Results;
 using TopDown.Tools;
+using TopDown.Proteomics;
 
 namespace TopDown
 {

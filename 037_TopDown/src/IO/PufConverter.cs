@@ -11,6 +11,8 @@ using TopDown.InstrumentData;
 using TopDown.Database.MySql;
 using TopDown.Tools;
 using TopDown.Search;
+using TopDown.MassSpectrometry;
+using TopDown.Proteomics;
 
 namespace TopDown.IO
 {

@@ -9,6 +9,7 @@ using TopDown.Database;
 using TopDown.Database.MySql.Legacy;
 using TopDown.Interfaces;
 using TopDown.Results;
+using TopDown.Search;
 
 
 namespace TopDown.Database.MySql

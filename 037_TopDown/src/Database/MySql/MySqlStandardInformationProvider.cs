@@ -10,6 +10,7 @@ using TopDown.Interfaces;
 using TopDown.IO.UniProt;
 using TopDown.Mocks;
 using TopDown.Tools;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Database.MySql
 {

@@ -1,0 +1,66 @@
+using System.Collections.Generic;
+using System.Linq;
+using TopDown.Database;
+using TopDown.Mocks;
+using TopDown.Proteomics;
+using Xunit;
+
+namespace TopDown.Tests
+{
+    public class GeneSubmitterTests
+    {
+        private class TestSequence : ISequenceFeatures
+        {
+            public string Sequence { get; set; }
+            public bool IsModified { get; set; }
+            public bool ContainsNTerminus { get; set; } = true;
+            public bool ContainsCTerminus { get; set; } = true;
+            public ICollection<IProteinFeature> Features { get; } = new List<IProteinFeature>();
+            public bool IsAlternateIsoform { get; set; }
+            public IList<string> DescriptionFragments { get; set; } = new List<string>();
+            public string BaseDescription => "test";
+            public string GetFullDescription() => BaseDescription;
+            public void AddDescriptionFragment(string fragment) => DescriptionFragments.Add(fragment);
+            public ISequenceFeatures Clone() => (ISequenceFeatures)MemberwiseClone();
+            public ISequenceFeatures CloneWithNoFeatures() => new TestSequence { Sequence = Sequence };
+            public ISequenceFeatures CloneWithDifferentFeatures(IEnumerable<IProteinFeature> differentFeatures) => new TestSequence { Sequence = Sequence };
+        }
+
+        [Fact]
+        public void ConvertProteinEntryToProteinForm_AddsResidueMassesToWaterAndCountsResidues()
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+
+            var form = TopDownDataSource.ConvertProteinEntryToProteinForm(new TestSequence { Sequence = "MAGK" }, provider);
+
+            var expected = provider.GetWaterMass(MassType.Monoisotopic) + "MAGK".Sum(c => provider.GetResidue(c).GetMass(MassType.Monoisotopic));
+            Assert.Equal(expected, form.MonoMass, 6);
+            Assert.Equal("MAGK", form.Sequence);
+            Assert.Equal(4, form.NumBases);
+            Assert.True(form.Met);
+            Assert.True(form.Known);
+            Assert.True(form.BasicSequence);
+            Assert.Equal(1, form.A);
+            Assert.Equal(1, form.K);
+        }
+
+        [Fact]
+        public void MultipleGeneSubmitter_SendsEveryCallToEachSubmitter()
+        {
+            var first = new MockGeneSubmitter();
+            var second = new MockGeneSubmitter();
+            second.InsertGeneOnSubmit("P0", "earlier gene", "AAAA");
+            var submitter = new MultipleGeneSubmitter { GeneSubmitters = { first, second } };
+            var form = TopDownDataSource.ConvertProteinEntryToProteinForm(new TestSequence { Sequence = "PEPTIDE" }, InMemoryCoreInformationProvider.CreateFromEmbedded());
+
+            var geneId = submitter.InsertGeneOnSubmit("P1", ">P1 test gene", "PEPTIDE");
+            submitter.InsertProteinFormOnSubmit(0, ">P1 test gene", form);
+
+            // the id handed back is the last submitter's
+            Assert.Equal(1, geneId);
+            Assert.Equal(new[] { ">P1 test gene" }, first.Genes);
+            Assert.Equal(new[] { "earlier gene", ">P1 test gene" }, second.Genes);
+            Assert.Same(form, first.ProteinForms.Single());
+        }
+    }
+}
