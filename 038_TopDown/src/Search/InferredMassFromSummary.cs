@@ -38,7 +38,5 @@ namespace TopDown.Search
         public double SumIntensity => Summary.Intensity;
 
         public int Id => Summary.Id;
-
-        public INeutralMassSummary Clone() => Summary.Clone();
     }
 }
