@@ -96,4 +96,86 @@ public class OtherSearchesTests
         Assert.Equal(new[] { "[P:46@1,2]", "[P:46@2]" }, merged["[P:46@2]"]);
         Assert.Equal(new[] { "[P:21@5]" }, merged["[P:21@5]"]);
     }
+
+    /// <summary>
+    /// A centroid spectrum holding the isotope envelopes of the given formulas at charges 8 to 10.
+    /// </summary>
+    private static TopDown.MassSpectrometry.CentroidSpectrum EnvelopeSpectrum(params TopDownProteomics.Chemistry.ChemicalFormula[] formulas)
+    {
+        var peaks = new List<(double Mz, double Intensity)>();
+        var generator = new TopDownProteomics.MassSpectrometry.Mercury7(1e-10);
+        foreach (var formula in formulas)
+            for (int z = 8; z <= 10; z++)
+            {
+                var charged = generator.GenerateIsotopicDistribution(formula).CreateChargedDistribution(z);
+                double[] mz = charged.GetMz(), intensity = charged.GetIntensity();
+                for (int k = 0; k < charged.Length; k++)
+                    peaks.Add((mz[k], 1000 * intensity[k]));
+            }
+        peaks.Sort();
+        return new TopDown.MassSpectrometry.CentroidSpectrum(peaks.Select(p => p.Mz).ToArray(), peaks.Select(p => p.Intensity).ToArray(), peaks.Select(p => 100000.0).ToArray());
+    }
+
+    [Fact]
+    public void IntactSpectrumSearch_FindsTheProteoformWhoseEnvelopeIsInTheSpectrum()
+    {
+        var proteoforms = new CandidateToAmbiguousProteoformConverter(Candidates(Known, "PEPTIDEKPEPTIDEK"), Provider);
+        var known = proteoforms.GetProteoforms().Single(p => p.Sequence == Known);
+        var spectrum = EnvelopeSpectrum(known.ChemicalFormula);
+        var search = new IntactSpectrumSearch(new EnvelopeValidator(), new TopDownProteomics.MassSpectrometry.Mercury7(1e-10), Provider, 8, 10, minDecoys: 200);
+
+        var hit = search.Search(spectrum, 0.8, proteoforms, RandomFromRealDistributionDecoyAmbiguousProteoformFactory.Create(proteoforms));
+
+        var match = Assert.Single(hit.RealMatches);
+        Assert.Equal(Known, match.Proteoform.Sequence);
+        Assert.True(match.FitScore > 0.99);
+        Assert.True(hit.DecoyMatches.Count >= 200);
+        Assert.True(match.PValue < 0.05, $"p = {match.PValue}");
+    }
+
+    [Fact]
+    public void MS1PTMFinder_FindModifiedForms_FindsTheModifiedFormsTheSpectrumShows()
+    {
+        var proteoforms = new CandidateToAmbiguousProteoformConverter(Candidates(Known), Provider);
+        var known = proteoforms.GetProteoforms().First(p => p.Sequence == Known && p.BaseProteoform);
+        var acetyl = Provider.GetModification(new ModificationIdentifier("PSI-MOD", 394));
+        var spectrum = EnvelopeSpectrum(known.ChemicalFormula, known.ChemicalFormula.Add(Phospho.GetChemicalFormula()));
+        var finder = new TopDown.Search.SearchV3.MS1PTMFinder(Provider, new EnvelopeValidator(), new TopDownProteomics.MassSpectrometry.Mercury7(1e-10), 0.8);
+
+        var found = finder.FindModifiedForms(known, new[] { Phospho, acetyl }, spectrum, 2).ToList();
+
+        // The unmodified form and the single phosphate; no second phosphate and no acetylation.
+        Assert.Equal(2, found.Count);
+        Assert.Null(found[0].AmbiguousProteoform.Modifications);
+        Assert.Equal(Phospho.ModificationId, found[1].AmbiguousProteoform.Modifications.Single().ModificationId);
+    }
+
+    /// <summary>
+    /// Scores a distribution by the share of its intensity that has a spectrum peak within 10 ppm,
+    /// at the best charge of the range.
+    /// </summary>
+    private class EnvelopeValidator : TopDown.SpectralProcessing.IsotopicValidation.IIsotopicDistributionQualityValidator
+    {
+        public TopDown.SpectralProcessing.IsotopicValidation.INeutralMassValidationResult Validate(TopDown.MassSpectrometry.ICentroidSpectrumFullData spectrum,
+            TopDownProteomics.MassSpectrometry.IIsotopicDistribution isotopicDistribution, int? minCharge, int? maxCharge)
+        {
+            double best = 0;
+            for (int z = minCharge ?? 1; z <= (maxCharge ?? 30); z++)
+            {
+                var charged = isotopicDistribution.CreateChargedDistribution(z);
+                double[] mzs = charged.GetMz(), intensities = charged.GetIntensity();
+                double total = 0, found = 0;
+                for (int k = 0; k < charged.Length; k++)
+                {
+                    total += intensities[k];
+                    if (spectrum.Mz.Any(mz => Math.Abs(mz - mzs[k]) <= mzs[k] * 10e-6))
+                        found += intensities[k];
+                }
+                best = Math.Max(best, found / total);
+            }
+            return new Result(best);
+        }
+
+        private record Result(double Score) : TopDown.SpectralProcessing.IsotopicValidation.INeutralMassValidationResult;
+    }
 }

@@ -1,6 +1,7 @@
 using TopDown.MassSpectrometry;
 using TopDown.Collections;
 using TopDown.Proteomics;
+using TopDown.SpectralProcessing.IsotopicValidation;
 using TopDown.Tools;
 using TopDownProteomics.Tools;
 using TopDownProteomics.MassSpectrometry;

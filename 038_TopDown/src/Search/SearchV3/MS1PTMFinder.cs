@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TopDown.Biochemistry;
 using TopDownProteomics.Tools;
+using TopDown.SpectralProcessing.IsotopicValidation;
 using TopDownProteomics.Chemistry;
 using TopDownProteomics.MassSpectrometry;
 
