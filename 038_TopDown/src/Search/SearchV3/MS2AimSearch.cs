@@ -5,6 +5,7 @@ using modLoc = TopDown.Search.ModLocalizer;
 using TopDown.Results;
 using TopDownProteomics;
 using TopDownProteomics.Chemistry;
+using TopDown.SpectralProcessing.Isotopic;
 
 namespace TopDown.Search.SearchV3
 {
