@@ -76,6 +76,24 @@ public class SearchEngineTests
         Assert.NotEmpty(pair.DecoyHits);
     }
 
+    [Fact]
+    public void RunSearch_TargetWithoutFragmentsIsReportedWithNoHits()
+    {
+        var fragmentTolerance = Tolerance.Create(10);
+        var runner = new SearchRunnerBuilder()
+            .BasicSearchAlgorithm(Candidates(Known), new BasicSearchAlgorithm.Parameters())
+            .ToSearchRunner(new SearchRunnerParameters(fragmentTolerance, 0, 10), Provider);
+        var full = MakeTarget(Known);
+        var empty = new MadeTarget(full.Precursors[0], "HCD", new List<IInferredNeutralMass>());
+
+        var pairs = runner.RunSearch(new ITarget[] { full, empty }, 0, CancellationToken.None, null).ToList();
+
+        Assert.Equal(2, pairs.Count);
+        Assert.NotEmpty(pairs[0].Hits);
+        Assert.Same(empty, pairs[1].Target);
+        Assert.Empty(pairs[1].Hits);
+    }
+
     internal class Mass : IInferredNeutralMass
     {
         public Mass(double mass, double intensity)
