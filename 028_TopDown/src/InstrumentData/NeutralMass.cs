@@ -65,6 +65,16 @@ namespace TopDown.InstrumentData
             return observation;
         }
 
+        /// <summary>
+        /// A copy with Id 0, so it counts as not yet stored; the charge state list is shared.
+        /// </summary>
+        public virtual INeutralMassSummary Clone()
+        {
+            var clone = (NeutralMass)MemberwiseClone();
+            clone.Id = 0;
+            return clone;
+        }
+
         public override string ToString()
         {
             return $"{Mass:F4} Da ({MassType}), intensity {Intensity:G4}";

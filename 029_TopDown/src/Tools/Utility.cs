@@ -79,6 +79,14 @@ namespace TopDown.Tools
         /// <summary>
         /// Adds to a shared double without a lock (compare-and-swap retry).
         /// </summary>
+        /// <summary>
+        /// Ascending by mass (List.Sort is unstable, so equal masses may reorder).
+        /// </summary>
+        public static void SortByMass(List<InstrumentData.INeutralMassSummary> neutralMasses)
+        {
+            neutralMasses.Sort((x, y) => x.Mass.CompareTo(y.Mass));
+        }
+
         public static double AtomicDoubleAdd(ref double location, double value)
         {
             double initial, computed;
@@ -203,12 +211,6 @@ namespace TopDown.Tools
         public static double FindCharge(double mass, double mz, bool positiveCharge)
         {
             return mass / (mz - (positiveCharge ? ProtonMass : -ProtonMass));
-        }
-
-        public static void SortByMass(this List<INeutralMassSummary> neutralMasses)
-        {
-            // Ascending by mass; equal masses may change places.
-            neutralMasses.Sort((x, y) => x.Mass.CompareTo(y.Mass));
         }
 
         public static void Sort(this List<IResidue> aminoAcids, MassType massType)
