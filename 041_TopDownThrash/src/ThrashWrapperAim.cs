@@ -48,8 +48,8 @@ namespace TopDown.Thrash
                 {
                     SampledNoise = spectrum.SampledNoise
                 },
-                StartMz = spectrum.FirstMz,
-                EndMz = spectrum.LastMz
+                StartMz = startMz,
+                EndMz = endMz
             };
             ICollection<InferredMass> masses;
 

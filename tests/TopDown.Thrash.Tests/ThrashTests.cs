@@ -140,6 +140,16 @@ public class ThrashTests
     }
 
     [Fact]
+    public void ThrashWrapperAim_InferMass_KeepsToTheMzRangeAsked()
+    {
+        var spectrum = Simulate(Formula8k, 1000, out _, 8, 11);
+
+        var masses = Wrapper().InferMass(spectrum, 900, 1100);
+
+        Assert.Equal(8, Assert.Single(masses).ChargeStates.Single().Charge);
+    }
+
+    [Fact]
     public void ThrashWrapperAim_InferMass_AnErrorInTheHelperComesBackAsItsException()
     {
         var spectrum = Simulate(Formula10k, 1000, out _, 10);
