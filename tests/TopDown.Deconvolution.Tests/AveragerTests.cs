@@ -63,4 +63,19 @@ public class AveragerTests
 
         Assert.Same(only, new Averager().Average(only));
     }
+
+    [Fact]
+    public void GraphBasedAverager_Average_JoinsPointsOfDifferentScansWithin5Ppm()
+    {
+        var first = new MzSpectrum(new[] { 1000.000, 1200.0 }, new[] { 10.0, 8.0 });
+        var second = new MzSpectrum(new[] { 1000.002, 1300.0 }, new[] { 30.0, 6.0 });
+
+        var average = new GraphBasedAverager(new IMzSpectrum[] { first, second }).Average();
+
+        var peaks = average.GetMz().Zip(average.GetIntensity()).OrderBy(p => p.First).ToList();
+        Assert.Equal(3, peaks.Count);
+        Assert.Equal((1000.000 * 10 + 1000.002 * 30) / 40, peaks[0].First, 9);
+        // Intensities are divided by the number of scans, so a point seen in one scan is halved.
+        Assert.Equal(new[] { 20.0, 4.0, 3.0 }, peaks.Select(p => p.Second));
+    }
 }
