@@ -66,13 +66,13 @@ namespace TopDown.InstrumentData
         }
 
         /// <summary>
-        /// A copy that counts as not yet stored (Id 0)
+        /// A copy with Id 0, so it counts as not yet stored; the charge state list is shared.
         /// </summary>
         public virtual INeutralMassSummary Clone()
         {
-            var copy = (NeutralMass)MemberwiseClone();
-            copy.Id = 0;
-            return copy;
+            var clone = (NeutralMass)MemberwiseClone();
+            clone.Id = 0;
+            return clone;
         }
 
         public override string ToString()
