@@ -1,9 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using TopDown.Chemistry;
-using TopDown.Core;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
+using TopDown.MassSpectrometry;
 
 namespace TopDown.Deconvolution
 {

@@ -1,5 +1,4 @@
 using TopDown.InstrumentData;
-using TopDown.SpectralProcessing;
 
 namespace TopDown
 {
@@ -9,14 +8,17 @@ namespace TopDown
     /// </summary>
     public class TargetObservedChargeStateMapping
     {
-        public TargetObservedChargeStateMapping(ISpectrumSummary spectrum, INeutralMassSummary neutralMass)
+        public TargetObservedChargeStateMapping(ISpectrumSummary spectrum, INeutralMassSummary neutralMass, ChargeStateObservation chargeStateObservation = null)
         {
             Spectrum = spectrum;
             NeutralMass = neutralMass;
+            ChargeStateObservation = chargeStateObservation;
         }
 
         public ISpectrumSummary Spectrum { get; private set; }
 
         public INeutralMassSummary NeutralMass { get; private set; }
+
+        public ChargeStateObservation ChargeStateObservation { get; private set; }
     }
 }
