@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using SQLite;
-using TopDown.HighThroughput;
+using TopDown.Interfaces;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
 using TopDownProteomics.Chemistry;
