@@ -99,7 +99,7 @@ namespace TopDown.Viewer.Shared
                     // A custom comparer sorts by score, and the default direction puts the best
                     // scores first: descending when higher is better, ascending otherwise.
                     column.SetValue(CustomSortBehaviour.CustomSorterProperty, new CustomScoreComparer(checkedResultSetColumnNumber));
-                    column.SetValue(CustomSortBehaviour.DefaultSortDirectionProperty, scoreType.ScoreDirection==ScoreDirection.HigherValuesAreBetter ? ListSortDirection.Descending : ListSortDirection.Ascending);
+                    column.SetValue(CustomSortBehaviour.DefaultSortDirectionProperty, scoreType.ScoreDirection==ScoreDirection.HigherIsBetter ? ListSortDirection.Descending : ListSortDirection.Ascending);
                     var converter = new ScoreToColorConverter(scoreType.BadValueRange, scoreType.GoodValueRange, scoreType.IsLogScale);
                     var starFactory = new FrameworkElementFactory(typeof(System.Windows.Shapes.Rectangle));
                     starFactory.SetBinding(System.Windows.Shapes.Rectangle.FillProperty, new Binding(string.Format("SearchScores[{0}]", checkedResultSetColumnNumber))
@@ -148,7 +148,7 @@ namespace TopDown.Viewer.Shared
                     CanUserResize = false
                 };
                 column.SetValue(CustomSortBehaviour.CustomSorterProperty, new CustomScoreComparer(index));
-                column.SetValue(CustomSortBehaviour.DefaultSortDirectionProperty, scoreType.ScoreDirection == ScoreDirection.HigherValuesAreBetter ? ListSortDirection.Descending : ListSortDirection.Ascending);
+                column.SetValue(CustomSortBehaviour.DefaultSortDirectionProperty, scoreType.ScoreDirection == ScoreDirection.HigherIsBetter ? ListSortDirection.Descending : ListSortDirection.Ascending);
                 columns.Add(column);
                 index++;
             }

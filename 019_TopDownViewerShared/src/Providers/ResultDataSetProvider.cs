@@ -47,8 +47,9 @@ namespace TopDown.Viewer.Shared.Providers
         {
             Factory = factory;
             // The ion type lookups for the fragment ion maps go through this provider, which is
-            // created once per instance.
-            CoreInformationProvider = new InMemoryCoreInformationProvider(factory.GetCoreInformationProvider());
+            // created once per instance. (The in-memory provider holds no extended lookups, so the
+            // repository's own provider is kept.)
+            CoreInformationProvider = factory.GetCoreInformationProvider();
         }
 
         /// <summary>
@@ -308,7 +309,7 @@ order by GlobalQvalue;", whereClauseList.Count > 0 ? "and " + String.Join(" AND 
                 // A Forward score type keeps the group's smallest score; any other direction keeps
                 // the largest. For example, hit scores 0.2 and 0.5 give 0.2 for Forward and 0.5
                 // otherwise.
-                currentEntryInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.Forward
+                currentEntryInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.LowerIsBetter
                     ? resultRow[5].GetSafe(0.0)
                     : resultRow[6].GetSafe(0.0);
             }
@@ -501,7 +502,7 @@ order by i.AccessionNumber;", proteinEntryId, string.Join(" AND ", whereClauseLi
 
                 var searchResultId = resultRow[5].GetSafe(0);
                 var currentSearchIndex = resultSetIds.FindIndex(x => x == searchResultId);
-                currentIsoformInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.Forward
+                currentIsoformInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.LowerIsBetter
                     ? resultRow[6].GetSafe(0.0)
                     : resultRow[7].GetSafe(0.0);
             }
@@ -700,7 +701,7 @@ where q.GlobalQvalue <= {1};", whereClauseList.Count > 0 ? "and " + string.Join(
                 // the slot and the direction used below.
                 var scoreIndex = indMap.FindIndex(x => x == scoreTypeId);
 
-                currentProteoformCentricInfo.SearchScores[scoreIndex] = scoreTypes[scoreIndex].ScoreDirection == ScoreDirection.Forward
+                currentProteoformCentricInfo.SearchScores[scoreIndex] = scoreTypes[scoreIndex].ScoreDirection == ScoreDirection.LowerIsBetter
                     ? resultRow[5].GetSafe(0.0)
                     : resultRow[6].GetSafe(0.0);
             }
@@ -987,7 +988,7 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
                 currentProteoformInfo.Scores.Add(new ScoreSummary
                 {
                     ScoreType = scoreType,
-                    Value = scoreType.ScoreDirection == ScoreDirection.Forward ? resultRow[4].GetSafe(0.0) : resultRow[18].GetSafe(0.0)
+                    Value = scoreType.ScoreDirection == ScoreDirection.LowerIsBetter ? resultRow[4].GetSafe(0.0) : resultRow[18].GetSafe(0.0)
                 });
             }
 

@@ -166,7 +166,7 @@ order by GlobalQvalue;"
                 var scoreTypeIndex = MathUtility.FindIndex(distinctScoreTypeIds, x => x == scoreTypeId);
                 // For a score type that is maximized the MIN column is used, and for any other
                 // direction the MAX column is used.
-                row[numOtherFields + scoreTypeIndex] = scoreTypes[scoreTypeIndex].ScoreDirection == ScoreDirection.Maximize ? sqlRow[16].GetSafe(0.0) : sqlRow[17].GetSafe(0.0);
+                row[numOtherFields + scoreTypeIndex] = scoreTypes[scoreTypeIndex].ScoreDirection == ScoreDirection.HigherIsBetter ? sqlRow[16].GetSafe(0.0) : sqlRow[17].GetSafe(0.0);
             }
 
             return CreateExcelFromData(rows, GetColumns(scoreTypes));

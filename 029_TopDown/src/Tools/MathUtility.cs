@@ -509,6 +509,40 @@ namespace TopDown.Tools
             return MathNet.Numerics.Statistics.Correlation.Pearson(x, y);
         }
 
+        #region Gamma Distribution
+
+        /// <summary>
+        /// Fits a gamma distribution to n positive values by maximum likelihood, given their sum and
+        /// the sum of their logarithms. The shape k solves ln(k) - digamma(k) = ln(mean) - mean of the
+        /// logarithms; it starts from the usual closed-form estimate and is refined by Newton steps
+        /// until a step is below the tolerance. The rate is k / mean.
+        /// </summary>
+        public static MathNet.Numerics.Distributions.Gamma FitGammaDistributionMaximumLikelihood(double sum, double sumLog, int n, double tolerance)
+        {
+            double mean = sum / n;
+            double s = Math.Log(mean) - sumLog / n;
+            double shape = (3 - s + Math.Sqrt((s - 3) * (s - 3) + 24 * s)) / (12 * s);
+
+            for (int iteration = 0; iteration < 100; iteration++)
+            {
+                double f = Math.Log(shape) - MathNet.Numerics.SpecialFunctions.DiGamma(shape) - s;
+                double h = shape * 1e-5;
+                double trigamma = (MathNet.Numerics.SpecialFunctions.DiGamma(shape + h) - MathNet.Numerics.SpecialFunctions.DiGamma(shape - h)) / (2 * h);
+                double step = f / (1 / shape - trigamma);
+                // The shape stays positive: a step past zero is halved instead.
+                double next = shape - step;
+                shape = next > 0 ? next : shape / 2;
+                if (Math.Abs(step) < tolerance)
+                {
+                    break;
+                }
+            }
+
+            return new MathNet.Numerics.Distributions.Gamma(shape, shape / mean);
+        }
+
+        #endregion
+
         #endregion
     }
 }

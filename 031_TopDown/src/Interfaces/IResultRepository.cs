@@ -3,6 +3,7 @@ using TopDown.InstrumentData;
 using TopDown.Proteomics;
 using TopDown.Reporting;
 using TopDown.ResultReport;
+using TopDown.Results;
 using TopDown.SpectralProcessing;
 
 namespace TopDown.Interfaces
@@ -39,6 +40,10 @@ namespace TopDown.Interfaces
         Spectrum GetSpectrum(int spectrumId);
 
         IEnumerable<ISpectrumSummary> GetSpectra(int hitId);
+
+        IEnumerable<GenericResultInfo> GetGenericResults(AggregationLevel aggregationLevel, int searchId, double fdrCutoff);
+
+        FalseDiscoveryRateData GetFalseDiscoveryRateData(AggregationLevel aggregationLevel, int searchId);
 
         IEnumerable<IList<object>> RunRawSQL(string rawSqlQuery);
 

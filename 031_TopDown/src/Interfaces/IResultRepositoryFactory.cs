@@ -6,5 +6,7 @@ namespace TopDown.Interfaces
     public interface IResultRepositoryFactory
     {
         IResultRepository GetResultRepository(bool autoCreateTransaction = false);
+
+        IExtendedInformationProvider GetCoreInformationProvider();
     }
 }

@@ -5,14 +5,14 @@ namespace TopDown.ResultReport
     /// </summary>
     public class ForwardHitData
     {
-        public ForwardHitData(double score, double globalQValue)
+        public ForwardHitData(double score, double qValue)
         {
             Score = score;
-            GlobalQValue = globalQValue;
+            QValue = qValue;
         }
 
         public double Score { get; }
 
-        public double GlobalQValue { get; }
+        public double QValue { get; }
     }
 }
