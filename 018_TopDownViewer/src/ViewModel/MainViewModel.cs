@@ -67,7 +67,7 @@ namespace TopDown.Viewer.ViewModel
         new FrontPageAction("Learn about Top-Down Proteomics",
           "Visit our web site to learn more about intact protein analysis.",
           new BitmapImage(new Uri("../Images/cloud383.png", UriKind.Relative)),
-          () => { System.Diagnostics.Process.Start("http://www.intact-protein.example"); }),
+          () => { System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("http://www.intact-protein.example") { UseShellExecute = true }); }),
         new FrontPageAction("Open result file",
           "Access a top-down result file from your local file system.",
           new BitmapImage(new Uri("../Images/file186.png", UriKind.Relative)),

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 
 using TopDown.Tools;
+using TopDown.Biochemistry;
 using TopDown.Interfaces;
 using EvleRen.OpenXml;
 using TopDown.ResultReport;
@@ -128,23 +129,23 @@ order by GlobalQvalue;"
                     // single-modification hash at index 0 so the shared decoder can read it.
                     if(row[10] != null && row[10] != DBNull.Value)
                     {
-                        ModificationIndexPair pair = EncryptionUtility.CreateModificationsFromHash(string.Format("{0}@0", row[10]), Provider.CoreInformationProvider).Single();
-                        modificationsStrings.Add(String.Format("{0}@N", pair.Modification.Name));
+                        IIndexedModification pair = ProteomicsUtilityExtended.CreateModificationsFromHash(string.Format("{0}@0", row[10]), Provider.CoreInformationProvider).Single();
+                        modificationsStrings.Add(String.Format("{0}@N", pair.Name));
                     }
                     if (row[11] != null && row[11] != DBNull.Value)
                     {
-                        ModificationIndexPair pair = EncryptionUtility.CreateModificationsFromHash(string.Format("{0}@0", row[11]), Provider.CoreInformationProvider).Single();
-                        modificationsStrings.Add(String.Format("{0}@C", pair.Modification.Name));
+                        IIndexedModification pair = ProteomicsUtilityExtended.CreateModificationsFromHash(string.Format("{0}@0", row[11]), Provider.CoreInformationProvider).Single();
+                        modificationsStrings.Add(String.Format("{0}@C", pair.Name));
                     }
 
                     var hash = row[8]?.ToString();
                     if (!string.IsNullOrEmpty(hash))
                     {
-                        foreach (ModificationIndexPair pair in EncryptionUtility.CreateModificationsFromHash(hash, Provider.CoreInformationProvider))
+                        foreach (IIndexedModification pair in ProteomicsUtilityExtended.CreateModificationsFromHash(hash, Provider.CoreInformationProvider))
                         {
                             // The decoded indices start at 0, and "+ 1" gives 1-based positions in
                             // the output. An index of 4 is written as "@5".
-                            modificationsStrings.Add(String.Format("{0}@{1}", pair.Modification.Name, pair.Index + 1));
+                            modificationsStrings.Add(String.Format("{0}@{1}", pair.Name, pair.Index + 1));
                         }
                     }
                     if (modificationsStrings.Count > 0)

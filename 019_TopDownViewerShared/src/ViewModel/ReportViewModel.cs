@@ -86,7 +86,7 @@ namespace TopDown.Viewer.Shared.ViewModel
             string path = report.Run(SelectedFdrCutoff.Value);
             if (File.Exists(path))
             {
-                Process.Start(path);
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
             }
         }
 

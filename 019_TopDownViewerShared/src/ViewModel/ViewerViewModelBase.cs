@@ -106,7 +106,7 @@ namespace TopDown.Viewer.Shared.ViewModel
 			if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
 			{
 				// Opens the log with whatever program the shell associates with the file type.
-				Process.Start(filePath);
+				Process.Start(new ProcessStartInfo(filePath) { UseShellExecute = true });
 			}
 		}
 
