@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using TopDown.ResultReport;
 
 namespace TopDown.Viewer.Shared.Behaviors
 {

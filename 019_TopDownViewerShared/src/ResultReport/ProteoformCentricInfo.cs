@@ -4,7 +4,7 @@ namespace TopDown.ResultReport
     /// One row of the Proteoforms page: a proteoform (by record number), its entry's accession, its
     /// global q-value, mass and one score per requested score type.
     /// </summary>
-    public class ProteoformCentricInfo
+    public class ProteoformCentricInfo : ISearchScoresArray
     {
         public int ProteoformId { get; set; }
 

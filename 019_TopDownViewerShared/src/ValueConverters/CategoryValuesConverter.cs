@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Data;
+using TopDown.InstrumentData;
 using TopDown.Viewer.Shared.ViewModel;
 using static System.Environment;
 using static System.StringSplitOptions;

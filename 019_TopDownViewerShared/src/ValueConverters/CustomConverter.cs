@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using TopDown.InstrumentData;
 using TopDown.Viewer.Shared.ViewModel;
 
 namespace TopDown.Viewer.Shared.ValueConverters

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using TopDown.Results;
 using TopDown.ResultReport;
+using TopDown.Reporting;
 using TopDown.Viewer.Shared.Dialogs;
 using TopDown.Viewer.Shared.HitHandlers;
 using TopDown.Viewer.Shared.Tools;

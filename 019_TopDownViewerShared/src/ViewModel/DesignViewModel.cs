@@ -585,7 +585,7 @@ namespace TopDown.Viewer.Shared.ViewModel
         {
             // Column objects are WPF elements and must be created on the UI thread. BeginInvoke
             // queues the work there, so the columns are not rebuilt yet when this method returns.
-            Utility.BeginInvoke(Application.Current.Dispatcher, () =>
+            Application.Current.Dispatcher.BeginInvoke((Action)(() =>
             {
                 DataGridColumns.Clear();
 
@@ -624,7 +624,7 @@ namespace TopDown.Viewer.Shared.ViewModel
 
                     DataGridColumns.Add(dgColumn);
                 }
-            });
+            }));
         }
 
         #region Drag/Drop

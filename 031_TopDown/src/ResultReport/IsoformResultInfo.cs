@@ -3,7 +3,7 @@ namespace TopDown.ResultReport
     /// <summary>
     /// One isoform of a protein entry in a result summary, with one score per requested result set.
     /// </summary>
-    public class IsoformResultInfo
+    public class IsoformResultInfo : ISearchScoresArray
     {
         public int IsoformId { get; set; }
 

@@ -4,7 +4,7 @@ namespace TopDown.ResultReport
     /// One protein entry of a result summary: its best (lowest) global q-value and one score per
     /// requested result set (null where the set has no hit for it).
     /// </summary>
-    public class ProteinEntryResultInfo
+    public class ProteinEntryResultInfo : ISearchScoresArray
     {
         public int Id { get; set; }
 

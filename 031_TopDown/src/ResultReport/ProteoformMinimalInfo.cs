@@ -3,7 +3,7 @@ namespace TopDown.ResultReport
     /// <summary>
     /// One hit of a proteoform: its data file, global q-value and one score per requested score type.
     /// </summary>
-    public class ProteoformMinimalInfo
+    public class ProteoformMinimalInfo : ISearchScoresArray
     {
         public int ProteoformId { get; set; }
 
