@@ -9,6 +9,9 @@ using TopDown.Tools;
 
 namespace TopDown.Deconvolution
 {
+    using DetectionType = TopDown.InstrumentData.DetectionType;
+    using InstrumentDataType = TopDown.InstrumentData.InstrumentDataType;
+
 	public class SimpleCrawler: BlockingParallelProducerBase<Target, TargetAveragedDataPair>, ITargetCreator, INotifyProgressUpdated
 	{
 		public SimpleCrawler(CrawlerParameters crawlerParameters, DataReductionParameters dataReductionParameters, ParallelOptions po)
@@ -163,7 +166,9 @@ namespace TopDown.Deconvolution
 			else
 			{
 				var grouper = CrawlerParameters.PrecursorGrouper ?? new PrecursorGrouperOriginal();
-        var instrumentDataType = CrawlerParameters.IsLoPrecursor ? DetectionType.Low : DetectionType.OrbiOrFtms;
+        // The grouper drops scans of the type it is given, so the analyzer not in use is passed:
+        // high-resolution precursors leave out the low-resolution scans and the reverse.
+        var instrumentDataType = CrawlerParameters.IsLoPrecursor ? DetectionType.OrbiOrFtms : DetectionType.Low;
 				precursorGroups = grouper.GetPrecursorGroups(startScan, endScan, fileReader, DataFile, precursorGroupTolerance, retentionTimeToleranceInMin, instrumentDataType, fragmentationMethodIdOverride).ToList();
 			}
 
