@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using TopDown.Deconvolution.Isotopic;
 using TopDown.IO;
 using TopDown.InstrumentData;
 using TopDown.Tools;
@@ -21,7 +20,7 @@ namespace TopDown.Thermo.Discoverer
         /// </summary>
         public static TopDown.Tolerance ConvertToTolerance(this MassTolerance massTolerance)
         {
-            MassUnit massToleranceUnit = massTolerance.Unit == MassToleranceUnit.Ppm ? MassUnit.Ppm : MassUnit.Mz;
+            MassUnit massToleranceUnit = massTolerance.Unit == MassToleranceUnit.Ppm ? MassUnit.ppm : MassUnit.Da;
             return TopDown.Tolerance.Create(massTolerance.Tolerance, massToleranceUnit);
         }
 
@@ -310,13 +309,14 @@ namespace TopDown.Thermo.Discoverer
         }
 
         /// <summary>
-        /// The intact mass type follows whether the precursor spectrum holds profile points.
+        /// The intact mass type follows whether the precursor spectrum holds profile points: profile
+        /// data gives average intact masses, centroids monoisotopic ones (as in CreatePufExperiment).
         /// </summary>
-        private static InstrumentData.MassType GetMassType(global::Thermo.Magellan.MassSpec.MassSpectrum spectrum)
+        private static MassType GetMassType(global::Thermo.Magellan.MassSpec.MassSpectrum spectrum)
         {
             return spectrum.Precursor.PrecursorSpectrum.HasProfilePoints
-                ? InstrumentData.MassType.IntactProfile
-                : InstrumentData.MassType.IntactCentroided;
+                ? MassType.Average
+                : MassType.Monoisotopic;
         }
 
         /// <summary>

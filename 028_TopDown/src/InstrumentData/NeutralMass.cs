@@ -65,6 +65,16 @@ namespace TopDown.InstrumentData
             return observation;
         }
 
+        /// <summary>
+        /// A shallow copy with Id 0, so it counts as not yet stored.
+        /// </summary>
+        public virtual INeutralMassSummary Clone()
+        {
+            var c = (NeutralMass)MemberwiseClone();
+            c.Id = 0;
+            return c;
+        }
+
         public override string ToString()
         {
             return $"{Mass:F4} Da ({MassType}), intensity {Intensity:G4}";

@@ -79,14 +79,6 @@ namespace TopDown.Tools
         /// <summary>
         /// Adds to a shared double without a lock (compare-and-swap retry).
         /// </summary>
-        /// <summary>
-        /// Ascending by mass (List.Sort is unstable, so equal masses may reorder).
-        /// </summary>
-        public static void SortByMass(List<InstrumentData.INeutralMassSummary> neutralMasses)
-        {
-            neutralMasses.Sort((x, y) => x.Mass.CompareTo(y.Mass));
-        }
-
         public static double AtomicDoubleAdd(ref double location, double value)
         {
             double initial, computed;

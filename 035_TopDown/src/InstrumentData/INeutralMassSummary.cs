@@ -10,5 +10,10 @@ namespace TopDown.InstrumentData
         double Intensity { get; }
         double Score { get; }
         MassType MassType { get; }
+
+        /// <summary>
+        /// A copy that counts as not yet stored.
+        /// </summary>
+        INeutralMassSummary Clone();
     }
 }

@@ -1,0 +1,18 @@
+// Stand-in for the nodes' host program SDK (Thermo.Magellan.MassSpec): the mass analyzer of a scan, written from the 008 nodes' calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Thermo.Magellan.MassSpec
+{
+    public enum MassAnalyzerType
+    {
+        Any,
+        ITMS,
+        FTMS,
+        TOFMS,
+        SQMS,
+        TQMS,
+        Sector
+    }
+}
