@@ -67,7 +67,7 @@ namespace Thermo.Magellan.BL.Processing
                     LastSpectrumNumber = Math.Max(LastSpectrumNumber, scan);
                 }
                 else if (f[0] == "C")
-                    current.PeakCentroids.Add(new MassCentroid(double.Parse(f[1], c), double.Parse(f[2], c), int.Parse(f[3], c)));
+                    current.PeakCentroids.Add(new MassCentroid(double.Parse(f[1], c), double.Parse(f[2], c), int.Parse(f[3], c), double.Parse(f[4], c), double.Parse(f[5], c)));
                 else if (f[0] == "P")
                     current.ProfilePoints.Add(new ProfilePoint(double.Parse(f[1], c), double.Parse(f[2], c)));
             }

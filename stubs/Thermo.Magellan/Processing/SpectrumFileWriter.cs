@@ -9,7 +9,7 @@ namespace Thermo.Magellan.BL.Processing
     /// <summary>
     /// The stand-in's spectrum file: one block per scan, a line each.
     /// S scan rt msorder activation analyzer isolationMass precursorScan precursorMz precursorCharge
-    /// C mz intensity charge    (a centroid)
+    /// C mz intensity charge resolution signalToNoise    (a centroid)
     /// P mz intensity           (a profile point)
     /// An MS1 scan has precursorScan 0. Numbers use the invariant culture.
     /// </summary>
@@ -30,7 +30,7 @@ namespace Thermo.Magellan.BL.Processing
                     w.WriteLine(string.Format(c, "S {0} {1} {2} {3} {4} {5} {6} {7} {8}", id.ScanNumber, id.RetentionTime, (int)s.ScanEvent.MSOrder,
                         (int)s.ScanEvent.ActivationTypes, (int)s.ScanEvent.MassAnalyzer, s.ScanEvent.IsolationMass, precursorScan, precursorMz, precursorCharge));
                     foreach (var x in s.PeakCentroids)
-                        w.WriteLine(string.Format(c, "C {0} {1} {2}", x.Position, x.Intensity, x.Charge));
+                        w.WriteLine(string.Format(c, "C {0} {1} {2} {3} {4}", x.Position, x.Intensity, x.Charge, x.Resolution, x.SignalToNoise));
                     foreach (var x in s.ProfilePoints)
                         w.WriteLine(string.Format(c, "P {0} {1}", x.Position, x.Intensity));
                 }

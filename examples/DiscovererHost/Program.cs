@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using Thermo.Magellan.BL.Data;
+using Thermo.Magellan.MassSpec;
+using TopDown.Thermo.Discoverer;
+
+namespace DiscovererHost
+{
+    /// <summary>
+    /// Example host of the 008 nodes. Usage: DiscovererHost [study folder]. It writes a small run
+    /// as the stand-in's spectrum file, lists the node classes with their licence answers, and
+    /// runs the chain Spectrum Selector -> Parallel Xtract -> PUF Exporter, each node behind the
+    /// licence check.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var study = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "discoverer-host-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(study);
+            var spectrumFile = Path.Combine(study, "run.spectra");
+            SampleData.WriteRun(spectrumFile);
+            Console.WriteLine("Study folder: " + study);
+            Console.WriteLine("Spectrum file: " + spectrumFile);
+
+            var host = new NodeHost(study, "Example");
+            Console.WriteLine();
+            Console.WriteLine("Node classes:");
+            foreach (var type in NodeHost.FindNodeTypes(typeof(SpectrumFileReaderProcessingNode).Assembly))
+            {
+                var feature = NodeHost.LicenseFeatureOf(type);
+                Console.WriteLine("  {0,-45} licence {1}: {2}", type.Name, feature ?? "(none)",
+                    feature == null ? "not needed" : host.IsLicensed(type) ? "present" : "not present");
+            }
+            Console.WriteLine();
+
+            // 1. Spectrum Selector: reads the spectrum file.
+            string refusal;
+            var spectra = new MassSpectrumCollection();
+            var selector = host.CreateNode<SpectrumFileReaderProcessingNode>(out refusal);
+            if (selector != null)
+            {
+                var collector = new SpectrumCollector();
+                selector.AddChild(collector);
+                selector.OnResultsSent(null, new[] { new SpectrumFile { ID = 1, SpectrumFileID = 1, FullVirtualFileName = spectrumFile, FullPhysicalFileName = spectrumFile } });
+                selector.OnParentNodeFinished(null, null);
+                spectra.AddRange(collector.Spectra);
+            }
+            else
+            {
+                // The host's part without the node: the stand-in's reader gives the MSn spectra.
+                Console.WriteLine(refusal);
+                using (var reader = host.Services.SpectrumFileReaderFactory.CreateSpectrumFileReader(spectrumFile))
+                {
+                    reader.Open(spectrumFile);
+                    spectra.AddRange(reader.ReadFilteredSpectra(new SpectrumFilter { MSOrder = MSOrderType.Ms2 }));
+                }
+                Console.WriteLine("Host read {0} MSn spectra from the file.", spectra.Count);
+            }
+
+            // 2. Parallel Xtract: decharges and deisotopes high-resolution spectra.
+            var xtract = host.CreateNode<ParallelXtractSpectrumProcessingNode>(out refusal);
+            if (xtract != null)
+            {
+                NodeHost.SetParameter(xtract, "MultithreadingOptionsParameter", "Low");
+                var collector = new SpectrumCollector();
+                xtract.AddChild(collector);
+                NodeHost.Run(xtract, spectra);
+                foreach (var message in xtract.Messages)
+                    Console.WriteLine("  [Parallel Xtract] " + message);
+                foreach (var s in collector.Spectra)
+                    Console.WriteLine("Parallel Xtract: scan {0} -> singly charged masses {1}", s.Header.ScanNumbers.First(),
+                        string.Join(", ", s.PeakCentroids.Select(c => c.Position.ToString("F3"))));
+                spectra = new MassSpectrumCollection(collector.Spectra);
+            }
+            else
+                Console.WriteLine(refusal);
+
+            // 3. PUF Exporter: writes the spectra to a .puf in the study folder.
+            var exporter = host.CreateNode<PufExporterSpectrumProcessingNode>(out refusal);
+            if (exporter != null)
+            {
+                NodeHost.Run(exporter, spectra);
+                foreach (var message in exporter.Messages)
+                    Console.WriteLine("  [PUF Exporter] " + message);
+            }
+            else
+                Console.WriteLine(refusal);
+            return 0;
+        }
+    }
+}
