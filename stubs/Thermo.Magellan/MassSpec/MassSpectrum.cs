@@ -11,6 +11,8 @@ namespace Thermo.Magellan.MassSpec
         {
             Header = new SpectrumHeader();
             ScanEvent = new ScanEvent();
+            // An MS1 spectrum has an empty precursor (no monoisotopic peaks), so HasPrecursor is false.
+            Precursor = new PrecursorInformation();
             PeakCentroids = new List<MassCentroid>();
             ProfilePoints = new List<ProfilePoint>();
         }

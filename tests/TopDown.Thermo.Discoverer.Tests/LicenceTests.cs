@@ -1,0 +1,24 @@
+using System;
+using System.IO;
+using DiscovererHost;
+using Xunit;
+
+namespace TopDown.Thermo.Discoverer.Tests
+{
+    public class LicenceTests
+    {
+        [Fact]
+        public void ExampleHostRunsOnlyNodesWhoseLicenceFeatureIsPresent()
+        {
+            var host = new NodeHost(Path.GetTempPath(), "Example");
+
+            string refusal;
+            Assert.Null(host.CreateNode<PufExporterSpectrumProcessingNode>(out refusal));
+            Assert.Contains("ProSightPDBase_1_1 is not present", refusal);
+            Assert.Null(host.CreateNode<SpectrumFileReaderProcessingNode>(out refusal));
+            Assert.Contains("ProSightPDHighMass_1_1", refusal);
+            Assert.NotNull(host.CreateNode<ParallelXtractSpectrumProcessingNode>(out refusal));
+            Assert.Null(refusal);
+        }
+    }
+}
