@@ -1,4 +1,3 @@
-using Thermo.Discoverer.EntityDataFramework.Controls;
 using Thermo.Magellan.BL.Data;
 using Thermo.Magellan.BL.Processing;
 using Thermo.Magellan.BL.Processing.Interfaces;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TopDown.Deconvolution;
-using TopDown.Deconvolution.LCMSSpectra;
 using TopDown.InstrumentData;
 using TopDown.Tools;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TopDown.Collections;
 using TopDown.Deconvolution;
-using TopDown.Deconvolution.LCMSSpectra;
 using TopDown.InstrumentData;
 using TopDown.Tools;
 

@@ -4,12 +4,9 @@ using Thermo.Magellan.BL.Processing.Interfaces;
 using Thermo.Magellan.MassSpec;
 using Thermo.Magellan.BL.Data;
 using System.Linq;
-using TopDown.Data;
 using TopDown.Deconvolution;
-using TopDown.Deconvolution.FTICR;
 using TopDown.InstrumentData;
 using TopDown.Thermo.ProteinDeconvolution;
-using TopDown.Util;
 using Thermo.Magellan.BL.Data.Constants;
 using Thermo.Magellan.BL.Processing;
 using ThermoFisher.CommonCore.Xtraction;
@@ -92,7 +89,7 @@ namespace TopDown.Thermo.Discoverer
         {
             // Precursor masses from this node are reported as monoisotopic, matching the
             // deconvolution above.
-            return MassType.MonoIsotopic;
+            return MassType.Monoisotopic;
         }
 
         /// <summary>

@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
-using TopDown.Core;
 using TopDown.BasicSearch;
 using TopDown.Deconvolution;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
 using Thermo.Magellan.BL.Processing.Interfaces;
 using Thermo.Magellan.MassSpec;
-using Thermo.Magellan.Proteomics;
 using Thermo.Magellan.Utilities;
 
 namespace TopDown.Thermo.Discoverer
@@ -234,7 +232,7 @@ namespace TopDown.Thermo.Discoverer
             _massSpectra.Clear();
         }
 
-        public InstrumentDataType DetectInstrumentDataMethod()
+        public InstrumentData.InstrumentDataType DetectInstrumentDataMethod()
         {
             throw new NotSupportedException();
         }

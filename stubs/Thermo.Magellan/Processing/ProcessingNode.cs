@@ -35,6 +35,23 @@ namespace Thermo.Magellan.BL.Processing
 
         public int WorkflowID { get; set; }
 
+        private string _nodeScratchDirectory;
+
+        /// <summary>A folder of the node's own for temporary files, made on first use.</summary>
+        public string NodeScratchDirectory
+        {
+            get
+            {
+                if (_nodeScratchDirectory == null)
+                {
+                    _nodeScratchDirectory = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "node-" + Guid.NewGuid().ToString("N"));
+                    System.IO.Directory.CreateDirectory(_nodeScratchDirectory);
+                }
+                return _nodeScratchDirectory;
+            }
+            set { _nodeScratchDirectory = value; }
+        }
+
         public int ProcessingNodeNumber { get; set; }
 
         /// <summary>The messages the node sent to the host's log, in order.</summary>
