@@ -29,7 +29,17 @@ namespace DiscovererHost
         /// <summary>The node classes the host would load: those with a [ProcessingNode] attribute.</summary>
         public static IEnumerable<Type> FindNodeTypes(Assembly assembly)
         {
-            return assembly.GetTypes()
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                // The grid value editor derives from WPF, which does not load here; the nodes do not.
+                types = e.Types.Where(t => t != null).ToArray();
+            }
+            return types
                 .Where(t => !t.IsAbstract && t.GetCustomAttribute<ProcessingNodeAttribute>() != null)
                 .OrderBy(t => t.GetCustomAttribute<ProcessingNodeAttribute>().DisplayName);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using DiscovererHost;
 using Xunit;
 
@@ -19,6 +20,19 @@ namespace TopDown.Thermo.Discoverer.Tests
             Assert.Contains("ProSightPDHighMass_1_1", refusal);
             Assert.NotNull(host.CreateNode<ParallelXtractSpectrumProcessingNode>(out refusal));
             Assert.Null(refusal);
+        }
+
+        [Fact]
+        public void ExampleHostFindsTheRegisteredNodeClassesOnly()
+        {
+            var names = NodeHost.FindNodeTypes(typeof(ParallelXtractSpectrumProcessingNode).Assembly).Select(t => t.Name).ToList();
+
+            Assert.Contains("SpectrumFileReaderProcessingNode", names);
+            Assert.Contains("ParallelXtractSpectrumProcessingNode", names);
+            Assert.Contains("PufExporterSpectrumProcessingNode", names);
+            // Abstract bases and classes without [ProcessingNode] are not nodes.
+            Assert.DoesNotContain("CandidateAbsouluteMassSearchNode", names);
+            Assert.DoesNotContain("CrawlerNodeBase", names);
         }
     }
 }
