@@ -227,6 +227,6 @@ internal class SpectrumSummary : ISpectrumSummary
     public int Id { get; }
     public int Level { get; }
     public string FragmentationMethodId { get; }
-    public DetectionType DetectionType => default;
-    public ICollection<SpectralProcessing.IScanInfo> ScanHeaders => new List<SpectralProcessing.IScanInfo>();
+    public InstrumentData.DetectionType DetectionType => default;
+    public ICollection<IScanHeaderSummary> ScanHeaders => new List<IScanHeaderSummary>();
 }

@@ -126,8 +126,8 @@ public class HighThroughputTests
         public int Id => Level;
         public int Level { get; }
         public string FragmentationMethodId { get; }
-        public DetectionType DetectionType => default;
-        public ICollection<SpectralProcessing.IScanInfo> ScanHeaders => new List<SpectralProcessing.IScanInfo>();
+        public InstrumentData.DetectionType DetectionType => default;
+        public ICollection<IScanHeaderSummary> ScanHeaders => new List<IScanHeaderSummary>();
     }
 
     /// <summary>
