@@ -38,5 +38,7 @@ namespace TopDown.Search
         public double SumIntensity => Summary.Intensity;
 
         public int Id => Summary.Id;
+
+        public INeutralMassSummary Clone() => Summary.Clone();
     }
 }
