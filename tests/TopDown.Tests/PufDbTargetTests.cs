@@ -54,6 +54,7 @@ public class PufDbTargetTests : IDisposable
         public ICollection<int> PrecursorScanNumbers { get; } = new List<int> { 11 };
         public ICollection<IFragmentSetWithSource> FragmentSets { get; } = new List<IFragmentSetWithSource> { new FragmentSet() };
         ICollection<IFragmentSet> ITarget.FragmentSets => FragmentSets.Cast<IFragmentSet>().ToList();
+        public bool HasPrecursor() => Precursors.Count > 0;
     }
 
     class DataFile : IInstrumentDataFile

@@ -220,6 +220,12 @@ namespace TopDown.Tools
             return mass / (mz - (positiveCharge ? ProtonMass : -ProtonMass));
         }
 
+        public static void SortByMass(this List<INeutralMassSummary> neutralMasses)
+        {
+            // Ascending by mass; equal masses may change places.
+            neutralMasses.Sort((x, y) => x.Mass.CompareTo(y.Mass));
+        }
+
         public static void Sort(this List<IResidue> aminoAcids, MassType massType)
         {
             aminoAcids.Sort((x, y) => x.GetMass(massType).CompareTo(y.GetMass(massType)));
