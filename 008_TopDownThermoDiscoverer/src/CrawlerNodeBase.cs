@@ -671,7 +671,7 @@ namespace TopDown.Thermo.Discoverer
         {
             switch (chargeCarrier)
             {
-                case ChargeCarrier.Hydrogen:
+                case ChargeCarrier.HPlus:
                     return "H";
                 case ChargeCarrier.TwoHPlus:
                     return "2H";
@@ -784,15 +784,15 @@ namespace TopDown.Thermo.Discoverer
             switch (fragmentationMethod)
             {
                 case "CID":
-                    return ActivationTypes.Cid;
+                    return ActivationTypes.CID;
                 case "ECD":
-                    return ActivationTypes.Ecd;
+                    return ActivationTypes.ECD;
                 case "ETD":
-                    return ActivationTypes.Etd;
+                    return ActivationTypes.ETD;
                 case "HCD":
-                    return ActivationTypes.Hcd;
+                    return ActivationTypes.HCD;
                 case "EThcD":
-                    return ActivationTypes.Ethcd;
+                    return ActivationTypes.EThcD;
                 default:
                     throw new ArgumentOutOfRangeException("fragmentationMethod");
             }

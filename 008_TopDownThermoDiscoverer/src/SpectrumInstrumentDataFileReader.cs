@@ -77,15 +77,15 @@ namespace TopDown.Thermo.Discoverer
 
             var scanInfo = new ScanInfo(spectrum.Header.ScanNumbers.First(), spectrum.Header.RetentionTimes.First());
             // The analyzer is matched by its enum name as text; any other analyzer becomes
-            // UNKNOWN.
+            // Unknown.
             if (spectrum.ScanEvent.MassAnalyzer.ToString() == "FourierTransform")
-                scanInfo.DetectionType = DetectionType.FTMS;
+                scanInfo.DetectionType = InstrumentData.DetectionType.FourierTransform;
             else if (spectrum.ScanEvent.MassAnalyzer.ToString() == "TimeOfFlight")
-                scanInfo.DetectionType = DetectionType.QTOF;
+                scanInfo.DetectionType = InstrumentData.DetectionType.TimeOfFlight;
             else if (spectrum.ScanEvent.MassAnalyzer.ToString() == "IonTrap")
-                scanInfo.DetectionType = DetectionType.ITMS;
+                scanInfo.DetectionType = InstrumentData.DetectionType.IonTrap;
             else
-                scanInfo.DetectionType = DetectionType.UNKNOWN;
+                scanInfo.DetectionType = InstrumentData.DetectionType.Unknown;
 
             // Every order other than MS1 is treated as level 2, including MSn above 2.
             if (spectrum.ScanEvent.MSOrder.ToString() == "MS1")

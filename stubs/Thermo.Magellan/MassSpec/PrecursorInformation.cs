@@ -15,6 +15,7 @@ namespace Thermo.Magellan.MassSpec
         }
 
         public short Charge { get; set; }
+        public double Intensity { get; set; }
         public short InstrumentDeterminedCharge { get; set; }
         public MassValue SinglyChargedMass { get; set; }
         public MassValue InstrumentDeterminedMonoisotopicMass { get; set; }

@@ -102,6 +102,12 @@ namespace Thermo.Magellan.BL.Processing
                 _messages.Add(level + ": " + string.Format(format, args));
         }
 
+        protected void SendAndLogWarningMessage(string message, bool isGoodToKnow = false)
+        {
+            lock (_messages)
+                _messages.Add(message);
+        }
+
         protected void ReportSingleStepProgress(double progress, string message)
         {
         }
