@@ -88,7 +88,7 @@ namespace TopDown.Thermo.Discoverer
                 scanInfo.DetectionType = InstrumentData.DetectionType.Unknown;
 
             // Every order other than MS1 is treated as level 2, including MSn above 2.
-            if (spectrum.ScanEvent.MSOrder.ToString() == "MS1")
+            if (spectrum.ScanEvent.MSOrder == MSOrderType.Ms)
                 scanInfo.Level = 1;
             else
                 scanInfo.Level = 2;

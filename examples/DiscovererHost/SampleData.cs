@@ -37,7 +37,7 @@ namespace DiscovererHost
             var ms1 = new MassSpectrum();
             ms1.Header.SpectrumIdentifiers.Add(new SpectrumIdentifier { ScanNumber = 1, RetentionTime = 10.0 });
             ms1.ScanEvent.MSOrder = MSOrderType.Ms;
-            ms1.ScanEvent.MassAnalyzer = MassAnalyzerType.FTMS;
+            ms1.ScanEvent.MassAnalyzer = MassAnalyzerType.FourierTransform;
             foreach (var z in new[] { 9, 10, 11 })
                 ms1.PeakCentroids.AddRange(Cluster(IntactMass, z, 1000));
             ms1.PeakCentroids.Sort((a, b) => a.Position.CompareTo(b.Position));
@@ -48,13 +48,13 @@ namespace DiscovererHost
                 ms1.ProfilePoints.Add(new ProfilePoint(c.Position + 0.002, c.Intensity * 0.5));
             }
 
-            var ms2 = NewMs2(2, 10.05, ActivationTypes.HCD, MassAnalyzerType.FTMS);
+            var ms2 = NewMs2(2, 10.05, ActivationTypes.HCD, MassAnalyzerType.FourierTransform);
             foreach (var m in FragmentMasses)
                 foreach (var z in new[] { 1, 2 })
                     ms2.PeakCentroids.AddRange(Cluster(m, z, 500));
             ms2.PeakCentroids.Sort((a, b) => a.Position.CompareTo(b.Position));
 
-            var ms2LowRes = NewMs2(3, 10.1, ActivationTypes.CID, MassAnalyzerType.ITMS);
+            var ms2LowRes = NewMs2(3, 10.1, ActivationTypes.CID, MassAnalyzerType.IonTrap);
             ms2LowRes.PeakCentroids.Add(new MassCentroid(500.3, 100, 1, 2000, 20));
             ms2LowRes.PeakCentroids.Add(new MassCentroid(650.4, 80, 1, 2000, 20));
 

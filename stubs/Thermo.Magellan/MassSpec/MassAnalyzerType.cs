@@ -1,4 +1,4 @@
-// Stand-in for the nodes' host program SDK (Thermo.Magellan.MassSpec): the mass analyzer of a scan, written from the 008 nodes' calls.
+// Stand-in for the nodes' host program SDK (Thermo.Magellan.MassSpec): the mass analyzer of a scan, written from the 008 nodes' calls (they match its member names as text).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,11 +8,10 @@ namespace Thermo.Magellan.MassSpec
     public enum MassAnalyzerType
     {
         Any,
-        ITMS,
-        FTMS,
-        TOFMS,
-        SQMS,
-        TQMS,
+        IonTrap,
+        FourierTransform,
+        TimeOfFlight,
+        Quadrupole,
         Sector
     }
 }

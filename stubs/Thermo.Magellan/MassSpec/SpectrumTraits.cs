@@ -18,7 +18,7 @@ namespace Thermo.Magellan.MassSpec
 
         public bool IsHighResolution
         {
-            get { return _scanEvent != null && (_scanEvent.MassAnalyzer == MassAnalyzerType.FTMS || _scanEvent.MassAnalyzer == MassAnalyzerType.TOFMS); }
+            get { return _scanEvent != null && (_scanEvent.MassAnalyzer == MassAnalyzerType.FourierTransform || _scanEvent.MassAnalyzer == MassAnalyzerType.TimeOfFlight); }
         }
 
         public bool IsHighMassAccuracy
