@@ -16,7 +16,7 @@ namespace DiscovererHost
         public const double Proton = 1.00727646688;
         public const double IntactMass = 10000.0;
         public const int PrecursorCharge = 10;
-        public static readonly double[] FragmentMasses = { 1500.0, 2500.0 };
+        public static readonly double[] FragmentMasses = { 1500.0, 2500.0, 3500.0, 4500.0, 5500.0 };
 
         public static double PrecursorMz { get { return (IntactMass + PrecursorCharge * Proton) / PrecursorCharge; } }
 
@@ -50,7 +50,7 @@ namespace DiscovererHost
 
             var ms2 = NewMs2(2, 10.05, ActivationTypes.HCD, MassAnalyzerType.FourierTransform);
             foreach (var m in FragmentMasses)
-                foreach (var z in new[] { 1, 2 })
+                foreach (var z in new[] { 2, 3 })
                     ms2.PeakCentroids.AddRange(Cluster(m, z, 500));
             ms2.PeakCentroids.Sort((a, b) => a.Position.CompareTo(b.Position));
 
