@@ -82,7 +82,8 @@ namespace DiscovererHost
         }
 
         /// <summary>Feeds spectra to a spectrum node in batches, then tells it its input is finished.</summary>
-        public static void Run(SpectrumProcessingNode node, IEnumerable<MassSpectrum> spectra, int batchSize = 250)
+        public static void Run<TNode>(TNode node, IEnumerable<MassSpectrum> spectra, int batchSize = 250)
+            where TNode : IResultsSink<MassSpectrumCollection>, IProcessingNode
         {
             var source = new SourceNode();
             foreach (var batch in spectra.Select((s, i) => new { s, i }).GroupBy(x => x.i / batchSize))

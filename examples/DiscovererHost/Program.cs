@@ -10,7 +10,7 @@ namespace DiscovererHost
     /// <summary>
     /// Example host of the 008 nodes. Usage: DiscovererHost [study folder]. It writes a small run
     /// as the stand-in's spectrum file, lists the node classes with their licence answers, and
-    /// runs the chain Spectrum Selector -> Parallel Xtract -> PUF Exporter, each node behind the
+    /// runs Spectrum Selector, the two cRAWlers, Parallel Xtract and PUF Exporter, each node behind the
     /// licence check.
     /// </summary>
     public static class Program
@@ -59,7 +59,22 @@ namespace DiscovererHost
                 Console.WriteLine("Host read {0} MSn spectra from the file.", spectra.Count);
             }
 
-            // 2. Parallel Xtract: decharges and deisotopes high-resolution spectra.
+            // 2. The cRAWlers group MS1/MS2 by precursor, average and deconvolve them (High/High: Xtract;
+            //    Low/High: ReSpect for precursors through 040 and the ReSpectWrapper program).
+            var highHigh = host.CreateNode<HighHighCrawlerProcessingNode>(out refusal);
+            if (highHigh != null)
+            {
+                var collector = new SpectrumCollector();
+                highHigh.AddChild(collector);
+                NodeHost.Run(highHigh, SampleData.MakeRun().Take(2));
+                Console.WriteLine("High/High cRAWler: {0} spectra", collector.Spectra.Count);
+            }
+            else
+                Console.WriteLine(refusal);
+            if (host.CreateNode<LowHighCrawlerProcessingNode>(out refusal) == null)
+                Console.WriteLine(refusal);
+
+            // 3. Parallel Xtract: decharges and deisotopes high-resolution spectra.
             var xtract = host.CreateNode<ParallelXtractSpectrumProcessingNode>(out refusal);
             if (xtract != null)
             {
@@ -77,7 +92,7 @@ namespace DiscovererHost
             else
                 Console.WriteLine(refusal);
 
-            // 3. PUF Exporter: writes the spectra to a .puf in the study folder.
+            // 4. PUF Exporter: writes the spectra to a .puf in the study folder.
             var exporter = host.CreateNode<PufExporterSpectrumProcessingNode>(out refusal);
             if (exporter != null)
             {
