@@ -35,40 +35,50 @@ namespace libPUF.Tests
             return new libPUF.HT.PredefinedSearch(name, search, rule);
         }
 
-        // The search-tree classes show a MessageBox from Dispose, which cannot load on Linux, so
-        // their finalizers are switched off.
-        private static void KeepFromFinalizer(SearchTree tree)
+        // The search-tree classes (PufFilter, HT.PredefinedSearch(List), SearchTree) show a MessageBox from
+        // Dispose, and Windows Forms does not load here: a finalizer running one of them ends the test
+        // process. So the test makes none of them garbage (it changes the tree's own filter instead of
+        // replacing it, and reads the parts back without a SearchTree shell) and switches off the
+        // finalizers of those it keeps.
+        private static void KeepFromFinalizer(libPUF.HT.PredefinedSearchList list)
         {
-            GC.SuppressFinalize(tree);
-            GC.SuppressFinalize(tree.PufFilter);
-            GC.SuppressFinalize(tree.PredefinedSearchList);
-            foreach (libPUF.HT.PredefinedSearch ps in tree.PredefinedSearchList)
+            GC.SuppressFinalize(list);
+            foreach (libPUF.HT.PredefinedSearch ps in list)
                 GC.SuppressFinalize(ps);
         }
 
         [Fact]
-        public void SearchTreeSavesAndOpensWithItsRulesAndRoot()
+        public void SearchTreeSavesItsFilterAndRulesAndReadsBackWithItsRoot()
         {
             var tree = new SearchTree();
-            tree.PufFilter = new PufFilter(100, 3, new MinIntactMass { Value = 5000 });
+            tree.PufFilter.MaxFrags = 100;
+            tree.PufFilter.MinFrags = 3;
+            tree.PufFilter.MinIntactMass.Value = 5000;
             tree.PredefinedSearchList.AddPredefinedSearch(Step("second", ""));
             tree.PredefinedSearchList.AddPredefinedSearch(Step("first", "second"));
+            GC.SuppressFinalize(tree);
+            GC.SuppressFinalize(tree.PufFilter);
+            KeepFromFinalizer(tree.PredefinedSearchList);
             string path = Path.Combine(_dir, "tree.xml");
 
             tree.SaveXML(path);
-            // OpenXML shows a MessageBox on malformed XML, so on Linux the file is read with the
-            // serializer OpenXML itself uses.
-            SearchTree back;
-            using (var reader = System.Xml.XmlReader.Create(path))
-                back = (SearchTree)XmlSerialization.getSerializer(typeof(SearchTree), "search_tree").Deserialize(reader);
-            KeepFromFinalizer(tree);
-            KeepFromFinalizer(back);
 
             Assert.Equal(0, SearchTree.CheckXmlFileVersion(path));
-            Assert.Equal(100, back.PufFilter.MaxFrags);
-            Assert.Equal(5000, back.PufFilter.MinIntactMass.Value);
-            Assert.Equal("first", back.PredefinedSearchList.FindRoot());
-            var first = back.PredefinedSearchList.FindRootSearch();
+            // Read back part by part with the serializers and roots SearchTree.ReadXml uses (OpenXML
+            // itself holds a MessageBox call and cannot be compiled here).
+            var doc = new System.Xml.XmlDocument();
+            doc.Load(path);
+            var filter = (PufFilter)XmlSerialization.getSerializer(typeof(PufFilter), new System.Xml.Serialization.XmlRootAttribute("puf_filter"))
+                .Deserialize(new System.Xml.XmlNodeReader(doc.DocumentElement["puf_filter"]));
+            GC.SuppressFinalize(filter);
+            var list = (libPUF.HT.PredefinedSearchList)XmlSerialization.getSerializer(typeof(libPUF.HT.PredefinedSearchList), new System.Xml.Serialization.XmlRootAttribute("predefined_search_list"))
+                .Deserialize(new System.Xml.XmlNodeReader(doc.DocumentElement["predefined_search_list"]));
+            KeepFromFinalizer(list);
+
+            Assert.Equal(100, filter.MaxFrags);
+            Assert.Equal(5000, filter.MinIntactMass.Value);
+            Assert.Equal("first", list.FindRoot());
+            var first = list.FindRootSearch();
             Assert.Equal("second", first.SuccessName);
             Assert.Equal("", first.FailName);
             var gram = Assert.IsType<GRAMSearch>(first.Search);
