@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using TopDown.Interfaces;
 using TopDown.InstrumentData;
 using TopDown.Database;
+using TopDown.Search;
 using System;
 
 namespace TopDown.SequenceTag
@@ -106,12 +107,11 @@ namespace TopDown.SequenceTag
         private IEnumerable<SequenceTagHit> SearchTags(Dictionary<string, Tag> tagStringToTag)
         {
             var hits = new ConcurrentBag<SequenceTagHit>();
-            Parallel.ForEach(CandidateProteoformProvider.GetCandidateProteoforms(), candidateProteoform =>
+            Parallel.ForEach(CandidateProteoformProvider.GetCandidates(), candidateProteoform =>
             {
-                string sequence = candidateProteoform.Forward.Proteoform.Sequence;
-                // The gene id and description come from the first isoform. A proteoform with no
-                // isoforms makes First throw.
-                var hit = SearchTagsSingleCandidate(tagStringToTag, sequence, candidateProteoform.Forward.Proteoform.GetIsoforms().First().Id, candidateProteoform.Forward.Proteoform.GetIsoforms().First().Description);
+                string sequence = candidateProteoform.Proteoform.Sequence;
+                // The gene id and description come from the proteoform's isoform.
+                var hit = SearchTagsSingleCandidate(tagStringToTag, sequence, candidateProteoform.Proteoform.BiologicalProteoform.Isoform.Id, candidateProteoform.Proteoform.BiologicalProteoform.Isoform.Description);
                 if(hit != null)
                 {
                     hits.Add(hit);

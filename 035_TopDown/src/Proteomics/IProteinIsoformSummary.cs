@@ -12,5 +12,11 @@ namespace TopDown.Proteomics
         string Sequence { get; }
 
         IProteinEntrySummary ProteinEntry { get; }
+
+        /// <summary>
+        /// The stored id of the isoform (the gene row id of the proteoform databases); 0 when none
+        /// was assigned.
+        /// </summary>
+        int Id => 0;
     }
 }

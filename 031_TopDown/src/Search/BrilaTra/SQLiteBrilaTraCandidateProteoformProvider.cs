@@ -188,6 +188,11 @@ namespace TopDown.Search.BrilaTra
                 get { return IsoformAccession; }
             }
 
+            int IProteinIsoformSummary.Id
+            {
+                get { return GeneId; }
+            }
+
             public IProteinEntrySummary ProteinEntry
             {
                 get { return this; }
