@@ -296,7 +296,7 @@ namespace TopDown.Thermo.Discoverer
             {
                 var chemicalProteoform = new ChemicalProteoform();
 
-                IEnumerable<ModificationIndexPair> mips = this.GetModificationIndexPairs(infoProvider, chemicalProteoform);
+                IEnumerable<IIndexedModification> mips = this.GetModificationIndexPairs(infoProvider, chemicalProteoform);
 
                 const int startResidue = 0;
 

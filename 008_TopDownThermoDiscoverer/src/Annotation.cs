@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using TopDown.Biochemistry;
 using TopDown.Tools;
 
 namespace TopDown.Thermo.Discoverer
@@ -24,7 +25,7 @@ namespace TopDown.Thermo.Discoverer
 
     public class PeptideHitInfo
     {
-        public IEnumerable<ModificationIndexPair> Modifications { get; set; }
+        public IEnumerable<IIndexedModification> Modifications { get; set; }
         public global::Thermo.Magellan.BL.Data.PeptideMatch PeptideMatch { get; set; }
         public int ProteinId { get; set; }
     }

@@ -11,6 +11,16 @@ namespace Thermo.Magellan.BL.Processing.Interfaces
         Tolerances,
         PrecursorMasses,
         FragmentMasses,
-        PrecursorMassTolerance
+        PrecursorMassTolerance,
+        PrecursorTolerance,
+        FragmentTolerance,
+        FragmentMassTolerance,
+        FragmentTagTolerance,
+        BiomarkerFragmentTolerance,
+        FixedModifications,
+        FastaDatabase,
+        Enzyme,
+        AlgorithmSpecific,
+        PeptideSearch
     }
 }

@@ -1,0 +1,16 @@
+// Stand-in for the nodes' host program SDK (Thermo.Magellan.BL.Processing.Interfaces): the digestion enzyme a node names (kept as its name), written from the 008 nodes' calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Thermo.Magellan.BL.Processing.Interfaces
+{
+    public class EnzymeParameter : NodeParameter<string>
+    {
+        public override void ParseValue(string text)
+        {
+            Value = text;
+            IsValueSet = true;
+        }
+    }
+}

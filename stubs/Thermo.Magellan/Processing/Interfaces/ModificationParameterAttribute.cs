@@ -1,0 +1,13 @@
+// Stand-in for the nodes' host program SDK (Thermo.Magellan.BL.Processing.Interfaces): declares a modification parameter field, written from the 008 nodes' calls.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Thermo.Magellan.BL.Processing.Interfaces
+{
+    public class ModificationParameterAttribute : ParameterAttribute
+    {
+        public ModificationType ModificationType { get; set; }
+        public bool IsMultiSelect { get; set; }
+    }
+}
