@@ -13,6 +13,12 @@ namespace Thermo.Magellan.MassSpec
             Unit = unit;
         }
 
+        /// <summary>No tolerance: zero daltons.</summary>
+        public static MassTolerance Empty
+        {
+            get { return new MassTolerance(0, MassToleranceUnit.Da); }
+        }
+
         public double Tolerance { get; set; }
 
         public MassToleranceUnit Unit { get; set; }

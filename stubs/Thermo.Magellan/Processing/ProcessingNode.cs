@@ -90,6 +90,11 @@ namespace Thermo.Magellan.BL.Processing
                 _messages.Add(message);
         }
 
+        protected void SendAndLogMessage(string format, params object[] args)
+        {
+            SendAndLogMessage(string.Format(format, args));
+        }
+
         protected void SendAndLogErrorMessage(string message, bool isGoodToKnow = false)
         {
             lock (_messages)
@@ -109,6 +114,10 @@ namespace Thermo.Magellan.BL.Processing
         }
 
         protected void ReportSingleStepProgress(double progress, string message)
+        {
+        }
+
+        protected void ReportTotalProgress(double progress)
         {
         }
 
