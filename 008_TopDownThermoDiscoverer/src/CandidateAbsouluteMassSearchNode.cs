@@ -6,7 +6,6 @@ using Thermo.Magellan.BL.Data;
 using Thermo.Magellan.BL.Processing.Interfaces;
 using TopDown.IO;
 using TopDown.Search;
-using ProSightPC.Shared.Domain;
 using Thermo.Magellan.Utilities;
 
 namespace TopDown.Thermo.Discoverer
@@ -239,9 +238,9 @@ namespace TopDown.Thermo.Discoverer
 
         // Settings for the search engine itself, as distinct from the parameters written to the
         // results file.
-        protected override TopDown.Search.SearchParameters CreateSearchParameters()
+        protected override TopDown.SearchParameters CreateSearchParameters()
         {
-            var searchParameters = TopDown.Search.SearchParameters.GetDefaultSearchParameters();
+            var searchParameters = TopDown.SearchParameters.GetDefaultSearchParameters();
 
             searchParameters.AbsoluteMass = true;
             // Decoy searching is turned off here whatever the isDecoy flag passed to

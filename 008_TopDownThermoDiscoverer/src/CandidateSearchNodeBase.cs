@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using libPUF;
 using ProSightPC.Shared;
-using ProSightPC.Shared.Domain;
 using ProSightPC.Shared.Retriever;
 using log4net;
 using Thermo.Magellan.BL.Data;
@@ -16,8 +15,6 @@ using TopDown.IO;
 using TopDown.Interfaces;
 using TopDown.Scoring.Lambda;
 using TopDown.Search;
-using TopDown.Search.Advanced;
-using TopDown.Validation.MSFileReader;
 
 namespace TopDown.Thermo.Discoverer
 {

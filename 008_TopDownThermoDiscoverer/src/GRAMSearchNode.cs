@@ -14,6 +14,7 @@ using TopDown.Collections;
 using TopDown.Interfaces;
 using TopDown.IO;
 using TopDown.SequenceTag;
+using TopDown.Search;
 using TopDown.Tools;
 
 namespace TopDown.Thermo.Discoverer
@@ -40,11 +41,11 @@ namespace TopDown.Thermo.Discoverer
         public IntegerParameter MaximumProteinsToReturn;
 
 
-        // Settings for the Search.SearchParameters path: absolute-mass mode, no decoys and no
+        // Settings for the TopDown.SearchParameters path: absolute-mass mode, no decoys and no
         // biomarker search, with at least 4 matching fragments needed for a hit.
-        protected override Search.SearchParameters CreateSearchParameters()
+        protected override TopDown.SearchParameters CreateSearchParameters()
         {
-            var parameters = Search.SearchParameters.GetDefaultSearchParameters();
+            var parameters = TopDown.SearchParameters.GetDefaultSearchParameters();
             parameters.RunDecoySearch = false;
             parameters.AbsoluteMass = true;
             parameters.Biomarker = false;

@@ -9,8 +9,6 @@ using TopDown.Database;
 using ProSightPC.Shared.Retriever;
 using System.Collections.Concurrent;
 using TopDown.Scoring.Lambda;
-using Thermo.Magellan.BL.Processing.Database;
-using Thermo.Magellan.BL.Processing.Engines.Xtraction;
 using ThermoFisher.CommonCore.Xtraction;
 using TopDown.Interfaces;
 using Thermo.Magellan.Proteomics;

@@ -15,12 +15,11 @@ using TopDown.Scoring.Lambda;
 using TopDown.Search;
 using TopDown.SequenceTag;
 using TopDown.Tools;
-using Target = TopDown.Search.Target;
+using Target = TopDown.Target;
 using TopDown.IO;
 using System;
 using System.Threading;
 using System.Linq;
-using Thermo.Magellan.BL.Data.ProcessingItem;
 using Thermo.Magellan.Utilities;
 using Thermo.Magellan.Proteomics;
 

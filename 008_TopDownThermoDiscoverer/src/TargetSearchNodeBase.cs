@@ -12,7 +12,6 @@ using TopDown.IO;
 using System.Collections.Concurrent;
 using System.Windows.Input;
 using Thermo.Magellan.BL.Data.Constants;
-using Thermo.Magellan.BL.Processing.Databases;
 
 namespace TopDown.Thermo.Discoverer
 {
