@@ -127,12 +127,12 @@ namespace TopDown.Thermo.Discoverer
 
             // The mass type string is compared case-insensitively; anything other than
             // monoisotopic becomes average.
-            retObj.IntactMassType = PrecursorMassType.ToString().ToLower() == "monoisotopic" ? libPUF.MassType.Monoisotopic : libPUF.MassType.Average;
+            retObj.IntactMassType = PrecursorMassType.ToString().ToLower() == "monoisotopic" ? libPUF.MassType.monoisotopic : libPUF.MassType.average;
             // The intact tolerance is always written in daltons and the fragment tolerance always
             // in ppm, whatever unit the user chose.
-            retObj.IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.Dalton);
-            retObj.FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.PartPerMillion);
-            retObj.FragmentMassType = libPUF.MassType.Monoisotopic;
+            retObj.IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.Da);
+            retObj.FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.ppm);
+            retObj.FragmentMassType = libPUF.MassType.monoisotopic;
             retObj.Database = new libPUF.Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value));
 
             // Hits are capped by the user's maximum proteins setting, while the biomarker node

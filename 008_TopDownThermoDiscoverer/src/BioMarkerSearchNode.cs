@@ -109,14 +109,14 @@ namespace TopDown.Thermo.Discoverer
             Tolerance tolerance = ProteomeDiscovererUtility.ConvertToTolerance(PartialSequenceTolerance.Value);
             // The unit is chosen by comparing the unit's text; any unit other than "ppm" is
             // written as daltons.
-            libPUF.MassUnit intractToleranceMassUnit = tolerance.Unit.ToString() == "ppm" ? libPUF.MassUnit.PartPerMillion : libPUF.MassUnit.Dalton;
+            libPUF.MassUnit intractToleranceMassUnit = tolerance.Unit.ToString() == "ppm" ? libPUF.MassUnit.ppm : libPUF.MassUnit.Da;
 
             Tolerance fragmentTolerance = ProteomeDiscovererUtility.ConvertToTolerance(FragmentTolerance.Value);
-            libPUF.MassUnit fragmentToleranceMassUnit = fragmentTolerance.Unit.ToString() == "ppm" ? libPUF.MassUnit.PartPerMillion : libPUF.MassUnit.Dalton;
-            retObject.IntactMassType = libPUF.MassType.Monoisotopic;
+            libPUF.MassUnit fragmentToleranceMassUnit = fragmentTolerance.Unit.ToString() == "ppm" ? libPUF.MassUnit.ppm : libPUF.MassUnit.Da;
+            retObject.IntactMassType = libPUF.MassType.monoisotopic;
             retObject.IntactTolerance = new libPUF.Tolerance(tolerance.Value, intractToleranceMassUnit);
             retObject.FragmentTolerance = new libPUF.Tolerance(fragmentTolerance.Value, fragmentToleranceMassUnit);
-            retObject.FragmentMassType = libPUF.MassType.Monoisotopic;
+            retObject.FragmentMassType = libPUF.MassType.monoisotopic;
             retObject.Database = new libPUF.Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value));
 
             // The hit cap in the exchange file is fixed at 25, while the search itself uses the

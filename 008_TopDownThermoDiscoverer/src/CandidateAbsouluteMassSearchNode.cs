@@ -113,10 +113,10 @@ namespace TopDown.Thermo.Discoverer
             // 10 Da.
             var p = new AbsoluteMassSearchParameters
             {
-                IntactMassType = MassType.Monoisotopic,
-                IntactTolerance = new Tolerance(PrecursorSearchWindow.Value.Tolerance, MassUnit.Dalton),
-                FragmentTolerance = new Tolerance(FragmentTolerance.Value.Tolerance, MassUnit.PartsPerMillion),
-                FragmentMassType = MassType.Monoisotopic,
+                IntactMassType = libPUF.MassType.monoisotopic,
+                IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.Da),
+                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.ppm),
+                FragmentMassType = libPUF.MassType.monoisotopic,
                 Database = new Warehouse(System.IO.Path.GetFileNameWithoutExtension(SQliteDatabase.Value), System.IO.Path.GetFileNameWithoutExtension(SQliteDatabase.Value)),
 
                 HitCriteria =
@@ -250,7 +250,7 @@ namespace TopDown.Thermo.Discoverer
 
             searchParameters.PrecursorWindowTolerance = ProteomeDiscovererUtility.ConvertToTolerance(this.PrecursorSearchWindow.Value);
             searchParameters.FragmentTolerance = ProteomeDiscovererUtility.ConvertToTolerance(this.FragmentTolerance.Value);
-            searchParameters.PsiModListType = this.IncludeAllModifications.Value ? TopDown.Search.ListType.All : TopDown.Search.ListType.None;
+            searchParameters.PsiModListType = this.IncludeAllModifications.Value ? TopDown.Search.ListType.All : TopDown.Search.ListType.FixedOnly;
             // An empty id list: the modification choice is controlled only by the list type above.
             searchParameters.PsiModListIds = new List<int>();
 

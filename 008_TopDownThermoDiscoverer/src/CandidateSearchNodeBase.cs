@@ -179,7 +179,7 @@ namespace TopDown.Thermo.Discoverer
                     {
                         var pufSearch = GetSearch();
                         var ptmList = CreatePufSearchParameters();
-                        Results results = PufConvertUtility.Convert(pair.FragmentCoverages, ptmList, pair.Target, ptmGroupProvider);
+                        libPUF.Results results = PufConvertUtility.Convert(pair.FragmentCoverages, ptmList, pair.Target, ptmGroupProvider);
                         pufSearch.Results = results;
                         var ex = PufConvertUtility.Convert(pair.Target, null);//I am holding off from passing the file path to PUF at this time in order to avoid invalid locking of the raw file while PD holds it
                         ex.Searches.Add(pufSearch);

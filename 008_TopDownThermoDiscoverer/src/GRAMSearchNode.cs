@@ -53,7 +53,7 @@ namespace TopDown.Thermo.Discoverer
             parameters.FragmentTolerance = ProteomeDiscovererUtility.ConvertToTolerance(FragmentTolerance.Value);
             // With annotated PTMs included, the empty ID list is used as a blacklist, so nothing
             // is excluded; without them it is a whitelist, so nothing is allowed.
-            parameters.PsiModListType = IncludeAllModifications.Value ? Search.ListType.Black : Search.ListType.White;
+            parameters.PsiModListType = IncludeAllModifications.Value ? Search.ListType.All : Search.ListType.FixedOnly;
             parameters.PsiModListIds = new List<int>();
             parameters.DeltaM = DeltaMMode.Value;
             parameters.MaxHitsPerTarget = MaximumProteinsToReturn.Value;
@@ -71,11 +71,11 @@ namespace TopDown.Thermo.Discoverer
             var absoluteMassSearchParam = new AbsoluteMassSearchParameters
             {
                 //Intact precursor mass
-                IntactMassType = libPUF.MassType.mono,
+                IntactMassType = libPUF.MassType.monoisotopic,
                 IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.ppm),
                 //Fragment ion tolerance and mass type
-                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.da),
-                FragmentMassType = libPUF.MassType.mono,
+                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.Da),
+                FragmentMassType = libPUF.MassType.monoisotopic,
                 //database. Name attribute and Location must match an existing database
                 Database = new Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value)),
                 //exp. value stuff

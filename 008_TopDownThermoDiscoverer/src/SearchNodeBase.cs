@@ -1,5 +1,16 @@
+using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Linq;
+using ProSightPC.Shared;
+using Thermo.Magellan.Proteomics.FastaFileHandling;
+using TopDown.Biochemistry;
+using TopDown.Interfaces;
+using TopDown.Proteomics;
+using TopDown.Scoring.Lambda;
+using TopDown.Tools;
 using Thermo.Magellan.BL.Data;
 using Thermo.Magellan.BL.Processing;
 using Thermo.Magellan.BL.Processing.Interfaces;
@@ -31,6 +42,23 @@ namespace TopDown.Thermo.Discoverer
         protected readonly CustomDataField corrected_da_customDataField = new CustomDataField("Corrected Delta Mass (Da)");
         protected readonly CustomDataField corrected_ppm_customDataField = new CustomDataField("Corrected Delta Mass (ppm)");
 
+        /// <summary>The scores the node reports on its matches, by name.</summary>
+        protected readonly IDictionary<string, ScoreDefinition> Scores = new Dictionary<string, ScoreDefinition>
+        {
+            { "ProbabilityScore", new ScoreDefinition(1, "ProbabilityScore") },
+            { "EValue", new ScoreDefinition(2, "EValue") }
+        };
+
+        /// <summary>The information provider the search reads residues and modifications from.</summary>
+        protected IProSightExtendedCoreInformationProvider _psInfoProvider;
+        protected IExtendedInformationProvider _informationProvider;
+
+        protected libPUF.FixedModificationList _fixedModificationList = new libPUF.FixedModificationList();
+        protected Collection<IDualMass> _fixedModificationsCollection = new Collection<IDualMass>();
+
+        /// <summary>The PUF search parameters of this run (set before the spectra are searched).</summary>
+        protected libPUF.ISearchParameters _pufSearchParameters;
+
         private readonly List<MassSpectrum> _spectra = new List<MassSpectrum>();
 
         /// <summary>The intact mass type of the spectra being searched (set from the first spectrum).</summary>
@@ -59,6 +87,84 @@ namespace TopDown.Thermo.Discoverer
             PrecursorMassType = spectrum.Precursor.PrecursorSpectrum.HasProfilePoints
                 ? MassType.Average
                 : MassType.Monoisotopic;
+        }
+
+        /// <summary>
+        /// Refreshes the node's PUF search parameters before a search (from the node's current
+        /// settings).
+        /// </summary>
+        protected void UpdateProcessingNodeParameters(Target target, IExtendedInformationProvider informationProvider)
+        {
+            _pufSearchParameters = CreatePufSearchParameters();
+        }
+
+        /// <summary>The core's current lambda scoring model over the information provider.</summary>
+        protected LambdaModel GetLambdaModel(IExtendedInformationProvider informationProvider, SearchParameters searchParameters)
+        {
+            return (LambdaModel)LambdaModel.CreateFromCurrentVersion(informationProvider);
+        }
+
+        /// <summary>The modifications of a proteoform, each resolved through the provider, at its residue.</summary>
+        protected IEnumerable<IIndexedModification> GetModificationIndexPairs(ICoreInformationProvider informationProvider, IChemicalProteoform proteoform)
+        {
+            if (proteoform.Modifications == null)
+                return Enumerable.Empty<IIndexedModification>();
+
+            return proteoform.Modifications
+                .Select(m => (IIndexedModification)new IndexedModification(informationProvider.GetModification(m), m.Index))
+                .ToList();
+        }
+
+        /// <summary>
+        /// One peptide hit per candidate of each coverage of the pair: a match on the candidate's
+        /// sequence with its probability score and e-value, assigned to the candidate's protein.
+        /// </summary>
+        protected void CreatePeptideHitInfosFromTargetFragmentCoveragePair(TargetFragmentCoveragesPair pair, IProSightExtendedCoreInformationProvider informationProvider, ProteinCache cache, ICollection<PeptideHitInfo> peptideHits, MassSpectrum spectrum, Tolerance fragmentTolerance)
+        {
+            foreach (var coverage in pair.FragmentCoverages)
+            {
+                foreach (var hit in coverage.Hits)
+                {
+                    var proteoform = hit.Proteoform.Proteoform;
+                    var isoform = proteoform.BiologicalProteoform.Isoform;
+
+                    var match = new PeptideMatch { Sequence = proteoform.Sequence };
+                    match.AddScore(Scores["ProbabilityScore"].ScoreID, hit.ProbabilityScore);
+                    match.AddScore(Scores["EValue"].ScoreID, hit.ExpectedValueScore);
+
+                    var title = string.Format(">sp|{0}|{1} {2}", isoform.ProteinEntry.AccessionNumber, isoform.AccessionNumber, isoform.ProteinEntry.Description);
+                    peptideHits.Add(new PeptideHitInfo
+                    {
+                        PeptideMatch = match,
+                        Modifications = GetModificationIndexPairs(informationProvider, proteoform),
+                        ProteinId = cache.AddProtein(title, isoform.Sequence ?? proteoform.Sequence)
+                    });
+                }
+            }
+        }
+
+        /// <summary>Writes each hit's modifications onto its match (by residue position).</summary>
+        protected void AddModificationsToPeptideHits(ConcurrentDictionary<int, ICollection<PeptideHitInfo>> peptideHitsBySpectrum)
+        {
+            foreach (var hits in peptideHitsBySpectrum.Values)
+                foreach (var hit in hits.Where(h => h.Modifications != null))
+                    foreach (var modification in hit.Modifications)
+                        hit.PeptideMatch.Modifications.Add(new KeyValuePair<int, string>(modification.Index, modification.Name));
+        }
+
+        /// <summary>Adds each spectrum's matches to the collection, each assigned to its protein.</summary>
+        protected void AddResultsToAssignmentCollection(PeptideSpectrumMatchesCollection collection, ConcurrentDictionary<int, ICollection<PeptideHitInfo>> peptideHitsBySpectrum, List<Tuple<int, FastaEntryAssignmentBase>> proteins)
+        {
+            var proteinsById = proteins.ToDictionary(p => p.Item1, p => p.Item2);
+
+            foreach (var spectrumHits in peptideHitsBySpectrum.OrderBy(p => p.Key))
+            {
+                foreach (var hit in spectrumHits.Value)
+                {
+                    hit.PeptideMatch.Proteins.Add(proteinsById[hit.ProteinId]);
+                    collection.Add(new KeyValuePair<int, PeptideMatch>(spectrumHits.Key, hit.PeptideMatch));
+                }
+            }
         }
 
         /// <summary>A tolerance as the PUF analysis writes it: the value, with its unit as an attribute.</summary>

@@ -6,7 +6,7 @@ namespace ProSightPC.Shared
     /// The information provider the search nodes hand to the core's search: amino acids,
     /// modifications and their equivalents (the core's extended provider).
     /// </summary>
-    public interface IProSightExtendedCoreInformationProvider : IExtendedInformationProvider
+    public interface IProSightExtendedCoreInformationProvider : IExtendedInformationProvider, IPtmGroupProvider
     {
     }
 }

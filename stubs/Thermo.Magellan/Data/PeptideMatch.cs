@@ -10,7 +10,17 @@ namespace Thermo.Magellan.BL.Data
         public PeptideMatch()
         {
             Scores = new Dictionary<int, double>();
+            Modifications = new List<KeyValuePair<int, string>>();
+            Proteins = new List<Proteomics.FastaFileHandling.FastaEntryAssignmentBase>();
         }
+
+        public string Sequence { get; set; }
+
+        /// <summary>Modification names by residue position.</summary>
+        public IList<KeyValuePair<int, string>> Modifications { get; private set; }
+
+        /// <summary>The proteins the match is assigned to.</summary>
+        public IList<Proteomics.FastaFileHandling.FastaEntryAssignmentBase> Proteins { get; private set; }
 
         public IDictionary<int, double> Scores { get; private set; }
 
