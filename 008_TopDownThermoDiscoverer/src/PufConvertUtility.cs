@@ -62,6 +62,28 @@ namespace TopDown.Thermo.Discoverer
             return results;
         }
 
+        /// <summary>
+        /// One hit list of the sequence tag hits (numbered from 1): gene, description and score.
+        /// </summary>
+        public static libPUF.Results Convert(IEnumerable<SequenceTag.SequenceTagHit> sequenceTagHits, Target target)
+        {
+            var results = new libPUF.Results();
+            var hitList = new HitList(1);
+            int hitId = 1;
+
+            foreach (var hit in sequenceTagHits)
+            {
+                hitList.Add(new libPUF.SequenceTagHit(hitId++, hit.Description)
+                {
+                    MatchingGeneID = hit.MatchingGeneId,
+                    Score = hit.Score
+                });
+            }
+
+            results.HitLists.Add(hitList);
+            return results;
+        }
+
         private static MassNode ToMassNode(InstrumentData.INeutralMassSummary neutralMass)
         {
             return neutralMass.MassType == MassType.Average

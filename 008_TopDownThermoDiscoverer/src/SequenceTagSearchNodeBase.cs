@@ -265,7 +265,7 @@ namespace TopDown.Thermo.Discoverer
             {
                 // The same core provider is passed both as the information provider and as the
                 // amino acid source.
-                List<SequenceTagHit> seqTagResults = GetSeqTagResults(target, sequenceTagCompiler, candidateProteoformProvider, standardInformationProvider, standardInformationProvider);
+                List<SequenceTagHit> seqTagResults = GetSeqTagResults(target, sequenceTagCompiler, candidateProteoformProvider, standardInformationProvider, (IAminoAcidProvider)standardInformationProvider);
                 TargetFragmentCoveragesPair grTagResults = GetGRTagResults(seqTagResults, onlyBasic, spectrum, searchParameters, lambdaModel, target, cache, peptideHitsBySpectrum);
                 AddResultsToLibPufExperiments(target, libPuExperiments, seqTagResults, grTagResults);
             }
@@ -277,7 +277,7 @@ namespace TopDown.Thermo.Discoverer
                 frag => new NeutralMass(frag.Mass, frag.Intensity)
                 {
                     MassType = MassType.Monoisotopic
-                });
+                }).ToArray();
 
             // Tags are compiled only from the target's fragment masses, which are all treated as
             // monoisotopic.

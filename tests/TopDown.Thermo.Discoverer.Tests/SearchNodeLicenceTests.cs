@@ -28,6 +28,17 @@ namespace TopDown.Thermo.Discoverer.Tests
         }
 
         [Fact]
+        public void ExampleHostRefusesTheGeneRestrictedSearchNodes()
+        {
+            var nodeTypes = NodeHost.FindNodeTypes(typeof(GRAMSearchNode).Assembly).ToList();
+            Assert.Contains(typeof(GRAMSearchNode), nodeTypes);
+            Assert.Contains(typeof(GRBMSearchNode), nodeTypes);
+
+            AssertRefused<GRAMSearchNode>();
+            AssertRefused<GRBMSearchNode>();
+        }
+
+        [Fact]
         public void CandidateAbsoluteMassSearchNodeIsNotLoadedAndIsNotLicensed()
         {
             var host = new NodeHost(Path.GetTempPath(), "Example");
