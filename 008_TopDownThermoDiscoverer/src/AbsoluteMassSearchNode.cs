@@ -16,6 +16,8 @@ using TopDown.Search;
 using TopDown.Tools;
 using TopDown.Scoring.Lambda;
 using TopDown.Interfaces;
+using TopDown.Biochemistry;
+using TopDown.Proteomics;
 using ProSightPC.Shared.Retriever;
 using ProSightPC.Shared;
 
@@ -235,9 +237,9 @@ namespace TopDown.Thermo.Discoverer
 
             // Every precursor gets its own database query window around its mass, so a spectrum
             // with several precursors is searched several times and yields one experiment each.
-            for (int i = 0; i < target.Precursors.Count; i++)
+            for (int i = 0; i < target.Precursors.Count(); i++)
             {
-                ICandidateProteoformProvider provider =  new SQLiteCandidateProteoformProvider(SQliteDatabase.Value, this._psInfoProvider, false, true, target.Precursors[i].Mass, target.Precursors[i].MassType, precursorTolerance, _fixedModificationsCollection);
+                ICandidateProteoformProvider provider =  new SQLiteCandidateProteoformProvider(SQliteDatabase.Value, this._psInfoProvider, false, true, target.Precursors.ElementAt(i).Mass, target.Precursors.ElementAt(i).MassType, precursorTolerance, _fixedModificationsCollection);
 
                 if (isDecoy)
                 {
@@ -248,7 +250,7 @@ namespace TopDown.Thermo.Discoverer
 
                 var basicSearchRunner = new BasicSearchRunner(searchParameters, infoProvider, provider, lambdaModel,totalProteoformsInDatabase: totalProteoformsInDatabase);
 
-                TargetFragmentCoveragesPair targetFragmentCoveragesPair = basicSearchRunner.RunSearchOnPrecursor(target, target.Precursors[i]);
+                TargetFragmentCoveragesPair targetFragmentCoveragesPair = basicSearchRunner.RunSearchOnPrecursor(target, target.Precursors.ElementAt(i));
 
                 // Identifications are made only when the target has MS2 spectra; the experiment is
                 // still written to the file without them.
@@ -265,8 +267,8 @@ namespace TopDown.Thermo.Discoverer
                 {
                     foreach (var hit in results.Hits)
                     {
-                        ChemicalProteoform proteoform = hit.Proteoform;
-                        if (proteoform.NTerminalModification != null)
+                        var proteoform = hit.Proteoform.Proteoform as ChemicalProteoform;
+                        if (proteoform != null && proteoform.NTerminalModification != null)
                         {
                             // An N-terminal acetylation given by this PSI-MOD id is moved onto
                             // residue 0 as the matching RESID modification for that residue; this
@@ -292,9 +294,9 @@ namespace TopDown.Thermo.Discoverer
 
             // A spectrum with no precursors still gets one placeholder hit on a one-residue
             // protein "M", so every spectrum produces an entry.
-            if (target.Precursors.Count == 0 && peptideHits.Count == 0)
+            if (target.Precursors.Count() == 0 && peptideHits.Count == 0)
             {
-                var chemicalProteoform = new ChemicalProteoform();
+                var chemicalProteoform = new ChemicalProteoform("M");
 
                 IEnumerable<IIndexedModification> mips = this.GetModificationIndexPairs(infoProvider, chemicalProteoform);
 

@@ -116,6 +116,24 @@ namespace TopDown.Thermo.Discoverer
         }
 
         /// <summary>
+        /// A match on a sequence from its start residue, with its modifications by residue and its
+        /// missed cleavages and search engine rank.
+        /// </summary>
+        protected PeptideMatch CreatePeptideMatch(int startResidue, int missedCleavages, string sequence, IEnumerable<IIndexedModification> modifications, int searchEngineRank, ICoreInformationProvider informationProvider)
+        {
+            var match = new PeptideMatch
+            {
+                Sequence = sequence,
+                StartResidue = startResidue,
+                MissedCleavages = missedCleavages,
+                SearchEngineRank = searchEngineRank
+            };
+            foreach (var modification in modifications)
+                match.Modifications.Add(new KeyValuePair<int, string>(modification.Index, modification.Name));
+            return match;
+        }
+
+        /// <summary>
         /// One peptide hit per candidate of each coverage of the pair: a match on the candidate's
         /// sequence with its probability score and e-value, assigned to the candidate's protein.
         /// </summary>

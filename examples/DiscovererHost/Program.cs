@@ -102,7 +102,32 @@ namespace DiscovererHost
             }
             else
                 Console.WriteLine(refusal);
+
+            // 5. The database searches (absolute mass, biomarker, gene restricted absolute mass and
+            // biomarker), each behind its licence check, set to search the proteoform database file the
+            // user would choose (proteoforms.sqlite in the study folder).
+            var database = Path.Combine(study, "proteoforms.sqlite");
+            RunSearch<AbsoluteMassSearchNode>(host, spectra, database);
+            RunSearch<BioMarkerSearchNode>(host, spectra, database);
+            RunSearch<GRAMSearchNode>(host, spectra, database);
+            RunSearch<GRBMSearchNode>(host, spectra, database);
             return 0;
+        }
+
+        private static void RunSearch<TNode>(NodeHost host, System.Collections.Generic.IEnumerable<MassSpectrum> spectra, string database)
+            where TNode : SearchNodeBase
+        {
+            string refusal;
+            var node = host.CreateNode<TNode>(out refusal);
+            if (node == null)
+            {
+                Console.WriteLine(refusal);
+                return;
+            }
+            NodeHost.SetParameter(node, "SQliteDatabase", database);
+            NodeHost.Run(node, spectra);
+            foreach (var message in node.Messages)
+                Console.WriteLine("  [" + typeof(TNode).Name + "] " + message);
         }
     }
 }

@@ -21,9 +21,13 @@ namespace TopDown.Thermo.Discoverer.Tests
         }
 
         [Fact]
-        public void ExampleHostRefusesTheBiomarkerSearchNode()
+        public void ExampleHostRefusesTheAbsoluteMassAndBiomarkerSearchNodes()
         {
-            Assert.Contains(typeof(BioMarkerSearchNode), NodeHost.FindNodeTypes(typeof(BioMarkerSearchNode).Assembly));
+            var nodeTypes = NodeHost.FindNodeTypes(typeof(BioMarkerSearchNode).Assembly).ToList();
+            Assert.Contains(typeof(AbsoluteMassSearchNode), nodeTypes);
+            Assert.Contains(typeof(BioMarkerSearchNode), nodeTypes);
+
+            AssertRefused<AbsoluteMassSearchNode>();
             AssertRefused<BioMarkerSearchNode>();
         }
 

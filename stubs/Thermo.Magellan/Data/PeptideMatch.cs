@@ -16,6 +16,12 @@ namespace Thermo.Magellan.BL.Data
 
         public string Sequence { get; set; }
 
+        public int StartResidue { get; set; }
+
+        public int MissedCleavages { get; set; }
+
+        public int SearchEngineRank { get; set; }
+
         /// <summary>Modification names by residue position.</summary>
         public IList<KeyValuePair<int, string>> Modifications { get; private set; }
 
