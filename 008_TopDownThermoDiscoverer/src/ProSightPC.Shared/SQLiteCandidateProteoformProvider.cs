@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using SQLite;
 using TopDown;
 using TopDown.Search.BrilaTra;
 
@@ -36,10 +37,11 @@ namespace ProSightPC.Shared.Retriever
         {
         }
 
-        /// <summary>The number of proteoforms in the database file.</summary>
+        /// <summary>The number of proteoforms in the database file (as the provider counts them).</summary>
         public static int GetNumProteoformsInDatabase(string databaseFile)
         {
-            return new SQLiteCandidateProteoformProvider(databaseFile, null, false, false, null, null, null).GetNumProteoformsInDatabase();
+            using (var connection = new SQLiteConnection(databaseFile, SQLiteOpenFlags.ReadOnly))
+                return connection.ExecuteScalar<int>("SELECT COUNT(*) FROM protein_form");
         }
     }
 }
