@@ -6,7 +6,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using libPUF;
 using ProSightPC.Shared;
-using ProSightPC.Shared.Domain;
 using ProSightPC.Shared.Retriever;
 using log4net;
 using Thermo.Magellan.BL.Data;
@@ -16,8 +15,6 @@ using TopDown.IO;
 using TopDown.Interfaces;
 using TopDown.Scoring.Lambda;
 using TopDown.Search;
-using TopDown.Search.Advanced;
-using TopDown.Validation.MSFileReader;
 
 namespace TopDown.Thermo.Discoverer
 {
@@ -182,7 +179,7 @@ namespace TopDown.Thermo.Discoverer
                     {
                         var pufSearch = GetSearch();
                         var ptmList = CreatePufSearchParameters();
-                        Results results = PufConvertUtility.Convert(pair.FragmentCoverages, ptmList, pair.Target, ptmGroupProvider);
+                        libPUF.Results results = PufConvertUtility.Convert(pair.FragmentCoverages, ptmList, pair.Target, ptmGroupProvider);
                         pufSearch.Results = results;
                         var ex = PufConvertUtility.Convert(pair.Target, null);//I am holding off from passing the file path to PUF at this time in order to avoid invalid locking of the raw file while PD holds it
                         ex.Searches.Add(pufSearch);

@@ -14,6 +14,7 @@ using TopDown.Collections;
 using TopDown.Interfaces;
 using TopDown.IO;
 using TopDown.SequenceTag;
+using TopDown.Search;
 using TopDown.Tools;
 
 namespace TopDown.Thermo.Discoverer
@@ -40,11 +41,11 @@ namespace TopDown.Thermo.Discoverer
         public IntegerParameter MaximumProteinsToReturn;
 
 
-        // Settings for the Search.SearchParameters path: absolute-mass mode, no decoys and no
+        // Settings for the TopDown.SearchParameters path: absolute-mass mode, no decoys and no
         // biomarker search, with at least 4 matching fragments needed for a hit.
-        protected override Search.SearchParameters CreateSearchParameters()
+        protected override TopDown.SearchParameters CreateSearchParameters()
         {
-            var parameters = Search.SearchParameters.GetDefaultSearchParameters();
+            var parameters = TopDown.SearchParameters.GetDefaultSearchParameters();
             parameters.RunDecoySearch = false;
             parameters.AbsoluteMass = true;
             parameters.Biomarker = false;
@@ -52,7 +53,7 @@ namespace TopDown.Thermo.Discoverer
             parameters.FragmentTolerance = ProteomeDiscovererUtility.ConvertToTolerance(FragmentTolerance.Value);
             // With annotated PTMs included, the empty ID list is used as a blacklist, so nothing
             // is excluded; without them it is a whitelist, so nothing is allowed.
-            parameters.PsiModListType = IncludeAllModifications.Value ? Search.ListType.Black : Search.ListType.White;
+            parameters.PsiModListType = IncludeAllModifications.Value ? Search.ListType.All : Search.ListType.FixedOnly;
             parameters.PsiModListIds = new List<int>();
             parameters.DeltaM = DeltaMMode.Value;
             parameters.MaxHitsPerTarget = MaximumProteinsToReturn.Value;
@@ -70,11 +71,11 @@ namespace TopDown.Thermo.Discoverer
             var absoluteMassSearchParam = new AbsoluteMassSearchParameters
             {
                 //Intact precursor mass
-                IntactMassType = libPUF.MassType.mono,
+                IntactMassType = libPUF.MassType.monoisotopic,
                 IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.ppm),
                 //Fragment ion tolerance and mass type
-                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.da),
-                FragmentMassType = libPUF.MassType.mono,
+                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.Da),
+                FragmentMassType = libPUF.MassType.monoisotopic,
                 //database. Name attribute and Location must match an existing database
                 Database = new Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value)),
                 //exp. value stuff

@@ -15,12 +15,11 @@ using TopDown.Scoring.Lambda;
 using TopDown.Search;
 using TopDown.SequenceTag;
 using TopDown.Tools;
-using Target = TopDown.Search.Target;
+using Target = TopDown.Target;
 using TopDown.IO;
 using System;
 using System.Threading;
 using System.Linq;
-using Thermo.Magellan.BL.Data.ProcessingItem;
 using Thermo.Magellan.Utilities;
 using Thermo.Magellan.Proteomics;
 
@@ -266,7 +265,7 @@ namespace TopDown.Thermo.Discoverer
             {
                 // The same core provider is passed both as the information provider and as the
                 // amino acid source.
-                List<SequenceTagHit> seqTagResults = GetSeqTagResults(target, sequenceTagCompiler, candidateProteoformProvider, standardInformationProvider, standardInformationProvider);
+                List<SequenceTagHit> seqTagResults = GetSeqTagResults(target, sequenceTagCompiler, candidateProteoformProvider, standardInformationProvider, (IAminoAcidProvider)standardInformationProvider);
                 TargetFragmentCoveragesPair grTagResults = GetGRTagResults(seqTagResults, onlyBasic, spectrum, searchParameters, lambdaModel, target, cache, peptideHitsBySpectrum);
                 AddResultsToLibPufExperiments(target, libPuExperiments, seqTagResults, grTagResults);
             }
@@ -278,7 +277,7 @@ namespace TopDown.Thermo.Discoverer
                 frag => new NeutralMass(frag.Mass, frag.Intensity)
                 {
                     MassType = MassType.Monoisotopic
-                });
+                }).ToArray();
 
             // Tags are compiled only from the target's fragment masses, which are all treated as
             // monoisotopic.
