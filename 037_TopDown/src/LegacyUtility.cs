@@ -6,6 +6,8 @@ using TopDown.IO;
 using TopDown.Results;
 using TopDown.Tools;
 using TopDown.Proteomics;
+using TopDown.Search;
+using ChemicalProteoform = TopDown.Results.Proteoform;
 
 namespace TopDown
 {
@@ -15,26 +17,26 @@ namespace TopDown
         #region Create HitResult from resid string
 
         public static ChemicalProteoform CreateProteoformFromResidString(int proteinFormId, string resid,
-            Interfaces.ICoreInformationProvider informationProvider, bool translateNTerminalModification = true)
+            ICoreInformationProvider informationProvider, bool translateNTerminalModification = true)
         {
             var sequenceModInfo = resid.ConvertResidToSequence(informationProvider);
             return CreateProteoformFromResidStringAux(sequenceModInfo, proteinFormId, informationProvider, translateNTerminalModification);
         }
 
         private static ChemicalProteoform CreateProteoformFromResidStringAux(SequenceModificationInfo info, int proteinFormId,
-            Interfaces.ICoreInformationProvider informationProvider, bool translateNTerminalModification = true)
+            ICoreInformationProvider informationProvider, bool translateNTerminalModification = true)
         {
             var proteoform = ChemicalProteoform.CreateDummyProteoform(proteinFormId);
-            proteoform.Sequence = info.Sequence;
+            proteoform.UnmodifiedSequence = info.Sequence;
 
-            var unmodifiedMass = Utility.GetUnmodifiedSequenceMass(info.Sequence, informationProvider);
+            var unmodifiedMass = ProteomicsUtilityExtended.GetUnmodifiedSequenceMass(info.Sequence, informationProvider);
 
-            var monoisotopicMass = unmodifiedMass.MonoisotopicMass;
-            var averageMass = unmodifiedMass.AverageMass;
+            var monoisotopicMass = unmodifiedMass.GetMass(MassType.Monoisotopic);
+            var averageMass = unmodifiedMass.GetMass(MassType.Average);
             for (var i = 0; i < info.Features.Count; i++)
             {
                 var feature = info.Features[i];
-                var mod = informationProvider.GetModification(feature.ModificationSetId, feature.ModificationId);
+                var mod = informationProvider.GetModification(new ModificationIdentifier(feature.ModificationSetId, feature.ModificationId));
                 var translatedToNTerminal = false;
                 if (translateNTerminalModification && feature.StartIndex == 0)
                 {
@@ -49,29 +51,28 @@ namespace TopDown
                 }
                 if (!translatedToNTerminal)
                 {
-                    proteoform.AddModification(feature.StartIndex, feature);
+                    proteoform.AddModification(feature.StartIndex, feature.ModificationSetId, feature.ModificationId);
                 }
                 // The mass delta is added whether or not the feature was moved to the N-terminus,
                 // so the total mass stays the same either way.
-                var aminoAcid = informationProvider.GetAminoAcid(info.Sequence[feature.StartIndex]);
-                monoisotopicMass += mod.GetDeltaMass(aminoAcid, MassType.Monoisotopic);
-                averageMass += mod.GetDeltaMass(aminoAcid, MassType.Average);
+                monoisotopicMass += mod.GetDeltaMass(MassType.Monoisotopic);
+                averageMass += mod.GetDeltaMass(MassType.Average);
             }
             proteoform.MonoisotopicMass = monoisotopicMass;
             proteoform.AverageMass = averageMass;
             // Hashes only the residue modifications, so a translated N-terminal modification is
             // not part of the hash.
-            proteoform.HashCode = EncryptionUtility.CreateProteoformModificationsHash(proteoform.Modifications);
+            proteoform.HashCode = ProteomicsUtility.CreateHashFromModifications(proteoform.Modifications.Select(m => new IndexedModificationIdentifier(new ModificationIdentifier(m.ModificationSetId, m.ModificationId), m.Index)));
             proteoform.PriorWeight = 1.0;
             return proteoform;
         }
 
-        public static Interfaces.ICandidateProteoform CreateCandidateProteoformFromResidString(int proteinFormId, string resid, Interfaces.ICoreInformationProvider informationProvider, bool translateNTerminalModification = true)
+        public static ICandidateProteoform CreateCandidateProteoformFromResidString(int proteinFormId, string resid, ICoreInformationProvider informationProvider, bool translateNTerminalModification = true)
         {
             var info = resid.ConvertResidToSequence(informationProvider);
             var proteoform = CreateProteoformFromResidStringAux(info, proteinFormId, informationProvider, translateNTerminalModification);
             // Residue arrays cover the whole sequence, from index 0 to Length - 1.
-            var aa = Utility.GetAminoAcids(proteoform, proteoform.Modifications.ToArray(), 0, proteoform.Sequence.Length - 1, informationProvider);
+            var aa = CandidateProteoform.Create(proteoform, informationProvider).Residues.ToArray();
 
             // Custom masses are applied after the proteoform is built, so they are added to the
             // masses but not to its modification list or hash.
@@ -81,12 +82,10 @@ namespace TopDown
                 proteoform.MonoisotopicMass += massPair.Mass;
                 // A custom modification has one mass, used for both monoisotopic and average.
                 proteoform.AverageMass += massPair.Mass;
-                aa.ForwardAminoAcids[massPair.Index] = new CustomModifiedAminoAcid(aa.ForwardAminoAcids[massPair.Index], massPair.Mass, massPair.Mass);
-                // The reverse array runs backwards, so forward index i maps to Length - i - 1;
-                // with length 10, index 2 maps to 7.
-                aa.ReverseAminoAcids[aa.ReverseAminoAcids.Length - massPair.Index - 1] = new CustomModifiedAminoAcid(aa.ReverseAminoAcids[aa.ReverseAminoAcids.Length - massPair.Index - 1], massPair.Mass, massPair.Mass);
+                aa[massPair.Index] = new ModifiedResidue(aa[massPair.Index], new CustomMassModification(massPair.Mass));
             }
-            return CandidateProteoform.CreateWithoutNulls(proteoform, aa.ForwardAminoAcids, aa.ReverseAminoAcids);
+            // The core candidate keeps no reverse residue array; it is made after the loop so it takes the custom masses.
+            return CandidateProteoform.CreateWithCustomResidues(CandidateProteoform.Create(proteoform, informationProvider).Proteoform, aa);
         }
 
         #endregion

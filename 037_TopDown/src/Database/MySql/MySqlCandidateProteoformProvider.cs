@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using MySql.Data.MySqlClient;
 using TopDown.Biochemistry;
 using TopDown.Database;
@@ -10,6 +11,8 @@ using TopDown.Database.MySql.Legacy;
 using TopDown.Interfaces;
 using TopDown.Results;
 using TopDown.Search;
+using TopDown.Messaging;
+using TopDown.Proteomics;
 
 
 namespace TopDown.Database.MySql
@@ -173,26 +176,54 @@ namespace TopDown.Database.MySql
 
                         var proteoform = LegacyUtility.CreateProteoformFromResidString(reader.GetInt32Safe("fid").GetValueOrDefault(), sequence, _infoProvider, _translateNTerminalModification);
 
-                        var protein = new ProteinEntry()
-                                    {
-                                        AccessionNumber = accessionNumber,
-                                        UniProtId = uniprotId,
-                                        Description = description,
-                                    };
+                        // The entry has no UniProt id of its own: the id is kept as a cross-reference.
+                        var protein = new ProteinEntry(accessionNumber, null, description);
+                        protein.AddCrossReference("UniProtKB", uniprotId);
 
-                        var isoform = protein.CreateIsoform(protein.AccessionNumber);
+                        var isoform = (ProteinIsoform)protein.CreateIsoform(protein.AccessionNumber, protein.Description, sequence);
                         isoform.Id = id;
-                        isoform.Sequence = sequence;
-                        isoform.Description = protein.Description;
 
                         proteoform.AddIsoform(isoform);
 
-                        yield return new CandidateProteoformForwardDecoyPair(CandidateProteoform.Create(proteoform, _infoProvider));
+                        yield return new CandidateProteoformForwardDecoyPair(CandidateProteoform.Create(proteoform, _infoProvider), new ShuffleCandidateProteoformFactory(), _infoProvider);
                     }
                     reader.Close();
                 }
                 conn.Close();
             }
+        }
+
+        /// <summary>
+        /// The forward candidates of GetCandidateProteoforms; the filters are the ones the factory
+        /// set, so the targets are not read here.
+        /// </summary>
+        public IEnumerable<ICandidateProteoform> GetCandidates(IEnumerable<ITarget> targets = null, IMessenger messenger = null, CancellationToken cancellationToken = default, IProgress<double> progress = null)
+        {
+            return GetCandidateProteoforms().Select(x => x.Forward);
+        }
+
+        /// <summary>
+        /// Without a precursor tolerance every candidate is valid; with one, a candidate is valid
+        /// when its mass is within tolerance of one of the target's precursors (or the target has
+        /// none).
+        /// </summary>
+        public bool IsCandidateValidForTarget(ICandidateProteoform candidateProteoform, ITarget target)
+        {
+            if (_precursorTolerance == null)
+            {
+                return true;
+            }
+
+            var precursors = target.Precursors;
+            for (int i = 0; i < precursors.Count; i++)
+            {
+                if (_precursorTolerance.IsWithinTolerance(candidateProteoform.GetMass(precursors[i].MassType), precursors[i].Mass) == 0)
+                {
+                    return true;
+                }
+            }
+
+            return precursors.Count == 0;
         }
 
         public int GetProteoformsSearchedCount()

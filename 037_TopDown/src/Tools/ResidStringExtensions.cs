@@ -1,0 +1,72 @@
+using System;
+using System.Globalization;
+using System.Text;
+using TopDown.Proteomics;
+
+namespace TopDown.Tools
+{
+    /// <summary>
+    /// Reads the RESID strings the protein_form tables store: "(n)" before a residue is RESID
+    /// modification n on it, "[x]" before a residue is a custom mass of x Da on it; every other
+    /// character is a residue. For example, "(21)MA[15.99]K" gives "MAK" with RESID 21 at index 0
+    /// and 15.99 Da at index 2.
+    /// </summary>
+    public static class ResidStringExtensions
+    {
+        public static SequenceModificationInfo ConvertResidToSequence(this string resid, ICoreInformationProvider informationProvider)
+        {
+            var info = new SequenceModificationInfo();
+            var sequence = new StringBuilder(resid.Length);
+            int? residId = null;
+            double? customMass = null;
+
+            for (int i = 0; i < resid.Length; i++)
+            {
+                if (resid[i] == '(' || resid[i] == '[')
+                {
+                    var close = resid[i] == '(' ? ')' : ']';
+                    var end = resid.IndexOf(close, i + 1);
+
+                    if (end < 0)
+                    {
+                        throw new FormatException($"Unclosed '{resid[i]}' in RESID string '{resid}'.");
+                    }
+
+                    var text = resid.Substring(i + 1, end - i - 1);
+
+                    if (close == ')')
+                    {
+                        residId = int.Parse(text, CultureInfo.InvariantCulture);
+                    }
+                    else
+                    {
+                        customMass = double.Parse(text, CultureInfo.InvariantCulture);
+                    }
+
+                    i = end;
+                    continue;
+                }
+
+                // Residue symbols are checked against the provider, so an unknown letter fails here.
+                informationProvider.GetResidue(resid[i]);
+
+                if (residId.HasValue)
+                {
+                    info.Features.Add(ProteinFeature.CreateResidPtm(sequence.Length, residId.Value));
+                    residId = null;
+                }
+
+                if (customMass.HasValue)
+                {
+                    info.CustomModificationIndexes.Add((sequence.Length, customMass.Value));
+                    customMass = null;
+                }
+
+                sequence.Append(resid[i]);
+            }
+
+            info.Sequence = sequence.ToString();
+            return info;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using TopDown.Proteomics;
+
+namespace TopDown.Tools
+{
+    /// <summary>
+    /// A RESID string taken apart: the bare sequence, one RESID modification feature per modified
+    /// residue, and the residue indexes that carry a custom mass.
+    /// </summary>
+    public class SequenceModificationInfo
+    {
+        public string Sequence { get; set; }
+
+        public List<ProteinFeature> Features { get; } = new List<ProteinFeature>();
+
+        public List<(int Index, double Mass)> CustomModificationIndexes { get; } = new List<(int Index, double Mass)>();
+    }
+}
