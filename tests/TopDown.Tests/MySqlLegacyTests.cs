@@ -14,6 +14,7 @@ namespace TopDown.Tests
     /// (user and password from TOPDOWN_MYSQL_USER / TOPDOWN_MYSQL_PASSWORD, topdown/topdown by default).
     /// One class, so its tests never run at the same time (they share the DB_index database).
     /// </summary>
+    [Collection("DB_index")]
     public class MySqlLegacyTests : IDisposable
     {
         private const string Server = "localhost";

@@ -9,7 +9,7 @@ namespace TopDown.Tools
     /// <summary>
     /// General helpers: m/z and mass conversion, searches over sorted arrays and thread-safe sums.
     /// </summary>
-    public static class Utility
+    public static partial class Utility
     {
         private const double ProtonMass = 1.007276466;
 

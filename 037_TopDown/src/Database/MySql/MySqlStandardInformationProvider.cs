@@ -11,6 +11,13 @@ using TopDown.IO.UniProt;
 using TopDown.Mocks;
 using TopDown.Tools;
 using TopDown.MassSpectrometry;
+using TopDownProteomics.Biochemistry;
+using IElementProvider = TopDownProteomics.Chemistry.IElementProvider;
+using IElement = TopDownProteomics.Chemistry.IElement;
+using IModification = TopDown.Biochemistry.IModification;
+using IResidue = TopDown.Interfaces.IResidue;
+using MockElementProvider = TopDown.Tests.MockElementProvider;
+using MockStandardInformationProvider = TopDown.Tests.MockCoreInformationProvider;
 
 namespace TopDown.Database.MySql
 {
@@ -122,7 +129,7 @@ namespace TopDown.Database.MySql
             _modifications = new Dictionary<int, Modification>();
             _modificationIdToPtmType = new Dictionary<int, int>();
             // All modifications share this single set, which GetModificationSets returns.
-            var set = new ModificationSet { Id = "RESID" };
+            var set = new ModificationSet("RESID", "RESID", null, null);
 
             using (var conn = GetConnection())
             {
@@ -148,7 +155,7 @@ namespace TopDown.Database.MySql
                         residue = null;
                     }
 
-                    var modification = Modification.CreateResid(set, id, name, mono, avg, n_term, residue, tier);
+                    var modification = new Modification(set.Id, id, name, null, mono, avg, residue.HasValue ? new List<char> { residue.Value } : null, n_term != 0 ? ModificationTerminalSpecificity.N : ModificationTerminalSpecificity.None);
 
                     _modifications.Add(id, modification);
 
@@ -159,16 +166,16 @@ namespace TopDown.Database.MySql
                     if (_ptmTypeIdToType.ContainsKey(ptmTypeId))
                     {
                         var ptmType = _ptmTypeIdToType[ptmTypeId];
-                        modification.ModificationType = ptmType;
+                        modification.SetModificationType(ptmType);
 
                         // Add to _ptmTypes dictionary.
                         _ptmTypes[ptmType.Description].Add(modification);
-                        _modificationIdToPtmType.Add(modification.Id, ptmTypeId);
+                        _modificationIdToPtmType.Add(modification.ModificationId, ptmTypeId);
                     }
                     else
                     {
                         var ptmType = new ModificationType(ptmTypeId, "", "");
-                        modification.ModificationType = ptmType;
+                        modification.SetModificationType(ptmType);
                     }
                 }
 
@@ -231,6 +238,16 @@ namespace TopDown.Database.MySql
                 FillAminoAcidArray();
             }
             return _aminoAcids.Values;
+        }
+
+        public TopDownProteomics.Biochemistry.IResidue GetResidue(char symbol)
+        {
+            return (AminoAcid)GetAminoAcid(symbol);
+        }
+
+        public IEnumerable<TopDownProteomics.Biochemistry.IResidue> GetResidues()
+        {
+            return GetAminoAcids().Cast<AminoAcid>();
         }
 
         public IModification GetModification(IModificationIdentifier modification)
@@ -317,26 +334,26 @@ namespace TopDown.Database.MySql
         /// <summary>
         /// First() throws when ptm_info has no rows.
         /// </summary>
-        public IEnumerable<ModificationSet> GetModificationSets()
+        public IEnumerable<IModificationSet> GetModificationSets()
         {
             if (_modifications == null)
             {
                 FillModificationArray();
             }
-            return (new[] { _modifications.First().Value.ModificationSet });
+            return (new[] { new ModificationSet(_modifications.First().Value.ModificationSetId, "RESID", null, null) });
         }
 
         /// <summary>
         /// Ion types come from the mock provider, not from the database.
         /// </summary>
-        public IonType GetIonType(IonPair pair, Terminus terminus)
+        public IIonType GetIonType(IonPair pair, Terminus terminus)
         {
             return new MockStandardInformationProvider().GetIonType(pair, terminus);
         }
 
-        public IEnumerable<IonType> GetIonTypesByFragmentationMethodId(string fragmentationMethodId)
+        public IEnumerable<IIonType> GetIonTypesByFragmentationMethodId(string fragmentationMethodId)
         {
-            var result = new List<IonType>();
+            var result = new List<IIonType>();
 
             // CID, IRMPD and HCD yield b/y ions; ECD and ETD yield c/z; EThcD and "BY and CZ*"
             // yield both. Unknown ids throw.
@@ -407,7 +424,7 @@ namespace TopDown.Database.MySql
         /// The join returns one row per cut and inhibitor combination, so rows for a rule repeat.
         /// Rules are merged by id, and duplicate cuts and inhibitors are skipped.
         /// </summary>
-        public IEnumerable<CleavageRule> GetCleavageRules()
+        public IEnumerable<ICleavageRule> GetCleavageRules()
         {
             var ruleDict = new Dictionary<string, CleavageRule>();
 
@@ -430,14 +447,10 @@ left outer join cleavage_inhibitor ci on ci.CleavageRuleKey = cr.CleavageRuleKey
 
                     if (!ruleDict.ContainsKey(ruleId))
                     {
-                        ruleDict.Add(ruleId, new CleavageRule());
+                        ruleDict.Add(ruleId, new CleavageRule(ruleId, title, description, new List<EnzymeCut>(), new List<CleavageInhibitor>()));
                     }
 
                     var rule = ruleDict[ruleId];
-
-                    rule.Id = ruleId;
-                    rule.Title = title;
-                    rule.Description = description;
 
                     var inhibitingSequence = reader.GetStringSafe("InhibitingSequence");
 
@@ -674,17 +687,17 @@ where i.id = @resid;", conn);
             throw new NotImplementedException();
         }
 
-        public IEnumerable<ModificationRole> GetModificationRoles()
+        public IEnumerable<IModificationGroup> GetModificationGroups()
         {
             throw new NotImplementedException();
         }
 
-        public IEnumerable<IModification> GetModificationsByRole(ModificationRole role)
+        public IEnumerable<IModification> GetModificationsByGroup(IModificationGroup group)
         {
             throw new NotImplementedException();
         }
 
-        public IEnumerable<IonType> GetIonTypes()
+        public IEnumerable<IIonType> GetIonTypes()
         {
             throw new NotImplementedException();
         }
@@ -705,22 +718,22 @@ where i.id = @resid;", conn);
         /// <summary>
         /// The element data comes from MockElementProvider, created once and reused.
         /// </summary>
-        public IElement GetElement(int atomicNumber)
+        public IElement GetElement(int atomicNumber, int? fixedIsotopeNumber = null)
         {
             if (_elementProvider == null)
             {
                 _elementProvider = new MockElementProvider();
             }
-            return _elementProvider.GetElement(atomicNumber);
+            return _elementProvider.GetElement(atomicNumber, fixedIsotopeNumber);
         }
 
-        public IElement GetElement(string symbol)
+        public IElement GetElement(ReadOnlySpan<char> symbol, int? fixedIsotopeNumber = null)
         {
             if (_elementProvider == null)
             {
                 _elementProvider = new MockElementProvider();
             }
-            return _elementProvider.GetElement(symbol);
+            return _elementProvider.GetElement(symbol, fixedIsotopeNumber);
         }
 
         public IEnumerable<IElement> GetElements()
@@ -733,11 +746,11 @@ where i.id = @resid;", conn);
         }
         #endregion
 
-        public FragmentationMethod GetFragmentationMethod(string id)
+        public IFragmentationMethod GetFragmentationMethod(string id)
         {
             return new MockStandardInformationProvider().GetFragmentationMethod(id);
         }
-        public IEnumerable<FragmentationMethod> GetFragmentationMethods()
+        public IEnumerable<IFragmentationMethod> GetFragmentationMethods()
         {
             return new MockStandardInformationProvider().GetFragmentationMethods();
         }

@@ -1,0 +1,10 @@
+namespace TopDown.Biochemistry
+{
+    /// <summary>
+    /// Which terminus a terminal modification sits on.
+    /// </summary>
+    public enum TerminalModificationTypeHack
+    {
+        NTerm
+    }
+}
