@@ -6,6 +6,7 @@ using TopDown.InstrumentData;
 using TopDown.IO;
 using TopDown.Results;
 using TopDownProteomics.Biochemistry;
+using ModifiedAminoAcid = TopDown.Biochemistry.ModifiedResidue;
 
 namespace TopDown
 {
@@ -58,12 +59,11 @@ namespace TopDown
         }
 
         /// <summary>
-        /// Named DeltaM but checks for the DeltaS tag; true when any match tag has that type, false
-        /// when there are none.
+        /// True when the match is flagged as a delta-M match.
         /// </summary>
         public static bool IsDeltaM(this ObservedIonMatch match)
         {
-            return match.MatchTags.Any(m => m.Tag == MatchTagType.DeltaS);
+            return match.IsDeltaM;
         }
     }
 }
