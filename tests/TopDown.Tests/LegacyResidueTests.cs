@@ -54,7 +54,8 @@ namespace TopDown.Tests
 
             var info = resid.ConvertResidToSequence(new MockCoreInformationProvider());
             Assert.Equal("ACS", info.Sequence);
-            Assert.Equal((1, 57.02146), Assert.Single(info.CustomModificationIndexes));
+            var custom = Assert.Single(info.CustomModificationIndexes);
+            Assert.Equal((1, 57.02146), (custom.Index, custom.Mass));
             var feature = Assert.Single(info.Features);
             Assert.Equal((2, "RESID", 21), (feature.StartIndex, feature.ModificationSetId, feature.ModificationId));
         }

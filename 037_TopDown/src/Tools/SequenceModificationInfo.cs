@@ -13,6 +13,6 @@ namespace TopDown.Tools
 
         public List<ProteinFeature> Features { get; } = new List<ProteinFeature>();
 
-        public List<(int Index, double Mass)> CustomModificationIndexes { get; } = new List<(int Index, double Mass)>();
+        public List<CustomMassIndexPair> CustomModificationIndexes { get; } = new List<CustomMassIndexPair>();
     }
 }

@@ -5,15 +5,33 @@ using TopDown.Proteomics;
 
 namespace TopDown.Tools
 {
-    /// <summary>
-    /// Reads the RESID strings the protein_form tables store: "(n)" before a residue is RESID
-    /// modification n on it, "[x]" before a residue is a custom mass of x Da on it; every other
-    /// character is a residue. For example, "(21)MA[15.99]K" gives "MAK" with RESID 21 at index 0
-    /// and 15.99 Da at index 2.
-    /// </summary>
-    public static class ResidStringExtensions
+    public static partial class Utility
     {
-        public static SequenceModificationInfo ConvertResidToSequence(this string resid, ICoreInformationProvider informationProvider)
+        /// <summary>
+        /// The modification name of a UniProt feature description as the resid_swissprot table
+        /// holds it: the text before any "; ..." note, without a closing period or surrounding
+        /// spaces. For example, "Phosphoserine; by CK2." gives "Phosphoserine".
+        /// </summary>
+        public static string CleanUniprotIdentifier(string identifier)
+        {
+            var clean = identifier;
+            var note = clean.IndexOf(';');
+
+            if (note >= 0)
+            {
+                clean = clean.Substring(0, note);
+            }
+
+            return clean.Trim().TrimEnd('.').Trim();
+        }
+
+        /// <summary>
+        /// Reads the RESID strings the protein_form tables store: "(n)" before a residue is RESID
+        /// modification n on it, "[x]" before a residue is a custom mass of x Da on it; every other
+        /// character is a residue. For example, "(21)MA[15.99]K" gives "MAK" with RESID 21 at index 0
+        /// and 15.99 Da at index 2.
+        /// </summary>
+        public static SequenceModificationInfo ConvertResidToSequence(this string resid, ICoreInformationProvider informationProvider = null)
         {
             var info = new SequenceModificationInfo();
             var sequence = new StringBuilder(resid.Length);
@@ -47,8 +65,8 @@ namespace TopDown.Tools
                     continue;
                 }
 
-                // Residue symbols are checked against the provider, so an unknown letter fails here.
-                informationProvider.GetResidue(resid[i]);
+                // With a provider, residue symbols are checked against it, so an unknown letter fails here.
+                informationProvider?.GetResidue(resid[i]);
 
                 if (residId.HasValue)
                 {
@@ -58,7 +76,7 @@ namespace TopDown.Tools
 
                 if (customMass.HasValue)
                 {
-                    info.CustomModificationIndexes.Add((sequence.Length, customMass.Value));
+                    info.CustomModificationIndexes.Add(new CustomMassIndexPair(sequence.Length, customMass.Value));
                     customMass = null;
                 }
 
