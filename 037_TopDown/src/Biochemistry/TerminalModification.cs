@@ -9,6 +9,13 @@ namespace TopDown.Biochemistry
     /// </summary>
     public class TerminalModification
     {
+        public TerminalModification(TerminalModificationTypeHack type)
+        {
+            Type = type;
+        }
+
+        public TerminalModificationTypeHack Type { get; }
+
         /// <summary>
         /// The RESID id of the terminal modification on the given residue; a residue RESID has no
         /// such entry for throws.

@@ -57,7 +57,7 @@ namespace TopDown.Database
                     // apply general modification filter
                     if (!includePtms)
                     {
-                        isoformSequence.Features.RemoveAll(x => x.Type == ProteinFeatureType.Modified);
+                        isoformSequence.Features.RemoveAll(x => x.Type == TopDown.Proteomics.ProteinFeatureType.ModifiedResidue);
                     }
 
                     // apply modification filters
@@ -65,14 +65,14 @@ namespace TopDown.Database
                     {
                         // Only RESID-set modifications are filtered by id; modifications from
                         // other sets are kept.
-                        isoformSequence.Features.RemoveAll(x => x.Type == ProteinFeatureType.Modified && ((IModificationIdentifier)x).ModificationSetId == "RESID" && !residsToConsider.Contains(((IModificationIdentifier)x).ModificationId));
+                        isoformSequence.Features.RemoveAll(x => x.Type == TopDown.Proteomics.ProteinFeatureType.ModifiedResidue && ((IModificationIdentifier)x).ModificationSetId == "RESID" && !residsToConsider.Contains(((IModificationIdentifier)x).ModificationId));
                     }
 
                     if (residsToExclude != null)
                     {
                         // The exclude list compares against the id converted with Convert.ToInt32,
                         // while the include list uses the id as it is.
-                        isoformSequence.Features.RemoveAll(x => x.Type == ProteinFeatureType.Modified && ((IModificationIdentifier)x).ModificationSetId == "RESID" 
+                        isoformSequence.Features.RemoveAll(x => x.Type == TopDown.Proteomics.ProteinFeatureType.ModifiedResidue && ((IModificationIdentifier)x).ModificationSetId == "RESID" 
                             && residsToExclude.Contains(Convert.ToInt32(((IModificationIdentifier)x).ModificationId)));
                     }
 
@@ -124,7 +124,7 @@ namespace TopDown.Database
         /// Builds the FASTA-style header, e.g. "&gt;P12345, P12345-2; Alt Splice Form X in Base
         /// description".
         /// </summary>
-        private string GetFullDescription(CandidateIsoformSequence candidate)
+        private string GetFullDescription(ICandidateIsoformSequence candidate)
         {
             var descriptionFragments = new List<string>();
  
@@ -136,7 +136,7 @@ namespace TopDown.Database
             if (candidate.AppliedSequenceFeatures != null && candidate.ContainsEndogenousCleavage)
             {
                 // SingleOrDefault throws if more than one mature protein feature has been applied.
-                IProteinFeature cleavage = candidate.AppliedSequenceFeatures.SingleOrDefault(x => x.Type == ProteinFeatureType.MatureProtein);
+                IProteinFeature cleavage = candidate.AppliedSequenceFeatures.SingleOrDefault(x => x.Type == TopDown.Proteomics.ProteinFeatureType.EndogenousCleavage);
                 if (cleavage != null)
                 {
                     descriptionFragments.Add(string.Format("{0}{1} [{2}-{3}]",
@@ -151,7 +151,7 @@ namespace TopDown.Database
             string processedDescription = descriptionFragments.Count > 0 ? string.Join(", ", descriptionFragments) + " in " : null;
 
             var fasta = String.Format(">{0}, {1}; {2}{3}",
-                candidate.Isoform.ProteinEntry.UniProtId, candidate.Isoform.AccessionNumber, processedDescription,
+                candidate.Isoform.ProteinEntry.GeneName, candidate.Isoform.AccessionNumber, processedDescription,
                 candidate.Isoform.ProteinEntry.Description);
 
             return fasta;
@@ -164,14 +164,14 @@ namespace TopDown.Database
         private class SequenceFeatures : ISequenceFeatures
         {
  
-            public SequenceFeatures(Peptide peptide, CandidateIsoformSequence candidate) : this(candidate)
+            public SequenceFeatures(IPeptide peptide, ICandidateIsoformSequence candidate) : this(candidate)
             {
                 Sequence = peptide.Sequence;
                 IsModified = candidate.ContainsSequenceVariant;
                 IsAlternateIsoform = candidate.Isoform.IsAlternateIsoform;
                 ContainsNTerminus = peptide.ContainsNTerminus;
                 ContainsCTerminus = peptide.ContainsCTerminus;
-                UniProtId = candidate.Isoform.ProteinEntry.UniProtId;
+                UniProtId = candidate.Isoform.ProteinEntry.GeneName;
                 AccessionNumber = candidate.Isoform.AccessionNumber;
                 BaseDescription = candidate.Isoform.ProteinEntry.Description;
                 // The fragment added is the isoform description, not the peptide description,
@@ -184,21 +184,21 @@ namespace TopDown.Database
             }
 
 
-            public SequenceFeatures(CandidateIsoformSequence candidate)
+            public SequenceFeatures(ICandidateIsoformSequence candidate)
             {
                 Sequence = candidate.Sequence;
                 IsModified = candidate.ContainsSequenceVariant;
                 IsAlternateIsoform = candidate.Isoform.IsAlternateIsoform;
                 ContainsNTerminus = candidate.ContainsNTerminus;
                 ContainsCTerminus = candidate.ContainsCTerminus;
-                UniProtId = candidate.Isoform.ProteinEntry.UniProtId;
+                UniProtId = candidate.Isoform.ProteinEntry.GeneName;
                 AccessionNumber = candidate.Isoform.AccessionNumber;
                 BaseDescription = candidate.Isoform.ProteinEntry.Description;
                 AddDescriptionFragments(candidate);
                 Features = new List<IProteinFeature>(candidate.PossibleModifications);
             }
 
-            private void AddDescriptionFragments(CandidateIsoformSequence candidate)
+            private void AddDescriptionFragments(ICandidateIsoformSequence candidate)
             {
                 if (candidate.Isoform.IsAlternateIsoform)
                 {
@@ -207,7 +207,7 @@ namespace TopDown.Database
 
                 if (candidate.AppliedSequenceFeatures != null && candidate.ContainsEndogenousCleavage)
                 {
-                    IProteinFeature cleavage = candidate.AppliedSequenceFeatures.SingleOrDefault(x => x.Type == ProteinFeatureType.MatureProtein);
+                    IProteinFeature cleavage = candidate.AppliedSequenceFeatures.SingleOrDefault(x => x.Type == TopDown.Proteomics.ProteinFeatureType.EndogenousCleavage);
                     if (cleavage != null)
                     {
                         AddDescriptionFragment(string.Format("{0}{1} [{2}-{3}]",

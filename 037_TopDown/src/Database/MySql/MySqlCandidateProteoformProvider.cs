@@ -176,9 +176,8 @@ namespace TopDown.Database.MySql
 
                         var proteoform = LegacyUtility.CreateProteoformFromResidString(reader.GetInt32Safe("fid").GetValueOrDefault(), sequence, _infoProvider, _translateNTerminalModification);
 
-                        // The entry has no UniProt id of its own: the id is kept as a cross-reference.
-                        var protein = new ProteinEntry(accessionNumber, null, description);
-                        protein.AddCrossReference("UniProtKB", uniprotId);
+                        // The older UniProt id is the entry's gene name, as ProteinEntryNh maps it.
+                        var protein = new ProteinEntry(accessionNumber, uniprotId, description);
 
                         var isoform = (ProteinIsoform)protein.CreateIsoform(protein.AccessionNumber, protein.Description, sequence);
                         isoform.Id = id;

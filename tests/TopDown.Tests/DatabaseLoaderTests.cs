@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using MySql.Data.MySqlClient;
+using TopDown.Database.MySql;
+using TopDown.Database.MySql.Legacy;
+using TopDown.Biochemistry;
+using TopDown.Database;
+using TopDown.Mocks;
+using TopDown.Proteomics;
+using Xunit;
+
+namespace TopDown.Tests
+{
+    /// <summary>
+    /// DatabaseLoader.LoadShotgunAnnotatedEntry into gene submitters joined by MultipleGeneSubmitter,
+    /// with the legacy MySQL reference data (a DB_index on the MariaDB server on localhost) as the
+    /// core information provider.
+    /// </summary>
+    [Collection("DB_index")]
+    public class DatabaseLoaderTests : IDisposable
+    {
+        private const string Server = "localhost";
+        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "topdown";
+        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "topdown";
+
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "mysqlload-" + Guid.NewGuid().ToString("N"));
+
+        public DatabaseLoaderTests()
+        {
+            Directory.CreateDirectory(_folder);
+            DropIndex();
+        }
+
+        public void Dispose()
+        {
+            DropIndex();
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        private static void DropIndex()
+        {
+            using var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString(Server, User, Password, null));
+            connection.Open();
+            MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE IF EXISTS DB_index");
+        }
+
+        private string Write(string name, params string[] rows)
+        {
+            var path = Path.Combine(_folder, name);
+            File.WriteAllLines(path, rows);
+            return path;
+        }
+
+        [Fact]
+        public void LoadShotgunAnnotatedEntry_SubmitsTheGeneAndEveryExpandedForm()
+        {
+            var source = new MySqlDataSource(User, Password, Server);
+            source.DBIndex_CreateDatabase();
+            source.DBIndex_LoadData(
+                Write("aa.txt", "1\tMethionine\tMet\tM\t131.04049\t131.1926", "2\tAlanine\tAla\tA\t71.03711\t71.0788",
+                    "3\tSerine\tSer\tS\t87.03203\t87.0782", "4\tLysine\tLys\tK\t128.09496\t128.1741"),
+                Write("fixed.txt", "1\tCarbamidomethyl\tC\t57.02146\t57.0513\tIAA"),
+                Write("patch.txt", "patch1\tfirst patch\t1\t0"),
+                Write("ptm.txt", "37\tAA0037\tO-phospho-L-serine\t79.9799\t79.96633\tS\t1\t2\t0",
+                    "41\tAA0041\tN-acetyl-L-alanine\t42.0367\t42.01057\tA\t1\t3\t1",
+                    "49\tAA0049\tN-acetyl-L-methionine\t42.0367\t42.01057\tM\t1\t3\t1"),
+                Write("ptmtype.txt", "2\tphosphorylation\t79.9799\t79.96633\tMOD_RES\tphospho\tPhosphoprotein\tf00"),
+                Write("resid.txt", "1\t37\tPhosphoserine"),
+                "\t",
+                true);
+            var provider = MySqlStandardInformationProvider.GetAndFillCaches(User, Password, Server);
+
+            var entry = new ProteinEntry("P12345", "TEST_HUMAN", "Test protein");
+            var isoform = (ProteinIsoform)entry.CreateIsoform("P12345", "Test protein", "MASKS");
+            // RESID 37 (O-phospho-L-serine) possible on both serines.
+            var candidate = new CandidateIsoformSequence(isoform, null, new[] { ProteinFeature.CreateResidPtm(2, 37), ProteinFeature.CreateResidPtm(4, 37) })
+            {
+                Sequence = "MASKS",
+                ContainsNTerminus = true,
+                ContainsCTerminus = true
+            };
+            isoform.CandidateIsoformSequences = new List<ICandidateIsoformSequence> { candidate };
+
+            var first = new MockGeneSubmitter();
+            var second = new MockGeneSubmitter();
+            var submitter = new MultipleGeneSubmitter { GeneSubmitters = { first, second } };
+
+            new DatabaseLoader().LoadShotgunAnnotatedEntry(entry, submitter, provider,
+                new[] { new TerminalModification(TerminalModificationTypeHack.NTerm) });
+
+            Assert.Equal(new[] { ">TEST_HUMAN, P12345; Test protein" }, first.Genes);
+            Assert.Equal(first.ProteinForms.Select(x => x.Sequence), second.ProteinForms.Select(x => x.Sequence));
+
+            var forms = first.ProteinForms.Select(x => x.Sequence).ToList();
+            // With and without the methionine, each with and without N-terminal acetylation (RESID
+            // 49 on M, 41 on A, kept on every form made from it); each shotgun annotated: only the
+            // terminal modification, all phosphoserines, and each phosphoserine alone.
+            Assert.Equal(new[]
+            {
+                "MASKS", "MA(37)SK(37)S", "MA(37)SKS", "MASK(37)S",
+                "(49)MASKS", "(49)MA(37)SK(37)S", "(49)MA(37)SKS", "(49)MASK(37)S",
+                "ASKS", "A(37)SK(37)S", "A(37)SKS", "ASK(37)S",
+                "(41)ASKS", "(41)A(37)SK(37)S", "(41)A(37)SKS", "(41)ASK(37)S",
+            }, forms);
+        }
+    }
+}
