@@ -11,14 +11,15 @@ namespace TopDown.Tests
 {
     /// <summary>
     /// The legacy MySQL protein databases, against the MariaDB server on localhost that .ci/run starts
-    /// (user and password from TOPDOWN_MYSQL_USER / TOPDOWN_MYSQL_PASSWORD, tdlegacy/tdlegacy by default).
+    /// (user and password from TOPDOWN_MYSQL_USER / TOPDOWN_MYSQL_PASSWORD, topdown/topdown by default).
     /// One class, so its tests never run at the same time (they share the DB_index database).
     /// </summary>
+    [Collection("DB_index")]
     public class MySqlLegacyTests : IDisposable
     {
         private const string Server = "localhost";
-        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "tdlegacy";
-        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "tdlegacy";
+        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "topdown";
+        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "topdown";
 
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "mysqlidx-" + Guid.NewGuid().ToString("N"));
 
