@@ -66,6 +66,8 @@ namespace TopDown
 
         public int MaximumFragmentIsotopeOffsets { get; set; }
 
+        public int MaximumPTMsPerIsoform { get; set; }
+
         public ListType PsiModListType { get; set; }
 
         public ICollection<int> PsiModListIds { get; set; }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using TopDown.InstrumentData;
+using TopDown.Search;
 
 namespace TopDown.Results
 {
@@ -19,6 +20,8 @@ namespace TopDown.Results
         {
             Target = target;
         }
+
+        public int Id { get; set; }
 
         public Target Target { get; set; }
 
@@ -50,6 +53,17 @@ namespace TopDown.Results
         public void AddMatchingTheoreticalFragments(IEnumerable<MatchedTheoreticalFragment> fragments)
         {
             _matchingFragments.AddRange(fragments);
+        }
+
+        /// <summary>
+        /// A hit of the proteoform on this coverage's matching fragments (add them first: the hit
+        /// counts its N- and C-terminal ions when made), added to Hits and pointing back here.
+        /// </summary>
+        public Hit CreateAndAddNewHit(ICandidateProteoform proteoform)
+        {
+            var hit = new Hit(proteoform, _matchingFragments) { FragmentCoverage = this };
+            Hits.Add(hit);
+            return hit;
         }
     }
 }

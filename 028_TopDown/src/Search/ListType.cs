@@ -6,6 +6,7 @@ namespace TopDown.Search
     public enum ListType
     {
         All,
-        FixedOnly
+        FixedOnly,
+        None
     }
 }

@@ -13,6 +13,9 @@ using TopDown.Tools;
 using TopDown.Search;
 using TopDown.MassSpectrometry;
 using TopDown.Proteomics;
+using TopDown.ResultReport;
+using IIonType = TopDown.MassSpectrometry.IIonType;
+using IModification = TopDown.Biochemistry.IModification;
 
 namespace TopDown.IO
 {
@@ -81,24 +84,22 @@ namespace TopDown.IO
 							{
 								foreach (PufMatchingFragment pmf in ph.MatchingFragmentList.MatchingFragments)
 								{
-									MatchingTheoreticalFragment mtf = new MatchingTheoreticalFragment
+									MatchedTheoreticalFragment mtf = new MatchedTheoreticalFragment(pmf.Name,
+										(IIonType) this.GetIonType(pmf.Name.Substring(0, 1), informationProvider))
 									{
-										Name = pmf.Name,
 										TheoreticalMass = pmf.TheoreticalMass,
 										IonNumber = Convert.ToInt32(pmf.Name.Substring(1))
 									};
-									mtf.IonType =
-										(IIonType) this.GetIonType(mtf.Name.Substring(0, 1), informationProvider);
 									if (mtf.IonType != null)
 									{
 										int ionNum = Convert.ToInt32(mtf.Name.Substring(1));
-										if (mtf.IonType.Terminus == Terminus.NTerminus)
+										if (mtf.IonType.Terminus == Terminus.N)
 										{
 											// Cleavage sites are zero-based bonds. With
 											// SequenceLength 100, b5 gives 4 and y5 gives 95.
 											mtf.CleavageSiteIndex = ionNum - 1;
 										}
-										else if (mtf.IonType.Terminus == Terminus.CTerminus)
+										else if (mtf.IonType.Terminus == Terminus.C)
 										{
 											mtf.CleavageSiteIndex = ph.SequenceLength - ionNum;
 										}
@@ -109,16 +110,18 @@ namespace TopDown.IO
 										// CreateTarget fills only when parseMatchingFragments is
 										// true, the same flag that guards this loop. An id not
 										// among the experiment's fragments throws.
-										mtf.CreateAndAddMatch(fragHash[pm.Id], pm.MassDifferenceDa, pm.MassDifferencePPM);
+										mtf.CreateAndAddMatch(InferredMassFromSummary.Create(fragHash[pm.Id]), pm.MassDifferenceDa, pm.MassDifferencePPM);
 									}
 
-									topDownTargetCoverage.AddMatchingTheoreticalFragment(mtf);
+									topDownTargetCoverage.AddMatchingTheoreticalFragments(new[] { mtf });
 								}
 							}
 						}
 
-						ProteinInfo pi = Utility.ParseProteinDescription(ph.Description);
+						ProteinEntryResultInfo pi = Utility.ParseProteinDescription(ph.Description);
 						Hit h = topDownTargetCoverage.CreateAndAddNewHit(this.CreateProteoformTree(ph, pi, informationProvider));
+						// The hash is taken after all modifications are added.
+						h.HashCode = ProteomicsUtility.CreateHashFromModifications(h.Proteoform.Proteoform.Modifications);
 						h.MassDifferenceDaltons = ph.MassDifferenceDa;
 						h.MassDifferencePpm = ph.MassDifferencePPM;
 						// Only "p_score" is read and other scores are ignored. Lambda and
@@ -139,31 +142,31 @@ namespace TopDown.IO
 			return new TargetFragmentCoveragesPair(t, tcs);
 		}
 
-		private IonType GetIonType(string shortName, ICoreInformationProvider informationProvider)
+		private IIonType GetIonType(string shortName, ICoreInformationProvider informationProvider)
 		{
 			if (shortName.StartsWith("A"))
 			{
-				return informationProvider.GetIonType(IonPair.AX, Terminus.NTerminus);
+				return informationProvider.GetIonType(IonPair.AX, Terminus.N);
 			}
 			if (shortName.StartsWith("X"))
 			{
-				return informationProvider.GetIonType(IonPair.AX, Terminus.CTerminus);
+				return informationProvider.GetIonType(IonPair.AX, Terminus.C);
 			}
 			if (shortName.StartsWith("B"))
 			{
-				return informationProvider.GetIonType(IonPair.BY, Terminus.NTerminus);
+				return informationProvider.GetIonType(IonPair.BY, Terminus.N);
 			}
 			if (shortName.StartsWith("Y"))
 			{
-				return informationProvider.GetIonType(IonPair.BY, Terminus.CTerminus);
+				return informationProvider.GetIonType(IonPair.BY, Terminus.C);
 			}
 			if (shortName.StartsWith("C"))
 			{
-				return informationProvider.GetIonType(IonPair.CZ, Terminus.NTerminus);
+				return informationProvider.GetIonType(IonPair.CZ, Terminus.N);
 			}
 			if (shortName.StartsWith("Z"))
 			{
-				return informationProvider.GetIonType(IonPair.CZ, Terminus.CTerminus);
+				return informationProvider.GetIonType(IonPair.CZ, Terminus.C);
 			}
 			throw new Exception("Cannot find ion type.");
 		}
@@ -221,51 +224,42 @@ namespace TopDown.IO
 			return (pe.Intacts.Count == 1 && pe.Intacts.First().MonoisotopicMass == 55555.55 && pe.Intacts.First().AverageMass == 55555.55);
 		}
 
-		private ChemicalProteoform CreateProteoformTree(PufHit hit, ProteinInfo proteinInfo, ICoreInformationProvider provider)
+		private ICandidateProteoform CreateProteoformTree(PufHit hit, ProteinEntryResultInfo proteinInfo, ICoreInformationProvider provider)
 		{
-			ProteinEntry pe = new ProteinEntry();
+			string accessionNumber;
+			string description;
 			if (proteinInfo != null)
 			{
-				pe.AccessionNumber = proteinInfo.Accession;
-				pe.UniProtId = proteinInfo.UniprotId;
-				pe.Description = proteinInfo.Description;
+				accessionNumber = proteinInfo.Accession;
+				description = proteinInfo.Description;
 			}
 			else
 			{
-				pe.AccessionNumber = "UNKNOWN";
-				pe.UniProtId = "UNKNOWN";
-				pe.Description = hit.Description;
+				accessionNumber = "UNKNOWN";
+				description = hit.Description;
 			}
 			// This removes every "-" together with the digits that follow it, so "P12345-2"
 			// becomes "P12345".
-			pe.AccessionNumber = Regex.Replace(pe.AccessionNumber, @"\-\d*", string.Empty);
+			accessionNumber = Regex.Replace(accessionNumber, @"\-\d*", string.Empty);
 
 			// Keeps only the full name from a "RecName: Full=...;" description. Other descriptions
 			// pass through unchanged.
-			Match m = Regex.Match(pe.Description, "RecName: Full=(.*?);");
+			Match m = Regex.Match(description, "RecName: Full=(.*?);");
 			if (m.Success)
 			{
-				pe.Description = m.Groups[1].Value;
+				description = m.Groups[1].Value;
 			}
+			ProteinEntry pe = new ProteinEntry(accessionNumber, null, description);
 			SequenceModificationInfo smi = Utility.ConvertResidToSequence(hit.MatchingSequence.Resid, provider);
-			ProteinIsoform pi = new ProteinIsoform
-			{
-				ProteinEntry = pe, Sequence = smi.Sequence
-			};
+			ProteinIsoform pi = new ProteinIsoform(accessionNumber, pe, null, smi.Sequence);
 
-			ChemicalProteoform cp = new ChemicalProteoform
-			{
-				Sequence = smi.Sequence,
-				MonoisotopicMass = hit.TheoreticalMass
-			};
-			cp.AddIsoform(pi);
+			ChemicalProteoform cp = new ChemicalProteoform(smi.Sequence);
             foreach (ProteinFeature pf in smi.Features)
             {
                 cp.AddModification(pf.StartIndex, pf);
             }
-			// The hash is taken after all modifications are added, so this step must stay last.
-			cp.HashCode = EncryptionUtility.CreateProteoformModificationsHash(cp.Modifications.ToList());
-			return cp;
+			return CandidateProteoform.Create(new ResultChemicalProteoform(cp, hit.TheoreticalMass, 0,
+				new BiologicalProteoform(pi, cp, null, 0, smi.Sequence.Length - 1)), provider);
 		}
 
 		public PufExperiment CreatePufExperiment(Target target, IExtendedInformationProvider informationProvider,
@@ -375,27 +369,27 @@ namespace TopDown.IO
 				foreach (Hit h in fc.Hits)
 				{
 					index += 1;
-					ChemicalProteoform cp = h.Proteoform;
-					ProteinIsoform pi = cp.GetIsoforms().First();
-					ProteinEntry pe = pi.ProteinEntry;
+					IResultChemicalProteoform cp = h.Proteoform.Proteoform;
+					IProteinIsoformSummary pi = cp.BiologicalProteoform.Isoform;
+					string description = pi.ProteinEntry.Description;
 					// Carriage returns and line feeds are replaced with spaces in the protein
 					// entry's Description before it is copied into the hit.
-					if (pe.Description.Contains('\r'))
+					if (description.Contains('\r'))
 					{
-						pe.Description = pe.Description.Replace('\r', ' ');
+						description = description.Replace('\r', ' ');
 					}
-					if (pe.Description.Contains('\n'))
+					if (description.Contains('\n'))
 					{
-						pe.Description = pe.Description.Replace('\n', ' ');
+						description = description.Replace('\n', ' ');
 					}
 					PufHit ph = new PufHit
 					{
 						Id = index,
-						Description = pe.Description,
+						Description = description,
 						MassDifferenceDa = h.MassDifferenceDaltons,
 						MassDifferencePPM = h.MassDifferencePpm,
 						SequenceLength = cp.Sequence.Length,
-						TheoreticalMass = cp.MonoisotopicMass
+						TheoreticalMass = cp.GetMass(MassType.Monoisotopic)
 					};
 					if (!String.IsNullOrEmpty(pi.Description))
 					{
@@ -416,7 +410,7 @@ namespace TopDown.IO
 					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2")));
 					ph.Scores.Add(new PufNameValuePair("mcluckey_score", "0.0"));
 
-					foreach (MatchingTheoreticalFragment mf in fc.MatchingFragments)
+					foreach (MatchedTheoreticalFragment mf in fc.MatchingFragments)
 					{
 						PufMatchingFragment pmf = new PufMatchingFragment
 						{
@@ -428,12 +422,12 @@ namespace TopDown.IO
 						{
 							case IonPair.AX:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.AIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.XIons += 1;
 										break;
@@ -442,12 +436,12 @@ namespace TopDown.IO
 								}
 							case IonPair.BY:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.BIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.YIons += 1;
 										break;
@@ -456,12 +450,12 @@ namespace TopDown.IO
 								}
 							case IonPair.CZ:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.CIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.ZdotIons += 1;
 										break;
@@ -473,7 +467,7 @@ namespace TopDown.IO
 						{
 							PufMatch m = new PufMatch()
 							{
-								Id = oim.MatchingFragment.Id,
+								Id = InferredMassFromSummary.GetSummary(oim.MatchingFragment).Id,
 								IsDeltaM = oim.IsDeltaM(),
 								MassDifferenceDa=oim.MassDifferenceDaltons,
 								MassDifferencePPM = oim.MassDifferencePpm
@@ -483,15 +477,12 @@ namespace TopDown.IO
 						ph.MatchingFragmentList.MatchingFragments.Add(pmf);
 					}
 
-					List<IIndexedModification> mods = h.Proteoform.Modifications.ToList();
+					List<IIndexedModificationIdentifier> mods = cp.Modifications.ToList();
 					if (mods.Count > 0)
 					{
-						foreach (IIndexedModification mod in mods)
+						foreach (IIndexedModificationIdentifier mod in mods)
 						{
-							// Every modification must be a ProteoformModification or the cast
-							// throws.
-							ProteoformModification pMod = (ProteoformModification)mod;
-							IModification im = informationProvider.GetEquivalentModification(pMod.ModificationSetId, pMod.ModificationId, "RESID");
+							IModification im = informationProvider.GetEquivalentModification(mod.ModificationSetId, mod.ModificationId, "RESID");
 							if (im != null)
 							{
 								PtmGroup pg = mySqlInformationProvider.GetPtmGroupForResid(im.ModificationId);
@@ -579,25 +570,25 @@ namespace TopDown.IO
 				}
 				foreach (Hit h in fc.Hits)
 				{
-					ChemicalProteoform cp = h.Proteoform;
-					ProteinIsoform pi = cp.GetIsoforms().First();
-					ProteinEntry pe = pi.ProteinEntry;
-					if (pe.Description.Contains('\r'))
+					IResultChemicalProteoform cp = h.Proteoform.Proteoform;
+					IProteinIsoformSummary pi = cp.BiologicalProteoform.Isoform;
+					string description = pi.ProteinEntry.Description;
+					if (description.Contains('\r'))
 					{
-						pe.Description = pe.Description.Replace('\r', ' ');
+						description = description.Replace('\r', ' ');
 					}
-					if (pe.Description.Contains('\n'))
+					if (description.Contains('\n'))
 					{
-						pe.Description = pe.Description.Replace('\n', ' ');
+						description = description.Replace('\n', ' ');
 					}
 					PufHit ph = new PufHit
 					{
 						Id = innerIndex++,
-						Description = pe.Description,
+						Description = description,
 						MassDifferenceDa = h.MassDifferenceDaltons,
 						MassDifferencePPM = h.MassDifferencePpm,
 						SequenceLength = cp.Sequence.Length,
-						TheoreticalMass = cp.MonoisotopicMass
+						TheoreticalMass = cp.GetMass(MassType.Monoisotopic)
 					};
 					if (!String.IsNullOrEmpty(pi.Description))
 					{
@@ -618,7 +609,7 @@ namespace TopDown.IO
 
 					// Every matching fragment of the coverage is copied into each of its hits, so
 					// hits from one coverage carry identical fragment lists and counts.
-					foreach (MatchingTheoreticalFragment mf in fc.MatchingFragments)
+					foreach (MatchedTheoreticalFragment mf in fc.MatchingFragments)
 					{
 						PufMatchingFragment pmf = new PufMatchingFragment
 						{
@@ -632,12 +623,12 @@ namespace TopDown.IO
 						{
 							case IonPair.AX:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.AIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.XIons += 1;
 										break;
@@ -646,12 +637,12 @@ namespace TopDown.IO
 								}
 							case IonPair.BY:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.BIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.YIons += 1;
 										break;
@@ -660,12 +651,12 @@ namespace TopDown.IO
 								}
 							case IonPair.CZ:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.CIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.ZdotIons += 1;
 										break;
@@ -676,7 +667,7 @@ namespace TopDown.IO
 						foreach (ObservedIonMatch oim in mf.Matches)
 						{
 							PufMatch m = new PufMatch { 
-								Id = oim.MatchingFragment.Id, 
+								Id = InferredMassFromSummary.GetSummary(oim.MatchingFragment).Id, 
 								IsDeltaM = oim.IsDeltaM(),
 								MassDifferenceDa=oim.MassDifferenceDaltons,
 								MassDifferencePPM = oim.MassDifferencePpm
@@ -686,10 +677,10 @@ namespace TopDown.IO
 						ph.MatchingFragmentList.MatchingFragments.Add(pmf);
 					}
 
-					List<IIndexedModification> mods = h.Proteoform.Modifications.ToList();
+					List<IIndexedModificationIdentifier> mods = cp.Modifications.ToList();
 					if (mods.Count > 0)
 					{
-						foreach (IIndexedModification mod in mods)
+						foreach (IIndexedModificationIdentifier mod in mods)
 						{
 							IModification im = informationProvider.GetEquivalentModification(mod.ModificationSetId, mod.ModificationId, "RESID");
 							if (im != null)
@@ -765,25 +756,25 @@ namespace TopDown.IO
 				}
 				foreach (Hit h in fc.Hits)
 				{
-					ChemicalProteoform cp = h.Proteoform;
-					ProteinIsoform pi = cp.GetIsoforms().First();
-					ProteinEntry pe = pi.ProteinEntry;
-					if (pe.Description.Contains('\r'))
+					IResultChemicalProteoform cp = h.Proteoform.Proteoform;
+					IProteinIsoformSummary pi = cp.BiologicalProteoform.Isoform;
+					string description = pi.ProteinEntry.Description;
+					if (description.Contains('\r'))
 					{
-						pe.Description = pe.Description.Replace('\r', ' ');
+						description = description.Replace('\r', ' ');
 					}
-					if (pe.Description.Contains('\n'))
+					if (description.Contains('\n'))
 					{
-						pe.Description = pe.Description.Replace('\n', ' ');
+						description = description.Replace('\n', ' ');
 					}
 					PufHit ph = new PufHit
 					{
 						Id = innerIndex++,
-						Description = pe.Description,
+						Description = description,
 						MassDifferenceDa = h.MassDifferenceDaltons,
 						MassDifferencePPM = h.MassDifferencePpm,
 						SequenceLength = cp.Sequence.Length,
-						TheoreticalMass = cp.MonoisotopicMass
+						TheoreticalMass = cp.GetMass(MassType.Monoisotopic)
 					};
 					if (!String.IsNullOrEmpty(pi.Description))
 					{
@@ -802,7 +793,7 @@ namespace TopDown.IO
 					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2")));
 					ph.Scores.Add(new PufNameValuePair("mcluckey_score", "0.0"));
 
-					foreach (MatchingTheoreticalFragment mf in fc.MatchingFragments)
+					foreach (MatchedTheoreticalFragment mf in fc.MatchingFragments)
 					{
 						PufMatchingFragment pmf = new PufMatchingFragment
 						{
@@ -814,12 +805,12 @@ namespace TopDown.IO
 						{
 							case IonPair.AX:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.AIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.XIons += 1;
 										break;
@@ -828,12 +819,12 @@ namespace TopDown.IO
 								}
 							case IonPair.BY:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.BIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.YIons += 1;
 										break;
@@ -842,12 +833,12 @@ namespace TopDown.IO
 								}
 							case IonPair.CZ:
 								{
-									if (mf.IonType.Terminus == Terminus.NTerminus)
+									if (mf.IonType.Terminus == Terminus.N)
 									{
 										ph.MatchingFragmentList.CIons += 1;
 										break;
 									}
-									else if (mf.IonType.Terminus == Terminus.CTerminus)
+									else if (mf.IonType.Terminus == Terminus.C)
 									{
 										ph.MatchingFragmentList.ZdotIons += 1;
 										break;
@@ -859,7 +850,7 @@ namespace TopDown.IO
 						{
 							PufMatch m = new PufMatch
 							{
-								Id = oim.MatchingFragment.Id,
+								Id = InferredMassFromSummary.GetSummary(oim.MatchingFragment).Id,
 								IsDeltaM = oim.IsDeltaM(),
 								MassDifferenceDa = oim.MassDifferenceDaltons,
 								MassDifferencePPM = oim.MassDifferencePpm
@@ -869,10 +860,10 @@ namespace TopDown.IO
 						ph.MatchingFragmentList.MatchingFragments.Add(pmf);
 					}
 
-					List<IIndexedModification> mods = h.Proteoform.Modifications.ToList();
+					List<IIndexedModificationIdentifier> mods = cp.Modifications.ToList();
 					if (mods.Count > 0)
 					{
-						foreach (IIndexedModification mod in mods)
+						foreach (IIndexedModificationIdentifier mod in mods)
 						{
 							IModification im = informationProvider.GetEquivalentModification(mod.ModificationSetId, mod.ModificationId, "RESID");
 							if (im != null)
@@ -951,11 +942,11 @@ namespace TopDown.IO
 		/// <summary>
 		/// Create a RESID string from a ChemicalProteoform object.
 		/// </summary>
-		public static string CreateResidString(ChemicalProteoform proteoform, IExtendedInformationProvider informationProvider)
+		public static string CreateResidString(IChemicalProteoform proteoform, IExtendedInformationProvider informationProvider)
 		{
 			string seq = proteoform.Sequence;
 			// Two modifications at one index throw.
-			Dictionary<int, IIndexedModification> mods =
+			Dictionary<int, IIndexedModificationIdentifier> mods =
 				proteoform.Modifications.ToDictionary(x => x.Index);
 			// Without modifications the sequence is returned unchanged.
 			if (mods.Count == 0)
@@ -982,14 +973,14 @@ namespace TopDown.IO
 			return sb.ToString();
 		}
 
-		public static string CreateResidStringAssumingResidModifications(ChemicalProteoform proteoform)
+		public static string CreateResidStringAssumingResidModifications(IChemicalProteoform proteoform)
 		{
 			return CreateResidStringAssumingResidModifications(proteoform.Sequence, proteoform.Modifications);
 		}
 
-		public static string CreateResidStringAssumingResidModifications(string seq, ICollection<IIndexedModification> mods)
+		public static string CreateResidStringAssumingResidModifications(string seq, ICollection<IIndexedModificationIdentifier> mods)
 		{
-			Dictionary<int, IIndexedModification> modDict =
+			Dictionary<int, IIndexedModificationIdentifier> modDict =
 				mods.ToDictionary(x => x.Index);
 			if (modDict.Count == 0)
 			{
@@ -1000,7 +991,7 @@ namespace TopDown.IO
 			{
 				if (modDict.ContainsKey(i))
 				{
-					IIndexedModification desired =
+					IIndexedModificationIdentifier desired =
 						modDict[i];
 					// Unlike CreateResidString, no conversion is tried: any non-RESID modification
 					// that falls within the sequence throws.

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Text;
 using TopDown.Proteomics;
+using TopDown.ResultReport;
 
 namespace TopDown.Tools
 {
@@ -84,6 +85,47 @@ namespace TopDown.Tools
             }
 
             info.Sequence = sequence.ToString();
+            return info;
+        }
+
+        /// <summary>
+        /// Splits a PUF hit description, written as the accession, a space and the entry's
+        /// description ("P69905 RecName: Full=Hemoglobin subunit alpha;"), into its parts. A second
+        /// word holding an underscore is the UniProt id ("P69905 HBA_HUMAN Hemoglobin ..."), and a
+        /// "sp|P69905|HBA_HUMAN" first word gives both. A description without a space gives null.
+        /// </summary>
+        public static ProteinEntryResultInfo ParseProteinDescription(string description)
+        {
+            var text = description?.Trim();
+            var space = text == null ? -1 : text.IndexOf(' ');
+
+            if (space <= 0)
+            {
+                return null;
+            }
+
+            var info = new ProteinEntryResultInfo { Accession = text.Substring(0, space) };
+            var rest = text.Substring(space + 1).Trim();
+            var parts = info.Accession.Split('|');
+
+            if (parts.Length == 3)
+            {
+                info.Accession = parts[1];
+                info.UniprotId = parts[2];
+            }
+            else
+            {
+                var next = rest.IndexOf(' ');
+                var word = next < 0 ? rest : rest.Substring(0, next);
+
+                if (word.Contains('_') && !word.Contains('='))
+                {
+                    info.UniprotId = word;
+                    rest = next < 0 ? string.Empty : rest.Substring(next + 1).Trim();
+                }
+            }
+
+            info.Description = rest;
             return info;
         }
     }
