@@ -253,7 +253,7 @@ namespace TopDown.IO
 			SequenceModificationInfo smi = Utility.ConvertResidToSequence(hit.MatchingSequence.Resid, provider);
 			ProteinIsoform pi = new ProteinIsoform(accessionNumber, pe, null, smi.Sequence);
 
-			ChemicalProteoform cp = new ChemicalProteoform(smi.Sequence);
+			ChemicalProteoform cp = new ChemicalProteoform(smi.Sequence) { Modifications = new List<IIndexedModificationIdentifier>() };
             foreach (ProteinFeature pf in smi.Features)
             {
                 cp.AddModification(pf.StartIndex, pf);
@@ -477,7 +477,7 @@ namespace TopDown.IO
 						ph.MatchingFragmentList.MatchingFragments.Add(pmf);
 					}
 
-					List<IIndexedModificationIdentifier> mods = cp.Modifications.ToList();
+					List<IIndexedModificationIdentifier> mods = (cp.Modifications ?? new List<IIndexedModificationIdentifier>()).ToList();
 					if (mods.Count > 0)
 					{
 						foreach (IIndexedModificationIdentifier mod in mods)
@@ -677,7 +677,7 @@ namespace TopDown.IO
 						ph.MatchingFragmentList.MatchingFragments.Add(pmf);
 					}
 
-					List<IIndexedModificationIdentifier> mods = cp.Modifications.ToList();
+					List<IIndexedModificationIdentifier> mods = (cp.Modifications ?? new List<IIndexedModificationIdentifier>()).ToList();
 					if (mods.Count > 0)
 					{
 						foreach (IIndexedModificationIdentifier mod in mods)
@@ -860,7 +860,7 @@ namespace TopDown.IO
 						ph.MatchingFragmentList.MatchingFragments.Add(pmf);
 					}
 
-					List<IIndexedModificationIdentifier> mods = cp.Modifications.ToList();
+					List<IIndexedModificationIdentifier> mods = (cp.Modifications ?? new List<IIndexedModificationIdentifier>()).ToList();
 					if (mods.Count > 0)
 					{
 						foreach (IIndexedModificationIdentifier mod in mods)
@@ -947,7 +947,7 @@ namespace TopDown.IO
 			string seq = proteoform.Sequence;
 			// Two modifications at one index throw.
 			Dictionary<int, IIndexedModificationIdentifier> mods =
-				proteoform.Modifications.ToDictionary(x => x.Index);
+				(proteoform.Modifications ?? new List<IIndexedModificationIdentifier>()).ToDictionary(x => x.Index);
 			// Without modifications the sequence is returned unchanged.
 			if (mods.Count == 0)
 			{
@@ -975,7 +975,7 @@ namespace TopDown.IO
 
 		public static string CreateResidStringAssumingResidModifications(IChemicalProteoform proteoform)
 		{
-			return CreateResidStringAssumingResidModifications(proteoform.Sequence, proteoform.Modifications);
+			return CreateResidStringAssumingResidModifications(proteoform.Sequence, proteoform.Modifications ?? new List<IIndexedModificationIdentifier>());
 		}
 
 		public static string CreateResidStringAssumingResidModifications(string seq, ICollection<IIndexedModificationIdentifier> mods)
