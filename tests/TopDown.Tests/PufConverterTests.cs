@@ -95,5 +95,63 @@ namespace TopDown.Tests
             Assert.Equal(hit.MatchingSequence.Format, listed.MatchingSequence.Format);
             Assert.Equal(hit.Description, listed.Description);
         }
+
+        [Fact]
+        public void PufConverter_CreateExperiment_BuildsTargetAndOneCoveragePerHit()
+        {
+            var experiment = new PufExperiment { Id = 9, Comment = "scan 9", FragmentationMethod = "CID" };
+            experiment.Intacts.Add(new PufMassNode { Id = 1, MonoisotopicMass = 799.36, AverageMass = 799.8, Intensity = 1e6 });
+            experiment.Fragments.Add(new PufMassNode { Id = 2, MonoisotopicMass = 226.08, Intensity = 500 });
+            experiment.Fragments.Add(new PufMassNode { Id = 3, MonoisotopicMass = 376.19, Intensity = 700 });
+            var hitList = new PufHitList { IntactId = 1 };
+            // The UniProt form: accession (isoform suffix dropped) and the recommended name.
+            var first = new PufHit { Id = 1, Description = "P99999-2 RecName: Full=Test protein; Flags: Precursor;", SequenceLength = 7, TheoreticalMass = 799.36, MassDifferenceDa = 0.004 };
+            first.MatchingSequence.Resid = "PEPTIDE";
+            first.Scores.Add(new PufNameValuePair("p_score", "1.5e-7"));
+            first.Scores.Add(new PufNameValuePair("expected", "3e-5"));
+            var b2 = new PufMatchingFragment { Name = "B2", TheoreticalMass = 226.077 };
+            b2.Matches.Add(new PufMatch { Id = 2, MassDifferenceDa = 0.003 });
+            var y3 = new PufMatchingFragment { Name = "Y3", TheoreticalMass = 376.187 };
+            y3.Matches.Add(new PufMatch { Id = 3, MassDifferenceDa = 0.003 });
+            first.MatchingFragmentList.BIons = 1;
+            first.MatchingFragmentList.YIons = 1;
+            first.MatchingFragmentList.MatchingFragments.Add(b2);
+            first.MatchingFragmentList.MatchingFragments.Add(y3);
+            // A description without an accession gives an UNKNOWN entry with the description as is.
+            var second = new PufHit { Id = 2, Description = "unnamed", SequenceLength = 7, TheoreticalMass = 799.36 };
+            second.MatchingSequence.Resid = "PEPTIDE";
+            hitList.Hits.Add(first);
+            hitList.Hits.Add(second);
+            var analysis = new PufAnalysis { Results = new PufResults() };
+            analysis.Results.HitLists.Add(hitList);
+            experiment.Analyses.Add(analysis);
+
+            var pair = new PufConverter().CreateExperiment(experiment, new MockCoreInformationProvider());
+
+            Assert.Equal("scan 9", pair.Target.Comment);
+            Assert.Equal(799.36, pair.Target.Precursors.Single().Mass, 6);
+            Assert.Equal(new[] { 226.08, 376.19 }, pair.Target.Fragments.Select(f => f.Mass));
+            Assert.Equal(new[] { 1, 2 }, pair.FragmentCoverages.Select(c => c.Id));
+            var coverage = pair.FragmentCoverages.First();
+            Assert.Same(pair.Target.Precursors.Single(), coverage.MatchingPrecursor);
+            Assert.Equal(1, coverage.NTerminalIons);
+            Assert.Equal(1, coverage.CTerminalIons);
+            // Cleavage sites are zero-based bonds: b2 after residue 2, y3 before the last three.
+            Assert.Equal(new[] { 1, 4 }, coverage.MatchingFragments.Select(f => f.CleavageSiteIndex));
+            Assert.Equal(new[] { 226.08, 376.19 }, coverage.MatchingFragments.Select(f => f.Matches.Single().Mass));
+            var hit = coverage.Hits.Single();
+            Assert.Same(coverage, hit.FragmentCoverage);
+            Assert.Equal(1.5e-7, hit.ProbabilityScore, 12);
+            Assert.Equal(1, hit.ParsimonyScore);
+            Assert.Equal(1, hit.NTerminalIonsCount);
+            var isoform = hit.Proteoform.Proteoform.BiologicalProteoform.Isoform;
+            Assert.Equal("PEPTIDE", hit.Proteoform.Proteoform.Sequence);
+            Assert.Equal("P99999", isoform.ProteinEntry.AccessionNumber);
+            Assert.Equal("Test protein", isoform.ProteinEntry.Description);
+
+            var unknown = pair.FragmentCoverages.Last().Hits.Single().Proteoform.Proteoform.BiologicalProteoform.Isoform.ProteinEntry;
+            Assert.Equal("UNKNOWN", unknown.AccessionNumber);
+            Assert.Equal("unnamed", unknown.Description);
+        }
     }
 }
