@@ -372,8 +372,8 @@ namespace TopDown.IO
 					IResultChemicalProteoform cp = h.Proteoform.Proteoform;
 					IProteinIsoformSummary pi = cp.BiologicalProteoform.Isoform;
 					string description = pi.ProteinEntry.Description;
-					// Carriage returns and line feeds are replaced with spaces in the protein
-					// entry's Description before it is copied into the hit.
+					// Carriage returns and line feeds in the protein entry's Description are
+					// replaced with spaces before it is copied into the hit.
 					if (description.Contains('\r'))
 					{
 						description = description.Replace('\r', ' ');
