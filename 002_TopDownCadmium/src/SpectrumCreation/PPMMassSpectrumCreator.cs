@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using TopDown.Cadmium.ChargeAssignment;
+using MzIntensityData = TopDown.Deconvolution.MzIntensityData;
 using TopDown.MassSpectrometry;
 using TopDown.SpectralProcessing;
 using TopDown.Tools;
