@@ -6,6 +6,9 @@ using System.Linq;
 using TopDown.Chemistry;
 using TopDown.Interfaces;
 using TopDown.Tools;
+using TopDown.SpectralProcessing.IsotopicValidation;
+using TopDownProteomics.Chemistry;
+using TopDownProteomics.MassSpectrometry;
 
 namespace TopDown.Deconvolution
 {
@@ -74,7 +77,7 @@ namespace TopDown.Deconvolution
         public IMzIntensityData WindowTheoreticalPeaksSum { get; private set; }
     }
 
-    public class NeutralMassValidationResult
+    public class NeutralMassValidationResult : INeutralMassValidationResult
     {
         public NeutralMassValidationResult(IEnumerable<IsotopicValidationResult> chargeStateResults, double score)
         {
@@ -90,7 +93,7 @@ namespace TopDown.Deconvolution
     /// IsotopicDistributionQualityValidator checks whether or not isolated isotopic distribution
     /// envelopes match up to a calculated isotopic distribution envelope.
     /// </summary>
-    public class IsotopicDistributionQualityValidator
+    public class IsotopicDistributionQualityValidator : IIsotopicDistributionQualityValidator
     {
         public Boolean ScoreEverything { get; set; }
         /// <summary>
@@ -118,15 +121,18 @@ namespace TopDown.Deconvolution
                 result.WindowExperimentalPeaks, result.WindowTheoreticalPeaks1, result.SpectrumWindowStartIndex, result.AverageMzError, result.MostIntenseExperimentalIndex);
         }
 
-        public NeutralMassValidationResult Validate(ICentroidSpectrumFullData spectrum, IsotopicDistribution isotopicDistribution, IsotopicValidationParameters parameters)
+        public NeutralMassValidationResult Validate(ICentroidSpectrumFullData spectrum, IIsotopicDistribution isotopicDistribution, IsotopicValidationParameters parameters, int? minCharge = null, int? maxCharge = null)
         {
             // The charge bounds are floored and ceiled so that the loop only tries integer charges
             // between them.
             int maxChargeState = (int)Math.Floor(Utility.FindCharge(isotopicDistribution.Masses[0], spectrum.FirstMz, true));
             int minChargeState = (int)Math.Ceiling(Utility.FindCharge(isotopicDistribution.Masses[isotopicDistribution.Length - 1], spectrum.LastMz, true));
+            // Charge bounds given by the caller narrow the range the spectrum allows (it may leave none).
+            maxChargeState = Math.Min(maxChargeState, maxCharge ?? maxChargeState);
+            minChargeState = Math.Max(minChargeState, minCharge ?? minChargeState);
 
             int spectrumStartIndex = 0;
-            IDictionary<int, IsotopicValidationResult> chargeStateValidationResultMap = new Dictionary<int, IsotopicValidationResult>(maxChargeState - minChargeState + 1);
+            IDictionary<int, IsotopicValidationResult> chargeStateValidationResultMap = new Dictionary<int, IsotopicValidationResult>(Math.Max(0, maxChargeState - minChargeState + 1));
             for (int curChargeState = minChargeState; curChargeState <= maxChargeState; curChargeState++)
             {
                 // change the starting index of the experimental spectrum stay away from the most intense peak
@@ -427,7 +433,9 @@ namespace TopDown.Deconvolution
                 experimentalPeaksFit.Add(0);
             }
 
-            var experimentalEnvelope = new MzIntensityData(experimentalEnvelopePeaks.ToArray(), experimentalEnvelopeIntensity.ToArray());
+            // The window's experimental peaks are reported one per theoretical peak (0 where none
+            // matched), so the neutral-mass score can line them up with the theoretical ones.
+            var experimentalEnvelope = new MzIntensityData(simulatedSpectrum.ToArray(), expFragmentSimulationPeaksFound.ToArray());
             IMzIntensityData experimentalIsotopeProfileTheorecital2 = null;
             IMzIntensityData experimentalIsotopeProfileTheorecitalSum = null;
             IsFragmentResult experimentalFit;
@@ -575,6 +583,22 @@ namespace TopDown.Deconvolution
         {
             ScoreEverything = false;
         }
+
+        /// <summary>
+        /// The parameters the core's IIsotopicDistributionQualityValidator calls are validated with.
+        /// </summary>
+        public IsotopicDistributionQualityValidator(IsotopicValidationParameters parameters) : this()
+        {
+            Parameters = parameters;
+        }
+
+        public IsotopicValidationParameters Parameters { get; private set; }
+
+        INeutralMassValidationResult IIsotopicDistributionQualityValidator.Validate(TopDown.MassSpectrometry.ICentroidSpectrumFullData spectrum, IIsotopicDistribution isotopicDistribution, int? minCharge, int? maxCharge)
+        {
+            return Validate(new CentroidSpectrumFullData(spectrum.Mz, spectrum.Intensity, spectrum.Baseline, spectrum.Noise, spectrum.Resolution), isotopicDistribution, Parameters, minCharge, maxCharge);
+        }
+
         private double DeconvoluterMinimizationFxn(double[] x)
         {
             double csquared = 0;

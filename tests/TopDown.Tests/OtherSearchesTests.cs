@@ -98,9 +98,10 @@ public class OtherSearchesTests
     }
 
     /// <summary>
-    /// A centroid spectrum holding the isotope envelopes of the given formulas at charges 8 to 10.
+    /// A centroid spectrum holding the isotope envelopes of the given formulas at charges 8 to 10,
+    /// and with floor set, weak peaks every 0.5 m/z from 100 to 3000 (so every window holds peaks).
     /// </summary>
-    private static TopDown.MassSpectrometry.CentroidSpectrum EnvelopeSpectrum(params TopDownProteomics.Chemistry.ChemicalFormula[] formulas)
+    private static TopDown.MassSpectrometry.CentroidSpectrum EnvelopeSpectrum(bool floor, params TopDownProteomics.Chemistry.ChemicalFormula[] formulas)
     {
         var peaks = new List<(double Mz, double Intensity)>();
         var generator = new TopDownProteomics.MassSpectrometry.Mercury7(1e-10);
@@ -112,17 +113,22 @@ public class OtherSearchesTests
                 for (int k = 0; k < charged.Length; k++)
                     peaks.Add((mz[k], 1000 * intensity[k]));
             }
+        if (floor)
+            peaks.AddRange(Enumerable.Range(0, 5801).Select(i => (100 + 0.5 * i, 1.0)));
         peaks.Sort();
         return new TopDown.MassSpectrometry.CentroidSpectrum(peaks.Select(p => p.Mz).ToArray(), peaks.Select(p => p.Intensity).ToArray(), peaks.Select(p => 100000.0).ToArray());
     }
+
+    private static TopDown.Deconvolution.IsotopicDistributionQualityValidator Validator()
+        => new(new TopDown.Deconvolution.IsotopicValidationParameters(10, 10, 5));
 
     [Fact]
     public void IntactSpectrumSearch_FindsTheProteoformWhoseEnvelopeIsInTheSpectrum()
     {
         var proteoforms = new CandidateToAmbiguousProteoformConverter(Candidates(Known, "PEPTIDEKPEPTIDEK"), Provider);
         var known = proteoforms.GetProteoforms().Single(p => p.Sequence == Known);
-        var spectrum = EnvelopeSpectrum(known.ChemicalFormula);
-        var search = new IntactSpectrumSearch(new EnvelopeValidator(), new TopDownProteomics.MassSpectrometry.Mercury7(1e-10), Provider, 8, 10, minDecoys: 200);
+        var spectrum = EnvelopeSpectrum(true, known.ChemicalFormula);
+        var search = new IntactSpectrumSearch(Validator(), new TopDownProteomics.MassSpectrometry.Mercury7(1e-10), Provider, 8, 10, minDecoys: 200);
 
         var hit = search.Search(spectrum, 0.8, proteoforms, RandomFromRealDistributionDecoyAmbiguousProteoformFactory.Create(proteoforms));
 
@@ -139,8 +145,8 @@ public class OtherSearchesTests
         var proteoforms = new CandidateToAmbiguousProteoformConverter(Candidates(Known), Provider);
         var known = proteoforms.GetProteoforms().First(p => p.Sequence == Known && p.BaseProteoform);
         var acetyl = Provider.GetModification(new ModificationIdentifier("PSI-MOD", 394));
-        var spectrum = EnvelopeSpectrum(known.ChemicalFormula, known.ChemicalFormula.Add(Phospho.GetChemicalFormula()));
-        var finder = new TopDown.Search.SearchV3.MS1PTMFinder(Provider, new EnvelopeValidator(), new TopDownProteomics.MassSpectrometry.Mercury7(1e-10), 0.8);
+        var spectrum = EnvelopeSpectrum(false, known.ChemicalFormula, known.ChemicalFormula.Add(Phospho.GetChemicalFormula()));
+        var finder = new TopDown.Search.SearchV3.MS1PTMFinder(Provider, Validator(), new TopDownProteomics.MassSpectrometry.Mercury7(1e-10), 0.8);
 
         var found = finder.FindModifiedForms(known, new[] { Phospho, acetyl }, spectrum, 2).ToList();
 
@@ -148,34 +154,5 @@ public class OtherSearchesTests
         Assert.Equal(2, found.Count);
         Assert.Null(found[0].AmbiguousProteoform.Modifications);
         Assert.Equal(Phospho.ModificationId, found[1].AmbiguousProteoform.Modifications.Single().ModificationId);
-    }
-
-    /// <summary>
-    /// Scores a distribution by the share of its intensity that has a spectrum peak within 10 ppm,
-    /// at the best charge of the range.
-    /// </summary>
-    private class EnvelopeValidator : TopDown.SpectralProcessing.IsotopicValidation.IIsotopicDistributionQualityValidator
-    {
-        public TopDown.SpectralProcessing.IsotopicValidation.INeutralMassValidationResult Validate(TopDown.MassSpectrometry.ICentroidSpectrumFullData spectrum,
-            TopDownProteomics.MassSpectrometry.IIsotopicDistribution isotopicDistribution, int? minCharge, int? maxCharge)
-        {
-            double best = 0;
-            for (int z = minCharge ?? 1; z <= (maxCharge ?? 30); z++)
-            {
-                var charged = isotopicDistribution.CreateChargedDistribution(z);
-                double[] mzs = charged.GetMz(), intensities = charged.GetIntensity();
-                double total = 0, found = 0;
-                for (int k = 0; k < charged.Length; k++)
-                {
-                    total += intensities[k];
-                    if (spectrum.Mz.Any(mz => Math.Abs(mz - mzs[k]) <= mzs[k] * 10e-6))
-                        found += intensities[k];
-                }
-                best = Math.Max(best, found / total);
-            }
-            return new Result(best);
-        }
-
-        private record Result(double Score) : TopDown.SpectralProcessing.IsotopicValidation.INeutralMassValidationResult;
     }
 }
