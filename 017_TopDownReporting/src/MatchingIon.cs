@@ -23,7 +23,7 @@ public class MatchingIon : IMatchingIon
 
     public string IonTypeId { get; }
 
-    public TopDown.Results.IIonType IonType { get; set; }
+    public TopDown.MassSpectrometry.IIonType IonType { get; set; }
 
     public double ObservedMz { get; }
 

@@ -9,6 +9,7 @@ using TopDown.InstrumentData;
 using TopDown.SpectralProcessing;
 using TopDown.Interfaces;
 using TopDown.Tools;
+using TopDown.Reporting;
 
 namespace TopDown.Viewer.Shared.Providers
 {
@@ -858,7 +859,7 @@ order by q.GlobalQvalue;", hitId);
             var map = new Dictionary<int, ICollection<IMatchingIon>>();
 
             // ToDictionary throws if two ion types share a name.
-            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Name);
+            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Id);
             var sqlIon = string.Format(@"
 select ion.HitId,
   ion.IonTypeId,
@@ -874,21 +875,16 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
             // HitId = 0, IonTypeId = 1, ObservedMz = 2, TheoreticalMz = 3, Charge = 4, IonNumber = 5, CleavageSiteIndex = 6
             foreach (var resultRow in RunRawSQL(sqlIon))
             {
-                // The IonTypeId column is looked up by ion type name. It must hold a string equal
-                // to a Name: any other value becomes null through "as", and then the dictionary
+                // The IonTypeId column is looked up by ion type id. It must hold a string equal
+                // to an Id: any other value becomes null through "as", and then the dictionary
                 // lookup throws.
                 var ionTypeName = resultRow[1] as string;
                 if (!map.ContainsKey(hitId)) { map.Add(hitId, new List<IMatchingIon>()); }
 
                 map[hitId]
-                    .Add(new MatchingIon
+                    .Add(new MatchingIon(ionTypeName, resultRow[2].GetSafe(0.0), resultRow[3].GetSafe(0.0), resultRow[4].GetSafe(0), resultRow[5].GetSafe(0), resultRow[6].GetSafe(0), false, null)
                     {
-                        IonType = ionTypes[ionTypeName],
-                        ObservedMz = resultRow[2].GetSafe(0.0),
-                        TheoreticalMz = resultRow[3].GetSafe(0.0),
-                        Charge = resultRow[4].GetSafe(0),
-                        IonNumber = resultRow[5].GetSafe(0),
-                        CleavageSiteIndex = resultRow[6].GetSafe(0)
+                        IonType = ionTypes[ionTypeName]
                     });
             }
 
@@ -1003,7 +999,7 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
         {
             var map = new Dictionary<int, ICollection<IMatchingIon>>();
 
-            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Name);
+            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Id);
             // Rows are ordered by hit, then ion type, then cleavage site, so each hit's list comes
             // out in that order.
             var sqlIon = string.Format(@"
@@ -1029,14 +1025,9 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", isoformId);
                 if (!map.ContainsKey(hitId)) { map.Add(hitId, new List<IMatchingIon>()); }
 
                 map[hitId]
-                    .Add(new MatchingIon
+                    .Add(new MatchingIon(ionTypeName, resultRow[2].GetSafe(0.0), resultRow[3].GetSafe(0.0), resultRow[4].GetSafe(0), resultRow[5].GetSafe(0), resultRow[6].GetSafe(0), false, null)
                     {
-                        IonType = ionTypes[ionTypeName],
-                        ObservedMz = resultRow[2].GetSafe(0.0),
-                        TheoreticalMz = resultRow[3].GetSafe(0.0),
-                        Charge = resultRow[4].GetSafe(0),
-                        IonNumber = resultRow[5].GetSafe(0),
-                        CleavageSiteIndex = resultRow[6].GetSafe(0)
+                        IonType = ionTypes[ionTypeName]
                     });
             }
 

@@ -138,6 +138,14 @@ namespace TopDown.Tools
         }
 
         /// <summary>
+        /// Converts a database value to T; null or DBNull gives null (a value that does not convert too).
+        /// </summary>
+        public static T? GetSafeNullable<T>(this object value) where T : struct
+        {
+            return value == null || value is DBNull ? (T?)null : value.GetSafe<T?>(null);
+        }
+
+        /// <summary>
         /// Whether the program runs under the Mono runtime
         /// </summary>
         public static bool IsRunningOnMono()

@@ -1,4 +1,5 @@
 using TopDown.Results;
+using IIonType = TopDown.MassSpectrometry.IIonType;
 
 namespace TopDown.ResultReport
 {
