@@ -9,6 +9,7 @@ using TopDown.InstrumentData;
 using TopDown.SpectralProcessing;
 using TopDown.Interfaces;
 using TopDown.Tools;
+using TopDown.Reporting;
 
 namespace TopDown.Viewer.Shared.Providers
 {
@@ -47,8 +48,9 @@ namespace TopDown.Viewer.Shared.Providers
         {
             Factory = factory;
             // The ion type lookups for the fragment ion maps go through this provider, which is
-            // created once per instance.
-            CoreInformationProvider = new InMemoryCoreInformationProvider(factory.GetCoreInformationProvider());
+            // created once per instance. (The in-memory provider holds no extended lookups, so the
+            // repository's own provider is kept.)
+            CoreInformationProvider = factory.GetCoreInformationProvider();
         }
 
         /// <summary>
@@ -308,7 +310,7 @@ order by GlobalQvalue;", whereClauseList.Count > 0 ? "and " + String.Join(" AND 
                 // A Forward score type keeps the group's smallest score; any other direction keeps
                 // the largest. For example, hit scores 0.2 and 0.5 give 0.2 for Forward and 0.5
                 // otherwise.
-                currentEntryInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.Forward
+                currentEntryInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.LowerIsBetter
                     ? resultRow[5].GetSafe(0.0)
                     : resultRow[6].GetSafe(0.0);
             }
@@ -501,7 +503,7 @@ order by i.AccessionNumber;", proteinEntryId, string.Join(" AND ", whereClauseLi
 
                 var searchResultId = resultRow[5].GetSafe(0);
                 var currentSearchIndex = resultSetIds.FindIndex(x => x == searchResultId);
-                currentIsoformInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.Forward
+                currentIsoformInfo.SearchScores[currentSearchIndex] = repForward.ScoreDirection == ScoreDirection.LowerIsBetter
                     ? resultRow[6].GetSafe(0.0)
                     : resultRow[7].GetSafe(0.0);
             }
@@ -700,7 +702,7 @@ where q.GlobalQvalue <= {1};", whereClauseList.Count > 0 ? "and " + string.Join(
                 // the slot and the direction used below.
                 var scoreIndex = indMap.FindIndex(x => x == scoreTypeId);
 
-                currentProteoformCentricInfo.SearchScores[scoreIndex] = scoreTypes[scoreIndex].ScoreDirection == ScoreDirection.Forward
+                currentProteoformCentricInfo.SearchScores[scoreIndex] = scoreTypes[scoreIndex].ScoreDirection == ScoreDirection.LowerIsBetter
                     ? resultRow[5].GetSafe(0.0)
                     : resultRow[6].GetSafe(0.0);
             }
@@ -857,7 +859,7 @@ order by q.GlobalQvalue;", hitId);
             var map = new Dictionary<int, ICollection<IMatchingIon>>();
 
             // ToDictionary throws if two ion types share a name.
-            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Name);
+            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Id);
             var sqlIon = string.Format(@"
 select ion.HitId,
   ion.IonTypeId,
@@ -873,21 +875,16 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
             // HitId = 0, IonTypeId = 1, ObservedMz = 2, TheoreticalMz = 3, Charge = 4, IonNumber = 5, CleavageSiteIndex = 6
             foreach (var resultRow in RunRawSQL(sqlIon))
             {
-                // The IonTypeId column is looked up by ion type name. It must hold a string equal
-                // to a Name: any other value becomes null through "as", and then the dictionary
+                // The IonTypeId column is looked up by ion type id. It must hold a string equal
+                // to an Id: any other value becomes null through "as", and then the dictionary
                 // lookup throws.
                 var ionTypeName = resultRow[1] as string;
                 if (!map.ContainsKey(hitId)) { map.Add(hitId, new List<IMatchingIon>()); }
 
                 map[hitId]
-                    .Add(new MatchingIon
+                    .Add(new MatchingIon(ionTypeName, resultRow[2].GetSafe(0.0), resultRow[3].GetSafe(0.0), resultRow[4].GetSafe(0), resultRow[5].GetSafe(0), resultRow[6].GetSafe(0), false, null)
                     {
-                        IonType = ionTypes[ionTypeName],
-                        ObservedMz = resultRow[2].GetSafe(0.0),
-                        TheoreticalMz = resultRow[3].GetSafe(0.0),
-                        Charge = resultRow[4].GetSafe(0),
-                        IonNumber = resultRow[5].GetSafe(0),
-                        CleavageSiteIndex = resultRow[6].GetSafe(0)
+                        IonType = ionTypes[ionTypeName]
                     });
             }
 
@@ -987,7 +984,7 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
                 currentProteoformInfo.Scores.Add(new ScoreSummary
                 {
                     ScoreType = scoreType,
-                    Value = scoreType.ScoreDirection == ScoreDirection.Forward ? resultRow[4].GetSafe(0.0) : resultRow[18].GetSafe(0.0)
+                    Value = scoreType.ScoreDirection == ScoreDirection.LowerIsBetter ? resultRow[4].GetSafe(0.0) : resultRow[18].GetSafe(0.0)
                 });
             }
 
@@ -1002,7 +999,7 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
         {
             var map = new Dictionary<int, ICollection<IMatchingIon>>();
 
-            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Name);
+            var ionTypes = CoreInformationProvider.GetIonTypes().ToDictionary(x => x.Id);
             // Rows are ordered by hit, then ion type, then cleavage site, so each hit's list comes
             // out in that order.
             var sqlIon = string.Format(@"
@@ -1028,14 +1025,9 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", isoformId);
                 if (!map.ContainsKey(hitId)) { map.Add(hitId, new List<IMatchingIon>()); }
 
                 map[hitId]
-                    .Add(new MatchingIon
+                    .Add(new MatchingIon(ionTypeName, resultRow[2].GetSafe(0.0), resultRow[3].GetSafe(0.0), resultRow[4].GetSafe(0), resultRow[5].GetSafe(0), resultRow[6].GetSafe(0), false, null)
                     {
-                        IonType = ionTypes[ionTypeName],
-                        ObservedMz = resultRow[2].GetSafe(0.0),
-                        TheoreticalMz = resultRow[3].GetSafe(0.0),
-                        Charge = resultRow[4].GetSafe(0),
-                        IonNumber = resultRow[5].GetSafe(0),
-                        CleavageSiteIndex = resultRow[6].GetSafe(0)
+                        IonType = ionTypes[ionTypeName]
                     });
             }
 
