@@ -9,12 +9,29 @@ namespace TopDown.Proteomics
     /// </summary>
     public class ChemicalProteoform : IChemicalProteoform
     {
+        public ChemicalProteoform()
+        {
+        }
+
         public ChemicalProteoform(string sequence)
         {
             Sequence = sequence;
         }
 
-        public string Sequence { get; }
+        /// <summary>
+        /// The stored row id (0 until stored)
+        /// </summary>
+        public int Id { get; set; }
+
+        public string Sequence { get; set; }
+
+        public double MonoisotopicMass { get; set; }
+
+        public double AverageMass { get; set; }
+
+        public string HashCode { get; set; }
+
+        public double PriorWeight { get; set; }
 
         public IModificationIdentifier? NTerminalModification { get; set; }
         public IModificationIdentifier? CTerminalModification { get; set; }

@@ -3,7 +3,7 @@ namespace TopDown.Biochemistry
     /// <summary>
     /// A role a modification can play (e.g. fixed, variable); modifications are paired with roles
     /// </summary>
-    public class ModificationRole
+    public class ModificationRole : IModificationGroup
     {
         public virtual int Id { get; set; }
 

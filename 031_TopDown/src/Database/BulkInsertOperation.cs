@@ -5,7 +5,7 @@ using TopDown.Database.ProteomicsDataSet;
 using TopDown.Database.ProteoformMapping;
 using TopDown.InstrumentData;
 using TopDown.Results;
-using ChargeStateTarget = TopDown.Search.TargetObservedChargeStateMapping;
+using ChargeStateTarget = TopDown.TargetObservedChargeStateMapping;
 using TopDown.Proteomics;
 
 namespace TopDown.Database
@@ -424,7 +424,7 @@ namespace TopDown.Database
             }
         }
 
-        private void UpsertProteoformIsoformPair(ChemicalProteoformNh proteoform, ProteinIsoformNh isoform, BiologicalProteoform biologicalProteoform, int startIndex, int endIndex, ICollection<IProteinFeature> appliedSequenceFeatures, IStatelessSession statelessSession)
+        private void UpsertProteoformIsoformPair(ChemicalProteoformNh proteoform, ProteinIsoformNh isoform, TopDown.Search.BiologicalProteoform biologicalProteoform, int startIndex, int endIndex, ICollection<IProteinFeature> appliedSequenceFeatures, IStatelessSession statelessSession)
         {
             var pairHashCode = GetProteoformIsoformPairHashCode(proteoform, isoform);
 

@@ -25,7 +25,10 @@ using TopDown.MassSpectrometry;
 
 namespace TopDown.Database
 {
-    public class NHibernateOrganizationRepository : NHibernateRepositoryBase, IOrganizationRepository
+    using IModification = TopDown.Biochemistry.IModification;
+    using IElement = TopDownProteomics.Chemistry.IElement;
+    using IIonType = TopDown.MassSpectrometry.IIonType;
+    public class NHibernateOrganizationRepository : NHibernateRepositoryBase, IOrganizationRepository, IExtendedInformationProvider, ICoreInformationRepository
     {
         // Constructors
 
@@ -1163,5 +1166,44 @@ where map.ProjectCategoryValueId in (:categoryValueIds);"
         {
             SaveEnumerable( cellTypes );
         }
+            #region Core information contract (the built ICoreInformationProvider's members over the lookups above)
+
+        IEnumerable<IModification> IModificationProvider.GetModifications() => GetModifications();
+
+        IEnumerable<IModificationGroup> ICoreInformationProvider.GetModificationGroups() => GetModificationRoles();
+
+        IEnumerable<IModification> ICoreInformationProvider.GetModificationsByGroup(IModificationGroup group) =>
+            GetModificationsByRole(Session.Get<ModificationRole>(group.Id));
+
+        IEnumerable<IModificationSet> ICoreInformationProvider.GetModificationSets() => GetModificationSets();
+
+        IEnumerable<ICleavageRule> ICoreInformationProvider.GetCleavageRules() => GetCleavageRules();
+
+        IIonType ICoreInformationProvider.GetIonType(IonPair pair, Terminus terminus) => GetIonType(pair, terminus);
+
+        IEnumerable<IIonType> ICoreInformationProvider.GetIonTypes() => GetIonTypes();
+
+        IEnumerable<IIonType> ICoreInformationProvider.GetIonTypesByFragmentationMethodId(string fragmentationMethodId) =>
+            GetIonTypesByFragmentationMethodId(fragmentationMethodId);
+
+        IFragmentationMethod ICoreInformationProvider.GetFragmentationMethod(string id) => GetFragmentationMethod(id);
+
+        IEnumerable<IFragmentationMethod> ICoreInformationProvider.GetFragmentationMethods() => GetFragmentationMethods();
+
+        IElement TopDownProteomics.Chemistry.IElementProvider.GetElement(int atomicNumber, int? fixedIsotopeNumber) =>
+            fixedIsotopeNumber == null ? GetElement(atomicNumber)
+                : Tests.MockElementProvider.CreateFixedIsotopeElement(GetElement(atomicNumber), fixedIsotopeNumber.Value);
+
+        IElement TopDownProteomics.Chemistry.IElementProvider.GetElement(ReadOnlySpan<char> symbol, int? fixedIsotopeNumber) =>
+            fixedIsotopeNumber == null ? GetElement(symbol.ToString())
+                : Tests.MockElementProvider.CreateFixedIsotopeElement(GetElement(symbol.ToString()), fixedIsotopeNumber.Value);
+
+        TopDownProteomics.Biochemistry.IResidue TopDownProteomics.Biochemistry.IResidueProvider.GetResidue(char symbol) =>
+            (TopDownProteomics.Biochemistry.IResidue)GetAminoAcid(symbol);
+
+        IEnumerable<TopDownProteomics.Biochemistry.IResidue> TopDownProteomics.Biochemistry.IResidueProvider.GetResidues() =>
+            GetAminoAcids().Cast<TopDownProteomics.Biochemistry.IResidue>();
+
+        #endregion
     }
 }

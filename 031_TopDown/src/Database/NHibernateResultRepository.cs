@@ -23,12 +23,15 @@ using TopDown.Reporting;
 namespace TopDown.Database
 {
     using DetectionType = TopDown.InstrumentData.DetectionType;
+    using IModification = TopDown.Biochemistry.IModification;
+    using IElement = TopDownProteomics.Chemistry.IElement;
+    using IIonType = TopDown.MassSpectrometry.IIonType;
 
 	/// <summary>
 	/// Result summary repository based on NHibernate.
 	/// (Not intended to be thread-safe)
 	/// </summary>
-	public class NHibernateResultRepository : NHibernateRepositoryBase, IResultRepository
+	public class NHibernateResultRepository : NHibernateRepositoryBase, IResultRepository, IExtendedInformationProvider, ICoreInformationRepository
 	{
 		#region Private Variables
 
@@ -1267,9 +1270,9 @@ order by GlobalQvalue;";
 		/// </summary>
 		/// <param name="isoformId">target isoform</param>
 		/// <returns>hit id => set<ion matches></returns>
-		private Dictionary<int, ICollection<MatchingTheoreticalFragment>> GetIonMatchesByFragmentCoverage(int isoformId)
+		private Dictionary<int, ICollection<MatchedTheoreticalFragment>> GetIonMatchesByFragmentCoverage(int isoformId)
 		{
-			var result = new Dictionary<int, ICollection<MatchingTheoreticalFragment>>();
+			var result = new Dictionary<int, ICollection<MatchedTheoreticalFragment>>();
 
 			// load in the ion types
 			var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
@@ -1293,12 +1296,12 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
 
 			// Rows arrive ordered by hit, ion type and cleavage site, so equal fragment names come
 			// in runs; each run becomes one fragment with one match per row.
-			MatchingTheoreticalFragment fragment = null;
+			MatchedTheoreticalFragment fragment = null;
 			foreach(var row in query.List())
 			{
 				var hitId = ((IList<object>)row)[0].GetSafe(0);
 				if (!result.ContainsKey(hitId))
-					result.Add(hitId, new List<MatchingTheoreticalFragment>());
+					result.Add(hitId, new List<MatchedTheoreticalFragment>());
 
 				var ionTypeName = ((IList<object>)row)[1] as string;
 				var ionTypeNumber = ((IList<object>)row)[5].GetSafe(0);
@@ -1318,10 +1321,8 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
                 // again after another name starts a new fragment.
                 if (fragment == null || fragment.Name != fragName)
                 {
-                    fragment = new MatchingTheoreticalFragment
+                    fragment = new MatchedTheoreticalFragment(fragName, ionTypes[ionTypeName])
                     {
-                        Name = fragName,
-                        IonType = ionTypes[ionTypeName],
                         IonNumber = ionTypeNumber,
                         CleavageSiteIndex = ((IList<object>) row)[6].GetSafe(0),
                         TheoreticalMass = theoreticalMass
@@ -2366,5 +2367,44 @@ where q.AggregationLevel = :level;";
 			// The pair is deleted through the stateful Session.
 			Session.Delete(pair);
 		}
-	}
+	        #region Core information contract (the built ICoreInformationProvider's members over the lookups above)
+
+        IEnumerable<IModification> IModificationProvider.GetModifications() => GetModifications();
+
+        IEnumerable<IModificationGroup> ICoreInformationProvider.GetModificationGroups() => GetModificationRoles();
+
+        IEnumerable<IModification> ICoreInformationProvider.GetModificationsByGroup(IModificationGroup group) =>
+            GetModificationsByRole(Session.Get<ModificationRole>(group.Id));
+
+        IEnumerable<IModificationSet> ICoreInformationProvider.GetModificationSets() => GetModificationSets();
+
+        IEnumerable<ICleavageRule> ICoreInformationProvider.GetCleavageRules() => GetCleavageRules();
+
+        IIonType ICoreInformationProvider.GetIonType(IonPair pair, Terminus terminus) => GetIonType(pair, terminus);
+
+        IEnumerable<IIonType> ICoreInformationProvider.GetIonTypes() => GetIonTypes();
+
+        IEnumerable<IIonType> ICoreInformationProvider.GetIonTypesByFragmentationMethodId(string fragmentationMethodId) =>
+            GetIonTypesByFragmentationMethodId(fragmentationMethodId);
+
+        IFragmentationMethod ICoreInformationProvider.GetFragmentationMethod(string id) => GetFragmentationMethod(id);
+
+        IEnumerable<IFragmentationMethod> ICoreInformationProvider.GetFragmentationMethods() => GetFragmentationMethods();
+
+        IElement TopDownProteomics.Chemistry.IElementProvider.GetElement(int atomicNumber, int? fixedIsotopeNumber) =>
+            fixedIsotopeNumber == null ? GetElement(atomicNumber)
+                : Tests.MockElementProvider.CreateFixedIsotopeElement(GetElement(atomicNumber), fixedIsotopeNumber.Value);
+
+        IElement TopDownProteomics.Chemistry.IElementProvider.GetElement(ReadOnlySpan<char> symbol, int? fixedIsotopeNumber) =>
+            fixedIsotopeNumber == null ? GetElement(symbol.ToString())
+                : Tests.MockElementProvider.CreateFixedIsotopeElement(GetElement(symbol.ToString()), fixedIsotopeNumber.Value);
+
+        TopDownProteomics.Biochemistry.IResidue TopDownProteomics.Biochemistry.IResidueProvider.GetResidue(char symbol) =>
+            (TopDownProteomics.Biochemistry.IResidue)GetAminoAcid(symbol);
+
+        IEnumerable<TopDownProteomics.Biochemistry.IResidue> TopDownProteomics.Biochemistry.IResidueProvider.GetResidues() =>
+            GetAminoAcids().Cast<TopDownProteomics.Biochemistry.IResidue>();
+
+        #endregion
+    }
 }

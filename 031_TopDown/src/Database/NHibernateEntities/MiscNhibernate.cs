@@ -61,22 +61,31 @@ namespace TopDown.Database.NHibernateEntities
         /// </summary>
         public IList<IsotopeNh> Isotopes { get; internal set; }
 
-        public Element Map()
+        public TopDownProteomics.Chemistry.Element Map()
         {
             // Each IsotopeNh is passed to the Element directly as an IIsotope, without conversion,
             // so the element keeps the database row objects.
-            return new Element(Symbol, Name, AtomicNumber, Isotopes.Cast<IIsotope>().ToList());
+            return new TopDownProteomics.Chemistry.Element(AtomicNumber, Symbol, Name, Isotopes.Cast<TopDownProteomics.Chemistry.IIsotope>().ToList());
         }
     }
 
-    class IsotopeNh : IIsotope
+    class IsotopeNh : TopDownProteomics.Chemistry.IIsotope
     {
-        public static IsotopeNh Wrap(IIsotope isotope, ElementNh element)
+        public static IsotopeNh Wrap(TopDownProteomics.Chemistry.IIsotope isotope, ElementNh element)
         {
             // The element is passed in rather than wrapped here, so every isotope of one element
             // shares the same ElementNh row.
-            return new IsotopeNh() { Element = element, Mass = isotope.Mass, Abundance = isotope.Abundance };
+            return new IsotopeNh() { Element = element, Mass = isotope.AtomicMass, Abundance = isotope.RelativeAbundance };
         }
+
+        double TopDownProteomics.Chemistry.IIsotope.AtomicMass => Mass;
+
+        double TopDownProteomics.Chemistry.IIsotope.RelativeAbundance => Abundance;
+
+        /// <summary>
+        /// Mass number (nearest whole mass) less the element's protons
+        /// </summary>
+        int TopDownProteomics.Chemistry.IIsotope.NeutronCount => (int)Math.Round(Mass) - Element.AtomicNumber;
 
         public int Id { get; set; }
 

@@ -279,7 +279,7 @@ namespace TopDown.Database.ProteomicsDataSet
         /// the IonTypeId reference is saved against. The parent coverage is set here so the
         /// FragmentCoverageId column gets written.
         /// </summary>
-        public static MatchingTheoreticalFragmentNh Wrap(FragmentCoverageNh fragmentCoverage, MatchingTheoreticalFragment matchingTheoreticalFragment)
+        public static MatchingTheoreticalFragmentNh Wrap(FragmentCoverageNh fragmentCoverage, MatchedTheoreticalFragment matchingTheoreticalFragment)
               {
                   return new MatchingTheoreticalFragmentNh
                   {

@@ -6,7 +6,7 @@ namespace TopDown.Database.ResultDataSet
     /// <summary>
     /// Fragmentation Method Map for nh
     /// </summary>
-    public class FragmentationMethodMap : ClassMap<TopDown.FragmentationMethod>
+    public class FragmentationMethodMap : ClassMap<FragmentationMethod>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="FragmentationMethodMap"/> class.
