@@ -1275,7 +1275,7 @@ order by GlobalQvalue;";
 			var result = new Dictionary<int, ICollection<MatchedTheoreticalFragment>>();
 
 			// load in the ion types
-			var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
+			var ionTypes = GetIonTypes().ToDictionary(x => x.Id);
 
 			const string sql = @"
 select ion.HitId,
@@ -1354,7 +1354,7 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
 			var collection = new Dictionary<int, ICollection<IMatchingIon>>();
 
 			// load in the ion types
-			var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
+			var ionTypes = GetIonTypes().ToDictionary(x => x.Id);
 
 			// The isoform ID is an int, so it is formatted straight into the SQL text.
 			var sql = string.Format(@"
@@ -1388,14 +1388,9 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", isoformId);
                         if (!collection.ContainsKey(hitId))
                             collection.Add(hitId, new List<IMatchingIon>());
 
-                        collection[hitId].Add(new MatchingIon
+                        collection[hitId].Add(new MatchingIon(ionTypeName, reader[2].GetSafe(0.0), reader[3].GetSafe(0.0), reader[4].GetSafe(0), reader[5].GetSafe(0), reader[6].GetSafe(0), false, null)
                         {
-                            IonType = ionTypes[ionTypeName],
-                            ObservedMz = reader[2].GetSafe(0.0),
-                            TheoreticalMz = reader[3].GetSafe(0.0),
-                            Charge = reader[4].GetSafe(0),
-                            IonNumber = reader[5].GetSafe(0),
-                            CleavageSiteIndex = reader[6].GetSafe(0)
+                            IonType = ionTypes[ionTypeName]
                         });
                     }
                 }
@@ -1588,7 +1583,7 @@ where h.Id = :hitId";
             var map = new Dictionary<int, ICollection<IMatchingIon>>();
 
             // load in the ion types
-            var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
+            var ionTypes = GetIonTypes().ToDictionary(x => x.Id);
 
             // The hit ID is an int, so it is formatted straight into the SQL text.
             var sql = string.Format(@"
@@ -1617,14 +1612,9 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
                         if (!map.ContainsKey(hitId))
                             map.Add(hitId, new List<IMatchingIon>());
 
-                        map[hitId].Add(new MatchingIon
+                        map[hitId].Add(new MatchingIon(ionTypeName, reader[2].GetSafe(0.0), reader[3].GetSafe(0.0), reader[4].GetSafe(0), reader[5].GetSafe(0), reader[6].GetSafe(0), false, null)
                         {
-                            IonType = ionTypes[ionTypeName],
-                            ObservedMz = reader[2].GetSafe(0.0),
-                            TheoreticalMz = reader[3].GetSafe(0.0),
-                            Charge = reader[4].GetSafe(0),
-                            IonNumber = reader[5].GetSafe(0),
-                            CleavageSiteIndex = reader[6].GetSafe(0)
+                            IonType = ionTypes[ionTypeName]
                         });
                     }
                 }
@@ -1976,7 +1966,7 @@ order by s.Id";
                                                         row[10].GetSafe(0.0), 
                                                         row[11].GetSafe(0.0), 
                                                         row[12].GetSafe(false), 
-                                                        row[13].GetSafe(ScoreDirection.LowerisBetter), 
+                                                        row[13].GetSafe(ScoreDirection.LowerIsBetter), 
                                                         scoreTypeId));
                 }
 

@@ -33,7 +33,7 @@ namespace TopDown.Database.NHibernateEntities
         /// </summary>
         /// <param name="element"></param>
         /// <returns></returns>
-        public static ElementNh Wrap(IElement element)
+        public static ElementNh Wrap(TopDownProteomics.Chemistry.IElement element)
         {
             // Isotopes are not copied here; they have to be attached separately, because Map
             // depends on them.
@@ -500,9 +500,9 @@ namespace TopDown.Database.NHibernateEntities
 
         public int ExternalId { get; set; }
 
-        public double Pvalue { get; set; }
+        public double? Pvalue { get; set; }
 
-        public double Qvalue { get; set; }
+        public double? Qvalue { get; set; }
     }
 
     class GlobalQualitativeConfidenceNh
@@ -532,7 +532,7 @@ namespace TopDown.Database.NHibernateEntities
 
         public int ExternalId { get; set; }
 
-        public double GlobalQvalue { get; set; }
+        public double? GlobalQvalue { get; set; }
     }
 
     /// <summary>

@@ -12,7 +12,7 @@ namespace TopDown.Database.ProteomicsDataSet
         {
             // The ion type name is the primary key and is stored in the Id column; names must be
             // unique.
-            Id(x => x.Name)
+            Id(x => x.Id)
                 .Column("Id");
             Map(x => x.ShortName);
             Map(x => x.IonPair)

@@ -17,7 +17,7 @@ namespace TopDown.Database.ResultDataSet
         {
             // The ion type's Name is its primary key, stored in a column called Id, so renaming an
             // ion type changes its identity.
-            Id(x => x.Name).Column("Id");
+            Id(x => x.Id).Column("Id");
             Map(x => x.ShortName);
             // Both enums go through EnumType, so the stored value follows the enum member.
             Map(x => x.IonPair).CustomType<EnumType<IonPair>>();
