@@ -343,9 +343,9 @@ namespace TopDown.Database
 			// First direction: the source is the first member of a stored equivalence and the
 			// target set holds the second.
 			var modsInTarget = Session.QueryOver<ModificationRelationship>()
-									.Where(x => x.FirstModification.ModificationSet.Id == sourceModificationSetId)
-									.And(x => x.FirstModification.Id == sourceModificationId)
-									.And(x => x.SecondModification.ModificationSet.Id == targetModificationSetId)
+									.Where(x => x.FirstModification.ModificationSetId == sourceModificationSetId)
+									.And(x => x.FirstModification.ModificationId == sourceModificationId)
+									.And(x => x.SecondModification.ModificationSetId == targetModificationSetId)
 									.And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
 									.Select(x => x.SecondModification)
 									.List<Modification>().FirstOrDefault();
@@ -356,9 +356,9 @@ namespace TopDown.Database
 
 			// Maybe it's the other direction, so we can check that as well
 			return Session.QueryOver<ModificationRelationship>()
-						.Where(x => x.SecondModification.ModificationSet.Id == sourceModificationSetId)
-						.And(x => x.SecondModification.Id == sourceModificationId)
-						.And(x => x.FirstModification.ModificationSet.Id == targetModificationSetId)
+						.Where(x => x.SecondModification.ModificationSetId == sourceModificationSetId)
+						.And(x => x.SecondModification.ModificationId == sourceModificationId)
+						.And(x => x.FirstModification.ModificationSetId == targetModificationSetId)
 						.And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
 						.Select(x => x.FirstModification)
 						.List<Modification>().FirstOrDefault();
@@ -375,8 +375,8 @@ namespace TopDown.Database
 			// Only the forward direction is searched here, so equivalences stored with this
 			// modification as the second member are not returned.
 			return Session.QueryOver<ModificationRelationship>()
-									.Where(x => x.FirstModification.ModificationSet.Id == modificationSetId)
-									.And(x => x.FirstModification.Id == modificationId)
+									.Where(x => x.FirstModification.ModificationSetId == modificationSetId)
+									.And(x => x.FirstModification.ModificationId == modificationId)
 									.And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
 									.Select(x => x.SecondModification)
 									.List<Modification>();
@@ -663,7 +663,7 @@ namespace TopDown.Database
 		{
 			// A modification is identified by both its set and its ID, because IDs may repeat
 			// across sets. Null when no match.
-			return Session.QueryOver<Modification>().Where(x => x.ModificationSet.Id == modificationSetId).And(x => x.Id == id).SingleOrDefault();
+			return Session.QueryOver<Modification>().Where(x => x.ModificationSetId == modificationSetId).And(x => x.ModificationId == id).SingleOrDefault();
 		}
 
 		/// <summary>
@@ -695,7 +695,7 @@ namespace TopDown.Database
         {
             return
                 Session.QueryOver<ModificationRelationship>()
-                    .Where(x => x.FirstModification.ModificationSet.Id == modificationSetId)
+                    .Where(x => x.FirstModification.ModificationSetId == modificationSetId)
                     .And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
                     .List();
         }
@@ -1331,14 +1331,14 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
                     result[hitId].Add(fragment);
                 }
 
-                var chargedMonoisotopicMass = new NeutralMassSummary
+                var chargedMonoisotopicMass = new NeutralMass
                 {
                     MassType = MassType.Monoisotopic,
                     Mass = observedMass
                 };
 				// Every row adds its own observed mass and error to the current fragment, with 0.0
 				// passed as the last argument.
-				fragment.CreateAndAddMatch(chargedMonoisotopicMass, massError.Difference, massError.DifferencePpm, 0.0);
+				fragment.CreateAndAddMatch(Search.InferredMassFromSummary.Create(chargedMonoisotopicMass), massError.Difference, massError.DifferencePpm, 0.0);
 			}
 
 			return result;
@@ -1696,7 +1696,7 @@ where s.HitId = :hitId;";
 					// Null data array entries are skipped, so the spectrum holds only the arrays
 					// that exist.
 					if (dataArrayNh != null)
-						sCollection.AddDataArray(dataArrayNh.DataArrayType, dataArrayNh.BinaryDataType, dataArrayNh.Data, dataArrayNh.Compression);
+						sCollection.AddDataArray(new SpectrumDataArray(dataArrayNh.DataArrayType, dataArrayNh.BinaryDataType, dataArrayNh.Data, dataArrayNh.Compression));
 				}
 
 				spectraCollection.Add(sCollection);

@@ -13,10 +13,10 @@ namespace TopDown.Database.ResultDataSet
             Id(x => x.Id).GeneratedBy.HiLo("100");
             References(x => x.Spectrum).Column("SpectrumId").Index("spectrumdata_spectrum_index");
             // EnumType stores the enum by name, so renaming a member breaks reading existing rows.
-            Map(x => x.DataArrayType).CustomType<NHibernate.Type.EnumType<InstrumentData.DataArrayType>>();
+            Map(x => x.DataArrayType).CustomType<NHibernate.Type.EnumType<DataArrayType>>();
             Map(x => x.Data);
             Map(x => x.Compression).CustomType<NHibernate.Type.EnumType<InstrumentData.Compression>>();
-            Map(x => x.BinaryDataType).CustomType<NHibernate.Type.EnumType<InstrumentData.BinaryDataType>>();
+            Map(x => x.BinaryDataType).CustomType<NHibernate.Type.EnumType<MassSpectrometry.BinaryDataType>>();
             Not.LazyLoad();
         }
     }
