@@ -23,12 +23,15 @@ using TopDown.Reporting;
 namespace TopDown.Database
 {
     using DetectionType = TopDown.InstrumentData.DetectionType;
+    using IModification = TopDown.Biochemistry.IModification;
+    using IElement = TopDownProteomics.Chemistry.IElement;
+    using IIonType = TopDown.MassSpectrometry.IIonType;
 
 	/// <summary>
 	/// Result summary repository based on NHibernate.
 	/// (Not intended to be thread-safe)
 	/// </summary>
-	public class NHibernateResultRepository : NHibernateRepositoryBase, IResultRepository
+	public class NHibernateResultRepository : NHibernateRepositoryBase, IResultRepository, IExtendedInformationProvider, ICoreInformationRepository
 	{
 		#region Private Variables
 
@@ -340,9 +343,9 @@ namespace TopDown.Database
 			// First direction: the source is the first member of a stored equivalence and the
 			// target set holds the second.
 			var modsInTarget = Session.QueryOver<ModificationRelationship>()
-									.Where(x => x.FirstModification.ModificationSet.Id == sourceModificationSetId)
-									.And(x => x.FirstModification.Id == sourceModificationId)
-									.And(x => x.SecondModification.ModificationSet.Id == targetModificationSetId)
+									.Where(x => x.FirstModification.ModificationSetId == sourceModificationSetId)
+									.And(x => x.FirstModification.ModificationId == sourceModificationId)
+									.And(x => x.SecondModification.ModificationSetId == targetModificationSetId)
 									.And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
 									.Select(x => x.SecondModification)
 									.List<Modification>().FirstOrDefault();
@@ -353,9 +356,9 @@ namespace TopDown.Database
 
 			// Maybe it's the other direction, so we can check that as well
 			return Session.QueryOver<ModificationRelationship>()
-						.Where(x => x.SecondModification.ModificationSet.Id == sourceModificationSetId)
-						.And(x => x.SecondModification.Id == sourceModificationId)
-						.And(x => x.FirstModification.ModificationSet.Id == targetModificationSetId)
+						.Where(x => x.SecondModification.ModificationSetId == sourceModificationSetId)
+						.And(x => x.SecondModification.ModificationId == sourceModificationId)
+						.And(x => x.FirstModification.ModificationSetId == targetModificationSetId)
 						.And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
 						.Select(x => x.FirstModification)
 						.List<Modification>().FirstOrDefault();
@@ -372,8 +375,8 @@ namespace TopDown.Database
 			// Only the forward direction is searched here, so equivalences stored with this
 			// modification as the second member are not returned.
 			return Session.QueryOver<ModificationRelationship>()
-									.Where(x => x.FirstModification.ModificationSet.Id == modificationSetId)
-									.And(x => x.FirstModification.Id == modificationId)
+									.Where(x => x.FirstModification.ModificationSetId == modificationSetId)
+									.And(x => x.FirstModification.ModificationId == modificationId)
 									.And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
 									.Select(x => x.SecondModification)
 									.List<Modification>();
@@ -660,7 +663,7 @@ namespace TopDown.Database
 		{
 			// A modification is identified by both its set and its ID, because IDs may repeat
 			// across sets. Null when no match.
-			return Session.QueryOver<Modification>().Where(x => x.ModificationSet.Id == modificationSetId).And(x => x.Id == id).SingleOrDefault();
+			return Session.QueryOver<Modification>().Where(x => x.ModificationSetId == modificationSetId).And(x => x.ModificationId == id).SingleOrDefault();
 		}
 
 		/// <summary>
@@ -692,7 +695,7 @@ namespace TopDown.Database
         {
             return
                 Session.QueryOver<ModificationRelationship>()
-                    .Where(x => x.FirstModification.ModificationSet.Id == modificationSetId)
+                    .Where(x => x.FirstModification.ModificationSetId == modificationSetId)
                     .And(x => x.RelationshipType == ModificationRelationshipType.EquivalentModification)
                     .List();
         }
@@ -1267,12 +1270,12 @@ order by GlobalQvalue;";
 		/// </summary>
 		/// <param name="isoformId">target isoform</param>
 		/// <returns>hit id => set<ion matches></returns>
-		private Dictionary<int, ICollection<MatchingTheoreticalFragment>> GetIonMatchesByFragmentCoverage(int isoformId)
+		private Dictionary<int, ICollection<MatchedTheoreticalFragment>> GetIonMatchesByFragmentCoverage(int isoformId)
 		{
-			var result = new Dictionary<int, ICollection<MatchingTheoreticalFragment>>();
+			var result = new Dictionary<int, ICollection<MatchedTheoreticalFragment>>();
 
 			// load in the ion types
-			var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
+			var ionTypes = GetIonTypes().ToDictionary(x => x.Id);
 
 			const string sql = @"
 select ion.HitId,
@@ -1293,12 +1296,12 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
 
 			// Rows arrive ordered by hit, ion type and cleavage site, so equal fragment names come
 			// in runs; each run becomes one fragment with one match per row.
-			MatchingTheoreticalFragment fragment = null;
+			MatchedTheoreticalFragment fragment = null;
 			foreach(var row in query.List())
 			{
 				var hitId = ((IList<object>)row)[0].GetSafe(0);
 				if (!result.ContainsKey(hitId))
-					result.Add(hitId, new List<MatchingTheoreticalFragment>());
+					result.Add(hitId, new List<MatchedTheoreticalFragment>());
 
 				var ionTypeName = ((IList<object>)row)[1] as string;
 				var ionTypeNumber = ((IList<object>)row)[5].GetSafe(0);
@@ -1318,10 +1321,8 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
                 // again after another name starts a new fragment.
                 if (fragment == null || fragment.Name != fragName)
                 {
-                    fragment = new MatchingTheoreticalFragment
+                    fragment = new MatchedTheoreticalFragment(fragName, ionTypes[ionTypeName])
                     {
-                        Name = fragName,
-                        IonType = ionTypes[ionTypeName],
                         IonNumber = ionTypeNumber,
                         CleavageSiteIndex = ((IList<object>) row)[6].GetSafe(0),
                         TheoreticalMass = theoreticalMass
@@ -1330,14 +1331,14 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
                     result[hitId].Add(fragment);
                 }
 
-                var chargedMonoisotopicMass = new NeutralMassSummary
+                var chargedMonoisotopicMass = new NeutralMass
                 {
                     MassType = MassType.Monoisotopic,
                     Mass = observedMass
                 };
 				// Every row adds its own observed mass and error to the current fragment, with 0.0
 				// passed as the last argument.
-				fragment.CreateAndAddMatch(chargedMonoisotopicMass, massError.Difference, massError.DifferencePpm, 0.0);
+				fragment.CreateAndAddMatch(Search.InferredMassFromSummary.Create(chargedMonoisotopicMass), massError.Difference, massError.DifferencePpm, 0.0);
 			}
 
 			return result;
@@ -1353,7 +1354,7 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;";
 			var collection = new Dictionary<int, ICollection<IMatchingIon>>();
 
 			// load in the ion types
-			var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
+			var ionTypes = GetIonTypes().ToDictionary(x => x.Id);
 
 			// The isoform ID is an int, so it is formatted straight into the SQL text.
 			var sql = string.Format(@"
@@ -1387,14 +1388,9 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", isoformId);
                         if (!collection.ContainsKey(hitId))
                             collection.Add(hitId, new List<IMatchingIon>());
 
-                        collection[hitId].Add(new MatchingIon
+                        collection[hitId].Add(new MatchingIon(ionTypeName, reader[2].GetSafe(0.0), reader[3].GetSafe(0.0), reader[4].GetSafe(0), reader[5].GetSafe(0), reader[6].GetSafe(0), false, null)
                         {
-                            IonType = ionTypes[ionTypeName],
-                            ObservedMz = reader[2].GetSafe(0.0),
-                            TheoreticalMz = reader[3].GetSafe(0.0),
-                            Charge = reader[4].GetSafe(0),
-                            IonNumber = reader[5].GetSafe(0),
-                            CleavageSiteIndex = reader[6].GetSafe(0)
+                            IonType = ionTypes[ionTypeName]
                         });
                     }
                 }
@@ -1587,7 +1583,7 @@ where h.Id = :hitId";
             var map = new Dictionary<int, ICollection<IMatchingIon>>();
 
             // load in the ion types
-            var ionTypes = GetIonTypes().ToDictionary(x => x.Name);
+            var ionTypes = GetIonTypes().ToDictionary(x => x.Id);
 
             // The hit ID is an int, so it is formatted straight into the SQL text.
             var sql = string.Format(@"
@@ -1616,14 +1612,9 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
                         if (!map.ContainsKey(hitId))
                             map.Add(hitId, new List<IMatchingIon>());
 
-                        map[hitId].Add(new MatchingIon
+                        map[hitId].Add(new MatchingIon(ionTypeName, reader[2].GetSafe(0.0), reader[3].GetSafe(0.0), reader[4].GetSafe(0), reader[5].GetSafe(0), reader[6].GetSafe(0), false, null)
                         {
-                            IonType = ionTypes[ionTypeName],
-                            ObservedMz = reader[2].GetSafe(0.0),
-                            TheoreticalMz = reader[3].GetSafe(0.0),
-                            Charge = reader[4].GetSafe(0),
-                            IonNumber = reader[5].GetSafe(0),
-                            CleavageSiteIndex = reader[6].GetSafe(0)
+                            IonType = ionTypes[ionTypeName]
                         });
                     }
                 }
@@ -1705,7 +1696,7 @@ where s.HitId = :hitId;";
 					// Null data array entries are skipped, so the spectrum holds only the arrays
 					// that exist.
 					if (dataArrayNh != null)
-						sCollection.AddDataArray(dataArrayNh.DataArrayType, dataArrayNh.BinaryDataType, dataArrayNh.Data, dataArrayNh.Compression);
+						sCollection.AddDataArray(new SpectrumDataArray(dataArrayNh.DataArrayType, dataArrayNh.BinaryDataType, dataArrayNh.Data, dataArrayNh.Compression));
 				}
 
 				spectraCollection.Add(sCollection);
@@ -1975,7 +1966,7 @@ order by s.Id";
                                                         row[10].GetSafe(0.0), 
                                                         row[11].GetSafe(0.0), 
                                                         row[12].GetSafe(false), 
-                                                        row[13].GetSafe(ScoreDirection.LowerisBetter), 
+                                                        row[13].GetSafe(ScoreDirection.LowerIsBetter), 
                                                         scoreTypeId));
                 }
 
@@ -2366,5 +2357,44 @@ where q.AggregationLevel = :level;";
 			// The pair is deleted through the stateful Session.
 			Session.Delete(pair);
 		}
-	}
+	        #region Core information contract (the built ICoreInformationProvider's members over the lookups above)
+
+        IEnumerable<IModification> IModificationProvider.GetModifications() => GetModifications();
+
+        IEnumerable<IModificationGroup> ICoreInformationProvider.GetModificationGroups() => GetModificationRoles();
+
+        IEnumerable<IModification> ICoreInformationProvider.GetModificationsByGroup(IModificationGroup group) =>
+            GetModificationsByRole(Session.Get<ModificationRole>(group.Id));
+
+        IEnumerable<IModificationSet> ICoreInformationProvider.GetModificationSets() => GetModificationSets();
+
+        IEnumerable<ICleavageRule> ICoreInformationProvider.GetCleavageRules() => GetCleavageRules();
+
+        IIonType ICoreInformationProvider.GetIonType(IonPair pair, Terminus terminus) => GetIonType(pair, terminus);
+
+        IEnumerable<IIonType> ICoreInformationProvider.GetIonTypes() => GetIonTypes();
+
+        IEnumerable<IIonType> ICoreInformationProvider.GetIonTypesByFragmentationMethodId(string fragmentationMethodId) =>
+            GetIonTypesByFragmentationMethodId(fragmentationMethodId);
+
+        IFragmentationMethod ICoreInformationProvider.GetFragmentationMethod(string id) => GetFragmentationMethod(id);
+
+        IEnumerable<IFragmentationMethod> ICoreInformationProvider.GetFragmentationMethods() => GetFragmentationMethods();
+
+        IElement TopDownProteomics.Chemistry.IElementProvider.GetElement(int atomicNumber, int? fixedIsotopeNumber) =>
+            fixedIsotopeNumber == null ? GetElement(atomicNumber)
+                : Tests.MockElementProvider.CreateFixedIsotopeElement(GetElement(atomicNumber), fixedIsotopeNumber.Value);
+
+        IElement TopDownProteomics.Chemistry.IElementProvider.GetElement(ReadOnlySpan<char> symbol, int? fixedIsotopeNumber) =>
+            fixedIsotopeNumber == null ? GetElement(symbol.ToString())
+                : Tests.MockElementProvider.CreateFixedIsotopeElement(GetElement(symbol.ToString()), fixedIsotopeNumber.Value);
+
+        TopDownProteomics.Biochemistry.IResidue TopDownProteomics.Biochemistry.IResidueProvider.GetResidue(char symbol) =>
+            (TopDownProteomics.Biochemistry.IResidue)GetAminoAcid(symbol);
+
+        IEnumerable<TopDownProteomics.Biochemistry.IResidue> TopDownProteomics.Biochemistry.IResidueProvider.GetResidues() =>
+            GetAminoAcids().Cast<TopDownProteomics.Biochemistry.IResidue>();
+
+        #endregion
+    }
 }
