@@ -37,6 +37,22 @@ namespace TopDown
             };
         }
 
+        /// <summary>
+        /// The defaults, with each stored entry that names a bool, int or double setting read in
+        /// (invariant culture); other entries are left at their defaults.
+        /// </summary>
+        public static SearchParameters CreateFromParameterSet(TopDown.InstrumentData.ParameterSet parameterSet)
+        {
+            var parameters = GetDefaultSearchParameters();
+            foreach (var entry in parameterSet.Parameters)
+            {
+                var property = typeof(SearchParameters).GetProperty(entry.Key);
+                if (property == null || !(property.PropertyType == typeof(bool) || property.PropertyType == typeof(int) || property.PropertyType == typeof(double))) continue;
+                property.SetValue(parameters, System.Convert.ChangeType(entry.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+            }
+            return parameters;
+        }
+
         public bool AbsoluteMass { get; set; }
 
         public bool Biomarker { get; set; }

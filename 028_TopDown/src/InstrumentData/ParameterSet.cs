@@ -29,6 +29,26 @@ namespace TopDown.InstrumentData
         public virtual IList<ParameterSetEntry> Parameters { get; set; }
 
         /// <summary>
+        /// True when the set was stored for type T (its full name is the set's owning type).
+        /// </summary>
+        public virtual bool IsOwnedBy<T>()
+        {
+            return OwningTypeFullName == typeof(T).FullName;
+        }
+
+        /// <summary>
+        /// True when T implements the interface the set was stored for.
+        /// </summary>
+        public virtual bool IsImplementedBy<T>()
+        {
+            foreach (var implemented in typeof(T).GetInterfaces())
+            {
+                if (implemented.FullName == OwningInterfaceFullName) return true;
+            }
+            return false;
+        }
+
+        /// <summary>
         /// A key the set lacks is added with its default value, so the set then holds every
         /// parameter its owner reads; parameterKeys is kept in step.
         /// </summary>

@@ -28,6 +28,13 @@ namespace TopDown.Biochemistry
         #region Constructors
 
         /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        protected Modification()
+        {
+        }
+
+        /// <summary>
         /// Used for JSON. No chemical formula is built here, so GetChemicalFormula throws until
         /// SetChemicalFormula is called. The masses are stored as given, not worked out from the
         /// formula.

@@ -28,6 +28,7 @@ namespace TopDown.Database
     using IModification = TopDown.Biochemistry.IModification;
     using IElement = TopDownProteomics.Chemistry.IElement;
     using IIonType = TopDown.MassSpectrometry.IIonType;
+    using IIsotope = TopDownProteomics.Chemistry.IIsotope;
     public class NHibernateOrganizationRepository : NHibernateRepositoryBase, IOrganizationRepository, IExtendedInformationProvider, ICoreInformationRepository
     {
         // Constructors
@@ -786,9 +787,9 @@ where map.ProjectCategoryValueId in (:categoryValueIds);"
 
             //Find relationships where the given modification set and id is the first modification of the relationship.
             modification = Session.QueryOver<ModificationRelationship>()
-                                         .Where(x => x.FirstModification.ModificationSet.Id == sourceModificationSetId)
-                                         .And(x => x.FirstModification.Id == sourceModificationId)
-                                         .And(x => x.SecondModification.ModificationSet.Id == targetModificationSetId)
+                                         .Where(x => x.FirstModification.ModificationSetId == sourceModificationSetId)
+                                         .And(x => x.FirstModification.ModificationId == sourceModificationId)
+                                         .And(x => x.SecondModification.ModificationSetId == targetModificationSetId)
                                          .And(x => x.RelationshipType == modificationRelationshipType)
                                          .Select(x => x.SecondModification)
                                          .List<Modification>().FirstOrDefault();
@@ -798,9 +799,9 @@ where map.ProjectCategoryValueId in (:categoryValueIds);"
 
             //Find relationships where the given modification set and id is the second modification of the relationship.
             modification = Session.QueryOver<ModificationRelationship>()
-                                         .Where(x => x.SecondModification.ModificationSet.Id == sourceModificationSetId)
-                                         .And(x => x.SecondModification.Id == sourceModificationId)
-                                         .And(x => x.FirstModification.ModificationSet.Id == targetModificationSetId)
+                                         .Where(x => x.SecondModification.ModificationSetId == sourceModificationSetId)
+                                         .And(x => x.SecondModification.ModificationId == sourceModificationId)
+                                         .And(x => x.FirstModification.ModificationSetId == targetModificationSetId)
                                          .And(x => x.RelationshipType == modificationRelationshipType)
                                          .Select(x => x.FirstModification)
                                          .List<Modification>().FirstOrDefault();
@@ -820,8 +821,8 @@ where map.ProjectCategoryValueId in (:categoryValueIds);"
             // Only relationships where the given modification is the first member are searched,
             // unlike GetEquivalentModification.
             return Session.QueryOver< ModificationRelationship >()
-                          .Where( x => x.FirstModification.ModificationSet.Id == modificationSetId )
-                          .And( x => x.FirstModification.Id == modificationId )
+                          .Where( x => x.FirstModification.ModificationSetId == modificationSetId )
+                          .And( x => x.FirstModification.ModificationId == modificationId )
                           .And( x => x.RelationshipType == ModificationRelationshipType.Equivalent )
                           .Select( x => x.SecondModification ).List< Modification >();
         }
@@ -1100,8 +1101,8 @@ where map.ProjectCategoryValueId in (:categoryValueIds);"
         {
             // A modification id is unique only within its modification set, so both are matched.
             return Session.QueryOver<Modification>()
-                            .Where(x => x.ModificationSet.Id == modificationSetId)
-                            .And(x => x.Id == id).SingleOrDefault();
+                            .Where(x => x.ModificationSetId == modificationSetId)
+                            .And(x => x.ModificationId == id).SingleOrDefault();
         }
 
         /// <summary>
@@ -1124,7 +1125,7 @@ where map.ProjectCategoryValueId in (:categoryValueIds);"
         {
             return
                 Session.QueryOver< ModificationRelationship >()
-                       .Where( x => x.FirstModification.ModificationSet.Id == modificationSetId )
+                       .Where( x => x.FirstModification.ModificationSetId == modificationSetId )
                        .And( x => x.RelationshipType == relationshipType ).List();
         }
 

@@ -47,7 +47,7 @@ namespace TopDown.Database
 
         protected static ISessionFactory BuildSessionFactory(FluentConfiguration configuration)
         {
-            return RepositoryFactory.BuildSessionFactory(configuration);
+            return ResultDataSet.ResultRepositoryFactory.BuildSessionFactory(configuration);
         }
 
         #endregion

@@ -11,8 +11,8 @@ namespace TopDown.Database.ProteoformMapping
         #region Public Properties
 
         /// <summary>
-        /// The feature must also implement IModificationIdentifier and IIndexedModification, or the
-        /// casts throw.
+        /// The feature must also implement IModificationIdentifier, or the casts throw; a feature
+        /// that carries no prior weight gets 1.
         /// </summary>
         public static BiologicalProteoformFeatureNh Wrap(IProteinFeature feature, BiologicalProteoformNh biologicalProteoform)
         {
@@ -27,7 +27,7 @@ namespace TopDown.Database.ProteoformMapping
                 Description = feature.Description,
                 ModificationSetId = ((IModificationIdentifier)feature).ModificationSetId,
                 ModificationId = ((IModificationIdentifier)feature).ModificationId,
-                PriorWeight = ((IIndexedModification)feature).PriorWeight
+                PriorWeight = (feature as ProteinFeature)?.PriorWeight ?? 1
             };
         }
 

@@ -15,7 +15,7 @@ namespace TopDown.Database.ProteoformMapping
         /// A modification covers one residue, so start and end are both its index. Type stays at
         /// its default.
         /// </summary>
-        public static ChemicalProteoformFeatureNh Wrap(IIndexedModification modification, ChemicalProteoformNh proteoform)
+        public static ChemicalProteoformFeatureNh Wrap(IIndexedModificationIdentifier modification, ChemicalProteoformNh proteoform)
         {
             return new ChemicalProteoformFeatureNh
             {

@@ -56,7 +56,7 @@ namespace TopDown.Database.ResultDataSet
         {
             return Fluently.Configure()
                 .Mappings(
-                    m => NHibernateUtility.AddFromAssemblyOf<NHibernateCandidateWarehouseRepository>(m.FluentMappings,
+                    m => NHibernateUtility.AddFromAssemblyOf<ResultRepositoryFactory>(m.FluentMappings,
                     t => t.Namespace != null && (t.Namespace == "TopDown.Database.ResultDataSet"
                         || t.Namespace == "TopDown.Database.ProteoformMapping")))
                 .Mappings(m => m.FluentMappings.Add<ProteinEntryNhMap>())
