@@ -23,6 +23,16 @@ namespace TopDown.Results
         public Target Target { get; set; }
 
         /// <summary>
+        /// The stored row id (0 until stored)
+        /// </summary>
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Whether the coverage is of a decoy candidate (stored with it).
+        /// </summary>
+        public bool IsDecoy { get; set; }
+
+        /// <summary>
         /// The hits of one candidate proteoform on the target.
         /// </summary>
         public ICollection<Hit> Hits { get; } = new List<Hit>();
@@ -46,6 +56,21 @@ namespace TopDown.Results
         public int MatchTagCounts { get; set; }
 
         public ProcessingRun ProcessingRun { get; set; }
+
+        /// <summary>
+        /// A new hit of the proteoform on this coverage, over the coverage's matching fragments,
+        /// added to Hits. Its candidate carries the proteoform's stored masses and no residues or
+        /// biological information.
+        /// </summary>
+        public Hit CreateAndAddNewHit(TopDown.Proteomics.ChemicalProteoform proteoform)
+        {
+            var candidate = TopDown.Search.CandidateProteoform.CreateWithCustomResidues(
+                new TopDown.Search.ResultChemicalProteoform(proteoform, proteoform.MonoisotopicMass, proteoform.AverageMass, null),
+                System.Array.Empty<TopDownProteomics.Biochemistry.IResidue>());
+            var hit = new Hit(candidate, _matchingFragments);
+            Hits.Add(hit);
+            return hit;
+        }
 
         public void AddMatchingTheoreticalFragments(IEnumerable<MatchedTheoreticalFragment> fragments)
         {

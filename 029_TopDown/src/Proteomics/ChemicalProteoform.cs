@@ -9,6 +9,8 @@ namespace TopDown.Proteomics
     /// </summary>
     public class ChemicalProteoform : IChemicalProteoform
     {
+        private readonly List<TopDown.Search.BiologicalProteoform> _biologicalProteoforms = new List<TopDown.Search.BiologicalProteoform>();
+
         public ChemicalProteoform()
         {
         }
@@ -37,6 +39,30 @@ namespace TopDown.Proteomics
         public IModificationIdentifier? CTerminalModification { get; set; }
 
         public ICollection<IIndexedModificationIdentifier> Modifications { get; set; }
+
+        /// <summary>
+        /// The isoform placements stored with this proteoform.
+        /// </summary>
+        public IEnumerable<TopDown.Search.BiologicalProteoform> GetBiologicalProteoforms() => _biologicalProteoforms;
+
+        /// <summary>
+        /// A storable copy of a search result's proteoform: its sequence, terminal and residue
+        /// modifications and masses, and its isoform placement when it has one.
+        /// </summary>
+        public static ChemicalProteoform FromResult(IResultChemicalProteoform result)
+        {
+            var proteoform = new ChemicalProteoform(result.Sequence)
+            {
+                NTerminalModification = result.NTerminalModification,
+                CTerminalModification = result.CTerminalModification,
+                Modifications = result.Modifications,
+                MonoisotopicMass = result.GetMass(TopDownProteomics.Chemistry.MassType.Monoisotopic),
+                AverageMass = result.GetMass(TopDownProteomics.Chemistry.MassType.Average)
+            };
+            if (result.BiologicalProteoform is TopDown.Search.BiologicalProteoform biologicalProteoform)
+                proteoform._biologicalProteoforms.Add(biologicalProteoform);
+            return proteoform;
+        }
 
         /// <summary>
         /// Index is stored as given without bounds checks against the sequence; duplicates are

@@ -36,5 +36,15 @@ namespace TopDown.Search
         public string Description { get; }
 
         public ICollection<IProteinFeature> AppliedSequenceFeatures { get; }
+
+        /// <summary>
+        /// The stored row id (0 until stored)
+        /// </summary>
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Whether the proteoform is cut from its isoform at an annotated cleavage (stored with it).
+        /// </summary>
+        public bool IsEndogenousCleavage { get; set; }
     }
 }

@@ -153,7 +153,7 @@ namespace TopDown.Database
                 foreach (var hit in coverage.Hits)
                 {
                     // Insert, or traverse if primary key (2 col) already exists.
-                    var proteoform = HandleProteoformDeduplication(hit.Proteoform, statelessSession);
+                    var proteoform = HandleProteoformDeduplication(ChemicalProteoform.FromResult(hit.Proteoform.Proteoform), statelessSession);
 
                     var hitNh = Database.ProteomicsDataSet.HitNh.Wrap(coverageNh, proteoform, hit);
                     statelessSession.Insert(hitNh);
@@ -200,8 +200,8 @@ namespace TopDown.Database
             {
                 // UpsertIsoform needs protein, so we need to do this before we try up upserting the isoform in the case
                 // that the protein has never been seen before.
-                var isoform = biologicalProteoform.Isoform;
-                var entry = isoform.ProteinEntry;
+                var isoform = (ProteinIsoform)biologicalProteoform.Isoform;
+                var entry = (ProteinEntry)isoform.ProteinEntry;
                 var startIndex = biologicalProteoform.StartIndex;
                 var endIndex = biologicalProteoform.EndIndex;
                 

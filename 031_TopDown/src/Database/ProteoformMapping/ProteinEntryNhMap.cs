@@ -53,7 +53,7 @@ namespace TopDown.Database.ProteoformMapping
     {
         #region Public Methods
 
-        public static CrossReferenceNh Wrap(ProteinDatabaseCrossReference crossReference, ProteinEntryNh entry)
+        public static CrossReferenceNh Wrap(IProteinDatabaseCrossReference crossReference, ProteinEntryNh entry)
         {
             return new CrossReferenceNh
             {

@@ -286,7 +286,7 @@ namespace TopDown.Database.ProteomicsDataSet
                       CleavageSiteIndex = matchingTheoreticalFragment.CleavageSiteIndex,
                       FragmentCoverage = fragmentCoverage,
                       IonNumber = matchingTheoreticalFragment.IonNumber,
-                      IonType = IonType.CreateDummy(matchingTheoreticalFragment.IonType.Name),
+                      IonType = new IonType(matchingTheoreticalFragment.IonType),
                       Name = matchingTheoreticalFragment.Name,
                       TheoreticalMass = matchingTheoreticalFragment.TheoreticalMass
                   };
@@ -350,7 +350,7 @@ namespace TopDown.Database.ProteomicsDataSet
             return new ObservedIonMatchNh
             {
                 MatchingTheoreticalFragment = matchingTheoreticalFragment,
-                MatchingFragmentId = observedIonMatch.MatchingFragment.Id,
+                MatchingFragmentId = InferredMassFromSummary.GetSummary(observedIonMatch.MatchingFragment).Id,
                 MassDifferenceDaltons = observedIonMatch.MassDifferenceDaltons,
                 MassDifferencePPM = observedIonMatch.MassDifferencePpm,
                 Score = observedIonMatch.Score
@@ -413,10 +413,11 @@ namespace TopDown.Database.ProteomicsDataSet
                 ExpectedValueScore = hit.ExpectedValueScore,
                 ParsimonyScore = hit.ParsimonyScore,
                 LambdaLikelihoodScore = hit.LambdaLikelihoodScore,
-                LambdaScore = hit.LambdaScore,
+                LambdaScore = (double)hit.LambdaScore,
                 CScore = hit.CScore,
-                LambdaConfidenceScore = hit.LambdaConfidenceScore,
-                QValue = hit.QValue,
+                LambdaConfidenceScore = (double)hit.LambdaConfidenceScore,
+                // The built Hit carries no q-value (FDR results are stored on their own), so the
+                // column keeps its default.
                 IsBiomarkerHit = hit.IsBiomarkerHit
             };
         }
@@ -454,7 +455,6 @@ namespace TopDown.Database.ProteomicsDataSet
             hit.LambdaScore = LambdaScore;
             hit.CScore = CScore;
             hit.LambdaConfidenceScore = LambdaConfidenceScore;
-            hit.QValue = QValue;
             hit.IsBiomarkerHit = IsBiomarkerHit;
             return hit;
         }

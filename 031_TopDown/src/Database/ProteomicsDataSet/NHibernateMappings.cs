@@ -348,7 +348,7 @@ namespace TopDown.Database.ProteomicsDataSet
             Map(x => x.DataArrayType).CustomType<EnumType<DataArrayType>>();
             Map(x => x.Data);
             Map(x => x.Compression).CustomType<EnumType<Compression>>();
-            Map(x => x.BinaryDataType).CustomType<EnumType<BinaryDataType>>();
+            Map(x => x.BinaryDataType).CustomType<EnumType<MassSpectrometry.BinaryDataType>>();
 
             Not.LazyLoad();
         }
