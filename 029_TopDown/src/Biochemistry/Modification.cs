@@ -117,6 +117,13 @@ namespace TopDown.Biochemistry
         #region Methods
 
         /// <summary>
+        /// Two modifications are the same when they have the same set and id (the stored key).
+        /// </summary>
+        public override bool Equals(object obj) => obj is Modification other && other.ModificationSetId == ModificationSetId && other.ModificationId == ModificationId;
+
+        public override int GetHashCode() => HashCode.Combine(ModificationSetId, ModificationId);
+
+        /// <summary>
         /// Any mass type other than monoisotopic returns the average mass.
         /// </summary>
         public override double GetDeltaMass(MassType massType) => massType == MassType.Monoisotopic ? MonoisotopicMass : AverageMass;

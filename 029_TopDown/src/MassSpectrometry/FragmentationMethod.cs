@@ -56,6 +56,13 @@ namespace TopDown.MassSpectrometry
         /// System.Text.Json binds the get-only properties through this constructor by parameter
         /// name.
         /// </summary>
+        /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        private FragmentationMethod()
+        {
+        }
+
         [JsonConstructor]
         public FragmentationMethod(string id, string description, string psiControlledVocabulary)
         {

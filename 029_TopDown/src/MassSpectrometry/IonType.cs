@@ -12,6 +12,13 @@ namespace TopDown.MassSpectrometry
         /// The deserializer binds to this constructor, so parameter names must keep matching the
         /// property names.
         /// </summary>
+        /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        private IonType()
+        {
+        }
+
         [JsonConstructor]
         public IonType(string id, string shortName, IonPair ionPair, Terminus terminus, double monoisotopicShift,
             double averageShift, string baseAdditionFormula, string baseSubtractFormula, string? customAdditionFormula = null,

@@ -5,6 +5,13 @@ namespace TopDown.Biochemistry
     [System.Serializable]
     public class ModificationSet : IModificationSet
     {
+        /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        private ModificationSet()
+        {
+        }
+
         [JsonConstructor]
         public ModificationSet(string id, string description, string homeUrl, string modificationUrl)
         {

@@ -22,6 +22,13 @@ namespace TopDown.Digestion
     /// <summary>
     /// Copies one from any ICleavageInhibitor implementation.
     /// </summary>
+    /// <summary>
+    /// For NHibernate, which fills the stored members in after construction.
+    /// </summary>
+    private CleavageInhibitor()
+    {
+    }
+
     public CleavageInhibitor(ICleavageInhibitor inhibitor)
     {
       InhibitingSequence = inhibitor.InhibitingSequence;

@@ -24,6 +24,13 @@ namespace TopDown.Digestion
     /// <summary>
     /// Deep-copies the cuts and inhibitors into concrete types; a null inhibitor list stays null.
     /// </summary>
+    /// <summary>
+    /// For NHibernate, which fills the stored members in after construction.
+    /// </summary>
+    private CleavageRule()
+    {
+    }
+
     public CleavageRule(ICleavageRule rule)
     {
       Id = rule.Id;

@@ -18,6 +18,13 @@ namespace TopDown.Digestion
       Location = location;
     }
 
+    /// <summary>
+    /// For NHibernate, which fills the stored members in after construction.
+    /// </summary>
+    private EnzymeCut()
+    {
+    }
+
     public EnzymeCut(IEnzymeCut cut)
     {
       MatchSequence = cut.MatchSequence;

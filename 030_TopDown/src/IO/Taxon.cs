@@ -8,6 +8,13 @@ namespace TopDown.IO
     /// </summary>
     public class Taxon : ITaxon
     {
+        /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        private Taxon()
+        {
+        }
+
         public Taxon(int id, string scientificName, string commonName, string rank, bool annotated, int parentId)
         {
             Id = id;

@@ -22,17 +22,17 @@ namespace TopDown.Database.ResultDataSet
                 .KeyColumn("CleavageRuleId")
                 .Component(c =>
                 {
-                    c.Map(y => y.Location);
-                    c.Map(y => y.MatchSequence);
+                    c.Map(y => y.Location).Access.BackingField();
+                    c.Map(y => y.MatchSequence).Access.BackingField();
                 }).AsSet();
             HasMany(x => x.CleavageInhibitors)
                 .KeyColumn("CleavageRuleId")
                 .Component(c =>
                 {
-                    c.Map(x => x.InhibitingSequence);
+                    c.Map(x => x.InhibitingSequence).Access.BackingField();
                     // Terminus uses the enum type directly here instead of EnumType as in the
                     // other maps.
-                    c.Map(x => x.Terminus).CustomType<Terminus>();
+                    c.Map(x => x.Terminus).CustomType<Terminus>().Access.BackingField();
                 }).AsSet();
             Not.LazyLoad();
         }

@@ -13,11 +13,12 @@ namespace TopDown.Database.ResultDataSet
         /// </summary>
         public FragmentationMethodMap()
         {
+            // The stored members are read-only properties, so NHibernate writes their backing fields.
             // Ids are assigned, so each method is saved with its id already set; the PSI
             // vocabulary term is stored alongside.
-            Id(x => x.Id).GeneratedBy.Assigned();
-            Map(x => x.Description);
-            Map(x => x.PsiControlledVocabulary);
+            Id(x => x.Id).Access.BackingField().GeneratedBy.Assigned();
+            Map(x => x.Description).Access.BackingField();
+            Map(x => x.PsiControlledVocabulary).Access.BackingField();
             Not.LazyLoad();
         }
     }

@@ -15,19 +15,20 @@ namespace TopDown.Database.ResultDataSet
         /// </summary>
         public IonTypeMap()
         {
+            // The stored members are read-only properties, so NHibernate writes their backing fields.
             // The ion type's Name is its primary key, stored in a column called Id, so renaming an
             // ion type changes its identity.
-            Id(x => x.Id).Column("Id");
-            Map(x => x.ShortName);
+            Id(x => x.Id).Access.BackingField().Column("Id");
+            Map(x => x.ShortName).Access.BackingField();
             // Both enums go through EnumType, so the stored value follows the enum member.
-            Map(x => x.IonPair).CustomType<EnumType<IonPair>>();
-            Map(x => x.Terminus).CustomType<EnumType<Terminus>>();
-            Map(x => x.MonoisotopicShift);
-            Map(x => x.AverageShift);
-            Map(x => x.BaseAdditionFormula);
-            Map(x => x.BaseSubtractFormula);
-            Map(x => x.CustomAdditionFormula);
-            Map(x => x.CustomSubtractFormula);
+            Map(x => x.IonPair).Access.BackingField().CustomType<EnumType<IonPair>>();
+            Map(x => x.Terminus).Access.BackingField().CustomType<EnumType<Terminus>>();
+            Map(x => x.MonoisotopicShift).Access.BackingField();
+            Map(x => x.AverageShift).Access.BackingField();
+            Map(x => x.BaseAdditionFormula).Access.BackingField();
+            Map(x => x.BaseSubtractFormula).Access.BackingField();
+            Map(x => x.CustomAdditionFormula).Access.BackingField();
+            Map(x => x.CustomSubtractFormula).Access.BackingField();
             Not.LazyLoad();
         }
     }

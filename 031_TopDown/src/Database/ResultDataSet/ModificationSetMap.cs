@@ -14,11 +14,12 @@ namespace TopDown.Database.ResultDataSet
         /// </summary>
         public ModificationSetMap()
         {
+            // The stored members are read-only properties, so NHibernate writes their backing fields.
             // Modification rows key on this id through their ModificationSetId column.
-            Id(x => x.Id);
-            Map(x => x.Description);
-            Map(x => x.HomeUrl);
-            Map(x => x.ModificationUrl);
+            Id(x => x.Id).Access.BackingField();
+            Map(x => x.Description).Access.BackingField();
+            Map(x => x.HomeUrl).Access.BackingField();
+            Map(x => x.ModificationUrl).Access.BackingField();
             // Sets load eagerly, so modifications referencing them never hold lazy proxies.
             Not.LazyLoad();
         }

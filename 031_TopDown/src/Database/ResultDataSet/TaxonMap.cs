@@ -13,9 +13,10 @@ namespace TopDown.Database.ResultDataSet
         /// </summary>
         public TaxonMap()
         {
+            // The stored members are read-only properties, so NHibernate writes their backing fields.
             // Taxa load eagerly; the map stores only the id and scientific name.
-            Id(x => x.Id);
-            Map(x => x.ScientificName);
+            Id(x => x.Id).Access.BackingField();
+            Map(x => x.ScientificName).Access.BackingField();
             Not.LazyLoad();
         }
     }
