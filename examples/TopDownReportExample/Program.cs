@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using SQLite;
+using TopDown.Database.ResultDataSet;
 using TopDown.Reporting;
 using TopDown.Reporting.Statistics;
 using TopDown.ResultReport;
@@ -62,8 +63,16 @@ using (var loader = new SQLiteReportingLoader(reportPath))
     loader.Commit();
 }
 
-// Reopen the report as the viewer would: bring it to the current version, then read it back
-new SQLiteReportingDatabaseAdmin(reportPath).UpdateIfNeeded();
+// Reopen the report as the viewer does (SQLiteResultRepositoryFactory.Open, which upgrades an older file), list its
+// result sets through the result repository, then count what was stored
+var factory = SQLiteResultRepositoryFactory.Open(reportPath, Console.WriteLine);
+using (var repository = factory.GetResultRepository())
+{
+    foreach (var set in repository.GetResultSets())
+    {
+        Console.WriteLine($"Result set '{set.Name}' (scores: {string.Join(", ", set.ScoreTypes.Select(x => x.Name))})");
+    }
+}
 using var conn = new SQLiteConnection(reportPath, SQLiteOpenFlags.ReadOnly);
 
 Console.WriteLine($"Report {reportPath} (reporting version {conn.ExecuteScalar<string>("select Value from DbMetadata where MetadataKey = ?", SQLiteReportingDatabaseAdmin.VersionKeyStatic)})");
