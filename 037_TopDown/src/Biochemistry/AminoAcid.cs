@@ -19,6 +19,18 @@ namespace TopDown.Biochemistry
             Formula = formula;
         }
 
+        /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        private AminoAcid()
+        {
+        }
+
+        /// <summary>
+        /// The stored row id: the one-letter code as a number (repositories look residues up by it).
+        /// </summary>
+        public int Id => Symbol;
+
         public char Symbol { get; }
 
         public string ExtendedSymbol => Symbol.ToString();

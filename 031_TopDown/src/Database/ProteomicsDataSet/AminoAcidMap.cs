@@ -12,13 +12,13 @@ namespace TopDown.Database.ProteomicsDataSet
     {
         public AminoAcidMap()
         {
-            Id(x => x.Id).GeneratedBy.Assigned();
-            Map(x => x.Name);
-            Map(x => x.Symbol);
-            Map(x => x.ExtendedSymbol);
-            Map(x => x.MonoisotopicMass);
-            Map(x => x.AverageMass);
-            Map(x => x.Formula).Not.Nullable();
+            Id(x => x.Id).Access.ReadOnly().GeneratedBy.Assigned();
+            Map(x => x.Name).Access.BackingField();
+            Map(x => x.Symbol).Access.BackingField();
+            Map(x => x.ExtendedSymbol).Access.ReadOnly();
+            Map(x => x.MonoisotopicMass).Access.BackingField();
+            Map(x => x.AverageMass).Access.BackingField();
+            Map(x => x.Formula).Access.BackingField().Not.Nullable();
             Not.LazyLoad();
         }
     }

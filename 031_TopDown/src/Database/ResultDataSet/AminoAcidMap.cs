@@ -19,15 +19,15 @@ namespace TopDown.Database.ResultDataSet
         {
             // Ids are assigned, not generated, so callers must supply a unique id before saving an
             // amino acid.
-            Id(x => x.Id).GeneratedBy.Assigned();
-            Map(x => x.Name);
-            Map(x => x.Symbol);
-            Map(x => x.ExtendedSymbol);
-            Map(x => x.MonoisotopicMass);
-            Map(x => x.AverageMass);
+            Id(x => x.Id).Access.ReadOnly().GeneratedBy.Assigned();
+            Map(x => x.Name).Access.BackingField();
+            Map(x => x.Symbol).Access.BackingField();
+            Map(x => x.ExtendedSymbol).Access.ReadOnly();
+            Map(x => x.MonoisotopicMass).Access.BackingField();
+            Map(x => x.AverageMass).Access.BackingField();
             // Formula must be set; inserting an amino acid with a null formula fails at the
             // database.
-            Map(x => x.Formula).Not.Nullable();
+            Map(x => x.Formula).Access.BackingField().Not.Nullable();
             Not.LazyLoad();
         }
     }
