@@ -65,5 +65,20 @@ namespace TopDown.Tests
             Assert.Equal("run1", file.Name);
             Assert.Equal(new[] { 1, 2 }, file.ScanHeaders.Select(h => h.ScanIndex).OrderBy(i => i));
         }
+
+        [Fact]
+        public void ReportWrittenByANewerVersionIsRefusedOnOpen()
+        {
+            var path = Path.Combine(_folder, "newer.tdReport");
+            var factory = SQLiteResultRepositoryFactory.Create("project", path);
+            using (var repository = factory.GetResultRepository(true))
+            {
+                repository.SaveMetadata("version", "1.1.0");
+                repository.Commit();
+            }
+
+            var error = Assert.Throws<Exception>(() => SQLiteResultRepositoryFactory.Open(path));
+            Assert.Contains("newer version", error.Message);
+        }
     }
 }
