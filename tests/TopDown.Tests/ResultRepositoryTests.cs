@@ -67,6 +67,22 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void OlderReportIsUpgradedOnceOnOpenAndThenOpensAsCurrent()
+        {
+            var path = Path.Combine(_folder, "older.tdReport");
+            // the reporting loader's schema carries no result-repository version, so Open takes it as 0.0.9
+            new SQLiteReportingDatabaseAdmin(path).CreateDatabase(overwrite: true);
+            var messages = new List<string>();
+
+            SQLiteResultRepositoryFactory.Open(path, messages.Add);
+            var reopened = SQLiteResultRepositoryFactory.Open(path, messages.Add);
+
+            Assert.Equal(new[] { "Upgrading to version 1.0.7" }, messages);
+            using var repository = reopened.GetResultRepository();
+            Assert.Equal("1.0.7", repository.GetMetadata("version"));
+        }
+
+        [Fact]
         public void ReportWrittenByANewerVersionIsRefusedOnOpen()
         {
             var path = Path.Combine(_folder, "newer.tdReport");

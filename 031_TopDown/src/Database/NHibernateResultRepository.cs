@@ -2315,8 +2315,8 @@ where q.AggregationLevel = :level;";
 
 			if (pair == null)
 			{
-				// insert
-				StatelessSession.CreateSQLQuery("insert INTO DbMetadata VALUES (:key, :table, :externalId, :value);")
+				// insert (columns named: a report made by the sqlite-net admin has Value second)
+				StatelessSession.CreateSQLQuery("insert INTO DbMetadata (MetadataKey, TableName, ExternalId, Value) VALUES (:key, :table, :externalId, :value);")
 					.SetString("key", key)
 					.SetString("table", table)
 					.SetInt32("externalId", externalId)
