@@ -28,6 +28,13 @@ namespace TopDown.Biochemistry
         #region Constructors
 
         /// <summary>
+        /// For NHibernate, which fills the stored members in after construction.
+        /// </summary>
+        protected Modification()
+        {
+        }
+
+        /// <summary>
         /// Used for JSON. No chemical formula is built here, so GetChemicalFormula throws until
         /// SetChemicalFormula is called. The masses are stored as given, not worked out from the
         /// formula.
@@ -108,6 +115,13 @@ namespace TopDown.Biochemistry
 
 
         #region Methods
+
+        /// <summary>
+        /// Two modifications are the same when they have the same set and id (the stored key).
+        /// </summary>
+        public override bool Equals(object obj) => obj is Modification other && other.ModificationSetId == ModificationSetId && other.ModificationId == ModificationId;
+
+        public override int GetHashCode() => HashCode.Combine(ModificationSetId, ModificationId);
 
         /// <summary>
         /// Any mass type other than monoisotopic returns the average mass.
