@@ -21,8 +21,6 @@ namespace TopDown.Results
             Target = target;
         }
 
-        public int Id { get; set; }
-
         public Target Target { get; set; }
 
         /// <summary>
