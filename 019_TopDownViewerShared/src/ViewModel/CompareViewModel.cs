@@ -62,7 +62,7 @@ namespace TopDown.Viewer.Shared.ViewModel
             this.ResultSetSummaries = new ObservableCollection<IResultSetSummary>(resultSummaries);
             // Slot 0 holds an "(empty)" placeholder that stands for "no result set".
             // RaiseUpdateVennDiagram depends on this position to map it to null.
-            this.ResultSetSummaries.Insert(0, new ResultSet { Name = "(empty)" });
+            this.ResultSetSummaries.Insert(0, new ResultSet("(empty)", false, new List<IHitHash>(), new List<IHitHash>(), false, new List<IScoreType>(), 0, 0, new List<bool>()));
             // Setting these one after another raises the update several times. Each call is
             // skipped until SelectedFdrCutoff is set.
             this.SelectedAggregationLevel = this.AggregationLevels[0];
