@@ -237,7 +237,7 @@ namespace TopDown.Viewer.Shared.Controls
                 MarkerSize = 3,
                 MarkerType = MarkerType.None,
                 CanTrackerInterpolatePoints = false,
-                Smooth = false,
+                InterpolationAlgorithm = null,
                 BrokenLineStyle = LineStyle.None,
                 Color = OxyColors.Black,
             };
@@ -424,8 +424,8 @@ namespace TopDown.Viewer.Shared.Controls
         /// </summary>
         private void ClearLayers()
         {
-            this.PlotModel.Series.RemoveAll(
-                x => x is ScatterSeries);
+            foreach (var x in this.PlotModel.Series.OfType<ScatterSeries>().ToList())
+                this.PlotModel.Series.Remove(x);
         }
 
         /// <summary>

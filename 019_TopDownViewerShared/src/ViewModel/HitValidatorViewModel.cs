@@ -22,6 +22,8 @@ using TopDown.Windows;
 using TopDown.Windows.Controls;
 using Application = System.Windows.Application;
 using Utility = TopDown.Tools.Utility;
+using Mercury7 = TopDownProteomics.MassSpectrometry.Mercury7;
+using IChemicalProteoform = TopDown.Proteomics.IChemicalProteoform;
 
 namespace TopDown.Viewer.Shared.ViewModel
 {

@@ -12,7 +12,10 @@ using TopDown.ResultReport;
 using TopDown.Tools;
 using TopDown.Windows;
 using MassDifference = TopDown.Tools.MassDifference;
-using ModificationIndexPair = TopDown.Tools.ModificationIndexPair;
+using ModificationIndexPair = TopDown.Biochemistry.IIndexedModification;
+using IModification = TopDown.Biochemistry.IModification;
+using MatchingTheoreticalFragment = TopDown.Results.MatchedTheoreticalFragment;
+using NeutralMassSummary = TopDown.InstrumentData.NeutralMass;
 
 namespace TopDown.Viewer.Shared.ViewModel
 {
@@ -21,7 +24,7 @@ namespace TopDown.Viewer.Shared.ViewModel
     /// builds the sequence display, and groups matched fragment ions by cleavage site for the
     /// fragment map.
     /// </summary>
-    public class ProteoformInfoViewModel : ViewModelBase, Results.IChemicalProteoform
+    public class ProteoformInfoViewModel : ViewModelBase, Proteomics.IChemicalProteoform
     {
         /// <summary>
         /// The <see cref="ResultInfo" /> property's name.
@@ -68,7 +71,7 @@ namespace TopDown.Viewer.Shared.ViewModel
 
         private IModification _cTerminalModification;
 
-        private ICollection<IIndexedModification> _indexedModifications;
+        private ICollection<IIndexedModificationIdentifier> _indexedModifications;
         #endregion
 
         public ProteoformInfoViewModel(ProteoformResultInfo resultInfo, ICoreInformationProvider informationProvider)
@@ -91,9 +94,9 @@ namespace TopDown.Viewer.Shared.ViewModel
         {
             var startIndex = resultInfo.StartIndex;
             var endIndex = resultInfo.EndIndex;
-            var mods = EncryptionUtility.CreateModificationsFromHash(resultInfo.HashCode, _informationProvider);
+            var mods = ProteomicsUtilityExtended.CreateModificationsFromHash(resultInfo.HashCode, _informationProvider);
             var allmods = new List<ModificationIndexPair>(); //including terminal mods
-            _indexedModifications = new List<IIndexedModification>();
+            _indexedModifications = new List<IIndexedModificationIdentifier>();
 
             if (mods != null)
             {
@@ -102,7 +105,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                     // A removal at either end of the range narrows the range instead of being
                     // listed. For example, a removal at index 1 with StartIndex 1 and EndIndex 100
                     // gives a shown range of 2..100.
-                    if (mod.Modification.IsRemoval)
+                    if (mod.TryGetModification(out var modification) && modification is Modification { IsRemoval: true })
                     {
                         // Only exact matches with the current bounds shrink the range, so a
                         // removal inside the sequence is kept in allmods like any other
@@ -120,24 +123,24 @@ namespace TopDown.Viewer.Shared.ViewModel
                         // Only non-removal modifications go into the list reported through
                         // IChemicalProteoform.Modifications; terminal modifications are exposed
                         // separately.
-                        _indexedModifications.Add(new IndexedModification(mod.Modification, mod.Index, 1));
+                        _indexedModifications.Add(mod);
                     }
                 }
             }
 
             if (resultInfo.NTerminalModificationId != null)
             {
-                IModification nTmod = _informationProvider.GetModification("PSI-MOD", resultInfo.NTerminalModificationId.Value);
+                IModification nTmod = _informationProvider.GetModification(new ModificationIdentifier("PSI-MOD", resultInfo.NTerminalModificationId.Value));
                 NTerminalModification = nTmod;
                 // The N-terminal modification is stored at index 0 and the C-terminal one at the
                 // already-adjusted end index, so both appear in the combined list.
-                allmods.Add(new ModificationIndexPair(0, nTmod));
+                allmods.Add(new IndexedModification(nTmod, 0));
             }
             if (resultInfo.CTerminalModificationId != null)
             {
-                IModification cTmod = _informationProvider.GetModification("PSI-MOD", resultInfo.CTerminalModificationId.Value);
+                IModification cTmod = _informationProvider.GetModification(new ModificationIdentifier("PSI-MOD", resultInfo.CTerminalModificationId.Value));
                 CTerminalModification = cTmod;
-                allmods.Add(new ModificationIndexPair(endIndex, cTmod));
+                allmods.Add(new IndexedModification(cTmod, endIndex));
             }
 
             // Modifications stays null rather than becoming an empty list when nothing applies.
@@ -150,13 +153,13 @@ namespace TopDown.Viewer.Shared.ViewModel
             // The hash is decoded a second time so the sequence view gets the unfiltered
             // modifications, including removals that changed the range above.
             var viewModel =PopulateSequenceFromProteoform(resultInfo.Sequence, 
-                EncryptionUtility.CreateModificationsFromHash(resultInfo.HashCode, _informationProvider), 
+                ProteomicsUtilityExtended.CreateModificationsFromHash(resultInfo.HashCode, _informationProvider), 
                 NTerminalModification, CTerminalModification);
             SequenceDisplayInfo = viewModel;
 
             if (resultInfo.MatchingFragmentIons != null)
             {
-                var matchingFragments = new Dictionary<string, Results.MatchingTheoreticalFragment>();
+                var matchingFragments = new Dictionary<string, MatchingTheoreticalFragment>();
                 var groups = new Dictionary<int, MatchingFragmentGroup>();
 
                 ObservedIonMatches = new ObservableCollection<MatchingIonViewModel>();
@@ -181,15 +184,13 @@ namespace TopDown.Viewer.Shared.ViewModel
                     var obsMass = Utility.ConvertMzToMass(ion.ObservedMz, ion.Charge, true);
                     var massDif = Utility.GetMassDifference(theoMass, obsMass);
 
-                    Results.MatchingTheoreticalFragment fragment;
+                    MatchingTheoreticalFragment fragment;
                     // Ions sharing a name, such as the same ion seen at several charges, are
                     // merged into one fragment that collects several observed matches.
                     if (!matchingFragments.ContainsKey(ionName))
                     {
-                        fragment = new Results.MatchingTheoreticalFragment()
+                        fragment = new MatchingTheoreticalFragment(ionName, ion.IonType)
                         {
-                            Name = ionName,
-                            IonType = ion.IonType,
                             IonNumber = ion.IonNumber,
                             CleavageSiteIndex = ion.CleavageSiteIndex,
                             TheoreticalMass = theoMass
@@ -207,7 +208,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                         Mass = obsMass
                     };
 
-                    fragment.CreateAndAddMatch(observed, massDif.Difference, massDif.DifferencePpm, 0);
+                    fragment.CreateAndAddMatch(TopDown.Search.InferredMassFromSummary.Create(observed), massDif.Difference, massDif.DifferencePpm, 0);
                     // The group is looked up by the ion's cleavage site but created with the
                     // fragment's site; the two agree only while same-named ions share a site. A
                     // reused fragment can be added to its group more than once.
@@ -237,11 +238,11 @@ namespace TopDown.Viewer.Shared.ViewModel
         protected SequenceDisplayInfo PopulateSequenceFromProteoform(string basicSequence, IEnumerable<ModificationIndexPair> modifications,
                 IModification nTerminalModification, IModification cTerminalModification)
         {
-            var sequenceViewModel = basicSequence.Select((t, i) => new SequenceDisplayAminoAcidInfo(_informationProvider.GetAminoAcid(t), i + 1)).ToList();
+            var sequenceViewModel = basicSequence.Select((t, i) => new SequenceDisplayAminoAcidInfo(_informationProvider.GetResidue(t), i + 1)).ToList();
 
             if (modifications != null)
                 foreach (var mod in modifications)
-                    sequenceViewModel[mod.Index].Modification = mod.Modification;
+                    sequenceViewModel[mod.Index].Modification = mod;
 
             return new SequenceDisplayInfo()
             {
@@ -347,12 +348,12 @@ namespace TopDown.Viewer.Shared.ViewModel
         /// <summary>
         /// Returns a new wrapper on each access, or null when no terminal modification is set.
         /// </summary>
-        Results.ProteoformTerminalModification Results.IChemicalProteoform.NTerminalModification
+        IModificationIdentifier Proteomics.IChemicalProteoform.NTerminalModification
             => NTerminalModification == null ? null : new Results.ProteoformTerminalModification(NTerminalModification);
 
-        Results.ProteoformTerminalModification Results.IChemicalProteoform.CTerminalModification
+        IModificationIdentifier Proteomics.IChemicalProteoform.CTerminalModification
             => CTerminalModification == null ? null : new Results.ProteoformTerminalModification(CTerminalModification);
-        ICollection<IIndexedModification> Results.IChemicalProteoform.Modifications => _indexedModifications;
+        ICollection<IIndexedModificationIdentifier> Proteomics.IChemicalProteoform.Modifications => _indexedModifications;
 
         /// <summary>
         /// False when the result has no fragment list; this also throws if ResultInfo is null.
@@ -456,21 +457,21 @@ namespace TopDown.Viewer.Shared.ViewModel
     /// </summary>
     public class MatchingFragmentGroup
     {
-        private readonly ICollection<Results.MatchingTheoreticalFragment> _matchingFragments;
+        private readonly ICollection<MatchingTheoreticalFragment> _matchingFragments;
 
         public MatchingFragmentGroup(int index)
         {
             Index = index;
-            _matchingFragments = new Collection<Results.MatchingTheoreticalFragment>();
+            _matchingFragments = new Collection<MatchingTheoreticalFragment>();
         }
 
         public int Index { get; private set; }
         public bool ContainsNTerminalFragments { get; private set; }
         public bool ContainsCTerminalFragments { get; private set; }
 
-        public IEnumerable<Results.MatchingTheoreticalFragment> MatchingFragments => _matchingFragments;
+        public IEnumerable<MatchingTheoreticalFragment> MatchingFragments => _matchingFragments;
 
-        public void AddMatchingFragment(Results.MatchingTheoreticalFragment fragment)
+        public void AddMatchingFragment(MatchingTheoreticalFragment fragment)
         {
             _matchingFragments.Add(fragment);
             // A terminus that is neither N nor C sets neither flag.

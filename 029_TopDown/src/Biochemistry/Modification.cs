@@ -111,6 +111,11 @@ namespace TopDown.Biochemistry
 
         public override ModificationTerminalSpecificity AllowedTermini { get; }
 
+        /// <summary>
+        /// Stored flag: the modification takes a residue away (e.g. L-methionine removal).
+        /// </summary>
+        public bool IsRemoval { get; protected set; }
+
 
 
 
