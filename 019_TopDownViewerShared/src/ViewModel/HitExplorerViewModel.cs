@@ -6,6 +6,7 @@ using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Win32;
 using TopDown.Deconvolution;
+using TopDown.Diagrams;
 using TopDown.FragmentMap.ViewModels;
 using TopDown.Interfaces;
 using TopDown.Results;

@@ -22,6 +22,8 @@ using TopDown.Windows;
 using TopDown.Windows.Controls;
 using Application = System.Windows.Application;
 using Utility = TopDown.Tools.Utility;
+using TheoreticalFragmentation = TopDown.MassSpectrometry.TheoreticalFragmentation;
+using TheoreticalChemicalFragment = TopDown.MassSpectrometry.TheoreticalChemicalFragment;
 using Mercury7 = TopDownProteomics.MassSpectrometry.Mercury7;
 using IChemicalProteoform = TopDown.Proteomics.IChemicalProteoform;
 
@@ -61,7 +63,7 @@ namespace TopDown.Viewer.Shared.ViewModel
             CurrentHitId = message.HitId;
             // Spectra is bound to the UI, so clearing and filling it runs on the dispatcher; the
             // heavy parts are awaited on pool threads in between.
-            Utility.BeginInvoke(Application.Current.Dispatcher, async () =>
+            Application.Current.Dispatcher.BeginInvoke((Action)(async () =>
             {
                 ClearGraph();
 
@@ -112,7 +114,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                 }
 
                 IsWorking = false;
-            });
+            }));
         }
 
         private void HandleMessage(ProjectOpenedMessage message)
@@ -160,7 +162,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                 if (spectrumSummary.Level == 1)
                 {
                     maxCharge = 100;
-                    var formula = CandidateProteoform.GetChemicalFormula(proteoform, informationProvider);
+                    var formula = proteoform.GetChemicalFormula(informationProvider);
                     fragmentation = new TheoreticalFragmentation(new List<TheoreticalChemicalFragment> { new TheoreticalChemicalFragment(formula) });
                 }
                 else
@@ -459,19 +461,19 @@ namespace TopDown.Viewer.Shared.ViewModel
                 double[] intensity = null;
                 foreach (var spectrumDataArray in spectrum.DataArrays)
                 {
-                    if (spectrumDataArray.DataArrayType == DataArrayType.MzArray)
+                    if (spectrumDataArray.DataArrayType == DataArrayType.Mz)
                     {
                         if (spectrumDataArray.Compression == Compression.None)
-                            mz = spectrumDataArray.Data.ConvertFromByteArray<double>();
+                            mz = Utility.ConvertFromByteArray<double>(spectrumDataArray.Data);
                         else if (spectrumDataArray.Compression == Compression.Zlib)
-                            mz = spectrumDataArray.Data.DecompressZlib<double>();
+                            mz = CompressionUtility.DecompressZlib<double>(spectrumDataArray.Data);
                     }
-                    else if (spectrumDataArray.DataArrayType == DataArrayType.IntensityArray)
+                    else if (spectrumDataArray.DataArrayType == DataArrayType.Intensity)
                     {
                         if (spectrumDataArray.Compression == Compression.None)
-                            intensity = spectrumDataArray.Data.ConvertFromByteArray<double>();
+                            intensity = Utility.ConvertFromByteArray<double>(spectrumDataArray.Data);
                         else if (spectrumDataArray.Compression == Compression.Zlib)
-                            intensity = spectrumDataArray.Data.DecompressZlib<double>();
+                            intensity = CompressionUtility.DecompressZlib<double>(spectrumDataArray.Data);
                     }
                 }
                 if (mz == null || intensity == null)
