@@ -12,19 +12,19 @@ namespace TopDown.Database
     using NHibernate.SqlCommand;
     using NHibernate.Transform;
     using NHibernate.Type;
-    using TopDown.Digestion.FragmentationLibrary;
     using TopDown.InstrumentData;
     using TopDown.Interfaces;
     using TopDown.Database.NHibernateEntities;
     using TopDown.Tools;
     using TopDown.Proteomics;
     using TopDown.Search;
-    using Database.NHibernateEntities.CommonNh;
     using Results;
     using MathNet.Numerics.Distributions;
     using Database.ProteomicsDataSet;
     using Database.ProteoformMapping;
     using TopDown.Domain.Results;
+    using TopDown.ResultReport;
+    using DetectionType = TopDown.InstrumentData.DetectionType;
 
     /// <summary>
     /// NHibernate specific repository meant to expose a base CRUD functionality for all the data
@@ -84,7 +84,7 @@ namespace TopDown.Database
         private ICollection<FragmentCoverage> GetFragmentCoveragesAux(IEnumerable<FragmentCoverageNh> result)
         {
             var fragmentCoverages = new List<FragmentCoverage>();
-            var targetSummaries = new Dictionary<int, ITargetSummary>();
+            var targetSummaries = new Dictionary<int, Target>();
             var proteoforms = new Dictionary<int, ChemicalProteoform>();
             var isoforms = new Dictionary<int, ProteinIsoform>();
             var entries = new Dictionary<int, ProteinEntry>();
@@ -953,7 +953,7 @@ inner join Target t on t.Id = map.TargetId;");
             return targets;
         }
 
-        private ITargetSummary GetTargetSummary(int targetId)
+        private Target GetTargetSummary(int targetId)
         {
             return this.StatelessSession.CreateSQLQuery(@"
             select t.Id, t.Comment, t.Mz, count(*) as FragmentsCount

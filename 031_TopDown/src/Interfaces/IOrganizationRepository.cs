@@ -19,5 +19,11 @@ namespace TopDown.Interfaces
         void SaveParameterSet(ParameterSet parameterSet);
 
         IEnumerable<ParameterSet> GetParameterSets();
+
+        void LoadEnum<T>();
+
+        string GetMetadata(string key);
+
+        void SaveMetadata(string key, string value, string table = "", int externalId = 0);
     }
 }
