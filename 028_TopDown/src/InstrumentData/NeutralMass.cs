@@ -45,6 +45,8 @@ namespace TopDown.InstrumentData
 
         public virtual MassType MassType { get; set; }
 
+        public virtual ProcessingRun ProcessingRun { get; set; }
+
         /// <summary>
         /// The averaged scan the mass was found in
         /// </summary>

@@ -28,6 +28,8 @@ namespace TopDown
 
         public string Comment { get; set; }
 
+        public ProcessingRun ProcessingRun { get; set; }
+
         public IEnumerable<TargetObservedChargeStateMapping> Mappings
         {
             get { return _mappings; }

@@ -68,7 +68,15 @@ namespace TopDown.Proteomics
         /// Index is stored as given without bounds checks against the sequence; duplicates are
         /// kept.
         /// </summary>
-        public void AddModification(int index, IModificationIdentifier modificationIdentifier)
+        /// <summary>
+        /// Places this proteoform on a stored isoform (a placement read back by its id).
+        /// </summary>
+        public void AddIsoform(IProteinIsoformSummary isoform, ICollection<IProteinFeature> appliedSequenceFeatures, int startIndex, int endIndex, int id)
+        {
+            _biologicalProteoforms.Add(new TopDown.Search.BiologicalProteoform(isoform, this, appliedSequenceFeatures, startIndex, endIndex) { Id = id });
+        }
+
+                public void AddModification(int index, IModificationIdentifier modificationIdentifier)
         {
             Modifications ??= [];
             Modifications.Add(new IndexedModificationIdentifier(modificationIdentifier, index));

@@ -40,6 +40,8 @@ namespace TopDown.Proteomics
 
         public string GeneName { get; set; }
 
+        public string UniProtId { get; set; }
+
         public string Description { get; }
 
         public int? TaxonId { get; }

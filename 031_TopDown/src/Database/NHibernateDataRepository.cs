@@ -136,20 +136,18 @@ namespace TopDown.Database
                 // map matches
                 foreach (var theoretical in fc.MatchingFragments)
                 {
-                    var matchingTheoretical = new MatchingTheoreticalFragment
+                    var matchingTheoretical = new MatchedTheoreticalFragment(theoretical.Name, (TopDown.MassSpectrometry.IIonType)theoretical.IonType)
                     {
-                        Name = theoretical.Name,
-                        IonType = (IIonType)theoretical.IonType,
                         IonNumber = theoretical.IonNumber,
                         CleavageSiteIndex = theoretical.CleavageSiteIndex,
                         TheoreticalMass = theoretical.TheoreticalMass,
                     };
 
-                    dummy.AddMatchingTheoreticalFragment(matchingTheoretical);
+                    dummy.AddMatchingTheoreticalFragments(new[] { matchingTheoretical });
 
                     foreach (var match in theoretical.Matches)
                     {
-                        matchingTheoretical.CreateAndAddMatch(this.GetNeutralMassSummary(match.MatchingFragmentId),
+                        matchingTheoretical.CreateAndAddMatch(InferredMassFromSummary.Create(this.GetNeutralMassSummary(match.MatchingFragmentId)),
                             match.MassDifferenceDaltons,
                             match.MassDifferencePPM,
                             match.Score);
@@ -486,7 +484,7 @@ where hit.Id = (:hitId);")
                 {
                     if (dataArray != null)
                     {
-                        spectrum.AddDataArray(dataArray.DataArrayType, dataArray.BinaryDataType, dataArray.Data, dataArray.Compression);
+                        spectrum.AddDataArray(new SpectrumDataArray(dataArray.DataArrayType, dataArray.BinaryDataType, dataArray.Data, dataArray.Compression));
                     }
                 }
 
@@ -771,8 +769,8 @@ left outer join ScanHeader h on h.Id = x.ScanHeaderId;")
                 .AddScalar("Mass", NHibernateUtil.Double)
                 .AddScalar("MassType", NHibernateUtil.Enum(typeof(MassType)))
                 .SetParameterList("neutralMassIds", neutralMassIds)
-                .SetResultTransformer(Transformers.AliasToBean<NeutralMassSummary>())
-                .List<NeutralMassSummary>();
+                .SetResultTransformer(Transformers.AliasToBean<NeutralMass>())
+                .List<NeutralMass>();
         }
 
         private IEnumerable<INeutralMassSummary> GetNeutralMassSummariesForTargets(IEnumerable<int> targetIds)
@@ -789,8 +787,8 @@ where t.Id in (:targetIds);");
                 .AddScalar("Mass", NHibernateUtil.Double)
                 .AddScalar("MassType", NHibernateUtil.Enum(typeof(MassType)))
                 .SetParameterList("targetIds", targetIds)
-                .SetResultTransformer(Transformers.AliasToBean<NeutralMassSummary>())
-                .List<NeutralMassSummary>();
+                .SetResultTransformer(Transformers.AliasToBean<NeutralMass>())
+                .List<NeutralMass>();
         }
 
         private IEnumerable<INeutralMassSummary> GetNeutralMassSummariesWithTargets()
@@ -805,8 +803,8 @@ inner join Target t on t.Id = map.TargetId;");
                 .AddScalar("Intensity", NHibernateUtil.Double)
                 .AddScalar("Mass", NHibernateUtil.Double)
                 .AddScalar("MassType", NHibernateUtil.Enum(typeof(MassType)))
-                .SetResultTransformer(Transformers.AliasToBean<NeutralMassSummary>())
-                .List<NeutralMassSummary>();
+                .SetResultTransformer(Transformers.AliasToBean<NeutralMass>())
+                .List<NeutralMass>();
         }
 
         public bool ContainsNeutralMasses()
@@ -1408,11 +1406,8 @@ where pair.ChemicalProteoformId = :proteoformId")
                 string description = (string)item[3];
                 int taxonId = (int)item[4];
 
-                var isoform = ProteinEntry.CreateDummyEntry(id);
+                var isoform = new ProteinEntry(accessionNumber, "", description, taxonId) { Id = id };
                 isoform.UniProtId = uniprotId;
-                isoform.AccessionNumber = accessionNumber;
-                isoform.Description = description;
-                isoform.TaxonId = taxonId;
 
                 proteoforms.Add(isoform);
             }
@@ -1555,7 +1550,7 @@ inner join NeutralMass n on n.Id = q.NeutralMassId;");
 
             foreach (var row in sqlQuery.List<object[]>())
             {
-                var mass = new NeutralMassSummary
+                var mass = new NeutralMass
                 {
                     Id = row[7].GetSafe(0),
                     Mass = row[8].GetSafe(0.0),

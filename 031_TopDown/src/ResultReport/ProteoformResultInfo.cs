@@ -14,6 +14,8 @@ namespace TopDown.ResultReport
 
         public int HitId { get; set; }
 
+        public int FragmentCoverageId { get; set; }
+
         public double GlobalQValue { get; set; }
 
         public int StartIndex { get; set; }
