@@ -1,5 +1,4 @@
 using TopDown.InstrumentData;
-using TopDown.Proteomics.Isoforms;
 
 namespace GenerateReportHT
 {

@@ -676,7 +676,7 @@ from AppliedSequenceFeature f;";
 
         public event EventHandler<ProgressUpdatedEventArgs> ProgressUpdated;
 
-        private class PdsMinimalHit : MinimalHit
+        private class PdsMinimalHit : Reporting.PufDbResultSetGenerator.MinimalHit
         {
             /// <summary>
             /// This holds the processing run description and is the key used to group hits into
