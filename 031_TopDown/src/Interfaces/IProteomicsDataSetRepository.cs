@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TopDown.InstrumentData;
+using TopDown.Results;
 
 namespace TopDown.Interfaces
 {
@@ -19,5 +20,11 @@ namespace TopDown.Interfaces
         DataFile GetDataFile(int dataFileId);
 
         IEnumerable<IList<object>> RunRawSQL(string rawSqlQuery);
+
+        IEnumerable<Target> GetTargetsForDataFile(int dataFileId, bool includeScanData);
+
+        void BulkInsertTarget(int processingRunId, Target target);
+
+        void BulkInsertAnalysis(int processingRunId, ICollection<FragmentCoverage> fragmentCoverages);
     }
 }
