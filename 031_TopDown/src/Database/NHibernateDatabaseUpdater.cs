@@ -5,6 +5,9 @@ using TopDown.Chemistry;
 using TopDown.InstrumentData;
 using TopDown.Interfaces;
 using TopDown.Mocks;
+using TopDown.MassSpectrometry;
+using TopDownProteomics.Chemistry;
+using MockStandardInformationProvider = TopDown.Tests.MockCoreInformationProvider;
 
 namespace TopDown.Database
 {
@@ -653,11 +656,11 @@ namespace TopDown.Database
                 // SID.
                 if (organizationRepository.GetFragmentationMethod("SID") == null)
                 {
-                    IonType aIon = organizationRepository.GetIonType(IonPair.B, Terminus.N);
-                    IonType xIon = organizationRepository.GetIonType(IonPair.B, Terminus.C);
+                    IonType aIon = organizationRepository.GetIonType(IonPair.BY, Terminus.N);
+                    IonType xIon = organizationRepository.GetIonType(IonPair.BY, Terminus.C);
 
                     var fragmentationMethod = new FragmentationMethod("SID", "in-source collision-induced dissociation", "MS:1001880");
-                    organizationRepository.LoadFragmentationMethods(fragmentationMethod);
+                    organizationRepository.LoadFragmentationMethods(new[] { fragmentationMethod });
                     organizationRepository.LoadIonTypeFragmentationMethodMapping(aIon, fragmentationMethod);
                     organizationRepository.LoadIonTypeFragmentationMethodMapping(xIon, fragmentationMethod);
                 }
@@ -668,8 +671,8 @@ namespace TopDown.Database
                 if (sulfur.Isotopes.Count == 4)
                 {
                     // This isotope is given an abundance of zero.
-                    sulfur.Isotopes.Add(new Isotope(16, 35, 0));
-                    organizationRepository.LoadElements(sulfur);
+                    sulfur = new Element(sulfur.AtomicNumber, sulfur.Symbol, sulfur.Name, sulfur.Isotopes.Concat(new[] { new Isotope(16, 35, 0) }));
+                    organizationRepository.LoadElements(new[] { sulfur });
                 }
 
                 organizationRepository.Commit();
@@ -712,13 +715,13 @@ namespace TopDown.Database
         {
             using (var organizationRepository = new NHibernateOrganizationRepository(_sessionFactory, true))
             {
-                IonType bIon = organizationRepository.GetIonType(IonPair.B, Terminus.N);
-                IonType yIon = organizationRepository.GetIonType(IonPair.B, Terminus.C);
-                IonType cIon = organizationRepository.GetIonType(IonPair.C, Terminus.N);
-                IonType zDotIon = organizationRepository.GetIonType(IonPair.C, Terminus.C);
+                IonType bIon = organizationRepository.GetIonType(IonPair.BY, Terminus.N);
+                IonType yIon = organizationRepository.GetIonType(IonPair.BY, Terminus.C);
+                IonType cIon = organizationRepository.GetIonType(IonPair.CZ, Terminus.N);
+                IonType zDotIon = organizationRepository.GetIonType(IonPair.CZ, Terminus.C);
 
                 var fragmentationMethod = new FragmentationMethod("BY and CZ*", "Combined fragmentation producing BY and CZ* ions.", null);
-                organizationRepository.LoadFragmentationMethods(fragmentationMethod);
+                organizationRepository.LoadFragmentationMethods(new[] { fragmentationMethod });
                 organizationRepository.LoadIonTypeFragmentationMethodMapping(bIon, fragmentationMethod);
                 organizationRepository.LoadIonTypeFragmentationMethodMapping(yIon, fragmentationMethod);
                 organizationRepository.LoadIonTypeFragmentationMethodMapping(cIon, fragmentationMethod);

@@ -62,8 +62,10 @@ namespace TopDown.Database
                 .Mappings(m => m.FluentMappings.Add<IsoformFeatureNhMap>())
                 .Mappings(m => m.FluentMappings.Add<BiologicalProteoformNhMap>())
                 .Mappings(m => m.FluentMappings.Add<BiologicalProteoformFeatureNhMap>())
+                .Mappings(m => m.FluentMappings.Add<ResultDataSet.ModificationMap>())
                 .ExposeConfiguration(cfg => cfg.SetProperty("adonet.batch_size", "20"))
-                .ExposeConfiguration(c => c.SetProperty("command_timeout", "600"));
+                .ExposeConfiguration(c => c.SetProperty("command_timeout", "600"))
+                .ExposeConfiguration(c => c.SetProperty("use_proxy_validator", "false"));
         }
 
         protected void ValidateRepositoryVersion()

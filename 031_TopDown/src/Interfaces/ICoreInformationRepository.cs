@@ -1,3 +1,9 @@
+using System.Collections.Generic;
+using TopDown.Biochemistry;
+using TopDown.MassSpectrometry;
+using TopDownProteomics.Biochemistry;
+using TopDownProteomics.Chemistry;
+
 namespace TopDown.Interfaces
 {
     /// <summary>
@@ -5,5 +11,22 @@ namespace TopDown.Interfaces
     /// </summary>
     public interface ICoreInformationRepository : IUnitOfWork
     {
+        void LoadElements(IEnumerable<TopDownProteomics.Chemistry.IElement> elements);
+
+        void LoadAminoAcids(IEnumerable<IResidue> aminoAcids);
+
+        void LoadModifications(IEnumerable<Modification> modifications);
+
+        void LoadIonTypes(IEnumerable<IonType> ionTypes);
+
+        void LoadFragmentationMethods(IEnumerable<FragmentationMethod> fragmentationMethods);
+
+        void LoadIonTypeFragmentationMethodMapping(IonType ionType, FragmentationMethod fragmentationMethod);
+
+        void LoadCommonMass(string id, double monoisotopicMass, double averageMass);
+
+        IonType GetIonType(IonPair pair, Terminus terminus);
+
+        FragmentationMethod GetFragmentationMethod(string id);
     }
 }

@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using TopDown.Database.SQLite;
+using TopDown.InstrumentData;
+using Xunit;
+
+namespace TopDown.Tests
+{
+    public class PdsRepositoryTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "pds-nh-" + Guid.NewGuid().ToString("N"));
+
+        public PdsRepositoryTests()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        [Fact]
+        public void CreatedProjectIsReopenedAndItsDataFileReadBack()
+        {
+            var path = Path.Combine(_folder, "project.pds");
+            var dataFile = DataFile.Create("run1", Path.Combine(_folder, "run1.raw"), null);
+            dataFile.CreateAndAddScanHeader(1, 0.5);
+            dataFile.CreateAndAddScanHeader(2, 0.75);
+
+            var factory = SQLiteRepositoryFactory.Create("project", path);
+            using (var repository = factory.GetDataRepository(true))
+            {
+                repository.BulkInsertDataFile(dataFile);
+                repository.Commit();
+            }
+
+            var reopened = SQLiteRepositoryFactory.Open(path);
+            DataFile[] dataFiles;
+            using (var repository = reopened.GetDataRepository())
+            {
+                dataFiles = repository.GetDataFiles().ToArray();
+            }
+
+            var read = Assert.Single(dataFiles);
+            Assert.Equal("run1", read.Name);
+            Assert.Equal(new[] { 1, 2 }, read.ScanHeaders.Select(x => x.ScanIndex).OrderBy(x => x).ToArray());
+        }
+    }
+}
