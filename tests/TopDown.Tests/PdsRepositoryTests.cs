@@ -47,5 +47,20 @@ namespace TopDown.Tests
             Assert.Equal("run1", read.Name);
             Assert.Equal(new[] { 1, 2 }, read.ScanHeaders.Select(x => x.ScanIndex).OrderBy(x => x).ToArray());
         }
+
+        [Fact]
+        public void ProjectStampedByANewerVersionIsRefusedOnOpen()
+        {
+            var path = Path.Combine(_folder, "newer.pds");
+            var factory = SQLiteRepositoryFactory.Create("project", path);
+            using (var organization = factory.GetOrganizationRepository(true))
+            {
+                organization.SaveMetadata("version", "9.0.0");
+                organization.Commit();
+            }
+
+            var error = Assert.Throws<Exception>(() => SQLiteRepositoryFactory.Open(path));
+            Assert.Contains("newer version", error.Message);
+        }
     }
 }
