@@ -111,3 +111,31 @@ public class AnnotatorRoundTripTests
         }
     }
 }
+
+public class AnnotatorPsdbTests
+{
+    [Fact]
+    public async Task PsdbFile_GivesTheStoredIsoforms()
+    {
+        string path = Path.Combine(Path.GetTempPath(), $"annotator-{Guid.NewGuid():N}.psdb");
+        new TopDown.SQLiteApcDatabaseAdmin(path).CreateDatabase();
+        var entry = new TopDown.Proteomics.ProteinEntry("P00001", "GENE1", "first protein", 9606);
+        entry.CreateIsoform("P00001-1", "first isoform", "MPEPTIDEK");
+        using (var loader = new TopDown.Search.Apc.SQLiteApcDatabaseLoader(path))
+        {
+            loader.LoadProteinEntries(new TopDown.Proteomics.IProteinEntry[] { entry });
+            loader.Commit();
+        }
+        try
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var viewModel = (await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, null, true)).Single();
+
+            Assert.Equal("MPEPTIDEK", viewModel.Sequence);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+}
