@@ -228,15 +228,10 @@ inner join Parameters p on p.ParameterSetId = s.Id";
             // The visibility flags hide the -LOG P-score column. The indexes refer to the
             // positions in GetScoreTypes.
             return searchMap.Keys
-                .Select(searchName => new ResultSet
+                .Select(searchName => new Reporting.ResultSet(searchName, true, new List<Reporting.IHitHash>(), new List<Reporting.IHitHash>(), false, GetScoreTypes(), 0, 1, new[] {true, false, true, true})
                 {
-                    Name = searchName,
-                    IsActive = true,
                     Hits = searchMap[searchName].ToList(),
-                    ScoreTypes = GetScoreTypes(),
-                    DefaultScoreIndex = 0,
-                    DecoyScoreIndex = 1,
-                    ScoreVisibilityFlags = new[] {true, false, true, true}
+                    Parameters = new List<IResultParameter>()
                 })
                 .ToList();
         }
@@ -255,7 +250,7 @@ inner join Parameters p on p.ParameterSetId = s.Id";
                     0.0001,
                     1.0e-100,
                     true,
-                    ScoreDirection.Better),
+                    ScoreDirection.LowerIsBetter),
                 new ScoreType(
                     "-LOG P-score",
                     "Cyralix -LOG P-score",
@@ -264,7 +259,7 @@ inner join Parameters p on p.ParameterSetId = s.Id";
                     4,
                     100,
                     false,
-                    ScoreDirection.Worse),
+                    ScoreDirection.HigherIsBetter),
                 new ScoreType(
                     "E-value",
                     "Cyralix E-value",
@@ -273,7 +268,7 @@ inner join Parameters p on p.ParameterSetId = s.Id";
                     1e-8,
                     1e-100,
                     true,
-                    ScoreDirection.Better),
+                    ScoreDirection.LowerIsBetter),
                 new ScoreType(
                     "C-score",
                     "Cyralix C-score",
@@ -282,7 +277,7 @@ inner join Parameters p on p.ParameterSetId = s.Id";
                     0,
                     40,
                     false,
-                    ScoreDirection.Worse)
+                    ScoreDirection.HigherIsBetter)
             };
         }
 
@@ -452,7 +447,7 @@ order by c.TargetId, run.Id, c.IsDecoy, h.ProbabilityScore;";
                                 // An endogenous cleavage narrows the hit. The start index only
                                 // moves forward, and the end index, description and flag are
                                 // overwritten, so the last cleavage feature listed wins.
-                                if (feature.Type == ProteinFeatureType.EndogenousCleavage)
+                                if (feature.Type == Proteomics.ProteinFeatureType.EndogenousCleavage)
                                 {
                                     hit.StartIndex = Math.Max(feature.StartIndex, hit.StartIndex);
                                     hit.EndIndex = feature.EndIndex;
@@ -506,15 +501,15 @@ inner join ChargeStateObservation cs on cs.NeutralMassId = n.Id;";
                         fragmentMap.Add(fragmentCoverageId, new List<IMatchingIon>());
                     }
 
-                    fragmentMap[fragmentCoverageId].Add(new MatchingIon
-                    {
-                        IonType = IonType.CreateDummy(row[1] as string),
-                        ObservedMz = row[2].GetSafe(0.0),
-                        TheoreticalMz = row[3].GetSafe(0.0),
-                        Charge = row[4].GetSafe(0),
-                        IonNumber = row[5].GetSafe(0),
-                        CleavageSiteIndex = row[6].GetSafe(0)
-                    });
+                    fragmentMap[fragmentCoverageId].Add(new Reporting.MatchingIon(
+                        row[1] as string,
+                        row[2].GetSafe(0.0),
+                        row[3].GetSafe(0.0),
+                        row[4].GetSafe(0),
+                        row[5].GetSafe(0),
+                        row[6].GetSafe(0),
+                        false,
+                        null));
                 }
             }
 
@@ -647,23 +642,23 @@ from AppliedSequenceFeature f;";
                     var endIndex = row[2].GetSafe(0);
                     // The stored integer is cast straight to the enum. Types other than cleavage,
                     // SNP and InDel are dropped.
-                    var type = (ProteinFeatureType)row[3].GetSafe(0);
+                    var type = (Proteomics.ProteinFeatureType)row[3].GetSafe(0);
                     var originalType = row[4]?.ToString();
                     var description = row[5]?.ToString();
                     var replacementSequence = row[6]?.ToString();
 
-                    if (type == ProteinFeatureType.EndogenousCleavage)
+                    if (type == Proteomics.ProteinFeatureType.EndogenousCleavage)
                     {
                         dict[biologicalProteoformId].Add(
-                            ProteinFeature.CreateEndogenousCleavage(
-                                startIndex, endIndex, originalType, description));
+                            ProteinFeature.CreateRangeProteinFeature(
+                                startIndex, endIndex, Proteomics.ProteinFeatureType.EndogenousCleavage, originalType, description));
                     }
-                    else if (type == ProteinFeatureType.Snp)
+                    else if (type == Proteomics.ProteinFeatureType.MonomerSubstitution)
                     {
                         dict[biologicalProteoformId].Add(
                             ProteinFeature.CreateSnp(startIndex, replacementSequence));
                     }
-                    else if (type == ProteinFeatureType.InDel)
+                    else if (type == Proteomics.ProteinFeatureType.InsertionOrDeletion)
                     {
                         dict[biologicalProteoformId].Add(
                             ProteinFeature.CreateInDel(startIndex, endIndex, replacementSequence));
@@ -676,7 +671,7 @@ from AppliedSequenceFeature f;";
 
         public event EventHandler<ProgressUpdatedEventArgs> ProgressUpdated;
 
-        private class PdsMinimalHit : Reporting.PufDbResultSetGenerator.MinimalHit
+        private class PdsMinimalHit : MinimalHit
         {
             /// <summary>
             /// This holds the processing run description and is the key used to group hits into
