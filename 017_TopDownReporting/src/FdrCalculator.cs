@@ -579,7 +579,7 @@ namespace TopDown.Reporting
             }
         }
 
-        private class QualitativeConfidence : IQualitativeConfidence
+        internal class QualitativeConfidence : IQualitativeConfidence
         {
             public AggregationLevel AggregationLevel { get; set; }
             public int ExternalId { get; set; }

@@ -1,10 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using TopDown.Database.ProteomicsDataSet;
+using TopDown.Database.ResultDataSet;
 using TopDown.Database.SQLite;
 using TopDown.InstrumentData;
+using TopDown.Proteomics;
+using TopDown.Reporting;
+using TopDown.ResultReport;
+using TopDown.Results;
 using Xunit;
 
 namespace TopDown.Tests
@@ -21,6 +27,66 @@ namespace TopDown.Tests
         public void Dispose()
         {
             try { Directory.Delete(_folder, true); } catch (IOException) { }
+        }
+
+        private static MinimalHit Hit(string accession, string sequence, bool isDecoy, double score) => new MinimalHit
+        {
+            Accession = accession,
+            Sequence = sequence,
+            IsoformSequence = sequence,
+            EndIndex = sequence.Length - 1,
+            ModificationHashCode = string.Empty,
+            IsDecoy = isDecoy,
+            ScoreForDecoy = score,
+            Scores = new[] { score },
+            DataFileName = "run1.raw",
+            MatchingFragmentIons = new List<IMatchingIon>(),
+            AppliedSequenceFeatures = new List<IProteinFeature>()
+        };
+
+        [Fact]
+        public void ReportCreatedFromGeneratorOutputKeepsTheForwardHitsThatPassTheCutoff()
+        {
+            var path = Path.Combine(_folder, "created.tdReport");
+            var factory = SQLiteResultRepositoryFactory.Create("project", path);
+            var dataFile = DataFile.Create("run1.raw", Path.Combine(_folder, "run1.raw"), null);
+            dataFile.CreateAndAddScanHeader(1, 0.5);
+            using (var repository = factory.GetResultRepository(true))
+            {
+                repository.BulkInsertDataFile(dataFile);
+                repository.Commit();
+            }
+
+            var scoreType = new ScoreType("-LOG P-score", "-LOG P-score", "negLog_pScore", "g4", 4, 100, false, ScoreDirection.HigherIsBetter);
+            var hits = new List<IMinimalHit>
+            {
+                Hit("P10001-1", "PEPTIDEK", false, 60),
+                Hit("P10002-1", "ACDEFGHIK", false, 55),
+                // scored among the decoys: its q-value is above the cutoff and it is left out
+                Hit("P10003-1", "MKLVAGGR", false, 1.8),
+            };
+            var decoyScores = new[] { 1.0, 1.5, 2.0, 2.5, 3.0, 1.2, 2.2 };
+            hits.AddRange(decoyScores.Select((x, i) => Hit("DECOY_P2000" + i, "KEDITPEP", true, x)));
+            var resultSet = new ResultSet("Absolute mass", true, new List<IHitHash>(), new List<IHitHash>(), false,
+                new List<IScoreType> { scoreType }, 0, 0, new List<bool> { true })
+            {
+                Hits = hits,
+                Parameters = new List<IResultParameter>()
+            };
+            var output = new ResultSetGeneratorOutput(new[] { resultSet }, Array.Empty<string>());
+
+            // no hit names scans, so neither the file readers nor the averager and centroider are reached
+            new ReportDatabaseCreator(null, null).CreateTopDownReport(factory, output, _ => null,
+                new ParallelOptions { MaxDegreeOfParallelism = 1 }, 0.01, InMemoryCoreInformationProvider.CreateFromEmbedded());
+
+            var reopened = SQLiteResultRepositoryFactory.Open(path);
+            using (var repository = reopened.GetResultRepository())
+            {
+                var set = Assert.Single(repository.GetResultSets());
+                Assert.Equal("Absolute mass", set.Name);
+                var proteoforms = repository.GetGenericResults(AggregationLevel.Proteoform, set.Id, 0.01).ToList();
+                Assert.Equal(new[] { "P10001-1", "P10002-1" }, proteoforms.Select(x => x.Identifier).OrderBy(x => x).ToArray());
+            }
         }
 
         [Fact]

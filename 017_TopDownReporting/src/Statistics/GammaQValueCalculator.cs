@@ -53,7 +53,7 @@ public class GammaQValueCalculator : IQValueCalculator
         return new QValueCalculatorResultSet<T>(results, dependencyCorrection);
     }
 
-    private (double Shape, double Rate) EstimateGamma(IList<double> values)
+    internal (double Shape, double Rate) EstimateGamma(IList<double> values)
     {
         var mean = values.Average();
         var s = Math.Log(mean) - values.Average(Math.Log);

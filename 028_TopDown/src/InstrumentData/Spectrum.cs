@@ -62,5 +62,15 @@ namespace TopDown.InstrumentData
         {
             DataArrays.Add(dataArray);
         }
+
+        /// <summary>
+        /// Stores the spectrum's m/z and intensity values as zlib-compressed doubles (the form the
+        /// viewer reads back).
+        /// </summary>
+        public virtual void AddSpectrumData(TopDown.Deconvolution.IMzSpectrum spectrum)
+        {
+            AddDataArray(new SpectrumDataArray(TopDown.DataArrayType.Mz, TopDown.MassSpectrometry.BinaryDataType.Float64, TopDown.Tools.CompressionUtility.CompressZlib(TopDown.Tools.Utility.ConvertToByteArray<double>(spectrum.GetMz())), Compression.Zlib));
+            AddDataArray(new SpectrumDataArray(TopDown.DataArrayType.Intensity, TopDown.MassSpectrometry.BinaryDataType.Float64, TopDown.Tools.CompressionUtility.CompressZlib(TopDown.Tools.Utility.ConvertToByteArray<double>(spectrum.GetIntensity())), Compression.Zlib));
+        }
     }
 }

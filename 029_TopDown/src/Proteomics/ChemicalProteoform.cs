@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using TopDown.Tools;
 using TopDown;
 using TopDown.Biochemistry;
 
@@ -46,6 +48,25 @@ namespace TopDown.Proteomics
         public IEnumerable<TopDown.Search.BiologicalProteoform> GetBiologicalProteoforms() => _biologicalProteoforms;
 
         /// <summary>
+        /// A proteoform from a hit's sequence, modification hash and terminal modifications (set
+        /// and id, both needed), with its masses from the information provider.
+        /// </summary>
+        public static ChemicalProteoform Create(ICoreInformationProvider provider, string sequence, string modificationHashCode, string nTerminalModificationSetId, int? nTerminalModificationId, string cTerminalModificationSetId, int? cTerminalModificationId)
+        {
+            var proteoform = new ChemicalProteoform(sequence)
+            {
+                HashCode = modificationHashCode,
+                Modifications = TopDown.Tools.ProteomicsUtility.CreateModificationsFromHash(modificationHashCode).ToList(),
+                NTerminalModification = string.IsNullOrEmpty(nTerminalModificationSetId) || nTerminalModificationId == null ? null : new ModificationIdentifier(nTerminalModificationSetId, nTerminalModificationId.Value),
+                CTerminalModification = string.IsNullOrEmpty(cTerminalModificationSetId) || cTerminalModificationId == null ? null : new ModificationIdentifier(cTerminalModificationSetId, cTerminalModificationId.Value)
+            };
+            var mass = proteoform.GetProteoformMass(provider);
+            proteoform.MonoisotopicMass = mass.GetMass(TopDownProteomics.Chemistry.MassType.Monoisotopic);
+            proteoform.AverageMass = mass.GetMass(TopDownProteomics.Chemistry.MassType.Average);
+            return proteoform;
+        }
+
+        /// <summary>
         /// A storable copy of a search result's proteoform: its sequence, terminal and residue
         /// modifications and masses, and its isoform placement when it has one.
         /// </summary>
@@ -71,9 +92,11 @@ namespace TopDown.Proteomics
         /// <summary>
         /// Places this proteoform on a stored isoform (a placement read back by its id).
         /// </summary>
-        public void AddIsoform(IProteinIsoformSummary isoform, ICollection<IProteinFeature> appliedSequenceFeatures, int startIndex, int endIndex, int id)
+        public TopDown.Search.BiologicalProteoform AddIsoform(IProteinIsoformSummary isoform, ICollection<IProteinFeature> appliedSequenceFeatures, int startIndex, int endIndex, int id)
         {
-            _biologicalProteoforms.Add(new TopDown.Search.BiologicalProteoform(isoform, this, appliedSequenceFeatures, startIndex, endIndex) { Id = id });
+            var biologicalProteoform = new TopDown.Search.BiologicalProteoform(isoform, this, appliedSequenceFeatures, startIndex, endIndex) { Id = id };
+            _biologicalProteoforms.Add(biologicalProteoform);
+            return biologicalProteoform;
         }
 
                 public void AddModification(int index, IModificationIdentifier modificationIdentifier)

@@ -33,7 +33,7 @@ namespace TopDown.Search
 
         public int EndIndex { get; }
 
-        public string Description { get; }
+        public string Description { get; set; }
 
         public ICollection<IProteinFeature> AppliedSequenceFeatures { get; }
 

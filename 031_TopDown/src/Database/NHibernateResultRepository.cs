@@ -838,9 +838,9 @@ namespace TopDown.Database
 				// confidence estimates
 				foreach (var confidence in wrapper.QualitativeConfidences)
 				{
-					// A confidence with a nonzero q-value is stored as local; one whose q-value is
-					// exactly 0 is stored as global.
-					if (confidence.Qvalue != 0)
+					// A confidence without a global q-value is stored as local; one carrying a
+					// global q-value is stored as global.
+					if (!ReportDatabaseCreatorUtility.IsGlobal(confidence))
 					{
 						StatelessSession.Insert(LocalQualitativeConfidenceNh.Wrap(confidence, hit));
 					}

@@ -7,6 +7,8 @@ using TopDown.Interfaces;
 using TopDown.Results;
 using TopDown.Proteomics;
 using TopDown.Reporting;
+using TopDown;
+using TopDown;
 
 namespace GenerateReportHT
 {
@@ -23,9 +25,15 @@ namespace GenerateReportHT
             QualitativeConfidences = new List<IQualitativeConfidence>();
         }
 
-        public IMinimalHit MinimalHit { get; private set; }
+        public IMinimalHit MinimalHit { get; set; }
         public DataFile DataFile { get; set; }
-        public ChemicalProteoform ChemicalProteoform { get; private set; }
+        public ChemicalProteoform ChemicalProteoform { get; set; }
+
+        // A minimal hit carries no hit hash; the FDR groups it by the string keys below, through their hash codes.
+        IHitHash IMinimalHitWrapper.HitHash => null;
+        int IMinimalHitWrapper.ProteoformHash => ProteoformHash.GetHashCode();
+        int IMinimalHitWrapper.IsoformAccession => IsoformAccession.GetHashCode();
+        int IMinimalHitWrapper.EntryAccession => EntryAccession.GetHashCode();
         public ICollection<Spectrum> Spectra { get; set; }
         public ICollection<IQualitativeConfidence> QualitativeConfidences { get; set; }
 
@@ -79,7 +87,7 @@ namespace GenerateReportHT
         public IQualitativeConfidence CreateAndAddLocalQualitativeConfidence(double pValue, double qValue, AggregationLevel aggregationLevel)
         {
             // Local confidences carry p and q values but leave the global q value unset.
-            var qc = new QualitativeConfidence
+            var qc = new FdrCalculator.QualitativeConfidence
             {
                 AggregationLevel = aggregationLevel,
                 Pvalue = pValue,
@@ -98,7 +106,7 @@ namespace GenerateReportHT
         {
             // Global confidences set only the global q value; the p and q values stay at their
             // defaults.
-            var qc = new QualitativeConfidence
+            var qc = new FdrCalculator.QualitativeConfidence
             {
                 AggregationLevel = aggregationLevel,
                 GlobalQvalue = globalQValue
@@ -115,17 +123,12 @@ namespace GenerateReportHT
         {
             // A fresh entry and isoform are built on every call, so deduplication against stored
             // proteins is left to the bulk insert.
-            var entry = new ProteinEntry
+            var entry = new ProteinEntry(EntryAccession, null, MinimalHit.EntryDescription, MinimalHit.TaxonId)
             {
                 UniProtId = MinimalHit.UniProtId,
-                AccessionNumber = EntryAccession,
-                Description = MinimalHit.EntryDescription,
-                TaxonId = MinimalHit.TaxonId,
             };
 
-            var isoform = entry.CreateIsoform(IsoformAccession);
-            isoform.Description = MinimalHit.IsoformDescription;
-            isoform.Sequence = MinimalHit.IsoformSequence;
+            var isoform = entry.CreateIsoform(IsoformAccession, MinimalHit.IsoformDescription, MinimalHit.IsoformSequence);
 
             var proteoform = ChemicalProteoform.Create(provider, MinimalHit.Sequence, MinimalHit.ModificationHashCode, MinimalHit.NTerminalModificationSetId, MinimalHit.NTerminalModificationId, MinimalHit.CTerminalModificationSetId, MinimalHit.CTerminalModificationId);
 

@@ -18,6 +18,7 @@ using TopDown.Statistics;
 using TopDown.Tools;
 using TopDown.Proteomics;
 using TopDown.Reporting;
+using TopDown.Reporting.Statistics;
 
 namespace TopDown.Database.ResultDataSet
 {
@@ -96,7 +97,7 @@ namespace TopDown.Database.ResultDataSet
                         var dataFileResult = this.FindDataFile(wrapper.MinimalHit, dataFiles);
                         wrapper.DataFile = dataFileResult.DataFile;
                         wrapper.Spectra = this.FindAndLoadSpectra(repo, wrapper.MinimalHit, spectraCache, dataFileResult.DataFile, dataFileResult.FileReader);
-                        wrapper.PopulateChemicalProteoform(informationProvider);
+                        ((MinimalHitWrapper)wrapper).PopulateChemicalProteoform(informationProvider);
                         repo.BulkInsertChemicalProteoform(wrapper.ChemicalProteoform);
                         // Runs after BulkInsertChemicalProteoform and reads the Ids of the first
                         // proteoform/isoform pair of the inserted proteoform.
@@ -115,7 +116,7 @@ namespace TopDown.Database.ResultDataSet
         /// </summary>
         private void SetExternalIds(IMinimalHitWrapper wrapper, ChemicalProteoform chemicalProteoform)
         {
-            var proteoform = chemicalProteoform.GetFirstOrDefaultProteoformIsoformPair();
+            var proteoform = chemicalProteoform.GetBiologicalProteoforms().FirstOrDefault();
 
             foreach (var qualitativeConfidence in wrapper.QualitativeConfidences)
             {
@@ -124,7 +125,7 @@ namespace TopDown.Database.ResultDataSet
                 else if (qualitativeConfidence.AggregationLevel == AggregationLevel.Isoform)
                     qualitativeConfidence.ExternalId = proteoform.Isoform.Id;
                 else if (qualitativeConfidence.AggregationLevel == AggregationLevel.ProteinEntry)
-                    qualitativeConfidence.ExternalId = proteoform.Isoform.ProteinEntry.Id;
+                    qualitativeConfidence.ExternalId = ((ProteinEntry)proteoform.Isoform.ProteinEntry).Id;
             }
         }
 
@@ -210,7 +211,7 @@ namespace TopDown.Database.ResultDataSet
             // scored wrappers come from the latter.
             this.FillHitDictionaries(resultSet.Hits, generateProcessingRunHashCode, forwardFragmentCoverages, decoyFragmentCoverages);
 
-            var decoyCalculator = default(MultiKeyDictionary<AggregationLevel, string, QValueCalculator>);
+            var decoyCalculator = default(MultiKeyDictionary<AggregationLevel, string, IList<double>>);
             if (forwardFragmentCoverages.Count > 0)
             {
                 // With no decoy hits there is no calculator, and the else branch below assigns -1
@@ -238,7 +239,7 @@ namespace TopDown.Database.ResultDataSet
                         // ScoreForDecoy here is the value copied from the best hit of each group
                         // in GenerateMinimalHitWrapper.
                         var scorePairs = wrappers.Select(h => new HitScorePair<IMinimalHitWrapper>(h, h.ScoreForDecoy));
-                        var qValueCalculatorResultSet = calculator.CalculateQValues(scorePairs, true);
+                        var qValueCalculatorResultSet = new GammaQValueCalculator(1e-10, 1e-07).CalculateQValues(scorePairs, calculator, true);
                         var dependencyCorrection = qValueCalculatorResultSet.DependencyCorrection;
                         System.Console.WriteLine(string.Format("Local FDR for {0} and {1}, dependency factor: {2}.", level, searchNode, dependencyCorrection));
                         foreach (var qValueCalculatorResult in qValueCalculatorResultSet.Results)
@@ -361,9 +362,9 @@ namespace TopDown.Database.ResultDataSet
                     wrapper1.AddHit(wrapper);
                     proteins.Add(i.ToString(), wrapper1);
                     i++;
-                    CheckDictionary(proteoform, wrapper.ProteoformHash, wrapper);
-                    CheckDictionary(isoforms, wrapper.IsoformAccession, wrapper);
-                    CheckDictionary(entries, wrapper.EntryAccession, wrapper);
+                    CheckDictionary(proteoform, wrapper.ProteoformHash.ToString(), wrapper);
+                    CheckDictionary(isoforms, wrapper.IsoformAccession.ToString(), wrapper);
+                    CheckDictionary(entries, wrapper.EntryAccession.ToString(), wrapper);
                 }
 
                 // The Select is lazy. Each createOutput must enumerate it once, which happens when
@@ -400,7 +401,7 @@ namespace TopDown.Database.ResultDataSet
             public double Score { get; private set; }
         }
 
-        private QValueCalculator GenerateDecoyCalculator(IEnumerable<IMinimalHitWrapper> values, AggregationLevel level, FdrResult result)
+        private IList<double> GenerateDecoyCalculator(IEnumerable<IMinimalHitWrapper> values, AggregationLevel level, FdrResult result)
         {
             var ys = new List<double>();
             foreach (var hit in values)
@@ -412,7 +413,7 @@ namespace TopDown.Database.ResultDataSet
                 result.DecoyScores.Add(new DecoyScore(level, score));
                 ys.Add(score);
             }
-            return new QValueCalculator(ys, 1e-10, 1e-07);
+            return ys;
         }
 
         private QValueCalculator PrintDecoyInformation(IEnumerable<IMinimalHitWrapper> values, AggregationLevel level, string searchNode)
@@ -442,7 +443,7 @@ namespace TopDown.Database.ResultDataSet
                         logScoreSum += Math.Log(score);
                     }
 
-                    var test = new QValueCalculator(scoreSum, logScoreSum, fractionCount, 1e-10, 1e-07).Distribution as Gamma;
+                    var estimate = new GammaQValueCalculator(1e-10, 1e-07).EstimateGamma(wrappers.Select(x => x.ScoreForDecoy).ToList()); var test = new Gamma(estimate.Shape, estimate.Rate);
                     if (test == null) throw new InvalidOperationException("Must use Gamma distribution.");
                     Console.WriteLine("  Count: {0}, Sum: {1}, LogSum: {2}, Shape: {3}, Scale: {4}", fractionCount, scoreSum, logScoreSum, test.Shape, test.Scale);
                     writer.WriteLine("{0},{1},{2},{3},{4},{5},{6}",
@@ -492,14 +493,14 @@ namespace TopDown.Database.ResultDataSet
 
             foreach (var level in levels.Keys)
             {
-                var searchNodes = new List<IList<HitScorePair<WrapperConfidencePair>>>();
+                var searchNodes = new List<IList<IHitScorePair<WrapperConfidencePair>>>();
                 var searchNodesDict = levels[level];
                 foreach (var searchNode in searchNodesDict.Keys)
                 {
                     var wrappers = searchNodesDict[searchNode];
                     // Each list is sorted by ascending local q-value, which also serves as the
                     // score passed to the merge.
-                    searchNodes.Add(new List<HitScorePair<WrapperConfidencePair>>(wrappers.OrderBy(x => x.Confidence.Qvalue).Select(x => new HitScorePair<WrapperConfidencePair>(x, x.Confidence.Qvalue))));
+                    searchNodes.Add(new List<IHitScorePair<WrapperConfidencePair>>(wrappers.OrderBy(x => x.Confidence.Qvalue).Select(x => new HitScorePair<WrapperConfidencePair>(x, x.Confidence.Qvalue.Value))));
                 }
 
                 // At Proteoform, Isoform and ProteinEntry, the same hash or accession from
@@ -518,7 +519,7 @@ namespace TopDown.Database.ResultDataSet
                 {
                     distinctFunc = new FuncEqualityComparer<WrapperConfidencePair>(x => x.Wrapper.ProteoformHash.GetHashCode(), (x, y) => x.Wrapper.ProteoformHash == y.Wrapper.ProteoformHash);
                 }
-                var qValuesRaw = QValueCalculator.MergeAndCorrectQValues(searchNodes, distinctFunc).ToList();
+                var qValuesRaw = QValueUtility.MergeAndCorrectQValues(searchNodes, distinctFunc).ToList();
                 // Fixed at 1.0, so each global q-value equals the merged score.
                 var dependencyCorrection = 1.0;
                 Console.WriteLine(string.Format("Global FDR for {0}, dependency factor: {1}.", level, dependencyCorrection));
@@ -530,8 +531,8 @@ namespace TopDown.Database.ResultDataSet
         }
 
         /// <summary>
-        /// Keeps a hit only if a ChemicalProteoform or Proteoform confidence has a local Qvalue of
-        /// exactly 0 and a GlobalQvalue no greater than the cutoff.
+        /// Keeps a hit only if a ChemicalProteoform or Proteoform global confidence has a
+        /// GlobalQvalue no greater than the cutoff.
         /// </summary>
         private void FilterBasedOnFdrCutoff(List<FdrResult> results, double fdrCutoff)
         {
@@ -543,7 +544,7 @@ namespace TopDown.Database.ResultDataSet
                     var wrapper in
                     result.Wrappers.Where(x =>
                         x.QualitativeConfidences.Any(
-                            y => (y.AggregationLevel == AggregationLevel.ChemicalProteoform || y.AggregationLevel == AggregationLevel.Proteoform) && y.Qvalue == 0 && y.GlobalQvalue <= fdrCutoff)))
+                            y => (y.AggregationLevel == AggregationLevel.ChemicalProteoform || y.AggregationLevel == AggregationLevel.Proteoform) && y.IsGlobal() && y.GlobalQvalue <= fdrCutoff)))
                 {
                     wrappers.Add(wrapper);
                 }
