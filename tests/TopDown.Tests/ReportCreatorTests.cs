@@ -29,7 +29,7 @@ namespace TopDown.Tests
             try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
-        private static MinimalHit Hit(string accession, string sequence, bool isDecoy, double score) => new MinimalHit
+        private static MinimalHit Hit(string accession, string sequence, bool isDecoy, double score, string dataFileName = "run1.raw") => new MinimalHit
         {
             Accession = accession,
             Sequence = sequence,
@@ -39,15 +39,16 @@ namespace TopDown.Tests
             IsDecoy = isDecoy,
             ScoreForDecoy = score,
             Scores = new[] { score },
-            DataFileName = "run1.raw",
+            DataFileName = dataFileName,
             MatchingFragmentIons = new List<IMatchingIon>(),
             AppliedSequenceFeatures = new List<IProteinFeature>()
         };
 
-        [Fact]
-        public void ReportCreatedFromGeneratorOutputKeepsTheForwardHitsThatPassTheCutoff()
+        // A report holding data file run1.raw, and a creator's run over one result set of the given
+        // forward hits and seven decoys; no hit names scans, so neither the file readers nor the
+        // averager and centroider are reached.
+        private void CreateReport(string path, params IMinimalHit[] forwardHits)
         {
-            var path = Path.Combine(_folder, "created.tdReport");
             var factory = SQLiteResultRepositoryFactory.Create("project", path);
             var dataFile = DataFile.Create("run1.raw", Path.Combine(_folder, "run1.raw"), null);
             dataFile.CreateAndAddScanHeader(1, 0.5);
@@ -58,13 +59,7 @@ namespace TopDown.Tests
             }
 
             var scoreType = new ScoreType("-LOG P-score", "-LOG P-score", "negLog_pScore", "g4", 4, 100, false, ScoreDirection.HigherIsBetter);
-            var hits = new List<IMinimalHit>
-            {
-                Hit("P10001-1", "PEPTIDEK", false, 60),
-                Hit("P10002-1", "ACDEFGHIK", false, 55),
-                // scored among the decoys: its q-value is above the cutoff and it is left out
-                Hit("P10003-1", "MKLVAGGR", false, 1.8),
-            };
+            var hits = new List<IMinimalHit>(forwardHits);
             var decoyScores = new[] { 1.0, 1.5, 2.0, 2.5, 3.0, 1.2, 2.2 };
             hits.AddRange(decoyScores.Select((x, i) => Hit("DECOY_P2000" + i, "KEDITPEP", true, x)));
             var resultSet = new ResultSet("Absolute mass", true, new List<IHitHash>(), new List<IHitHash>(), false,
@@ -75,9 +70,19 @@ namespace TopDown.Tests
             };
             var output = new ResultSetGeneratorOutput(new[] { resultSet }, Array.Empty<string>());
 
-            // no hit names scans, so neither the file readers nor the averager and centroider are reached
             new ReportDatabaseCreator(null, null).CreateTopDownReport(factory, output, _ => null,
                 new ParallelOptions { MaxDegreeOfParallelism = 1 }, 0.01, InMemoryCoreInformationProvider.CreateFromEmbedded());
+        }
+
+        [Fact]
+        public void ReportCreatedFromGeneratorOutputKeepsTheForwardHitsThatPassTheCutoff()
+        {
+            var path = Path.Combine(_folder, "created.tdReport");
+            CreateReport(path,
+                Hit("P10001-1", "PEPTIDEK", false, 60),
+                Hit("P10002-1", "ACDEFGHIK", false, 55),
+                // scored among the decoys: its q-value is above the cutoff and it is left out
+                Hit("P10003-1", "MKLVAGGR", false, 1.8));
 
             var reopened = SQLiteResultRepositoryFactory.Open(path);
             using (var repository = reopened.GetResultRepository())
@@ -86,6 +91,20 @@ namespace TopDown.Tests
                 Assert.Equal("Absolute mass", set.Name);
                 var proteoforms = repository.GetGenericResults(AggregationLevel.Proteoform, set.Id, 0.01).ToList();
                 Assert.Equal(new[] { "P10001-1", "P10002-1" }, proteoforms.Select(x => x.Identifier).OrderBy(x => x).ToArray());
+            }
+        }
+
+        [Fact]
+        public void PassingHitOfAnUnregisteredDataFileStopsTheLoadAndNothingOfItIsStored()
+        {
+            var path = Path.Combine(_folder, "stopped.tdReport");
+
+            var error = Assert.Throws<Exception>(() => CreateReport(path, Hit("P10001-1", "PEPTIDEK", false, 60, "other.raw")));
+
+            Assert.Contains("other.raw", error.Message);
+            using (var repository = SQLiteResultRepositoryFactory.Open(path).GetResultRepository())
+            {
+                Assert.Empty(repository.GetResultSets());
             }
         }
 
