@@ -69,6 +69,33 @@ namespace TopDown.Deconvolution
         }
 
         /// <summary>
+        ///     Create targets from one open reader
+        /// </summary>
+        public IEnumerable<Target> CreateTargets(IInstrumentDataFileReader dataFileReader, DataFile dataFile, CancellationToken cancellationToken)
+        {
+            return CreateTargets(new OpenReaderFactory(dataFileReader), dataFile, cancellationToken);
+        }
+
+        private class OpenReaderFactory : IInstrumentDataFileReaderFactory
+        {
+            private readonly IInstrumentDataFileReader _reader;
+
+            public OpenReaderFactory(IInstrumentDataFileReader reader)
+            {
+                _reader = reader;
+            }
+
+            public IInstrumentDataFileReader GetFileReader()
+            {
+                return _reader;
+            }
+
+            public void Dispose()
+            {
+            }
+        }
+
+        /// <summary>
         /// Throws when no averager is set. Fills in any unset scan bounds from the file, writes
         /// them back into the shared CrawlerParameters, and resets progress before any target is
         /// processed.

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
+using TopDown.InstrumentData;
 
 namespace TopDown.Interfaces
 {
@@ -9,5 +12,9 @@ namespace TopDown.Interfaces
     public interface ITargetCreator
     {
         Exception Exception { get; }
+
+        event EventHandler<TopDown.ProgressUpdatedEventArgs> ProgressUpdated;
+
+        IEnumerable<Target> CreateTargets(IInstrumentDataFileReader dataFileReader, DataFile dataFile, CancellationToken cancellationToken);
     }
 }

@@ -81,7 +81,7 @@ namespace TopDown.Search
                 sw.Stop();
                 // Runs on success and failure alike, so the final status, error message and run
                 // time are always saved.
-                processingRun.TotalRunTime = sw.Elapsed;
+                processingRun.TotalRunTime = sw.Elapsed.TotalSeconds;
                 using (var organizationContext = factory.GetOrganizationRepository(true))
                 {
                     organizationContext.SaveProcessingRun(processingRun);

@@ -84,8 +84,21 @@ namespace TopDown
         }
 
         /// <summary>
+        /// Each spectrum once, in the order it was first mapped.
+        /// </summary>
+        public IEnumerable<ISpectrumSummary> GetSpectra()
+        {
+            return _mappings.Select(m => m.Spectrum).Distinct();
+        }
+
+        /// <summary>
         /// Each mass once, even when it was observed at several charge states.
         /// </summary>
+        public IEnumerable<INeutralMassSummary> GetNeutralMasses()
+        {
+            return _mappings.Where(m => m.NeutralMass != null).Select(m => m.NeutralMass).Distinct();
+        }
+
         /// <summary>
         /// The spectra above MS1, i.e. the fragmentation spectra.
         /// </summary>

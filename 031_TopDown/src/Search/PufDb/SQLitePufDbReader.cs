@@ -15,7 +15,7 @@ namespace TopDown.Search.PufDb
     /// <summary>
     /// A class for reading in targets from an SQLite file.
     /// </summary>
-    public class SQLitePufDbReader : ITargetCreator, IDisposable
+    public class SQLitePufDbReader : IDisposable
     {
         private SQLiteConnection _conn;
 
