@@ -18,7 +18,7 @@ namespace TopDown.Search
     /// Runs a search of targets against candidate proteoforms, scoring forward and optional decoy
     /// forms, then deduplicating and scoring hits per target.
     /// </summary>
-    public class BasicSearchRunner : SearchRunnerBase
+    public class BasicSearchRunner : SearchRunnerBase, ISearchRunner
     {
         private readonly ICandidateProteoformProvider _candidateProteoformProvider;
         private readonly LambdaModel _lambdaModel;
