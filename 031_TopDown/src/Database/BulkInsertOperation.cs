@@ -488,8 +488,9 @@ namespace TopDown.Database
         {
             statelessSession.Insert(proteoform);
 
-            // Modification rows go in after the proteoform so they can reference its id.
-            foreach (var m in proteoform.Modifications)
+            // Modification rows go in after the proteoform so they can reference its id. An
+            // unmodified proteoform is wrapped with a null list and has none.
+            foreach (var m in proteoform.Modifications ?? new List<ChemicalProteoformFeatureNh>())
             {
                 statelessSession.Insert(m);
             }
