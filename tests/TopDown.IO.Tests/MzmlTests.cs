@@ -149,8 +149,10 @@ public class MzmlTests
         Assert.Contains(processing, x => x.Name == "deconvolution" && x.Parameters.Any(p => p.Name == "snr" && p.Value == "3"));
     }
 
-    [Fact]
-    public async Task ConvertToMzml_WithNumpressAndChromatogram_RoundTrips()
+    [Theory]
+    [InlineData(mzMLCompressionModes.MsNumpress)]
+    [InlineData(mzMLCompressionModes.MsNumpressZlib)]
+    public async Task ConvertToMzml_WithNumpressAndChromatogram_RoundTrips(mzMLCompressionModes compression)
     {
         using var files = new TestFiles();
         string source = WriteThreeScanFile(files, mzMLCompressionModes.Gzip);
@@ -158,7 +160,7 @@ public class MzmlTests
 
         using (var reader = await MzmlFileReader.Create(source, new Centroider(), new GridAverager()))
         {
-            await MzmlWriter.ConvertToMzml(reader, source, target, new Centroider(), ensureCentroid: true, compressionMode: mzMLCompressionModes.MsNumpress, createChromatogram: true);
+            await MzmlWriter.ConvertToMzml(reader, source, target, new Centroider(), ensureCentroid: true, compressionMode: compression, createChromatogram: true);
         }
 
         using var converted = await MzmlFileReader.Create(target, new Centroider(), new GridAverager());

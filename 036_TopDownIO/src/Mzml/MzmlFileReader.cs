@@ -1380,6 +1380,18 @@ namespace TopDown.IO.Mzml
                         {
                             compressionType = BinaryDataCompressionType.NumpressSlof;
                         }
+                        else if (accession == "MS:1002746")
+                        {
+                            compressionType = BinaryDataCompressionType.ZlibNumpressLinear;
+                        }
+                        else if (accession == "MS:1002747")
+                        {
+                            compressionType = BinaryDataCompressionType.ZlibNumpressPic;
+                        }
+                        else if (accession == "MS:1002748")
+                        {
+                            compressionType = BinaryDataCompressionType.ZlibNumpressSlof;
+                        }
                     }
                     else if (reader.Name == "userParam" && reader.GetAttribute("name") == "cyralixCustomType")
                     {
