@@ -91,9 +91,8 @@ namespace TopDown.Deconvolution
             // Sorts by intensity ascending, moving mz along with it, so the strongest peaks end up
             // last.
             Array.Sort(intensity, mz);
-            // Walks down from the most intense peak; the bound i is one too low, so NumberOfPeaks
-            // + 1 peaks are taken, e.g. length 10, NumberOfPeaks 3 visits k = 9..6, and k >= 0
-            // stops short spectra.
+            // Walks down from the most intense peak, taking NumberOfPeaks peaks, e.g. length 10,
+            // NumberOfPeaks 3 visits k = 9..7, and k >= 0 stops short spectra.
             for (int i = length - NumberOfPeaks - 1, k = length - 1; k > i && k >= 0; k--)
             {
                 for (int charge = 1; charge <= MaxCharge; ++charge)
