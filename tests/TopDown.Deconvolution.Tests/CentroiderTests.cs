@@ -82,4 +82,15 @@ public class CentroiderTests
         Assert.Equal(1000.0, peak.Mz, 6);
         Assert.Equal(intensity.Max(), peak.Intensity);
     }
+
+    [Fact]
+    public void TopPeakPicker_TakesTheAskedNumberOfTallestPeaks()
+    {
+        var mz = Enumerable.Range(1, 10).Select(i => 100.0 * i).ToArray();
+        var spectrum = new ProfileSpectrum(mz, Enumerable.Range(1, 10).Select(i => (double)i).ToArray());
+
+        var masses = new TopPeakPicker(3, 1).InferMass(spectrum).Select(m => Math.Round(m.Mass)).ToArray();
+
+        Assert.Equal(new[] { 999.0, 899.0, 799.0 }, masses);
+    }
 }
