@@ -70,6 +70,8 @@ namespace TopDown.Tests
             Assert.Equal(3, candidates.Count);
             Assert.Equal(3, all.GetNumProteoformsInDatabase());
             Assert.Equal(new[] { "PEPTIDE", "PEPTIDEK", "MAK" }, candidates.Select(x => x.Proteoform.Sequence));
+            // Each candidate names its protein: the accession parsed from the gene description.
+            Assert.Equal("P02768", candidates[0].Proteoform.BiologicalProteoform.Isoform.AccessionNumber);
 
             // The RESID modification sits on its residue and adds its delta to the computed mass.
             var acetyl = candidates[1];

@@ -68,8 +68,8 @@ namespace TopDown.Search
 
         /// <summary>
         /// Candidate for a proteoform of the older results model: its sequence, residue and
-        /// terminal modifications and its masses are carried over; it has no biological
-        /// information.
+        /// terminal modifications, its masses and its first isoform are carried over (no biological
+        /// information when it has no isoform).
         /// </summary>
         public static CandidateProteoform Create(Results.Proteoform proteoform, ICoreInformationProvider coreInformationProvider)
         {
@@ -84,7 +84,9 @@ namespace TopDown.Search
             }
 
             var residues = GetResidues(chemicalProteoform, coreInformationProvider);
-            return new CandidateProteoform(new ResultChemicalProteoform(chemicalProteoform, proteoform.MonoisotopicMass, proteoform.AverageMass, new ThrowingBiologicalProteoform()), residues);
+            var pair = proteoform.GetFirstOrDefaultProteoformIsoformPair();
+            IBiologicalProteoform biologicalProteoform = pair == null ? new ThrowingBiologicalProteoform() : new BiologicalProteoform(pair.Isoform, chemicalProteoform, null, pair.StartIndex, pair.EndIndex);
+            return new CandidateProteoform(new ResultChemicalProteoform(chemicalProteoform, proteoform.MonoisotopicMass, proteoform.AverageMass, biologicalProteoform), residues);
         }
 
         /// <summary>
