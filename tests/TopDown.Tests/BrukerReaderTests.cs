@@ -133,7 +133,7 @@ public class BrukerReaderTests : IDisposable
     }
 
     [Fact]
-    public async Task TdfReader_GivesScansCentroidsAndChromatograms()
+    public async Task TdfReader_GivesScansCentroidAndProfileDataAndChromatograms()
     {
         using var reader = new TdfReader(WriteAcquisition("analysis.tdf", "analysis.tdf_bin", withScanCount: true));
 
@@ -151,8 +151,11 @@ public class BrukerReaderTests : IDisposable
         Assert.Equal(new[] { 150.0, 200.0 }, scans[0].Spectrum.GetIntensity());
         Assert.Equal(new[] { 102.0 }, scans[1].Spectrum.GetMz());
 
-        // the reader keeps profile spectra off
-        await Assert.ThrowsAsync<NoProfileSpectrumException>(() => reader.GetProfileScanInfo(1));
+        // HasProfileSpectra 1: the profile spans the index axis, summed over the frame's scans 0..9
+        var profile = (await reader.GetProfileScanInfo(1)).Spectrum;
+        Assert.Equal(24, profile.Length);
+        Assert.Equal(new[] { 150.0, 200.0 }, new[] { profile.GetIntensity()[10], profile.GetIntensity()[20] });
+        Assert.Equal(350.0, profile.GetIntensity().Sum());
         await AssertFrameChromatograms(reader);
     }
 

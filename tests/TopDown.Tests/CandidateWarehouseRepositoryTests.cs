@@ -31,11 +31,10 @@ public class CandidateWarehouseRepositoryTests : IDisposable
         return new[] { first, second };
     }
 
-    static void AssertEntriesCameBack(IEntryProvider provider, bool listAll = true)
+    static void AssertEntriesCameBack(IEntryProvider provider)
     {
         Assert.Equal(2, provider.GetEntryCount());
-        if (listAll)
-            Assert.Equal(new[] { "P00001", "P00002" }, provider.GetProteinEntries().Select(e => e.AccessionNumber).OrderBy(a => a));
+        Assert.Equal(new[] { "P00001", "P00002" }, provider.GetProteinEntries().Select(e => e.AccessionNumber).OrderBy(a => a));
 
         var first = provider.GetProteinEntry("P00001");
         Assert.Equal("first protein", first.Description);
@@ -65,10 +64,8 @@ public class CandidateWarehouseRepositoryTests : IDisposable
             database = Setting("TOPDOWN_MYSQL_DATABASE", "topdown_warehouse");
         NHibernateCandidateWarehouseRepository.CreateMySql(user, password, database, "localhost").LoadProteinEntries(Entries());
 
-        // GetProteinEntries pages with LIMIT while the maps fetch cross-references by subselect, a query
-        // MariaDB and MySQL refuse; entries are read one by one here
         using var provider = NHibernateCandidateWarehouseRepository.OpenRepository(user, password, database, "localhost");
-        AssertEntriesCameBack(provider, listAll: false);
+        AssertEntriesCameBack(provider);
         Assert.Equal("ACDEFGHIK", Assert.Single(provider.GetProteinEntry("P00002").Isoforms).Sequence);
     }
 

@@ -240,18 +240,16 @@ namespace TopDown.Database
 
         public IEnumerable<ProteinEntry> GetProteinEntries()
         {
-            var totalEntries = StatelessSession.QueryOver<ProteinEntryNh>().RowCount();
+            var maxId = StatelessSession.Query<ProteinEntryNh>().Max(x => (int?)x.Id);
             const int batchSize = 350;
 
-            // Each batch is paged with Skip/Take against the row count read once up front, so rows
-            // inserted or deleted while the caller is still enumerating can be skipped or
-            // repeated. With 1000 entries and a batch size of 350, the queries read rows 0-349,
-            // 350-699 and 700-999.
-            for (var i = 0; i < totalEntries; i += batchSize)
+            // Each batch is a range of Id up to the largest Id read once up front (no LIMIT, which
+            // MySQL refuses inside the subselect that fetches the collections), so rows inserted
+            // while the caller is still enumerating can be missed. With a batch size of 350, the
+            // queries read Ids 0-349, 350-699 and so on.
+            for (var i = 0; i <= maxId; i += batchSize)
             {
-                // The Skip/Take query has no explicit ordering, so the database decides which rows
-                // fall into each page.
-                var batchEntriesNh = StatelessSession.QueryOver<ProteinEntryNh>().Skip(i).Take(batchSize).List();
+                var batchEntriesNh = StatelessSession.QueryOver<ProteinEntryNh>().Where(x => x.Id >= i && x.Id < i + batchSize).List();
                 foreach (var entryNh in batchEntriesNh)
                 {
                     yield return CreateEntry(entryNh);

@@ -67,6 +67,11 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
             TdfScanMode = x.ScanMode;
         }
 
+        foreach (var row in conn.Query<GlobalMetadata>("SELECT Key as Id, Value as Value FROM GlobalMetadata WHERE Key = ?;", "HasProfileSpectra"))
+        {
+            _hasProfileSpectra = row.Value == 1;
+        }
+
         // Min and Max throw on an empty Frames table, so a file without frames fails here in the
         // constructor.
         _firstScanNumber = _tdfFrames.Min(x => x.Id);
@@ -201,8 +206,8 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
 
     public async Task<ProfileScanInfo> GetProfileScanInfo(int scanNumber, CancellationToken cancellationToken = default)
     {
-        // _hasProfileSpectra is never set in this class, so this stays at the default false and
-        // profile requests throw.
+        // _hasProfileSpectra comes from GlobalMetadata's HasProfileSpectra; without that key profile
+        // requests throw.
         if (!_hasProfileSpectra)
         {
             throw new NoProfileSpectrumException(scanNumber);
