@@ -8,7 +8,7 @@ using SQLite;
 /// target per hit (30 forward hits with good p-scores and worse ones, 15 decoys), each with its precursor, one
 /// fragment and one matched ion.
 /// </summary>
-internal static class DemoPufDb
+public static class DemoPufDb
 {
     public static void Write(string path)
     {

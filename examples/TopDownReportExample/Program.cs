@@ -10,9 +10,10 @@ using TopDown.Reporting.Statistics;
 using TopDown.ResultReport;
 using TopDown.SpectralProcessing;
 
-// Makes a .tdReport from a folder of search result (.pufdb) files: the result-set generator reads the hits, the FDR
-// calculator gives them local and global q-values, the reporting loader writes what passes the cutoff into a new
-// report, which is then reopened (and upgraded if needed) and summarised.
+// Makes a .tdReport from a folder of search result (.pufdb) files: the embedded core information is loaded into a new
+// report, the result-set generator reads the hits, the FDR calculator gives them local and global q-values, the
+// reporting loader writes what passes the cutoff into the report, which is then reopened (and upgraded if needed) and
+// summarised.
 //
 //   TopDownReportExample <folder with .pufdb files and their data files> <report.tdReport> [fdr cutoff, 0.05]
 //   TopDownReportExample --demo <folder> <report.tdReport>     (first writes a small demo .pufdb into the folder)
@@ -43,6 +44,8 @@ if (!folder.Exists)
 }
 
 new SQLiteReportingDatabaseAdmin(reportPath).CreateDatabase(overwrite: true);
+// the viewer reads ion types, residues, modifications and elements from the report: load them before the hits
+ReportCoreInformation.Load(reportPath);
 
 var generator = new PufDbResultSetGenerator(folder, folder, new ParallelOptions { MaxDegreeOfParallelism = 1 }, 1);
 var output = await generator.Generate(null, null, reportPath, CancellationToken.None, null);

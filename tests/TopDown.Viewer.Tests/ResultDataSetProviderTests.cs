@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using TopDown.Database.ResultDataSet;
-using TopDown.InstrumentData;
+using TopDown.MassSpectrometry;
 using TopDown.Reporting;
-using TopDown.ResultReport;
+using TopDown.Reporting.Statistics;
 using TopDown.Results;
+using TopDown.SpectralProcessing;
 using TopDown.Viewer.Shared.Providers;
 using Xunit;
 
@@ -26,53 +29,60 @@ namespace TopDown.Viewer.Tests
             try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
-        private class Decoy : IDecoyScore
-        {
-            public Decoy(AggregationLevel level, double score) { AggregationLevel = level; Score = score; }
-            public AggregationLevel AggregationLevel { get; }
-            public double Score { get; }
-        }
-
         [Fact]
-        public void OpenedReportGivesResultSetsDataFilesAndFdrSummaryToTheViewer()
+        public async Task ReportMadeAsTheExampleMakesItGivesEntriesProteoformsAndHitDetailsToTheViewer()
         {
+            // as examples/TopDownReportExample --demo does: a .pufdb with forward and decoy hits, a new report with the
+            // embedded core information, generator, FDR calculator and reporting loader
+            var folder = new DirectoryInfo(_folder);
             var path = Path.Combine(_folder, "viewer.tdReport");
-            var scoreType = new ScoreType("P-score", "Poisson score", "PScore", "0.00E+00", 1e-4, 1e-10, true, ScoreDirection.LowerIsBetter);
-            var resultSet = new ResultSet("Absolute mass", true, new List<IHitHash>(), new List<IHitHash>(), true,
-                new List<IScoreType> { scoreType }, 0, 0, new List<bool> { true })
+            DemoPufDb.Write(Path.Combine(_folder, "demo.pufdb"));
+            new SQLiteReportingDatabaseAdmin(path).CreateDatabase(overwrite: true);
+            ReportCoreInformation.Load(path);
+            var generator = new PufDbResultSetGenerator(folder, folder, new ParallelOptions { MaxDegreeOfParallelism = 1 }, 1);
+            var output = await generator.Generate(null, null, path, CancellationToken.None, null);
+            var fdr = new FdrCalculator(new EnhancedQValueCalculator(), HitAggregateType.Max).CalculateFdr(output, false, 0.05, CancellationToken.None, null).ToList();
+            using (var loader = new SQLiteReportingLoader(path))
             {
-                Parameters = new List<IResultParameter>()
-            };
-            var dataFile = DataFile.Create("run1", Path.Combine(_folder, "run1.raw"), null);
-            var decoys = new IDecoyScore[] { new Decoy(AggregationLevel.Proteoform, 0.25), new Decoy(AggregationLevel.Proteoform, 0.5), new Decoy(AggregationLevel.Hit, 0.75) };
-
-            var factory = SQLiteResultRepositoryFactory.Create("project", path);
-            using (var repository = factory.GetResultRepository(true))
-            {
-                repository.BulkInsertScoreType(scoreType);
-                repository.BulkInsertResultSet(resultSet, Array.Empty<IMinimalHitWrapper>(), new IScoreType[] { scoreType }, decoys);
-                repository.BulkInsertDataFile(dataFile);
-                repository.Commit();
+                await loader.LoadFdrResults(fdr, output.DataFilePaths, _ => Task.FromResult<IInstrumentDataFileReader>(null), null, null, null, generator, false);
+                loader.Commit();
             }
 
             // as MainViewModel.OpenResultFile does
             var provider = new ResultDataSetProvider(SQLiteResultRepositoryFactory.Open(path));
 
             var set = Assert.Single(provider.GetResultSets());
-            Assert.Equal("Absolute mass", set.Name);
-            Assert.Equal("run1", Assert.Single(provider.GetDataFileSummaries()).Name);
+            Assert.Equal("Absolute Mass", set.Name);
+            Assert.Equal("demo.raw", Assert.Single(provider.GetDataFileSummaries()).Name);
             Assert.True(provider.HasFalseDiscoveryEstimates());
+            Assert.NotEmpty(provider.GetFalseDiscoveryRateData(AggregationLevel.Proteoform, set.Id).ForwardScores);
 
-            var fdr = provider.GetFalseDiscoveryRateData(AggregationLevel.Proteoform, set.Id);
-            Assert.Equal(new[] { 0.25, 0.5 }, fdr.DecoyScores.OrderBy(x => x));
-            Assert.Empty(fdr.ForwardScores);
-
-            // no hits stored: the protein and proteoform pages get empty lists, not errors
             var fileIds = provider.GetDataFiles().Select(f => f.Id).ToList();
             var setIds = new List<int> { set.Id };
-            Assert.Empty(provider.GetResultSummary(fileIds, setIds, set.ScoreTypes.ToList(), 0.05).Results);
-            Assert.Empty(provider.GetAllProteoforms(fileIds, setIds, set.ScoreTypes.ToList(), 0.05));
-            Assert.Empty(provider.GetGenericResults(AggregationLevel.Proteoform, set.Id, 0.05));
+            var entries = provider.GetResultSummary(fileIds, setIds, set.ScoreTypes.ToList(), 0.05).Results;
+            Assert.NotEmpty(entries);
+            Assert.Equal(entries.Count, provider.GetAllProteoforms(fileIds, setIds, set.ScoreTypes.ToList(), 0.05).Count);
+            var isoform = Assert.Single(provider.GetIsoformResultSummary(entries[0].Id, fileIds, setIds, set.ScoreTypes.ToList(), 0.05, true));
+            var proteoform = Assert.Single(provider.GetProteoformResultSummary(isoform.IsoformId, fileIds, setIds, 0.05, true));
+            Assert.Equal("B", Assert.Single(proteoform.MatchingFragmentIons).IonType.Id);
+            Assert.Equal("B", Assert.Single(provider.GetProteoformResult(proteoform.HitId).MatchingFragmentIons).IonType.Id);
+        }
+
+        [Fact]
+        public void CoreInformationLoadedThroughTheResultRepositoryOfANewReportReachesTheViewer()
+        {
+            // a report made over SQLiteResultRepositoryFactory.Create (as ReportDatabaseCreator writes into) gets its
+            // core information through the factory's repository, which saves it in its stateful session
+            var path = Path.Combine(_folder, "created.tdReport");
+            using (var repository = ((ResultRepositoryFactory)SQLiteResultRepositoryFactory.Create("project", path)).GetCoreInformationRepository())
+            {
+                repository.LoadIonTypes(InMemoryCoreInformationProvider.CreateFromEmbedded().GetIonTypes().Select(x => new IonType(x)).ToList());
+                repository.Commit();
+            }
+
+            var provider = new ResultDataSetProvider(SQLiteResultRepositoryFactory.Open(path));
+
+            Assert.Contains(provider.CoreInformationProvider.GetIonTypes(), x => x.Id == "B");
         }
     }
 }

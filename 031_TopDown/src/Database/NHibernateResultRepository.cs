@@ -93,6 +93,9 @@ namespace TopDown.Database
 			// for the committed batch.
 			_bulkInsertOperation = null;
 			_transaction.Commit();
+			// The stateful Session (core information and enum rows) holds no transaction of its own:
+			// its saves are written here.
+			Session.Flush();
 		}
 
 		#endregion

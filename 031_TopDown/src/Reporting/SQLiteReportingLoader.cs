@@ -279,15 +279,15 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
     {
         foreach (var qualConf in confidences)
         {
-            if (qualConf.AggregationLevel == AggregationLevel.BiologicalProteoform)
+            if (qualConf.AggregationLevel == AggregationLevel.Proteoform)
             {
                 qualConf.ExternalId = state.BiologicalProteoformId;
             }
-            else if (qualConf.AggregationLevel == AggregationLevel.IndistinguishableProteoform)
+            else if (qualConf.AggregationLevel == AggregationLevel.Isoform)
             {
                 qualConf.ExternalId = state.IsoformId;
             }
-            else if (qualConf.AggregationLevel == AggregationLevel.Proteoform)
+            else if (qualConf.AggregationLevel == AggregationLevel.ProteinEntry)
             {
                 qualConf.ExternalId = state.EntryId;
             }
