@@ -156,6 +156,8 @@ public class BrukerReaderTests : IDisposable
         Assert.Equal(24, profile.Length);
         Assert.Equal(new[] { 150.0, 200.0 }, new[] { profile.GetIntensity()[10], profile.GetIntensity()[20] });
         Assert.Equal(350.0, profile.GetIntensity().Sum());
+        // each point's m/z is the calibration at its index
+        Assert.Equal(Enumerable.Range(0, 24).Select(i => C0 + C1 * i), profile.GetMz());
         await AssertFrameChromatograms(reader);
     }
 

@@ -65,7 +65,11 @@ namespace TopDown.Viewer.Tests
             var isoform = Assert.Single(provider.GetIsoformResultSummary(entries[0].Id, fileIds, setIds, set.ScoreTypes.ToList(), 0.05, true));
             var proteoform = Assert.Single(provider.GetProteoformResultSummary(isoform.IsoformId, fileIds, setIds, 0.05, true));
             Assert.Equal("B", Assert.Single(proteoform.MatchingFragmentIons).IonType.Id);
-            Assert.Equal("B", Assert.Single(provider.GetProteoformResult(proteoform.HitId).MatchingFragmentIons).IonType.Id);
+            var detail = provider.GetProteoformResult(proteoform.HitId);
+            Assert.Equal("B", Assert.Single(detail.MatchingFragmentIons).IonType.Id);
+            // the hit's detail names the proteoform its Proteoform-level confidence points at, with that proteoform's range
+            Assert.NotEqual(0, proteoform.ProteoformId);
+            Assert.Equal((proteoform.ProteoformId, 0, 10), (detail.ProteoformId, detail.StartIndex, detail.EndIndex));
         }
 
         [Fact]

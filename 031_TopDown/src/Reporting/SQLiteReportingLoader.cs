@@ -272,14 +272,14 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
     }
 
     /// <summary>
-    /// Only the three listed aggregation levels get an external id; other confidences keep theirs
-    /// unchanged.
+    /// The hit level (ChemicalProteoform) and the Proteoform level get the biological proteoform id, the
+    /// Isoform and ProteinEntry levels theirs; other confidences keep theirs unchanged.
     /// </summary>
     private void SetExternalIds(ICollection<IQualitativeConfidence> confidences, IHitHash state)
     {
         foreach (var qualConf in confidences)
         {
-            if (qualConf.AggregationLevel == AggregationLevel.Proteoform)
+            if (qualConf.AggregationLevel == AggregationLevel.Proteoform || qualConf.AggregationLevel == AggregationLevel.ChemicalProteoform)
             {
                 qualConf.ExternalId = state.BiologicalProteoformId;
             }

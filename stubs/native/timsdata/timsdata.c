@@ -232,6 +232,17 @@ TIMS_EXPORT uint32_t tims_extract_profile_for_frame(uint64_t handle, int64_t fra
     return 1;
 }
 
+/* Converts count (possibly fractional) indices of a frame to m/z by the file's calibration; 1 on success. */
+TIMS_EXPORT uint32_t tims_index_to_mz(uint64_t handle, int64_t frame_id, const double *index, double *mz, uint32_t count)
+{
+    DATA_FILE *f = lookup(handle);
+    uint32_t i;
+    (void)frame_id;
+    if (!f || !index || !mz) return 0;
+    for (i = 0; i < count; i++) mz[i] = index_to_mz(f, index[i]);
+    return 1;
+}
+
 /* ---- TSF ---- */
 
 TIMS_EXPORT uint64_t tsf_open(const char *analysis_directory_name, uint32_t use_recalibrated_state)

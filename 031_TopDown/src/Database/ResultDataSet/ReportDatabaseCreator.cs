@@ -111,8 +111,8 @@ namespace TopDown.Database.ResultDataSet
         }
 
         /// <summary>
-        /// Points each local confidence at the database row for its level. ChemicalProteoform
-        /// confidences get no ExternalId here.
+        /// Points each local confidence at the database row for its level; the hit level
+        /// (ChemicalProteoform) points at the hit's biological proteoform, as the Proteoform level.
         /// </summary>
         private void SetExternalIds(IMinimalHitWrapper wrapper, ChemicalProteoform chemicalProteoform)
         {
@@ -120,7 +120,7 @@ namespace TopDown.Database.ResultDataSet
 
             foreach (var qualitativeConfidence in wrapper.QualitativeConfidences)
             {
-                if (qualitativeConfidence.AggregationLevel == AggregationLevel.Proteoform)
+                if (qualitativeConfidence.AggregationLevel == AggregationLevel.Proteoform || qualitativeConfidence.AggregationLevel == AggregationLevel.ChemicalProteoform)
                     qualitativeConfidence.ExternalId = proteoform.Id;
                 else if (qualitativeConfidence.AggregationLevel == AggregationLevel.Isoform)
                     qualitativeConfidence.ExternalId = proteoform.Isoform.Id;

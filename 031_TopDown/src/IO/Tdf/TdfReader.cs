@@ -233,6 +233,9 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
             func,
         IntPtr user_array);
 
+    [DllImport("timsdata", EntryPoint = "tims_index_to_mz", CallingConvention = CallingConvention.Cdecl)]
+    static extern UInt32 tims_index_to_mz(UInt64 handle, Int64 frame_id, double[] index, [Out] double[] mz, UInt32 count);
+
     public async Task<IProfileSpectrum> GetProfileScanData(int scanNumber, CancellationToken cancellationToken = default)
     {
         if (!_hasProfileSpectra)
@@ -282,13 +285,16 @@ public partial class TdfReader : IInstrumentDataFileReaderExtended
             _semaphoreSlim.Release();
         }
 
-        // Only intensities are copied; masses stays len zeros.
+        // One intensity per m/z index 0..len-1; the frame's calibration turns the indexes into m/z.
         void ProfileCallback(long id, Int32 len, IntPtr intensity_array)
         {
             double[] masses = new double[len];
             int[] intensities = new int[len];
 
             Marshal.Copy(intensity_array, intensities, 0, len);
+            var indexes = new double[len];
+            for (var i = 0; i < len; i++) indexes[i] = i;
+            tims_index_to_mz(_handle, id, indexes, masses, (UInt32)len);
             _currentProfileResult = (masses, intensities);
         }
     }
