@@ -291,10 +291,5 @@ TIMS_EXPORT int32_t tsf_read_profile_spectrum_v2(uint64_t handle, int64_t frame_
 /* Converts length (possibly fractional) indices to m/z by the file's calibration; 1 on success. */
 TIMS_EXPORT uint32_t tsf_index_to_mz(uint64_t handle, int64_t frame_id, const double *index, double *mz, uint32_t length)
 {
-    DATA_FILE *f = lookup(handle);
-    uint32_t i;
-    (void)frame_id;
-    if (!f || !index || !mz) return 0;
-    for (i = 0; i < length; i++) mz[i] = index_to_mz(f, index[i]);
-    return 1;
+    return tims_index_to_mz(handle, frame_id, index, mz, length);
 }
