@@ -1875,7 +1875,7 @@ from Hit h
 inner join LocalQualitativeConfidence lq on lq.HitId = h.Id
 {0}
 {2}
-where lq.AggregationLevel = :level AND h.ResultSetId = :searchId and q.GlobalQValue <= :fdrCutoff
+where lq.AggregationLevel = :level AND q.AggregationLevel = :level AND h.ResultSetId = :searchId and q.GlobalQValue <= :fdrCutoff
 order by lq.QValue;", left, select, right);
 
             return StatelessSession.CreateSQLQuery(sql)
