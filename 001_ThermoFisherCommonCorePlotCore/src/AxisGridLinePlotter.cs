@@ -56,7 +56,7 @@ namespace ThermoFisher.CommonCore.PlotCore
     }
 
     /// <summary>
-    /// Lines accumulate across calls because the lists are never cleared here.
+    /// Renders the collected lines and then clears the lists for the next call.
     /// </summary>
     private void FlushLines()
     {
@@ -65,6 +65,8 @@ namespace ThermoFisher.CommonCore.PlotCore
       {
         _draw.DrawLines(_enhancePen, _enhancedLines.ToArray());
       }
+      _lines.Clear();
+      _enhancedLines.Clear();
     }
     #endregion
     #endregion
