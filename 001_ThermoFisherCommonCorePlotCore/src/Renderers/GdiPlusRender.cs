@@ -344,7 +344,7 @@ namespace ThermoFisher.CommonCore.PlotCore.Renderers
                 // Queue.ToArray lists entries oldest first, so walking from the end tries the most
                 // recently filled rectangle first. The colour of the first one that overlaps
                 // becomes the background to blend against, and white is used when nothing matches.
-                for (int index = rectAndColors.Length - 1; index > 0; index--)
+                for (int index = rectAndColors.Length - 1; index >= 0; index--)
                 {
                     var rac = rectAndColors[index];
                     if (rectangle.IntersectsWith(rac.Rect))
@@ -651,10 +651,10 @@ namespace ThermoFisher.CommonCore.PlotCore.Renderers
                     var sortTuple = MakeGraphicsPath(plotPathFigure);
                     var points = sortTuple.Item1;
                     //don't convert to GDI path points needed
-                    if (points.Length > 0)
+                    if (points.Length > 0 || sortTuple.Item3.Count > 0)
                     {
                         //now convert to
-                        using (var gdiPath = new GraphicsPath(points, sortTuple.Item2))
+                        using (var gdiPath = points.Length > 0 ? new GraphicsPath(points, sortTuple.Item2) : new GraphicsPath())
                         {
                             gdiPath.FillMode = FillMode.Winding;
                             var pathAndCurves = new PathAndCurves
@@ -664,7 +664,8 @@ namespace ThermoFisher.CommonCore.PlotCore.Renderers
                             };
                             try
                             {
-                                _graphics.DrawPath(temporaryPen, pathAndCurves.Path);
+                                if (points.Length > 0)
+                                    _graphics.DrawPath(temporaryPen, pathAndCurves.Path);
                                 var curves = pathAndCurves.Curves;
                                 // Curves are drawn anti-aliased while the straight path keeps the
                                 // caller's smoothing; the previous mode is put back afterwards.
