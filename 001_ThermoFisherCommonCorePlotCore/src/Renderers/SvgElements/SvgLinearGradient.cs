@@ -144,7 +144,7 @@ namespace ThermoFisher.CommonCore.PlotCore.Renderers.SvgElements
 		/// <returns>XElement type representing the Svg element</returns>
 		public override XElement CreateSvgXElement()
 		{
-			var gradElem = CreateSvgXElement("lineargradient");
+			var gradElem = CreateSvgXElement("linearGradient");
 			foreach (var stop in Stops)
 			{
 				var stopElem = new XElement("stop", new XAttribute("offset", stop.Offset), new XAttribute("stop-color", stop.Color));
