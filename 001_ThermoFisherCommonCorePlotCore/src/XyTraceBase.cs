@@ -226,11 +226,12 @@ namespace ThermoFisher.CommonCore.PlotCore
 				EndRange = StartRange;
 			}
 
-			// Only the displayed-range caches are invalidated here. The full-data and alt-range
-			// caches survive a range change, so callers changing the alternate range must reset
-			// those flags themselves.
+			// The displayed-range and alt-range caches are invalidated here. The full-data
+			// caches survive a range change.
 			NormalizeToDisplayRangeValid = false;
 			NormalizeToDisplayRangeMinValid = false;
+			NormalizeToAltRangeValid = false;
+			NormalizeToAltRangeMinValid = false;
 		}
 
 		/// <summary>
@@ -657,7 +658,7 @@ namespace ThermoFisher.CommonCore.PlotCore
 			var region = new CursorRegion(
 				CursorRegion.CursorInputType.CursorMass, CursorRegion.CursorInputType.CursorIntensity, p, p, i, i,
 				CursorRegion.TraceType.DefaultTrace, 1, "", -1) { Outer = r, Inner = r, TraceId = 0, Label = label };
-			_labelRegions.Add(region);
+			_labelRegions?.Add(region);
 		}
 
 		internal CursorInput LabelRegions
@@ -1723,7 +1724,7 @@ namespace ThermoFisher.CommonCore.PlotCore
 			var countAdditional = XyData.CountAdditionalPoints;
 			// The start index is only moved when enough points exist before the end. It then moves
 			// back to include the additional points plus one.
-			if (countAdditional > 0 && endPeakCounter - countAdditional >= 0)
+			if (countAdditional > 0 && endPeakCounter - countAdditional > 0)
 			{
 				first = endPeakCounter - countAdditional - 1;
 				XyData.CountAdditionalPoints = 0;
