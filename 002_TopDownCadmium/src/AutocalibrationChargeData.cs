@@ -18,11 +18,11 @@ public class AutocalibrationChargeData : IChargeData
         foreach (var ion in ions)
         {
             // Example: slope 52 with coefficient 10 rounds to charge 5. A negative slope gives a
-            // negative index and throws here.
+            // negative charge and is skipped.
             var assumedCharge = (int)Math.Round(ion.Slope / calibrationCoefficient);
             // Ions rounding above maxCharge are dropped rather than clamped, so they do not
             // inflate the top charge's statistics.
-            if (assumedCharge > maxCharge) continue;
+            if (assumedCharge < 0 || assumedCharge > maxCharge) continue;
             chargedSlopes[assumedCharge]++;
             chargedSlopeSum[assumedCharge] += ion.Slope;
             chargedSlopeSumSquared[assumedCharge] += ion.Slope * ion.Slope;
