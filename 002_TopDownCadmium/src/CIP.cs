@@ -37,8 +37,12 @@ namespace TopDown.Cadmium
                 double[] magnitude = new double[values.Length];
                 for (int i = 0; i < values.Length; i++)
                     magnitude[i] = values[i].Magnitude;
+                int index = 0;
+                while (index < time.Length - 1 && time[index + 1] <= timeOfDeath)
+                    index++;
+                IndexOfToD = index;
                 // Runs after Slope is set, because the derivative fit compares against it;
-                // IndexOfToD is still 0 here.
+                // IndexOfToD is taken from the time of death above.
                 CalculateAndSetDerivatives(magnitude);
             }
         }
@@ -95,8 +99,8 @@ namespace TopDown.Cadmium
                 slopeValues[i] = Slope;
             }
 
-            DerivativeRSquared = MathNet.Numerics.GoodnessOfFit.RSquared(slopeValues, deriv);
-            SecondDerivativeRSquared = GoodnessOfFit.RSquared(syValues, deriv2);
+            DerivativeRSquared = MathNet.Numerics.GoodnessOfFit.CoefficientOfDetermination(slopeValues, deriv);
+            SecondDerivativeRSquared = GoodnessOfFit.CoefficientOfDetermination(syValues, deriv2);
 
         }
 
@@ -212,9 +216,8 @@ namespace TopDown.Cadmium
             int indexOfMax = -1; // the largest distance from the line 
             for (int i = 0; i <= endIndex; i++)
             {
-                // The offset added is time[0], not cip0; for plots whose time starts at 0 the line
-                // passes through the origin.
-                double lineY = slope * time[i] + time[0];
+                // The line starts at the first point.
+                double lineY = cip0 + slope * (time[i] - time[0]);
 
                 // diff between actual and slope
                 double diffY = cip[i] - lineY;
@@ -243,6 +246,8 @@ namespace TopDown.Cadmium
             }
 
             // recursion
+            if (indexOfMax < 0)
+                return CalculateSlopeLeastSquares(cip, time, endIndex);
             var output = DetermineSlopeAux(time, cip, indexOfMax, false);
             // A deeper cut that was accepted takes priority over this level's cut.
             if (output != null)
