@@ -51,9 +51,10 @@ namespace TopDown.Cadmium
 
         public CIP CalculateCIPForFrequencyHz(Midas midas, double frequency, FourierTransformHelper? fourierTransformHelper = null, int numPoints = 1024, int width = 40, double fractionTol = 0.0001)
         {
+            using var ownedHelper = fourierTransformHelper == null ? GetFourierTransformHelper(midas) : null;
             if (fourierTransformHelper == null)
             {
-                fourierTransformHelper = GetFourierTransformHelper(midas);
+                fourierTransformHelper = ownedHelper!;
             }
 
             var freqIndex = fourierTransformHelper.FrequencyToIndexNoRound(frequency);
@@ -63,9 +64,10 @@ namespace TopDown.Cadmium
 
         public CIP CalculateCIPForFrequencyIndex(Midas midas, double frequencyIndex, FourierTransformHelper? fourierTransformHelper = null, int numPoints = 1024, int width = 40, double fractionTol = 0.0001)
         {
+            using var ownedHelper = fourierTransformHelper == null ? GetFourierTransformHelper(midas) : null;
             if (fourierTransformHelper == null)
             {
-                fourierTransformHelper = GetFourierTransformHelper(midas);
+                fourierTransformHelper = ownedHelper!;
             }
 
             // Must come from GetTimePoints so the same array instance keys the HSFT cache.
