@@ -57,12 +57,12 @@ namespace TopDown.Cadmium.ChargeAssignment
             List<ISingleIon> temporaryListForIterations = new List<ISingleIon>();
             List<IChargeAssignedIon> toCollect = new(cipsSorted.Length);
             var iterationProgress = Math.Max(cipsSorted.Length, 100) / 100;
-            for (int outerScopeCounter = 0; outerScopeCounter < cipsSorted.Length; outerScopeCounter++)
+            for (int outerScopeCounter = 0; outerScopeCounter <= cipsSorted.Length; outerScopeCounter++)
             {
                 if (token.IsCancellationRequested)
                     return Array.Empty<IChargeAssignedIon>();
-                // A full batch is only processed when the next ion arrives, so a final full or
-                // partial batch is never charged and its ions are dropped.
+                // A full batch is processed when the next ion arrives, or on the extra pass after
+                // the last ion.
                 if (countTargetOverall % NumberOfAveragedIons == 0 && countTargetOverall != 0)
                 {
                     int count = temporaryListForIterations.Count;
@@ -107,6 +107,13 @@ namespace TopDown.Cadmium.ChargeAssignment
                     temporaryListForIterations = new List<ISingleIon>();
                     stackedListOfSlopes = new List<double>();
                     countTargetOverall = 0;
+                }
+
+                if (outerScopeCounter == cipsSorted.Length)
+                {
+                    // A final batch left unfilled is counted as too small and discarded.
+                    _aggregator?.Increment(ThresholdEvent.NotEnoughIonsInBatch, temporaryListForIterations.Count);
+                    break;
                 }
 
                 if (countTargetOverall == 0)
