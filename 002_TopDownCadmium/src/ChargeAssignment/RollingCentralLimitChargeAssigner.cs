@@ -72,7 +72,7 @@ public class RollingCentralLimitChargeAssigner : IChargeAssigner, IRollingCharge
         var localCips = new List<ISingleIon>();
         var ions = new List<IChargeAssignedIon>(cipsSorted.Length);
         var progressAmt = Math.Max(1, cipsSorted.Length / 100);
-        for (var i = 0; i < cipsSorted.Length; i++)
+        for (var i = 0; i <= cipsSorted.Length; i++)
         {
             if (token.IsCancellationRequested)
             {
@@ -132,6 +132,11 @@ public class RollingCentralLimitChargeAssigner : IChargeAssigner, IRollingCharge
                 count = 0;
             }
 
+            if (i == cipsSorted.Length)
+            {
+                break;
+            }
+
             if (count == 0)
             {
                 //Fetch Mz and House Ion
@@ -156,7 +161,7 @@ public class RollingCentralLimitChargeAssigner : IChargeAssigner, IRollingCharge
                     //Fetch Mz and House Ion
                     mz = cipsSorted[i].Mz;
                     // An ion outside the window discards the unfinished group, and those ions get
-                    // no charge. The same happens to the trailing group when the loop ends.
+                    // no charge. An unfinished group left when the loop ends is discarded too.
                     localCips = new List<ISingleIon> {cipsSorted[i]};
                     localSlopes = new List<double> {cipsSorted[i].Slope};
                     count = 1;
