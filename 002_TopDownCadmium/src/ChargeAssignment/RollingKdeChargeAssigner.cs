@@ -23,6 +23,7 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
     private double[] _intensities;
     private List<CachedIon>[] _cachedIons;
     private int _currentBatch = 0;
+    private readonly object _ionLock = new();
     private RollingKdeChargeAssigner(IKernelFactory kernelFactory, ParallelOptions po)
     {
         KernelFactory = kernelFactory;
@@ -82,13 +83,16 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
             // An ion's m/z must lie within [MinMz, MaxMz], or the index falls outside the grid
             // arrays.
             var index = (int) ((ions[i].Mz - minMz) / sampleRate);
-            if (_cachedIons[index] == null)
+            lock (_ionLock)
             {
-                _cachedIons[index] = new List<CachedIon> { new(ions[i], _currentBatch) };
-            }
-            else
-            {
-                _cachedIons[index].Add(new CachedIon(ions[i], _currentBatch));
+                if (_cachedIons[index] == null)
+                {
+                    _cachedIons[index] = new List<CachedIon> { new(ions[i], _currentBatch) };
+                }
+                else
+                {
+                    _cachedIons[index].Add(new CachedIon(ions[i], _currentBatch));
+                }
             }
 
             // Density is added outward from the ion's grid point and stops at the first value
@@ -197,6 +201,8 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
         {
             var charge = ChargeFinder.FindCharge(localSlopes).BestResult;
             var correctedCips = new List<CachedIon>();
+            lock (_ionLock)
+            {
             foreach (var ion in localCips)
             {
                 if (ion.ChargeAssignedIon != null)
@@ -219,6 +225,7 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
                     ion.ChargeAssignedIon = new ChargeDeltaIon(ion.Ion, charge.Charge);
                     correctedCips.Add(ion);
                 }
+            }
             }
             return correctedCips;
         }
