@@ -44,16 +44,19 @@ namespace TopDown.Cadmium
 
             var profileMasses = profileSpectrum.GetMz().ToList();
             var profileIntensities = profileSpectrum.GetIntensity().ToList();
-            var centroidMasses = centroidSpectrum.GetMz().ToList();
-            var centroidIntensities = centroidSpectrum.GetIntensity().ToList();
+            var allCentroidMasses = centroidSpectrum.GetMz();
+            var allCentroidIntensities = centroidSpectrum.GetIntensity();
+            var keptCentroids = Enumerable.Range(0, allCentroidMasses.Length).Where(i => allCentroidMasses[i] >= massLow && allCentroidMasses[i] <= massHigh && !stdPeaks.Any(x => x.Item1 <= allCentroidMasses[i] && x.Item2 >= allCentroidMasses[i])).ToList();
+            var centroidMasses = keptCentroids.Select(i => allCentroidMasses[i]).ToList();
+            var centroidIntensities = keptCentroids.Select(i => allCentroidIntensities[i]).ToList();
             double totalIntensity = profileIntensities.Sum();
 
             double cumulativeSumIntensity = 0d;
             double? cumulativeSumIntensityFirstPeak = null;
             IList<DOCResult.PeakInformation> peakInformations = new List<DOCResult.PeakInformation> ();
-            // Max() throws on an empty centroid list, so the centroid spectrum needs at least one
-            // point.
-            if (centroidIntensities.Max() < maxStd * percentCutoff)
+            // Max() throws on an empty centroid list, so an empty list after filtering returns
+            // null.
+            if (!centroidIntensities.Any() || centroidIntensities.Max() < maxStd * percentCutoff)
                 return null;
 
             while (centroidIntensities.Any())
