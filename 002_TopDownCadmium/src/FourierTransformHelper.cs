@@ -41,16 +41,19 @@ namespace TopDown.Cadmium
             }
             Midas.PadAndZeroFill(ref arr, pad, zeroFill);
 
-            // The transform runs on the whole buffer, including pool slack past Length, and
+            // The transform runs on the first Length elements only, and
             // scaling depends on whether the length is a power of two.
+            var samples = new Complex[arr.Length];
+            Array.Copy(arr.GetFullArray(), samples, arr.Length);
             if (midas.IsPowerofTwo((ulong)arr.Length))
             {
-                Fourier.Forward(arr.GetFullArray(), FourierOptions.NoScaling);
+                Fourier.Forward(samples, FourierOptions.NoScaling);
             }
             else
             {
-                Fourier.Forward(arr.GetFullArray());
+                Fourier.Forward(samples);
             }
+            Array.Copy(samples, arr.GetFullArray(), arr.Length);
 
             return arr;
         }
