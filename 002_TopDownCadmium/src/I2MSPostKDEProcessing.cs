@@ -123,7 +123,7 @@ namespace TopDown.Cadmium
                 }
                 // Once an ion is beyond the window, no later ion can fall inside it, so the peak
                 // is closed. c is left unchanged so the same ion is tested against the next peak.
-                if (m > (mzs[p] + DaTol))
+                if (m > (mzs[p] + DaTol) || c == CCips.Length - 1)
                 {
                     peaks[p] = new I2MSPeak() { Mass = mzs[p], Intensity = intensities[p], SingleIons = SingleIons.ToArray() };
                     SingleIons = new List<ISingleIon>();
@@ -215,7 +215,7 @@ namespace TopDown.Cadmium
                 {
                     SingleIons.Add(CCips[c]);
                 }
-                if (m > (mzs[p] + DaTol))
+                if (m > (mzs[p] + DaTol) || c == CCips.Length - 1)
                 {
                     peaks[p] = new I2MSPeak() { Mass = mzs[p], Intensity = intensities[p], SingleIons = SingleIons.ToArray() };
                     SingleIons = new List<ISingleIon>();
