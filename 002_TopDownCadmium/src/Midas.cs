@@ -517,6 +517,8 @@ namespace TopDown.Cadmium
         {
             Centroider centroider = new Centroider();
             var spectrum = GetFrequencySpectrum(freqMin, freqMax);
+            if (spectrum == null)
+                yield break;
             var frequencyPoints = spectrum.Frequency;
             // Noise filtering works on magnitudes only; the phase is dropped before centroiding.
             var abundancePoints = spectrum.Value.Select(c => c.Magnitude).ToArray();
