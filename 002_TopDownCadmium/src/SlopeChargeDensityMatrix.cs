@@ -52,8 +52,8 @@ namespace TopDown.Cadmium
                 throw new ArgumentException("Min slope must be strictly less than max slope.");
             }
 
-            double minIndex = minSlope / _slopeDelta;
-            double maxIndex = maxSlope / _slopeDelta;
+            double minIndex = minSlope / _slopeDelta - 1;
+            double maxIndex = maxSlope / _slopeDelta - 1;
             if (minIndex < 0)
             {
                 minIndex = 0;
@@ -66,7 +66,7 @@ namespace TopDown.Cadmium
             }
 
             double[] results = new double[_chargeSlopeCumulativeProbabilityMatrix.GetLength(0)];
-            // A range lying fully below 0 or above the grid collapses after clamping and yields
+            // A range lying fully below the first column or above the grid collapses after clamping and yields
             // all zeros.
             if (minIndex >= maxIndex)
             {
