@@ -133,13 +133,21 @@ namespace TopDown.Cadmium.SpectrumCreation
                         }
 
                         // Unmatched ions stay for the next pass. The loop only ends because each
-                        // pass removes the ions under the strongest peak, or hits one of the
-                        // breaks above.
+                        // pass removes the ions under the strongest peak, hits one of the breaks
+                        // above, or keeps all remaining ions below when none match.
                         if (!found)
                         {
                             newUngroupedAssignedIons.Add(guessedChargeAssignedIon);
                         }
                     }
+                }
+
+                // No ion matched the strongest peak, so later passes would find it again; the
+                // remaining ambiguous ions are kept with their most likely charge.
+                if (newUngroupedAssignedIons.Count == ungroupedGuessedChargeAssignedIons.Count)
+                {
+                    chargeAssignedIons.AddRange(newUngroupedAssignedIons);
+                    newUngroupedAssignedIons.Clear();
                 }
 
                 ungroupedGuessedChargeAssignedIons = newUngroupedAssignedIons;
