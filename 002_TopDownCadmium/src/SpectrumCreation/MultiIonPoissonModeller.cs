@@ -80,9 +80,9 @@ namespace TopDown.Cadmium.SpectrumCreation
                 }
             }
             initialParameters = initialGuess;
-            // The counter is not reset, so this loop runs only while i is below
-            // (maxIterations-1)/2. When the doubling phase used up its passes, i is already past
-            // that limit and no halving restart happens.
+            i = 0;
+            // The counter is reset, so this loop runs while i is below (maxIterations-1)/2,
+            // giving up to (maxIterations-1)/2 halving restarts after the doubling phase.
             while (i < (_maxIterations - 1) / 2)
             {
                 if (minimumResult.FunctionInfoAtMinimum.Value < _residualTolerance)
