@@ -75,7 +75,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                 // Each peak stops spreading once density falls below 1% of its own apex, e.g.
                 // about 2.1 standard deviations.
                 double cutoff = (dist.Density(mzData[i]) * intData[i]) * 0.01;
-                int leftIndex = index;
+                int leftIndex = Math.Min(index, masses.Length - 1);
                 while (leftIndex < masses.Length && leftIndex >= 0)
                 {
                     double pointWithErrorAdded = mzData[i] - (index - leftIndex) * sampleRate;
