@@ -148,7 +148,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                         // A mass below MinMass gives a negative index, so the downward loop never
                         // runs; a mass above the grid skips the upward loop.
                         var index = (int)((cip - minMass) / sampleRate);
-                        var rightIndex = index;
+                        var rightIndex = System.Math.Min(index, _masses.Length - 1);
                         while (rightIndex >= 0)
                         {
                             var pointWithErrorAdded = cip - (index - rightIndex) * sampleRate;
@@ -163,7 +163,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                             // walk starts one index higher so the centre is counted once.
                             Utility.AtomicDoubleAdd(ref _intensities[rightIndex--], val * sign);
                         }
-                        var leftIndex = index + 1;
+                        var leftIndex = System.Math.Max(index + 1, 0);
                         while (leftIndex < _masses.Length)
                         {
                             var pointWithErrorAdded = cip + (leftIndex - index) * sampleRate;
