@@ -329,7 +329,11 @@ public static class FlatBufferProvider
             
             for (int scanNumber = _rawFileReader.FirstScanNumber; scanNumber <= _rawFileReader.LastScanNumber; scanNumber++)
             {
-                yield return new AdditionalRawInfo(scanNumber, _rawFileReader);
+                var info = new AdditionalRawInfo(scanNumber, _rawFileReader);
+                if (shouldInclude == null || shouldInclude(info.FileName))
+                {
+                    yield return info;
+                }
             }
         }
 
