@@ -289,8 +289,9 @@ namespace TopDown.Cadmium.Transients
                 {
                     return null;
                 }
-                // The crossing is interpolated between LO−1 and LO, just as on the upper side.
-                double LO_f = weightedMean(LO.Value - 1, LO.Value, InterpolatedSection.Section[LO.Value - 1].Magnitude, InterpolatedSection.Section[LO.Value].Magnitude, maxY);
+                // The crossing is interpolated between LO+1 (above the threshold) and LO, mirroring
+                // the upper side.
+                double LO_f = weightedMean(LO.Value + 1, LO.Value, InterpolatedSection.Section[LO.Value + 1].Magnitude, InterpolatedSection.Section[LO.Value].Magnitude, maxY);
                 if (HI_f < 0 | LO_f < 0)
                 {
                     return null;
