@@ -122,7 +122,7 @@ namespace TopDown.Cadmium.Transients
             var bandwidthKHz = paddedSize * model.DeltaFrequencyKHz;
             // Bandwidth is in kHz, so multiplying by 1000 gives the digitization rate in Hz.
             var digitizationRate = 1000 * bandwidthKHz;
-            var mzValues = mz_from_khz(frequenciesKHz, model.B, model.C);
+            var mzValues = frequenciesKHz == null ? new float[0] : mz_from_khz(frequenciesKHz, model.B, model.C);
             var snrValues = model.GetSignalToNoiseRatioArray();
             // Reconstruct spectral chunks
             System.Numerics.Complex[][] sections = new System.Numerics.Complex[peakCount][];
@@ -140,7 +140,7 @@ namespace TopDown.Cadmium.Transients
                 throw new Exception("Offset or signal-to-noise count doesn't match peak count.");
 
             var sectionStride = model.SpectrumChunkPerPeak * 2;
-            for (int i = 0; i < spectrum.Length; i+=2)
+            for (int i = 0; i < (spectrum?.Length ?? 0); i+=2)
             {
                 // A new section starts every stride floats, e.g. 8 points per peak gives a stride
                 // of 16 and section i starts at float 16*i.
@@ -156,7 +156,7 @@ namespace TopDown.Cadmium.Transients
             // Get heights
             double[]? heights = null;
             var apexIndices = new int[peakCount]; // Peak position index in chunk
-            if (needHeights)
+            // Apex indices and heights are always computed because the overlap index below uses both.
             {
                 heights = new double[peakCount];
                 for (int i = 0; i < peakCount; i++)
@@ -222,9 +222,8 @@ namespace TopDown.Cadmium.Transients
                 for (int j = 1; i + j < peakCount; j++)
                 {
                     var start_domain = offsets[i + j];
-                    // The section span uses sections.Length, the number of peaks, not the points
-                    // per section.
-                    var end_domain = start_domain + sections.Length;
+                    // The section span covers the points per section.
+                    var end_domain = start_domain + model.SpectrumChunkPerPeak - 1;
                     if (peakindex >= start_domain && peakindex <= end_domain)
                     {
                         // if peak within domain
@@ -245,10 +244,10 @@ namespace TopDown.Cadmium.Transients
                 }
                 
                 // Down
-                for (int j = 1; i - j > 0; j++)
+                for (int j = 1; i - j >= 0; j++)
                 {
                     var start_domain = offsets[i - j];
-                    var end_domain = start_domain + sections.Length;
+                    var end_domain = start_domain + model.SpectrumChunkPerPeak - 1;
                     if (peakindex >= start_domain && peakindex <= end_domain)
                     {
                         // if peak within domain
@@ -497,7 +496,7 @@ namespace TopDown.Cadmium.Transients
                 }
                 while (comp < 0 && previousIndex < additionalData.CentroidPeaks.Count - 1);
 
-                if (comp == 1)
+                if (comp != 0)
                 {
                     // No centroid matches this peak; step back so the next peak is compared
                     // against the same centroid.
