@@ -475,7 +475,7 @@ namespace TopDown.Cadmium.Transients
                 {
                     segs.RemoveAt(0);
                 }
-                if (segs[segs.Count - 1].Length < oneFifthOfSamples)
+                if (segs.Count > 0 && segs[segs.Count - 1].Length < oneFifthOfSamples)
                 {
                     segs.RemoveAt(segs.Count - 1);
                 }
