@@ -79,9 +79,10 @@ public class TransientDirectoryProcessor
             {
                 if (token.IsCancellationRequested)
                 {
-                    // Break stops only later iterations. This file still goes through, and state
-                    // is null on the serial path.
+                    // Break stops only later iterations, so this file is skipped here; state is
+                    // null on the serial path.
                     state?.Break();
+                    return;
                 }
                 TransientInfo info;
                 try
@@ -117,6 +118,7 @@ public class TransientDirectoryProcessor
                 progress?.Report((double)count / (double)flatBufferCount);
             });
             progress?.Report(1.0);
+            token.ThrowIfCancellationRequested();
             // Nothing is stored when any read failed. The loader only ever receives a complete
             // set.
             if (exceptions.Count > 0)
