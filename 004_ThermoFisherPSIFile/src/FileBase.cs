@@ -230,7 +230,7 @@ namespace ThermoFisher.PSIFile
 			file.WriteAttributeString("count", "1");
 			file.WriteStartElement("selectedIon");
 			this.AddExtendedCvParam(
-				file, "MS", "MS:1000744", "selected ion m/z", mass.ToString("F6"), "MS", "MS:1000040", "m/z");
+				file, "MS", "MS:1000744", "selected ion m/z", mass.ToString("F6", System.Globalization.CultureInfo.InvariantCulture), "MS", "MS:1000040", "m/z");
 
 			foreach (int charge in listCharges)
 			{
@@ -243,7 +243,7 @@ namespace ThermoFisher.PSIFile
 			file.WriteStartElement("activation");
 			this.AddCvParam(file, "MS", methodAccession, method, "");
 			this.AddExtendedCvParam(
-				file, "MS", "MS:1000045", "collision energy", "" + energy.ToString("F2"), "UO",
+				file, "MS", "MS:1000045", "collision energy", "" + energy.ToString("F2", System.Globalization.CultureInfo.InvariantCulture), "UO",
 				"UO:0000266", "electronvolt");
 			file.WriteEndElement();
 			file.WriteEndElement();
