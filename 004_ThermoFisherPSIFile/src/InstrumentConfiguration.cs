@@ -198,7 +198,7 @@ namespace ThermoFisher.PSIFile
                     instrumentComponent = new InstrumentComponent();
 
                     instrumentComponent.Analyzer = "fourier transform ion cyclotron resonance mass spectrometer";
-                    instrumentComponent.AnalyzerAccession = "MS:1000082";
+                    instrumentComponent.AnalyzerAccession = "MS:1000079";
                     instrumentComponent.Ionization = Ionization;
                     instrumentComponent.IonizationAccession = IonizationAccession;
                     instrumentComponent.SerialNumber = serialNumber;
@@ -260,7 +260,7 @@ namespace ThermoFisher.PSIFile
                         instrumentComponent = new InstrumentComponent();
 
                         instrumentComponent.Analyzer = "fourier transform ion cyclotron resonance mass spectrometer";
-                        instrumentComponent.AnalyzerAccession = "MS:1000082";
+                        instrumentComponent.AnalyzerAccession = "MS:1000079";
                         instrumentComponent.InstrumentId = "LTQ FT";
                         instrumentComponent.InstrumentAccession = "MS:1000448";
                         instrumentComponent.Ionization = Ionization;
@@ -402,7 +402,7 @@ namespace ThermoFisher.PSIFile
                 instrumentComponent = new InstrumentComponent();
 
                 instrumentComponent.Analyzer = "fourier transform ion cyclotron resonance mass spectrometer";
-                instrumentComponent.AnalyzerAccession = "MS:1000082";
+                instrumentComponent.AnalyzerAccession = "MS:1000079";
                 instrumentComponent.Ionization = Ionization;
                 instrumentComponent.IonizationAccession = IonizationAccession;
                 instrumentComponent.SerialNumber = serialNumber;
@@ -592,7 +592,7 @@ namespace ThermoFisher.PSIFile
                 else
                 {
                     instrumentComponent.InstrumentId = "Q Exactive";
-                    instrumentComponent.InstrumentAccession = "MS:1000494";
+                    instrumentComponent.InstrumentAccession = "MS:1001911";
                 }
 
                 AddDetectors(
@@ -653,7 +653,7 @@ namespace ThermoFisher.PSIFile
                 else if (model == "Orbitrap Fusion")
                 {
                     instrumentComponent.InstrumentId = "Orbitrap Fusion";
-                    instrumentComponent.InstrumentAccession = "MS:10002416";
+                    instrumentComponent.InstrumentAccession = "MS:1002416";
                 }
                 else
                 {
