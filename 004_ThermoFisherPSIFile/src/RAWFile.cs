@@ -1339,9 +1339,9 @@ namespace ThermoFisher.PSIFile
                         }
 
                         // indx equal to Length means no peak reaches massMin, and the submitted
-                        // precursor mass is kept. The upper bound is tested against the last
-                        // probed peak, not against indx.
-                        if (indx == centroidStream.Length || centroidStream.Masses[indxOriginal] > massMax)
+                        // precursor mass is kept. The upper bound is tested against the peak at
+                        // indx.
+                        if (indx == centroidStream.Length || centroidStream.Masses[indx] > massMax)
                         {
                             returnValue = precursorMass;
                         }
@@ -1609,6 +1609,9 @@ namespace ThermoFisher.PSIFile
                     {
                         //  Reset the scan filter
                         scanFilter = string.Empty;
+                        precursorMass = 0;
+                        basePeakMass = 0;
+                        basePeakIntensity = 0;
 
                         string value = this.ExtractValue(xmlString, sPsiExtraction);
 
@@ -2288,6 +2291,15 @@ namespace ThermoFisher.PSIFile
                                                  _rawfileReader.GetInstrumentData().SerialNumber, containsFtms);
             this._checkForAccuratePrecursor = this._instrument.CheckForAccuratePrecursor;
 
+            if (spectralDataType == SpectralDataTypes.PDASpectralData)
+            {
+                _rawfileReader.SelectInstrument(Device.Pda, _controllerNumber);
+            }
+            else if (spectralDataType == SpectralDataTypes.UVSpectralData)
+            {
+                _rawfileReader.SelectInstrument(Device.UV, _controllerNumber);
+            }
+
             // Count the scans to export and find the highest MS order
             int maxMsOrder = 0;
             int scanCount = 0;
@@ -2916,7 +2928,6 @@ namespace ThermoFisher.PSIFile
                                     this.AddWavelengthBinarySection(xmlFile, arrayLength, wavelengthText.Length, wavelengthText);
                                     this.AddIntensityBinarySection(xmlFile, arrayLength, intensityText.Length, intensityText);
                                     xmlFile.WriteEndElement();
-                                    xmlFile.WriteEndElement();
                                 }
                                 xmlFile.WriteEndElement();
                             }
@@ -2931,7 +2942,6 @@ namespace ThermoFisher.PSIFile
                 }
             }
 
-            xmlFile.WriteEndElement();
             xmlFile.WriteEndElement();
 
             // Chromatogram
@@ -3006,8 +3016,9 @@ namespace ThermoFisher.PSIFile
                 }
             }
 
-            // This closes the element opened by WriteXmlHeader. The run and spectrumList were
-            // closed above.
+            // This closes the run and then the element opened by WriteXmlHeader. The spectrumList
+            // was closed above.
+            xmlFile.WriteEndElement();
             xmlFile.WriteEndElement();
 
             this.UpdateStatus("Finished converting the file!", 100);
