@@ -1003,7 +1003,7 @@ namespace ThermoFisher.CommonCore.Element
 				}
 				else
 				{
-					envelopeIndex = (int)position;
+					envelopeIndex = (int)(position + (double)intSteps) - intSteps;
 					// This is the fractional part of the position one stride ahead. It is constant
 					// for every point because intSteps is an integer.
 					double trailingEdge2 = position + (double)intSteps - (int)(position + (double)intSteps);
