@@ -253,11 +253,11 @@ namespace ThermoFisher.CommonCore.Element
                     abundTemp[ji] = first / points;
                     first1++;
                 }
-            }
 
-            for (var ki = 0; ki < length; ki++)
-            {
-                abundances[ki] = abundTemp[ki];
+                for (var ki = 0; ki < length; ki++)
+                {
+                    abundances[ki] = abundTemp[ki];
+                }
             }
         }
 
@@ -371,6 +371,7 @@ namespace ThermoFisher.CommonCore.Element
             _profileCount = (uint)numberOfPoints;
             // Rewind the cursor so the next FindPeaks scans this data from its start.
             _profileIndex = 0;
+            _profilePosition = 0;
 
             // Spacing comes from the first two masses only, which assumes uniform sampling. With
             // fewer than two points, false is returned and the earlier spacing (0.1 by default)
@@ -658,7 +659,7 @@ namespace ThermoFisher.CommonCore.Element
             if (Smooth)
             {
                 inputAbundance = new double[_profileCount];
-                _inputAbundances.CopyTo(inputAbundance, 0);
+                Array.Copy(_inputAbundances, inputAbundance, inputAbundance.Length);
                 SmoothData(inputAbundance, (int) _outputPoints, SmoothPoints, SmoothTimes);
             }
 
