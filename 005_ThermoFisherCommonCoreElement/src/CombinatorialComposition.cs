@@ -227,9 +227,11 @@ namespace ThermoFisher.CommonCore.Element
                 //  instead
                 count = (int)((_lowMassLimit - sum) / isotopeMass);
                 // A negative value means the mass is already above the low limit, so counting
-                // starts at zero.
+                // starts at zero, or at the isotope's low limit when that is higher.
                 if (count < 0)
                     count = 0;
+                if (count < lowLimit)
+                    count = lowLimit;
             }
             sum += count * isotopeMass;
             double sumRdb = rdb + count * dbe;
