@@ -232,6 +232,7 @@ namespace ThermoFisher.CommonCore.Element
             _targetMassCharge1 = from._targetMassCharge1;
             _targetMassChargeX = from._targetMassChargeX;
             _charge = from._charge;
+            _originalCharge = from._originalCharge;
             _chargeDivisor = from._chargeDivisor;
             _chargeIsPositive = from._chargeIsPositive;
             _isotopeArray = new List<Isotope>();
