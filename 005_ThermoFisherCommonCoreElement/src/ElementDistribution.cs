@@ -108,7 +108,7 @@ namespace ThermoFisher.CommonCore.Element
                     {
                         // A cached entry without abundances holds only a limit, so the size is
                         // recounted at that limit to size the arrays.
-                        if (cutoff.Abundances == null)
+                        if (cutoff.Abundances == null || descriptionsNeeded)
                         {
                             CreatePowerTable(_currentElement, quantity);
                             RecurseIsotopeDistCountOnly(1, 1, 1, quantity, 0);
