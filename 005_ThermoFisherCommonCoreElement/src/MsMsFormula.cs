@@ -119,7 +119,9 @@ namespace ThermoFisher.CommonCore.Element
         {
             ConvertFormulaToElementSet(interResult);
 
-            var fullList = CalculateFullList(mass, intensity, noise, (int)_composition.Charge);
+            var configuredCharge = _composition.Charge;
+            var fullList = CalculateFullList(mass, intensity, noise, (int)configuredCharge);
+            _composition.Charge = configuredCharge * Polarity;
 
             return ScoreFragments(interResult, fullList);
         }
@@ -128,7 +130,9 @@ namespace ThermoFisher.CommonCore.Element
         {
             ConvertFormulaToElementSet(interResult);
 
-            var fullList = CalculateFullList(peakList, (int)_composition.Charge);
+            var configuredCharge = _composition.Charge;
+            var fullList = CalculateFullList(peakList, (int)configuredCharge);
+            _composition.Charge = configuredCharge * Polarity;
 
             return ScoreFragments(interResult, fullList);
         }
@@ -485,8 +489,8 @@ namespace ThermoFisher.CommonCore.Element
             List<FormulaOuts> msmsFormulaList,
             int charge)
         {
-            // Charge is overwritten per peak, so the composition's charge after scoring is the
-            // last one tried, not the configured maximum.
+            // Charge is overwritten per peak; the scoring methods restore the configured maximum
+            // afterwards.
             _composition.Charge = charge * Polarity;
 
 
