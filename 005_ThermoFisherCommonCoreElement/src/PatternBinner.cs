@@ -101,9 +101,9 @@ namespace ThermoFisher.CommonCore.Element
 				var mass = pattern[index].Mass;
 				// Exponential bins: index = ln(mass / low mass) / ln(factor), so each bin is a
 				// constant ratio wide. Masses below the low limit give a negative index and are
-				// not filtered here.
+				// skipped.
 				var binIndex = (int)(Math.Log(mass * lowMassMult) * logFactorMult);
-				if (binIndex >= flaggedDataLength)
+				if (binIndex < 0 || binIndex >= flaggedDataLength)
 				{
 					continue;
 				}
