@@ -1691,6 +1691,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                     if (components != null)
                         components.Dispose();
                 }
+                base.Dispose(disposing);
             }
             // The flag is set even when disposing is false, so a later Dispose(true) releases
             // nothing.
