@@ -155,15 +155,25 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 				PathAppend(endX, endY, PathPointType.Line);
 				return;
 			}
-			// The graphics and pen are captured only when fewer than two points are buffered. A
-			// change of either after that flushes the old line first, then the new point is
-			// appended to the kept start point.
+			// The graphics and pen are captured when fewer than two points are buffered, or when
+			// either changes. A change of either after that flushes the old line first, then the
+			// new point is appended to the kept start point.
 			if (_bufferedCount > 1)
 			{
 				// the line is of non zero length anyway
 				if ((graphics != _bufferGraphics) || (pen != _bufferPen))
 				{
+					Point lastPoint = _bufferedLine[_bufferedCount - 1];
 					FlushLine();
+					_bufferedLine[0] = lastPoint;
+					_bufferedLineTypes[0] = (Byte)PathPointType.Line;
+					_bufferedCount = 1;
+					_bufferGraphics = graphics;
+					_bufferPen = pen;
+					if (_collision != null)
+					{
+						_collision.TraceHeight(lastPoint, new Point(endX, endY));
+					}
 				}
 				else
 				{
@@ -187,6 +197,10 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 			{
 				_bufferGraphics = graphics;
 				_bufferPen = pen;
+				if (_collision != null && _bufferedCount > 0)
+				{
+					_collision.TraceHeight(_bufferedLine[_bufferedCount - 1], new Point(endX, endY));
+				}
 			}
 			// The buffer arrays are allocated only by MoveTo, so MoveTo must be called before the
 			// first LineTo.
