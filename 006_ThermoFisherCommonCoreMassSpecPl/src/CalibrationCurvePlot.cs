@@ -352,6 +352,11 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 			_excludeSymbolTrace = plotToCopy._excludeSymbolTrace;
 			_includeDataPeaks = plotToCopy._includeDataPeaks;
 			_includeSymbolTrace = plotToCopy._includeSymbolTrace;
+			_trace = plotToCopy._trace;
+			_readOnlyIncludeDataPeaks = plotToCopy._readOnlyIncludeDataPeaks;
+			_readOnlyIncludeSymbolTrace = plotToCopy._readOnlyIncludeSymbolTrace;
+			_readOnlyExcludeDataPeaks = plotToCopy._readOnlyExcludeDataPeaks;
+			_readOnlyExcludeSymbolTrace = plotToCopy._readOnlyExcludeSymbolTrace;
 			_maxCurvePoints = plotToCopy._maxCurvePoints;
 			_traceList = plotToCopy._traceList;
 			MarkerColor = plotToCopy.MarkerColor;
@@ -405,6 +410,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 			{
 				_curvePoints[index].X = amount;
 				_curvePoints[index].Y = response;
+				// The peaks hold a copy of the points, so the edited points are handed on again.
+				_dataPeaks.PointsArray(_curvePoints);
 			}
 		}
 
@@ -469,7 +476,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 				// This sets _maxCurvePoints to the new curve length, which InitializeDataRange
 				// uses to find the last point.
 				InitializeCurveData(curveData.GetLength(0));
-				_dataPeaks.PointsArray(curveData);
+				_curvePoints = (XYPoint[])curveData.Clone();
+				_dataPeaks.PointsArray(_curvePoints);
 				_includeDataPeaks.PointsArray(includedData);
 				_excludeDataPeaks.PointsArray(excludedData);
 			}
