@@ -201,10 +201,6 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 currentPen = _peakColorTable.GetPen(_data.X(currentPeak));
             }
             var xData = _data.X(currentPeak);
-            if (_useAmplifier)
-            {
-                largestIntensity *= _amplifier.Factor(xData);
-            }
             tallest = (int)((xData - XRange.Low) * _dataToPixel);
             x = tallest + RectangleRegion.Left;
             maxY = (int)((largestIntensity - _startIntensity) * _intensityToPixel) + RectangleRegion.Bottom;
