@@ -1103,6 +1103,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                         components.Dispose();
                     }
                 }
+                base.Dispose(disposing);
             }
             _disposed = true;
         }
