@@ -1367,6 +1367,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                 // time marker exists. That marker follows the currently selected trace.
                 if (_displayRetentionTimeMarker)
                     AddRetentionTimeMarker();
+                else
+                    _chromatogram.RemoveMarker(RetentionTimeMarkerName);
                 _headerManager.SetHeader();
                 // The target rectangle is set before drawing, so screen painting and printing
                 // share the same layout code.
@@ -1379,10 +1381,15 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
             var style = CursorCrosshair.CrosshairStyle.Crosshair;
             // Over a hit marker on the selected trace, the small crosshair signals that the marker
             // can be grabbed.
-            if (region != null
-                && _chromatogram.HitTest(CreateGraphics(), point, region, _selectedTrace) != null)
+            if (region != null)
             {
-                style = CursorCrosshair.CrosshairStyle.SmallCrosshair;
+                using (var graphics = CreateGraphics())
+                {
+                    if (_chromatogram.HitTest(graphics, point, region, _selectedTrace) != null)
+                    {
+                        style = CursorCrosshair.CrosshairStyle.SmallCrosshair;
+                    }
+                }
             }
             return style;
         }
@@ -1657,6 +1664,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                 }
             }
             _disposed = true;
+            base.Dispose(disposing);
         }
 
         #endregion Protected Methods
@@ -1698,11 +1706,18 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                     pickStyle = CursorPick.Style.ManualAddPeak;
                     PeaksPointArray peaks = _chromatogram.GetPeaks(_selectedTrace);
                     // The drag line starts at the trace point that FindPoint returns for the
-                    // clicked time. The fixed baseline point keeps the exact clicked time and
-                    // intensity instead.
+                    // clicked time, or at the click itself when no point is found. The fixed
+                    // baseline point keeps the exact clicked time and intensity instead.
                     int index = peaks.FindPoint(cursorRegion.XdataValue(e.X, e.Y));
-                    PeaksPoint l = peaks[index];
-                    _pick.DataStart = new Point { X = cursorRegion.XCoordinateAtValue(l.Position), Y = cursorRegion.YCoordinateAtValue(l.Intensity) };
+                    if (index >= 0)
+                    {
+                        PeaksPoint l = peaks[index];
+                        _pick.DataStart = new Point { X = cursorRegion.XCoordinateAtValue(l.Position), Y = cursorRegion.YCoordinateAtValue(l.Intensity) };
+                    }
+                    else
+                    {
+                        _pick.DataStart = new Point(e.X, e.Y);
+                    }
                     _pick.SetTrace(peaks);
                     _fixedBaselinePointTime = cursorRegion.XValue(e.X, e.Y).Value;
                     _fixedBaselinePointIntensity = cursorRegion.YValue(e.Y).Value;
