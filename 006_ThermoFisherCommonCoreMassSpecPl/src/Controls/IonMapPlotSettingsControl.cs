@@ -150,9 +150,9 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
             // Assigning Text raises TextChanged. A text box can then send a notification if its
             // value parses, differs from the stored mass and its mode is checked. "F4" gives four
             // decimals, for example 500.25 becomes "500.2500".
-            this.m_precursorMassValue.Text = settings.PrecursorMass.ToString("F4", CultureInfo.CurrentCulture);
-            this.m_productMassValue.Text = settings.ProductMass.ToString("F4", CultureInfo.CurrentCulture);
-            this.m_neutralMassValue.Text = settings.NeutralMass.ToString("F4", CultureInfo.CurrentCulture);
+            this.m_precursorMassValue.Text = settings.PrecursorMass.ToString("F4", CultureInfo.InvariantCulture);
+            this.m_productMassValue.Text = settings.ProductMass.ToString("F4", CultureInfo.InvariantCulture);
+            this.m_neutralMassValue.Text = settings.NeutralMass.ToString("F4", CultureInfo.InvariantCulture);
             // The checkbox handler runs only if this changes the value, and then notifies in
             // lastMode.
             this.m_extraMassLabelCheckBox.Checked = settings.LabelExtraMass;
