@@ -49,7 +49,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
       /// </summary>
       protected override void Dispose( bool disposing )
       {
-         // Guarded so a second Dispose call does nothing; base.Dispose is not called here.
+         // Guarded so a second Dispose call releases nothing twice; base.Dispose releases the handle and child controls.
          if ( !_disposed )
          {
             if ( disposing )
@@ -67,6 +67,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
 
             _disposed = true;
          }
+         base.Dispose( disposing );
       }
 
       #endregion Construction and destructor
@@ -86,6 +87,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
       }
       private bool _disposed;
       private bool _plotIsSelected;
+      private bool _drawErrorShown;
       private System.Windows.Forms.HScrollBar plotScrollBar;
       private CursorCrosshair _interactiveCrossHair = new CursorCrosshair( );
       private CursorCrosshair _cursorCrossHair = new CursorCrosshair( );
@@ -494,12 +496,17 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
          try
          {
             Draw( rect, e.Graphics );
+            _drawErrorShown = false;
          }
          catch(Exception ex)
          {
             // Drawing errors are shown instead of thrown, so a bad data set does not end the paint
-            // loop; the box appears on every failed repaint.
-            MessageBox.Show("Failed to draw map", ex.Message);
+            // loop; the box appears once until a draw succeeds again.
+            if (!_drawErrorShown)
+            {
+               _drawErrorShown = true;
+               MessageBox.Show(ex.Message, "Failed to draw map");
+            }
          }
 
          
