@@ -186,7 +186,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             if (numOfReadings > 1)
             {
                 double firstPosition = readings[0].Position;
-                int positionStep = (int)(readings[1].Position - firstPosition + 0.5);
+                int positionStep = Math.Max(1, (int)(readings[1].Position - firstPosition + 0.5));
                 massBandwidth = positionStep;
 
                 int minIMass = (int)(minMass + 0.5);
