@@ -22,6 +22,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         private double _topGapPixelAdjustment;
         private Graph _graph; // pointer to graph used by graph_report classes for messages, etc
         private GraphSplit _graphSplit;
+        private int[] _graphRefs; // count of plots sharing _graph, shared between copies
 
         private double _startBox; // process box left edge in Mass
         private double _endBox; // process box right edge in Mass
@@ -149,8 +150,13 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
             _globalYLabel = graphReportToCopy._globalYLabel;
             // The Graph reference is shared with the source, not recreated. Both plots then draw
-            // through the same Graph object, and disposing either plot disposes it for both.
+            // through the same Graph object, which is disposed when the last plot sharing it is disposed.
             _graph = graphReportToCopy._graph;
+            _graphRefs = graphReportToCopy._graphRefs;
+            if (_graphRefs != null)
+            {
+                _graphRefs[0]++;
+            }
             _xMin = graphReportToCopy._xMin;
             _xMax = graphReportToCopy._xMax;
             CursorTranslator = graphReportToCopy.CursorTranslator;
@@ -1179,6 +1185,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         internal void CreateGraph(ReadOnlyCollection<TraceBase> traces)
         {
             _graph = new Graph(traces, CursorTranslator, _amplifier);
+            _graphRefs = new int[] { 1 };
         }
 
         /// <summary>
@@ -1398,7 +1405,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                     {
                         GraphFont.Dispose();
                     }
-                    if (_graph != null)
+                    if (_graph != null && (_graphRefs == null || --_graphRefs[0] <= 0))
                     {
                         _graph.Dispose();
                     }
