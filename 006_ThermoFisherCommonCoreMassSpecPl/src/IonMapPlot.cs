@@ -130,6 +130,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             _peaksTable = null;
             _scanTime = null;
             _rawScans = null;
+            _baseOfFile = 0.0;
             _dataValid = false;
         }
 
