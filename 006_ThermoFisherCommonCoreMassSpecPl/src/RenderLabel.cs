@@ -101,6 +101,9 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 			{
 				this._labelToDraw.CanDraw = true;
 			}
+			// The pointer line starts on the label's own box, so it is tested before that box and
+			// its marker are recorded.
+			this._pointerClashes = this.TestClashBox && this._labelToDraw.HasPointerLine && this.ClashBoxList.TestLine(this._labelToDraw.X, this._labelToDraw.Y, this._labelToDraw.XEnd, this._labelToDraw.YEnd);
 			// The placed box and its marker are recorded before drawing so later labels avoid
 			// them, even in test-only mode.
 			this.AddMarkerClashBoxes(yBottom, yTop);
@@ -831,7 +834,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 				bool clashes = this.TestCollision && this.TraceCollision.Collides(xMin, xMax, yMax);
 				if (this.TestClashBox && !clashes)
 				{
-					clashes = this.ClashBoxList.Test(this._xLeft - this.MarginAdjustment, this._xRight + this.MarginAdjustment, yTop - this.MarginAdjustment, yBottom + this.MarginAdjustment);
+					clashes = this._pointerClashes;
 				}
 				if (!clashes)
 				{
@@ -1319,6 +1322,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 		private int _boxWidth;
 		private bool _shifting;
 		private bool _isShiftingRight;
+		private bool _pointerClashes;
 
 		private bool[] _rejected;
 		private int _rejectStartPixel;
