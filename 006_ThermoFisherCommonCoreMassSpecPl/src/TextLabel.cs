@@ -39,12 +39,11 @@ namespace ThermoFisher.CommonCore.MassSpecPlot {
 			if (textLabel == null)
 				return;
 
-			// Each label is copied into a new PeakLabel and goes through AddNewLabel, so the copy
-			// has its own chain and the source list is never shared. AddNewLabel wraps every
-			// small-text line in angle brackets, so a line that was already wrapped in the source
-			// gains another pair in the copy.
+			// Each label is copied into a new PeakLabel and goes through Insert, so the copy
+			// has its own chain and the source list is never shared. The source lines are already
+			// wrapped, so they are not passed through AddNewLabel again.
 			for (PeakLabel	label = textLabel._labels; (label != null); label = label.Next)
-				AddNewLabel (new PeakLabel (label));
+				Insert (new PeakLabel (label), label.Priority);
 
 			Rotate = textLabel.Rotate;
 			Boxed = textLabel.Boxed;
@@ -363,12 +362,12 @@ namespace ThermoFisher.CommonCore.MassSpecPlot {
 			bool		found = false;
 
 			// A PointF is a boxed value type, so reference equality would never match it. It is
-			// unboxed and compared by value instead. The cast throws if a label has ClientData
-			// that is null or of another type while a PointF is being searched for.
+			// unboxed and compared by value instead. A label whose ClientData is null or of
+			// another type is skipped while a PointF is being searched for.
 			if (clientData is PointF) {
 				PointF pointClientData = (PointF) clientData;
 				for (; label != null; label = label.Next)
-					if ((PointF)label.ClientData == pointClientData) {
+					if ((label.ClientData is PointF) && ((PointF)label.ClientData == pointClientData)) {
 						// Only the first matching label is looked at. The result is whether that
 						// label passed collision detection, not just whether a match was found.
 						found = label.CanDraw;
@@ -401,8 +400,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot {
 				while (label != null) {
 					PeakLabel	nextLabel = label.Next;
 
-					// Here too the cast throws on a label whose ClientData is not a PointF.
-					if ((PointF)label.ClientData == pointClientData) {
+					// Here too a label whose ClientData is not a PointF is skipped.
+					if ((label.ClientData is PointF) && ((PointF)label.ClientData == pointClientData)) {
 						found	= true;
 						if (previousLabel != null)
 							previousLabel.Next = nextLabel;
