@@ -184,9 +184,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot {
 			// converted with DpiX / 72, so 10 pt at 96 dpi becomes about 13.3. In display units a
 			// fixed factor of 1.35 is used instead.
 			float	displayUnitFactor	= graphics.PageUnit == GraphicsUnit.Display ? 1.35f : (graphics.DpiX / 72f);
-			// A style value of 0 means regular, so the font's own bold or italic style is not
-			// applied to rotated text.
-			path.AddString (text, font.FontFamily, 0, font.SizeInPoints * displayUnitFactor, new PointF (x, y), format);
+			// The font's own style is passed, so bold or italic is applied to rotated text.
+			path.AddString (text, font.FontFamily, (int)font.Style, font.SizeInPoints * displayUnitFactor, new PointF (x, y), format);
 			
 			using (Matrix rotateMatrix = new Matrix())	{
 				// The rotation pivots around the anchor point, so the alignment to (x, y) is kept
