@@ -126,6 +126,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             }
             // Force the cached computation to be repeated
             NormalizeToDisplayRangeValid = false;
+            NormalizeToAltRangeValid = false;
         }
 
         /// <summary>
@@ -720,6 +721,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 // Don't consider bump scoring in this second run, or we'll end up with half the labels
                 // lined up, and the other half staggered. Clear off the ClashBox and use a new one.
                 labelList.ClashBox.Clear();
+                labelList.Clear();
 
                 ClashBox.Clear();
                 // The saved ClashBox has to be put back before the final draw, or later
@@ -1318,7 +1320,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
         public int ConnectedLineSymbolDiameter { get; set; }
 
         /// <summary>
-        /// When the data reports extra trailing points and endPeakCounter - extra is not negative,
+        /// When the data reports extra trailing points and endPeakCounter - extra is positive,
         /// drawing restarts at endPeakCounter - extra - 1 so those points join on to the previous
         /// point. For example, endPeakCounter 50 and extra 3 give first = 46. The count is then
         /// reset to zero, so the extra points are honoured for one draw only.
@@ -1328,7 +1330,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             int extra = XYData.CountAdditionalPoints;
             if (extra > 0)
             {
-                if (endPeakCounter - extra >= 0)
+                if (endPeakCounter - extra > 0)
                 {
                     // Allow for extra points drawn on the end if requested
                     first = endPeakCounter - extra - 1;
