@@ -833,11 +833,9 @@ namespace ThermoFisher.CreatePSIFile
 
                     // Set the values.
                     row["Selected"] = convertFile.Selected;
-                    // This switch reads the dialog's current ConversionType, not
-                    // convertFile.ConversionType, so every queued row shows its file paths using
-                    // whatever conversion is selected in the combo box now. Jobs of other types
-                    // can show the wrong paths or blank cells.
-                    switch (this.ConversionType)
+                    // This switch reads each queued job's own ConversionType, so every row shows
+                    // the file paths that match its conversion.
+                    switch (convertFile.ConversionType)
                     {
                         case ConversionTypes.DtaToSrfConversion:
 
