@@ -27,8 +27,7 @@ namespace TopDown.Thermo.Discoverer
         }
 
         /// <summary>
-        /// The m/z array must hold at least one entry, because FirstMz reads index 0 and an empty
-        /// array throws.
+        /// With an empty m/z array, the fallback values apply.
         /// </summary>
         public CentroidSpectrumWrapper(double[] mzArray, double[] intensityArray, double[] baselineArray, double[] resolutionArray, double[] noiseArray, MassSpectrum massSpectrum = null)
         {
@@ -39,8 +38,8 @@ namespace TopDown.Thermo.Discoverer
             _resolutionArray = resolutionArray;
             _noiseArray = noiseArray;
             Length = _mzArray.Length;
-            FirstMz = _mzArray[0];
-            LastMz = _mzArray[_mzArray.Count() - 1];
+            FirstMz = _mzArray.Length > 0 ? _mzArray[0] : 0;
+            LastMz = _mzArray.Length > 0 ? _mzArray[_mzArray.Length - 1] : double.MaxValue;
         }
 
         public int Length { get; set; }
@@ -76,8 +75,7 @@ namespace TopDown.Thermo.Discoverer
 
         /// <summary>
         /// Noise is intensity divided by signal-to-noise, for example 2000 / 40 = 50, and baseline
-        /// is always 0. With no centroids, reading index 0 throws before any fallback value can
-        /// apply.
+        /// is always 0. With no centroids, the fallback values apply.
         /// </summary>
         private void LoadData()
         {
@@ -97,8 +95,8 @@ namespace TopDown.Thermo.Discoverer
             }
 
             Length = _mzArray.Length;
-            FirstMz = _massSpectrum?.PeakCentroids?[0].Position ?? 0;
-            LastMz = _massSpectrum?.PeakCentroids?[_massSpectrum.PeakCentroids.Count - 1].Position ?? double.MaxValue;
+            FirstMz = _mzArray.Length > 0 ? _mzArray[0] : 0;
+            LastMz = _mzArray.Length > 0 ? _mzArray[_mzArray.Length - 1] : double.MaxValue;
         }
 
         /// <summary>
