@@ -313,7 +313,7 @@ namespace TopDown.Thermo.Discoverer
                     {
                         if (spectrum.PeakCentroids.Count == 0)
                         {
-                            return;
+                            continue;
                         }
                         spectrumCollection.Add(spectrum);
                     }
@@ -350,7 +350,7 @@ namespace TopDown.Thermo.Discoverer
                 if (massSpectrum.PeakCentroids.Count == 0)
                 {
                     collection.Add(massSpectrum);
-                    return collection;
+                    continue;
                 }
 
                 var isolationMassSpectrum = reader.GetSpectrum(fragmentSpectrum.ScanHeaders.First().ScanIndex);
