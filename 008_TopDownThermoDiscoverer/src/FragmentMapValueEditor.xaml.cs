@@ -46,7 +46,7 @@ namespace TopDown.Thermo.Discoverer
 
             if (_fields.ContainsKey(dataPresenterBase) && entity != null)
             {
-                string pcml = (string) dataPresenterBase.ActiveCell.ConvertedValue;
+                string pcml = (string) record.Cells[_fields[dataPresenterBase]].ConvertedValue;
 
                 if (!string.IsNullOrEmpty(pcml))
                 {

@@ -2,9 +2,8 @@
 
 namespace Infragistics.Windows.DataPresenter
 {
-    /// <summary>The grid: its records, field layouts and the cell the user is on.</summary>
+    /// <summary>The grid: its records and field layouts.</summary>
     public class DataPresenterBase : System.Windows.Controls.Control
     {
-        public Cell ActiveCell { get; set; }
     }
 }

@@ -13,5 +13,8 @@ namespace Infragistics.Windows.DataPresenter
         public DataPresenterBase DataPresenter { get; private set; }
 
         public object DataItem { get; private set; }
+
+        /// <summary>The record's cells, one a field.</summary>
+        public System.Collections.Generic.Dictionary<Field, Cell> Cells { get; } = new System.Collections.Generic.Dictionary<Field, Cell>();
     }
 }
