@@ -139,8 +139,8 @@ namespace TopDown.Thermo.Discoverer
             var pufParams = new libPUF.BiomarkerSearchParameters
             {
                 IntactMassType = libPUF.MassType.monoisotopic,
-                IntactTolerance = new libPUF.Tolerance(PartialSequenceTolerance.Value.Tolerance, libPUF.MassUnit.ppm),
-                FragmentTolerance = new libPUF.Tolerance((FragmentTolerance.Value.Tolerance), libPUF.MassUnit.Da),
+                IntactTolerance = new libPUF.Tolerance(PartialSequenceTolerance.Value.Tolerance, PartialSequenceTolerance.Value.Unit == MassToleranceUnit.Ppm ? libPUF.MassUnit.ppm : libPUF.MassUnit.Da),
+                FragmentTolerance = new libPUF.Tolerance((FragmentTolerance.Value.Tolerance), libPUF.MassUnit.ppm),
                 FragmentMassType = libPUF.MassType.monoisotopic,
                 Database = new libPUF.Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value))
             };
