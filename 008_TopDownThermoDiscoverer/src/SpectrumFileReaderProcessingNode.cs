@@ -51,7 +51,7 @@ namespace TopDown.Thermo.Discoverer
         private int _failedFilesCount;
         /// <summary>
         /// Set to false once any file lacks the required data points; it is never reset, so one bad
-        /// file blocks the finished event for the whole run.
+        /// file adds an error message at the end of the whole run.
         /// </summary>
         private bool _spectraCorrectDataPoints = true;
         private int _totalFilesCount;
@@ -113,9 +113,10 @@ namespace TopDown.Thermo.Discoverer
                 return;
             }
 
-            // When data points were missing, an error is sent but the finished event is not
+            // When data points were missing, an error is sent before the finished event is
             // raised.
             SendAndLogErrorMessage("Error: " + _wrongDataPointsMessage, true);
+            FireProcessingFinishedEvent(new ResultsArguments("http://thermo.magellan.com/owl/DataTypes/MSnSpectra"));
         }
 
         /// <summary>
