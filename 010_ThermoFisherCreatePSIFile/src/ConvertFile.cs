@@ -276,7 +276,7 @@ namespace ThermoFisher.CreatePSIFile
 					}
 				}
 			}
-			else if (ConversionType == ConversionTypes.SrfToDtaAndOut || ConversionType == ConversionTypes.XmlToSrf)
+			else if (ConversionType == ConversionTypes.XmlToSrf)
 			{
 				if (File.Exists(SrfFilename))
 				{
@@ -456,7 +456,7 @@ namespace ThermoFisher.CreatePSIFile
 
 						// Busy-waits until the thread reports as started. It does not wait for the
 						// export to finish.
-						while (!fileThread.IsAlive)
+						while (fileThread.ThreadState == System.Threading.ThreadState.Unstarted)
 						{
 						}
 					}
