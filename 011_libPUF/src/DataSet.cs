@@ -67,9 +67,9 @@ namespace libPUF
         }
 
         /// <summary>
-        /// Copies owner and type, and deep-copies the experiments through ExperimentList's copy
-        /// constructor. No Elapsed handlers are attached here, so opening or saving through a copy
-        /// raises no progress events.
+        /// Copies owner, type and version, and deep-copies the experiments through ExperimentList's
+        /// copy constructor. No Elapsed handlers are attached here, so opening or saving through a
+        /// copy raises no progress events.
         /// </summary>
         public DataSet(DataSet ds)
         {
@@ -78,6 +78,7 @@ namespace libPUF
 
             this._owner = ds.Owner;
             this._type = ds.Type;
+            this._version = ds.Version;
             this._exps = new ExperimentList(ds.Experiments);
         }
         #endregion
@@ -279,8 +280,9 @@ namespace libPUF
 
             reader.ReadStartElement("data_set");
 
-            // Each pass skips whitespace, reads one experiment and skips whitespace again. The
-            // loop ends on the data_set end tag, which ReadEndElement then consumes.
+            // Each pass skips whitespace, reads one experiment or skips one other node, and skips
+            // whitespace again. The loop ends on the data_set end tag, which ReadEndElement then
+            // consumes.
             while (reader.Name != "data_set")
             {
                 while (reader.NodeType == XmlNodeType.Whitespace)
@@ -291,6 +293,10 @@ namespace libPUF
                 {
                     XmlSerializer ser = XmlSerialization.getSerializer(typeof(Experiment), new XmlRootAttribute("ms-ms_experiment"));
                     this.Experiments.Add((Experiment)ser.Deserialize(reader));
+                }
+                else if (reader.Name != "data_set")
+                {
+                    reader.Skip();
                 }
                 while (reader.NodeType == XmlNodeType.Whitespace)
                 {
