@@ -247,19 +247,20 @@ namespace libPUF
                 }
                 if (reader.Name == "comment")
                 {
+                    bool emptyComment = reader.IsEmptyElement;
                     reader.ReadStartElement("comment");
-                    // Text and the end tag are consumed only when the comment has text.
-                    if (reader.NodeType == XmlNodeType.Text)
+                    // Text and the end tag are consumed unless the comment element is empty.
+                    if (!emptyComment)
                     {
                         this.Comment = reader.ReadString();
                         reader.ReadEndElement();
                     }
                 }
-                if (reader.Name == "instrument_data")
+                else if (reader.Name == "instrument_data")
                 {
                     this._instr_data = InstrumentData.Deserialize(reader);
                 }
-                if (reader.Name == "analysis")
+                else if (reader.Name == "analysis")
                 {
                     // type is attribute of analysis elem
                     String stype = reader.GetAttribute("type");
@@ -269,6 +270,10 @@ namespace libPUF
                     XmlRootAttribute xra = new XmlRootAttribute("analysis");
                     Search search = (Search)XmlSerialization.getSerializer(Search.getSearchType(stype), xra).Deserialize(reader);
                     this.Searches.Add(search);
+                }
+                else if (reader.Name != "ms-ms_experiment")
+                {
+                    reader.Skip();
                 }
                 while (reader.NodeType == XmlNodeType.Whitespace)
                 {
