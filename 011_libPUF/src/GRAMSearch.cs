@@ -29,7 +29,7 @@ namespace libPUF
 				ID = ID,
 				Type = Type,
 				Comment = Comment,
-				SearchParameters = (GRAMSearchParameters) SearchParameters.Clone(),
+				SearchParameters = SearchParameters == null ? null : (GRAMSearchParameters) SearchParameters.Clone(),
 				Results = Results
 			};
 		}
