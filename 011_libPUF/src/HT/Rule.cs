@@ -49,8 +49,8 @@ namespace libPUF.HT
         {
             if (rule != null)
             {
-                _condition = new Condition(rule._condition);
-                _conditionList = new ConditionList(rule._conditionList);
+                _condition = rule._condition == null ? null : new Condition(rule._condition);
+                _conditionList = rule._conditionList == null ? null : new ConditionList(rule._conditionList);
                 _success = new Action(rule._success);
                 _fail = new Action(rule._fail);
             }
