@@ -85,13 +85,15 @@ namespace libPUF
 
 			// Runs until the reader reaches </hit_list>. Deserializing a hit advances the reader
 			// past that element.
-			while (reader.Name!="hit_list")
+			while (reader.Name!="hit_list" && !reader.EOF)
 			{
 				while(reader.NodeType == System.Xml.XmlNodeType.Whitespace)
 					reader.Read();
 
 				if (reader.Name == "hit")
 					Add((IHit)ser.Deserialize(reader));
+				else if (reader.Name != "hit_list" && !reader.EOF)
+					reader.Skip();
 
 				while(reader.NodeType == System.Xml.XmlNodeType.Whitespace)
 					reader.Read();
