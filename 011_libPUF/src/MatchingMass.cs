@@ -172,7 +172,8 @@ namespace libPUF
 				a2.Sort();
 				for(int i=0;i<a1.Count;i++)
 				{
-					if(a1[i]!=a2[i]) return ((libPUF.Match) a1[i]).CompareTo(a2[i]);
+					int c=((libPUF.Match) a1[i]).CompareTo(a2[i]);
+					if(c!=0) return c;
 				}
 			}
 			return 0;
