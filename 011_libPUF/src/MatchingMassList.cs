@@ -210,7 +210,7 @@ namespace libPUF
 
 		public void Remove(libPUF.MatchingMass value)
 		{
-			this._hash.Remove(value);
+			this._hash.Remove(value.Name);
 		}
 	
 		public bool Contains(string name)
@@ -429,11 +429,11 @@ namespace libPUF
 				a2.Sort();
 				for(int i=0;i<a1.Count;i++)
 				{
-					if(a1[i]!=a2[i]) return ((string) a1[i]).CompareTo(a2[i]);
+					if(!a1[i].Equals(a2[i])) return ((string) a1[i]).CompareTo(a2[i]);
 				}
 				for(int i=0;i<a1.Count;i++)
 				{
-					if(this._attr[a1[i]]!=mml2._attr[a2[i]]) return ((int) this._attr[a1[i]]).CompareTo(mml2._attr[a2[i]]);
+					if(!this._attr[a1[i]].Equals(mml2._attr[a2[i]])) return ((int) this._attr[a1[i]]).CompareTo(mml2._attr[a2[i]]);
 				}
 			}
 			a1.Clear();
@@ -449,7 +449,7 @@ namespace libPUF
 			}
 			for(int i=0;i<a1.Count;i++)
 			{
-				if(this._hash[a1[i]]!=mml2._hash[a2[i]]) return ((libPUF.MatchingMass)this._hash[a1[i]]).CompareTo(mml2._hash[a2[i]]);
+				if(this._hash[a1[i]]!=mml2._hash[a2[i]] && ((libPUF.MatchingMass)this._hash[a1[i]]).CompareTo(mml2._hash[a2[i]])!=0) return ((libPUF.MatchingMass)this._hash[a1[i]]).CompareTo(mml2._hash[a2[i]]);
 			}
 			return 0;
 		}
