@@ -17,7 +17,7 @@ namespace libPUF
 		/// FileMode.Open requires the file to exist. The stream closes when the reader is closed.
 		/// </summary>
 		public PKLReader(string path) : this(new FileStream(path,
-			FileMode.Open))
+			FileMode.Open, FileAccess.Read))
 		{
 		}
 
