@@ -165,6 +165,8 @@ namespace libPUF
 			_BestExpectation=Double.PositiveInfinity;
 			_BestPDE=Double.NegativeInfinity;
 			_BestLambda=Double.NegativeInfinity;
+			_BestCScore=Double.NegativeInfinity;
+			_BestSeqScore=Double.NegativeInfinity;
 			_MatchingForms=0;
 			_HighestTotalIons=0;
 			_BCIons=0;
