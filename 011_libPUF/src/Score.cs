@@ -204,7 +204,7 @@ namespace libPUF
 
 		public override bool Equals(object obj)
 		{
-			if(obj.GetType()!=this.GetType()) return false;
+			if(obj==null || obj.GetType()!=this.GetType()) return false;
 			return this==(libPUF.Score) obj;
 		}
 
@@ -236,11 +236,11 @@ namespace libPUF
 				a2.Sort();
 				for(int i=0;i<a1.Count;i++)
 				{
-					if(a1[i]!=a2[i]) return ((string) a1[i]).CompareTo((string)a2[i]);
+					if(!a1[i].Equals(a2[i])) return ((string) a1[i]).CompareTo((string)a2[i]);
 				}
 				for(int i=0;i<a1.Count;i++)
 				{
-					if(this._scores[a1[i]]!=s2._scores[a2[i]]) return ((double) this._scores[a1[i]]).CompareTo((double)s2._scores[a2[i]]);
+					if(!this._scores[a1[i]].Equals(s2._scores[a2[i]])) return ((double) this._scores[a1[i]]).CompareTo((double)s2._scores[a2[i]]);
 				}
 			}
 			return 0;
