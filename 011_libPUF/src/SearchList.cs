@@ -55,7 +55,7 @@ namespace libPUF
         {
             // The placeholder is dropped when the first real search arrives, so ID 0 becomes
             // available.
-            if (_hash.Count == 1 && _hash[0] != null)
+            if (_hash.Count == 1 && _hash[0] == _null_search)
             {
                 _hash.Remove(0);
             }
@@ -76,8 +76,10 @@ namespace libPUF
         {
             // Runs before the search stores newID. newID must not already be a key, or
             // SortedList.Add throws.
-            _hash.Remove(oldID);
+            if (newID == oldID)
+                return;
             _hash.Add(newID, sender);
+            _hash.Remove(oldID);
         }
 
         public void search_SearchRemovedHandler(int Id)
