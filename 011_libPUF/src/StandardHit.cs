@@ -301,19 +301,19 @@ namespace libPUF
 			if (_mass_diff_ppm != h._mass_diff_ppm)
 				return _mass_diff_ppm.CompareTo(h._mass_diff_ppm);
 			if (_desc != h._desc)
-				return _desc.CompareTo(h._desc);
+				return String.Compare(_desc, h._desc);
 			if (_basic_seq != h._basic_seq)
-				return _basic_seq.CompareTo(h._basic_seq);
+				return String.Compare(_basic_seq, h._basic_seq);
 			if (_signalp != h._signalp)
 				return _signalp.CompareTo(h._signalp);
 			if (_propep != h._propep)
 				return _propep.CompareTo(h._propep);
 			if (_seq != h._seq)
-				return _seq.CompareTo(h._seq);
+				return (object)_seq == null ? -1 : ((object)h._seq == null ? 1 : _seq.CompareTo(h._seq));
 			if (_score != h._score)
-				return _score.CompareTo(h._score);
+				return (object)_score == null ? -1 : ((object)h._score == null ? 1 : _score.CompareTo(h._score));
 			if (_mfl != h._mfl)
-				return _mfl.CompareTo(h._mfl);
+				return (object)_mfl == null ? -1 : ((object)h._mfl == null ? 1 : _mfl.CompareTo(h._mfl));
 
 			return 0;
 		}
