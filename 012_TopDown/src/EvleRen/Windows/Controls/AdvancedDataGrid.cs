@@ -124,7 +124,7 @@ namespace TopDown.Windows.Controls
                     // The test runs on the converted value. With the flag off, a double such as
                     // 3.14159 keeps full precision instead of becoming "3.14" under "N2".
                     if (!string.IsNullOrEmpty(binding.StringFormat) && ShouldApplyStringFormat(exportStringFormatFloatingPoint, value))
-                        value = string.Format("{0:" + binding.StringFormat + "}", value);
+                        value = string.Format(binding.StringFormat.IndexOf('{') < 0 ? "{0:" + binding.StringFormat + "}" : binding.StringFormat, value);
 
                     // Add the value for the column
                     row.Add(value.ToString());
