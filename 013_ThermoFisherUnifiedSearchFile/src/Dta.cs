@@ -172,7 +172,7 @@ namespace ThermoFisher.UnifiedSearchFile
             {
                 // REV 3.0 and REV 2.0
                 var oldHeader = new DtaHeaderRev1();
-                nCount = Header.Size();
+                nCount = oldHeader.Size();
                 var buffer = new byte[nCount];
                 nRead = reader.Read(buffer, 0, nCount);
                 if (nRead != nCount)
