@@ -440,10 +440,10 @@ namespace ThermoFisher.UnifiedSearchFile
 			}
 
 			// read .out peptides
+			int value = 0;
 			while ((buffer = stream.ReadLine()) != null)
 			{
 				string[] values = null;
-				int value = 0;
 				char[] delimiters = { ' ', '/' };
 
 				if (buffer.Length == 0)
@@ -698,7 +698,7 @@ namespace ThermoFisher.UnifiedSearchFile
 						}
 
 						tmp = String.Format("{0,3:D}. {1,4:D}   {2,9:D} {3,11:F6}   {4,6:F4}  {5,7:F4}  {6,6:e1} ", index, e.Match, e.EntryId, e.Mass, e.DeltaCn, e.Probability, e.Score2);
-						tmp += String.Format("{0,2:D}/{1,2:D}   {2,3:3}     ", e.IonsMatched, e.IonsTotal, e.Duplicates);
+						tmp += String.Format("{0,2:D}/{1,2:D}   {2,3:D}     ", e.IonsMatched, e.IonsTotal, e.Duplicates);
 
 						// cut description string at column number calculated above
 						string desc = new string(e.Description, 0, cLength);
@@ -1078,9 +1078,9 @@ namespace ThermoFisher.UnifiedSearchFile
 		}
 
 		/// <summary>
-		/// Returns the text between the first occurrence of field1 and the first occurrence of
+		/// Returns the text between the first occurrence of field1 and the next occurrence of
 		/// field2, or up to the end of the line when field2 is empty. Because field2 is searched
-		/// from the start of the line, the result is empty if it occurs before the value.
+		/// from the end of field1, an occurrence before the value is passed over.
 		/// </summary>
 		private string ExtractValue(string buffer, string field1, string field2)
 		{
@@ -1092,7 +1092,7 @@ namespace ThermoFisher.UnifiedSearchFile
 				if (buffer.Contains(field1) && buffer.Contains(field2))
 				{
 					int start = buffer.IndexOf(field1) + field1.Length;
-					int end = buffer.IndexOf(field2);
+					int end = buffer.IndexOf(field2, start);
 
 					if ((end - start) > 0)
 					{
