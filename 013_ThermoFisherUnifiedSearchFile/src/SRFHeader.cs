@@ -454,7 +454,7 @@ namespace ThermoFisher.UnifiedSearchFile
 			SRFHeader compareTo = (SRFHeader)obj;
 
 			// Every field except Date takes part, including the file positions. The char array
-			// fields use == on arrays, which compares references, not contents.
+			// fields are compared by their contents.
 			if ((compareTo.FragmentTolerance == FragmentTolerance) &&
 				(compareTo.FragmentToleranceLoRes == FragmentToleranceLoRes) &&
 				(compareTo.FragmentToleranceHiRes == FragmentToleranceHiRes) &&
@@ -502,23 +502,23 @@ namespace ThermoFisher.UnifiedSearchFile
 				(compareTo.ProbabilityPresent == ProbabilityPresent) &&
 				(compareTo.Reprocessed == Reprocessed) &&
 				(compareTo.UseZoomScanData == UseZoomScanData) &&
-				(compareTo.Code == Code) &&
-				(compareTo.Comment == Comment) &&
-				(compareTo.Email == Email) &&
-				(compareTo.Enzyme == Enzyme) &&
-				(compareTo.IonSeries == IonSeries) &&
-				(compareTo.Instrument == Instrument) &&
-				(compareTo.Modifications == Modifications) &&
-				(compareTo.Operator == Operator) &&
-				(compareTo.Residue == Residue) &&
-				(compareTo.ResultsFilters == ResultsFilters) &&
-				(compareTo.AnalysisFile == AnalysisFile) &&
-				(compareTo.Database1 == Database1) &&
-				(compareTo.Database2 == Database2) &&
-				(compareTo.DtaLogFile == DtaLogFile) &&
-				(compareTo.OtherLogFile == OtherLogFile) &&
-				(compareTo.ParamsFile == ParamsFile) &&
-				(compareTo.SearchLogFile == SearchLogFile))
+				SameChars (compareTo.Code, Code) &&
+				SameChars (compareTo.Comment, Comment) &&
+				SameChars (compareTo.Email, Email) &&
+				SameChars (compareTo.Enzyme, Enzyme) &&
+				SameChars (compareTo.IonSeries, IonSeries) &&
+				SameChars (compareTo.Instrument, Instrument) &&
+				SameChars (compareTo.Modifications, Modifications) &&
+				SameChars (compareTo.Operator, Operator) &&
+				SameChars (compareTo.Residue, Residue) &&
+				SameChars (compareTo.ResultsFilters, ResultsFilters) &&
+				SameChars (compareTo.AnalysisFile, AnalysisFile) &&
+				SameChars (compareTo.Database1, Database1) &&
+				SameChars (compareTo.Database2, Database2) &&
+				SameChars (compareTo.DtaLogFile, DtaLogFile) &&
+				SameChars (compareTo.OtherLogFile, OtherLogFile) &&
+				SameChars (compareTo.ParamsFile, ParamsFile) &&
+				SameChars (compareTo.SearchLogFile, SearchLogFile))
 			{
 				// Date is checked last and only at the AllInformation level. At any other level,
 				// headers that differ only in Date are equal.
@@ -534,6 +534,22 @@ namespace ThermoFisher.UnifiedSearchFile
 
 			return false;
 		} // end Equals
+
+
+		/// <summary>
+		/// compares two char arrays by their contents
+		/// </summary>
+		private static bool SameChars (char [] a, char [] b)
+		{
+			if (ReferenceEquals (a, b))
+				return true;
+			if (a == null || b == null || a.Length != b.Length)
+				return false;
+			for (int i = 0; i < a.Length; i++)
+				if (a [i] != b [i])
+					return false;
+			return true;
+		} // end SameChars
 
 
 		/// <summary>
@@ -751,7 +767,7 @@ namespace ThermoFisher.UnifiedSearchFile
 			// layout throws NotSupportedException partway through, leaving earlier bytes already
 			// written.
 			using (MemoryStream ms = new MemoryStream (buffer))
-			using (BinaryWriter bw = new BinaryWriter (ms))
+			using (BinaryWriter bw = new BinaryWriter (ms, Encoding.ASCII))
 			{
 				// The write order must match ConvertBuffer exactly: floats, then integers, then
 				// shorts, then text.
