@@ -128,6 +128,8 @@ namespace ThermoFisher.UnifiedSearchFile
                     // one or both of the dta pointers were probably not loaded
                     report = report +
                              ("\tProblem accessing either one or both of the Dta objects\n");
+                    if (!ReferenceEquals(dta1, dta2))
+                        notEqual = true;
                 }
 
                 var out1 = ReadOut(i);
@@ -158,6 +160,8 @@ namespace ThermoFisher.UnifiedSearchFile
                     // one or both of the out pointers were probably not loaded
                     report = report +
                              ("\tProblem accessing either one or both of the Out objects\n");
+                    if (!ReferenceEquals(out1, out2))
+                        notEqual = true;
                 }
             }
 
@@ -303,10 +307,10 @@ namespace ThermoFisher.UnifiedSearchFile
         {
             // An index at or past Header.Entries is still accepted while FileIndex has an element
             // for it.
-            if (count < 0 || count > Header.Entries)
+            if (count < 0 || count >= Header.Entries)
             {
                 // check to see if we have a valid dta count
-                if(count >= FileIndex.Count)
+                if(count < 0 || count >= FileIndex.Count)
                     return null;
             }
 
@@ -398,10 +402,10 @@ namespace ThermoFisher.UnifiedSearchFile
         /// </summary>
         public Out ReadOut(int count)
         {
-            if (count < 0 || count > Header.Entries)
+            if (count < 0 || count >= Header.Entries)
             {
                 // check to see if we have a valid dta count
-                if (count >= FileIndex.Count)
+                if (count < 0 || count >= FileIndex.Count)
                     return null;
             }
 
