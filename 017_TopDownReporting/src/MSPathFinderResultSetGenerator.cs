@@ -313,6 +313,9 @@ public class MSPathFinderResultSetGenerator
                 modsLine = modsLine.Substring(0, modsLine.IndexOf("#"));
             }
 
+            if (string.IsNullOrWhiteSpace(modsLine))
+                continue;
+
             // Empty fields are removed, so a line with fewer than five non-empty fields throws on
             // indexing.
             var e = modsLine.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
@@ -362,9 +365,8 @@ public class MSPathFinderResultSetGenerator
     //
     private async Task<IScanInfo> FindPreviousScanInfoWithLevel(IInstrumentDataFileReader reader, int startIndex, int level)
     {
-        // The search stops before reaching the first scan, so the first scan itself is never
-        // returned.
-        for (int firstScanNumber = reader.FirstScanNumber, i = startIndex - 1; i > firstScanNumber; i--)
+        // The search runs back to the first scan, which is included.
+        for (int firstScanNumber = reader.FirstScanNumber, i = startIndex - 1; i >= firstScanNumber; i--)
         {
             var scanInfo = await reader.GetScanInfo(i);
 
