@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace TopDown.Viewer.Shared.Controls
 {
@@ -31,6 +32,11 @@ namespace TopDown.Viewer.Shared.Controls
         private static void OnIndexChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             (o as UIElement)?.InvalidateArrange();
+            var visual = o as Visual;
+            if (visual != null)
+            {
+                (VisualTreeHelper.GetParent(visual) as UIElement)?.InvalidateArrange();
+            }
         }
 
         public static readonly DependencyProperty LengthProperty =
@@ -57,12 +63,19 @@ namespace TopDown.Viewer.Shared.Controls
             // The panel is as tall as its tallest child. Every child is measured with the full
             // available size, so the column width does not limit its height.
             double maxElementHeight = 0;
+            double maxElementWidth = 0;
 
             foreach (UIElement child in this.InternalChildren)
             {
                 child.Measure(availableSize);
 
                 maxElementHeight = Math.Max(maxElementHeight, child.DesiredSize.Height);
+                maxElementWidth = Math.Max(maxElementWidth, child.DesiredSize.Width);
+            }
+
+            if (double.IsInfinity(availableSize.Width))
+            {
+                return new Size(maxElementWidth * Length, maxElementHeight);
             }
 
             return new Size(availableSize.Width, maxElementHeight);
