@@ -92,6 +92,11 @@ namespace TopDown.Viewer.Shared.Controls
             // layers go into this new model.
             this.PlotModel = new PlotModel();
             this.InitializePlotModel(this.PlotModel);
+
+            if (this.Spectrum != null)
+            {
+                this.LoadPlotModel(this.PlotModel, this.Spectrum);
+            }
         }
 
         internal PlotModel PlotModel
@@ -126,7 +131,7 @@ namespace TopDown.Viewer.Shared.Controls
         {
             var viewer = d as SpectrumViewer;
             // A null spectrum leaves the current plot unchanged.
-            if (viewer != null && e.NewValue is IMzSpectrum)
+            if (viewer != null && viewer.PlotModel != null && e.NewValue is IMzSpectrum)
             {
                 viewer.LoadPlotModel(viewer.PlotModel, (IMzSpectrum)e.NewValue);
             }
@@ -515,8 +520,9 @@ namespace TopDown.Viewer.Shared.Controls
         /// </param>
         private void ChangeVisibleArea(Rect rect)
         {
-            // PlotModel is null until the template has been applied.
-            if (this.PlotModel != null)
+            // PlotModel is null until the template has been applied, and has no axes until a
+            // spectrum is loaded.
+            if (this.PlotModel != null && this.PlotModel.Axes.Count > 0)
             {
                 // First() is the m/z axis and Last() the intensity axis, as ordered in
                 // SetupModelAxes. The rect's X range is m/z and its Y range is intensity.
