@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 
 namespace TopDown.Viewer.Shared.Controls
 {
@@ -92,6 +93,15 @@ namespace TopDown.Viewer.Shared.Controls
         private static void OnStartIndexChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             (o as UIElement)?.InvalidateArrange();
+            InvalidateParentMeasure(o);
+        }
+
+        private static void InvalidateParentMeasure(DependencyObject o)
+        {
+            if (o is UIElement)
+            {
+                (VisualTreeHelper.GetParent(o) as UIElement)?.InvalidateMeasure();
+            }
         }
 
         public static readonly DependencyProperty EndIndexProperty =
@@ -113,6 +123,7 @@ namespace TopDown.Viewer.Shared.Controls
         private static void OnEndIndexChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             (o as UIElement)?.InvalidateArrange();
+            InvalidateParentMeasure(o);
         }
 
         public static readonly DependencyProperty LengthProperty =
@@ -128,12 +139,11 @@ namespace TopDown.Viewer.Shared.Controls
         }
 
         /// <summary>
-        /// Only the visual is invalidated here. Column widths come from Length, so measure and
-        /// arrange rerun only when something else invalidates them.
+        /// Column widths come from Length, so measure and arrange are rerun when it changes.
         /// </summary>
         private static void OnLengthChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            (o as UIElement)?.InvalidateVisual();
+            (o as UIElement)?.InvalidateMeasure();
         }
 
         #endregion
@@ -142,7 +152,7 @@ namespace TopDown.Viewer.Shared.Controls
         {
             if (this.Length == 0)
             {
-                return new Size(availableSize.Width, 0);
+                return new Size(double.IsPositiveInfinity(availableSize.Width) ? 0 : availableSize.Width, 0);
             }
 
             // Each index gets an equal share of the width. For example, 600 wide over Length 200
@@ -198,7 +208,7 @@ namespace TopDown.Viewer.Shared.Controls
             // zero-height size.
             if (availableSize.Width > 0 && lastTrackOffset > 0)
             {
-                return new Size(availableSize.Width, lastTrackOffset);
+                return new Size(double.IsPositiveInfinity(availableSize.Width) ? 0 : availableSize.Width, lastTrackOffset);
             }
 
             return Size.Empty;
