@@ -521,7 +521,7 @@ order by i.AccessionNumber;", proteinEntryId, string.Join(" AND ", whereClauseLi
         /// <param name="hasFalseDiscoveryEstimates">If true then the aggregated FDR values should be used.</param>
         public IEnumerable<ProteoformResultInfo> GetProteoformResultSummary(int isoformId, ICollection<int> dataFileIds, IList<int> resultSetIds, double falseDiscoveryRateCutoff, bool hasFalseDiscoveryEstimates)
         {
-            var whereClauseList = CreateWhereClause(dataFileIds, resultSetIds, null);
+            var whereClauseList = CreateWhereClause(dataFileIds, resultSetIds, hasFalseDiscoveryEstimates ? falseDiscoveryRateCutoff : (double?)null);
 
             string sql;
             if (hasFalseDiscoveryEstimates)
