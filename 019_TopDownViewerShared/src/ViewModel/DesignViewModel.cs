@@ -763,6 +763,11 @@ namespace TopDown.Viewer.Shared.ViewModel
 
         private void EditProjectCategoryAux()
         {
+            if (SelectedProjectCategory == null)
+            {
+                return;
+            }
+
             // The clone is taken before the dialog opens because the dialog edits
             // SelectedProjectCategory in place. The clone keeps the pre-edit values so the undo
             // step can put them back.
