@@ -85,13 +85,12 @@ namespace TopDown.Viewer.Shared.ViewModel
         public RelayCommand<ProteoformInfoViewModel> ViewSpectraCommand { get; private set; }
 
         /// <summary>
-        /// The guard tests SelectedProteoformResult, while the dialog is built from the parameter,
-        /// so a non-null selection with a null parameter would throw when the view model is
-        /// created.
+        /// The guard tests the parameter, from which the dialog is built, so a null parameter
+        /// is ignored.
         /// </summary>
         private void ViewSpectraAux(ProteoformInfoViewModel proteoform)
         {
-            if (SelectedProteoformResult == null)
+            if (proteoform == null)
                 return;
 
             // Only one validator window exists at a time; a later call reuses it and only shows
