@@ -41,6 +41,7 @@ namespace TopDown.Viewer.Shared.ViewModel
         /// </summary>
         private readonly Mercury7 _mercury7 = new Mercury7(0.00001);
         private Rect _visibleArea = Rect.Empty;
+        private int _loadGeneration;
 
         public HitValidatorViewModel(IMessageHandler messageHandler, IReadOnlyDataSetProvider provider, HitContextChangedMessage initialMessage)
         {
@@ -61,6 +62,7 @@ namespace TopDown.Viewer.Shared.ViewModel
             if (CurrentHitId == message.HitId)
                 return;
             CurrentHitId = message.HitId;
+            var generation = ++_loadGeneration;
             // Spectra is bound to the UI, so clearing and filling it runs on the dispatcher; the
             // heavy parts are awaited on pool threads in between.
             Application.Current.Dispatcher.BeginInvoke((Action)(async () =>
@@ -94,6 +96,8 @@ namespace TopDown.Viewer.Shared.ViewModel
                             }
                         }
                     }
+                    if (generation != _loadGeneration)
+                        return;
                     Spectra.Add(viewModel);
                 }
 
