@@ -65,6 +65,7 @@ namespace TopDown.Viewer.Shared.ViewModel
         public const string IsLoadingProteoformsPropertyName = "IsLoadingProteoforms";
 
         private bool _isLoadingProteoforms = false;
+        private int _proteoformLoadVersion = 0;
         public const string IsLoadingHitsPropertyName = "IsLoadingHits";
 
         private bool _isLoadingHits = false;
@@ -234,6 +235,7 @@ namespace TopDown.Viewer.Shared.ViewModel
         /// </summary>
         private async Task<ICollectionView> UpdateProteoforms()
         {
+            int loadVersion = ++_proteoformLoadVersion;
             try
             {
                 IsLoadingProteoforms = true;
@@ -252,6 +254,11 @@ namespace TopDown.Viewer.Shared.ViewModel
                     return proteoformView;
                 });
 
+                if (loadVersion != _proteoformLoadVersion)
+                {
+                    return view;
+                }
+
                 // Selecting the first row here sets off the hit load through the
                 // SelectedProteoformResult setter. When the list is empty this is null and the hit
                 // list is left as it was.
@@ -261,7 +268,10 @@ namespace TopDown.Viewer.Shared.ViewModel
             }
             finally
             {
-                IsLoadingProteoforms = false;
+                if (loadVersion == _proteoformLoadVersion)
+                {
+                    IsLoadingProteoforms = false;
+                }
             }
         }
 
