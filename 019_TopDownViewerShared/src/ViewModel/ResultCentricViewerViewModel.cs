@@ -58,8 +58,8 @@ namespace TopDown.Viewer.Shared.ViewModel
 
         private void HandleMessage(OptionsChangedMessage message)
         {
-            // The reload is started on a separate task so the options handler returns at once.
-            Task.Factory.StartNew(LoadData);
+            // The reload is queued on the UI dispatcher so the options handler returns at once.
+            Application.Current.Dispatcher.BeginInvoke((Action)LoadData);
         }
 
         private void HandleMessage(StudyDesignChangedMessage message)
