@@ -38,6 +38,10 @@ namespace TopDown.Viewer.Shared.ViewModel
 		public const string ShowForwardDistributionsPropertyName = "ShowForwardDistributions";
 		private bool _showForwardDistributions = true;
 
+		private readonly object _loadLock = new object();
+		private readonly object _busyLock = new object();
+		private int _pendingLoads;
+
 		public StatsViewModel(IViewer viewer)
 			: base(viewer)
 		{
@@ -229,33 +233,52 @@ namespace TopDown.Viewer.Shared.ViewModel
 				return;
 			}
 
-			IsWorking = true;
-			// The fetch, fit and binning run on a worker task. IsWorking stays true until the plot
-			// has been rebuilt.
+			var level = SelectedAggregationLevel.Value;
+			var resultSetId = SelectedResultSetSummary.Id;
+			var fdrCutoff = SelectedFdrCutoff.Value;
+			bool showForward = ShowForwardDistributions;
+
+			lock (_busyLock)
+			{
+				_pendingLoads++;
+				IsWorking = true;
+			}
+			// The fetch, fit and binning run on a worker task, one load at a time. IsWorking stays
+			// true until the last pending plot has been rebuilt.
 			Task.Factory.StartNew(() =>
 			{
-				FalseDiscoveryRateData fdrData = Provider.GetFalseDiscoveryRateData(SelectedAggregationLevel.Value, SelectedResultSetSummary.Id);
-
-				Tuple<IList<double>, IList<double>> histogramForward = null;
-				if (ShowForwardDistributions)
+				lock (_loadLock)
 				{
-					// Forward scores go into 40 unit-wide bins, matching the 0 to 40 score axis.
-					histogramForward = HistogramForward(fdrData.ForwardScores, 40, SelectedFdrCutoff.Value);
+					FalseDiscoveryRateData fdrData = Provider.GetFalseDiscoveryRateData(level, resultSetId);
+
+					Tuple<IList<double>, IList<double>> histogramForward = null;
+					if (showForward)
+					{
+						// Forward scores go into 40 unit-wide bins, matching the 0 to 40 score axis.
+						histogramForward = HistogramForward(fdrData.ForwardScores, 40, fdrCutoff);
+					}
+
+					Gamma gamma = FitGamma(fdrData.DecoyScores);
+					const int binCount = 40;
+					// A bin width of 0.1 over 40 score units gives 400 decoy bins. Scores at or above
+					// 40 go into the last bin.
+					IList<double> histogramDecoy = Histogram(fdrData.DecoyScores, 0.1, binCount, binCount);
+					// Scaling by decoy count times bin width turns the density into an expected count
+					// per 0.1-wide bin. For example, 1000 decoys at a density of 0.2 give 20, which is
+					// comparable with the histogram bars.
+					ICollection<DataPoint> decoyFit = SampleGamma(gamma, 0, binCount, 0.1, fdrData.DecoyScores.Count * 0.1);
+
+					LoadPlotData(histogramDecoy, decoyFit, histogramForward);
 				}
 
-				Gamma gamma = FitGamma(fdrData.DecoyScores);
-				const int binCount = 40;
-				// A bin width of 0.1 over 40 score units gives 400 decoy bins. Scores at or above
-				// 40 go into the last bin.
-				IList<double> histogramDecoy = Histogram(fdrData.DecoyScores, 0.1, binCount, binCount);
-				// Scaling by decoy count times bin width turns the density into an expected count
-				// per 0.1-wide bin. For example, 1000 decoys at a density of 0.2 give 20, which is
-				// comparable with the histogram bars.
-				ICollection<DataPoint> decoyFit = SampleGamma(gamma, 0, binCount, 0.1, fdrData.DecoyScores.Count * 0.1);
-
-				LoadPlotData(histogramDecoy, decoyFit, histogramForward);
-
-				IsWorking = false;
+				lock (_busyLock)
+				{
+					_pendingLoads--;
+					if (_pendingLoads == 0)
+					{
+						IsWorking = false;
+					}
+				}
 			});
 		}
 
@@ -316,7 +339,7 @@ namespace TopDown.Viewer.Shared.ViewModel
 			};
 			PlotModel.Axes.Add(decoyCountAxis);
 
-			if (ShowForwardDistributions)
+			if (forwardHistograms != null)
 			{
 				var forwardHistogramBadSeries = new LinearBarSeries { Title = "Forward Histogram (Bad)", FillColor = OxyColor.Parse("#800090"), YAxisKey = "forwardCount" };
 				PlotModel.Series.Add(forwardHistogramBadSeries);
