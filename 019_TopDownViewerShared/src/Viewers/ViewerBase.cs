@@ -19,7 +19,7 @@ namespace TopDown.Viewer.Shared.Viewers
     {
         private bool _templateApplied;
         private bool _loaded;
-        private readonly List<object> _messageQueue = new List<object>();
+        private readonly List<KeyValuePair<Type, object>> _messageQueue = new List<KeyValuePair<Type, object>>();
         private readonly Dictionary<Type, MessageProcessor> _actionCache = new Dictionary<Type, MessageProcessor>();
 
         public ViewerBase()
@@ -84,8 +84,8 @@ namespace TopDown.Viewer.Shared.Viewers
         }
 
         /// <summary>
-        /// While hidden, only the newest message of each exact type is kept. For example, with
-        /// queue [A1, B1], a new A2 leaves [B1, A2].
+        /// While hidden, only the newest message of each registered type is kept. For example,
+        /// with queue [A1, B1], a new A2 leaves [B1, A2].
         /// </summary>
         private void CacheMessage<TMessage>(TMessage message)
         {
@@ -98,13 +98,13 @@ namespace TopDown.Viewer.Shared.Viewers
             {
                 for (var i = 0; i < _messageQueue.Count; i++)
                 {
-                    if (_messageQueue[i].GetType() == type)
+                    if (_messageQueue[i].Key == type)
                     {
                         _messageQueue.RemoveAt(i);
                         break;
                     }
                 }
-                _messageQueue.Add(message);
+                _messageQueue.Add(new KeyValuePair<Type, object>(type, message));
             }
         }
 
@@ -115,12 +115,11 @@ namespace TopDown.Viewer.Shared.Viewers
         {
             if (IsUserVisible)
             {
-                foreach (var message in _messageQueue)
+                foreach (var entry in _messageQueue)
                 {
-                    var type = message.GetType();
-                    // The lookup uses the runtime type, so a queued message must be of exactly its
-                    // registered type.
-                    _actionCache[type].ProcessMessage(message);
+                    var type = entry.Key;
+                    // The lookup uses the type the message was registered under.
+                    _actionCache[type].ProcessMessage(entry.Value);
                 }
                 _messageQueue.Clear();
             }
