@@ -44,9 +44,9 @@ public class UniProtXmlWriter
 
         //Create and Open XmlWriter
         using XmlWriter writer = XmlWriter.Create(xmlPath, writerSettings);
-        // The root element's namespace argument is the XML Schema instance URI, and the xsi prefix
-        // is then declared again below with that same URI.
-        writer.WriteStartElement("uniprot", "http://www.w3.org/2001/XMLSchema-instance");
+        // The root element's namespace argument is the UniProt namespace, and the xsi prefix is
+        // declared below with the XML Schema instance URI.
+        writer.WriteStartElement("uniprot", "http://uniprot.org/uniprot");
         writer.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
         writer.WriteAttributeString("xsi", "schemaLocation", null, "http://uniprot.org/uniprot http://www.uniprot.org/support/docs/uniprot.xsd");
 
@@ -578,6 +578,9 @@ public class UniProtXmlWriter
 
             case "MONOMERSUBSTITUTION":
                 return "sequence variant";
+
+            case "MONOMERSUBSTITUTIONCUSTOM":
+                return "monomer substitution custom";
 
             case "ZN_FING":
                 return "zinc finger region";
