@@ -684,7 +684,7 @@ namespace ThermoFisher.LargeMoleculePeakDetectors
                                 }
                                 else if (derivative1 < 0)
                                 {
-                                    double yStart = leftIntensity + rightIntensity * Math.Exp(-Math.Pow((rightReach - rightTime) / rightWidth, 2.0));
+                                    double yStart = leftIntensity * Math.Exp(-Math.Pow((rightReach - leftTime) / leftWidth, 2.0)) + rightIntensity * Math.Exp(-Math.Pow((rightReach - rightTime) / rightWidth, 2.0));
                                     double yEnd = leftIntensity * Math.Exp(-Math.Pow((rightTime - leftTime) / leftWidth, 2.0)) + rightIntensity * Math.Exp(-Math.Pow((rightTime - rightTime) / rightWidth, 2.0));
                                     okay = BinaryMinimumSearch(8, leftTime, rightTime, leftIntensity, rightIntensity, leftWidth, rightWidth, rightReach, rightTime, yStart, yEnd, out xMiddle, out yMiddle);
                                 }
@@ -697,7 +697,7 @@ namespace ThermoFisher.LargeMoleculePeakDetectors
                             double yLeftStart = leftIntensity + rightIntensity * Math.Exp(-Math.Pow((leftTime - rightTime) / rightWidth, 2.0));
                             double yLeftEnd = leftIntensity * Math.Exp(-Math.Pow((rightReach - leftTime) / leftWidth, 2.0)) + rightIntensity * Math.Exp(-Math.Pow((rightReach - rightTime) / rightWidth, 2.0));
                             double yRightStart = leftIntensity * Math.Exp(-Math.Pow((leftReach - leftTime) / leftWidth, 2.0)) + rightIntensity * Math.Exp(-Math.Pow((leftReach - rightTime) / rightWidth, 2.0));
-                            double yRightEnd = leftIntensity * Math.Exp(-Math.Pow((rightTime - leftTime) / rightWidth, 2.0)) + rightIntensity;
+                            double yRightEnd = leftIntensity * Math.Exp(-Math.Pow((rightTime - leftTime) / leftWidth, 2.0)) + rightIntensity;
                             double slopeLeft = leftIntensity * (leftTime - rightReach) * Math.Exp(-Math.Pow((rightReach - leftTime) / leftWidth, 2.0)) / Math.Pow(leftWidth, 2.0) +
                                 rightIntensity * (rightTime - rightReach) * Math.Exp(-Math.Pow((rightReach - rightTime) / rightWidth, 2.0)) / Math.Pow(rightWidth, 2.0);
                             double slopeRight = leftIntensity * (leftTime - leftReach) * Math.Exp(-Math.Pow((leftReach - leftTime) / leftWidth, 2.0)) / Math.Pow(leftWidth, 2.0) +
@@ -902,7 +902,7 @@ namespace ThermoFisher.LargeMoleculePeakDetectors
                 {
                     double mtimecenter = peaks[i].MergedPeaks[j].Apex.RetentionTime;
                     double mintensityheightbaseline = peaks[i].MergedPeaks[j].Apex.HeightAboveBaseline;
-                    double mtemppeakwidth = LargeMoleculePeakDetector.GetPeakWidth(peaks[i], 2.0);
+                    double mtemppeakwidth = LargeMoleculePeakDetector.GetPeakWidth(peaks[i].MergedPeaks[j], 2.0);
                     if (mtimecenter - mtemppeakwidth < peakpeaktime - peakpeakwidth)
                     {
                         peakpeaktime = mtimecenter;
@@ -948,7 +948,7 @@ namespace ThermoFisher.LargeMoleculePeakDetectors
                 {
                     double mtimecenter = peaks[i].MergedPeaks[m].Apex.RetentionTime;
                     double mintensityheightbaseline = peaks[i].MergedPeaks[m].Apex.HeightAboveBaseline;
-                    double mtemppeakwidth = LargeMoleculePeakDetector.GetPeakWidth(peaks[i], 2.0);
+                    double mtemppeakwidth = LargeMoleculePeakDetector.GetPeakWidth(peaks[i].MergedPeaks[m], 2.0);
                     if (mtimecenter + mtemppeakwidth > pretimecenter + prepeakwidth)
                     {
                         pretimecenter = mtimecenter;
