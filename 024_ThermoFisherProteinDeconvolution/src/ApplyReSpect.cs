@@ -999,7 +999,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                     mass = mass + chargeStates[jj].AverageMass;
                     avem = avem + yiNorm * chargeStates[jj].AverageMass;
                     norm = norm + yiNorm;
-                    double mz = (chargeStates[jj].Mz + _respectAttribute.Madduct) * chargeStates[jj].Charge;
+                    double mz = (chargeStates[jj].Mz - _respectAttribute.Madduct) * chargeStates[jj].Charge;
                     avemx = avemx + yiNorm * mz;
                 }
 
@@ -1759,9 +1759,10 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 }
             }
 
-            // With fewer than three charge states nrm stays zero, and Log(0) gives +Infinity. The
-            // caller's floor does not clamp that value.
-            corr = corr - Math.Log(nrm);
+            // With fewer than three charge states, or a perfectly linear envelope, nrm stays zero
+            // and the log term is skipped.
+            if (nrm > 0)
+                corr = corr - Math.Log(nrm);
 
             return corr;
         }
