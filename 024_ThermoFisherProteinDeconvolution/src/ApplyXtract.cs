@@ -607,7 +607,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 massAbundantMz = monoisotopicMeasuredMz + (entry3.IndexOfMostAbundant * 1.0023 / chargeState);
                 massAbundantMz = Math.Min(maxMz, massAbundantMz);
                 int massAbundantIndex = inputSpectrum.GetPeakIndex(massAbundantMz, true, true, 5.0e-3);
-                massAbundentIntensity = inputSpectrum.GetIntensity(massAbundantIndex);
+                massAbundentIntensity = massAbundantIndex >= 0 ? inputSpectrum.GetIntensity(massAbundantIndex) : 0.0;
             }
             // need to be able to show the module approximation also
             double minMz1 = monoisotopicMeasuredMz - (1.0023 / chargeState);
@@ -907,9 +907,11 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             if (!_methodXtract.IncludeAdductWithOutputMass)
                 return;
 
-            // The offset comes from the adduct element, which stays H for a custom carrier, so a
-            // custom adduct mass is not applied here.
-            double carrierMassOffset = Formula.AdductMass(_xtractAttribute.AdductElement);
+            // The offset comes from the adduct element, or from the custom adduct mass when a
+            // custom carrier is used.
+            double carrierMassOffset = _xtractAttribute.UseCustomAdductMass
+                ? _xtractAttribute.CustomAdductMass
+                : Formula.AdductMass(_xtractAttribute.AdductElement);
             for (int i = 0; i < ResultCollectionXtract.Count; i++)
             {
                 // adjust mass by adding the carrier mass
