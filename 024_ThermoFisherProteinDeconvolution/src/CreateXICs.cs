@@ -240,6 +240,8 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 return null;
             }
             int nComponents = componentInfo.Count;
+            // A tolerance of zero or less, as GenerateXICs passes, keeps the one set by SetMzTolerance.
+            double mzTolerance = (mzToleranceIn > 0.0 ? mzToleranceIn : _mzTolerance);
 
             // find the most abundant charge state within each component
             int[] mostAbundantChargeStates = new int[nComponents];
@@ -328,8 +330,11 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 int nPoints = (this._deconvolutionType == 0 ? centroidMasses.Length : segmentedPostions.Length);
                 int iChargeState = 0;
                 double mostAbundantChargeStateMz = chargeStateInfo[iChargeState].mz;
-                chargeStateInfo[iChargeState].sumIntensity = 0.0;
-                chargeStateInfo[iChargeState].nPoints = 0;
+                foreach (var cs in chargeStateInfo)
+                {
+                    cs.sumIntensity = 0.0;
+                    cs.nPoints = 0;
+                }
 
                 // lastMatchedPoint is the last point seen below the current window; stepping to
                 // the next charge state rewinds to it so windows that overlap in m/z can both
@@ -354,11 +359,11 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                     }
                     // Point lies below the window: remember it as the restart position for the
                     // next charge state.
-                    if (mz < mostAbundantChargeStateMz - _mzTolerance)
+                    if (mz < mostAbundantChargeStateMz - mzTolerance)
                     {
                         lastMatchedPoint = iPoint;
                     }
-                    else if (mz > mostAbundantChargeStateMz + _mzTolerance)
+                    else if (mz > mostAbundantChargeStateMz + mzTolerance)
                     {
                         // Point lies above the window: this charge state is finished; once the
                         // last one is passed the rest of the scan is ignored.
@@ -478,8 +483,8 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                     {
                         var leftPeakRT = peaks[k].Left.RetentionTime;
                         var rightPeakRT = peaks[k].Right.RetentionTime;
-                        // Only peaks overlapping the selected RT range are candidates.
-                        if (rightPeakRT < _startRT || leftPeakRT > _stopRT)
+                        // When an RT range is set, only peaks overlapping it are candidates.
+                        if (_haveRTRange && (rightPeakRT < _startRT || leftPeakRT > _stopRT))
                         {
                             continue;
                         }
