@@ -10,7 +10,7 @@ namespace PPL_Interface
     {
         #region C_Declarations
         [DllImport("PPL-ReSpect10.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
-        unsafe private static extern int CreateInterface(float[] x, float[] y, int count);
+        unsafe private static extern System.IntPtr CreateInterface(float[] x, float[] y, int count);
 
         [DllImport("PPL-ReSpect10.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         unsafe private static extern void DestroyInterface(void* pInterface);
@@ -93,12 +93,12 @@ namespace PPL_Interface
         CPPL(float[] x, float[] y, int nPoints)
         {
             // create the interface and return a handle - 0 if it failed
-            int handle;
-            // The handle comes back as an int and is cast to a pointer, so it holds only 32 bits
-            // of address.
+            System.IntPtr handle;
+            // The handle comes back as a native-sized pointer and is cast to a pointer, so it
+            // holds the full address.
             handle = CreateInterface(x, y, nPoints);
             this.pInterface = (void*)handle;
-            if (handle == 0)
+            if (handle == System.IntPtr.Zero)
                 System.Console.WriteLine("Failed to create the PPL interface");
         }
 

@@ -92,7 +92,7 @@ static void free_session(SESSION *s)
     free(s);
 }
 
-PPL_EXPORT int CreateInterface(const float *x, const float *y, int count)
+PPL_EXPORT intptr_t CreateInterface(const float *x, const float *y, int count)
 {
     SESSION *s;
     int i, slot = -1;
