@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 
 namespace ThermoFisher.ProteinDeconvolution.RespectWrappers
 {
@@ -42,8 +43,8 @@ namespace ThermoFisher.ProteinDeconvolution.RespectWrappers
                     iPos = sItem.IndexOf('\t');
                 // A line with no separator leaves iPos at -1, so Substring throws; a blank line
                 // does the same.
-                x[i] = Convert.ToSingle(sItem.Substring(0, iPos));
-                y[i] = Convert.ToSingle(sItem.Substring(iPos + 1));
+                x[i] = Convert.ToSingle(sItem.Substring(0, iPos), CultureInfo.InvariantCulture);
+                y[i] = Convert.ToSingle(sItem.Substring(iPos + 1), CultureInfo.InvariantCulture);
             }
             return nLines;
         }
