@@ -1,3 +1,4 @@
+using System.Globalization;
 using TopDown.Biochemistry;
 using TopDown.Proteomics;
 using TopDown.Tests;
@@ -324,7 +325,7 @@ namespace TopDown.Annotator.Shared
             // returning false.
             if (Type == ProteinFeatureType.CustomModificationMass)
             {
-                modification = new CustomMassModification(double.Parse(ReplacementSequence));
+                modification = new CustomMassModification(double.Parse(ReplacementSequence, CultureInfo.InvariantCulture));
                 return true;
             }
                 
