@@ -47,9 +47,9 @@ namespace TopDown.Annotator.Shared.Dialogs
 
             if (vm.CustomFormula != null)
             {
-                // The formula is upper-cased and written back before parsing, so the stored
+                // The formula is written back before parsing, so the stored
                 // formula is the same string that was parsed.
-                string formula = vm.CustomFormula.ToUpper();
+                string formula = vm.CustomFormula;
                 vm.CustomFormula = formula;
 
                 // The formula is parsed only when it must supply the mass. When a mass is entered,
@@ -58,7 +58,7 @@ namespace TopDown.Annotator.Shared.Dialogs
                 {
                     try
                     {
-                        double mass = ChemicalFormula.ParseString(vm.CustomFormula.ToUpper(), vm.InformationProvider).GetMass(MassType.Monoisotopic);
+                        double mass = ChemicalFormula.ParseString(vm.CustomFormula, vm.InformationProvider).GetMass(MassType.Monoisotopic);
 
                         // A formula that parses to zero mass is rejected, because zero would read
                         // as "no mass" everywhere else.
@@ -168,7 +168,7 @@ namespace TopDown.Annotator.Shared.Dialogs
                     TypeNameHandling = TypeNameHandling.Auto
                 };
 
-                using (FileStream fs = new FileStream(file, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                using (FileStream fs = new FileStream(file, FileMode.Create, FileAccess.ReadWrite))
                 using (StreamWriter sw = new StreamWriter(fs))
                 {
 
@@ -200,14 +200,14 @@ namespace TopDown.Annotator.Shared.Dialogs
 
             if (vm.CustomFormula != null)
             {
-                string formula = vm.CustomFormula.ToUpper();
+                string formula = vm.CustomFormula;
                 vm.CustomFormula = formula;
 
                 if (vm.CustomMass == 0)
                 {
                     try
                     {
-                        double mass = ChemicalFormula.ParseString(vm.CustomFormula.ToUpper(), vm.InformationProvider).GetMass(MassType.Monoisotopic);
+                        double mass = ChemicalFormula.ParseString(vm.CustomFormula, vm.InformationProvider).GetMass(MassType.Monoisotopic);
 
                         if(mass == 0)
                         {
