@@ -494,13 +494,14 @@ namespace TopDown.Annotator.Shared
             TDAnnotatorUserControl? userControl = d as TDAnnotatorUserControl;
             var newIsoformViewModel = e.NewValue as IsoformViewModel;
             var oldIsoformViewModel = e.OldValue as IsoformViewModel;
+            var isoformPropertyChangedHandler = userControl!._isoformViewModelPropertyChangedHandler ??= new System.ComponentModel.PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, userControl));
             if (oldIsoformViewModel != null)
             {
-                oldIsoformViewModel.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, userControl));
+                oldIsoformViewModel.PropertyChanged -= isoformPropertyChangedHandler;
             }
             if (newIsoformViewModel != null)
             {
-                newIsoformViewModel.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, userControl));
+                newIsoformViewModel.PropertyChanged += isoformPropertyChangedHandler;
             }
             // Stored in a static field, so the most recent selection is shared across instances.
             FirstIsoformViewModel = newIsoformViewModel;
@@ -630,6 +631,8 @@ namespace TopDown.Annotator.Shared
 
             }
         }
+
+        private System.ComponentModel.PropertyChangedEventHandler? _isoformViewModelPropertyChangedHandler;
 
         private void LoadIsoformViewModels()
         {
