@@ -71,7 +71,7 @@ namespace TopDown.Annotator.Shared
                             {
                                 foreach (IsoformViewModel isoform in oldIso)
                                 {
-                                    isoform.PropertyChanged -= new PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, control));
+                                    isoform.PropertyChanged -= control.GetIsoformPropertyChangedHandler();
                                 }
                             }
                         }
@@ -87,7 +87,7 @@ namespace TopDown.Annotator.Shared
                             {
                                 foreach (IsoformViewModel isoform in newIso)
                                 {
-                                    isoform.PropertyChanged += new PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, control));
+                                    isoform.PropertyChanged += control.GetIsoformPropertyChangedHandler();
                                 }
                             }
                         }
@@ -340,7 +340,7 @@ namespace TopDown.Annotator.Shared
                         {
                             foreach (IsoformViewModel isoform in oldIso)
                             {
-                                isoform.PropertyChanged -= new PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, control));
+                                isoform.PropertyChanged -= control.GetIsoformPropertyChangedHandler();
                             }
                         }
                     }
@@ -356,7 +356,7 @@ namespace TopDown.Annotator.Shared
                         {
                             foreach (IsoformViewModel isoform in newIso)
                             {
-                                isoform.PropertyChanged += new PropertyChangedEventHandler((s, ev) => IsoformViewModel_PropertyChanged(s, ev, control));
+                                isoform.PropertyChanged += control.GetIsoformPropertyChangedHandler();
                             }
                         }
                     }
@@ -541,6 +541,11 @@ namespace TopDown.Annotator.Shared
                 // isoforms still load.
                 System.Windows.MessageBox.Show($"Error loading features for {isoform}");
             }
+        }
+
+        private PropertyChangedEventHandler GetIsoformPropertyChangedHandler()
+        {
+            return _isoformViewModelPropertyChangedHandler ??= (s, ev) => IsoformViewModel_PropertyChanged(s, ev, this);
         }
 
         public object GetSelectedItem()
