@@ -45,7 +45,7 @@ namespace TopDown.Annotator.Shared
             }
 
             var commonOGlycans = new List<IModification>();
-            var commonOGlycansGroup = modificationGroups.SingleOrDefault(x => x.Name == "Common N-Linked Glycan");
+            var commonOGlycansGroup = modificationGroups.SingleOrDefault(x => x.Name == "Common O-Linked Glycan");
             if (commonOGlycansGroup != null)
             {
                 commonOGlycans = _provider.GetModificationsByGroup(commonOGlycansGroup).ToList();
@@ -107,8 +107,8 @@ namespace TopDown.Annotator.Shared
                         // N-linked group only, while the provider lists receive both groups.
                         if (aminoAcid == 'N')
                         {
-                            var commonNGlycanPointMods = commonNGlycans.Where(x => x.AllowedResidueSymbols.Contains(aminoAcid) && x.AllowedTermini == 0);
-                            var commonOGlycanPointMods = commonOGlycans.Where(x => x.AllowedResidueSymbols.Contains(aminoAcid) && x.AllowedTermini == 0);
+                            var commonNGlycanPointMods = commonNGlycans.Where(x => x.AllowedResidueSymbols != null && x.AllowedResidueSymbols.Contains(aminoAcid) && x.AllowedTermini == 0);
+                            var commonOGlycanPointMods = commonOGlycans.Where(x => x.AllowedResidueSymbols != null && x.AllowedResidueSymbols.Contains(aminoAcid) && x.AllowedTermini == 0);
                             AddStandardModificationRoleViewModels(commonNGlycanPointMods, currentActivePointMods);
                             AddStandardModificationRoleViewModels(commonNGlycanPointMods, currentProviderPointroleMods);
                             AddStandardModificationRoleViewModels(commonOGlycanPointMods, currentProviderPointroleMods);
