@@ -303,15 +303,15 @@ namespace TopDown.Annotator.Shared
                 IsoformViewModels.Clear();
                 _currentIsoformViewModels.Clear();
 
-                // Throws if newIsoformVms is empty, which happens when IsoformViewModels had no
-                // items. Selection is set again after the swap so it points into the collection
-                // now in place.
-                SelectedIsoformViewModel = newIsoformVms.First();
+                // Selection is null if newIsoformVms is empty, which happens when IsoformViewModels
+                // had no items. Selection is set again after the swap so it points into the
+                // collection now in place.
+                SelectedIsoformViewModel = newIsoformVms.FirstOrDefault();
 
                 IsoformViewModels = newIsoformVms;
                 _currentIsoformViewModels = newIsoformVms.ToList();
 
-                SelectedIsoformViewModel = IsoformViewModels.First();
+                SelectedIsoformViewModel = IsoformViewModels.FirstOrDefault();
             }
 
             dialog.Close();
