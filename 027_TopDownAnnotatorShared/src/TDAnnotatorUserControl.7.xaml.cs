@@ -256,10 +256,14 @@ namespace TopDown.Annotator.Shared
                         _currentIsoformViewModel.EndogenousCleavages.Add(rangeModificationViewModel);
                     }
 
-                    // Every range feature is also kept in the general list and in the selection
+                    // Every accepted range feature is also kept in the general list and in the selection
                     // list, next to the typed collection.
-                    _currentIsoformViewModel.RangeModificationViewModels.Add(rangeModificationViewModel);
-                    _currentIsoformViewModel.RangeModificationsForSelection.Add(rangeModificationViewModel);
+                    if (_currentIsoformViewModel.DisulfideBonds.Any(x => ReferenceEquals(x, rangeModificationViewModel)) ||
+                        _currentIsoformViewModel.EndogenousCleavages.Any(x => ReferenceEquals(x, rangeModificationViewModel)))
+                    {
+                        _currentIsoformViewModel.RangeModificationViewModels.Add(rangeModificationViewModel);
+                        _currentIsoformViewModel.RangeModificationsForSelection.Add(rangeModificationViewModel);
+                    }
                 }
             }
 
@@ -497,8 +501,12 @@ namespace TopDown.Annotator.Shared
                         this.SelectedProteoformViewModel.EndogenousCleavages.Add(rangeModificationViewModel);
                     }
 
-                    this.SelectedProteoformViewModel.RangeModificationViewModels.Add(rangeModificationViewModel);
-                    this.SelectedProteoformViewModel.RangeModificationsForSelection.Add(rangeModificationViewModel);
+                    if (this.SelectedProteoformViewModel.DisulfideBonds.Any(x => ReferenceEquals(x, rangeModificationViewModel)) ||
+                        this.SelectedProteoformViewModel.EndogenousCleavages.Any(x => ReferenceEquals(x, rangeModificationViewModel)))
+                    {
+                        this.SelectedProteoformViewModel.RangeModificationViewModels.Add(rangeModificationViewModel);
+                        this.SelectedProteoformViewModel.RangeModificationsForSelection.Add(rangeModificationViewModel);
+                    }
                 }
             }
 
