@@ -128,9 +128,8 @@ namespace TopDown.Annotator.Shared
                             sequence.Add(selectedIsoformViewModel.SequenceDisplayInfo.Sequence[i]);
                         }
 
-                        // After the loops above, i equals newStart + new length, so the bounds
-                        // checks below compare shifted positions against that value rather than
-                        // against the new length itself.
+                        // After the loops above, i equals newStart + new length; the bounds
+                        // checks below compare shifted positions against the new length itself.
                         var proteinFeatures = new List<IProteinFeature>();
                         if (selectedIsoformViewModel.CurrentProteinFeatures != null)
                         {
@@ -143,7 +142,7 @@ namespace TopDown.Annotator.Shared
                                 // any other single-position type is dropped.
                                 if (newProteinFeatureStart == newProteinFeatureEnd)
                                 {
-                                    if (newProteinFeatureStart >= 0 && newProteinFeatureEnd <= i)
+                                    if (newProteinFeatureStart >= 0 && newProteinFeatureEnd < isoformViewModel.Sequence.Length)
                                     {
                                         if (proteinFeature.Type == ProteinFeatureType.Ptm)
                                         {
@@ -158,7 +157,7 @@ namespace TopDown.Annotator.Shared
                                         }
                                     }
                                 }
-                                else if (newProteinFeatureStart > 0 && newProteinFeatureEnd < i)
+                                else if (newProteinFeatureStart >= 0 && newProteinFeatureEnd < isoformViewModel.Sequence.Length)
                                 {
                                     if (proteinFeature.Type == ProteinFeatureType.DisulfideBond)
                                     {
@@ -194,7 +193,7 @@ namespace TopDown.Annotator.Shared
                         {
                             var newCleavageStart = cleavage.StartIndex - newStart;
                             var newCleavageEnd = cleavage.EndIndex - newStart;
-                            if (newCleavageStart > 0 && newCleavageEnd < i)
+                            if (newCleavageStart > 0 && newCleavageEnd <= isoformViewModel.Sequence.Length)
                             {
                                 cleavage.StartIndex = newCleavageStart;
                                 cleavage.EndIndex = newCleavageEnd;
@@ -209,8 +208,8 @@ namespace TopDown.Annotator.Shared
                             var newDisulfideStart = disulfide.StartIndex - newStart;
                             var newDisulfideEnd = disulfide.EndIndex - newStart;
                             // Same window as the cleavages: the start must be at least 1 and the
-                            // end below i; bonds that reach outside the kept region are discarded.
-                            if (newDisulfideStart >= 1 && newDisulfideEnd < i)
+                            // end at most the new length; bonds that reach outside the kept region are discarded.
+                            if (newDisulfideStart >= 1 && newDisulfideEnd <= isoformViewModel.Sequence.Length)
                             {
                                 disulfide.StartIndex = newDisulfideStart;
                                 disulfide.EndIndex = newDisulfideEnd;
@@ -340,7 +339,7 @@ namespace TopDown.Annotator.Shared
                     }
                 }
 
-                if (aminoAcidViewModel.CustomModificationCollection != null && aminoAcidViewModel != null && aminoAcidViewModel.ModificationLists.PointModificationRoleViewModels != null)
+                if (aminoAcidViewModel != null && aminoAcidViewModel.CustomModificationCollection != null)
                 {
                     foreach (var custom in aminoAcidViewModel.CustomModificationCollection.Where(x => x.IsSelected))
                     {
@@ -414,7 +413,7 @@ namespace TopDown.Annotator.Shared
                     {
                         var newDisulfideStart = disulfide.StartIndex - newStart;
                         var newDisulfideEnd = disulfide.EndIndex - newStart;
-                        if (newDisulfideStart >= 1 && newDisulfideEnd < i)
+                        if (newDisulfideStart >= 1 && newDisulfideEnd <= proteoformViewModel.Sequence.Length)
                         {
                             disulfide.StartIndex = newDisulfideStart;
                             disulfide.EndIndex = newDisulfideEnd;
