@@ -54,7 +54,7 @@ namespace TopDown.Annotator.Shared
                 {
                     // The candidate is compared as the mass's default string form, the same form
                     // built at line 73.
-                    if (SelectedIsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.Any(x => x.ModName == $"{_currentIsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationMonoMass.Value}"))
+                    if (SelectedIsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.Any(x => x.ModDescription == $"{_currentIsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationMonoMass.Value}"))
                     {
                         MessageBox.Show("Cannot add Custom Mass Modification: Residue already contains Custom Modification with same value.");
                         customModAddable = false;
@@ -151,12 +151,10 @@ namespace TopDown.Annotator.Shared
                     SelectedIsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications != null &&
                     _currentIsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula != null)
                 {
-                    // The formula is upper-cased with the current culture and written back to the
-                    // form. The later parse, and the stored Formula, then see this upper-cased
-                    // text.
+                    // The formula is kept as entered and written back to the form. The later
+                    // parse, and the stored Formula, then see this text.
                     string customFormula =
-                        _currentIsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula
-                            .ToUpper();
+                        _currentIsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula;
                     _currentIsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula =
                         customFormula;
 
@@ -175,7 +173,7 @@ namespace TopDown.Annotator.Shared
                         string modName = $"{customFormula} ({Math.Round(mass, 3)})";
 
                         //check map for custom modification with same user-inputted mass
-                        if (SelectedIsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.Any(x => x.ModName == modName))
+                        if (SelectedIsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.Any(x => x.ModDescription == modName))
                         {
                             MessageBox.Show("Cannot add Custom Mass Modification: Residue already contains Custom Modification with same value.");
                             customModAddable = false;
