@@ -159,12 +159,12 @@ namespace TopDown.Annotator.Shared
                         {
                             // Bond indexes are isoform-based; subtracting the proteoform start
                             // maps them onto this proteoform's sequence. A bond partly outside a
-                            // truncated proteoform can index outside its sequence and throws,
-                            // which aborts the whole expansion.
+                            // truncated proteoform is not applied to that proteoform.
                             foreach (IProteinFeature feature in appliedFeatures.Where(feature => feature.Type == ProteinFeatureType.DisulfideBond))
                             {
                                 // Both ends of the bond must be cysteines in this proteoform
-                                if (candidateProteoform.Proteoform.Sequence[feature.StartIndex - candidateProteoform.Proteoform.BiologicalProteoform.StartIndex] == 'C' && candidateProteoform.Proteoform.Sequence[feature.EndIndex - candidateProteoform.Proteoform.BiologicalProteoform.StartIndex] == 'C')
+                                if (feature.StartIndex >= candidateProteoform.Proteoform.BiologicalProteoform.StartIndex && feature.EndIndex - candidateProteoform.Proteoform.BiologicalProteoform.StartIndex < candidateProteoform.Proteoform.Sequence.Length &&
+                                    candidateProteoform.Proteoform.Sequence[feature.StartIndex - candidateProteoform.Proteoform.BiologicalProteoform.StartIndex] == 'C' && candidateProteoform.Proteoform.Sequence[feature.EndIndex - candidateProteoform.Proteoform.BiologicalProteoform.StartIndex] == 'C')
                                 {
 
                                     // Also need to apply the feature to the newProteoform feature list
