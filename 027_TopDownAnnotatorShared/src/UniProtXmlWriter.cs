@@ -58,7 +58,7 @@ namespace TopDown.Annotator.Shared
             using (XmlWriter writer = XmlWriter.Create(xmlPath, settings))
             {
                 // Create the root element
-                writer.WriteStartElement("uniprot", "http://www.w3.org/2001/XMLSchema-instance");
+                writer.WriteStartElement("uniprot", "http://uniprot.org/uniprot");
                 writer.WriteAttributeString("xmlns", "xsi", null, "http://www.w3.org/2001/XMLSchema-instance");
                 writer.WriteAttributeString("xsi", "schemaLocation", null, "http://uniprot.org/uniprot http://www.uniprot.org/support/docs/uniprot.xsd");
 
