@@ -1778,13 +1778,14 @@ namespace TopDown.Annotator.Shared.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds both lists from the local selection minus every entry whose NewAminoAcid equals
-        /// newAminoAcid. The index and symbol arguments are not compared. Example: a selection of
+        /// Rebuilds the local selection without every entry whose NewAminoAcid equals newAminoAcid,
+        /// and removes those entries from ModificationLists. The index and symbol arguments are not compared. Example: a selection of
         /// {5 K→A, 5 K→R} with newAminoAcid "A" leaves {5 K→R} in both lists.
         /// </summary>
         public void RemoveSNP(int index, string symbol, string newAminoAcid)
         {
             Collection<SingleNucleotidePolymorphism> temp = new Collection<SingleNucleotidePolymorphism>();
+            Collection<SingleNucleotidePolymorphism> removed = new Collection<SingleNucleotidePolymorphism>();
             // SelectedSNPsCollection must be non-null here. Only AddSNP creates it, so a removal
             // before any add throws.
             foreach (SingleNucleotidePolymorphism SNP in SelectedSNPsCollection)
@@ -1793,16 +1794,22 @@ namespace TopDown.Annotator.Shared.ViewModels
                 {
                     temp.Add(SNP);
                 }
+                else
+                {
+                    removed.Add(SNP);
+                }
             }
             // Clear and AddRange are separate steps, so bound views see a reset and then the
             // re-added items rather than single removals.
             SelectedSNPsCollection.Clear();
             SelectedSNPsCollection.AddRange(temp);
 
-            // The shared list is replaced with the survivors of the local selection. Entries that
-            // were only in ModificationLists are dropped as well.
-            ModificationLists.SingleNucleotidePolymorphisms.Clear();
-            ModificationLists.SingleNucleotidePolymorphisms.AddRange(temp);
+            // Only the entries dropped from the local selection are removed from the shared list.
+            // Entries that were only in ModificationLists are kept.
+            foreach (SingleNucleotidePolymorphism SNP in removed)
+            {
+                ModificationLists.SingleNucleotidePolymorphisms.Remove(SNP);
+            }
         }
 
         /// <summary>
