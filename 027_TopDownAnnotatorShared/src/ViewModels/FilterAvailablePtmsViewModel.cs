@@ -751,10 +751,9 @@ namespace TopDown.Annotator.Shared.ViewModels
                 modificationType.CurrentAnnotations = modificationType.PossibleAnnotations;
                 foreach (var annotatorModification in modificationType.Modifications)
                 {
-                    // Lookups use the first allowed residue of the modification, so a modification
-                    // allowed on more than one residue only changes the state on the first one.
-                    // The key must already exist, or the indexer throws.
-                    foreach (var modificatonVM in EditorActiveFeatureSetModsPerAminoAcid[annotatorModification.Modification.AllowedResidueSymbols.First() - 65])
+                    // Lookups cover every allowed residue of the modification that has an entry in
+                    // the active set, so the state changes on each of those residues.
+                    foreach (var modificatonVM in annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
                     {
                         // Type-level matching uses id and set but not name. Custom modifications
                         // that share an id are all switched together.
@@ -778,7 +777,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 modificationType.CurrentAnnotations = 0;
                 foreach (var annotatorModification in modificationType.Modifications)
                 {
-                    foreach (var modificatonVM in EditorActiveFeatureSetModsPerAminoAcid[annotatorModification.Modification.AllowedResidueSymbols.First() - 65])
+                    foreach (var modificatonVM in annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
                     {
                         if (modificatonVM.Modification.ModificationId == annotatorModification.Modification.ModificationId &&
                             modificatonVM.Modification.ModificationSetId == annotatorModification.Modification.ModificationSetId)
@@ -798,7 +797,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 modificationType.CurrentAnnotations = modificationType.OriginalAnnotations;
                 foreach (var annotatorModification in modificationType.Modifications)
                 {
-                    foreach (var modificatonVM in EditorActiveFeatureSetModsPerAminoAcid[annotatorModification.Modification.AllowedResidueSymbols.First() - 65])
+                    foreach (var modificatonVM in annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
                     {
                         if (modificatonVM.Modification.ModificationId == annotatorModification.Modification.ModificationId &&
                             modificatonVM.Modification.ModificationSetId == annotatorModification.Modification.ModificationSetId)
@@ -896,8 +895,16 @@ namespace TopDown.Annotator.Shared.ViewModels
                     };
 
 
-                    // New entries go only to EditorAddedPtms, not to the active set. Bulk commands
-                    // that look up the active set will therefore not find them.
+                    // New entries go to both the active set and EditorAddedPtms, so bulk commands
+                    // that look up the active set find them.
+                    if (EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(annotatorModification.Modification.AllowedResidueSymbols.First() - 65))
+                    {
+                        EditorActiveFeatureSetModsPerAminoAcid[annotatorModification.Modification.AllowedResidueSymbols.First() - 65].Add(pointVM);
+                    }
+                    else
+                    {
+                        EditorActiveFeatureSetModsPerAminoAcid.Add(annotatorModification.Modification.AllowedResidueSymbols.First() - 65, new List<PointModificationRoleViewModel> { pointVM });
+                    }
                     if (EditorAddedPtms.ContainsKey(annotatorModification.Modification.AllowedResidueSymbols.First() - 65))
                     {
                         EditorAddedPtms[annotatorModification.Modification.AllowedResidueSymbols.First() - 65].Add(pointVM);
@@ -1123,9 +1130,9 @@ namespace TopDown.Annotator.Shared.ViewModels
             {
                 // When a formula is given, the mass is taken from it: the monoisotopic mass
                 // rounded to 3 decimals, so 79.96633 becomes 79.966. Otherwise the entered mass is
-                // used. The formula is upper-cased before parsing, so letter case in element
-                // symbols is lost.
-                string customFormula = customMassVM.CustomFormula?.ToUpper();
+                // used. The formula is parsed as entered, so letter case in element symbols is
+                // kept.
+                string customFormula = customMassVM.CustomFormula;
                 double customMass = customMassVM.CustomFormula != null ? Math.Round(ChemicalFormula.ParseString(customFormula, _provider).GetMass(MassType.Monoisotopic), 3) : customMassVM.CustomMass;
 
                 // Every custom modification gets the fixed id -999 and a type named "Custom". This
