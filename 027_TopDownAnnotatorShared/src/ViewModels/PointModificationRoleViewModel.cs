@@ -148,6 +148,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                     return;
                 }
                 _globalIsSelectedState = value;
+                RaisePropertyChanged(GlobalIsSelectedStatePropertyName);
             }
         }
     }
