@@ -292,8 +292,15 @@ public class ProteoformExpansionViewModel : ViewModelBase
                     toRemove.Add(cm);
                 }
             }
+            List<CustomModificationViewModel> deleted = IsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Where(x => x.IsSelected).ToList();
             IsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Clear();
             IsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.AddRange(toRemove);
+            foreach (CustomModificationViewModel cm in deleted)
+            {
+                IsoformViewModel.SelectedAminoAcidViewModel.ModificationLists?.CustomModifications?.Remove(cm);
+                IsoformViewModel.SelectedAminoAcidViewModel.SelectedCustomModificationCollection.Remove(cm);
+            }
+            IsoformViewModel.SelectedAminoAcidViewModel.SelectedCustomModificationCollectionCount = IsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Where(x => x.IsSelected == true).Count();
             
         }
     }
@@ -596,7 +603,7 @@ public class ProteoformExpansionViewModel : ViewModelBase
             customMod.IsLockedImage = "Images/Unlock_16x.png";
 
 
-            IsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.Add(customMod);
+            IsoformViewModel.SelectedAminoAcidViewModel.ModificationLists?.CustomModifications?.Add(customMod);
             IsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Add(customMod);
             // The selected count is recomputed from CustomModificationCollection after the add.
             // The new entry is selected, so it is included.
