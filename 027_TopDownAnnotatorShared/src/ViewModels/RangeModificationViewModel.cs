@@ -190,7 +190,7 @@ namespace TopDown.Annotator.Shared.ViewModels
         /// <summary>
         /// The <see cref="StartIndex" /> property's name.
         /// </summary>
-        public const string StartIndexPropertyName = "Start";
+        public const string StartIndexPropertyName = "StartIndex";
 
         private int _startIndex;
 
