@@ -38,6 +38,10 @@ namespace TopDown.Scoring.Lambda
         /// constructor.
         /// </summary>
         private readonly double _max;
+        /// <summary>
+        /// This holds the version chosen at construction and selects the lookup used for scoring.
+        /// </summary>
+        private readonly IsoformMatcherCleavageLikelihoodsVersion _version;
 
         /// <summary>
         /// Original selects the product tables built from per-residue weights. Nature names the
@@ -54,6 +58,12 @@ namespace TopDown.Scoring.Lambda
         {
             _originalLikelihoodsCID = GetLikelihoodsArrayOriginalCID();
             _originalLikelihoodsECD = GetLikelihoodsArrayOriginalECD();
+            _version = version;
+            if (version == IsoformMatcherCleavageLikelihoodsVersion.Nature)
+            {
+                _natureLikelihoodsCID = GetLikelihoodsDictionaryNatureCID();
+                _natureLikelihoodsECD = GetLikelihoodsDictionaryNatureECD();
+            }
 
             // This is a fixed constant assigned once per instance and never derived from the
             // tables. Editing the weight tables does not update it.
@@ -81,11 +91,16 @@ namespace TopDown.Scoring.Lambda
         /// <summary>
         /// This is the public entry point. Both residue arguments and the method are dereferenced
         /// immediately, so null for any of them throws NullReferenceException. The value comes from
-        /// the product tables built in the constructor, looked up by the two residue symbols and
-        /// the method id.
+        /// the tables built in the constructor for the chosen version, looked up by the two residue
+        /// symbols and the method id (and, for Nature, the ion type).
         /// </summary>
         public double GetCleavageLikelihood(IResidue nAminoAcid, IResidue cAminoAcid, IIonType ionType, FragmentationMethod fragmentationMethod)
         {
+            if (_version == IsoformMatcherCleavageLikelihoodsVersion.Nature)
+            {
+                return GetCleavageLikelihoodNature(nAminoAcid, cAminoAcid, (IonType)ionType, fragmentationMethod);
+            }
+
             return GetCleavageLikelihoodOriginal(nAminoAcid.Symbol, cAminoAcid.Symbol, fragmentationMethod.Id);
         }
 
