@@ -37,8 +37,8 @@ namespace TopDown.Search
             _parallelOptions = parallelOptions;
             // caching (the size of a candidate cache the nodes may ask for) is not used: this runner keeps no cache.
             _numberOfProteoformsInDatabase = totalProteoformsInDatabase;
-            // The precursor tolerance is only set for absolute-mass searches; every use of it is
-            // inside that mode.
+            // The precursor tolerance is only stored for absolute-mass searches; other uses read it
+            // from the parameters.
             if (_searchParameters.AbsoluteMass)
             {
                 _precursorTolerance = _searchParameters.PrecursorWindowTolerance;
@@ -74,7 +74,7 @@ namespace TopDown.Search
             IList<FragmentCoverage> hit = ProcessProteoformAbsoluteMass(GetProteoformMatcher(), targetInfo, candidate);
 
             // Null when no match passed the filter.
-            return hit?.SingleOrDefault();
+            return hit?.OrderBy(x => x.Hits.Min(h => h.ProbabilityScore)).FirstOrDefault();
         }
 
         private IList<TargetInfo> RunSearchAux(IEnumerable<Target> targets, ICandidateProteoformProvider candidateProteoformProvider, ParallelOptions parallelOptions)
@@ -217,7 +217,7 @@ namespace TopDown.Search
                     var precursor = targetInfo.Precursors[j];
                     // A result of 0 from the tolerance check means the masses agree within
                     // tolerance.
-                    if (_precursorTolerance.IsWithinTolerance(proteoform.GetMass(precursor.MassType), precursor.Mass) == 0)
+                    if ((_precursorTolerance ?? _searchParameters.PrecursorWindowTolerance).IsWithinTolerance(proteoform.GetMass(precursor.MassType), precursor.Mass) == 0)
                     {
                         MatcherTargetInfo matcherTargetInfo;
                         if (_searchParameters.DeltaM)
