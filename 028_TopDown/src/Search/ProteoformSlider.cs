@@ -85,7 +85,7 @@ namespace TopDown.Search
 					// Drop the first residue after a hit so that later stretches starting further
 					// right are tested.
 					waterMass -= aminoAcids[startIndex].GetMass(precursorMassType);
-					startIndex++;
+					startIndex = aminoAcids.GetNextNotNullIndex(startIndex);
 				}
 			}
 
