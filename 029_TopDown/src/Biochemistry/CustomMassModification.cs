@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using TopDown.Proteomics;
 using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
@@ -33,9 +34,9 @@ namespace TopDown.Biochemistry
 
         public static CustomMassModification CreateFromFeature(IProteinFeature feature)
         {
-            // The parse uses the current culture. Text that does not parse throws TopDownException
+            // The parse uses the invariant culture. Text that does not parse throws TopDownException
             // quoting that text.
-            if (double.TryParse(feature.ReplacementSequence, out var customMassDelta))
+            if (double.TryParse(feature.ReplacementSequence, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var customMassDelta))
                 return new CustomMassModification(customMassDelta, feature.Description);
 
             throw new TopDownException($"Could not parse '{feature.ReplacementSequence}' to a custom mass.");
