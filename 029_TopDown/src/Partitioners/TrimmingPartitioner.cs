@@ -61,7 +61,7 @@ namespace TopDown.Partitioners
 
                     // Then scans leftwards, with argument order reversed so the earlier item comes
                     // first; i can never be past the end here.
-                    i = i - 1;
+                    i = specIndex - 1;
                     while (i >= 0)
                     {
                         if (_shouldStayInPartition(partition[i], tracer))
