@@ -419,7 +419,7 @@ public static class InstrumentDataFileReaderUtility
 		
 		public Task<DateTime?> GetDateAcquired(CancellationToken token = default)
 		{
-			return Task.FromResult<DateTime?>(DateTime.UtcNow);
+			return (reader as IInstrumentDataFileReaderExtended)?.GetDateAcquired(token) ?? Task.FromResult<DateTime?>(null);
 		}
 
 		public async Task<double> GetIsolationWindowWidth(int scanNumber)
