@@ -92,7 +92,7 @@ namespace TopDown.SpectralProcessing
 
             if (precursorTargetMzs.Any())
             {
-                if (Precursors is null)
+                if (Precursors is null || !Precursors.Any())
                 {
                     return 1;
                 }
@@ -110,7 +110,7 @@ namespace TopDown.SpectralProcessing
                 return 0;
             }
 
-            return 1;
+            return Precursors?.Any() == true ? -1 : 0;
         }
 
         /// <summary>
