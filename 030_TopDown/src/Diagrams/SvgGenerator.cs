@@ -30,8 +30,8 @@ namespace TopDown.Diagrams
             int xExtra = 10 * colOffset;
 
             // These indices already have their letter drawn by a TextBackground highlight, so the
-            // main loop skips them. Index -1 stands for the N terminus and sequence.Length for the
-            // C terminus.
+            // main loop draws no letter for them. Index -1 stands for the N terminus and
+            // sequence.Length for the C terminus.
             HashSet<int> postProcessedHighlightIndices = new HashSet<int>();
 
             // first add highlights
@@ -100,13 +100,6 @@ namespace TopDown.Diagrams
 
             for(int i = 0; i < sequence.Length; i++)
             {
-                if (postProcessedHighlightIndices.Contains(i))
-                {
-                    // This index was already added to the SVG
-                    continue;
-                }
-
-                else
                 {
                     int xIndex = i % aminoAcidsPerRow + 1;
                     int xPosition = (xIndex) * 32 + xExtra;
@@ -130,7 +123,11 @@ namespace TopDown.Diagrams
                         sb.AppendLine(CreateLabelText(aminoAcidsPerRow * 32 + 2 * (xExtra + 32 - 15), yPosition, "#000", rightSideAminoAcidLabel));
                     }
 
-                    sb.AppendLine(CreateText(xPosition, yPosition, "black", sequence[i]));
+                    // A highlighted index already has its letter in the SVG
+                    if (postProcessedHighlightIndices.Contains(i) == false)
+                    {
+                        sb.AppendLine(CreateText(xPosition, yPosition, "black", sequence[i]));
+                    }
 
                     // The C sign follows the last residue even when that residue ends partway
                     // through a row.
@@ -303,12 +300,12 @@ namespace TopDown.Diagrams
         /// </summary>
         private string CreateHighlightBox(int x, int y, int height, int width, string fill, double opacity)
         {
-            return $"<rect x=\"{x}\" y=\"{y}\" rx=\"5\" ry=\"5\" width=\"{width}\" height=\"{height}\" style=\"fill:{fill};opacity:{opacity}\" />";
+            return $"<rect x=\"{x}\" y=\"{y}\" rx=\"5\" ry=\"5\" width=\"{width}\" height=\"{height}\" style=\"fill:{fill};opacity:{opacity.ToString(System.Globalization.CultureInfo.InvariantCulture)}\" />";
         }
 
         private string CreateHighlightCleavage(int x, int y, int height, int width, string fill, double opacity)
         {
-            return $"<rect x=\"{x}\" y=\"{y}\" rx=\"0\" ry=\"0\" width=\"{width}\" height=\"{height}\" style=\"fill:{fill};opacity:{opacity}\" />";
+            return $"<rect x=\"{x}\" y=\"{y}\" rx=\"0\" ry=\"0\" width=\"{width}\" height=\"{height}\" style=\"fill:{fill};opacity:{opacity.ToString(System.Globalization.CultureInfo.InvariantCulture)}\" />";
         }      
     }
 }
