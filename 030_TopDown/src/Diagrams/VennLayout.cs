@@ -129,9 +129,9 @@ namespace TopDown.Diagrams
             double distance23 = FindDistanceBetweenTwoCircles(radius2, radius3, (double)num23 / count, precision);
 
             // the angle at center 1 between centers 2 and 3 is given by the law of cosines. 
-            double cosVal = CosOfAngleFromTriangleSides(centerDistance12, distance13, distance23);
-            // Acos returns NaN if the three distances cannot form a triangle, and that NaN then
-            // flows into circle 3's position.
+            double cosVal = Math.Max(-1.0, Math.Min(1.0, CosOfAngleFromTriangleSides(centerDistance12, distance13, distance23)));
+            // The cosine is clamped to [-1, 1] so that Acos stays defined when the three distances
+            // cannot form a triangle.
             double angle = Math.Acos(cosVal);
 
             // the x,y coordinate of circle 3 should be:
@@ -139,6 +139,11 @@ namespace TopDown.Diagrams
             // Circle 3 is placed below or to the right of the 1–2 axis, at distance distance13
             // from center 1.
             double centerY2 = zeroY + distance13 * Math.Sin(angle);
+            // When circle 3 reaches left of the origin, all centers move right by that much.
+            double shiftX = Math.Max(0, radius3 - centerX2);
+            zeroX += shiftX;
+            centerX += shiftX;
+            centerX2 += shiftX;
 
             // create a circle for each set.
             var circle1 = new VennCircle<T>(zeroX, zeroY, radius1, set1);
@@ -156,8 +161,8 @@ namespace TopDown.Diagrams
             // The triple-overlap label is placed at the centroid of the three centers.
             var region7 = new VennRegion<T>((zeroX + centerX + centerX2) / 3, (zeroY + centerY + centerY2) / 3, new[] { set1, set2, set3 }, num123, overlap123);
 
-            // The width assumes circle 2 extends furthest right, which circle 3 may exceed.
-            return new VennLayout<T>(centerX + radius2, Math.Max(centerY2 + radius3, zeroY + radius1), new[] { circle1, circle2, circle3 },
+            // The width uses whichever of circles 2 and 3 extends furthest right.
+            return new VennLayout<T>(Math.Max(centerX + radius2, centerX2 + radius3), Math.Max(centerY2 + radius3, zeroY + radius1), new[] { circle1, circle2, circle3 },
                 new[] { region1, region2, region3, region4, region5, region6, region7 });
         }
 
