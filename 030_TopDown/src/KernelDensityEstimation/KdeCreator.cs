@@ -33,13 +33,13 @@ namespace TopDown.KernelDensityEstimation
     }
 
     /// <summary>
-    /// The IQR term is 1.35·sd, so the min is always sd, and the power of 0 makes the size factor
-    /// 1: the result is 0.9·sd.
+    /// The IQR term is 1.35·sd, so the min is always sd, and the size factor is n^-1/5:
+    /// the result is 0.9·sd·n^-1/5.
     /// </summary>
     private static double SilvermanBandwidth(double sd, int totalLength)
     {
       var irq = 1.35 * sd;
-      return 0.9 * Math.Min(sd, irq / 1.35) * Math.Pow(totalLength, 0);
+      return 0.9 * Math.Min(sd, irq / 1.35) * Math.Pow(totalLength, -0.2);
     }
 
     /// <summary>
