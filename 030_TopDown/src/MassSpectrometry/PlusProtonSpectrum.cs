@@ -6,12 +6,13 @@ using TopDownProteomics.MassSpectrometry;
 namespace TopDown.MassSpectrometry
 {
   /// <summary>
-  /// A view of a spectrum with every m/z raised by one proton mass; intensity, length, first and
-  /// last m/z and scan range come from the original unshifted.
+  /// A view of a spectrum with every m/z raised by one proton mass, first and last m/z included;
+  /// intensity, length and scan range come from the original unshifted.
   /// </summary>
   [Serializable]
   public class PlusProtonSpectrum : IProfileSpectrum
   {
+    private const double ProtonMass = 1.007276466;
     private readonly IMzSpectrum _original;
     private readonly double[] _mz;
     private readonly ISampledNoise _sampledNoise;
@@ -66,9 +67,9 @@ namespace TopDown.MassSpectrometry
       return (mz, sampledNoise);
     }
 
-    public double FirstMz => _original.FirstMz;
+    public double FirstMz => _original.FirstMz + ProtonMass;
 
-    public double LastMz => _original.LastMz;
+    public double LastMz => _original.LastMz + ProtonMass;
 
     public ISampledNoise? SampledNoise => _sampledNoise;
 
