@@ -34,11 +34,14 @@ namespace TopDown.Messaging
             FancyAction<TMessage> fancyAction = new FancyAction<TMessage>(action);
             // Registering the same action twice adds it twice, and it then runs twice per message.
             // The recipient argument is not stored.
-            _recipients.AddOrUpdate(t, new List<IFancyAction>{fancyAction}, (key, oldValue) =>
+            lock (_recipients)
             {
-                oldValue.Add(fancyAction);
-                return oldValue;
-            });
+                _recipients.AddOrUpdate(t, new List<IFancyAction>{fancyAction}, (key, oldValue) =>
+                {
+                    oldValue.Add(fancyAction);
+                    return oldValue;
+                });
+            }
         }
 
         public bool HasRecipientsForMessage<T>()
