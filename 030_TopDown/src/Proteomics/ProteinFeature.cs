@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using TopDown.Biochemistry;
 
 namespace TopDown.Proteomics
@@ -367,8 +368,14 @@ namespace TopDown.Proteomics
         {
             if (Type == ProteinFeatureType.ModifiedResidueCustomMass)
             {
-                // double.Parse uses the current culture and throws on text that is not a number.
-                modification = new CustomMassModification(double.Parse(ReplacementSequence), Description, null);
+                // The mass text is read with the invariant culture; text that is not a number gives false.
+                if (!double.TryParse(ReplacementSequence, NumberStyles.Float, CultureInfo.InvariantCulture, out double mass))
+                {
+                    modification = null;
+                    return false;
+                }
+
+                modification = new CustomMassModification(mass, Description, null);
 
                 return true;
             }
