@@ -408,6 +408,8 @@ namespace TopDown.Search
         {
             IDualMass minShift = new MassPair(0.0, 0.0);
             IDualMass maxShift = new MassPair(0.0, 0.0);
+            nTermMods = nTermMods?.Where(m => m != null);
+            cTermMods = cTermMods?.Where(m => m != null);
 
             if (nTermMods.IsNotNullAndAny())
             {
