@@ -79,15 +79,15 @@ namespace TopDown.Search
                     // Also reports longer windows with the same left end whose mass stays at or
                     // under the upper bound, so neighbouring matches are not lost when the left
                     // bound moves on.
-                    for (int r = rightIndex + 1; r < sequenceLength; r++)
+                    for (int r = rightIndex; r < sequenceLength; r++)
                     {
                         tempMass += span[r].GetMass(precursorMassType);
+                        tempLeftPrevious = r;
                         if (precursorMass - tempMass >= -precursorAbsoluteTolerance)
                         {
-                            if (leftIndex > 0 || r < sequenceLength)
+                            if (leftIndex > 0 || r + 1 < sequenceLength)
                                 validRanges.Add(new IntRange(leftIndex, tempLeftPrevious));
                         }
-                        tempLeftPrevious = r;
                     }
 
                     // Dropping the left residue after a match lets the scan continue toward
