@@ -72,8 +72,10 @@ namespace TopDown.Search
             // them.
             BlockingCollection<ICandidateTargetSearchContext> candidateTargetSearchContexts = new BlockingCollection<ICandidateTargetSearchContext>(new ConcurrentBag<ICandidateTargetSearchContext>());
 
-            Task.Run(() =>
+            var producer = Task.Run(() =>
             {
+                try
+                {
                 // A null target list is passed, so the base provider is asked for its candidates
                 // without target filtering.
                 var candidates = _baseProvider.GetCandidates(null, messenger, cancellationToken, progress);
@@ -87,10 +89,9 @@ namespace TopDown.Search
                         {
                             var massType = targetPrecursorArray.First().MassType;
                             // If the candidate is lighter than the smallest precursor beyond
-                            // tolerance, the rest of this candidate's contexts are skipped, not
-                            // just this one.
+                            // tolerance, only this context is skipped.
                             if (_precursorTolerance.IsWithinTolerance(candidate.GetMass(massType), targetPrecursorArray.Min(p => p.Mass)) < 0)
-                                return;
+                                continue;
 
                             foreach (var match in slider.Slide(candidate, targetPrecursorArray, _precursorTolerance, massType, _coreInformationProvider))
                             {
@@ -106,11 +107,23 @@ namespace TopDown.Search
                     }
                 });
 
-                // Without this, consumers of the enumerable would block forever; an exception
-                // before it leaves them waiting too.
+                }
+                finally
+                {
+                // Without this, consumers of the enumerable would block forever; it runs even
+                // when an exception is thrown above.
                 candidateTargetSearchContexts.CompleteAdding();
+                }
             });
-            return candidateTargetSearchContexts.GetConsumingEnumerable(cancellationToken);
+            return Consume();
+
+            // An exception of the producer is thrown to the consumer once the added contexts are read.
+            IEnumerable<ICandidateTargetSearchContext> Consume()
+            {
+                foreach (var item in candidateTargetSearchContexts.GetConsumingEnumerable(cancellationToken))
+                    yield return item;
+                producer.GetAwaiter().GetResult();
+            }
         }
     }
 }
