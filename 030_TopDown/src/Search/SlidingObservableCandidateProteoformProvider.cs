@@ -116,6 +116,7 @@ public class SlidingObservableCandidateProteoformProvider : IObservableTargetSea
         // the work.
         return Observable.Create<ICandidateTargetSearchContext>(obs =>
         {
+            var gate = new object();
             // Passing null as the first argument requests candidates without a filter.
             // Cancellation reaches only the base provider, not Parallel.ForEach.
             Parallel.ForEach(_baseProvider.GetCandidates(null, messenger, cancellationToken, progress), _parallelOptions, (candidate) =>
@@ -138,7 +139,10 @@ public class SlidingObservableCandidateProteoformProvider : IObservableTargetSea
                         new CandidateTargetSearchContext(slidingReferencePair.Theoretical,
                             decoys, context);
 
-                    obs.OnNext(candidateTargetSearchContext);
+                    lock (gate)
+                    {
+                        obs.OnNext(candidateTargetSearchContext);
+                    }
                 }
             });
 
