@@ -241,7 +241,7 @@ namespace TopDown.Tests
                 {
                     case 51: modification = new Modification("RESID", 51, "N-acetyl-L-serine", "C2H2O", 42.010565, 42.04, new List<char> { 'S' }, ModificationTerminalSpecificity.N, modType); break;
                     case 55: modification = new Modification("RESID", 55, "N6-acetyl-L-lysine", "C2H2O", 42.010565, 42.04, new List<char> { 'K' }, ModificationTerminalSpecificity.None, modType); break;
-                    case 75: modification = new Modification("RESID", 75, "N6,N6-dimethyl-L-lysine", "C2H", 28.0313, 28.05, new List<char>{ 'K' }, ModificationTerminalSpecificity.None, modType); break;
+                    case 75: modification = new Modification("RESID", 75, "N6,N6-dimethyl-L-lysine", "C2H4", 28.0313, 28.05, new List<char>{ 'K' }, ModificationTerminalSpecificity.None, modType); break;
                 }
             }
             else if (modificationSetId == "PSI-MOD")
