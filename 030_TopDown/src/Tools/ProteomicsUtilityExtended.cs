@@ -298,7 +298,7 @@ namespace TopDown.Tools
             {
                 return mod switch
                 {
-                    CustomMassModification customMass => new ProFormaDescriptor(ProFormaKey.Mass, evidenceType, customMass.GetDeltaMass(MassType.Monoisotopic).ToString("+#;-#")),
+                    CustomMassModification customMass => new ProFormaDescriptor(ProFormaKey.Mass, evidenceType, FormatSignedMass(customMass.GetDeltaMass(MassType.Monoisotopic))),
                     CustomFormulaModification customFormula => new ProFormaDescriptor(ProFormaKey.Formula, evidenceType, customFormula.CustomFormula.GetChemicalFormulaString()),
                     _ => throw new TopDownException("Unknown Modification with Evidence type of None.")
                 };
@@ -664,6 +664,13 @@ namespace TopDown.Tools
             }
 
             return averageMass;
+        }
+
+        // Writes a mass delta with an explicit sign and full round-trip precision.
+        private static string FormatSignedMass(double mass)
+        {
+            string text = mass.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
+            return text.StartsWith("-") ? text : "+" + text;
         }
 
         private static ProFormaEvidenceType GetEvidenceType(IModificationIdentifier mod)
