@@ -155,8 +155,9 @@ where map.FragmentationMethodId = ?";
         public IModification GetModification(string modificationSetId, int id)
         {
             using var conn = GetConnection();
-            // When no row matches, PopulateModification is handed null.
-            return PopulateModification(conn, conn.Table<ModificationDto>().FirstOrDefault(x => x.ModificationSetId == modificationSetId && x.Id == id));
+            // When no row matches, null is returned.
+            var mod = conn.Table<ModificationDto>().FirstOrDefault(x => x.ModificationSetId == modificationSetId && x.Id == id);
+            return mod == null ? null : PopulateModification(conn, mod);
         }
 
         private IModification PopulateModification(SQLite.SQLiteConnection conn, ModificationDto modification)
@@ -214,9 +215,8 @@ where map.ModificationRoleId = ?";
             using var conn = GetConnection();
             var symbolString = symbol.ToString();
             var residue = conn.Table<ResidueDto>().FirstOrDefault(x => x.SymbolSQL == symbolString);
-            // A symbol with no stored residue yields null, and calling SetChemicalFormula on it
-            // then throws.
-            residue.SetChemicalFormula(GetElementProvider());
+            // A symbol with no stored residue yields null, which is returned as is.
+            residue?.SetChemicalFormula(GetElementProvider());
             return residue;
         }
 
