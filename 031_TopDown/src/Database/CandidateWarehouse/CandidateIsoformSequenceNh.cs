@@ -29,7 +29,7 @@ namespace TopDown.Database.CandidateWarehouse
                 MaximumMonoisotopicMass = candidate.GetMaximumMass(MassType.Monoisotopic),
                 MinimumAverageMass = candidate.GetMinimumMass(MassType.Average),
                 MaximumAverageMass = candidate.GetMaximumMass(MassType.Average),
-                IsSubsequence = isoform.IsSubsequence,
+                IsSubsequence = candidate.IsSubsequence,
                 ContainsNTerminus = candidate.ContainsNTerminus,
                 ContainsCTerminus = candidate.ContainsCTerminus,
                 ContainsEndogenousCleavage = candidate.ContainsEndogenousCleavage,
