@@ -709,8 +709,10 @@ left outer join ScanHeader h on h.Id = x.ScanHeaderId;")
 
         public IEnumerable<NeutralMass> GetNeutralMassesCreatedByProcess(string processType)
         {
+            ProcessingRun run = null;
             return this.Session.QueryOver<NeutralMass>()
-                .Where(h => h.ProcessingRun.ProcessingType == processType)
+                .JoinAlias(h => h.ProcessingRun, () => run)
+                .Where(() => run.ProcessingType == processType)
                 .List();
         }
 
@@ -1124,7 +1126,7 @@ order by GlobalQvalue", string.Join(" AND ", where));
             select distinct x.Id as ProteoformId, 
                    x.BestProbabilityScore, 
                    x.BestCScore, 
-                   t.Id, 
+                   t.Id as TargetId, 
                    c.MatchingPrecursorId, 
                    pair.StartIndex, 
                    pair.EndIndex, 
@@ -1164,8 +1166,7 @@ order by GlobalQvalue", string.Join(" AND ", where));
                          orderByString);
 
             // The aliases TargetId, MatchingPrecursorId and others have to match
-            // ProteoformResultInfo property names for AliasToBean. The select itself aliases t.Id
-            // without a name, which leaves TargetId to the database's column naming.
+            // ProteoformResultInfo property names for AliasToBean.
             var result = this.StatelessSession.CreateSQLQuery(queryString)
                 .AddScalar("ProteoformId", NHibernateUtil.Int32)
                 .AddScalar("BestProbabilityScore", NHibernateUtil.Double)
@@ -1231,9 +1232,11 @@ order by GlobalQvalue", string.Join(" AND ", where));
             string where = filterByScore ? "AND h.ProbabilityScore < :maxScoreAllowed" : string.Empty;
             string sql = string.Format(@"
 select m.Mass, h.ProbabilityScore from Hit h
-inner join NeutralMass m on m.Id = h.MatchingPrecursorId
-inner join Target t on t.Id = h.TargetId
-inner join DataFile f on f.Id = t.DataFileId
+inner join FragmentCoverage c on c.Id = h.FragmentCoverageId
+inner join NeutralMass m on m.Id = c.MatchingPrecursorId
+inner join Target t on t.Id = c.TargetId
+inner join ProcessingRunDataFileMapping map on map.ProcessingRunId = t.ProcessingRunId
+inner join DataFile f on f.Id = map.DataFileId
 inner join DataFileToProjectLevel l on l.DataFileId = f.Id
 where l.ProjectLevelId = :projectLevelId {0}
 order by m.Mass", where);
