@@ -320,8 +320,8 @@ namespace TopDown.Database
         }
 
         /// <summary>
-        /// The two tables are dropped only after the copy has been committed. Every statement
-        /// except the Hit update ignores errors.
+        /// The two tables are dropped only after the copy has been committed. The two copies and
+        /// the Hit update throw on errors; the other statements ignore them.
         /// </summary>
         private void Version444To45()
         {
@@ -335,10 +335,10 @@ namespace TopDown.Database
                 // Packs the Id as ProteoformId*100000 + ModificationId*1000 + Index. For example,
                 // 7, 35, 4 gives 735004. Two rows collide if ModificationId*1000 + Index reaches
                 // 100000 or the sums overlap.
-                ExecuteSqlCommand(statelessSession, "insert into ChemicalProteoformFeature (Id, Type, ChemicalProteoformId, ModificationSetId, ModificationId, StartIndex, EndIndex) select a.ProteoformId * 100000 + a.ModificationIndex + a.ModificationId * 1000, 4, a.ProteoformId, a.ModificationSetId, a.ModificationId, a.ModificationIndex, a.ModificationIndex from AAModification a;", true);
+                ExecuteSqlCommand(statelessSession, "insert into ChemicalProteoformFeature (Id, Type, ChemicalProteoformId, ModificationSetId, ModificationId, StartIndex, EndIndex) select a.ProteoformId * 100000 + a.ModificationIndex + a.ModificationId * 1000, 4, a.ProteoformId, a.ModificationSetId, a.ModificationId, a.ModificationIndex, a.ModificationIndex from AAModification a;");
 
                 // The Id is ProteoformId*100000 + IsoformId. For example, 7 and 12 gives 700012.
-                ExecuteSqlCommand(statelessSession, "insert into BiologicalProteoform (Id, StartIndex, EndIndex, IsoformId, ChemicalProteoformId) select a.ProteoformId * 100000 + a.IsoformId, a.StartIndex, a.EndIndex, a.IsoformId, a.ProteoformId from ProteoformIsoformPair a", true);
+                ExecuteSqlCommand(statelessSession, "insert into BiologicalProteoform (Id, StartIndex, EndIndex, IsoformId, ChemicalProteoformId) select a.ProteoformId * 100000 + a.IsoformId, a.StartIndex, a.EndIndex, a.IsoformId, a.ProteoformId from ProteoformIsoformPair a");
 
                 ExecuteSqlCommand(statelessSession, "update Entry set PriorWeight = IFNULL(PriorWeight, 1.0)", true);
 
