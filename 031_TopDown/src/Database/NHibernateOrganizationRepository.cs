@@ -54,9 +54,9 @@ namespace TopDown.Database
 
         public string GetMetadata( string key )
         {
-            // SingleOrDefault throws when more than one row has this key, for instance the same
-            // key stored under different tables or external ids.
-            Metadata metadata = Session.QueryOver< Metadata >().Where( x => x.Key == key ).SingleOrDefault();
+            // Uses the same empty table and id 0 as the defaults of SaveMetadata and the
+            // one-argument RemoveMetadata.
+            Metadata metadata = GetMetadataAux( key, string.Empty, 0 );
 
             if ( metadata != null )
             {
@@ -121,9 +121,12 @@ namespace TopDown.Database
 
         public void RemoveMetadata( string key, string table, int externalId )
         {
-            // When nothing matches, the result is null and is still passed to Delete.
+            // When nothing matches, the result is null and there is nothing to delete.
             Metadata metadata = GetMetadataAux( key, table, externalId );
-            Session.Delete( metadata );
+            if ( metadata != null )
+            {
+                Session.Delete( metadata );
+            }
         }
 
 
