@@ -34,9 +34,8 @@ namespace TopDown.Database
 
             if (autoCreateTransaction)
             {
-                // With autoCreateTransaction set to false there is no transaction. Commit and
-                // Rollback then throw NullReferenceException until CreateTransaction has been
-                // called.
+                // With autoCreateTransaction set to false there is no transaction. Commit then
+                // throws NullReferenceException until CreateTransaction has been called.
                 _transaction = Session.BeginTransaction(System.Data.IsolationLevel.ReadCommitted);    
             }
         }
@@ -187,7 +186,7 @@ namespace TopDown.Database
         /// </summary>
         public void Rollback()
         {
-            if (_transaction.IsActive)
+            if (_transaction != null && _transaction.IsActive)
             {
                 _transaction.Rollback();
                 _transaction.Dispose();
