@@ -15,9 +15,9 @@ namespace TopDown.Database.ProteoformMapping.Shared
             // Ids come from a HiLo generator with a max_lo of 100, so NHibernate can assign ids in
             // memory before insert without a round trip per row.
             Id(x => x.Id).GeneratedBy.HiLo("100");
-            // Cascade.All means saving or deleting an isoform also saves or deletes its referenced
-            // entry row.
-            References(x => x.Entry).Column("EntryId").Cascade.All();
+            // Cascade.SaveUpdate means saving an isoform also saves its referenced entry row;
+            // deleting an isoform leaves the shared entry row in place.
+            References(x => x.Entry).Column("EntryId").Cascade.SaveUpdate();
             Map(x => x.AccessionNumber);
             Map(x => x.Description);
             // The column is non-nullable with a database default of false, so rows inserted
