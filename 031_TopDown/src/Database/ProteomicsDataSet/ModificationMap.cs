@@ -17,8 +17,8 @@ namespace TopDown.Database.ProteomicsDataSet
             CompositeId()
                 .KeyReference(x => x.ModificationSet, "ModificationSetId")
                 .KeyProperty(x => x.Id, "Id");
-            // Cascade.All saves or deletes the referenced type along with the modification.
-            References(x => x.ModificationType).Column("ModificationTypeId").Cascade.All();
+            // Cascade.SaveUpdate saves the referenced type along with the modification.
+            References(x => x.ModificationType).Column("ModificationTypeId").Cascade.SaveUpdate();
             Map(x => x.SwissprotTerm).Index("idx_modification_swissprotterm");
             Map(x => x.Name);
             // Definition is capped at 500 characters and Comment at 1000 in the generated schema.
