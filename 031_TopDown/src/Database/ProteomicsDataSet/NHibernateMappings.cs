@@ -212,10 +212,12 @@ namespace TopDown.Database.ProteomicsDataSet
 
         public INeutralMassSummary Clone()
         {
-            // MemberwiseClone is shallow, so the clone shares the ChargeStateObservations
-            // collection with the original. Resetting Id to 0 makes the clone count as unsaved, so
+            // MemberwiseClone is shallow, so the clone's ChargeStateObservations is cleared: it
+            // neither shares the original's collection nor takes over its observation rows when
+            // saved. Resetting Id to 0 makes the clone count as unsaved, so
             // it gets a new HiLo id when it is stored.
             var c = (NeutralMassNh) MemberwiseClone();
+            c.ChargeStateObservations = null;
             c.Id = 0;
             return c;
         }
@@ -320,11 +322,11 @@ namespace TopDown.Database.ProteomicsDataSet
             Map(x => x.Level);
             Map(x => x.DetectionType).CustomType<EnumType<DetectionType>>().Not.Nullable();
             // Inverse means this side does not write the ScanHeaderToSpectrum rows. Adding a
-            // header to ScanHeaders alone adds no link. Cascade.All still saves and deletes the
-            // headers themselves along with the spectrum.
+            // header to ScanHeaders alone adds no link. Cascade.SaveUpdate still saves the
+            // headers themselves along with the spectrum, but does not delete them.
             HasManyToMany(x => x.ScanHeaders).Table("ScanHeaderToSpectrum")
                 .ParentKeyColumn("SpectrumId").ChildKeyColumn("ScanHeaderId")
-                .Inverse().Not.LazyLoad().Fetch.Subselect().Cascade.All();
+                .Inverse().Not.LazyLoad().Fetch.Subselect().Cascade.SaveUpdate();
             
             HasMany(x => x.DataArrays).KeyColumn("SpectrumId").Fetch.Subselect()
                 .Not.LazyLoad();
