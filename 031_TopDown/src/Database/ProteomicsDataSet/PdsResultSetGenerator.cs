@@ -82,6 +82,7 @@ namespace TopDown.Database.ProteomicsDataSet
                 }
 
                 foreach (var resultSet in GetResultSets(pdsFactory))
+                lock (resultSets)
                 {
                     if (!resultSets.ContainsKey(resultSet.Name))
                     {
@@ -394,9 +395,9 @@ order by c.TargetId, run.Id, c.IsDecoy, h.ProbabilityScore;";
                     // missing key throws KeyNotFoundException.
                     var scanNumbers = scanNumberMap[targetId];
 
-                    // Only targets with at least 20 level-2 neutral-mass mappings yield a hit. The
-                    // indexer needs the target to be present in totalFragmentMap.
-                    if (totalFragmentMap[targetId] >= 20)
+                    // Only targets with at least 20 level-2 neutral-mass mappings yield a hit. A
+                    // target missing from totalFragmentMap is skipped.
+                    if (totalFragmentMap.ContainsKey(targetId) && totalFragmentMap[targetId] >= 20)
                     {
                         // The order must match GetScoreTypes: P-score, -LOG P-score, E-value,
                         // C-score. For example, a P-score of 1e-5 gives a -LOG value of 5. A
@@ -530,7 +531,8 @@ from Target t
 inner join TargetObservedChargeStateMapping map on map.TargetId = t.Id
 inner join Spectrum s on s.Id = map.SpectrumId
 inner join ScanHeaderToSpectrum ss on ss.SpectrumId = s.Id
-inner join ScanHeader h on h.Id = ss.ScanHeaderId;";
+inner join ScanHeader h on h.Id = ss.ScanHeaderId
+order by t.Id;";
                 var precursors = new List<int>(10);
                 var products = new List<int>(10);
                 var currentTargetId = -1;
