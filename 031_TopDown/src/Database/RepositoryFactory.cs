@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using FluentNHibernate.Cfg;
 using NHibernate;
 using NHibernate.Cfg;
@@ -20,9 +21,10 @@ namespace TopDown.Database
         private static readonly System.Version Version = new System.Version(4, 6, 3);
         /// <summary>
         /// Static and set by BuildSchema while a session factory is built. SchemaUpdate uses
-        /// whichever configuration was built last.
+        /// the configuration recorded for its session factory.
         /// </summary>
         private static Configuration _config;
+        private static readonly ConditionalWeakTable<ISessionFactory, Configuration> Configs = new ConditionalWeakTable<ISessionFactory, Configuration>();
         private static readonly object Padlock = new object();
         private const string VersionKey = "version";
         private const string ProjectNameKey = "projectName";
@@ -39,7 +41,9 @@ namespace TopDown.Database
             // callbacks, BuildSchema included, run during the build.
             lock (Padlock)
             {
-                return configuration.BuildSessionFactory();
+                var factory = configuration.BuildSessionFactory();
+                if (_config != null) Configs.Add(factory, _config);
+                return factory;
             }
         }
 
@@ -105,7 +109,9 @@ namespace TopDown.Database
                     // and the upgrade runs again on the next open.
                     var updater = new NHibernateDatabaseUpdater(SessionFactory);
                     updater.BeforeSchemaUpdate(oldVersion);
-                    new SchemaUpdate(_config).Execute(true, true);
+                    Configuration config;
+                    if (!Configs.TryGetValue(SessionFactory, out config)) config = _config;
+                    new SchemaUpdate(config).Execute(true, true);
                     updater.Update(oldVersion, Version);
                     // The repository was opened without an automatic transaction, so one is
                     // started for the version write.
