@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using FluentNHibernate.Cfg;
 using FluentNHibernate.Mapping;
 using NHibernate;
@@ -32,15 +33,26 @@ namespace TopDown.Database.ResultDataSet
         {
             lock (Padlock)
             {
-                return configuration.BuildSessionFactory();
+                var factory = configuration.BuildSessionFactory();
+                if (_config != null)
+                {
+                    Configs.Add(factory, _config);
+                }
+                return factory;
             }
         }
 
         private static Configuration _config;
 
         /// <summary>
-        /// Keeps the last built NHibernate configuration so a later SchemaUpdate can run against
-        /// the same mappings; the last factory built wins.
+        /// The NHibernate configuration each session factory was built from.
+        /// </summary>
+        private static readonly ConditionalWeakTable<ISessionFactory, Configuration> Configs =
+            new ConditionalWeakTable<ISessionFactory, Configuration>();
+
+        /// <summary>
+        /// Keeps the NHibernate configuration being built, so BuildSessionFactory can record it
+        /// for the factory it builds and a later SchemaUpdate runs against the same mappings.
         /// </summary>
         protected static void BuildSchema(Configuration cfg)
         {
@@ -116,9 +128,14 @@ namespace TopDown.Database.ResultDataSet
                     var updater = new NHibernateReportUpdater(SessionFactory);
                     updater.BeforeSchemaUpdate(version);
                     
-                    // Relies on _config set by the BuildSchema hook while the session factory was
-                    // built.
-                    new SchemaUpdate(_config).Execute(true, true);
+                    // Uses the configuration captured by the BuildSchema hook while this session
+                    // factory was built.
+                    Configuration config;
+                    if (!Configs.TryGetValue(SessionFactory, out config))
+                    {
+                        config = _config;
+                    }
+                    new SchemaUpdate(config).Execute(true, true);
 
                     updater.Update(version, Version);
 
