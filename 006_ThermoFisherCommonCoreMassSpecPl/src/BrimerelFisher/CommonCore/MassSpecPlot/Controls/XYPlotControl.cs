@@ -1524,8 +1524,14 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
         {
             CursorCrosshair.CrosshairStyle style = CursorCrosshair.CrosshairStyle.Crosshair;
             // HitTest only reports a hit on markers of the currently selected trace.
-            if (region != null && _plot.HitTest(CreateGraphics(), point, region, _selectedTrace) != null)
-                style = CursorCrosshair.CrosshairStyle.SmallCrosshair;
+            if (region != null)
+            {
+                using (Graphics graphics = CreateGraphics())
+                {
+                    if (_plot.HitTest(graphics, point, region, _selectedTrace) != null)
+                        style = CursorCrosshair.CrosshairStyle.SmallCrosshair;
+                }
+            }
             return style;
         }
 
