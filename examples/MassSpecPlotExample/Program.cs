@@ -201,6 +201,12 @@ namespace MassSpecPlotExample
                 _map.ZoomInX();
                 Render().Dispose();
                 Report("map zoomed in x", _map.Map);
+                _map.Map.PrepareData(new LinesMapSource(0.25, 401, false));
+                using (Bitmap image = Render())
+                {
+                    Console.WriteLine("pda map coloured pixels: " + ColouredPixels(image, MapArea(image.Size)));
+                }
+
                 _chromatogram.ZoomInX();
                 using (Bitmap image = Render())
                 {
@@ -286,18 +292,27 @@ namespace MassSpecPlotExample
 
     /// <summary>
     /// Forty scans, 0.1 min apart, of m/z 400 to 420 in steps of 0.5: an ion at m/z 405 that
-    /// elutes at 1.2 min and one at m/z 414 at 2.6 min, over a low flat background.
+    /// elutes at 1.2 min and one at m/z 414 at 2.6 min, over a low flat background; or the same
+    /// as PDA data, readings step apart from 400 with the map starting at lowMass.
     /// </summary>
     internal class LinesMapSource : MapDataSourceBase
     {
+        private readonly double _step;
+
         public LinesMapSource()
+            : this(0.5, 400, true)
         {
+        }
+
+        public LinesMapSource(double step, double lowMass, bool massSpecData)
+        {
+            _step = step;
             Scans = 40;
             FirstSpectrum = 1;
-            LowMass = 400;
+            LowMass = lowMass;
             HighMass = 420;
             Bandwidth = 1;
-            MassSpecData = true;
+            MassSpecData = massSpecData;
         }
 
         public override double StartTime(int scan)
@@ -313,10 +328,10 @@ namespace MassSpecPlotExample
         public override GraphicsScan GetScan(int scan)
         {
             double time = StartTime(scan);
-            PeaksPoint[] points = new PeaksPoint[41];
+            PeaksPoint[] points = new PeaksPoint[(int)Math.Round(20 / _step) + 1];
             for (int i = 0; i < points.Length; i++)
             {
-                double mass = 400 + i * 0.5;
+                double mass = 400 + i * _step;
                 double intensity = 100 + Line(time, mass, 1.2, 405, 1e5) + Line(time, mass, 2.6, 414, 6e4);
                 points[i] = new PeaksPoint(mass, intensity);
             }

@@ -87,5 +87,13 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Tests
             var zoomed = _run.Ranges("map zoomed in x");
             Assert.Equal((0.975, 2.925), (zoomed.XLow, zoomed.XHigh));
         }
+
+        [Fact]
+        public void FileMapOfPdaReadingsCloserThanHalfAUnitShowsColouredCells()
+        {
+            Assert.True(_run.ExitCode == 0, _run.Output);
+            Match m = Regex.Match(_run.Output, @"pda map coloured pixels: (\d+)");
+            Assert.True(m.Success && int.Parse(m.Groups[1].Value) > 0, _run.Output);
+        }
     }
 }
