@@ -53,4 +53,28 @@ public class MidasTests
         var middle = magnitudes[magnitudes.Length / 2];
         Assert.Equal(last / 2, middle, last * 0.05);
     }
+
+    [Fact]
+    public void CipSlopeIsFittedUpToTheCutoffWhenTheSignalStartsAboveZero()
+    {
+        // 500 at the start, rising 10 per ms up to 60 ms, then flat.
+        var time = Enumerable.Range(0, 100).Select(i => i * 1e-3).ToArray();
+        var values = Enumerable.Range(0, 100).Select(i => new System.Numerics.Complex(500 + 10 * Math.Min(i, 60), 0)).ToArray();
+
+        var cip = CIP.Create(time, values);
+
+        Assert.Equal(10000, cip.Slope, 1e-6);
+        Assert.Equal(0.06, cip.TimeOfDeath, 1e-9);
+    }
+
+    [Fact]
+    public void CipOfAFlatSignalGetsASlopeOfZero()
+    {
+        var time = Enumerable.Range(0, 100).Select(i => i * 1e-3).ToArray();
+        var values = Enumerable.Range(0, 100).Select(_ => new System.Numerics.Complex(200, 0)).ToArray();
+
+        var cip = CIP.Create(time, values);
+
+        Assert.Equal(0, cip.Slope, 1e-9);
+    }
 }
