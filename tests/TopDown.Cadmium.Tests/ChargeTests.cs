@@ -111,4 +111,19 @@ public class ChargeTests
 
         Assert.InRange(spectrum.GetMz()[apex], 11999.9, 12004.1);
     }
+
+    [Fact]
+    public void OriginalChargeAssignerChargesTheLastBatchToo()
+    {
+        var chargeData = EmpiricalChargeData.CreateFromCalibrationFile(WriteCalibrationFile());
+        var ions = ProteoformIons();
+        var parameters = new OriginalChargeAssigner.Parameters();
+        parameters.SetParameter(OriginalChargeAssigner.Parameters.NumberOfAveragedIons, 5);
+
+        var assigned = new OriginalChargeAssigner(parameters, new MultiSampleChargeFinder(chargeData)).Assign(ions).ToArray();
+
+        // 15 ions per charge make three full batches each, the last one of charge 10 included.
+        Assert.Equal(ions.Count, assigned.Length);
+        Assert.All(assigned, a => Assert.InRange(ChargeAssignmentUtility.GetMass(a), 11999.9, 12004.1));
+    }
 }
