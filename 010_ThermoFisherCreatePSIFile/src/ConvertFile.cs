@@ -540,7 +540,7 @@ namespace ThermoFisher.CreatePSIFile
 						                 };
                         fileThread.Start();
 
-						while (!fileThread.IsAlive)
+						while (fileThread.ThreadState == System.Threading.ThreadState.Unstarted)
 						{
 						}
 					}
@@ -599,7 +599,7 @@ namespace ThermoFisher.CreatePSIFile
 						                 };
                         fileThread.Start();
 
-						while (!fileThread.IsAlive)
+						while (fileThread.ThreadState == System.Threading.ThreadState.Unstarted)
 						{
 						}
 					}
@@ -639,7 +639,7 @@ namespace ThermoFisher.CreatePSIFile
 						                 };
                         fileThread.Start();
 
-						while (!fileThread.IsAlive)
+						while (fileThread.ThreadState == System.Threading.ThreadState.Unstarted)
 						{
 						}
 					}
@@ -676,7 +676,7 @@ namespace ThermoFisher.CreatePSIFile
 						                 };
                         fileThread.Start();
 
-						while (!fileThread.IsAlive)
+						while (fileThread.ThreadState == System.Threading.ThreadState.Unstarted)
 						{
 						}
 					}
