@@ -478,7 +478,7 @@ namespace ThermoFisher.CreatePSIFile
             // ends an unfinished conversion.
             workerThread.IsBackground = true;
             workerThread.Start();
-            while (!workerThread.IsAlive);
+            while (workerThread.ThreadState == ThreadState.Unstarted);
           }
           else
           {
@@ -564,7 +564,7 @@ namespace ThermoFisher.CreatePSIFile
             Thread workerThread = new Thread(oConvert.ImportmzML);
             workerThread.IsBackground = true;
             workerThread.Start();
-            while (!workerThread.IsAlive);
+            while (workerThread.ThreadState == ThreadState.Unstarted);
           }
           else
           {
@@ -645,7 +645,7 @@ namespace ThermoFisher.CreatePSIFile
             Thread workerThread = new Thread(oConvert.ExportPsiFiles);
             workerThread.IsBackground = true;
             workerThread.Start();
-            while (!workerThread.IsAlive);
+            while (workerThread.ThreadState == ThreadState.Unstarted);
           }
           else
           {
@@ -682,7 +682,7 @@ namespace ThermoFisher.CreatePSIFile
             Thread workerThread = new Thread(oConvert.CopyRawFile);
             workerThread.IsBackground = true;
             workerThread.Start();
-            while (!workerThread.IsAlive);
+            while (workerThread.ThreadState == ThreadState.Unstarted);
           }
           else
           {
@@ -718,7 +718,7 @@ namespace ThermoFisher.CreatePSIFile
             Thread workerThread = new Thread(oConvert.CopyAllRawFiles);
             workerThread.IsBackground = true;
             workerThread.Start();
-            while (!workerThread.IsAlive);
+            while (workerThread.ThreadState == ThreadState.Unstarted);
           }
           else
           {
