@@ -2788,18 +2788,18 @@ namespace ThermoFisher.PSIFile
                                 this.AddCvParam(xmlFile, "MS", "MS:1000127", "centroid spectrum", "");
                             }
 
-                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000528", "lowest observed m/z", statistics.LowMass.ToString("F6"), "MS", "MS:1000040", "m/z");
-                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000527", "highest observed m/z", statistics.HighMass.ToString("F6"), "MS", "MS:1000040", "m/z");
-                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000504", "base peak m/z", statistics.BasePeakMass.ToString("F6"), "MS", "MS:1000040", "m/z");
-                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000505", "base peak intensity", statistics.BasePeakIntensity.ToString("F2"), "MS", "MS:1000131", "number of counts");
-                            this.AddCvParam(xmlFile, "MS", "MS:1000285", "total ion current", statistics.TIC.ToString("F2"));
+                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000528", "lowest observed m/z", statistics.LowMass.ToString("F6", CultureInfo.InvariantCulture), "MS", "MS:1000040", "m/z");
+                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000527", "highest observed m/z", statistics.HighMass.ToString("F6", CultureInfo.InvariantCulture), "MS", "MS:1000040", "m/z");
+                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000504", "base peak m/z", statistics.BasePeakMass.ToString("F6", CultureInfo.InvariantCulture), "MS", "MS:1000040", "m/z");
+                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000505", "base peak intensity", statistics.BasePeakIntensity.ToString("F2", CultureInfo.InvariantCulture), "MS", "MS:1000131", "number of counts");
+                            this.AddCvParam(xmlFile, "MS", "MS:1000285", "total ion current", statistics.TIC.ToString("F2", CultureInfo.InvariantCulture));
 
                             xmlFile.WriteStartElement("scanList");
                             xmlFile.WriteAttributeString("count", "1");
                             this.AddCvParam(xmlFile, "MS", "MS:1000795", "no combination", "");
                             xmlFile.WriteStartElement("scan");
                             xmlFile.WriteAttributeString("instrumentConfigurationRef", this._instrumentRef);
-                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000016", "scan start time", statistics.StartTime.ToString("F6"), "UO", "UO:0000031", "minute");
+                            this.AddExtendedCvParam(xmlFile, "MS", "MS:1000016", "scan start time", statistics.StartTime.ToString("F6", CultureInfo.InvariantCulture), "UO", "UO:0000031", "minute");
                             this.AddCvParam(xmlFile, "MS", "MS:1000512", "filter string", filterString);
 
                             xmlFile.WriteStartElement("scanWindowList");
@@ -2808,8 +2808,8 @@ namespace ThermoFisher.PSIFile
                             for (int i = 0; i < scanFilter.MassRangeCount; i++)
                             {
                                 xmlFile.WriteStartElement("scanWindow");
-                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000501", "scan window lower limit", scanFilter.GetMassRange(i).Low.ToString("F6"), "MS", "MS:1000040", "m/z");
-                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000500", "scan window upper limit", scanFilter.GetMassRange(i).High.ToString("F6"), "MS", "MS:1000040", "m/z");
+                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000501", "scan window lower limit", scanFilter.GetMassRange(i).Low.ToString("F6", CultureInfo.InvariantCulture), "MS", "MS:1000040", "m/z");
+                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000500", "scan window upper limit", scanFilter.GetMassRange(i).High.ToString("F6", CultureInfo.InvariantCulture), "MS", "MS:1000040", "m/z");
                                 xmlFile.WriteEndElement();
                             }
                             xmlFile.WriteEndElement();
@@ -2906,16 +2906,16 @@ namespace ThermoFisher.PSIFile
 
                                 this.AddCvParam(xmlFile, "MS", "MS:1000806", "absorption spectrum", "");
                                 this.AddCvParam(xmlFile, "MS", "MS:1000128", "profile spectrum", "");
-                                this.AddCvParam(xmlFile, "MS", "MS:1000285", "total ion current", statistics.TIC.ToString("F2"));
-                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000619", "lowest observed wavelength", statistics.ShortWavelength.ToString("F6"), "UO", "UO:0000018", "nanometer");
-                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000618", "highest observed wavelength", statistics.LongWavelength.ToString("F6"), "UO", "UO:0000018", "nanometer");
+                                this.AddCvParam(xmlFile, "MS", "MS:1000285", "total ion current", statistics.TIC.ToString("F2", CultureInfo.InvariantCulture));
+                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000619", "lowest observed wavelength", statistics.ShortWavelength.ToString("F6", CultureInfo.InvariantCulture), "UO", "UO:0000018", "nanometer");
+                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000618", "highest observed wavelength", statistics.LongWavelength.ToString("F6", CultureInfo.InvariantCulture), "UO", "UO:0000018", "nanometer");
 
                                 xmlFile.WriteStartElement("scanList");
                                 xmlFile.WriteAttributeString("count", "1");
                                 this.AddCvParam(xmlFile, "MS", "MS:1000795", "no combination", "");
                                 xmlFile.WriteStartElement("scan");
                                 xmlFile.WriteAttributeString("InstrumentConfigurationRef", this._instrumentRef);
-                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000016", "scan start time", statistics.StartTime.ToString("F6"), "UO", "UO:0000031", "minute");
+                                this.AddExtendedCvParam(xmlFile, "MS", "MS:1000016", "scan start time", statistics.StartTime.ToString("F6", CultureInfo.InvariantCulture), "UO", "UO:0000031", "minute");
                                 xmlFile.WriteEndElement();
                                 xmlFile.WriteEndElement();
 
