@@ -316,7 +316,7 @@ namespace ThermoFisher.PSIFile
 			file.WriteStartElement("sample");
 			file.WriteAttributeString("id", sample.SampleId);
 			file.WriteAttributeString("vial", sample.Vial);
-			file.WriteAttributeString("volume", sample.InjectionVolume.ToString("F2"));
+			file.WriteAttributeString("volume", sample.InjectionVolume.ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
 			file.WriteAttributeString("comment", sample.Comment);
 			file.WriteAttributeString("path", sample.Path);
 			file.WriteEndElement();
