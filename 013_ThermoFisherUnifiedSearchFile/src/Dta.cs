@@ -739,14 +739,14 @@ namespace ThermoFisher.UnifiedSearchFile
 
         /// <summary>
         /// Writes the fields in the same order ConvertBuffer reads them. The buffer is a fixed-size
-        /// MemoryStream, so it must hold at least Size() bytes. Tag chars are encoded with
-        /// BinaryWriter's default UTF-8, which keeps one byte per char only for ASCII text.
+        /// MemoryStream, so it must hold at least Size() bytes. Tag chars are encoded as ASCII,
+        /// one byte per char, as ConvertBuffer reads them.
         /// </summary>
         public void WriteBuffer(byte[] buffer)
         {
             using (var memoryStream = new MemoryStream(buffer))
             {
-                using (BinaryWriter writer = new BinaryWriter(memoryStream))
+                using (BinaryWriter writer = new BinaryWriter(memoryStream, System.Text.Encoding.ASCII))
                 {
                     writer.Write(Mass);
                     writer.Write(Score);
@@ -1261,13 +1261,13 @@ namespace ThermoFisher.UnifiedSearchFile
 
         /// <summary>
         /// Field order mirrors ConvertBuffer. The buffer must be at least Size() bytes. Sequence
-        /// and Description chars stay one byte each only when they are ASCII.
+        /// and Description chars are written as ASCII, one byte each.
         /// </summary>
         public void WriteBuffer(byte[] buffer)
         {
             using (var memoryStream = new MemoryStream(buffer))
             {
-                using (BinaryWriter writer = new BinaryWriter(memoryStream))
+                using (BinaryWriter writer = new BinaryWriter(memoryStream, System.Text.Encoding.ASCII))
                 {
                     writer.Write(Peak1.QuanValue);
                     writer.Write(Peak1.StartIntensity);
@@ -1389,13 +1389,13 @@ namespace ThermoFisher.UnifiedSearchFile
 
         /// <summary>
         /// Writes the fields in ConvertBuffer's order. The fixed buffer must hold 88 bytes, and the
-        /// description must be ASCII to stay 80 bytes.
+        /// description is written as ASCII, so it stays 80 bytes.
         /// </summary>
         public void WriteBuffer(byte[] buffer)
         {
             using (var memoryStream = new MemoryStream(buffer))
             {
-                using (BinaryWriter writer = new BinaryWriter(memoryStream))
+                using (BinaryWriter writer = new BinaryWriter(memoryStream, System.Text.Encoding.ASCII))
                 {
                     writer.Write(EntryId);
                     writer.Write(Match);
