@@ -333,7 +333,7 @@ namespace ThermoFisher.UnifiedSearchFile
         {
             using (var oStream = new MemoryStream(buffer))
             {
-                using (var memWrite = new BinaryWriter(oStream))
+                using (var memWrite = new BinaryWriter(oStream, Encoding.ASCII))
                 {
                     memWrite.Write(PeptideMass);
                     memWrite.Write(Intensity);
@@ -350,8 +350,7 @@ namespace ThermoFisher.UnifiedSearchFile
                     memWrite.Write(SearchType);
                     memWrite.Write(Active);
 
-                    // Chars are written through the writer's default encoding, so the byte count
-                    // matches the array length only for single-byte characters.
+                    // Chars are written as ASCII, so the byte count matches the array length.
                     memWrite.Write(Computer, 0, Computer.Length);
                     memWrite.Write(DateTime, 0, DateTime.Length);
                 }
