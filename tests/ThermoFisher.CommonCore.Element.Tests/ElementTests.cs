@@ -148,6 +148,28 @@ namespace ThermoFisher.CommonCore.Element.Tests
             Assert.True(ordered[0].Intensity > ordered[1].Intensity);
         }
 
+        [Fact]
+        public void MatCentroidingWithSmoothingUsesOnlyTheGivenPoints()
+        {
+            // The arrays are longer than the number of points handed to the centroider.
+            int n = 600;
+            var masses = new double[n + 100];
+            var abundances = new double[n + 100];
+            for (int i = 0; i < masses.Length; i++)
+            {
+                masses[i] = 499.8 + i * 0.002;
+                abundances[i] = 1000 * Gauss(masses[i], 500.10, 0.01);
+            }
+
+            var centroider = new Centroider(masses, abundances, n, 3.0)
+            {
+                Threshold = 1.0, Algorithm = CentroidAlgorithm.MAT, Smooth = true, SmoothPoints = 3, SmoothTimes = 1
+            };
+            var peaks = centroider.FindPeaks();
+
+            Assert.Equal(500.10, Assert.Single(peaks).Mass, 2);
+        }
+
         private static double Gauss(double x, double centre, double sigma)
         {
             double z = (x - centre) / sigma;
