@@ -288,6 +288,24 @@ public class ConversionTests
     }
 
     [Fact]
+    public void RawToMzmlWritesTheChromatogramInsideTheRun()
+    {
+        string folder = TestFiles.NewFolder();
+        string raw = MakeRaw(folder);
+        string mzml = Path.Combine(folder, "tic.mzML");
+
+        var result = ProgramRunner.Run(folder, "-to_mzml", "-R" + raw, "-X" + mzml, "-tic");
+
+        Assert.True(File.Exists(mzml), result.Output);
+        var document = new System.Xml.XmlDocument();
+        document.Load(mzml);
+        var ns = new System.Xml.XmlNamespaceManager(document.NameTable);
+        ns.AddNamespace("m", "http://psi.hupo.org/ms/mzml");
+        Assert.NotNull(document.SelectSingleNode("/m:mzML/m:run/m:chromatogramList", ns));
+        Assert.NotNull(document.SelectSingleNode("/m:mzML/m:run/m:spectrumList", ns));
+    }
+
+    [Fact]
     public void RawToMgfWritesTheMsMsScans()
     {
         string folder = TestFiles.NewFolder();
