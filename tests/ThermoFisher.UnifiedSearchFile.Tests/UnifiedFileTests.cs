@@ -127,7 +127,9 @@ namespace ThermoFisher.UnifiedSearchFile.Tests
             var dir = NewFolder();
             var header = new SRFHeader();
             var result = new Out(5) { Header = OutHeaderFor(927.45, 2) };
-            result.PeptideList.Add(Peptide("PEPTIDEK", 927.45, 2.5f));
+            var peptide = Peptide("PEPTIDEK", 927.45, 2.5f);
+            peptide.Match = 1;
+            result.PeptideList.Add(peptide);
             result.ProteinList.Add(Protein("sp|P2|DUP"));
             var path = Path.Combine(dir, "sample.1200.1200.2.out");
             Assert.True(result.SaveOutFile(header, path));
@@ -139,6 +141,8 @@ namespace ThermoFisher.UnifiedSearchFile.Tests
             Assert.Equal(927.45, back.Header.PeptideMass, 2);
             Assert.NotEmpty(back.PeptideList);
             Assert.StartsWith("PEPTIDEK", new string(back.PeptideList[0].Sequence).Trim('\0'));
+            Assert.Equal(10, back.Header.NumProteins);
+            Assert.Equal(1, Assert.Single(back.ProteinList).Match);
 
             // no precursor mass: nothing to write
             Assert.False(new Out(5).SaveOutFile(header, Path.Combine(dir, "none.1.1.1.out")));
