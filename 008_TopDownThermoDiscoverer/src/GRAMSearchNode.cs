@@ -63,8 +63,8 @@ namespace TopDown.Thermo.Discoverer
             return parameters;
         }
 
-        // Builds the libPUF parameters; the precursor tolerance is always passed in ppm and the
-        // fragment tolerance in Da, whatever unit the user chose in the matching setting.
+        // Builds the libPUF parameters; the precursor tolerance is passed in the unit the user
+        // chose and the fragment tolerance, limited to ppm, in ppm.
         protected override ISearchParameters CreatePufSearchParameters()
         {
 
@@ -72,9 +72,9 @@ namespace TopDown.Thermo.Discoverer
             {
                 //Intact precursor mass
                 IntactMassType = libPUF.MassType.monoisotopic,
-                IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.ppm),
+                IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, PrecursorSearchWindow.Value.Unit == MassToleranceUnit.Ppm ? libPUF.MassUnit.ppm : libPUF.MassUnit.Da),
                 //Fragment ion tolerance and mass type
-                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.Da),
+                FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.ppm),
                 FragmentMassType = libPUF.MassType.monoisotopic,
                 //database. Name attribute and Location must match an existing database
                 Database = new Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value)),
