@@ -30,7 +30,7 @@ namespace libPUF
 			       		ID = ID,
 			       		Type = Type,
 			       		Comment = Comment,
-			       		SearchParameters = (GRBMSearchParameters) SearchParameters.Clone(),
+			       		SearchParameters = SearchParameters == null ? null : (GRBMSearchParameters) SearchParameters.Clone(),
 			       		Results = Results
 			       	};
 		}
