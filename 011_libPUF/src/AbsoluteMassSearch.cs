@@ -29,7 +29,7 @@ namespace libPUF
 				ID = ID,
 				Type = Type,
 				Comment = Comment,
-				SearchParameters = (AbsoluteMassSearchParameters) SearchParameters.Clone(),
+				SearchParameters = SearchParameters == null ? null : (AbsoluteMassSearchParameters) SearchParameters.Clone(),
 				Results = Results
 			};
 		}
