@@ -30,7 +30,7 @@ namespace libPUF
 			       		ID = ID,
 			       		Type = Type,
 			       		Comment = Comment,
-			       		SearchParameters = (BiomarkerSearchParameters) SearchParameters.Clone(),
+			       		SearchParameters = SearchParameters == null ? null : (BiomarkerSearchParameters) SearchParameters.Clone(),
 			       		Results = Results
 			       	};
 		}
