@@ -197,7 +197,8 @@ namespace libPUF
 			if (ReferenceEquals(a, null) || ReferenceEquals(b, null)) return false;
 
 			// Now compare the values
-			return a._intact_mt == b._intact_mt &&
+			return a._intact_tol == b._intact_tol &&
+					a._intact_mt == b._intact_mt &&
 					a._frag_tol == b._frag_tol &&
 					a._frag_mt == b._frag_mt &&
 					a._db == b._db &&
