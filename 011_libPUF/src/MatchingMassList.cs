@@ -445,7 +445,7 @@ namespace libPUF
 			a2.Sort();
 			for(int i=0;i<a1.Count;i++)
 			{
-				if(a1[i]!=a2[i]) return ((string) a1[i]).CompareTo(a2[i]);
+				if(!a1[i].Equals(a2[i])) return ((string) a1[i]).CompareTo(a2[i]);
 			}
 			for(int i=0;i<a1.Count;i++)
 			{
