@@ -225,7 +225,7 @@ namespace libPUF.HT
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj.GetType() != this.GetType()) return false;
+            if (obj == null || obj.GetType() != this.GetType()) return false;
             return (this == (PredefinedSearch) obj);
         }
 
