@@ -92,7 +92,7 @@ namespace libPUF
 		}
 		public override bool Equals(object obj)
 		{
-			if (obj.GetType() != GetType()) return false;
+			if (obj == null || obj.GetType() != GetType()) return false;
 			return this == (HitCriteria)obj;
 		}
 		/// <summary>
