@@ -206,7 +206,7 @@ namespace libPUF
 		}
 		public override bool Equals(object obj)
 		{
-			if (obj.GetType() != GetType()) return false;
+			if (obj == null || obj.GetType() != GetType()) return false;
 			return this == (ModificationList)obj;
 		}
 		public override int GetHashCode()
