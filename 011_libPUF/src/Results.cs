@@ -257,7 +257,7 @@ namespace libPUF
 
 		public override bool Equals(object obj)
 		{
-			if(obj.GetType()!=this.GetType()) return false;
+			if(obj==null || obj.GetType()!=this.GetType()) return false;
 			return this==(libPUF.Results) obj;
 		}
 
