@@ -106,7 +106,7 @@ namespace libPUF
 
 		public override bool  Equals(object obj)
 		{
-			if(obj.GetType() != GetType())
+			if(obj == null || obj.GetType() != GetType())
 				return false;
 			
 			return this == (SequenceTagHit)obj;
