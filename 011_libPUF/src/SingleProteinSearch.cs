@@ -167,7 +167,7 @@ namespace libPUF
 
 		public override bool Equals(object obj)
 		{
-			if (obj.GetType() != this.GetType())
+			if (obj == null || obj.GetType() != this.GetType())
 				return false;
 
 			return (this == ((SingleProteinSearch) obj));
