@@ -166,7 +166,7 @@ namespace libPUF
         public override bool Equals(object obj)
         {
             // Only objects of exactly the same runtime type can be equal.
-            if (obj.GetType() != this.GetType())
+            if (obj == null || obj.GetType() != this.GetType())
                 return false;
 
             return (this == ((SingleProteinSearchParameters) obj));
