@@ -232,9 +232,9 @@ namespace libPUF
 		/// <param name="obj"></param>
 		public override bool  Equals(object obj)
 		{
-			// obj must not be null. The runtime types must match exactly, so a subclass instance
-			// never equals this one.
-			if(obj.GetType() != GetType())
+			// A null obj is never equal. The runtime types must match exactly, so a subclass
+			// instance never equals this one.
+			if(obj == null || obj.GetType() != GetType())
 				return false;
 			
 			return this == (StandardHit)obj;
