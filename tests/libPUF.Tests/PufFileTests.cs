@@ -71,6 +71,20 @@ namespace libPUF.Tests
         }
 
         [Fact]
+        public void CopyOfADataSetSavesAndOpens()
+        {
+            var ds = new DataSet("me", "web_account");
+            string path = Path.Combine(_dir, "copy.puf");
+
+            new DataSet(ds).SavePuf(path);
+            var back = new DataSet();
+            back.OpenPuf(path);
+
+            Assert.Equal("me", back.Owner);
+            Assert.Equal("web_account", back.Type);
+        }
+
+        [Fact]
         public void OpenPufOfNonPufXmlThrowsInvalidPuf()
         {
             string path = Path.Combine(_dir, "bad.puf");
