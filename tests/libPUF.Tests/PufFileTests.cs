@@ -85,6 +85,16 @@ namespace libPUF.Tests
         }
 
         [Fact]
+        public void ExperimentKeepsASearchWithIdZeroWhenAnotherIsAdded()
+        {
+            var exp = new Experiment(1, "sample.raw");
+            exp.Searches.Add(new SequenceTagSearch { ID = 0 });
+            exp.Searches.Add(new GRBMSearch());
+
+            Assert.Equal(2, exp.Searches.Count);
+        }
+
+        [Fact]
         public void OpenPufOfNonPufXmlThrowsInvalidPuf()
         {
             string path = Path.Combine(_dir, "bad.puf");
