@@ -110,6 +110,16 @@ namespace libPUF.Tests
             var ex = Assert.Throws<OldPufException>(() => new DataSet().OpenPuf(path));
         }
 
+        [Fact]
+        public void OpenPufReadsACommentWrittenWithStartAndEndTags()
+        {
+            string path = Path.Combine(_dir, "comment.puf");
+            File.WriteAllText(path, "<data_set version=\"1.1\" owner=\"a\" type=\"b\"><ms-ms_experiment id=\"1\" source=\"s.raw\"><comment></comment></ms-ms_experiment></data_set>");
+            var back = new DataSet();
+            back.OpenPuf(path);
+            Assert.Equal("s.raw", back.Experiments.Cast<Experiment>().Single().Source);
+        }
+
         [Theory]
         [InlineData("<data_set version=\"1.1\"/>", 0)]
         [InlineData("<data_set version=\"1.0\"/>", -1)]
