@@ -53,7 +53,7 @@ namespace TopDown.Viewer.Shared.Controls
 
         private static void OnLengthChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
-            (o as UIElement)?.InvalidateVisual();
+            (o as UIElement)?.InvalidateMeasure();
         }
 
         #endregion
