@@ -65,6 +65,9 @@ namespace TopDown.Viewer.Tests
             var isoform = Assert.Single(provider.GetIsoformResultSummary(entries[0].Id, fileIds, setIds, set.ScoreTypes.ToList(), 0.05, true));
             var proteoform = Assert.Single(provider.GetProteoformResultSummary(isoform.IsoformId, fileIds, setIds, 0.05, true));
             Assert.Equal("B", Assert.Single(proteoform.MatchingFragmentIons).IonType.Id);
+            // a proteoform above the cutoff is left out: an entry within 5% whose proteoform is not within 1%
+            var looser = Assert.Single(provider.GetIsoformResultSummary(entries.First(e => e.GlobalQValue > 0.01).Id, fileIds, setIds, set.ScoreTypes.ToList(), 0.05, true));
+            Assert.Empty(provider.GetProteoformResultSummary(looser.IsoformId, fileIds, setIds, 0.01, true));
             var detail = provider.GetProteoformResult(proteoform.HitId);
             Assert.Equal("B", Assert.Single(detail.MatchingFragmentIons).IonType.Id);
             // the hit's detail names the proteoform its Proteoform-level confidence points at, with that proteoform's range
