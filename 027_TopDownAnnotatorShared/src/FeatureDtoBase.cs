@@ -1,3 +1,4 @@
+using System.Globalization;
 using SQLite;
 using TopDown.Biochemistry;
 using TopDown.Proteomics;
@@ -94,9 +95,9 @@ class FeatureDtoBase: IProteinFeature
         // the mass as text.
         if (Type == ProteinFeatureType.ReplacementMass)
         {
-            // double.Parse uses the current culture and throws FormatException on text that is not
+            // double.Parse uses the invariant culture and throws FormatException on text that is not
             // a number.
-            modification = new CustomMassModification(double.Parse(ReplacementSequence));
+            modification = new CustomMassModification(double.Parse(ReplacementSequence, CultureInfo.InvariantCulture));
             return true;
         }
         modification = null;
