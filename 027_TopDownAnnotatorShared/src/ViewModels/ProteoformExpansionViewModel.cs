@@ -537,9 +537,9 @@ public class ProteoformExpansionViewModel : ViewModelBase
         }
         if(IsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula != null)
         {
-            // The formula is upper-cased and written back before parsing, so both the stored text
-            // and the later name use the upper-case form.
-            string chemForm = IsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula.ToUpper();
+            // The formula is written back before parsing, so both the stored text and the later
+            // name use the form as entered.
+            string chemForm = IsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula;
             IsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula = chemForm;
 
             // The formula's own mass is checked only when no nonzero mass was entered. A formula
@@ -549,7 +549,7 @@ public class ProteoformExpansionViewModel : ViewModelBase
             {
                 try
                 {
-                    if (ChemicalFormula.ParseString(IsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula.ToUpper().AsSpan(), InformationProvider).GetMass(MassType.Monoisotopic) == 0)
+                    if (ChemicalFormula.ParseString(IsoformViewModel.SelectedAminoAcidViewModel.NewCustomModificationChemicalFormula.AsSpan(), InformationProvider).GetMass(MassType.Monoisotopic) == 0)
                     {
                         enter = false;
                         MessageBox.Show("Error: Cannot create chemical formula with mass of 0.");
