@@ -345,6 +345,8 @@ namespace TopDown.Annotator.Shared
                 {
                     if (!item.IsSelected)
                         modifiedList.Add(item);
+                    else
+                        SelectedIsoformViewModel.SelectedAminoAcidViewModel.SelectedCustomModificationCollection.Remove(item);
                 }
 
                 // Both collections are rebuilt from the same survivors to keep them identical.
@@ -353,6 +355,7 @@ namespace TopDown.Annotator.Shared
                 SelectedIsoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.AddRange(modifiedList);
                 SelectedIsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Clear();
                 SelectedIsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.AddRange(modifiedList);
+                SelectedIsoformViewModel.SelectedAminoAcidViewModel.SelectedCustomModificationCollectionCount = SelectedIsoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Where(x => x.IsSelected == true).Count();
             }
         }
         private void SelectedProteoformViewModel_CustomModification_ListView_KeyDown(object sender, KeyEventArgs e)
@@ -365,6 +368,8 @@ namespace TopDown.Annotator.Shared
                 {
                     if (!item.IsSelected)
                         modifiedList.Add(item);
+                    else
+                        SelectedProteoformViewModel.SelectedAminoAcidViewModel.SelectedCustomModificationCollection.Remove(item);
                 }
 
                 // The same rebuild as for the isoform list, applied to the selected proteoform's
@@ -373,6 +378,7 @@ namespace TopDown.Annotator.Shared
                 SelectedProteoformViewModel.SelectedAminoAcidViewModel.ModificationLists.CustomModifications.AddRange(modifiedList);
                 SelectedProteoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Clear();
                 SelectedProteoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.AddRange(modifiedList);
+                SelectedProteoformViewModel.SelectedAminoAcidViewModel.SelectedCustomModificationCollectionCount = SelectedProteoformViewModel.SelectedAminoAcidViewModel.CustomModificationCollection.Where(x => x.IsSelected == true).Count();
             }
         }
         #endregion
