@@ -63,6 +63,28 @@ public class WriterTests
     }
 
     [Fact]
+    public void UniProtXmlWriter_WritesACustomMonomerSubstitution()
+    {
+        string path = Path.Combine(Path.GetTempPath(), $"annotator-{Guid.NewGuid():N}.xml");
+        try
+        {
+            var entry = new ProteinEntry("P12345", "GENE1", "Test protein", 9606);
+            var substitution = ProteinFeature.CreateRangeProteinFeature(4, 4, ProteinFeatureType.MonomerSubstitutionCustom);
+            substitution.ReplacementSequence = "W";
+            ((ProteinIsoform)entry.CreateIsoform("P12345", "Test protein", "MASCKLSTCW")).Features = new List<IProteinFeature> { substitution };
+            new UniProtXmlWriter().WriteEntries(new[] { entry }, path, TopDown.InMemoryCoreInformationProvider.CreateFromEmbedded());
+
+            var read = new UniProtXmlParser().Parse(path).Single();
+            Assert.Equal("MASCKLSTCW", read.Sequence);
+            Assert.Contains(read.Features, x => x.Description == "W" && x.StartPosition == 5);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
     public void ProformaFastaWriter_WritesNumberedRecordsTheFastaParserReadsBack()
     {
         string path = Path.Combine(Path.GetTempPath(), $"annotator-{Guid.NewGuid():N}.fastp");
