@@ -40,6 +40,7 @@ public class WriterTests
         {
             var provider = TopDown.InMemoryCoreInformationProvider.CreateFromEmbedded();
             new UniProtXmlWriter().WriteEntries(new[] { Entry() }, path, provider);
+            Assert.Equal("http://uniprot.org/uniprot", System.Xml.Linq.XDocument.Load(path).Root!.Name.NamespaceName);
 
             var read = new UniProtXmlParser().Parse(path).Single();
             Assert.Equal("P12345", read.AccessionNumbers.Single());
