@@ -19,8 +19,8 @@ namespace TopDown.BasicSearch.HighThroughput
 
         public bool Evaluate(TargetFragmentCoveragesPair targetFragmentCoveragesPair)
         {
-            // A target with no coverages never passes, and Min would throw on an empty sequence.
-            if (targetFragmentCoveragesPair.FragmentCoverages.Count == 0)
+            // A target with no hits never passes, and Min would throw on an empty sequence.
+            if (!targetFragmentCoveragesPair.FragmentCoverages.SelectMany(f => f.Hits).Any())
                 return false;
 
             return targetFragmentCoveragesPair.FragmentCoverages.SelectMany(f => f.Hits).Min(h => h.CScore) >= _minCScore;
