@@ -18,8 +18,8 @@ namespace TopDown.BasicSearch.HighThroughput
 
         public bool Evaluate(TargetFragmentCoveragesPair targetFragmentCoveragesPair)
         {
-            // No coverages means no pass, and avoids Min on an empty sequence.
-            if (targetFragmentCoveragesPair.FragmentCoverages.Count == 0)
+            // No hits means no pass, and avoids Min on an empty sequence.
+            if (!targetFragmentCoveragesPair.FragmentCoverages.SelectMany(f => f.Hits).Any())
                 return false;
 
             return targetFragmentCoveragesPair.FragmentCoverages.SelectMany(f => f.Hits).Min(h => h.ExpectedValueScore) <= _maxEValue;
