@@ -1200,7 +1200,7 @@ namespace ThermoFisher.LargeMoleculePeakDetectors
                     double upperLeftEdge = upperTime - upperWidth;
                     double upperRightEdge = upperTime + upperWidth;
                     double pairLowerY = lowerIntensity + upperIntensity * Math.Exp(-Math.Pow((upperTime - lowerTime) / upperWidth, 2));
-                    double pairUpperY = upperIntensity + lowerIntensity * Math.Exp(-Math.Pow((upperTime - lowerTime) / upperWidth, 2));
+                    double pairUpperY = upperIntensity + lowerIntensity * Math.Exp(-Math.Pow((upperTime - lowerTime) / lowerWidth, 2));
                     bool okay = true;
                     double derivative0;
                     double derivative1 = 0.0;
