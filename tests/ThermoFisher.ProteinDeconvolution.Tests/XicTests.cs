@@ -60,8 +60,10 @@ namespace ThermoFisher.ProteinDeconvolution.Tests
             return path;
         }
 
-        [Fact]
-        public void GenerateXICs_OverRawFile_FindsTheElutionPeakOfTheDeconvolvedMass()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void GenerateXICs_OverRawFile_FindsTheElutionPeakOfTheDeconvolvedMass(bool withRtRange)
         {
             double[] times = Enumerable.Range(0, 61).Select(i => i * 0.2).ToArray();
             string path = WriteRawFile(times);
@@ -71,7 +73,8 @@ namespace ThermoFisher.ProteinDeconvolution.Tests
                 raw.SelectInstrument(Device.MS, 1);
 
                 var access = new ProteinDeconvolutionAccess<MethodReSpect, CollectionGroupResultData<ItemResultDataReSpect>>();
-                access.SpecifyRTRange(5.0, 7.0);
+                if (withRtRange)
+                    access.SpecifyRTRange(5.0, 7.0);
                 access.SetInputSpectrum(ScanAt(ApexTime));
                 access.SetParameters(new MethodReSpect { InputMzLow = 1000, InputMzHigh = 1600 });
                 access.Deconvolve();
@@ -87,7 +90,8 @@ namespace ThermoFisher.ProteinDeconvolution.Tests
                 Assert.NotNull(xic.Peak);
                 Assert.InRange(xic.Peak.Apex.RetentionTime, ApexTime - 0.25, ApexTime + 0.25);
                 Assert.InRange(xic.RT, ApexTime - 0.25, ApexTime + 0.25);
-                Assert.True(xic.Area > 0);
+                // Without an RT range the peak and RT are reported but no area is summed.
+                Assert.Equal(withRtRange, xic.Area > 0);
             }
             finally
             {
