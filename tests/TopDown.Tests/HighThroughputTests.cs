@@ -84,6 +84,12 @@ public class HighThroughputTests
         Assert.False(new CScoreHTCondition(-1).Evaluate(pair));
         Assert.False(new NumHitsHTCondition(0).Evaluate(pair));
         Assert.True(new NotHTCondition(new NumHitsHTCondition(0)).Evaluate(pair));
+
+        // A coverage that holds no hits passes no score condition either.
+        var noHits = new TargetFragmentCoveragesPair(new Target(), new List<FragmentCoverage> { new FragmentCoverage() });
+        Assert.False(new PScoreHTCondition(1).Evaluate(noHits));
+        Assert.False(new EValueHTCondition(1e9).Evaluate(noHits));
+        Assert.False(new CScoreHTCondition(-1).Evaluate(noHits));
     }
 
     [Fact]
