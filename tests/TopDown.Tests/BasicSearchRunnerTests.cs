@@ -109,6 +109,30 @@ public class BasicSearchRunnerTests
     }
 
     [Fact]
+    public void RunSingleCandidate_OnABiomarkerRunner_ScoresTheCandidate()
+    {
+        var parameters = SearchParameters.GetDefaultSearchParameters();
+        parameters.AbsoluteMass = false;
+        parameters.Biomarker = true;
+
+        FragmentCoverage single = Runner(parameters, Known).RunSingleCandidate(OldTarget(7, new ChemicalProteoform(Known)), new ChemicalProteoform(Known));
+
+        Assert.Equal(2 * (Known.Length - 2), single.MatchingFragmentsCount);
+    }
+
+    [Fact]
+    public void RunSingleCandidate_WithTwoPrecursorsInTolerance_GivesOneCoverage()
+    {
+        var target = OldTarget(7, new ChemicalProteoform(Known));
+        // A second intact mass 0.01 Da away from the first, both within the precursor tolerance.
+        target.CreateAndAddMapping(new SpectrumSummary(1, 1, null), new StoredMass(target.Precursors.Single().Mass + 0.01, 1e6));
+
+        FragmentCoverage single = Runner(AbsoluteMass(), Known).RunSingleCandidate(target, new ChemicalProteoform(Known));
+
+        Assert.Equal(2 * (Known.Length - 2), single.MatchingFragmentsCount);
+    }
+
+    [Fact]
     public void RunSearch_WithoutALambdaModel_GivesNoCScore()
     {
         var runner = new BasicSearchRunner(AbsoluteMass(), Provider, Candidates(Known), null);
