@@ -2357,8 +2357,11 @@ where q.AggregationLevel = :level;";
 		public void RemoveMetadata(string key, string table, int externalId)
 		{
 			var pair = GetMetadataAux(key, table, externalId);
-			// The pair is deleted through the stateful Session.
-			Session.Delete(pair);
+			// The pair is deleted through the stateful Session; nothing is deleted when no pair is stored.
+			if (pair != null)
+			{
+				Session.Delete(pair);
+			}
 		}
 	        #region Core information contract (the built ICoreInformationProvider's members over the lookups above)
 
