@@ -20,9 +20,9 @@ namespace TopDown.Database.ResultDataSet
             CompositeId().KeyProperty(x => x.ModificationSetId, k => k.ColumnName("ModificationSetId").Access.BackingField())
                          .KeyProperty(x => x.ModificationId, k => k.ColumnName("Id").Access.BackingField());
 
-            // Cascade.All means saving, updating or deleting a modification does the same to its
-            // referenced type, even when other modifications share that type.
-            References(x => x.ModType).Column("ModificationTypeId").Cascade.All();
+            // Cascade.SaveUpdate means saving or updating a modification does the same to its
+            // referenced type; deleting it leaves the shared type in place.
+            References(x => x.ModType).Column("ModificationTypeId").Cascade.SaveUpdate();
             Map(x => x.Name).Access.BackingField();
             Map(x => x.Formula).Access.BackingField();
             Map(x => x.AverageMass).Column("MassAverage").Access.BackingField();
