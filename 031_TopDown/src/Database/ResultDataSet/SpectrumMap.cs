@@ -24,11 +24,11 @@ namespace TopDown.Database.ResultDataSet
             // Detection type must be set; a null value fails on insert.
             Map(x => x.DetectionType).CustomType<EnumType<DetectionType>>().Not.Nullable();
             // Inverse means the scan header side owns the ScanHeaderToSpectrum link rows; changing
-            // only this collection writes no links. Saves cascade to headers.
+            // only this collection writes no links. Saves cascade to headers, deletes do not.
             HasManyToMany(x => x.ScanHeaders)
                 .Table("ScanHeaderToSpectrum")
                 .ParentKeyColumn("SpectrumId")
-                .ChildKeyColumn("ScanHeaderId").Not.LazyLoad().Fetch.Subselect().Cascade.All().Inverse();
+                .ChildKeyColumn("ScanHeaderId").Not.LazyLoad().Fetch.Subselect().Cascade.SaveUpdate().Inverse();
 
             // Data arrays load eagerly for all spectra in one subselect; with no cascade they must
             // be saved separately.
