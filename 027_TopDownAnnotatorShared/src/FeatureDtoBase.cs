@@ -95,9 +95,14 @@ class FeatureDtoBase: IProteinFeature
         // the mass as text.
         if (Type == ProteinFeatureType.ReplacementMass)
         {
-            // double.Parse uses the invariant culture and throws FormatException on text that is not
-            // a number.
-            modification = new CustomMassModification(double.Parse(ReplacementSequence, CultureInfo.InvariantCulture));
+            // The mass text is read with the invariant culture; text that is not a number gives false.
+            if (!double.TryParse(ReplacementSequence, NumberStyles.Float, CultureInfo.InvariantCulture, out double mass))
+            {
+                modification = null;
+                return false;
+            }
+
+            modification = new CustomMassModification(mass);
             return true;
         }
         modification = null;
