@@ -49,4 +49,15 @@ public class DiagramAndMessagingTests
         Assert.InRange(kde.XValues[top], 9.8, 10.3);
         Assert.Equal(kde.XValues.Length, kde.YValues.Length);
     }
+
+    [Fact]
+    public void Kde_DefaultBandwidthSeparatesTwoClusters()
+    {
+        var data = Enumerable.Repeat(10.0, 50).Concat(Enumerable.Repeat(12.0, 50)).ToArray();
+
+        var kde = KdeCreator.CreateKde(data);
+
+        double At(double x) => kde.YValues[Array.IndexOf(kde.XValues, kde.XValues.OrderBy(v => Math.Abs(v - x)).First())];
+        Assert.True(At(11.0) < 0.5 * At(10.0));
+    }
 }
