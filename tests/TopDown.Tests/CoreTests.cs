@@ -180,6 +180,15 @@ public class ModificationHashTests
 
         Assert.Empty(ProteomicsUtility.CreateModificationsFromHash(""));
     }
+
+    [Fact]
+    public void ProFormaString_KeepsTheDecimalsOfACustomMass()
+    {
+        var proteoform = new TopDown.Proteomics.ChemicalProteoform("PEPTIDE");
+        proteoform.AddModification(3, new CustomMassModification(15.9949));
+
+        Assert.Equal("PEPT[+15.9949]IDE", proteoform.GetProFormaString());
+    }
 }
 
 public class MathUtilityTests
