@@ -1632,6 +1632,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                 // current selected trace and its intensity range.
                 if (_displayXPositionMarker)
                     AddXPositionMarker();
+                else
+                    _plot.RemoveMarker(XPositionMarkerName);
 
                 // Headers are reapplied each draw because the header manager may have been
                 // replaced by ClearHeaders.
