@@ -112,7 +112,7 @@ namespace libPUF
 		}
 
 		/// <summary>
-		/// SearchParameters must be set; it is cloned, while Results is assigned as is. Setting ID
+		/// SearchParameters is cloned when set, while Results is assigned as is. Setting ID
 		/// here fires no event, because the new search has no subscribers yet.
 		/// </summary>
 		public override object Clone()
@@ -122,7 +122,7 @@ namespace libPUF
                 ID = this.ID,
                 Type = this.Type,
                 Comment = this.Comment,
-                SearchParameters = (SingleProteinSearchParameters) this.SearchParameters.Clone(),
+                SearchParameters = this.SearchParameters == null ? null : (SingleProteinSearchParameters) this.SearchParameters.Clone(),
                 Results = this.Results
             };
 		}
