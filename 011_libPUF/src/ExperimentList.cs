@@ -81,8 +81,10 @@ namespace libPUF
         /// </summary>
         public void exp_IDChanged(Experiment sender, int oldID, int newID)
         {
-            this._hash.Remove(oldID);
+            if (newID == oldID)
+                return;
             this._hash.Add(newID, sender);
+            this._hash.Remove(oldID);
         }
 
         /// <summary>
