@@ -130,9 +130,9 @@ namespace TopDown.Thermo.Discoverer
             // The mass type string is compared case-insensitively; anything other than
             // monoisotopic becomes average.
             retObj.IntactMassType = PrecursorMassType.ToString().ToLower() == "monoisotopic" ? libPUF.MassType.monoisotopic : libPUF.MassType.average;
-            // The intact tolerance is always written in daltons and the fragment tolerance always
-            // in ppm, whatever unit the user chose.
-            retObj.IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.Da);
+            // The intact tolerance is written in the unit the user chose and the fragment tolerance,
+            // limited to ppm, in ppm.
+            retObj.IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, PrecursorSearchWindow.Value.Unit == MassToleranceUnit.Ppm ? libPUF.MassUnit.ppm : libPUF.MassUnit.Da);
             retObj.FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.ppm);
             retObj.FragmentMassType = libPUF.MassType.monoisotopic;
             retObj.Database = new libPUF.Warehouse(Path.GetFileNameWithoutExtension(SQliteDatabase.Value), Path.GetFileNameWithoutExtension(SQliteDatabase.Value));
