@@ -108,13 +108,12 @@ namespace TopDown.Thermo.Discoverer
         protected override ISearchParameters CreatePufSearchParameters()
         {
             #region Search parameters
-            // The precursor tolerance is always given as Dalton and the fragment tolerance as ppm,
-            // whatever unit the setting carries. A precursor of 10 ppm would therefore be read as
-            // 10 Da.
+            // The precursor tolerance is given in the unit the setting carries and the fragment
+            // tolerance, limited to ppm, as ppm.
             var p = new AbsoluteMassSearchParameters
             {
                 IntactMassType = libPUF.MassType.monoisotopic,
-                IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, libPUF.MassUnit.Da),
+                IntactTolerance = new libPUF.Tolerance(PrecursorSearchWindow.Value.Tolerance, PrecursorSearchWindow.Value.Unit == global::Thermo.Magellan.MassSpec.MassToleranceUnit.Ppm ? libPUF.MassUnit.ppm : libPUF.MassUnit.Da),
                 FragmentTolerance = new libPUF.Tolerance(FragmentTolerance.Value.Tolerance, libPUF.MassUnit.ppm),
                 FragmentMassType = libPUF.MassType.monoisotopic,
                 Database = new Warehouse(System.IO.Path.GetFileNameWithoutExtension(SQliteDatabase.Value), System.IO.Path.GetFileNameWithoutExtension(SQliteDatabase.Value)),
