@@ -97,6 +97,16 @@ namespace TopDown.Viewer.Shared.Controls
             {
                 this.LoadPlotModel(this.PlotModel, this.Spectrum);
             }
+
+            if (this.Layers != null)
+            {
+                foreach (var layer in this.Layers)
+                {
+                    this.AddLayer(layer);
+                }
+
+                this.RaisePlotModelsUpdated();
+            }
         }
 
         internal PlotModel PlotModel
@@ -156,7 +166,7 @@ namespace TopDown.Viewer.Shared.Controls
         private static void LayersPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var viewer = d as SpectrumViewer;
-            if (viewer != null)
+            if (viewer != null && viewer.PlotModel != null)
             {
                 // This runs only when a new collection is assigned. Adding to or removing from the
                 // same collection does not redraw. A null collection leaves existing layers in
