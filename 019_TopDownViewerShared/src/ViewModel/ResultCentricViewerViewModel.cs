@@ -402,6 +402,7 @@ namespace TopDown.Viewer.Shared.ViewModel
         private async Task<ICollectionView> UpdateEntries()
         {
             ICollectionView view = null;
+            int loadVersion = ++_entryLoadVersion;
 
             try
             {
@@ -452,14 +453,15 @@ namespace TopDown.Viewer.Shared.ViewModel
                     ApplyEntryFilter(view, false);
 
                 // The "as" cast yields null for a null view or another source type, and in that
-                // case the selection is left alone.
+                // case, or when a newer load has started since, the selection is left alone.
                 var source = view?.SourceCollection as ObservableCollection<ProteinEntryResultInfo>;
-                if (source != null)
+                if (source != null && loadVersion == _entryLoadVersion)
                     SelectedProteinEntryResult = source.FirstOrDefault();
             }
             finally
             {
-                IsLoadingEntries = false;
+                if (loadVersion == _entryLoadVersion)
+                    IsLoadingEntries = false;
             }
             return view;
         }
@@ -795,6 +797,7 @@ namespace TopDown.Viewer.Shared.ViewModel
         public const string IsLoadingEntriesPropertyName = "IsLoadingEntries";
 
         private bool _isLoadingEntries = false;
+        private int _entryLoadVersion = 0;
 
         /// <summary>
         /// Sets and gets the IsLoadingEntries property.
