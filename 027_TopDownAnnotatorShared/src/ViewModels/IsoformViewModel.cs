@@ -353,7 +353,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                                     }
                                     else if (x.MonoMass != null)
                                     {
-                                        proteinFeatures.Add(AnnotatorProteinFeature.CreateCustomModificationMass(v.Index, v.Index, x.MonoMass.ToString(), null, x.IsAlwaysPresent, x.ModName));
+                                        proteinFeatures.Add(AnnotatorProteinFeature.CreateCustomModificationMass(v.Index, v.Index, x.MonoMass.Value.ToString(System.Globalization.CultureInfo.InvariantCulture), null, x.IsAlwaysPresent, x.ModName));
                                     }
                                 }
                             }
