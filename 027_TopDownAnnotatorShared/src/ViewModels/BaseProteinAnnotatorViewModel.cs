@@ -639,8 +639,8 @@ namespace TopDown.Annotator.Shared.ViewModels
                                 if (aminoAcidViewModel.SelectedCustomModificationCollection == null) { aminoAcidViewModel.SelectedCustomModificationCollection = new ObservableCollection<CustomModificationViewModel>(); }
 
                                 CustomModificationViewModel customModificationViewModel = new CustomModificationViewModel();
-                                customModificationViewModel.AveMass = Convert.ToDouble(feature.ReplacementSequence);
-                                customModificationViewModel.MonoMass = Convert.ToDouble(feature.ReplacementSequence);
+                                customModificationViewModel.AveMass = Convert.ToDouble(feature.ReplacementSequence, System.Globalization.CultureInfo.InvariantCulture);
+                                customModificationViewModel.MonoMass = Convert.ToDouble(feature.ReplacementSequence, System.Globalization.CultureInfo.InvariantCulture);
                                 customModificationViewModel.Formula = "";
                                 customModificationViewModel.ModDescription = $"{customModificationViewModel.MonoMass}";
                                 // Falls back to the mass text when the feature has no description.
