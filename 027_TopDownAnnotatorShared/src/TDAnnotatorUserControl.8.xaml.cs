@@ -79,7 +79,7 @@ namespace TopDown.Annotator.Shared
                             }
                             else
                             {
-                                listOfFeatures.Add(ProteinFeature.CreateCustomModificationMass(j, j, ((Modification)item.Modification).MonoisotopicMass.ToString(), name: item.Modification.Name));
+                                listOfFeatures.Add(ProteinFeature.CreateCustomModificationMass(j, j, ((Modification)item.Modification).MonoisotopicMass.ToString(System.Globalization.CultureInfo.InvariantCulture), name: item.Modification.Name));
                                 AppliedModificationDictionary.Add(j + "_" + item.Modification.ModificationSetId + "_" + item.Modification.ModificationId);
                             }
                         }
@@ -128,7 +128,7 @@ namespace TopDown.Annotator.Shared
                                 // formula-based.
                                 if (customMod.MonoMass != null)
                                 {
-                                    newlistOfFeatures.Add(ProteinFeature.CreateCustomModificationMass(aminoAcidViewModel.Index, aminoAcidViewModel.Index, Convert.ToString(customMod.MonoMass), null, customMod.IsAlwaysPresent, customMod.ModName));
+                                    newlistOfFeatures.Add(ProteinFeature.CreateCustomModificationMass(aminoAcidViewModel.Index, aminoAcidViewModel.Index, Convert.ToString(customMod.MonoMass, System.Globalization.CultureInfo.InvariantCulture), null, customMod.IsAlwaysPresent, customMod.ModName));
                                 }
                                 else //custom modification formula
                                 {
