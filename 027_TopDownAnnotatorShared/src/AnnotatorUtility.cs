@@ -273,7 +273,7 @@ namespace TopDown.Annotator.Shared
                                                 {
                                                     encodedModPositions.Add(encodedModPosition);
                                                     proteinFeatures.Add(ProteinFeature.CreateCustomModificationMass(startIndex + indexMod.Index, startIndex + indexMod.Index,
-                                                            residueMod.GetDeltaMass(MassType.Monoisotopic).ToString(),
+                                                            residueMod.GetDeltaMass(MassType.Monoisotopic).ToString(System.Globalization.CultureInfo.InvariantCulture),
                                                             null, false, customMassModification.Name));
                                                 }
                                             }
