@@ -813,7 +813,7 @@ namespace TopDown.Annotator.Shared.ViewModels
         private void AddAllModificationPtmsCommandAux(AnnotatorModification selectedModification)
         {
             // There is no null check on the argument here, unlike the type-level commands.
-            foreach (var fsModVM in EditorActiveFeatureSetModsPerAminoAcid[selectedModification.Modification.AllowedResidueSymbols.First() - 65])
+            foreach (var fsModVM in selectedModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
             {
                 // Only the "add" command for a single modification also compares names. The remove
                 // and reset commands switch every entry that shares its id and set.
@@ -833,7 +833,7 @@ namespace TopDown.Annotator.Shared.ViewModels
 
         private void RemoveAllModificationPtmsCommandux(AnnotatorModification selectedModification)
         {
-            foreach (var fsModVM in EditorActiveFeatureSetModsPerAminoAcid[selectedModification.Modification.AllowedResidueSymbols.First() - 65])
+            foreach (var fsModVM in selectedModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
             {
                 if (fsModVM.Modification.ModificationId == selectedModification.Modification.ModificationId &&
                     fsModVM.Modification.ModificationSetId == selectedModification.Modification.ModificationSetId)
@@ -847,7 +847,7 @@ namespace TopDown.Annotator.Shared.ViewModels
 
         private void ReturnToOriginalModificationPtmsCommandAux(AnnotatorModification selectedModification)
         {
-            foreach (var fsModVM in EditorActiveFeatureSetModsPerAminoAcid[selectedModification.Modification.AllowedResidueSymbols.First() - 65])
+            foreach (var fsModVM in selectedModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
             {
                 if (fsModVM.Modification.ModificationId == selectedModification.Modification.ModificationId &&
                     fsModVM.Modification.ModificationSetId == selectedModification.Modification.ModificationSetId)
