@@ -43,6 +43,19 @@ namespace ThermoFisher.ProteinDeconvolution.Tests
         }
 
         [Fact]
+        public void Deconvolve_MassSeenAtTwoChargeStates_GetsAFiniteScore()
+        {
+            var access = new ProteinDeconvolutionAccess<MethodReSpect, CollectionGroupResultData<ItemResultDataReSpect>>();
+            access.SetInputSpectrum(SimulatedSpectra.Profile(20000, zLow: 19, zHigh: 20));
+            access.SetParameters(new MethodReSpect { InputMzLow = 700, InputMzHigh = 2000, LowNumberAdjacentCharges = 2 });
+            access.Deconvolve();
+
+            var result = Assert.Single(access.GetDeconvolutionResults());
+            Assert.Equal(2, result.ItemResultDataList.Count);
+            Assert.True(double.IsFinite(result.Score));
+        }
+
+        [Fact]
         public void Deconvolve_EmptySpectrum_IsRefusedAndReportsTheMissingSpectrum()
         {
             var spectrum = new Spectrum { IsCentroid = false, Position = new(), Intensity = new() };

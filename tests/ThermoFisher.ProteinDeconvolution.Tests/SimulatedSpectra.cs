@@ -12,17 +12,17 @@ namespace ThermoFisher.ProteinDeconvolution.Tests
 
         /// <summary>
         /// Profile spectrum of one protein of neutral mass <paramref name="mass"/>: one Gaussian peak per charge
-        /// state (FWHM 0.5 m/z) at (mass + z * proton) / z, charges 12 to 26 under a Gaussian envelope, sampled
+        /// state (FWHM 0.5 m/z) at (mass + z * proton) / z, charges zLow to zHigh (12 to 26 by default) under a Gaussian envelope, sampled
         /// every 0.02 m/z over 700 to 2000.
         /// </summary>
-        internal static Spectrum Profile(double mass, double scale = 1e6)
+        internal static Spectrum Profile(double mass, double scale = 1e6, int zLow = 12, int zHigh = 26)
         {
             var spectrum = new Spectrum { IsCentroid = false, Position = new List<double>(), Intensity = new List<double>() };
             double sigma = 0.5 / 2.3548;
             for (double mz = 700; mz <= 2000; mz += 0.02)
             {
                 double y = 10;
-                for (int z = 12; z <= 26; z++)
+                for (int z = zLow; z <= zHigh; z++)
                 {
                     double centre = (mass + z * Proton) / z;
                     double d = mz - centre;
