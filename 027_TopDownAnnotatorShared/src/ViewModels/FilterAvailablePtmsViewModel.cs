@@ -753,7 +753,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 {
                     // Lookups cover every allowed residue of the modification that has an entry in
                     // the active set, so the state changes on each of those residues.
-                    foreach (var modificatonVM in annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
+                    foreach (var modificatonVM in ActiveSetModsOnAllowedResidues(annotatorModification))
                     {
                         // Type-level matching uses id and set but not name. Custom modifications
                         // that share an id are all switched together.
@@ -777,7 +777,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 modificationType.CurrentAnnotations = 0;
                 foreach (var annotatorModification in modificationType.Modifications)
                 {
-                    foreach (var modificatonVM in annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
+                    foreach (var modificatonVM in ActiveSetModsOnAllowedResidues(annotatorModification))
                     {
                         if (modificatonVM.Modification.ModificationId == annotatorModification.Modification.ModificationId &&
                             modificatonVM.Modification.ModificationSetId == annotatorModification.Modification.ModificationSetId)
@@ -797,7 +797,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 modificationType.CurrentAnnotations = modificationType.OriginalAnnotations;
                 foreach (var annotatorModification in modificationType.Modifications)
                 {
-                    foreach (var modificatonVM in annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
+                    foreach (var modificatonVM in ActiveSetModsOnAllowedResidues(annotatorModification))
                     {
                         if (modificatonVM.Modification.ModificationId == annotatorModification.Modification.ModificationId &&
                             modificatonVM.Modification.ModificationSetId == annotatorModification.Modification.ModificationSetId)
@@ -813,7 +813,7 @@ namespace TopDown.Annotator.Shared.ViewModels
         private void AddAllModificationPtmsCommandAux(AnnotatorModification selectedModification)
         {
             // There is no null check on the argument here, unlike the type-level commands.
-            foreach (var fsModVM in selectedModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
+            foreach (var fsModVM in ActiveSetModsOnAllowedResidues(selectedModification))
             {
                 // Only the "add" command for a single modification also compares names. The remove
                 // and reset commands switch every entry that shares its id and set.
@@ -833,7 +833,7 @@ namespace TopDown.Annotator.Shared.ViewModels
 
         private void RemoveAllModificationPtmsCommandux(AnnotatorModification selectedModification)
         {
-            foreach (var fsModVM in selectedModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
+            foreach (var fsModVM in ActiveSetModsOnAllowedResidues(selectedModification))
             {
                 if (fsModVM.Modification.ModificationId == selectedModification.Modification.ModificationId &&
                     fsModVM.Modification.ModificationSetId == selectedModification.Modification.ModificationSetId)
@@ -845,9 +845,17 @@ namespace TopDown.Annotator.Shared.ViewModels
             SelectedIncludedModficationType.CurrentAnnotations = SelectedIncludedModficationType.Modifications.Sum(x => x.CurrentAnnotations);
         }
 
+        /// <summary>
+        /// The active set's entries on every allowed residue of the modification that has an entry there.
+        /// </summary>
+        private IEnumerable<PointModificationRoleViewModel> ActiveSetModsOnAllowedResidues(AnnotatorModification annotatorModification)
+        {
+            return annotatorModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]);
+        }
+
         private void ReturnToOriginalModificationPtmsCommandAux(AnnotatorModification selectedModification)
         {
-            foreach (var fsModVM in selectedModification.Modification.AllowedResidueSymbols.Where(r => EditorActiveFeatureSetModsPerAminoAcid.ContainsKey(r - 65)).SelectMany(r => EditorActiveFeatureSetModsPerAminoAcid[r - 65]))
+            foreach (var fsModVM in ActiveSetModsOnAllowedResidues(selectedModification))
             {
                 if (fsModVM.Modification.ModificationId == selectedModification.Modification.ModificationId &&
                     fsModVM.Modification.ModificationSetId == selectedModification.Modification.ModificationSetId)
