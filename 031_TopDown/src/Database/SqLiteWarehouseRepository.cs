@@ -59,7 +59,10 @@ namespace TopDown.Database
 
         public void RemoveCandidateWarehouse(CandidateDatabase warehouse)
         {
-            File.Delete(Path.Combine(_relativePath, warehouse.Name));
+            foreach (var file in Directory.EnumerateFiles(_relativePath).Where(f => Path.GetFileNameWithoutExtension(f) == warehouse.Name).ToList())
+            {
+                File.Delete(file);
+            }
             _candidateDatabases.Remove(warehouse);
         }
 
