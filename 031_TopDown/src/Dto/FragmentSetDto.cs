@@ -42,10 +42,11 @@ internal class FragmentSetDto : IFragmentSetWithSource {
 
     [Ignore]
     public ICollection<int> ScanNumbers {
-        // Null text gives null despite the non-null type; "3,7" gives [3, 7], and an empty or
-        // non-numeric part throws.
+        // Null text gives null despite the non-null type; empty text gives []; "3,7" gives [3, 7],
+        // and an empty or non-numeric part throws.
         get {
             var txtNumbers = ScanNumbersText;
+            if (txtNumbers == "") return new List<int>();
             return txtNumbers?.Split(',').Select(x => Convert.ToInt32(x)).ToList()!;
         }
     }
