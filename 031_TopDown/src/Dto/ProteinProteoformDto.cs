@@ -75,6 +75,11 @@ namespace TopDown.Dto
                 }
             }
 
+            if (proteoform.CTerminalModification is not null)
+            {
+                builder.Append($"-[MOD:{proteoform.CTerminalModification.ModificationId:D5}]");
+            }
+
             return builder.ToString();
         }
 
