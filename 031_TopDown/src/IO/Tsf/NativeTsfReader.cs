@@ -46,6 +46,10 @@ namespace TopDown.IO.Tsf
             // The native library is opened on the containing directory, while SQLite opens the
             // file path itself. Both have to refer to the same acquisition.
             _handle = tsf_open(directory, 0);
+            if (_handle == 0)
+            {
+                throw new IOException("Could not open the acquisition data in directory: " + directory);
+            }
             _tsfFrames = new List<TsfFrame>();
             TsfScanMode = 1;
 
