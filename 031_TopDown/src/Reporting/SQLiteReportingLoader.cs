@@ -19,6 +19,8 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
 
     private readonly SQLiteConnection _conn;
 
+    private readonly Dictionary<string, string> _dataFilePaths = new Dictionary<string, string>();
+
     public SQLiteReportingLoader(string databasePath)
         : this(new SQLiteConnection(databasePath, true))
     {
@@ -221,6 +223,7 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
                     });
 
                 dataFiles.Add(instrumentDataFile.Name, dataFileLoadState);
+                _dataFilePaths[instrumentDataFile.Name] = dataFilePath;
             }
         }
 
@@ -299,8 +302,8 @@ public class SQLiteReportingLoader : IReportingLoader, IDisposable
         InstrumentDataFileLoadState state, MinimalHitDto minimalHitDto, 
         bool loadSpectra, IAverager? averager, ICentroider? centroider)
     {
-        // A new file reader is created for every hit, looked up by the hit's data file name.
-        var spectrumIds = await FindAndLoadSpectra(minimalHit, spectraCache, state, await createFileReader(minimalHit.HitHash.DataFileName), loadSpectra, averager, centroider);
+        // A new file reader is created for every hit, from the full path of the hit's data file.
+        var spectrumIds = await FindAndLoadSpectra(minimalHit, spectraCache, state, await createFileReader(_dataFilePaths[minimalHit.HitHash.DataFileName]), loadSpectra, averager, centroider);
 
         if (spectrumIds != null)
         {
