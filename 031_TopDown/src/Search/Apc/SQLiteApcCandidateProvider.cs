@@ -516,12 +516,12 @@ inner join Entry e on e.Id = i.EntryId
         }
         else
         {
-            // sort by monoisotopic mass
+            // sort by the mass column matching the precursor mass type
             
-            tqlQuery += " order by p.MonoisotopicMass";
+            tqlQuery += precursorMassType == MassType.Monoisotopic ? " order by p.MonoisotopicMass" : " order by p.AverageMass";
             var orderedMasses = masses.Select(x => x.Mass).OrderBy(x => x).ToArray();
             
-            candidates = GetFormsInternalWithFiltering(tqlQuery, orderedMasses, progress, resultCount, progressIncrement);
+            candidates = GetFormsInternalWithFiltering(tqlQuery, orderedMasses, precursorMassType, progress, resultCount, progressIncrement);
         }
 
         foreach (var candidate in candidates)
@@ -555,8 +555,11 @@ inner join Entry e on e.Id = i.EntryId
         using var scope = GetConnectionScope();
         var connection = scope.GetConnection();
         int result = connection.ExecuteScalar<int>(tql);
-        // Closing an injected connection here also closes it for its owner.
-        connection.Close();
+        // An injected connection is left open for its owner.
+        if (_injectedConnection == null)
+        {
+            connection.Close();
+        }
 
         return result;
     }
@@ -664,18 +667,21 @@ inner join Entry e on e.Id = i.EntryId
 
     private int GetNumProteoformsFromQuery(string filterString)
     {
-        string tql = "SELECT count(*) FROM Proteoform AS p " + filterString;
+        string tql = "SELECT count(*) FROM Proteoform AS p inner join Isoform i on i.Id = p.IsoformId inner join Entry e on e.Id = i.EntryId " + filterString;
 
         using var scope = GetConnectionScope();
         var connection = scope.GetConnection();
         int result = connection.ExecuteScalar<int>(tql);
-        connection.Close();
+        if (_injectedConnection == null)
+        {
+            connection.Close();
+        }
 
         return result;
     }
 
     private IEnumerable<ICandidateProteoform> GetFormsInternalWithFiltering(string query,
-        double[] orderedMasses,
+        double[] orderedMasses, MassType precursorMassType,
         IProgress<double>? progress, int resultCount, int progressIncrement)
     {
         using var scope = GetConnectionScope();
@@ -688,20 +694,21 @@ inner join Entry e on e.Id = i.EntryId
 
         foreach (var row in conn.DeferredQuery<ProteoformRow>(query))
         {
-            // Precursor masses are sorted ascending and rows arrive ordered by monoisotopic mass,
-            // so the precursor index only ever moves forward. A positive compare means the row is
-            // above the current precursor's window, so the loop advances to the next precursor; no
-            // earlier precursor can match any later row. Example: precursors [1000, 2000], row
-            // 1500 with tolerance 10 moves the index to 2000, gets a negative compare and is
-            // skipped.
-            int compare = tolerance.IsWithinTolerance(row.MonoisotopicMass, orderedMasses[precursorIndex]);
+            // Precursor masses are sorted ascending and rows arrive ordered by the mass of the
+            // precursors' mass type, so the precursor index only ever moves forward. A positive
+            // compare means the row is above the current precursor's window, so the loop advances
+            // to the next precursor; no earlier precursor can match any later row. Example:
+            // precursors [1000, 2000], row 1500 with tolerance 10 moves the index to 2000, gets a
+            // negative compare and is skipped.
+            double rowMass = precursorMassType == MassType.Monoisotopic ? row.MonoisotopicMass : row.AverageMass;
+            int compare = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
 
             // The bound stops at the last precursor so the index never passes the array end. Rows
             // above the last precursor's window keep a positive compare and are dropped.
             while (compare > 0 && precursorIndex < orderedMasses.Length - 1)
             {
                 precursorIndex++;
-                compare = tolerance.IsWithinTolerance(row.MonoisotopicMass, orderedMasses[precursorIndex]);
+                compare = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
             }
 
             if (compare == 0)
@@ -717,7 +724,10 @@ inner join Entry e on e.Id = i.EntryId
             count++;
         }
 
-        conn.Close();
+        if (_injectedConnection == null)
+        {
+            conn.Close();
+        }
     }
 
     private IEnumerable<ICandidateProteoform> GetFormsInternal(string query,
@@ -739,7 +749,10 @@ inner join Entry e on e.Id = i.EntryId
             count++;
         }
 
-        conn.Close();
+        if (_injectedConnection == null)
+        {
+            conn.Close();
+        }
     }
 
     private ICandidateProteoform GetCandidateProteoform(ProteoformRow row)
