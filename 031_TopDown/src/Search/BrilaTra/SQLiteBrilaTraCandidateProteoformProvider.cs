@@ -166,9 +166,9 @@ namespace TopDown.Search.BrilaTra
 
             public int EndIndex
             {
-                // EndIndex is always the last index of the full sequence, whatever the subsequence
-                // is.
-                get { return FullSequence.Length - 1; }
+                // EndIndex is the last index of the subsequence within the full sequence, or -1
+                // when the subsequence was not found there (StartIndex -1).
+                get { return StartIndex < 0 ? -1 : StartIndex + Sequence.Length - 1; }
             }
 
             string IBiologicalProteoform.Description
