@@ -380,7 +380,7 @@ namespace TopDown.Search.PufDb
                 inner join FragmentSet fs on fs.TargetId = t.Id
                 inner join Fragment f on f.FragmentSetId = fs.Id
                 inner join FragmentChargeState fcs on fcs.FragmentId = f.Id
-                order by t.Id , fcs.FragmentId, f.Id";
+                order by t.Id , fs.Id, f.Id";
             // The grouping below depends on row order: all rows of one target, and within it all
             // rows of one fragment set and of one fragment, must be adjacent. It detects a
             // boundary only where an id differs from the previous row.
