@@ -257,6 +257,13 @@ namespace TopDown.Deconvolution
             i_forResolution++;
 
             var rightX = 0.0;
+            // When the left crossing is the last point of the run, the right edge is taken from a
+            // zero-intensity point placed one spacing past the end.
+            if (i_forResolution == group.EndIndex + 1)
+            {
+                var endDistance = mz[group.EndIndex] - mz[group.EndIndex - 1];
+                rightX = MathUtility.LinearInterpolationToFindX(halfPeakHeight, mz[group.EndIndex], intensity[group.EndIndex], mz[group.EndIndex] + endDistance, 0);
+            }
             for (; i_forResolution <= group.EndIndex; i_forResolution++)
             {
                 if (intensity[i_forResolution] <= halfPeakHeight)
