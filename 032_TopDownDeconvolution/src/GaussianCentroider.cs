@@ -29,6 +29,7 @@ namespace TopDown.Deconvolution
             // When there is no interior local maximum, the first point is returned instead of a
             // fitted peak.
             if (expQuadParams == null) return new Peak(mz[0], intensity[0]);
+            if (!double.IsFinite(expQuadParams.Item1)) return base.FindCentroid(mzIntensityData);
             var a = expQuadParams.Item1;
             var b = expQuadParams.Item2;
             var c = expQuadParams.Item3;
@@ -68,8 +69,8 @@ namespace TopDown.Deconvolution
                     xLow = currentMz[i];
                     xMid = currentMz[i + 1];
                     xHigh = currentMz[i + 2];
-                    // The three points are strictly greater than their neighbours only at the
-                    // apex, so zero intensities there would give log values of negative infinity.
+                    // A zero beside the apex gives a log of negative infinity and a fit that is not
+                    // finite; FindCentroid then fits the raw intensities instead.
                     yLow = Math.Log(currentIntensity[i]);
                     yMid = Math.Log(currentIntensity[i + 1]);
                     yHigh = Math.Log(currentIntensity[i + 2]);
