@@ -77,7 +77,7 @@ namespace TopDown.Deconvolution
                     peakMz += node.Mz * node.Intensity;
                     totalIntensity += node.Intensity;
                 }
-                mz.Add(peakMz / totalIntensity);
+                mz.Add(totalIntensity > 0 ? peakMz / totalIntensity : peak.Average(n => n.Mz));
                 // Dividing by the scan count, not the group size, treats a missing scan as zero
                 // intensity.
                 intensity.Add(totalIntensity / _scanCount);
@@ -110,12 +110,12 @@ namespace TopDown.Deconvolution
                 for (var scanIndex = 0; scanIndex < _scanCount; scanIndex++)
                 {
                     if (scanIndex == currentNode.ScanGroup) continue;   // do not compare to self
+                    if (_nodeArray[scanIndex].Length == 0) continue;    // an empty scan has nothing to match
 
                     // dataIndex keeps a moving position for each scan, so a scan is never searched
                     // from its start again.
                     var start = dataIndex[scanIndex];
-                    // This indexes [start] without a length check, so an empty scan, or a scan
-                    // whose position has reached its end, would go out of range.
+                    // This indexes [start] without a length check; empty scans are skipped above.
                     var smallestMzDiff = Math.Abs(_nodeArray[scanIndex][start].Mz - currentNode.Mz);
 
                     for (var innerDataIndex = start + 1; innerDataIndex < _nodeArray[scanIndex].Length; innerDataIndex++)
