@@ -130,7 +130,7 @@ namespace TopDown.Deconvolution
             //Iterates over the range smallest to largest adding all but the top peaks per small window to the removal list.
             for (var i = minMass; i < (maxMass < BodyFragmentationMzCutoff ? maxMass : BodyFragmentationMzCutoff); i += windowSizeSmall)
             {
-                keep.AddRange(fragments.Where(mn => mn.Mass >= i && mn.Mass < i + windowSizeSmall).OrderByDescending(mn => mn.Intensity).Skip(topNSmall));
+                keep.AddRange(fragments.Where(mn => mn.Mass >= i && mn.Mass < i + windowSizeSmall && mn.Mass <= BodyFragmentationMzCutoff).OrderByDescending(mn => mn.Intensity).Skip(topNSmall));
             }
 
             //Above the cutoff the large windows are used.
