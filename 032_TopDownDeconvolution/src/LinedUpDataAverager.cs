@@ -97,7 +97,7 @@ namespace TopDown.Deconvolution
             }
             var currentIndex = 0;
             // Skips the leading zeros until the next point has signal.
-            while (intensity[currentIndex + 1] <= 0)
+            while (currentIndex + 1 < realArraySize && intensity[currentIndex + 1] <= 0)
             {
                 currentIndex++;
             }
