@@ -34,7 +34,7 @@ namespace TopDown.Deconvolution
                 var firstScanRetTime = reader.GetScanInfo(reader.LastScanNumber).RetentionTime - retentionTimeToleranceInMin;
                 var intermediatePrecursorGroups = precursorGrouper.GetPrecursorGroups(startScan, reader.LastScanNumber, reader, dataFile, mzTolerance,
                     retentionTimeToleranceInMin).OrderBy(p => p.Mz).ToList();
-                firstMs1ScanNumber = int.MaxValue;
+                firstMs1ScanNumber = reader.LastScanNumber;
                 var ms1S = new List<int>(); 
                 firstMs1ScanNumber = GetFirstMs1ScanNumber(intermediatePrecursorGroups, firstScanRetTime, ms1S, firstMs1ScanNumber);
 
