@@ -309,10 +309,10 @@ namespace TopDown.Deconvolution
 		}
 		IAnalysisToInferMass DeterminePrecursorAim(CrawlerParameters cp, ISpectrumSummary spectrum)
 		{
-			// && binds before ?:, so the low-resolution aim is chosen when either IsLoPrecursor is
-			// set or the spectrum is OrbiOrFtms; only a non-OrbiOrFtms spectrum without
-			// IsLoPrecursor gets the high-resolution aim.
-			return cp.IsLoPrecursor || spectrum.DetectionType == DetectionType.OrbiOrFtms ? cp.PrecursorLoResAim : cp.PrecursorHiResAim;
+			// || binds before ?:, so the low-resolution aim is chosen when either IsLoPrecursor is
+			// set or the spectrum is LowRes; any other spectrum without IsLoPrecursor gets the
+			// high-resolution aim, as in ThreadSafeSimpleCrawler.
+			return cp.IsLoPrecursor || spectrum.DetectionType == DetectionType.LowRes ? cp.PrecursorLoResAim : cp.PrecursorHiResAim;
 		}
 		IAnalysisToInferMass DetermineFragmentAim(CrawlerParameters cp, ISpectrumSummary spectrum)
 		{
