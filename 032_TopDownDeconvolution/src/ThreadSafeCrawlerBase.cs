@@ -111,14 +111,16 @@ namespace TopDown.Deconvolution
 
             var dataFileReader = FileReaderFactory.GetFileReader();
             // A zero bound counts as unset, so scan 0 can never be requested explicitly.
-            if (CrawlerParameters.StartScan == default(int))
+            if (CrawlerParameters.StartScan == default(int) || CrawlerParameters.StartScan == _filledStartScan)
             {
                 CrawlerParameters.StartScan = dataFileReader.FirstScanNumber;
+                _filledStartScan = CrawlerParameters.StartScan;
             }
 
-            if (CrawlerParameters.EndScan == default(int))
+            if (CrawlerParameters.EndScan == default(int) || CrawlerParameters.EndScan == _filledEndScan)
             {
                 CrawlerParameters.EndScan = dataFileReader.LastScanNumber;
+                _filledEndScan = CrawlerParameters.EndScan;
             }
 
             Console.Write("Getting precursor groups ... ");
@@ -275,6 +277,10 @@ namespace TopDown.Deconvolution
 
         // progress
         private int _progress;
+
+        // scan bounds last filled in from a file
+        private int? _filledStartScan;
+        private int? _filledEndScan;
 
         // exception
         Exception ITargetCreator.Exception => Exception;
