@@ -91,8 +91,8 @@ public class CandidateIsoformSequenceDigestor : ICandidateIsoformSequenceProvide
 
         public bool IsSubsequence
         {
-            // A peptide counts as a subsequence only by having a different length from the source.
-            get {  return _peptide.Sequence.Length != _original.Sequence.Length; }
+            // A peptide counts as a subsequence if the source was one or its length differs from the source.
+            get {  return _original.IsSubsequence || _peptide.Sequence.Length != _original.Sequence.Length; }
         }
 
         public bool ContainsNTerminus
