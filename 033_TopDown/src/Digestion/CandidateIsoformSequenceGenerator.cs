@@ -197,15 +197,13 @@ namespace TopDown.Digestion
                 // candidates, not 2^N.
                 foreach (var f in sequenceFeatures)
                 {
-                    var shiftedF = f.ShiftLeft(candidate.StartIndex);
-
                     var newSequence = candidate.Sequence;
                     var otherModsCopy = new List<IProteinFeature>(otherFeatures);
                     var appliedFeaturesCopy = sortedAppliedFeatures?.ToList();
 
-                    // Update applied modifications according to new sequence
-                    var startFeature = f.StartIndex - candidate.StartIndex;
-                    var endFeature = f.EndIndex - candidate.StartIndex;
+                    // Update applied modifications according to new sequence. f comes from the
+                    // candidate's own possible modifications, so it is already in candidate coordinates.
+                    var startFeature = f.StartIndex;
                     var oldLen = f.EndIndex - f.StartIndex + 1;
 
                     newSequence = newSequence.Remove(startFeature, oldLen);
@@ -218,7 +216,7 @@ namespace TopDown.Digestion
 
                     // Optional features overlapping the replaced residues are discarded, because
                     // they would no longer sit on the residues they were defined for.
-                    otherModsCopy.RemoveAll(x => x.CollidesWith(shiftedF));
+                    otherModsCopy.RemoveAll(x => x.CollidesWith(f));
 
                     for (var i = 0; i < otherModsCopy.Count; i++)
                     {
@@ -226,11 +224,11 @@ namespace TopDown.Digestion
                         // Features that start after the variant move by the length change. A
                         // feature that starts at or before the variant but ends after its end gets
                         // only its end shifted, which stretches or shrinks it across the edit.
-                        if (x.StartIndex > startFeature)
+                        if (x.StartIndex > f.StartIndex)
                         {
                             otherModsCopy[i] = x.ShiftLeft(lenDiff);
                         }
-                        else if (x.EndIndex > endFeature)
+                        else if (x.EndIndex > f.EndIndex)
                         {
                             otherModsCopy[i] = x.ShiftEndLeft(lenDiff);
                         }
@@ -241,8 +239,7 @@ namespace TopDown.Digestion
                     if (appliedFeaturesCopy != null)
                     {
                         // Applied features are tested against the unshifted variant f and compared
-                        // with f's own indices. The optional features above are compared in
-                        // candidate coordinates instead.
+                        // with f's own indices, the same way as the optional features above.
                         appliedFeaturesCopy.RemoveAll(x => x.CollidesWith(f));
                         for (var i = 0; i < appliedFeaturesCopy.Count; i++)
                         {
