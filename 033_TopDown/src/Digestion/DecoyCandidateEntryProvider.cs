@@ -29,7 +29,8 @@ namespace TopDown.Digestion
 
         public ProteinEntry GetProteinEntry(string accessionNumber)
         {
-            return _isoformProvider.GetProteinEntry(accessionNumber).CreateDecoyEntry();
+            ProteinEntry entry = _isoformProvider.GetProteinEntry(accessionNumber);
+            return entry == null ? null : entry.CreateDecoyEntry();
         }
 
         public IEnumerable<ProteinEntry> GetProteinEntries()
