@@ -258,14 +258,14 @@ namespace TopDown.Digestion.Neuro
 
         /// <summary>
         /// Computes the linear predictor x·β and its variance xᵀΣx. The bounds are the predictor
-        /// plus or minus zValue times that variance.
+        /// plus or minus zValue times the square root of that variance.
         /// </summary>
         private NeuroPredCutSite PredictProbabilities(Vector<double> xMatrix, double zValue, int kab)
         {
             var linearPrediction = xMatrix.DotProduct(_fittedSol);
             var varianceOfPrediction = _fittedCovb.LeftMultiply(xMatrix).DotProduct(xMatrix);
-            double low = linearPrediction - zValue * varianceOfPrediction;
-            double up = linearPrediction + zValue * varianceOfPrediction;
+            double low = linearPrediction - zValue * Math.Sqrt(varianceOfPrediction);
+            double up = linearPrediction + zValue * Math.Sqrt(varianceOfPrediction);
 
             // Clamping at -50 caps exp(50) at about 5.2e21, so probabilities stay above about
             // 1.9e-22 instead of reaching 0; positive values are not clamped. For example, a
