@@ -194,8 +194,8 @@ namespace TopDown.Digestion
                 foreach (Match match in matches)
                 {
                     int cutPoint = match.Index;
-                    // A match at the very first residue never produces a cut.
-                    if (cutPoint <= 0)
+                    // A cut placed before the very first residue is never produced.
+                    if (cutPoint + cut.Location <= 0)
                     {
                         continue;
                     }
