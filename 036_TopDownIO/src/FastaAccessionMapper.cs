@@ -38,9 +38,9 @@ namespace TopDown.IO
                 // A description that starts with a space or has none yields no UniProt id.
                 if(strIndex > 0)
                 {
-                    // Takes the text before the first space minus its last character, so "ABC12 x"
-                    // gives "ABC1".
-                    uniprotId = id.Description.Substring(0, strIndex - 1);
+                    // Takes the text before the first space, so "ABC12 x"
+                    // gives "ABC12".
+                    uniprotId = id.Description.Substring(0, strIndex);
                 }
 
                 // End index is inclusive: a 5-residue match at 10 gives start 10, end 14.
