@@ -89,8 +89,8 @@ public class MsalignTarget : ITargetWithSource
         Precursor = targetWithSource.Precursors.First();
         Precursors = targetWithSource.Precursors.ToArray();
 
-        // An empty fragment set list passes the check above, but First() then throws.
-        if (targetWithSource.FragmentSets != null)
+        // An empty fragment set list passes the check above and is handled like a missing one.
+        if (targetWithSource.FragmentSets?.Count > 0)
         {
             _fragmentSets = targetWithSource.FragmentSets;
             Fragments = targetWithSource.FragmentSets.First().Fragments ?? new List<IInferredNeutralMass>();
