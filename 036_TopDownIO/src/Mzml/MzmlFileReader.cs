@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
 using TopDown.SpectralProcessing;
@@ -567,11 +568,10 @@ namespace TopDown.IO.Mzml
                 long offset = _indices.SpectrumIndex[scanRange.Minimum].Start;
                 // The span runs from the first spectrum's start to the last spectrum's end, so one
                 // read covers every spectrum in the range. Example: min starts at 1000, max starts
-                // at 5000 with length 800, so size = 5000 - 1000 + 800 = 4800 bytes. The cast to
-                // int limits a single range read to int.MaxValue bytes.
+                // at 5000 with length 800, so size = 5000 - 1000 + 800 = 4800 bytes. The range
+                // read itself uses the full long size.
                 long size = _indices.SpectrumIndex[scanRange.Maximum].Start - offset + _indices.SpectrumIndex[scanRange.Maximum].Length;
-                Chunk chunk = new(offset, (int)size);
-                var bulkStream = await _streamFactory.GetStream(chunk.Start, chunk.Length, cancellationToken);
+                var bulkStream = await _streamFactory.GetStream(offset, size, cancellationToken);
                 await foreach(var (scanNumber, stream) in SeparateStreamsAsync(scanRange, bulkStream).WithCancellation(cancellationToken))
                 {
 
@@ -730,15 +730,14 @@ namespace TopDown.IO.Mzml
             var spectrumIndex = new Dictionary<int, Chunk>();
             int currentSpectrumIndex = 0;
 
-            await using (Stream stream = await streamFactory.GetStream(0, _substreamSizeBytes, token))
+            await using (Stream stream = await streamFactory.GetTotalStream(token))
             using (StreamReader sr = new StreamReader(stream, leaveOpen: true))
             using (TrackingTextReader tracker = new TrackingTextReader(sr))
             {
                 char[] buffer = new char[1];
                 while (!token.IsCancellationRequested)
                 {
-                    // The scan covers only the first substream, so spectra beyond its size are not
-                    // indexed.
+                    // The scan covers the whole file, so every spectrum is indexed.
                     if (await tracker.ReadAsync(buffer) <= 0) break;
 
                     if (buffer[0] == '<')
@@ -1059,7 +1058,7 @@ namespace TopDown.IO.Mzml
             // https://www.ebi.ac.uk/ols/ontologies/uo/terms?short_form=UO_0000031
             // https://www.ebi.ac.uk/ols/ontologies/uo/terms?short_form=UO_0000010
 
-            if (!double.TryParse(timeText, out double retentionTime))
+            if (!double.TryParse(timeText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double retentionTime))
             {
                 throw new FormatException("Retention time is in incorrect format.");
             }
@@ -1172,11 +1171,11 @@ namespace TopDown.IO.Mzml
 
                     if (accession == _scanWindowLowerLimitAccession)
                     {
-                        rangeLow = Convert.ToDouble(value);
+                        rangeLow = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == _scanWindowUpperLimitAccession)
                     {
-                        rangeHigh = Convert.ToDouble(value);
+                        rangeHigh = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
 
                 }
@@ -1229,15 +1228,15 @@ namespace TopDown.IO.Mzml
 
                     if (accession == "MS:1000828")
                     {
-                        precursor.IsolationWindowLowerOffset = Convert.ToDouble(value);
+                        precursor.IsolationWindowLowerOffset = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000829")
                     {
-                        precursor.IsolationWindowUpperOffset = Convert.ToDouble(value);
+                        precursor.IsolationWindowUpperOffset = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000744")
                     {
-                        precursor.TargetMz = Convert.ToDouble(value);
+                        precursor.TargetMz = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000041")
                     {
@@ -1245,7 +1244,7 @@ namespace TopDown.IO.Mzml
                     }
                     else if (accession == "MS:1000042")
                     {
-                        precursor.PeakIntensity = Convert.ToDouble(value);
+                        precursor.PeakIntensity = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000133")
                     {
@@ -1265,7 +1264,7 @@ namespace TopDown.IO.Mzml
                     }
                     else if (accession == "MS:1000045")
                     {
-                        precursor.CollisionEnergy = Convert.ToDouble(value);
+                        precursor.CollisionEnergy = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                 }
             }
