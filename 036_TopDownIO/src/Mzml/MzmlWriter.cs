@@ -167,6 +167,7 @@ namespace TopDown.IO.Mzml
                 {
                     var name = Path.GetFileNameWithoutExtension(inputFileInfo.FullName);
                     writer.WriteMzmlStartElement(name);
+                    writer.WriteMzmlCVList();
                     writer.WriteMzmlFileDescription(inputFileInfo.FullName);
                     writer.WriteMzmlSoftwareList();
                     writer.WriteMzmlInstrumentConfigurationList(instrumentConfigurations);
@@ -470,8 +471,8 @@ namespace TopDown.IO.Mzml
         {
             WriteStartElement("cvParam");
 
-            // cvRef and accession both take the accession.
-            WriteAttributeString("cvRef", cvParam.Accession ?? "");
+            // cvRef takes the vocabulary prefix of the accession; accession takes the accession.
+            WriteAttributeString("cvRef", cvParam.Accession?.Split(':')[0] ?? "");
             WriteAttributeString("accession", cvParam.Accession ?? "");
             WriteAttributeString("name", cvParam.Name ?? "");
             WriteAttributeString("value", cvParam.Value ?? "");
@@ -568,9 +569,9 @@ namespace TopDown.IO.Mzml
         public void WriteMzmlDataProcessingList(ICollection<DataProcessing> dataProcessings)
         {
             WriteStartElement("dataProcessingList");
-            // The count is the collection count plus one. With a null collection the nullable
-            // addition yields null, so the count attribute is written as an empty string.
-            WriteAttributeString("count", $"{dataProcessings?.Count + 1}");
+            // The count is the collection count. With a null collection the nullable count
+            // is null, so the count attribute is written as an empty string.
+            WriteAttributeString("count", $"{dataProcessings?.Count}");
 
             int dataProcessingMethodIndex = 0;
 
@@ -1161,8 +1162,10 @@ namespace TopDown.IO.Mzml
                                     // final target file. The final file is rewritten through a
                                     // second XmlWriter, so the byte positions only hold if both
                                     // passes produce identical text up to each element. Position
-                                    // minus one points back at the '<' that was just consumed.
-                                    long pos = sr.Position - 1;
+                                    // minus one points back at the '<' that was just consumed,
+                                    // and the preamble length adds back the byte-order mark that
+                                    // the StreamReader skips.
+                                    long pos = sr.Position - 1 + utf8YesBOM.GetPreamble().Length;
                                     // Detection depends on the element name immediately following
                                     // '<' on the same line, which holds because the writer indents
                                     // one element per line. The rest of the line is consumed, so a
