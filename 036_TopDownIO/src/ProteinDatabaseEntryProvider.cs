@@ -51,7 +51,7 @@ public class ProteinDatabaseEntryProvider : ProteinDatabaseParser, IProteinEntry
             // ReSharper disable once LoopCanBeConvertedToQuery
             foreach (IProteinEntryInfo info in Parse(FilePath, InformationProvider, PtmProvider, EnsureInitialMethionine))
             {
-                if (info.ProteinEntry.AccessionNumber == accessionNumber)
+                if (info.ProteinEntry != null && info.ProteinEntry.AccessionNumber == accessionNumber)
                 {
                     return info.ProteinEntry;
                 }
