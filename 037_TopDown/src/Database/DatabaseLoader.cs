@@ -89,15 +89,17 @@ namespace TopDown.Database
                         sequenceFeaturesToProcess = new[] { isoformSequence };
                     }
 
+                    bool geneInsertedForCandidate = false;
                     foreach (var sequenceFeatures in sequenceFeaturesToProcess)
                     {
                         var fasta = GetFullDescription(candidate);
 
                         // Variant candidates reuse the gene inserted earlier for this isoform; any
                         // other candidate, or the first one, inserts the gene again.
-                        if (geneId < 0 || !candidate.ContainsSequenceVariant)
+                        if (geneId < 0 || (!candidate.ContainsSequenceVariant && !geneInsertedForCandidate))
                         {
                             geneId = geneSubmitter.InsertGeneOnSubmit(candidate.Isoform.AccessionNumber, fasta, candidate.Isoform.Sequence);
+                            geneInsertedForCandidate = true;
                         }
                         // Initial methionine expansion runs before terminal modifications so that
                         // terminal modifications apply to each resulting form.
