@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -297,11 +298,11 @@ namespace TopDown.Database.MySql
                     StringBuilder fixedModsSB = new StringBuilder();
                     foreach (var fixedMod in _fixedModifications)
                     {
-                        // Builds, for example, " + (PF.C * 57.02)", which adds the mod mass times
-                        // that residue's count column to both bounds. The number is formatted with
-                        // the current culture, so a comma decimal separator would break the SQL.
+                        // Builds, for example, " - (PF.C * 57.02)", which subtracts the mod mass times
+                        // that residue's count column from both bounds. The number is formatted with
+                        // the invariant culture, so the SQL always uses a dot decimal separator.
                         fixedModsSB.Append(
-                                           String.Format(" + (PF.{0} * {1})",
+                                           String.Format(CultureInfo.InvariantCulture, " - (PF.{0} * {1})",
                                                          fixedMod.Target.Symbol,
                                                          _precursorMassType == MassType.Monoisotopic
                                                              ? fixedMod.MonoisotopicMass
@@ -311,7 +312,7 @@ namespace TopDown.Database.MySql
                 }
 
 
-                whereClauses.Add(String.Format("{0} >= {1}{3} AND {0} <= {2}{3}",
+                whereClauses.Add(String.Format(CultureInfo.InvariantCulture, "{0} >= {1}{3} AND {0} <= {2}{3}",
                                                _precursorMassType == MassType.Monoisotopic ?
                                                "monoMass" : "avMass",
                                                (_precursorMass - tol),
