@@ -73,8 +73,8 @@ namespace TopDown.Database.MySql
                             while (row.Read())
                             {
                                 // db_name serves as both the id and the display name. A NULL
-                                // Description fails the string cast.
-                                _candidateWarehouses.Add( new CandidateDatabase(true) { InternalId = (string)row["db_name"], Name = (string)row["db_name"], Description = (string)row["Description"] });
+                                // Description is read as null.
+                                _candidateWarehouses.Add( new CandidateDatabase(true) { InternalId = (string)row["db_name"], Name = (string)row["db_name"], Description = row["Description"] as string });
                             }
                         }
                     
@@ -84,8 +84,9 @@ namespace TopDown.Database.MySql
                     
                 }
             }
-            catch(MySqlException)
+            catch(Exception)
             {
+                _candidateWarehouses = null;
                 throw;
             }
         }
