@@ -108,14 +108,20 @@ namespace TopDown.Database
 
         /// <summary>
         /// Opens and closes the cached connection around a single command. If the command throws,
-        /// the connection stays open, and the next Open on it would fail.
+        /// the connection is still closed, so the next Open on it works.
         /// </summary>
         private void ExecuteNonQuery(string dbName, MySqlCommand cmd)
         {
             cmd.Connection = GetConnection(dbName);
             cmd.Connection.Open();
-            cmd.ExecuteNonQuery();
-            cmd.Connection.Close();
+            try
+            {
+                cmd.ExecuteNonQuery();
+            }
+            finally
+            {
+                cmd.Connection.Close();
+            }
         }
 
         /// <summary>
@@ -148,9 +154,14 @@ namespace TopDown.Database
         {
             cmd.Connection = GetConnection(dbName);
             cmd.Connection.Open();
-            var ret = cmd.ExecuteScalar();
-            cmd.Connection.Close();
-            return ret;
+            try
+            {
+                return cmd.ExecuteScalar();
+            }
+            finally
+            {
+                cmd.Connection.Close();
+            }
         }
 
         /// <summary>
