@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 #endregion
@@ -112,9 +113,9 @@ namespace TopDown.IO
                                     {
                                         var startIndex = line.IndexOf('>') + 1;
                                         // Takes the text between the first '>' and the last '<' on
-                                        // the line. Parsing uses the current culture, and bad text
+                                        // the line. Parsing uses the invariant culture, and bad text
                                         // throws.
-                                        var mass = Convert.ToDouble(line.Substring(startIndex, line.LastIndexOf('<') - startIndex));
+                                        var mass = Convert.ToDouble(line.Substring(startIndex, line.LastIndexOf('<') - startIndex), CultureInfo.InvariantCulture);
                                         // Zero masses are dropped and not reported as intacts.
                                         if(mass != 0.0)
                                         {
