@@ -161,26 +161,26 @@ namespace TopDown.IO
 
 				if (reader.Name == "mz_monoisotopic")
 				{
-					tag.MonoisotopicMz = reader.ReadElementContentAsDouble();
+					tag.MonoisotopicMz = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "mz_average")
 				{
-					tag.AverageMz = reader.ReadElementContentAsDouble();
+					tag.AverageMz = XmlConvert.ToDouble(reader.ReadString());
 				}
 				// Starts a separate if chain, so this check also runs after an m/z element was
-				// read. ReadElementContent has already moved the reader by then, so the next
-				// element can be handled in the same pass.
+				// read. ReadString leaves the reader on that element's end tag, so nothing
+				// matches here in that case.
 				if (reader.Name == "mass_monoisotopic")
 				{
-					tag.MonoisotopicMass = reader.ReadElementContentAsDouble();
+					tag.MonoisotopicMass = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "mass_average")
 				{
-					tag.AverageMass = reader.ReadElementContentAsDouble();
+					tag.AverageMass = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "intensity")
 				{
-					tag.Intensity = reader.ReadElementContentAsDouble();
+					tag.Intensity = XmlConvert.ToDouble(reader.ReadString());
 				}
 			}
 
@@ -324,15 +324,21 @@ namespace TopDown.IO
 		{
 			var tagList = new PufTagList();
 
+			if (reader.IsEmptyElement)
+			{
+				tagLists.Add(tagList);
+				return;
+			}
+
 			while (reader.Read())
 			{
 				if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "tag_list")
 					break;
 				if (reader.NodeType != XmlNodeType.Element) continue;
 				if (reader.Name == "tag_string")
-					tagList.TagString = reader.ReadElementContentAsString();
+					tagList.TagString = reader.ReadString();
 				else if (reader.Name == "fragments_used")
-					tagList.FragmentsUsed = reader.ReadElementContentAsString();
+					tagList.FragmentsUsed = reader.ReadString();
 			}
 
 			tagLists.Add(tagList);
@@ -365,6 +371,9 @@ namespace TopDown.IO
 		private PufResults ParseResults(XmlReader reader)
 		{
 			var results = new PufResults();
+
+			if (reader.IsEmptyElement)
+				return results;
 
 			while (reader.Read())
 			{
@@ -428,11 +437,11 @@ namespace TopDown.IO
 				}
 				else if (reader.Name == "matching_gene_id")
 				{
-					hit.MatchingGeneId = reader.ReadElementContentAsInt();
+					hit.MatchingGeneId = XmlConvert.ToInt32(reader.ReadString());
 				}
 				else if (reader.Name == "protein_form")
 				{
-					hit.ProteinForm = reader.ReadElementContentAsInt();
+					hit.ProteinForm = XmlConvert.ToInt32(reader.ReadString());
 				}
 				else if (reader.Name == "description")
 				{
@@ -444,11 +453,11 @@ namespace TopDown.IO
 				}
 				else if (reader.Name == "signalp")
 				{
-					hit.Signalp = reader.ReadElementContentAsBoolean();
+					hit.Signalp = XmlConvert.ToBoolean(reader.ReadString());
 				}
 				else if (reader.Name == "propep")
 				{
-					hit.Propep = reader.ReadElementContentAsBoolean();
+					hit.Propep = XmlConvert.ToBoolean(reader.ReadString());
 				}
 				else if (reader.Name == "resid")
 				{
@@ -464,23 +473,23 @@ namespace TopDown.IO
 				}
 				else if (reader.Name == "sequence_length")
 				{
-					hit.SequenceLength = reader.ReadElementContentAsInt();
+					hit.SequenceLength = XmlConvert.ToInt32(reader.ReadString());
 				}
 				else if (reader.Name == "theoretical_mass")
 				{
-					hit.TheoreticalMass = reader.ReadElementContentAsDouble();
+					hit.TheoreticalMass = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "mass_difference_da")
 				{
-					hit.MassDifferenceDa = reader.ReadElementContentAsDouble();
+					hit.MassDifferenceDa = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "mass_difference_ppm")
 				{
-					hit.MassDifferencePPM = reader.ReadElementContentAsDouble();
+					hit.MassDifferencePPM = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "seqtag_score")
 				{
-					hit.SeqTagScore = reader.ReadElementContentAsDouble();
+					hit.SeqTagScore = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "matching_tag_list")
 				{
@@ -546,11 +555,11 @@ namespace TopDown.IO
 
 				if (reader.Name == "name")
 				{
-					fragment.Name = reader.ReadElementContentAsString();
+					fragment.Name = reader.ReadString();
 				}
 				else if (reader.Name == "theoretical_mass")
 				{
-					fragment.TheoreticalMass = reader.ReadElementContentAsDouble();
+					fragment.TheoreticalMass = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "match")
 				{
@@ -575,11 +584,11 @@ namespace TopDown.IO
 
 				if (reader.Name == "mass_difference_da")
 				{
-					match.MassDifferenceDa = reader.ReadElementContentAsDouble();
+					match.MassDifferenceDa = XmlConvert.ToDouble(reader.ReadString());
 				}
 				else if (reader.Name == "mass_difference_ppm")
 				{
-					match.MassDifferencePPM = reader.ReadElementContentAsDouble();
+					match.MassDifferencePPM = XmlConvert.ToDouble(reader.ReadString());
 				}
 			}
 
@@ -600,7 +609,7 @@ namespace TopDown.IO
 
 				if (reader.Name == "matching_tag")
 				{
-					list.Add(reader.ReadElementContentAsString());
+					list.Add(reader.ReadString());
 				}
 			}
 		}
