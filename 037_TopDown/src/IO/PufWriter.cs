@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Text;
+using System.Globalization;
 
 namespace TopDown.IO
 {
@@ -146,18 +147,18 @@ namespace TopDown.IO
  
  
          /// <summary>
-         /// Numbers use ToString with the current culture, so a comma decimal separator would
-         /// appear in the XML under such a culture.
+         /// Numbers use ToString with the invariant culture, so a period decimal separator
+         /// appears in the XML whatever the current culture.
          /// </summary>
          private void WriteMassNode(XmlWriter writer, PufMassNode massNode, string tagName)
          {
              writer.WriteStartElement(tagName);
              writer.WriteAttributeString("id", massNode.Id.ToString());
-             writer.WriteElementString("mz_monoisotopic", massNode.MonoisotopicMz.ToString());
-             writer.WriteElementString("mz_average", massNode.AverageMz.ToString());
-             writer.WriteElementString("mass_monoisotopic", massNode.MonoisotopicMass.ToString());
-             writer.WriteElementString("mass_average", massNode.AverageMass.ToString());
-             writer.WriteElementString("intensity", massNode.Intensity.ToString());
+             writer.WriteElementString("mz_monoisotopic", massNode.MonoisotopicMz.ToString(CultureInfo.InvariantCulture));
+             writer.WriteElementString("mz_average", massNode.AverageMz.ToString(CultureInfo.InvariantCulture));
+             writer.WriteElementString("mass_monoisotopic", massNode.MonoisotopicMass.ToString(CultureInfo.InvariantCulture));
+             writer.WriteElementString("mass_average", massNode.AverageMass.ToString(CultureInfo.InvariantCulture));
+             writer.WriteElementString("intensity", massNode.Intensity.ToString(CultureInfo.InvariantCulture));
              writer.WriteEndElement();
          }
  
@@ -335,7 +336,7 @@ namespace TopDown.IO
                  writer.WriteElementString("display", hit.MatchingSequence.Display);
                  writer.WriteEndElement();
                  writer.WriteElementString("description", hit.Description);
-                 writer.WriteElementString("seqtag_score", hit.SeqTagScore.ToString());
+                 writer.WriteElementString("seqtag_score", hit.SeqTagScore.ToString(CultureInfo.InvariantCulture));
                  writer.WriteStartElement("matching_tag_list");
                  foreach (string t in hit.MatchingTagList)
                  {
@@ -356,9 +357,9 @@ namespace TopDown.IO
                  writer.WriteElementString("display", hit.MatchingSequence.Display);
                  writer.WriteEndElement();
                  writer.WriteElementString("sequence_length", hit.SequenceLength.ToString());
-                 writer.WriteElementString("theoretical_mass", hit.TheoreticalMass.ToString());
-                 writer.WriteElementString("mass_difference_da", hit.MassDifferenceDa.ToString());
-                 writer.WriteElementString("mass_difference_ppm", hit.MassDifferencePPM.ToString());
+                 writer.WriteElementString("theoretical_mass", hit.TheoreticalMass.ToString(CultureInfo.InvariantCulture));
+                 writer.WriteElementString("mass_difference_da", hit.MassDifferenceDa.ToString(CultureInfo.InvariantCulture));
+                 writer.WriteElementString("mass_difference_ppm", hit.MassDifferencePPM.ToString(CultureInfo.InvariantCulture));
                  WriteScores(writer, hit.Scores);
                  WriteMatchingFragments(writer, hit.MatchingFragmentList);
              }
@@ -423,13 +424,13 @@ namespace TopDown.IO
              {
                  writer.WriteStartElement("matching_fragment");
                  writer.WriteElementString("name", fragment.Name);
-                 writer.WriteElementString("theoretical_mass", fragment.TheoreticalMass.ToString());
+                 writer.WriteElementString("theoretical_mass", fragment.TheoreticalMass.ToString(CultureInfo.InvariantCulture));
                  foreach (PufMatch m in fragment.Matches)
                  {
                      writer.WriteStartElement("match");
                      writer.WriteAttributeString("id", m.Id.ToString());
-                     writer.WriteElementString("mass_difference_da", m.MassDifferenceDa.ToString());
-                     writer.WriteElementString("mass_difference_ppm", m.MassDifferencePPM.ToString());
+                     writer.WriteElementString("mass_difference_da", m.MassDifferenceDa.ToString(CultureInfo.InvariantCulture));
+                     writer.WriteElementString("mass_difference_ppm", m.MassDifferencePPM.ToString(CultureInfo.InvariantCulture));
                      if (m.IsDeltaM)
                      {
                          writer.WriteStartElement("delta_m");
