@@ -167,7 +167,7 @@ namespace TopDown.Scoring
                     IList<IInferredNeutralMass> newMatchedFragments = GetNewMatchedFragments(target, matchedFragments, theoretical);
                     var info = GetMatcherTargetInfo(target.Precursors, newMatchedFragments, unmatchedShiftedFragments,
                         tolerance, coreInformationProvider, ionTypes);
-                    var conflictScore = isomerDetectionScore.Score(info, decoy, tolerance, modification, possibleLocations,
+                    var conflictScore = isomerDetectionScore.Score(info, decoy, tolerance, modification, possibleLocs,
                         coreInformationProvider, containsUnmodifiedFragments);
 
                     nulldistribution.Add(conflictScore.Score);
