@@ -223,11 +223,12 @@ namespace TopDown.Scoring
             for (int i = 0; i < scores.Length; i++)
             {
                 // Each target was scored with a throwaway posterior, so the marginal is rebuilt
-                // here from the products across targets. Only residue positions are aggregated:
-                // the terminus scores are divided by a marginal they take no part in, so the three
-                // parts need not sum to 1.
+                // here from the products across targets. The terminus scores are aggregated too,
+                // so the residues and both termini are normalised together.
                 posteriorProbability.AggregateMarginalLikelihoodAndPrior(scores[i], 1);
             }
+            posteriorProbability.AggregateMarginalLikelihoodAndPrior(nTermScore, 1);
+            posteriorProbability.AggregateMarginalLikelihoodAndPrior(cTermScore, 1);
             for (int i = 0; i < scores.Length; i++)
             {
                  scores[i] /= posteriorProbability.MarginalLikelihood;
@@ -352,7 +353,7 @@ namespace TopDown.Scoring
                 Quad endValue = NTermScore;
                 // Two-pointer sweep. endValue holds the sum over start..end-1. The end grows until
                 // the sum reaches the threshold, then the start shrinks the window.
-                while (end <= IndexScores.Count)
+                while (end <= IndexScores.Count + 1)
                 {
                     Quad newEndValue = GetScoreAtIndex(end);
                     if (endValue < minTotalProbability)
@@ -378,9 +379,13 @@ namespace TopDown.Scoring
                     startValue = GetScoreAtIndex(start);
                 }
 
+                // If no window reached the threshold, bestStart stays -1 and the whole span from
+                // the N-terminus to the C-terminus is used.
+                if (bestLength > IndexScores.Count + 2)
+                {
+                    bestLength = IndexScores.Count + 2;
+                }
                 Quad peakProb = 0.0;
-                // If no window reached the threshold, bestStart stays -1 and this scan runs over
-                // the initial length rather than a real window.
                 for (int i = bestStart; i < bestStart + bestLength; i++)
                 {
                     Quad prob = GetScoreAtIndex(i);
@@ -389,8 +394,8 @@ namespace TopDown.Scoring
                         peakProb = prob;
                     }
                 }
-                // Stops at 0, so widening to the left never reaches the N-terminus position -1.
-                while (bestStart > 0)
+                // Stops at -1, so widening to the left can reach the N-terminus position.
+                while (bestStart > -1)
                 {
                     if (GetScoreAtIndex(bestStart - 1) <= peakRelativeTolerance * peakProb)
                     {
