@@ -221,9 +221,9 @@ public partial class AmbiguousHit : IHit, IWrapper<IHit>
         // Ordering keys by string keeps the hash the same whatever order the hits arrive in.
         foreach (var modOption in orderedModOptions)
         {
-            // Every key in the group dictionary was counted from the representative, since witness
-            // mods only enter under names the representative already uses.
-            int amount = countDictionary[modOption];
+            // Keys counted from the representative carry their count; keys seen only in witness
+            // hits have no count and add no ^n suffix.
+            int amount = countDictionary.TryGetValue(modOption, out int counted) ? counted : 1;
             // Duplicate loci from several witnesses collapse; sentinels sort to the ends, e.g.
             // {5,-1,5} gives "N,5".
             var listOfLocs = largestGroupDictionary[modOption].Distinct().OrderBy(i => i).ToList()
