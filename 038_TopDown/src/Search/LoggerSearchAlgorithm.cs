@@ -81,9 +81,9 @@ public class LoggerSearchAlgorithm : WrappingSearchAlgorithm, ISearchAlgorithm
 
         private void WriteHit(IHit hit, string note)
         {
-            // Locks on the path string so parallel removals don't interleave writes; contexts that
-            // share the same file path still use separate string instances.
-            lock (_logFile)
+            // Locks on the interned path string so parallel removals don't interleave writes; contexts
+            // that share the same file path lock on the same string instance.
+            lock (string.Intern(_logFile))
                 File.AppendAllLines(_logFile, new string[] { string.Join(",", _getDataToLogFunc(hit).Concat([note])) });
         }
 
