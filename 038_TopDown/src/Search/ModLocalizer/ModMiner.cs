@@ -575,7 +575,7 @@ namespace TopDown.Search.ModLocalizer
             double expectation = 0;
             double secondMoment = 0;
             // Seeds the running CDF at observedFragments + 1 so the first pass of the loop yields
-            // the probability mass at exactly observedFragments.
+            // the probability mass at exactly observedFragments + 1.
             double previousCumulativeDistribution = 1 - Math.Pow(poisson.CumulativeDistribution(observedFragments + 1), numCandidates);
 
             for (int i = observedFragments; i >= 0; i--)
@@ -589,8 +589,8 @@ namespace TopDown.Search.ModLocalizer
                 // is dropped.
                 double diff = (cumulativeDistribution - previousCumulativeDistribution);
 
-                expectation += diff * i;
-                secondMoment += diff * i * i;
+                expectation += diff * (i + 1);
+                secondMoment += diff * (i + 1) * (i + 1);
                 previousCumulativeDistribution = cumulativeDistribution;
             }
 
