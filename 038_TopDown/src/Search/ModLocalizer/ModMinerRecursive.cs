@@ -132,7 +132,7 @@ namespace TopDown.Search.ModLocalizer
                 var posI = hitWithMod.Grossi;
                 // Only checks that the hit carries some modification; a hit without any ends the
                 // loop, like a bad score above.
-                var indexedMod = hitWithMod.Hit?.Proteoform.Proteoform.Modifications?.First();
+                var indexedMod = hitWithMod.Hit?.Proteoform.Proteoform.Modifications?.FirstOrDefault();
                 if (indexedMod == null) break;
                 var cp = new ChemicalProteoform(_proteinSequence);
                 var previousMods = new List<IIndexedModificationIdentifier>();
@@ -194,8 +194,9 @@ namespace TopDown.Search.ModLocalizer
                 // for the next round.
                 List<IIndexedModificationIdentifier> modList2 = cp.Modifications?.ToList();
 
-                // maxMods shrinks only by newly placed modifications; if none were placed the next
-                // round runs with the same budget.
+                // maxMods shrinks only by newly placed modifications; if none were placed there is
+                // no next round.
+                if (numberOfModsFoundByModMiner > 0)
                 foreach (var mod in MineModificationsAux(coreInformationProvider, maxMods - numberOfModsFoundByModMiner, modList2, possibleMods, fixedMods))
                 {
                     yield return mod;
