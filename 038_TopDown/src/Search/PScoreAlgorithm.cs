@@ -80,12 +80,12 @@ namespace TopDown.Search
                 if (useAverageFragmentMass)
                 {
                     // The tolerance is evaluated at either the average or the largest fragment
-                    // mass. Either way this throws when the fragment list is empty.
-                    maxFragmentMass = targetSearchContext.TargetMatchInfo.Fragments.Average(f => f.Mass);
+                    // mass. An empty fragment list yields a mass of zero.
+                    maxFragmentMass = targetSearchContext.TargetMatchInfo.Fragments.Select(f => f.Mass).DefaultIfEmpty().Average();
                 }
                 else
                 {
-                    maxFragmentMass = targetSearchContext.TargetMatchInfo.Fragments.Max(f => f.Mass);
+                    maxFragmentMass = targetSearchContext.TargetMatchInfo.Fragments.Select(f => f.Mass).DefaultIfEmpty().Max();
                 }
 
                 // Arguments are the observed fragment count, the absolute tolerance at the chosen
