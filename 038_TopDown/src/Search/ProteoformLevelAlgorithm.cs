@@ -56,7 +56,7 @@ namespace TopDown.Search
             // Bit 1 is written when modification positions and masses agree across the top hits.
             // That same bit is read here as the first classifier.
             bool matchedFragmentCountIsTopRanked = 1 == ((long)score & 1);
-            bool ptMsLocalized = 2 == ((long)score & 2);
+            bool ptMsLocalized = 1 == ((long)score & 1);
             bool sequencelIdentified = 4 == ((long)score & 4);
             bool geneIdentified = 8 == ((long)score & 8);
             return new ProteoformLevelClassifiers(matchedFragmentCountIsTopRanked, ptMsLocalized, sequencelIdentified, geneIdentified);
@@ -274,10 +274,9 @@ namespace TopDown.Search
                         break;
                     }
 
-                    // When the masses already match as a set, they are also required to match in
-                    // the same order. Combined with equal positions, this ties each mass to its
-                    // site.
-                    if (hasLocalizedIdentifiedPtms & hasIdentifiedPtms)
+                    // The masses are also required to match in the same order. Combined with
+                    // equal positions, this ties each mass to its site.
+                    if (hasLocalizedIdentifiedPtms)
                     {
                         var nextHitModificationHash = GetHitModificationHash(hits[i], coreInformationProvider);
 
@@ -405,9 +404,12 @@ namespace TopDown.Search
                                 }
 
                                 // The representative is replaced in the context by an AmbiguousHit
-                                // that wraps the whole group. Only the representative is removed
+                                // that wraps the whole group. Every hit of the group is removed
                                 // here.
-                                RemoveHit(bestLocalHit, false, 0);
+                                foreach (var similarHit in similarHits)
+                                {
+                                    RemoveHit(similarHit, false, 0);
+                                }
 
                                 var ambiguousHit = new AmbiguousHit(bestLocalHit, similarHits);
                                 AddHit(ambiguousHit, false, 0);
