@@ -26,9 +26,9 @@ namespace TopDown.Search.Scoring.Bayes
         {
             var observedVariance = observedStdev * observedStdev;
             // Each mean is weighted by the other's variance, so the tighter value wins. For
-            // example, prior 0 with variance 1 and observation 10 with variance 4 give (1*0 +
-            // 4*10)/5 = 8. The tighter prior pulls the result toward 0.
-            var mean = (_variance * _mean + observedVariance * observedMean) / (_variance + observedVariance);
+            // example, prior 0 with variance 1 and observation 10 with variance 4 give (4*0 +
+            // 1*10)/5 = 2. The tighter prior pulls the result toward 0.
+            var mean = (observedVariance * _mean + _variance * observedMean) / (_variance + observedVariance);
             // The combined variance is the product over the sum, 1*4/5 = 0.8, always below both
             // inputs. Two zero variances divide 0 by 0.
             var variance = _variance * observedVariance / (_variance + observedVariance);
@@ -44,7 +44,7 @@ namespace TopDown.Search.Scoring.Bayes
         public NormalNormalBayesModel GetUpdatedModel(double observedMean, double observedStdev)
         {
             var observedVariance = observedStdev * observedStdev;
-            var mean = (_variance * _mean + observedVariance * observedMean) / (_variance + observedVariance);
+            var mean = (observedVariance * _mean + _variance * observedMean) / (_variance + observedVariance);
             var variance = _variance * observedVariance / (_variance + observedVariance);
             return new NormalNormalBayesModel(mean, Math.Sqrt(variance));
         }
