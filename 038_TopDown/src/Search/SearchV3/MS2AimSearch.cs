@@ -26,14 +26,14 @@ namespace TopDown.Search.SearchV3
 
         public IEnumerable<IHit> RunSearch(ITarget target, IAmbiguousProteoform ambiguousProteoform)
         {
-            // Modification deltas use the mass type of the first precursor, so a target with no
-            // precursors throws here.
+            // Reads the mass type of the first precursor, so a target with no precursors throws
+            // here. Modification deltas are monoisotopic to match the fragments.
             var precursorMassType = target.Precursors.First().MassType;
             // Sums the delta masses of all modifications. The fragments are shifted by this total,
             // because the search proteoform below carries no fixed modifications, only the allowed
             // sites.
             var totalMod = ambiguousProteoform.Modifications != null && ambiguousProteoform.Modifications.Count > 0 ?
-                ambiguousProteoform.Modifications.Select(m => _coreInformationProvider.GetModification(m).GetDeltaMass(precursorMassType)).Sum() : 0;
+                ambiguousProteoform.Modifications.Select(m => _coreInformationProvider.GetModification(m).GetDeltaMass(MassType.Monoisotopic)).Sum() : 0;
             var matchInfo = CrateMatcherTargetInfo(target, totalMod);
 
             var searchParameters = new SearchRunnerParameters(_coreInformationProvider, _fragmentTolerance);
