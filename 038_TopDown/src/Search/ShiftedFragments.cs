@@ -152,9 +152,9 @@ namespace TopDown.Search
             IShiftedFragment next1;
             IShiftedFragment next2;
 
-            // Indexing element 0 throws when there are no fragments.
-            next1 = _shiftedFragments[i];
-            next2 = next1.CreatedDeltaMFragment(deltaM);
+            // With no fragments both are null and the merge writes nothing.
+            next1 = _shiftedFragments.Length > 0 ? _shiftedFragments[i] : null;
+            next2 = next1?.CreatedDeltaMFragment(deltaM);
 
             for (var z = 0; z < newShifteFragments.Length; z++)
             {
