@@ -85,6 +85,7 @@ namespace TopDown.Thermo.ProteinDeconvolution
                 },
             };
             reSpectExe.Start();
+            reSpectExe.BeginErrorReadLine();
             IFormatter formatter = new BinaryFormatter();
             // The input is sent as one BinaryFormatter object. Closing stdin marks its end for the
             // helper.
