@@ -21,7 +21,7 @@ namespace TopDown.Thermo.ProteinDeconvolutionDirect
 
         public MassType MassType => MassType.Monoisotopic;
 
-        public PeakDataType PeakDataType => PeakDataType.Centroid;
+        public PeakDataType PeakDataType => PeakDataType.Profile;
 
         public ReSpectDirectParameters Parameters { get; private set; }
 
