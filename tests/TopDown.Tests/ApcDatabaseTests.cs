@@ -108,6 +108,18 @@ public class ApcDatabaseTests : IDisposable
     }
 
     [Fact]
+    public void ApcCandidateProvider_OnAnInjectedConnection_LeavesItOpenForItsOwner()
+    {
+        using var conn = new SQLiteConnection(CreateDatabase());
+        var parameters = new SQLiteApcCandidateProvider.Parameters(Tolerance.Create(10));
+        parameters.EnsureDefaultValues();
+        using var apc = new SQLiteApcCandidateProvider(conn, _provider, parameters);
+
+        Assert.Equal("PEPT", Assert.Single(apc.GetCandidates(new[] { new Target(Mass("PEPT")) })).Proteoform.Sequence);
+        Assert.Equal(3, conn.ExecuteScalar<int>("SELECT count(*) FROM Proteoform"));
+    }
+
+    [Fact]
     public void SlowApcEntryProvider_ReadsTheEntriesBack()
     {
         var path = CreateDatabase();
