@@ -120,6 +120,18 @@ public class ApcDatabaseTests : IDisposable
     }
 
     [Fact]
+    public void ApcCandidateProvider_WithAnEntryFilter_CountsForProgressAndGivesThatEntrysCandidates()
+    {
+        var parameters = new SQLiteApcCandidateProvider.Parameters(Tolerance.Create(10));
+        parameters.EnsureDefaultValues();
+        parameters.SetParameter(SQLiteApcCandidateProvider.Parameters.ProtienEntryAccessionFilterKey, "'P00001'");
+        using var apc = new SQLiteApcCandidateProvider(CreateDatabase(), _provider, parameters);
+
+        var candidates = apc.GetCandidates(null, progress: new Progress<double>()).Select(c => c.Proteoform.Sequence);
+        Assert.Equal(new[] { "PEPT", "PEPTIDEK" }, candidates.OrderBy(s => s));
+    }
+
+    [Fact]
     public void SlowApcEntryProvider_ReadsTheEntriesBack()
     {
         var path = CreateDatabase();
