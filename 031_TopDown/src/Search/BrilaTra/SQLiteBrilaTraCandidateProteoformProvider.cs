@@ -319,10 +319,10 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             {
                 // GetFormsInternalWithFiltering depends on this ordering, so it must stay whenever
                 // that method is used.
-                query += " order by PF.monoMass";
+                query += precursorMassType == MassType.Monoisotopic ? " order by PF.monoMass" : " order by PF.avMass";
                 // null test we did at the top
                 double[] orderedMasses = precursors.Select(x => x.Mass).OrderBy(x => x).ToArray();
-                candidateProteoforms = GetFormsInternalWithFiltering(query, orderedMasses, progress, resultCount, progressIncrement);
+                candidateProteoforms = GetFormsInternalWithFiltering(query, orderedMasses, precursorMassType, progress, resultCount, progressIncrement);
             }
 
             foreach (ICandidateProteoform candidateProteoform in candidateProteoforms)
@@ -406,7 +406,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             }
             else
             {
-                query += " order by PF.monoMass";
+                query += precursorMassType == MassType.Monoisotopic ? " order by PF.monoMass" : " order by PF.avMass";
                 return GetCandidatePairsAbsoluteMass(query, array, numDecoys, _parameters.PrecursorTolerance, resultCount, cancellationToken, progress);
             }
         }
@@ -451,8 +451,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
                 ProteoformRow currentRow = null;
                 ICandidateProteoform[] decoys = null;
 
-                // The row mass column follows the precursor mass type. The rows are ordered by
-                // monoMass, so the ordering matches the key only for monoisotopic precursors.
+                // The row mass column follows the precursor mass type, and so does the ordering.
                 foreach (var matched in OrderedMatchingUtility.OrderedMatching(rows, precursorsArray1, tolerance, precursorMassType == MassType.Monoisotopic ? (row => row.monoMass) : (Func<ProteoformRow, double>)(row => row.avMass), precursor => precursor.Mass))
                 {
                     if (cancellationToken.IsCancellationRequested)
@@ -705,7 +704,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
         #endregion
         #region Create Candidate Proteoform Methods
 
-        private IEnumerable<ICandidateProteoform> GetFormsInternalWithFiltering(string query, double[] orderedMasses, IProgress<double> progress, int resultCount, int progressIncrement)
+        private IEnumerable<ICandidateProteoform> GetFormsInternalWithFiltering(string query, double[] orderedMasses, MassType precursorMassType, IProgress<double> progress, int resultCount, int progressIncrement)
         {
             using (SQLiteConnection conn = GetConnection())
             {
@@ -723,18 +722,19 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
 
                 foreach (ProteoformRow row in conn.DeferredQuery<ProteoformRow>(query))
                 {
-                    // This relies on two orderings: rows arrive ascending by monoMass (the caller
-                    // appends "order by PF.monoMass") and orderedMasses is ascending. A positive
-                    // result moves to the next larger precursor, and because both sequences
-                    // ascend, the index never moves back. The match always uses monoMass, whatever
-                    // mass type the precursors carry. orderedMasses must hold at least one value.
-                    int matchResult = tolerance.IsWithinTolerance(row.monoMass, orderedMasses[precursorIndex]);
+                    // This relies on two orderings: rows arrive ascending by the mass column of the
+                    // precursors' mass type (the caller appends the matching "order by") and
+                    // orderedMasses is ascending. A positive result moves to the next larger
+                    // precursor, and because both sequences ascend, the index never moves back.
+                    // orderedMasses must hold at least one value.
+                    double rowMass = precursorMassType == MassType.Monoisotopic ? row.monoMass : row.avMass;
+                    int matchResult = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
 
                     // The index stops at the last precursor, so rows heavier than every window
                     // keep comparing against it and are not yielded.
                     while (matchResult > 0 && precursorIndex < orderedMasses.Length - 1)
                     {
-                        matchResult = tolerance.IsWithinTolerance(row.monoMass, orderedMasses[++precursorIndex]);
+                        matchResult = tolerance.IsWithinTolerance(rowMass, orderedMasses[++precursorIndex]);
                     }
 
 
