@@ -25,7 +25,7 @@ public class ApcDatabaseTests : IDisposable
 
     class Target : ITarget
     {
-        public Target(double mass) => Precursors = new List<IInferredNeutralMass> { new NeutralMass(mass) };
+        public Target(double mass, MassType massType = MassType.Monoisotopic) => Precursors = new List<IInferredNeutralMass> { new NeutralMass(mass, massType) };
         public IList<IInferredNeutralMass> Precursors { get; }
         public ICollection<IFragmentSet> FragmentSets { get; } = new List<IFragmentSet>();
         public bool HasPrecursor() => Precursors.Count > 0;
@@ -33,11 +33,11 @@ public class ApcDatabaseTests : IDisposable
 
     class NeutralMass : IInferredNeutralMass
     {
-        public NeutralMass(double mass) => Mass = mass;
+        public NeutralMass(double mass, MassType massType) { Mass = mass; MassType = massType; }
         public double Mass { get; }
         public double Intensity => 1;
         public double Score => 1;
-        public MassType MassType => MassType.Monoisotopic;
+        public MassType MassType { get; }
         public ICollection<IInferredChargeState> ChargeStates => new List<IInferredChargeState>();
         public double SumIntensity => 1;
     }
@@ -129,6 +129,19 @@ public class ApcDatabaseTests : IDisposable
 
         var candidates = apc.GetCandidates(null, progress: new Progress<double>()).Select(c => c.Proteoform.Sequence);
         Assert.Equal(new[] { "PEPT", "PEPTIDEK" }, candidates.OrderBy(s => s));
+    }
+
+    [Fact]
+    public void ApcCandidateProvider_MatchesAverageMassPrecursorsOnTheAverageMass_PastTwentyRanges()
+    {
+        var parameters = new SQLiteApcCandidateProvider.Parameters(Tolerance.Create(10));
+        parameters.EnsureDefaultValues();
+        using var apc = new SQLiteApcCandidateProvider(CreateDatabase(), _provider, parameters);
+        var average = new ChemicalProteoform("PEPT").GetProteoformMass(_provider).GetMass(MassType.Average);
+
+        // 21 windows apart, so the rows are checked one by one against the precursors
+        var targets = Enumerable.Range(1, 20).Select(k => new Target(2000 + 100 * k, MassType.Average)).Append(new Target(average, MassType.Average));
+        Assert.Equal("PEPT", Assert.Single(apc.GetCandidates(targets)).Proteoform.Sequence);
     }
 
     [Fact]
