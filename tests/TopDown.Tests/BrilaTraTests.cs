@@ -74,4 +74,16 @@ public class BrilaTraTests : IDisposable
         Assert.Empty(provider.GetCandidates(new[] { new Target(Mass("PEPTIDEK") + 1) }));
         Assert.Equal(3, provider.GetCandidates(null).Count());
     }
+
+    [Fact]
+    public void BrilaTraProvider_GivesATruncatedFormItsEndWithinTheProtein()
+    {
+        var parameters = new SQLiteBrilaTraCandidateProteoformProvider.Parameters(Tolerance.Create(10));
+        parameters.EnsureDefaultValues();
+        var provider = new SQLiteBrilaTraCandidateProteoformProvider(CreateDatabase(), _provider, parameters, null, null, null);
+
+        // PEPT in MPEPTIDEK: residues 1 to 4
+        var form = Assert.Single(provider.GetCandidates(new[] { new Target(Mass("PEPT")) })).Proteoform.BiologicalProteoform;
+        Assert.Equal((1, 4), (form.StartIndex, form.EndIndex));
+    }
 }
