@@ -439,9 +439,9 @@ namespace TopDown.Search.PufDb
                     }
 
                     fragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(fragmentInfos[i - 1], chargeStates));
-                    // The scan list is stored as comma-separated text; "12,15" becomes [12, 15].
-                    // An empty or non-numeric entry makes int.Parse throw.
-                    fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId, fragmentMasses,  new List<int>(currentScans.Split(',').Select(int.Parse))));
+                    // The scan list is stored as comma-separated text; "12,15" becomes [12, 15]
+                    // and "" becomes []. A non-numeric entry makes int.Parse throw.
+                    fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId, fragmentMasses,  new List<int>(currentScans.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse))));
                     chargeStates = new List<IInferredChargeState>() { new SQLitePufDbReaderFragmentChargeState(fragmentInfos[i]) };
                     fragmentMasses = new List<IInferredNeutralMass>();
                 }
@@ -492,7 +492,7 @@ namespace TopDown.Search.PufDb
             {
                 throw new TopDownException("Must have fragment scans to create a new fragment set.");
             }
-            fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId, currentFragmentMasses, new List<int>(currentScans.Split(',').Select(int.Parse))));
+            fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId, currentFragmentMasses, new List<int>(currentScans.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse))));
             targetIdFragmentSetMapping.Add(currentTargetId, fragmentSets);
         }
 
