@@ -90,4 +90,22 @@ public class PufDbTargetTests : IDisposable
         Assert.Equal(new[] { 12, 13 }, fragments.ScanNumbers);
         Assert.Equal(new[] { 500.25, 1200.5 }, fragments.Fragments.Select(f => f.Mass).OrderBy(m => m));
     }
+
+    [Fact]
+    public async Task PufDb_FragmentSetWithoutScanNumbers_IsReadBackWithNone()
+    {
+        var path = Path.Combine(_dir, "search.pufdb");
+        new SQLitePufDbDatabaseAdmin(path).CreateDatabase();
+        var target = new Target();
+        ((List<int>)target.FragmentSets.Single().ScanNumbers).Clear();
+        using (var loader = new SQLitePufDbLoader(path))
+        {
+            await loader.LoadTargets(new ITarget[] { target }, new DataFile());
+            loader.Commit();
+        }
+
+        using var reader = new SQLitePufDbReader(path);
+        var read = (ITargetWithSource)Assert.Single(await reader.CreateTargets());
+        Assert.Empty(Assert.Single(read.FragmentSets).ScanNumbers);
+    }
 }
