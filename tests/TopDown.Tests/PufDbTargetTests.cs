@@ -108,4 +108,26 @@ public class PufDbTargetTests : IDisposable
         var read = (ITargetWithSource)Assert.Single(await reader.CreateTargets());
         Assert.Empty(Assert.Single(read.FragmentSets).ScanNumbers);
     }
+
+    [Fact]
+    public async Task PufDb_FragmentSetsWithInterleavedFragmentIds_AreReadBackWhole()
+    {
+        var path = Path.Combine(_dir, "search.pufdb");
+        new SQLitePufDbDatabaseAdmin(path).CreateDatabase();
+        using (var conn = new SQLite.SQLiteConnection(path))
+        {
+            conn.Execute("insert into Target (Id, DataFileId, Mz, PrecursorScanNumbers) values (1, 1, 800.5, '10')");
+            conn.Execute("insert into Precursor (Id, TargetId, Mass, Intensity, Score, MassType) values (1, 1, 8000.1, 1e6, 1, 0)");
+            conn.Execute("insert into PrecursorChargeState (PrecursorId, Charge, Intensity) values (1, 10, 1e6)");
+            conn.Execute("insert into FragmentSet (Id, TargetId, FragmentationMethodId, ScanNumbers) values (1, 1, 'HCD', '11'), (2, 1, 'ETD', '12')");
+            // fragments 1 and 3 in the HCD set, 2 in the ETD set
+            conn.Execute("insert into Fragment (Id, FragmentSetId, Mass, Intensity, Score, MassType) values (1, 1, 500, 1, 1, 0), (2, 2, 600, 1, 1, 0), (3, 1, 700, 1, 1, 0)");
+            conn.Execute("insert into FragmentChargeState (FragmentId, Charge, Intensity) values (1, 1, 1), (2, 1, 1), (3, 1, 1)");
+        }
+
+        using var reader = new SQLitePufDbReader(path);
+        var target = Assert.Single(await reader.CreateTargets());
+        Assert.Equal(new[] { "ETD:600", "HCD:500,700" },
+            target.FragmentSets.Select(s => s.FragmentationMethodId + ":" + string.Join(",", s.Fragments.Select(f => f.Mass))).OrderBy(x => x));
+    }
 }
