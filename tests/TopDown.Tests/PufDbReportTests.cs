@@ -97,5 +97,25 @@ namespace TopDown.Tests
             Assert.Equal(0.5, conn.ExecuteScalar<double>("select max(GlobalQValue) from GlobalQualitativeConfidence"), 10);
             Assert.Equal(1, conn.ExecuteScalar<int>("select count(*) from DataFile"));
         }
+
+        [Fact]
+        public async Task ReportingLoader_OpensTheHitsDataFileByItsFullPath()
+        {
+            WritePufDb(Path.Combine(_folder, "in", "run1.pufdb"), new[] { (1e-12, false), (0.5, true) });
+            var reportPath = Path.Combine(_folder, "out.tdReport");
+            new SQLiteReportingDatabaseAdmin(reportPath).CreateDatabase();
+            var generator = new PufDbResultSetGenerator(new DirectoryInfo(Path.Combine(_folder, "in")), new DirectoryInfo(_folder), new ParallelOptions { MaxDegreeOfParallelism = 1 }, 1);
+            var output = await generator.Generate(null, null, reportPath, CancellationToken.None, null);
+            var fdr = new FdrCalculator(new EmpiricalQValueCalculator(), HitAggregateType.Max).CalculateFdr(output, false, 1, CancellationToken.None, null).ToList();
+
+            var opened = new List<string>();
+            using (var loader = new SQLiteReportingLoader(reportPath))
+            {
+                await loader.LoadFdrResults(fdr, output.DataFilePaths, path => { opened.Add(path); return Task.FromResult<TopDown.SpectralProcessing.IInstrumentDataFileReader>(null); }, null, null, null, generator, false);
+            }
+
+            // once for the data file's row, once for the hit
+            Assert.Equal(new[] { Path.Combine(_folder, "in", "run1.raw"), Path.Combine(_folder, "in", "run1.raw") }, opened);
+        }
     }
 }
