@@ -66,6 +66,19 @@ public class WarehouseTests : IDisposable
     }
 
     [Fact]
+    public void SqLiteWarehouseRepository_RemovingAWarehouse_DeletesItsFile()
+    {
+        Directory.CreateDirectory(Folder);
+        File.WriteAllBytes(Path.Combine(Folder, "taxon9606_reviewed.db"), Array.Empty<byte>());
+
+        var repository = new SqLiteWarehouseRepository(readOnly: false);
+        repository.RemoveCandidateWarehouse(repository.GetCandidateDatabase("taxon9606_reviewed"));
+
+        // the folder is read again: the removed warehouse does not come back
+        Assert.Empty(new SqLiteWarehouseRepository(readOnly: false).CandidateWarehouses);
+    }
+
+    [Fact]
     public void CompositeWarehouseRepository_ListsAllRepositories_SavesToTheAdder_AndRefusesReadOnlyWarehouses()
     {
         var adder = new ListWarehouseRepository(new CandidateDatabase(false) { InternalId = "a", Name = "a" });
