@@ -73,6 +73,16 @@ public class CentroiderTests
     }
 
     [Fact]
+    public void GaussianCentroider_FindCentroid_AtAnApexBesideZeros_FitsTheRawIntensities()
+    {
+        var peak = new GaussianCentroider().FindCentroid(new MzSpectrum(new[] { 1000.000, 1000.001, 1000.002, 1000.003 }, new[] { 0.0, 10, 4, 0 }));
+
+        // The parabola through (0, 10, 4) peaks an eighth of a step past the middle point.
+        Assert.Equal(1000.001125, peak.Mz, 6);
+        Assert.Equal(10.125, peak.Intensity, 6);
+    }
+
+    [Fact]
     public void TopPeakCentroider_FindCentroid_TakesTheTallestSamplePoint()
     {
         var (mz, intensity) = Spectra.Gaussians(999.98, 1000.02, 0.002, 0.005, (1000.0007, 80));
