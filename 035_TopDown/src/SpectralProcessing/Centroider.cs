@@ -152,7 +152,8 @@ public class Centroider : ICentroider
 			? MathUtility.LinearInterpolationToFindX(halfHeight, mz[i - 1], intensity[i - 1], mz[i], intensity[i])
 			: MathUtility.LinearInterpolationToFindX(halfHeight, mz[start] - (mz[start + 1] - mz[start]), 0, mz[start], intensity[start]);
 
-		var rightX = 0.0;
+		// A left crossing at the last point has no point after it, so the zero point is used there too.
+		var rightX = i == end ? MathUtility.LinearInterpolationToFindX(halfHeight, mz[end], intensity[end], mz[end] + (mz[end] - mz[end - 1]), 0) : 0.0;
 		for (i++; i <= end; i++)
 		{
 			if (intensity[i] <= halfHeight)
