@@ -49,6 +49,19 @@ public class CentroiderTests
     }
 
     [Fact]
+    public void CalculateCentroidData_ARisingRunWhoseLastPointAloneIsAboveHalfHeight_HasAPositiveResolution()
+    {
+        double[] mz = { 1000.000, 1000.001, 1000.002, 1000.003 }, intensity = { 1, 2, 10, 0 };
+
+        var older = new Centroider().CalculateCentroidData(new ProfileSpectrum(mz, intensity));
+        var newer = new TopDown.SpectralProcessing.Centroider().CalculateCentroidData(new TopDown.MassSpectrometry.ProfileSpectrum(mz, intensity));
+
+        // The right edge lies between the last point and a zero one step on: a width of about 1.12 steps.
+        Assert.InRange(older.GetResolution()[0], 891000, 892000);
+        Assert.Equal(older.GetResolution(), newer.GetResolution());
+    }
+
+    [Fact]
     public void TheCoreCentroider_AgreesWithThisOne()
     {
         var (mz, intensity) = Spectra.Gaussians(999.0, 1001.0, 0.001, 0.005, (1000.0, 100), (1000.5, 50), (1000.7, 20));
