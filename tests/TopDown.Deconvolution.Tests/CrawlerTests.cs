@@ -79,6 +79,20 @@ public class CrawlerTests
     }
 
     [Fact]
+    public void SimpleCrawler_CreateTargets_UsesTheHighResolutionPrecursorAimForFourierTransformScans()
+    {
+        var reader = Reader();
+        var parameters = Parameters();
+        // The low-resolution aim would give only the tallest precursor peak.
+        parameters.PrecursorLoResAim = new TopPeakPicker(1, 1);
+        var crawler = new SimpleCrawler(parameters, Reduction(), new ParallelOptions { MaxDegreeOfParallelism = 1 });
+
+        var target = Assert.Single(crawler.CreateTargets(reader, reader.CreateDataFile(), CancellationToken.None).ToList());
+
+        Assert.Equal(2, target.Precursors.Count());
+    }
+
+    [Fact]
     public void ThreadSafeSimpleCrawler_CreateTargets_ReadsThroughItsFactoryAndGivesTheSameTarget()
     {
         var reader = Reader();
