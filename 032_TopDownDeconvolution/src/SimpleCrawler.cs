@@ -25,15 +25,20 @@ namespace TopDown.Deconvolution
 		public DataReductionParameters DataReductionParameters { get; }
 		public DataFile DataFile { get; private set; }
 
+		// scan bounds last filled in from a file
+		private int? _filledStartScan;
+		private int? _filledEndScan;
+
 		#region PUBLIC BOUNDARY
 
 		public IEnumerable<Target> CreateTargets(IInstrumentDataFileReader dataFileReader, DataFile dataFile, CancellationToken cancellationToken)
 		{
 			CrawlerParameters.FileReader = dataFileReader;
 			// Zero means "not set": the range then covers the whole file. This writes into the
-			// shared CrawlerParameters, so later calls see the filled-in values.
-			if(CrawlerParameters.StartScan == 0) CrawlerParameters.StartScan = dataFileReader.FirstScanNumber;
-			if(CrawlerParameters.EndScan == 0) CrawlerParameters.EndScan = dataFileReader.LastScanNumber;
+			// shared CrawlerParameters; a bound still holding the value filled in for the last file
+			// is filled in again from this one.
+			if(CrawlerParameters.StartScan == 0 || CrawlerParameters.StartScan == _filledStartScan) _filledStartScan = CrawlerParameters.StartScan = dataFileReader.FirstScanNumber;
+			if(CrawlerParameters.EndScan == 0 || CrawlerParameters.EndScan == _filledEndScan) _filledEndScan = CrawlerParameters.EndScan = dataFileReader.LastScanNumber;
 
 			DataFile = dataFile;
 			return GetItems(cancellationToken);
