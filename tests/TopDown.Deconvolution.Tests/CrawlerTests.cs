@@ -109,6 +109,25 @@ public class CrawlerTests
         Assert.All(progress, p => Assert.Equal(2, p.Total));
     }
 
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void CreateTargets_OfASecondFile_CrawlsThatFilesOwnScanRange(bool threadSafe)
+    {
+        var first = new TestReader();
+        first.Add(1, 1, 1.00, new[] { 1000.0, 1000.001, 1000.002 }, new[] { 0.0, 5, 0 });
+        var second = Reader();
+        ITargetCreator crawler = threadSafe
+            ? new ThreadSafeSimpleCrawler(Parameters(), Reduction(), new ParallelOptions())
+            : new SimpleCrawler(Parameters(), Reduction(), new ParallelOptions { MaxDegreeOfParallelism = 1 });
+
+        crawler.CreateTargets(first, first.CreateDataFile(), CancellationToken.None).ToList();
+        var targets = crawler.CreateTargets(second, second.CreateDataFile(), CancellationToken.None).ToList();
+
+        // The first file ends at scan 1; the second file's target spans scans 1 to 4.
+        Assert.Single(targets);
+    }
+
     [Fact]
     public void ThreadSafeSimpleCrawler_WithoutAnAverager_KeepsTheError()
     {
