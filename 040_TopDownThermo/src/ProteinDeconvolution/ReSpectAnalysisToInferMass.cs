@@ -28,7 +28,7 @@ namespace TopDown.Thermo.ProteinDeconvolution
 
         public MassType MassType => MassType.Monoisotopic;
 
-        public PeakDataType PeakDataType => PeakDataType.Centroid;
+        public PeakDataType PeakDataType => PeakDataType.Profile;
 
         public ReSpectParameters Parameters { get; }
 
