@@ -60,6 +60,7 @@ namespace TopDown.Thrash
             }
 
             process.Start();
+            process.BeginErrorReadLine();
             IFormatter formatter = new BinaryFormatter();
             formatter.Serialize(process.StandardInput.BaseStream, input);
             process.StandardInput.Close();
