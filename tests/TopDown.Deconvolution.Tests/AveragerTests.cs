@@ -41,6 +41,14 @@ public class AveragerTests
     }
 
     [Fact]
+    public void Average_OfProfilesWithoutSignal_GivesAnEmptySpectrum()
+    {
+        var baseline = new ProfileSpectrum(new[] { 1000.0, 1000.001, 1000.002 }, new[] { 0.0, 0, 0 });
+
+        Assert.Equal(0, new Averager().Average(baseline, baseline).Length);
+    }
+
+    [Fact]
     public void Average_OfCentroids_GroupsPeaksWithinResolutionAndDividesByTheScanCount()
     {
         var first = new CentroidSpectrum(new[] { 1000.000, 1200.0 }, new[] { 10.0, 8.0 }, new[] { 100000.0, 100000.0 });
@@ -78,4 +86,5 @@ public class AveragerTests
         // Intensities are divided by the number of scans, so a point seen in one scan is halved.
         Assert.Equal(new[] { 20.0, 4.0, 3.0 }, peaks.Select(p => p.Second));
     }
+
 }
