@@ -87,4 +87,14 @@ public class AveragerTests
         Assert.Equal(new[] { 20.0, 4.0, 3.0 }, peaks.Select(p => p.Second));
     }
 
+    [Fact]
+    public void GraphBasedAverager_Average_PassesOverAnEmptyScan()
+    {
+        var first = new MzSpectrum(new[] { 1000.0 }, new[] { 10.0 });
+        var empty = new MzSpectrum(new double[0], new double[0]);
+
+        var average = new GraphBasedAverager(new IMzSpectrum[] { first, empty }).Average();
+
+        Assert.Equal(new[] { 5.0 }, average.GetIntensity());
+    }
 }
