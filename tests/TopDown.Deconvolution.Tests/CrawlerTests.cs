@@ -143,6 +143,25 @@ public class CrawlerTests
     }
 
     [Fact]
+    public void PrecursorGrouperMultipleBatches_AfterABatchWithoutGroups_GroupsTheNextBatch()
+    {
+        double[] mz = { 1000.0, 1000.5, 1001.0 }, intensity = { 0.0, 5, 0 };
+        var reader = new TestReader();
+        var grouper = new PrecursorGrouperMultipleBatches();
+        // The first batch holds two survey scans and no fragment scan, so no group.
+        reader.Add(1, 1, 1.00, mz, intensity);
+        reader.Add(2, 1, 1.05, mz, intensity);
+        var carried = grouper.GetPrecursorGroups(reader, reader.CreateDataFile(), 0.1, 0.5, true, false, 0).Item2;
+        reader.Add(3, 2, 1.10, mz, intensity, 1000.5);
+        reader.Add(4, 2, 1.15, mz, intensity, 1000.5);
+        reader.Add(5, 1, 1.20, mz, intensity);
+
+        var targets = grouper.GetPrecursorGroups(reader, reader.CreateDataFile(), 0.1, 0.5, false, true, carried).Item1;
+
+        Assert.Contains(targets, t => t.Mz == 1000.5);
+    }
+
+    [Fact]
     public void InstrumentDataReduction_FilterFragments_KeepsTheTopNPerWindowAboveTheFloor()
     {
         var reduction = new InstrumentDataReduction(new DataReductionParameters
