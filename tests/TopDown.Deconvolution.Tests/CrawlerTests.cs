@@ -183,6 +183,17 @@ public class CrawlerTests
     }
 
     [Fact]
+    public void InstrumentDataReduction_GetTopNResultsPerWindow_RanksMassesPastTheCutoffOnlyInTheLargeWindows()
+    {
+        var fragments = new List<InferredMass> { new() { Mass = 1990, Intensity = 50 }, new() { Mass = 2010, Intensity = 40 } };
+
+        // The small window from 1990 reaches past the cutoff of 2000; 2010 is ranked in a large window.
+        new InstrumentDataReduction(new DataReductionParameters()).GetTopNResultsPerWindow(fragments, 1, 100, 5, 500);
+
+        Assert.Equal(2, fragments.Count);
+    }
+
+    [Fact]
     public void InstrumentDataReduction_FilterPrecursors_DropsThoseFarBelowTheMostIntenseAndCapsTheCount()
     {
         var reduction = new InstrumentDataReduction(new DataReductionParameters { MinimumMultiplexing = 0.1, MaxNumberPrecursorCuttoff = 2 });
