@@ -31,6 +31,10 @@ namespace TopDown.Digestion
         public ProteinEntry GetProteinEntry(string accessionNumber)
         {
             var entry = _isoformProvider.GetProteinEntry(accessionNumber);
+            if (entry == null)
+            {
+                return null;
+            }
             var generator = new CandidateIsoformSequenceGenerator(_informationProvider);
 
             try
