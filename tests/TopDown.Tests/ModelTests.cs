@@ -74,6 +74,17 @@ public class ModelTests
     }
 
     [Fact]
+    public void TrypsinDigest_CutsAfterALysineAtTheFirstResidue()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        ICleavageRule trypsin = provider.GetCleavageRules().Single(r => r.Description == "Trypsin");
+
+        var peptides = new ProteinDigestor(provider, MassType.Monoisotopic).DigestProtein("KAAAAR", trypsin, maximumMissCleavages: 0, minimumMass: 0);
+
+        Assert.Equal(new[] { "K", "AAAAR" }, peptides.Select(p => p.Sequence));
+    }
+
+    [Fact]
     public void ThreeSetVennLayout_RegionsSplitTheUnion()
     {
         var a = new VennSet<int>("a", Enumerable.Range(1, 10).ToList());
