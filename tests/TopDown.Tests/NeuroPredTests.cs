@@ -21,6 +21,18 @@ public class NeuroPredTests
     }
 
     [Fact]
+    public void PredictFragments_BoundsUseTheStandardErrorOfThePredictor()
+    {
+        // variance of the site's predictor x'Σx = 0.25 + 0 = 0.25, so its standard error is 0.5
+        var method = new NeuroPredMethod(1, "Basic Sites", 4, 2, new[] { new[] { "P1K" } },
+            new[] { -1.0, 3.0 }, new double[,] { { 0.25, 0 }, { 0, 0 } });
+
+        var site = method.PredictFragments(new NeuroPred(), "GGGKGGG").Single();
+
+        Assert.Equal(1 / (1 + Math.Exp(-(2 - 1.959964 * 0.5))), site.LowerProbability, 6);
+    }
+
+    [Fact]
     public void PredictFragments_BasicResidueAfterWithNoneBeforeRejectsTheSiteUnlessRulesAreIgnored()
     {
         var method = new NeuroPredMethod(1, "Basic Sites", 4, 2, new[] { new[] { "P1K" } },
