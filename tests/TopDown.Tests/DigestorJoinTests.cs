@@ -26,6 +26,20 @@ public class DigestorJoinTests
     }
 
     [Fact]
+    public void CandidateDigestor_KeepsTheSubsequenceFlagOfAnUncutSubsequence()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        ICleavageRule trypsin = provider.GetCleavageRules().Single(r => r.Description == "Trypsin");
+        var isoform = (ProteinIsoform)new ProteinEntry("P1", "G1", "test").CreateIsoform("P1-1", "test", "MAGSPEPTIDEGGGAAA");
+        isoform.AddFeature(ProteinFeature.CreateRangeProteinFeature(0, 3, ProteinFeatureType.Signal));
+        var generator = new CandidateIsoformSequenceGenerator(provider, new[] { isoform }, new CandidateIsoformSequenceGenerator.Parameters());
+
+        var digested = new CandidateIsoformSequenceDigestor(generator, trypsin, 0, provider).GetCandidateIsoformSequences();
+
+        Assert.True(digested.Single(c => c.Sequence == "PEPTIDEGGGAAA").IsSubsequence);
+    }
+
+    [Fact]
     public void LazyProvider_FillsTheEntriesCandidateSequences()
     {
         ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
