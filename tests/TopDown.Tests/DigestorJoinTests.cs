@@ -40,17 +40,21 @@ public class DigestorJoinTests
     }
 
     [Fact]
-    public void LazyProvider_FillsTheEntriesCandidateSequences()
+    public void Generator_AppliesAVariantOfASubsequenceAtItsOwnResidue()
     {
         ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
-        var entry = new ProteinEntry("P2", "G2", "test");
-        var isoform = entry.CreateIsoform("P2-1", "test", "MKLVAAGR");
+        var isoform = (ProteinIsoform)new ProteinEntry("P1", "G1", "test").CreateIsoform("P1-1", "test", "MAGSPEPTIDEKAAAGGG");
+        isoform.AddFeature(ProteinFeature.CreateRangeProteinFeature(0, 3, ProteinFeatureType.Signal));
+        isoform.AddFeature(ProteinFeature.CreateSnp(9, "W"));
+        isoform.AddFeature(9, "PSI-MOD", 46);
+        isoform.AddFeature(11, "PSI-MOD", 46);
 
-        var entries = new LazyCandidateEntryProvider(new ListEntryProvider(entry), provider).GetProteinEntries().ToList();
+        var variant = new CandidateIsoformSequenceGenerator(provider, new[] { isoform }, new CandidateIsoformSequenceGenerator.Parameters())
+            .GetCandidateIsoformSequences().Single(c => c.StartIndex == 4 && c.ContainsSequenceVariant);
 
-        var candidate = Assert.Single(Assert.Single(Assert.Single(entries).Isoforms).CandidateIsoformSequences);
-        Assert.Equal("MKLVAAGR", candidate.Sequence);
-        Assert.Same(isoform, candidate.Isoform);
+        // the SNP replaces isoform residue 9 (D); the modification on it goes, the one on K (7 here) stays
+        Assert.Equal("PEPTIWEKAAAGGG", variant.Sequence);
+        Assert.Equal(new[] { 7 }, variant.PossibleModifications.Select(f => f.StartIndex));
     }
 
     private class ListEntryProvider : IEntryProvider
