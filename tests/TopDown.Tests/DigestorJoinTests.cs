@@ -57,6 +57,32 @@ public class DigestorJoinTests
         Assert.Equal(new[] { 7 }, variant.PossibleModifications.Select(f => f.StartIndex));
     }
 
+    [Fact]
+    public void DecoyProvider_PassesOnAnEntryTheLazyProviderRejects()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        var entry = new ProteinEntry("P3", "G3", "test");
+        ((ProteinIsoform)entry.CreateIsoform("P3-1", "test", "MKLV")).AddFeature(10, "PSI-MOD", 46);
+
+        var decoys = new DecoyCandidateEntryProvider(new LazyCandidateEntryProvider(new ListEntryProvider(entry), provider));
+
+        Assert.Null(decoys.GetProteinEntry("P3"));
+    }
+
+    [Fact]
+    public void LazyProvider_FillsTheEntriesCandidateSequences()
+    {
+        ICoreInformationProvider provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        var entry = new ProteinEntry("P2", "G2", "test");
+        var isoform = entry.CreateIsoform("P2-1", "test", "MKLVAAGR");
+
+        var entries = new LazyCandidateEntryProvider(new ListEntryProvider(entry), provider).GetProteinEntries().ToList();
+
+        var candidate = Assert.Single(Assert.Single(Assert.Single(entries).Isoforms).CandidateIsoformSequences);
+        Assert.Equal("MKLVAAGR", candidate.Sequence);
+        Assert.Same(isoform, candidate.Isoform);
+    }
+
     private class ListEntryProvider : IEntryProvider
     {
         private readonly ProteinEntry[] _entries;
