@@ -160,7 +160,7 @@ public class ProteinDatabaseTests
         IAccessionMapperIsoformInfo info = mapper.GetUpdatedProteinInformation("P1", "PEPTIDE");
 
         Assert.Equal(("P1", 2, 8, "MAPEPTIDEK"), (info.Accession, info.StartIndex, info.EndIndex, info.IsoformSequence));
-        Assert.Equal("TEST1_HUMA", info.UniprotId);
+        Assert.Equal("TEST1_HUMAN", info.UniprotId);
         Assert.Throws<TopDownException>(() => mapper.GetUpdatedProteinInformation("P1", "WWW"));
     }
 
