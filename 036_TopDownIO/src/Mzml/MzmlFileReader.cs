@@ -731,7 +731,7 @@ namespace TopDown.IO.Mzml
             int currentSpectrumIndex = 0;
 
             await using (Stream stream = await streamFactory.GetTotalStream(token))
-            using (StreamReader sr = new StreamReader(stream, leaveOpen: true))
+            using (StreamReader sr = new StreamReader(stream, new System.Text.UTF8Encoding(false), leaveOpen: true))
             using (TrackingTextReader tracker = new TrackingTextReader(sr))
             {
                 char[] buffer = new char[1];
@@ -743,9 +743,11 @@ namespace TopDown.IO.Mzml
                     if (buffer[0] == '<')
                     {
                         // The position after reading '<' is one past the tag start, so subtracting
-                        // 1 gives the byte offset of '<'. This equals a byte offset only when the
-                        // text is single-byte.
-                        long index = tracker.Position - 1;
+                        // 1 gives the byte offset of '<'; the preamble length adds back a
+                        // byte-order mark that the StreamReader detected and skipped (the BOM-less
+                        // encoding it starts with has none). This equals a byte offset only when
+                        // the text is single-byte.
+                        long index = tracker.Position - 1 + sr.CurrentEncoding.GetPreamble().Length;
                         var text = await tracker.ReadLineAsync();
                         if (text != null && text.StartsWith("spectrum ", StringComparison.Ordinal))
                         {
