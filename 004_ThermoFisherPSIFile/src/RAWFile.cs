@@ -1016,7 +1016,7 @@ namespace ThermoFisher.PSIFile
                     RawFileName = this._rawfileWriter.RawFileName,
                     RowNumber = 1,
                     Comment = string.IsNullOrEmpty(comment) ? "RAW File converted from an mzML file" : comment,
-                    InjectionVolume = string.IsNullOrEmpty(volume) ? 0 : Convert.ToDouble(volume),
+                    InjectionVolume = string.IsNullOrEmpty(volume) ? 0 : Convert.ToDouble(volume, CultureInfo.InvariantCulture),
                     Path = path,
                     SampleId = sampleId,
                     SampleName = sampleName,
@@ -1703,7 +1703,7 @@ namespace ThermoFisher.PSIFile
 
                                 if (value.Length > 0)
                                 {
-                                    precursorMass = System.Convert.ToDouble(value);
+                                    precursorMass = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
                             if (xmlString.Contains("MS:1000041")) // charge state - only in MS
@@ -1725,7 +1725,7 @@ namespace ThermoFisher.PSIFile
                                 // Set this value on the "special" collision energy if specified (takes the place of a NCE value)
                                 if (value.Length > 0)
                                 {
-                                    normalCollisionEnergy = System.Convert.ToDouble(value);
+                                    normalCollisionEnergy = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -1762,7 +1762,7 @@ namespace ThermoFisher.PSIFile
                                 string value = this.ExtractValue(xmlString, "value=");
                                 if (value.Length > 0)
                                 {
-                                    basePeakMass = System.Convert.ToDouble(value);
+                                    basePeakMass = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
 
@@ -1771,7 +1771,7 @@ namespace ThermoFisher.PSIFile
                                 string value = this.ExtractValue(xmlString, "value=");
                                 if (value.Length > 0)
                                 {
-                                    basePeakIntensity = System.Convert.ToDouble(value);
+                                    basePeakIntensity = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
 
@@ -1781,7 +1781,7 @@ namespace ThermoFisher.PSIFile
 
                                 if (value.Length > 0)
                                 {
-                                    scanStartTime = System.Convert.ToDouble(value);
+                                    scanStartTime = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
                         }
