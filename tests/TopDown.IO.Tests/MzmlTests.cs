@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using TopDown.IO.Mzml;
 using TopDown.MassSpectrometry;
 using TopDown.SpectralProcessing;
@@ -192,6 +193,19 @@ public class MzmlTests
         var profile = await reader.GetProfileScanData(1);
         Assert.Equal(Profile(1).GetMz().Length, profile.Length);
         Assert.Equal(400.5, profile.GetMz()[Array.IndexOf(profile.GetIntensity(), profile.GetIntensity().Max())], 4);
+    }
+
+    [Fact]
+    public async Task ConvertedMzml_IndexOffsetsPointAtTheirElements()
+    {
+        using var files = new TestFiles();
+        string target = files.PathOf("single.mzML");
+        await MzmlWriter.ConvertSingleSpectrumToMzml(Profile(1), null, target, false, mzMLCompressionModes.MsNumpress, Configurations());
+
+        // One character per byte, the byte-order mark included.
+        string text = Encoding.ASCII.GetString(File.ReadAllBytes(target));
+        var offsets = Regex.Matches(text, "<(?:offset idRef=\"[^\"]*\"|indexListOffset)>(\\d+)<").Select(m => int.Parse(m.Groups[1].Value));
+        Assert.Equal(new[] { "<spectrum ", "<indexList" }, offsets.Select(o => text.Substring(o, 10)));
     }
 
     [Fact]
