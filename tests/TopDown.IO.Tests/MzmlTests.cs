@@ -221,4 +221,17 @@ public class MzmlTests
         }
         await Assert.ThrowsAsync<NoMzmlIndicesException>(() => MzmlFileReader.Create(plain, new Centroider(), new GridAverager(), calculateIndices: false));
     }
+
+    [Fact]
+    public async Task FileWithoutIndex_IsIndexedPastItsFirstMegabyte()
+    {
+        using var files = new TestFiles();
+        WriteThreeScanFile(files, mzMLCompressionModes.Gzip);
+        string plain = files.PathOf("plain.mzML");
+        File.WriteAllText(plain, File.ReadAllText(plain).Replace("<run ", "<!--" + new string('x', 1_100_000) + "-->\n<run "));
+
+        using var reader = await MzmlFileReader.Create(plain, new Centroider(), new GridAverager(), calculateIndices: true);
+        Assert.Equal((1, 3), (reader.FirstScanNumber, reader.LastScanNumber));
+        Assert.Equal(Profile(3).GetIntensity(), (await reader.GetProfileScanData(3)).GetIntensity());
+    }
 }
