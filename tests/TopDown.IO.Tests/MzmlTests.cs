@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 using TopDown.IO.Mzml;
@@ -148,6 +149,27 @@ public class MzmlTests
 
         var processing = await reader.GetProcessingParameters();
         Assert.Contains(processing, x => x.Name == "deconvolution" && x.Parameters.Any(p => p.Name == "snr" && p.Value == "3"));
+    }
+
+    [Fact]
+    public async Task WrittenMzml_ReadsDottedNumbersUnderACommaCulture()
+    {
+        using var files = new TestFiles();
+        string path = WriteThreeScanFile(files, mzMLCompressionModes.Gzip);
+        var previous = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        (comma.NumberFormat.NumberDecimalSeparator, comma.NumberFormat.NumberGroupSeparator) = (",", ".");
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            using var reader = await MzmlFileReader.Create(path, new Centroider(), new GridAverager());
+            var ms2 = await reader.GetScanInfo(2);
+            Assert.Equal((0.6, 400.5, 1.5), (ms2.RetentionTime, ms2.Precursors.Single().TargetMz, ms2.Precursors.Single().IsolationWindowUpperOffset));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = previous;
+        }
     }
 
     [Theory]
