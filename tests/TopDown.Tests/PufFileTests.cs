@@ -69,6 +69,33 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void PufParser_ReadsAFileWrittenWithoutWhitespace()
+        {
+            var xml = "<data_set><ms-ms_experiment id=\"3\"><instrument_data><intact_list><intact id=\"1\">"
+                + "<mz_monoisotopic>857.5</mz_monoisotopic><mz_average>858</mz_average><mass_monoisotopic>8564.6</mass_monoisotopic>"
+                + "<mass_average>8570</mass_average><intensity>1000</intensity></intact></intact_list></instrument_data>"
+                + "<analysis id=\"1\" type=\"absolute_mass\"><results><hit_list intact_id=\"1\"><hit id=\"7\">"
+                + "<matching_gene_id>11</matching_gene_id><protein_form>12</protein_form><sequence_length>76</sequence_length>"
+                + "<theoretical_mass>8564.59</theoretical_mass><mass_difference_da>0.01</mass_difference_da>"
+                + "<matching_fragment_list total=\"1\"><matching_fragment><name>c4</name><theoretical_mass>500.24</theoretical_mass>"
+                + "<match id=\"2\"><mass_difference_da>0.01</mass_difference_da><mass_difference_ppm>20</mass_difference_ppm></match>"
+                + "</matching_fragment></matching_fragment_list></hit><hit id=\"8\"><protein_form>13</protein_form></hit>"
+                + "</hit_list></results></analysis></ms-ms_experiment></data_set>";
+
+            var experiment = new PufParser().ParseXml(xml).Single();
+
+            var intact = experiment.Intacts.Single();
+            Assert.Equal(new[] { 857.5, 858, 8564.6, 8570, 1000 }, new[] { intact.MonoisotopicMz, intact.AverageMz, intact.MonoisotopicMass, intact.AverageMass, intact.Intensity });
+            var hits = experiment.Analyses.Single().Results.HitLists.Single().Hits.ToList();
+            Assert.Equal(new[] { 7, 8 }, hits.Select(x => x.Id));
+            Assert.Equal(new[] { 11, 12, 76 }, new[] { hits[0].MatchingGeneId, hits[0].ProteinForm, hits[0].SequenceLength });
+            Assert.Equal(new[] { 8564.59, 0.01 }, new[] { hits[0].TheoreticalMass, hits[0].MassDifferenceDa });
+            var fragment = hits[0].MatchingFragmentList.MatchingFragments.Single();
+            Assert.Equal(500.24, fragment.TheoreticalMass);
+            Assert.Equal(20, fragment.Matches.Single().MassDifferencePPM);
+        }
+
+        [Fact]
         public void PufLocator_IndexesTheExperimentsAndFetchesOneById()
         {
             using (var writer = new PufWriter())
