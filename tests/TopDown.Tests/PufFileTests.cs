@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TopDown.IO;
@@ -93,6 +94,27 @@ namespace TopDown.Tests
             var fragment = hits[0].MatchingFragmentList.MatchingFragments.Single();
             Assert.Equal(500.24, fragment.TheoreticalMass);
             Assert.Equal(20, fragment.Matches.Single().MassDifferencePPM);
+        }
+
+        [Fact]
+        public void PufWriter_WritesNumbersThatReadBackUnderACommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                new PufWriter().WriteExperiments(new[] { MakeExperiment(1, 8564.6) }, _path);
+                var experiment = new PufParser().ParseFile(_path).Single();
+
+                Assert.Equal(8564.6, experiment.Intacts.Single().MonoisotopicMass);
+                var hit = experiment.Analyses.Single().Results.HitLists.Single().Hits.Single();
+                Assert.Equal(1.2, hit.MassDifferencePPM);
+                Assert.Equal(0.01, hit.MatchingFragmentList.MatchingFragments.Single().Matches.Single().MassDifferenceDa);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
