@@ -118,6 +118,22 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void PufLocator_ReadsIntactMassesUnderACommaCulture()
+        {
+            new PufWriter().WriteExperiments(new[] { MakeExperiment(5, 8564.6) }, _path);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(8564.6, new PufLocator(_path).GetExperimentIdsAndBuildIndex().Single().IntactMasses.Single());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void PufLocator_IndexesTheExperimentsAndFetchesOneById()
         {
             using (var writer = new PufWriter())
