@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using MySql.Data.MySqlClient;
 using TopDown.Database.MySql;
+using TopDown.Biochemistry;
 using TopDown.Database.MySql.Legacy;
 using TopDown.Tools;
 using Xunit;
@@ -95,6 +97,31 @@ namespace TopDown.Tests
             var basic = MySqlCandidateProteoformProvider.Create(core, MassType.Monoisotopic, User, Password, Database, Server, onlyBasic: true);
             Assert.Equal(2, basic.GetProteoformsSearchedCount());
             Assert.Equal(2, basic.GetCandidateProteoforms().Count());
+        }
+
+        [Fact]
+        public void CreateWithPrecursorTolerance_TakesTheFixedModificationsOffTheStoredMassUnderACommaCulture()
+        {
+            using (var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString(Server, User, Password, Database)))
+            {
+                connection.Open();
+                // The stored mass is the unmodified one; C counts the cysteines.
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into protein_form (id, seq, monoMass, avMass, basicSeq, C) values (2, 'PEPCK', 572.26, 572.66, 1, 1)");
+            }
+            var core = new MockCoreInformationProvider();
+            var carbamidomethyl = new FixedModification("IAA", "Carbamidomethyl", new AminoAcid('C', "Cys", "Cysteine", 103.00919, 103.1388, string.Empty), 57.02146, 57.0513);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var window = MySqlCandidateProteoformProvider.CreateWithPrecursorTolerance(core, 629.28, MassType.Monoisotopic,
+                    Tolerance.Create(0.5, MassUnit.Da), User, Password, Database, Server, fixedModifications: new[] { carbamidomethyl });
+                Assert.Equal("PEPCK", Assert.Single(window.GetCandidates()).Proteoform.Sequence);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
