@@ -85,6 +85,21 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void MySqlDataSource_KeepsWorkingAfterAStatementFails()
+        {
+            var source = new MySqlDataSource(User, Password, Server);
+            source.DBIndex_CreateDatabase();
+
+            // The load file does not exist, so LOAD DATA fails on the open cached connection.
+            Assert.ThrowsAny<MySqlException>(() => source.DBIndex_Load_PatchInfoTable(Path.Combine(_folder, "missing.txt"), "\t", true));
+            source.DBIndex_Load_PatchInfoTable(Write("patch.txt", "patch1\tfirst patch\t1\t0"), "\t", true);
+
+            using var connection = Open("DB_index");
+            using var command = new MySqlCommand("select name from patch_info where id = 1", connection);
+            Assert.Equal("patch1", (string)command.ExecuteScalar());
+        }
+
+        [Fact]
         public void CreateBrilaTraDatabase_MakesTheGeneAndProteinFormTables()
         {
             const string name = "td_brilatra_test";
