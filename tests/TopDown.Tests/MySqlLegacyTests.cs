@@ -162,6 +162,25 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void MySqlWarehouseRepository_ListsAWarehouseWithoutDescription()
+        {
+            const string name = "td_warehouse_nodesc";
+            new MySqlDataSource(User, Password, Server).DBIndex_CreateDatabase();
+            using var connection = Open("DB_index");
+            MySqlLegacyUtility.ExecuteNonQuery(connection, "delete from db_info where db_name = '" + name + "'");
+            MySqlLegacyUtility.ExecuteNonQuery(connection, "insert into db_info (db_name) values ('" + name + "')");
+            try
+            {
+                var warehouse = new MySqlWarehouseRepository(User, Password).CandidateWarehouses.Single(x => x.InternalId == name);
+                Assert.Null(warehouse.Description);
+            }
+            finally
+            {
+                MySqlLegacyUtility.ExecuteNonQuery(connection, "delete from db_info where db_name = '" + name + "'");
+            }
+        }
+
+        [Fact]
         public void MaintenanceTools_CheckPackAndReindexAWarehouse()
         {
             const string name = "td_maintenance_test";
