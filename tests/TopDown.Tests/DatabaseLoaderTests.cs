@@ -7,6 +7,7 @@ using TopDown.Database.MySql;
 using TopDown.Database.MySql.Legacy;
 using TopDown.Biochemistry;
 using TopDown.Database;
+using TopDown.Digestion;
 using TopDown.Mocks;
 using TopDown.Proteomics;
 using Xunit;
@@ -104,6 +105,26 @@ namespace TopDown.Tests
                 "ASKS", "A(37)SK(37)S", "A(37)SKS", "ASK(37)S",
                 "(41)ASKS", "(41)A(37)SK(37)S", "(41)A(37)SKS", "(41)ASK(37)S",
             }, forms);
+        }
+
+        [Fact]
+        public void LoadShotgunAnnotatedEntry_InsertsTheGeneOnceForADigestedCandidate()
+        {
+            var core = new MockCoreInformationProvider();
+            var entry = new ProteinEntry("P12345", "TEST_HUMAN", "Test protein");
+            var isoform = (ProteinIsoform)entry.CreateIsoform("P12345", "Test protein", "MASKASRAK");
+            isoform.CandidateIsoformSequences = new List<ICandidateIsoformSequence>
+            {
+                new CandidateIsoformSequence(isoform, null, new IProteinFeature[0]) { Sequence = "MASKASRAK", ContainsNTerminus = true, ContainsCTerminus = true }
+            };
+            var submitter = new MockGeneSubmitter();
+
+            // Trypsin cuts it into MASK, ASR and AK.
+            new DatabaseLoader().LoadShotgunAnnotatedEntry(entry, submitter, core,
+                cleavageRule: (CleavageRule)core.GetCleavageRules().Single(), maximumMissCleavages: 0, minimumMass: 0);
+
+            Assert.Equal(new[] { ">TEST_HUMAN, P12345; Test protein" }, submitter.Genes);
+            Assert.Contains("ASR", submitter.ProteinForms.Select(x => x.Sequence));
         }
     }
 }
