@@ -131,6 +131,8 @@ namespace TopDown.BasicSearch.NewSearchRunner
             var sortedShiftedFragments = new TolerantShiftedFragment[_shiftedFragments.Length * 2];
             var nShiftedFragments = new TolerantShiftedFragment[_nShiftedFragments.Length * 2];
             var cShiftedFragments = new TolerantShiftedFragment[_cShiftedFragments.Length * 2];
+            if (_shiftedFragments.Length == 0)
+                return new TolerantShiftedFragments(sortedShiftedFragments, nShiftedFragments, cShiftedFragments, _ionTypes, _nTerminalIonTypes, _cTerminalIonTypes, _originalFragments);
 
             var n = 0;
             var c = 0;
