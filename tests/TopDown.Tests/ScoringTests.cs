@@ -151,6 +151,17 @@ public class ScoringTests
     }
 
     [Fact]
+    public void MScoreResults_FindRangeAboveProbability_ReachesBothTermini()
+    {
+        // Positions -1 (N-terminus), 0..2 and 3 (C-terminus).
+        var cTerm = new MScore.Results(new Quad[] { 0.1, 0.1, 0.1 }, 0.1, 0.6);
+        var nTerm = new MScore.Results(new Quad[] { 0.5, 0.1, 0.1 }, 0.25, 0.05);
+
+        Assert.Equal(Tuple.Create(3, 3), cTerm.FindRangeAboveProbability(0.5, 0.5));
+        Assert.Equal(Tuple.Create(-1, 0), nTerm.FindRangeAboveProbability(0.5, 0.4));
+    }
+
+    [Fact]
     public void CompensatedSummers_KeepTheDigitsAPlainSumLoses()
     {
         // Added largest first (the doubly compensated summer expects decreasing magnitudes): each
