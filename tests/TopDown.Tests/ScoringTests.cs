@@ -26,6 +26,15 @@ public class ScoringTests
     }
 
     [Fact]
+    public void ShiftedFragments_CreateNewWithDeltaMFragments_OfNoFragmentsIsEmpty()
+    {
+        var ionTypes = Provider.GetIonTypesByFragmentationMethodId("HCD").ToArray();
+        var none = ShiftedFragments.CreateFromFragments(Provider, new List<IInferredNeutralMass>(), ionTypes, MassType.Monoisotopic, 0, Tolerance.Create(10), new ShiftedFragmentFactory());
+
+        Assert.Empty(none.CreateNewWithDeltaMFragments(79.97).GetShiftedFragments());
+    }
+
+    [Fact]
     public void ProteoformMatcher_Match_FindsEveryTerminalIonAndThePrecursorDifference()
     {
         var target = MakeTarget(Known, 1.0, 777.7);
