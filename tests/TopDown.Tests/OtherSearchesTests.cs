@@ -63,6 +63,18 @@ public class OtherSearchesTests
     }
 
     [Fact]
+    public void ModMiner_MineModifications_PriorOfOneCandidateHasThePoissonMeanAndVariance()
+    {
+        var target = MakeTarget(PhosphoAt(12));
+        var miner = new ModMiner(Tolerance.Create(10), 1, 0, 200, target.FragmentSets.Single().Fragments, Known, Provider.GetIonTypesByFragmentationMethodId("HCD").ToList(), target.Precursors[0].Mass, MassType.Monoisotopic);
+        var candidates = miner.GenerateCandidates(Provider, new List<IModification> { Phospho });
+
+        // With one candidate the best chance score is the Poisson count itself: mean = variance.
+        var prior = Assert.Single(miner.MineModifications(Provider, candidates)).Prior;
+        Assert.Equal(prior.Mean, prior.StDev * prior.StDev, 6);
+    }
+
+    [Fact]
     public void IsomerDetection_OneSiteHasNoConflictsAndTwoSitesAreDetected()
     {
         var one = MakeTarget(PhosphoAt(12));
