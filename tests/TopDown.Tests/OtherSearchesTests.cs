@@ -75,6 +75,16 @@ public class OtherSearchesTests
     }
 
     [Fact]
+    public void NormalNormalBayesModel_GetUpdatedModel_TheTighterValuePullsHarder()
+    {
+        // Prior 0 with variance 1, observation 10 with variance 4: (4*0 + 1*10)/5 = 2.
+        var updated = new TopDown.Search.Scoring.Bayes.NormalNormalBayesModel(0, 1).GetUpdatedModel(10, 2);
+
+        Assert.Equal(2, updated.Mean, 12);
+        Assert.Equal(Math.Sqrt(0.8), updated.StDev, 12);
+    }
+
+    [Fact]
     public void IsomerDetection_OneSiteHasNoConflictsAndTwoSitesAreDetected()
     {
         var one = MakeTarget(PhosphoAt(12));
