@@ -108,6 +108,19 @@ public class OtherSearchesTests
     }
 
     [Fact]
+    public void AmbiguousHit_GetProformaIndexHash_ListsAModOnlyAWitnessCarries()
+    {
+        // Phosphoserine at 12 and phosphothreonine at 2 have the same mass, so they fold into one hit.
+        var threonine = new ChemicalProteoform(Known);
+        threonine.AddModification(2, Provider.GetModification(new ModificationIdentifier("PSI-MOD", 47)));
+        var info = MatcherTarget(MakeTarget(PhosphoAt(12)).FragmentSets.Single().Fragments, 0);
+        var hits = new[] { PhosphoAt(12), threonine }
+            .Select(p => ModMiner.Match(Provider, info, CandidateProteoform.CreateWithoutBiologicalInfo(p, Provider))).ToList();
+
+        Assert.Equal("[PSI-MOD:46@12]|[PSI-MOD:47@2]", AmbiguousHit.GetProformaIndexHash(new AmbiguousHit(hits[0], hits)));
+    }
+
+    [Fact]
     public void AmbiguousHitMerger_MergesAnAmbiguousPlacementIntoEachPlacementItAllows()
     {
         var merged = new AmbiguousHitMerger().MergeAmbiguousHits(new[] { "[P:46@1,2]", "[P:46@1]", "[P:46@2]", "[P:21@5]" })
