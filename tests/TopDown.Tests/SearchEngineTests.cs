@@ -94,6 +94,14 @@ public class SearchEngineTests
         Assert.Empty(pairs[1].Hits);
     }
 
+    [Fact]
+    public void ProteoformLevelClassifiers_ReadPTMsLocalizedFromItsOwnFlag()
+    {
+        // Bit 1 is ProteoformLevelFlags.PTMsLocalized, bit 2 PTMsIdentified.
+        Assert.True(ProteoformLevelAlgorithm.GetProteoformLevelClassifiers((int)ProteoformLevelFlags.PTMsLocalized).PTMsLocalized);
+        Assert.False(ProteoformLevelAlgorithm.GetProteoformLevelClassifiers((int)ProteoformLevelFlags.PTMsIdentified).PTMsLocalized);
+    }
+
     internal class Mass : IInferredNeutralMass
     {
         public Mass(double mass, double intensity)
