@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using TopDown.Interfaces;
 using System.Linq;
@@ -130,7 +131,7 @@ namespace TopDown.IO
 						{
 							if (score.Name == "p_score")
 							{
-								h.ProbabilityScore = Convert.ToDouble(score.Value);
+								h.ProbabilityScore = Convert.ToDouble(score.Value, CultureInfo.InvariantCulture);
 							}
 						}
 						h.LambdaScore = 0;
@@ -320,13 +321,13 @@ namespace TopDown.IO
 			// ppm) and the precursor window only for type "absolute_mass" (default 100 Da). A
 			// tolerance that is used must carry exactly one "unit" attribute; "Da" means Daltons
 			// and any other value means ppm.
-			parameters.BiomarkerTolerance = ((intactTol == null || pufAnalysis.Type != "biomarker") ? Tolerance.Create(10, MassUnit.ppm) : Tolerance.Create(Convert.ToDouble(intactTol.Value), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm));
-			parameters.PrecursorWindowTolerance = intactTol == null || pufAnalysis.Type != "absolute_mass" ? Tolerance.Create(100, MassUnit.Da) : Tolerance.Create(Convert.ToDouble(intactTol.Value), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm);
+			parameters.BiomarkerTolerance = ((intactTol == null || pufAnalysis.Type != "biomarker") ? Tolerance.Create(10, MassUnit.ppm) : Tolerance.Create(Convert.ToDouble(intactTol.Value, CultureInfo.InvariantCulture), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm));
+			parameters.PrecursorWindowTolerance = intactTol == null || pufAnalysis.Type != "absolute_mass" ? Tolerance.Create(100, MassUnit.Da) : Tolerance.Create(Convert.ToDouble(intactTol.Value, CultureInfo.InvariantCulture), intactTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm);
 
 			PufSearchParameter hasDeltaM = pufAnalysis.SearchParameters.SingleOrDefault(s => s.Name == "delta_m");
 			parameters.DeltaM = (hasDeltaM == null || Convert.ToBoolean(hasDeltaM.Value));
 			PufSearchParameter fragmentTol = pufAnalysis.SearchParameters.SingleOrDefault(s => s.Name == "fragment_tolerance");
-			parameters.FragmentTolerance = (fragmentTol == null) ? Tolerance.Create(10, MassUnit.ppm) : Tolerance.Create(Convert.ToDouble(fragmentTol.Value), fragmentTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm);
+			parameters.FragmentTolerance = (fragmentTol == null) ? Tolerance.Create(10, MassUnit.ppm) : Tolerance.Create(Convert.ToDouble(fragmentTol.Value, CultureInfo.InvariantCulture), fragmentTol.Attributes.Single(a => a.Name == "unit").Value == "Da" ? MassUnit.Da : MassUnit.ppm);
 			var hitCriteria = pufAnalysis.HitCriteria;
 			// A missing Max and a Max of 0 both mean 10 hits.
 			parameters.MaxHitsPerTarget = hitCriteria == null || hitCriteria.Max == 0 ? 10 : hitCriteria.Max;
@@ -405,9 +406,9 @@ namespace TopDown.IO
 						}
 					}
 					// "e2" gives two decimals and a three-digit exponent, so 0.0001234 becomes
-					// "1.23e-004". The current culture's decimal separator is used.
-					ph.Scores.Add(new PufNameValuePair("p_score", h.ProbabilityScore.ToString("e2")));
-					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2")));
+					// "1.23e-004". The decimal separator is always a dot.
+					ph.Scores.Add(new PufNameValuePair("p_score", h.ProbabilityScore.ToString("e2", CultureInfo.InvariantCulture)));
+					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2", CultureInfo.InvariantCulture)));
 					ph.Scores.Add(new PufNameValuePair("mcluckey_score", "0.0"));
 
 					foreach (MatchedTheoreticalFragment mf in fc.MatchingFragments)
@@ -603,8 +604,8 @@ namespace TopDown.IO
 							ph.ProteinForm = Convert.ToInt32(geneIdMatch.Groups[1].Value);
 						}
 					}
-					ph.Scores.Add(new PufNameValuePair("p_score", h.ProbabilityScore.ToString("e2")));
-					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2")));
+					ph.Scores.Add(new PufNameValuePair("p_score", h.ProbabilityScore.ToString("e2", CultureInfo.InvariantCulture)));
+					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2", CultureInfo.InvariantCulture)));
 					ph.Scores.Add(new PufNameValuePair("mcluckey_score", "0.0"));
 
 					// Every matching fragment of the coverage is copied into each of its hits, so
@@ -789,8 +790,8 @@ namespace TopDown.IO
 							ph.ProteinForm = Convert.ToInt32(geneIdMatch.Groups[1].Value);
 						}
 					}
-					ph.Scores.Add(new PufNameValuePair("p_score", h.ProbabilityScore.ToString("e2")));
-					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2")));
+					ph.Scores.Add(new PufNameValuePair("p_score", h.ProbabilityScore.ToString("e2", CultureInfo.InvariantCulture)));
+					ph.Scores.Add(new PufNameValuePair("expected", h.ExpectedValueScore.ToString("e2", CultureInfo.InvariantCulture)));
 					ph.Scores.Add(new PufNameValuePair("mcluckey_score", "0.0"));
 
 					foreach (MatchedTheoreticalFragment mf in fc.MatchingFragments)
@@ -1103,7 +1104,7 @@ namespace TopDown.IO
 				}
 				else if (masses.ContainsKey(i))
 				{
-					format.Append(String.Format("[{0}]", masses[i].Mass));
+					format.Append(String.Format(CultureInfo.InvariantCulture, "[{0}]", masses[i].Mass));
 					display.Append("f84");
 				}
 				else if (c == 'C')
