@@ -555,11 +555,6 @@ inner join Entry e on e.Id = i.EntryId
         using var scope = GetConnectionScope();
         var connection = scope.GetConnection();
         int result = connection.ExecuteScalar<int>(tql);
-        // An injected connection is left open for its owner.
-        if (_injectedConnection == null)
-        {
-            connection.Close();
-        }
 
         return result;
     }
@@ -672,10 +667,6 @@ inner join Entry e on e.Id = i.EntryId
         using var scope = GetConnectionScope();
         var connection = scope.GetConnection();
         int result = connection.ExecuteScalar<int>(tql);
-        if (_injectedConnection == null)
-        {
-            connection.Close();
-        }
 
         return result;
     }
@@ -723,11 +714,6 @@ inner join Entry e on e.Id = i.EntryId
 
             count++;
         }
-
-        if (_injectedConnection == null)
-        {
-            conn.Close();
-        }
     }
 
     private IEnumerable<ICandidateProteoform> GetFormsInternal(string query,
@@ -747,11 +733,6 @@ inner join Entry e on e.Id = i.EntryId
             }
 
             count++;
-        }
-
-        if (_injectedConnection == null)
-        {
-            conn.Close();
         }
     }
 
