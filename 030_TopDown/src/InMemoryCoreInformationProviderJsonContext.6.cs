@@ -1,8 +1,0 @@
-using System.Text.Json.Serialization;
-
-namespace TopDown;
-
-[JsonSerializable(typeof(InMemoryCoreInformationProvider))]
-internal partial class InMemoryCoreInformationProviderJsonContext : JsonSerializerContext
-{
-}
