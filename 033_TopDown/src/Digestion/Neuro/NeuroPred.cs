@@ -260,7 +260,7 @@ namespace TopDown.Digestion.Neuro
         /// Computes the linear predictor x·β and its variance xᵀΣx. The bounds are the predictor
         /// plus or minus zValue times the square root of that variance.
         /// </summary>
-        private NeuroPredCutSite PredictProbabilities(Vector<double> xMatrix, double zValue, int kab)
+        private NeuroPredCutSite PredictProbabilities(Vector<double> xMatrix, double zValue, int siteIndex)
         {
             var linearPrediction = xMatrix.DotProduct(_fittedSol);
             var varianceOfPrediction = _fittedCovb.LeftMultiply(xMatrix).DotProduct(xMatrix);
@@ -289,7 +289,7 @@ namespace TopDown.Digestion.Neuro
             double upperProb = 1 / (1 + Math.Exp(-1 * up));
 
 
-            return new NeuroPredCutSite(kab, probability, lowerProb, upperProb, error); ;
+            return new NeuroPredCutSite(siteIndex, probability, lowerProb, upperProb, error); ;
 
 
         }
