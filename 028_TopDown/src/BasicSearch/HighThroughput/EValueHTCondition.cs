@@ -11,9 +11,9 @@ namespace TopDown.BasicSearch.HighThroughput
     {
         private double _maxEValue;
 
-        public EValueHTCondition(double minEValue)
+        public EValueHTCondition(double maxEValue)
         {
-            _maxEValue = minEValue;
+            _maxEValue = maxEValue;
         }
 
         public bool Evaluate(TargetFragmentCoveragesPair targetFragmentCoveragesPair)
