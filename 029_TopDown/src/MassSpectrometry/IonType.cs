@@ -46,8 +46,8 @@ namespace TopDown.MassSpectrometry
             ShortName = ionType.ShortName;
             IonPair = ionType.IonPair;
             Terminus = ionType.Terminus;
-            MonoisotopicShift = ((IDualMass)ionType).GetMass(MassType.Monoisotopic);
-            AverageShift = ((IDualMass)ionType).GetMass(MassType.Average);
+            MonoisotopicShift = ionType.GetMass(MassType.Monoisotopic);
+            AverageShift = ionType.GetMass(MassType.Average);
             BaseAdditionFormula = ionType.BaseAdditionFormula;
             BaseSubtractFormula = ionType.BaseSubtractFormula;
             CustomAdditionFormula = ionType.CustomAdditionFormula;

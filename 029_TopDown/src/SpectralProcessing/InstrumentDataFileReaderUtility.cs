@@ -243,7 +243,7 @@ public static class InstrumentDataFileReaderUtility
 				throw new TopDownException("Scan is missing retention time.");
 			}
 
-			times.Add((double)centroidScan.ScanInfo.RetentionTime.Value);
+			times.Add(centroidScan.ScanInfo.RetentionTime.Value);
 		}
 
 		return new TimeScanIntensityFullData(times.ToArray(), scans.ToArray(), intensities.ToArray(), traceType);

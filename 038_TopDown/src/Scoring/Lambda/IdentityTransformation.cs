@@ -19,7 +19,7 @@ namespace TopDown.Scoring.Lambda
 
         public Quad Transform(Quad likelihood, Quad minLikelihood, Quad maxLikelihood, ILambdaModel lambdaModel, ILambdaModelTarget targetInfo, IHit hit, ICandidateProteoform candidateProteoform, ITolerance tolerance)
             {
-            if (likelihood < _worstLikelihood) return (Quad)_worstLikelihood;
+            if (likelihood < _worstLikelihood) return _worstLikelihood;
 
             return likelihood;
             }

@@ -279,7 +279,7 @@ namespace TopDown.Scoring.Lambda
                 massFromNTerminus += aminoAcidsSpan[i].GetMass(fragmentMassType);
                 for (int k = 0; k < nIonTypes.Length; k++)
                 {
-                    Quad area = _singleFragmentModel.GetArea(aminoAcidsSpan[i], aminoAcidsSpan[i + 1], nIonTypes[k], massFromNTerminus + ((IDualMass)nIonTypes[k]).GetMass(fragmentMassType), tolerance, fragmentationMethod);
+                    Quad area = _singleFragmentModel.GetArea(aminoAcidsSpan[i], aminoAcidsSpan[i + 1], nIonTypes[k], massFromNTerminus + nIonTypes[k].GetMass(fragmentMassType), tolerance, fragmentationMethod);
                     totalArea.Add(area);
                 }
             }
@@ -292,7 +292,7 @@ namespace TopDown.Scoring.Lambda
                 massFromNTerminus += aminoAcidsSpan[i].GetMass(fragmentMassType);
                 for (int k = 0; k < cIonTypes.Length; k++)
                 {
-                    Quad area = _singleFragmentModel.GetArea(aminoAcidsSpan[i - 1], aminoAcidsSpan[i], cIonTypes[k], massFromNTerminus + ((IDualMass)cIonTypes[k]).GetMass(fragmentMassType), tolerance, fragmentationMethod);
+                    Quad area = _singleFragmentModel.GetArea(aminoAcidsSpan[i - 1], aminoAcidsSpan[i], cIonTypes[k], massFromNTerminus + cIonTypes[k].GetMass(fragmentMassType), tolerance, fragmentationMethod);
                     totalArea.Add(area);
                 }
             }
