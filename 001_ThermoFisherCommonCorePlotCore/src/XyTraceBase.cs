@@ -1435,16 +1435,16 @@ namespace ThermoFisher.CommonCore.PlotCore
 			{
 				// One candidate slot per point or per pixel, whichever is fewer, but never fewer
 				// than 10.
-				var clixel = Math.Min(peaksToPlot, pixelsAcrossTrace);
-				if (clixel < 10)
+				var size = Math.Min(peaksToPlot, pixelsAcrossTrace);
+				if (size < 10)
 				{
-					clixel = 10;
+					size = 10;
 				}
 
 				labelFormat.Length = 0;
 				labelFormat.Append("F");
 				labelFormat.AppendFormat("{0:d}", DecimalPlaces);
-				largestLabels = new ApexLabelCandidate[clixel];
+				largestLabels = new ApexLabelCandidate[size];
 			}
 
 			return largestLabels;
