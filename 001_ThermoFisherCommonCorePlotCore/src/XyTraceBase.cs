@@ -1644,9 +1644,9 @@ namespace ThermoFisher.CommonCore.PlotCore
 			{
 				// The labeler's plotted count is handed to label generation and the updated count
 				// is written back.
-				var bb = labeler.LabelsPlotted;
-				GeneratePeakLabels(graphics, startOfPixelRangeX, ref largestLabels, ref bb, ref bigO, ref bigOPixels);
-				labeler.LabelsPlotted = bb;
+				var labelsPlotted = labeler.LabelsPlotted;
+				GeneratePeakLabels(graphics, startOfPixelRangeX, ref largestLabels, ref labelsPlotted, ref bigO, ref bigOPixels);
+				labeler.LabelsPlotted = labelsPlotted;
 			}
 
 			// The second call renders annotations flagged to draw after the peak labels.
