@@ -872,11 +872,11 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 ScalingInfo info = GetScalingMode();
                 double startIntensity = info.ScaleFrom;
                 double endIntensity = info.ScaleTo;
-                // A negative ScaleTo means the whole scale lies below zero. fromShriek is set only
+                // A negative ScaleTo means the whole scale lies below zero. fromBelowZero is set only
                 // when the scale crosses zero, and in that case the baseline moves up to the pixel
                 // where zero intensity falls.
-                bool toShriek = info.ScaleTo < 0;
-                bool fromShriek = info.ScaleFrom < 0 && !toShriek;
+                bool toBelowZero = info.ScaleTo < 0;
+                bool fromBelowZero = info.ScaleFrom < 0 && !toBelowZero;
 
                 int last = XYData.FindPoint(EndRange);
                 if (last < 0)
@@ -902,7 +902,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 double intensityToPixel = ScaleFactorDataToPixels(intensityRange, yPixelRange);
 
                 int heightOffsetFrom = RectangleRegion.Bottom;
-                if (fromShriek)
+                if (fromBelowZero)
                 {
                     // Screen Y grows downwards, so a negative startIntensity lifts the baseline.
                     // For example, startIntensity -10 with 2 pixels per unit gives a baseline 20
@@ -959,7 +959,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                     MinimumLabelIntensity = MinimumLabelIntensity,
                     RectangleRegion = RectangleRegion
                 };
-                peaksToPlot = plotter.PlotAllLines(flagger, bigO, first, fromShriek, labelPeaks, heightOffsetFrom,
+                peaksToPlot = plotter.PlotAllLines(flagger, bigO, first, fromBelowZero, labelPeaks, heightOffsetFrom,
                     regularPen, annotation, peaksToPlot, labelTable);
 
                 // Here's the part to precompute collision height values
