@@ -1104,7 +1104,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 newPen.DashStyle = TraceDashStyle;
 
                 bool usesAmplifier;
-                bool fromSomeone = false;
+                bool releaseCollision = false;
                 double startIntensity = 0.0;
                 double endIntensity = 0.0;
                 ApexLabelCandidate[] labelTable = null;
@@ -1166,17 +1166,17 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                     double intensityRange = endIntensity - startIntensity;
                     intensityToPixel = (intensityRange != 0.0) ? (double)yPixelRange / intensityRange : 0.0;
                     // A temporary Collision is created only when annotations need one and none
-                    // exists. fromSomeone records this so it can be dropped at the end and does
+                    // exists. releaseCollision records this so it can be dropped at the end and does
                     // not outlive this draw.
                     if (AnnotationList.Count != 0 && Collision == null)
                     {
                         Collision = new Collision();
-                        fromSomeone = true;
+                        releaseCollision = true;
                     }
                     if (DetectedAnnotationList.Count != 0 && Collision == null)
                     {
                         Collision = new Collision();
-                        fromSomeone = true;
+                        releaseCollision = true;
                     }
 
                     if (Collision != null)
@@ -1286,7 +1286,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                         GeneratePeakLabels(graphics, massToPixel, ref labelTable, ref theLabel, ref previousSize, ref bigOPixels);
                     }
                     // Reset stuff about collisions in the trace
-                    if (fromSomeone)
+                    if (releaseCollision)
                     {
                         Collision = null;
                     }
