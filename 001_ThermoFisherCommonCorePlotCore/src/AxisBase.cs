@@ -361,10 +361,10 @@ namespace ThermoFisher.CommonCore.PlotCore
             PlotPoint asIntegers = theYAxis.DataToPoint(yLineValue);
             // Horizontal offset of this Y tick from the Y axis start, so grid lines follow a
             // slanted Y axis.
-            int rightiesSuck = (int)(asIntegers.X - yLeft);
+            int xOffset = (int)(asIntegers.X - yLeft);
             int gridY = (int)asIntegers.Y;
-            int plotLeft = left + rightiesSuck;
-            int plotRight = right + rightiesSuck;
+            int plotLeft = left + xOffset;
+            int plotRight = right + xOffset;
             // Skips the line that would overlap the X axis itself.
             if (gridY != theXAxis.YStart)
             {
