@@ -26,7 +26,7 @@ namespace ThermoFisher.CommonCore.PlotCore
     /// <summary>
     /// Delegate signature for drawing a line.  Used for the axis lines.
     /// </summary>
-    public delegate void DrawLine(double x1, double y1, double x3, double y2);
+    public delegate void DrawLine(double x1, double y1, double x2, double y2);
 
     /// <summary>
     /// Method that should contain the code to write a label at the indicated coordinates with the indicated angle.

@@ -27,7 +27,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
     /// <summary>
     /// Delegate signature for drawing a line.  Used for the axis lines.
     /// </summary>
-    public delegate void DrawLine(int x1, int y1, int x3, int y2);
+    public delegate void DrawLine(int x1, int y1, int x2, int y2);
 
     /// <summary>
     /// Method that should contain the code to write a label at the indicated coordinates with the indicated angle.
