@@ -2003,9 +2003,9 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                             // an anchor of 5.0, the cursor now at 4.0 and a range of 2..8, the
                             // range becomes 3..9, so the point grabbed at 5.0 is under the cursor
                             // again.
-                            double t_v = _cursorPanLockValue - v;
-                            double newL = _plot.Range.Low + t_v;
-                            double newR = _plot.Range.High + t_v;
+                            double difference = _cursorPanLockValue - v;
+                            double newL = _plot.Range.Low + difference;
+                            double newR = _plot.Range.High + difference;
                             Pan(newL, newR);
 
                             Point endPt = new Point(e.X, e.Y);
