@@ -855,7 +855,7 @@ namespace ThermoFisher.CommonCore.PlotCore
 						// The label count is replaced by the custom candidate count. The table
 						// passed in by reference is replaced too.
 						returnLabel = count;// we're dealing explicitly with all candidate custom labels anyway
-						Parallel.ForEach(Partitioner.Create(0, count, (int)granularity), (range) =>
+						Parallel.ForEach(Partitioner.Create(0, count, granularity), (range) =>
 						{
 							for (var j = range.Item1; j < range.Item2; j++)
 							{

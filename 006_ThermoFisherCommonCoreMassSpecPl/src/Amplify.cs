@@ -55,7 +55,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             Amplifier current = amplify._first;
             // The copy builds new nodes rather than sharing them, so later Clear or Add on either
             // object never alters the other's list.
-            Amplifier previous = null as Amplifier;
+            Amplifier previous = null;
             for (; current != null; current = current.Next)
             {
                 Amplifier next = new Amplifier();

@@ -317,12 +317,12 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
       {
         // determine the edges of the plot
         GenericRange<Point> range = theXAxis.AxisPointRange();
-        int left = (int)range.Low.X;
-        int right = (int)range.High.X;
+        int left = range.Low.X;
+        int right = range.High.X;
         GenericRange<Point> ya = theYAxis.AxisPointRange();
-        int yLeft = (int)ya.Low.X;
-        int yTop = (int)ya.Low.Y;
-        int yBottom = (int)ya.High.Y;
+        int yLeft = ya.Low.X;
+        int yTop = ya.Low.Y;
+        int yBottom = ya.High.Y;
 
         if (vertical)
         {
@@ -333,7 +333,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             xLineValue = firstXTick + lineIndex * xStep;
 
             // draw a vertical grid line at this pixel
-            int gridX = (int)theXAxis.DataToPoint(xLineValue).X;
+            int gridX = theXAxis.DataToPoint(xLineValue).X;
             // enhance the grid coordinate 0
             if (Math.Abs(xLineValue) < 1e-20 && enhanceZeroGrid != false)
             {
@@ -362,8 +362,8 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             Point asIntegers = theYAxis.DataToPoint(yLineValue);
             // Horizontal offset of this Y tick from the Y axis start, so grid lines follow a
             // slanted Y axis.
-            int xOffset = (int)(asIntegers.X - yLeft);
-            int gridY = (int)asIntegers.Y;
+            int xOffset = asIntegers.X - yLeft;
+            int gridY = asIntegers.Y;
             int plotLeft = left + xOffset;
             int plotRight = right + xOffset;
             // Skips the line that would overlap the X axis itself.
@@ -502,7 +502,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
     {
       SizeF bigTextSize = SizeDelegate("O");
       Size textSize = Size.Round(bigTextSize);
-      return GetAxisHeight((int)textSize.Height, (int)textSize.Width);
+      return GetAxisHeight(textSize.Height, textSize.Width);
     }
 
     #endregion
