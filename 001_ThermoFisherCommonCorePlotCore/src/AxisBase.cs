@@ -421,8 +421,7 @@ namespace ThermoFisher.CommonCore.PlotCore
 
       if (decimals <= LargestNumberOfDecimalPlaces && decimals >= 0)
       {
-        int cstep = (LargestNumberOfDecimalPlaces - decimals) * StepsPerDecimalPlace;
-        return cstep;
+        return (LargestNumberOfDecimalPlaces - decimals) * StepsPerDecimalPlace;
       }
 
       return 0;

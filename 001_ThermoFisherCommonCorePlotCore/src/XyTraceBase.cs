@@ -1118,8 +1118,7 @@ namespace ThermoFisher.CommonCore.PlotCore
 			ThermoFisher.CommonCore.PlotCore.Interfaces.IPeakPen peakColorsInRange;
 			if (PeakColors == null)
 			{
-				ThermoFisher.CommonCore.PlotCore.Interfaces.IPeakPen peakColorsInRange1 = (new ColorForPeak(CreatePeakColorTable(BioPeaks, 10, flagger.RegularPen), XyData)); //default peak colors
-				peakColorsInRange = peakColorsInRange1;
+				peakColorsInRange = new ColorForPeak(CreatePeakColorTable(BioPeaks, 10, flagger.RegularPen), XyData); //default peak colors
 			}
 			else
 			{

@@ -422,8 +422,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
       if (decimals <= LargestNumberOfDecimalPlaces && decimals >= 0)
       {
-        int cstep = (LargestNumberOfDecimalPlaces - decimals) * StepsPerDecimalPlace;
-        return cstep;
+        return (LargestNumberOfDecimalPlaces - decimals) * StepsPerDecimalPlace;
       }
 
       return 0;
