@@ -213,7 +213,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 
                 // Unlike Draw, this checks the order first and falls back to 0 to 200 for an order
                 // with no limits.
-                if (2 <= _order && _order <= 10)
+                if (SFms2 <= _order && _order <= SFms10)
                 {
                     temp.Low = _massLimits[MSOrder - 2]._minProduct;
                     temp.High = _massLimits[MSOrder - 2]._maxProduct;
@@ -249,7 +249,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
             //if not valid, start over
             Clear();
 
-            if (_order < 2 || _order > 10)
+            if (_order < SFms2 || _order > SFms10)
             {
                 // Valid values are 2,3,...10
                 return;
@@ -500,7 +500,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
                 var scan = source.GetIndex(index);
                 var precMass = source.GetPrecursorMasses(scan);
                 var order = precMass.MSOrder;
-                if (2 <= order && order <= 10)
+                if (SFms2 <= order && order <= SFms10)
                 {
                     var mass = precMass.PrecursorMass(precMass.MSOrder - 2);
 
