@@ -66,8 +66,7 @@ namespace TopDown.Search
                 {
                     // Hands out the live collections, not copies, so later adds show up in this
                     // array.
-                    IEnumerable<IHit>[] result = _decoyHits;
-                    return result;
+                    return _decoyHits;
                 }
             }
             

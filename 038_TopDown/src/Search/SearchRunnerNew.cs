@@ -187,15 +187,13 @@ public class SearchRunnerNew : ISearchRunnerNew
 
         private IBestNCollection<HitKey, IHit> GetHitCollection(bool isDecoy, int decoyTrial)
         {
-            IBestNCollection<HitKey, IHit> col = (isDecoy ? _decoyHits[decoyTrial] : _hits);
-            return col;
+            return isDecoy ? _decoyHits[decoyTrial] : _hits;
         }
 
         public ITargetHitsPair GetTargetHitsPair()
         {
             // Decoy hits from all trials are flattened into one sequence.
-            ITargetHitsPair pair = new TargetHitsPair(Target, Hits, DecoyHits.SelectMany(x => x));
-            return pair;
+            return new TargetHitsPair(Target, Hits, DecoyHits.SelectMany(x => x));
         }
 
         private HitKey GetKey(IHit hit)

@@ -21,9 +21,7 @@ namespace TopDown.Scoring.Lambda
 
         public DiscreteProbabilityModel ConvoluteWithSelf(int totalFragments, int currentFragments, Quad likelihood, Quad worstScore, Quad bestScore)
         {
-            DiscreteProbabilityModel result = Convolute(this, totalFragments, currentFragments, likelihood, worstScore, bestScore);
-
-            return result;
+            return Convolute(this, totalFragments, currentFragments, likelihood, worstScore, bestScore);
         }
 
         public Quad AggregateProbability { get; private set; }
@@ -66,8 +64,7 @@ namespace TopDown.Scoring.Lambda
                 }
             }
 
-            var result = new DiscreteProbabilityModel(probabilities, aggregateProbability);
-            return result;
+            return new DiscreteProbabilityModel(probabilities, aggregateProbability);
         }
 
         public DiscreteProbabilityModel Divide(Quad divisor)

@@ -99,8 +99,7 @@ namespace TopDown.Search.SearchV3
             var isotopicDistribution = _isotopicDistributionGenerator.GenerateIsotopicDistribution(ambiguousProteoform.ChemicalFormula);
 
             // The validator is always called with the fixed arguments 3 and 30.
-            var res = _isotopicDistributionQualityValidator.Validate(centroidSpectrumFullData, isotopicDistribution, 3, 30);
-            return res;
+            return _isotopicDistributionQualityValidator.Validate(centroidSpectrumFullData, isotopicDistribution, 3, 30);
         }
 
         public record MS1PTMFinderResult(IAmbiguousProteoform AmbiguousProteoform, INeutralMassValidationResult NeutralMassValidationResult)

@@ -77,9 +77,7 @@ namespace TopDown.Search.SearchV3
                 hits.Add(new Hit(h.TheoreticalMass, h.Score / total));
             }
 
-            var results = new Results(hits, nullHit);
-
-            return results;
+            return new Results(hits, nullHit);
         }
 
         private double FindHits(double observedMass, double standardDeviation, IList<double> candidates,
