@@ -606,7 +606,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 				Int32 y = 1;
 				foreach (string s in subhead)
 				{
-					topHeader.Add(s, -1002.0, y, Color.Black, true);
+					topHeader.Add(s, TextBlock.Centred, y, Color.Black, true);
 					++y;
 				}
 			}
@@ -614,7 +614,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot
 			{
 				topHeader = new TextBlock(60, 1, GraphFont);
 			}
-			topHeader.Add(componentName, -1002.0, 0, Color.Red, true);
+			topHeader.Add(componentName, TextBlock.Centred, 0, Color.Red, true);
 
 			SetTopHeader(topHeader);
 		}

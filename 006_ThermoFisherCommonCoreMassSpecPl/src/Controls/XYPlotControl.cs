@@ -1213,7 +1213,7 @@ namespace ThermoFisher.CommonCore.MassSpecPlot.Controls
                 if (!string.IsNullOrEmpty(chartTitle))
                 {
                     var title = new TextBlock(50.0f, 1.3f, null);
-                    title.Add(chartTitle, -1002.0, 0.1, legendTextColor, true);
+                    title.Add(chartTitle, TextBlock.Centred, 0.1, legendTextColor, true);
                     if (_headerManager != null)
                         _headerManager.SetHeader(HeadingManager.HeaderPosition.Top, title, false, false);
                 }
