@@ -1587,8 +1587,8 @@ namespace ThermoFisher.PSIFile
             double normalCollisionEnergy = 35;
             double scanStartTime = 0;
             double precursorMass = 0;
-            double basePeakIntensity = 0;
-            double basePeakMass = 0;
+            double highMass = 0;
+            double lowMass = 0;
             int arrayBitSize = 0;
             int arrayDataSize = 0;
             int arrayLength = 0;
@@ -1610,8 +1610,8 @@ namespace ThermoFisher.PSIFile
                         //  Reset the scan filter
                         scanFilter = string.Empty;
                         precursorMass = 0;
-                        basePeakMass = 0;
-                        basePeakIntensity = 0;
+                        lowMass = 0;
+                        highMass = 0;
 
                         string value = this.ExtractValue(xmlString, sPsiExtraction);
 
@@ -1754,15 +1754,15 @@ namespace ThermoFisher.PSIFile
                                 isPositive = true;
                             }
 
-                            // The scan window lower and upper limits are stored in basePeakMass
-                            // and basePeakIntensity. These become the low/high mass of the scan
+                            // The scan window lower and upper limits are stored in lowMass
+                            // and highMass. These become the low/high mass of the scan
                             // index and the event range below.
                             if (xmlString.Contains("MS:1000501")) // scan m/z lower limit - only in MS
                             {
                                 string value = this.ExtractValue(xmlString, "value=");
                                 if (value.Length > 0)
                                 {
-                                    basePeakMass = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                                    lowMass = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
 
@@ -1771,7 +1771,7 @@ namespace ThermoFisher.PSIFile
                                 string value = this.ExtractValue(xmlString, "value=");
                                 if (value.Length > 0)
                                 {
-                                    basePeakIntensity = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                                    highMass = System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
                                 }
                             }
 
@@ -1904,10 +1904,10 @@ namespace ThermoFisher.PSIFile
                             // With no scan window given, the range falls back to the first and
                             // last mass. Masses are assumed ascending, and with an array length of
                             // 0 the [arrayLength - 1] index is out of range.
-                            if (basePeakMass <= 0 && basePeakIntensity <= 0)
+                            if (lowMass <= 0 && highMass <= 0)
                             {
-                                basePeakMass = floatMass[0];
-                                basePeakIntensity = floatMass[arrayLength - 1];
+                                lowMass = floatMass[0];
+                                highMass = floatMass[arrayLength - 1];
                             }
 
                             //write to the spectra
@@ -1961,10 +1961,10 @@ namespace ThermoFisher.PSIFile
                                 doubleResolution = FileBase.ConvertToDouble(bytesBaseline, arrayLength);
                             }
 
-                            if (basePeakMass <= 0 && basePeakIntensity <= 0)
+                            if (lowMass <= 0 && highMass <= 0)
                             {
-                                basePeakMass = doubleMass[0];
-                                basePeakIntensity = doubleMass[arrayLength - 1];
+                                lowMass = doubleMass[0];
+                                highMass = doubleMass[arrayLength - 1];
                             }
 
                             //write to the spectra
@@ -2049,8 +2049,8 @@ namespace ThermoFisher.PSIFile
 
                             // Every imported scan is indexed as an FT centroid. The packet count
                             // equals the point count.
-                            ScanStatistics statistic1 = CreateScanIndex(scanNumber, basePeakMa, basePeakInt, basePeakMass,
-                                                         basePeakIntensity, scanStartTime, tic,
+                            ScanStatistics statistic1 = CreateScanIndex(scanNumber, basePeakMa, basePeakInt, lowMass,
+                                                         highMass, scanStartTime, tic,
                                                          arrayLength, SpectrumPacketType.FtCentroid);
 
                             ScanEventBuilder eventBuilder;
@@ -2066,8 +2066,8 @@ namespace ThermoFisher.PSIFile
                             {
                                 Range range = new Range
                                 {
-                                    Low = basePeakMass,
-                                    High = basePeakIntensity
+                                    Low = lowMass,
+                                    High = highMass
                                 };
 
                                 eventBuilder = CreateScanEvent(range, activationType, ionization,
@@ -2111,8 +2111,8 @@ namespace ThermoFisher.PSIFile
                             {
                                 Range range = new Range
                                 {
-                                    Low = basePeakMass,
-                                    High = basePeakIntensity
+                                    Low = lowMass,
+                                    High = highMass
                                 };
 
                                 scanEvent = CreateScanEvent(range, activationType, ionization,
