@@ -1890,8 +1890,8 @@ namespace ThermoFisher.PSIFile
                         double[] charges = new double[arrayLength];
                         LabelPeak[] labelPeaks = new LabelPeak[arrayLength];
 
-                        double basePeakInt = 0;
-                        double basePeakMa = 0;
+                        double basePeakIntensity = 0;
+                        double basePeakMass = 0;
                         double tic = 0;
 
                         // Only 32 or 64-bit arrays are converted. With any other size every array
@@ -1916,10 +1916,10 @@ namespace ThermoFisher.PSIFile
                                 // The base peak is the first point with the highest intensity. Its
                                 // mass and intensity, and the running sum for the TIC, are
                                 // recomputed for each spectrum.
-                                if (floatIntensity[i] > basePeakInt)
+                                if (floatIntensity[i] > basePeakIntensity)
                                 {
-                                    basePeakMa = floatMass[i];
-                                    basePeakInt = floatIntensity[i];
+                                    basePeakMass = floatMass[i];
+                                    basePeakIntensity = floatIntensity[i];
                                 }
 
                                 tic += floatIntensity[i];
@@ -1970,10 +1970,10 @@ namespace ThermoFisher.PSIFile
                             //write to the spectra
                             for (int i = 0; i < arrayLength; i++)
                             {
-                                if (doubleIntensity[i] > basePeakInt)
+                                if (doubleIntensity[i] > basePeakIntensity)
                                 {
-                                    basePeakMa = doubleMass[i];
-                                    basePeakInt = doubleIntensity[i];
+                                    basePeakMass = doubleMass[i];
+                                    basePeakIntensity = doubleIntensity[i];
                                 }
 
                                 tic += doubleIntensity[i];
@@ -2049,7 +2049,7 @@ namespace ThermoFisher.PSIFile
 
                             // Every imported scan is indexed as an FT centroid. The packet count
                             // equals the point count.
-                            ScanStatistics statistic1 = CreateScanIndex(scanNumber, basePeakMa, basePeakInt, lowMass,
+                            ScanStatistics statistic1 = CreateScanIndex(scanNumber, basePeakMass, basePeakIntensity, lowMass,
                                                          highMass, scanStartTime, tic,
                                                          arrayLength, SpectrumPacketType.FtCentroid);
 
