@@ -1579,7 +1579,7 @@ namespace ThermoFisher.PSIFile
             byte[] bytesMass = null;
             byte[] bytesIntensity = null;
             byte[] bytesNoise = null;
-            byte[] bytesBaseline = null;
+            byte[] bytesResolution = null;
             byte[] bytesCharge = null;
 
             // Set default values
@@ -1865,7 +1865,7 @@ namespace ThermoFisher.PSIFile
                                 }
                                 else if (dataType == DataType.ResolutionData)
                                 {
-                                    bytesBaseline = Convert.FromBase64String(value);
+                                    bytesResolution = Convert.FromBase64String(value);
                                 }
                                 else if (dataType == DataType.NoiseData)
                                 {
@@ -1956,9 +1956,9 @@ namespace ThermoFisher.PSIFile
                                 doubleNoise = FileBase.ConvertToDouble(bytesNoise, arrayLength);
                             }
 
-                            if (bytesBaseline != null)
+                            if (bytesResolution != null)
                             {
-                                doubleResolution = FileBase.ConvertToDouble(bytesBaseline, arrayLength);
+                                doubleResolution = FileBase.ConvertToDouble(bytesResolution, arrayLength);
                             }
 
                             if (lowMass <= 0 && highMass <= 0)
