@@ -1942,13 +1942,13 @@ namespace ThermoFisher.PSIFile
                             double[] doubleIntensity = FileBase.ConvertToDouble(bytesIntensity, arrayLength);
                             double[] doubleResolution = null;
                             double[] doubleNoise = null;
-                            int[] doubleCharge = null;
+                            int[] intCharge = null;
 
                             // Charge, noise and resolution arrays are only used in the 64-bit
                             // branch. The 32-bit branch leaves them zero.
                             if (bytesCharge != null)
                             {
-                                doubleCharge = FileBase.ConvertToInt(bytesCharge, arrayLength);
+                                intCharge = FileBase.ConvertToInt(bytesCharge, arrayLength);
                             }
 
                             if (bytesNoise != null)
@@ -1990,10 +1990,10 @@ namespace ThermoFisher.PSIFile
                                 labelPeaks[i].Intensity = (float)doubleIntensity[i];
 
                                 // Optional data arrays
-                                if (doubleCharge != null)
+                                if (intCharge != null)
                                 {
-                                    charges[i] = doubleCharge[i];
-                                    labelPeaks[i].Charge = doubleCharge[i];
+                                    charges[i] = intCharge[i];
+                                    labelPeaks[i].Charge = intCharge[i];
                                 }
 
                                 if (doubleNoise != null)
