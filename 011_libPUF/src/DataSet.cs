@@ -134,7 +134,7 @@ namespace libPUF
             }
             catch (InvalidOperationException exce)
             {
-                Exception ex = exce as Exception;
+                Exception ex = exce;
                 // Walks inner exceptions down to the first XmlException, or to the innermost one
                 // if there is none, so the message names the actual parse error.
                 while (!(ex is XmlException) && ex.InnerException != null)
@@ -192,7 +192,7 @@ namespace libPUF
             }
             catch (InvalidOperationException exce)
             {
-                Exception ex = exce as Exception;
+                Exception ex = exce;
                 while (!(ex is XmlException) && ex.InnerException != null)
                     ex = ex.InnerException;
                 // Propagate the ThreadAbortException, or else the background thread will not stop

@@ -13,7 +13,7 @@ namespace libPUF
 		/// Copy construction is left entirely to the base; a null source gives an empty list
 		/// named as a new one is.
 		/// </summary>
-		public FixedModificationList (FixedModificationList fml) : base ((ModificationList)fml ?? new FixedModificationList())
+		public FixedModificationList (FixedModificationList fml) : base (fml ?? new FixedModificationList())
 		{
 		}
 	}

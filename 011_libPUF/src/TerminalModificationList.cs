@@ -13,7 +13,7 @@ namespace libPUF
 		/// Copy construction is left entirely to the base; a null source gives an empty list
 		/// named as a new one is.
 		/// </summary>
-		public TerminalModificationList (TerminalModificationList tml) : base ((ModificationList)tml ?? new TerminalModificationList())
+		public TerminalModificationList (TerminalModificationList tml) : base (tml ?? new TerminalModificationList())
 		{
 		}
 	}
