@@ -372,8 +372,7 @@ namespace ThermoFisher.PSIFile
 		protected static string ConvertToBase64String(double[] array)
 		{
 			byte[] buffer = ConvertToByte(array);
-			string output = System.Convert.ToBase64String(buffer);
-			return output;
+			return System.Convert.ToBase64String(buffer);
 		}
 
 		/// <summary>
@@ -383,8 +382,7 @@ namespace ThermoFisher.PSIFile
 		protected static string ConvertToBase64String(int[] array)
 		{
 			byte[] buffer = ConvertToByte(array);
-			string output = System.Convert.ToBase64String(buffer);
-			return output;
+			return System.Convert.ToBase64String(buffer);
 		}
 
 		private static byte[] ConvertToByte(double[] array)
@@ -425,8 +423,7 @@ namespace ThermoFisher.PSIFile
 		{
 			// ISO 8601 style without a time zone, for example "2020-01-02T03:04:05". It uses the
 			// current culture's calendar and separators.
-			string output = date.ToString("yyyy-MM-dd") + "T" + date.ToString("HH:mm:ss");
-			return output;
+			return date.ToString("yyyy-MM-dd") + "T" + date.ToString("HH:mm:ss");
 		}
 
 		protected static string ConvertToDate(long seconds)
@@ -434,8 +431,7 @@ namespace ThermoFisher.PSIFile
 			// Seconds are counted from the Unix epoch, so 86400 gives "1970-01-02T00:00:00". The
 			// result is not converted to local time.
 			DateTime time = new DateTime(1970, 1, 1, 0, 0, 0).AddSeconds(Convert.ToDouble(seconds));
-			string output = ConvertToDate(time);
-			return output;
+			return ConvertToDate(time);
 		}
 
 		/// <summary>
