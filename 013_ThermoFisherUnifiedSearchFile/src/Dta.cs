@@ -440,8 +440,7 @@ namespace ThermoFisher.UnifiedSearchFile
         /// </summary>
         public virtual int Size()
         {
-            var size = 48;
-            return size;
+            return 48;
         }
     }
 
@@ -689,8 +688,7 @@ namespace ThermoFisher.UnifiedSearchFile
         }
         public override int Size()
         {
-            var nSize = 56;
-            return nSize;
+            return 56;
         }
         public override string ToString()
         {
@@ -818,8 +816,7 @@ namespace ThermoFisher.UnifiedSearchFile
         }
         public int Size()
         {
-            var nSize = sizeof(float) * 2;
-            return nSize;
+            return sizeof(float) * 2;
         }
     }
 
@@ -864,8 +861,7 @@ namespace ThermoFisher.UnifiedSearchFile
 
         public int Size()
         {
-            var nSize = 24;
-            return nSize;
+            return 24;
         }
     }
 
@@ -984,8 +980,7 @@ namespace ThermoFisher.UnifiedSearchFile
 
         public virtual int Size()
         {
-            var nSize = 320;
-            return nSize;
+            return 320;
         }
     }
 
@@ -1383,8 +1378,7 @@ namespace ThermoFisher.UnifiedSearchFile
         }
         public int Size()
         {
-            var nSize = (sizeof(int) * 2) + 80;
-            return nSize;
+            return (sizeof(int) * 2) + 80;
         }
 
         /// <summary>

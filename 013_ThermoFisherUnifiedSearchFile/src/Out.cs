@@ -137,8 +137,7 @@ namespace ThermoFisher.UnifiedSearchFile
 			filename = Path.GetFileName(filename);
 			filename = Path.GetFileNameWithoutExtension(filename);
 
-			var outName = String.Format("{0}.{1}.{2}.{3}.out", filename, this.ScanNumber1, this.ScanNumber2, this.Charge);
-			return outName;
+			return String.Format("{0}.{1}.{2}.{3}.out", filename, this.ScanNumber1, this.ScanNumber2, this.Charge);
 		}
 
 		public override int GetHashCode()

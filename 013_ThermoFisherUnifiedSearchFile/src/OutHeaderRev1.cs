@@ -85,9 +85,7 @@ namespace ThermoFisher.UnifiedSearchFile
 		/// </summary>
 		public virtual int Size()
 		{
-			int size = 92;
-
-			return size;
+			return 92;
 		}
 	}
 }

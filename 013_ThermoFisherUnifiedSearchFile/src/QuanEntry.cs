@@ -61,8 +61,7 @@ namespace ThermoFisher.UnifiedSearchFile
         {
             // 8 bytes for the double, 4 floats of 4 bytes each and 2 ints of 4 bytes each: 8 + 16
             // + 8 = 32.
-            int size = 32;
-            return size;
+            return 32;
         }
 
         #endregion

@@ -293,8 +293,7 @@ namespace ThermoFisher.UnifiedSearchFile
         /// </summary>
         public virtual int Size()
         {
-            int size = 3252;
-            return size;
+            return 3252;
         }
 
         #endregion
