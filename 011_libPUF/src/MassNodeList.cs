@@ -321,15 +321,11 @@ namespace libPUF
 		/// </summary>
 		private class MonoisotopicMassNodeComparer : IComparer
 		{
-			/// <summary>
-			/// x and y are swapped into the locals and swapped back in the comparison, so the
-			/// result is plain ascending mass.
-			/// </summary>
 			public int Compare(Object x, Object y)
 			{
-				MassNode mn_x = (MassNode)y;
-				MassNode mn_y = (MassNode)x;
-				return mn_y.MonoisotopicMass.CompareTo(mn_x.MonoisotopicMass);
+				MassNode mn_x = (MassNode)x;
+				MassNode mn_y = (MassNode)y;
+				return mn_x.MonoisotopicMass.CompareTo(mn_y.MonoisotopicMass);
 			}
 		}
 
@@ -340,9 +336,9 @@ namespace libPUF
 		{
 			public int Compare(Object x, Object y)
 			{
-				MassNode mn_x = (MassNode)y;
-				MassNode mn_y = (MassNode)x;
-				return mn_y.AverageMass.CompareTo(mn_x.AverageMass);
+				MassNode mn_x = (MassNode)x;
+				MassNode mn_y = (MassNode)y;
+				return mn_x.AverageMass.CompareTo(mn_y.AverageMass);
 			}
 		}
 	}
