@@ -237,7 +237,7 @@ namespace libPUF
 				//than they should be.
 				for (int i = 0; i < _list.Count; ++i)
 				{
-					m_i = (MassNode)this[i];
+					m_i = this[i];
 					if (m_i.MonoisotopicMass >= _LargestIntactMono)
 						_LargestIntactMono = m_i.MonoisotopicMass;
 					if (m_i.MonoisotopicMZ >= _LargestmzMono)
@@ -255,7 +255,7 @@ namespace libPUF
 						fei = i;
 					}
 				}
-				m_i = (MassNode)this[fei];
+				m_i = this[fei];
 				_FirstIntactMono = m_i.MonoisotopicMass;
 				_FirstIntactAvg = m_i.AverageMass;
 				_FirstmzMon = m_i.MonoisotopicMZ;
