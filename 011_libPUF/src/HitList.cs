@@ -290,8 +290,7 @@ namespace libPUF
 
 						if (h is StandardHit)
 						{
-							StandardHit sh = new StandardHit();
-							sh = (StandardHit)h;
+							StandardHit sh = (StandardHit)h;
 							if (sh.getScore("mcluckey_score") > _BestPDE)
 								_BestPDE = sh.getScore("mcluckey_score");
 							if (sh.getScore("p_score") < _BestPScore)
