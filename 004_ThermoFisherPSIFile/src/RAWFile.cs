@@ -236,7 +236,7 @@ namespace ThermoFisher.PSIFile
                 instrumentInfo.DeviceType = _rawfileReader.GetInstrumentType(i);
                 // Each device is selected with controller 1 before the run header is read, so
                 // FirstSpectrum and LastSpectrum belong to that device.
-                _rawfileReader.SelectInstrument(instrumentInfo.DeviceType, 1);
+                _rawfileReader.SelectInstrument(instrumentInfo.DeviceType, _controllerNumber);
 
                 if (instrumentInfo.DeviceType != Device.None)
                 {
