@@ -2945,7 +2945,7 @@ namespace ThermoFisher.PSIFile
             xmlFile.WriteEndElement();
 
             // Chromatogram
-            if ((int)chromatogramType > 0)
+            if (chromatogramType > ChromatogramTypes.NoChromatogram)
             {
                 ChromatogramTraceSettings settings = chromatogramType == ChromatogramTypes.BasePeakChromatogram
                     ? new ChromatogramTraceSettings(TraceType.BasePeak)
