@@ -114,12 +114,12 @@ namespace ThermoFisher.CreatePSIFile
         [STAThread]
         static void Main(string[] args)
         {
-            ChromatogramTypes chromatogramTypes = 0;
-            ConversionTypes conversionType = 0;
-            ExportScanTypes exportScanTypes = 0;
+            ChromatogramTypes chromatogramTypes = ChromatogramTypes.NoChromatogram;
+            ConversionTypes conversionType = ConversionTypes.NoConversionType;
+            ExportScanTypes exportScanTypes = ExportScanTypes.AllScans;
             SpectralDataTypes spectralDataTypes = SpectralDataTypes.MsSpectralData;
             SRFDataTypes srfDataTypes = SRFDataTypes.AllSrfData;
-            XMLFormatTypes xmlFormatType = 0;
+            XMLFormatTypes xmlFormatType = XMLFormatTypes.NoFormat;
             string outputFilename = string.Empty;
             string rawFilename = string.Empty;
             string srfFilename = string.Empty;
