@@ -25,7 +25,7 @@ namespace libPUF
 
 		#endregion
 
-		private double calculate(libPUF.IHit h, libPUF.HitList h1, libPUF.Search s, libPUF.InstrumentData id)
+		private double calculate(libPUF.IHit h, libPUF.HitList hl, libPUF.Search s, libPUF.InstrumentData id)
 		{
 			return 0.0;
 		}
