@@ -65,19 +65,19 @@ public class EmpiricalQValueCalculator : IQValueCalculator
                     break;
                 }
             }
-            var nTarget = posIndex + 1;
-            var nDecoy = fi + 1;
+            var nDecoy = posIndex + 1;
+            var nTarget = fi + 1;
 
             // Example: 1 decoy at or above the score out of 9 decoys gives (1+1)/(9+1) = 0.2.
-            var update1 = ((double)(nTarget + 1) / (decoyCount + 1));
-            var update2 = update1 * speciesCount / nDecoy * dependencyCorrection;
+            var update1 = ((double)(nDecoy + 1) / (decoyCount + 1));
+            var update2 = update1 * speciesCount / nTarget * dependencyCorrection;
             update2 = Math.Round(update2, RoundingDigits);
             // Starting prev at 1 caps every q-value at 1.
             var update3 = Math.Min(prev, update2);
 
             prev = update3;
 
-            hitResults[fi] = new QValueCalculatorResult<T>(forward.Hit, update3, update1, nDecoy);
+            hitResults[fi] = new QValueCalculatorResult<T>(forward.Hit, update3, update1, nTarget);
         }
 
         var result = new QValueCalculatorResultSet<T>(hitResults, dependencyCorrection);
