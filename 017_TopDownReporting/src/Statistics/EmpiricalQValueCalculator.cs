@@ -69,15 +69,15 @@ public class EmpiricalQValueCalculator : IQValueCalculator
             var nTarget = fi + 1;
 
             // Example: 1 decoy at or above the score out of 9 decoys gives (1+1)/(9+1) = 0.2.
-            var update1 = ((double)(nDecoy + 1) / (decoyCount + 1));
-            var update2 = update1 * speciesCount / nTarget * dependencyCorrection;
-            update2 = Math.Round(update2, RoundingDigits);
+            var pValue = ((double)(nDecoy + 1) / (decoyCount + 1));
+            var rawQValue = pValue * speciesCount / nTarget * dependencyCorrection;
+            rawQValue = Math.Round(rawQValue, RoundingDigits);
             // Starting prev at 1 caps every q-value at 1.
-            var update3 = Math.Min(prev, update2);
+            var qValue = Math.Min(prev, rawQValue);
 
-            prev = update3;
+            prev = qValue;
 
-            hitResults[fi] = new QValueCalculatorResult<T>(forward.Hit, update3, update1, nTarget);
+            hitResults[fi] = new QValueCalculatorResult<T>(forward.Hit, qValue, pValue, nTarget);
         }
 
         var result = new QValueCalculatorResultSet<T>(hitResults, dependencyCorrection);
