@@ -23,9 +23,9 @@ public class EnhancedQValueCalculator : IQValueCalculator
 
         var empiricalCalculator = new EmpiricalQValueCalculator();
         // No dependency correction is applied here, so the reported correction is always 1.
-        var reportedEmpiricalCalculator = empiricalCalculator.CalculateQValues(forwards, decoys);
+        var empiricalResultSet = empiricalCalculator.CalculateQValues(forwards, decoys);
 
-        var empiricalResults = reportedEmpiricalCalculator.Results.ToList();
+        var empiricalResults = empiricalResultSet.Results.ToList();
 
         var gammaCalculator = new GammaQValueCalculator(1e-10, 1e-07);
         var gammaResults = gammaCalculator.CalculateQValues(forwards, decoys, true).Results.ToList();
@@ -53,6 +53,6 @@ public class EnhancedQValueCalculator : IQValueCalculator
             }
         }
 
-        return new QValueCalculatorResultSet<T>(resultList, reportedEmpiricalCalculator.DependencyCorrection);
+        return new QValueCalculatorResultSet<T>(resultList, empiricalResultSet.DependencyCorrection);
     }
 }
