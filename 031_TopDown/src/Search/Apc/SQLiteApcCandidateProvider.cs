@@ -359,15 +359,15 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
                 }
 
                 // The indexer throws KeyNotFoundException for an entry with no isoform rows.
-                var isoots = isoformInfo[entry.Id];
+                var isoforms = isoformInfo[entry.Id];
 
                 entry.Isoforms = new List<IProteinIsoform>();
 
                 // Need index access because some isoforms may get omitted
 
-                for (int i = 0; i < isoots.Count; i++)
+                for (int i = 0; i < isoforms.Count; i++)
                 {
-                    var isoform = isoots[i];
+                    var isoform = isoforms[i];
 
                     // When filtering is on, isoforms with curated proteoforms are left out. An
                     // entry left with no isoforms is not yielded.
