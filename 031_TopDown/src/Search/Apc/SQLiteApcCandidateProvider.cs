@@ -308,9 +308,9 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         bool filterIsoformsWithProteoforms =
             _parameters.GetParameter<bool>(Parameters.FilterIsoformsWithProteoforms);
 
-        using var scope2 = GetConnectionScope();
+        using var scope = GetConnectionScope();
 
-        var connection = scope2.GetConnection();
+        var connection = scope.GetConnection();
 
         // Isoforms, features and cross-references are loaded once into dictionaries keyed by
         // parent id. This avoids a lookup for every entry.
