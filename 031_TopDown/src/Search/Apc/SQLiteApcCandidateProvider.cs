@@ -611,9 +611,9 @@ inner join Entry e on e.Id = i.EntryId
                 // to 10000.1.
                 List<Range> rawRanges = precursors.Select(p =>
                 {
-                    double prod = p.Mass;
-                    double mrgn = _parameters.PrecursorTolerance.GetTolerance(prod);
-                    return new Range(prod - mrgn, prod + mrgn);
+                    double mass = p.Mass;
+                    double mrgn = _parameters.PrecursorTolerance.GetTolerance(mass);
+                    return new Range(mass - mrgn, mass + mrgn);
                 }).ToList();
 
                 // Overlapping windows are merged first, so each remaining range adds only one OR
