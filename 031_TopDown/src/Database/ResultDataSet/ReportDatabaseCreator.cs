@@ -443,11 +443,11 @@ namespace TopDown.Database.ResultDataSet
                         logScoreSum += Math.Log(score);
                     }
 
-                    var estimate = new GammaQValueCalculator(1e-10, 1e-07).EstimateGamma(wrappers.Select(x => x.ScoreForDecoy).ToList()); var test = new Gamma(estimate.Shape, estimate.Rate);
-                    if (test == null) throw new InvalidOperationException("Must use Gamma distribution.");
-                    Console.WriteLine("  Count: {0}, Sum: {1}, LogSum: {2}, Shape: {3}, Scale: {4}", fractionCount, scoreSum, logScoreSum, test.Shape, test.Scale);
+                    var estimate = new GammaQValueCalculator(1e-10, 1e-07).EstimateGamma(wrappers.Select(x => x.ScoreForDecoy).ToList()); var gamma = new Gamma(estimate.Shape, estimate.Rate);
+                    if (gamma == null) throw new InvalidOperationException("Must use Gamma distribution.");
+                    Console.WriteLine("  Count: {0}, Sum: {1}, LogSum: {2}, Shape: {3}, Scale: {4}", fractionCount, scoreSum, logScoreSum, gamma.Shape, gamma.Scale);
                     writer.WriteLine("{0},{1},{2},{3},{4},{5},{6}",
-                        level, key, fractionCount, scoreSum, logScoreSum, test.Shape, test.Scale);
+                        level, key, fractionCount, scoreSum, logScoreSum, gamma.Shape, gamma.Scale);
                 }
 
                 writer.Close();
