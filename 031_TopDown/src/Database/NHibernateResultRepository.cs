@@ -1680,7 +1680,7 @@ where s.HitId = :hitId;";
 			var spectraCollection = new List<Spectrum>();
 			foreach (var s in result)
 			{
-				var sCollection = new Spectrum(s.Level)
+				var spectrum = new Spectrum(s.Level)
 				{
 					Id = s.Id,
 					FragmentationMethodId = s.FragmentationMethodId,
@@ -1690,7 +1690,7 @@ where s.HitId = :hitId;";
 				// add scan headers
 				foreach (var scanHeaderNh in s.ScanHeaders)
 				{
-					sCollection.AddScanHeader(scanHeaderNh);
+					spectrum.AddScanHeader(scanHeaderNh);
 				}
 
 				// add data arrays
@@ -1699,10 +1699,10 @@ where s.HitId = :hitId;";
 					// Null data array entries are skipped, so the spectrum holds only the arrays
 					// that exist.
 					if (dataArrayNh != null)
-						sCollection.AddDataArray(new SpectrumDataArray(dataArrayNh.DataArrayType, dataArrayNh.BinaryDataType, dataArrayNh.Data, dataArrayNh.Compression));
+						spectrum.AddDataArray(new SpectrumDataArray(dataArrayNh.DataArrayType, dataArrayNh.BinaryDataType, dataArrayNh.Data, dataArrayNh.Compression));
 				}
 
-				spectraCollection.Add(sCollection);
+				spectraCollection.Add(spectrum);
 			}
 
 			return spectraCollection;	
