@@ -933,13 +933,13 @@ inner join Target t on t.Id = map.TargetId;");
 
                     if (mapping.NeutralMassId.HasValue)
                     {
-                        if (neutralMassSummaries.ContainsKey((int)mapping.NeutralMassId.Value))
+                        if (neutralMassSummaries.ContainsKey(mapping.NeutralMassId.Value))
                         {
-                            neutralMassSummary = neutralMassSummaries[(int)mapping.NeutralMassId.Value];
+                            neutralMassSummary = neutralMassSummaries[mapping.NeutralMassId.Value];
                         }
                         else
                         {
-                            neutralMassSummary = this.GetNeutralMassSummary((int)mapping.NeutralMassId.Value);
+                            neutralMassSummary = this.GetNeutralMassSummary(mapping.NeutralMassId.Value);
                             neutralMassSummaries.Add(mapping.NeutralMassId.Value, neutralMassSummary);
                         }
                     }
