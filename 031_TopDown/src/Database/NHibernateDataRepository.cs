@@ -106,18 +106,16 @@ namespace TopDown.Database
                 fragmentCoverage.CTerminalIons = fc.CTerminalIons;
                 fragmentCoverage.IsDecoy = fc.IsDecoy;
 
-                var dummy = fragmentCoverage;
-
                 // Each distinct target costs one query, and the result is cached for the rest of
                 // this batch.
                 if (targetSummaries.ContainsKey(fc.TargetId))
                 {
-                    dummy.Target = targetSummaries[fc.TargetId];
+                    fragmentCoverage.Target = targetSummaries[fc.TargetId];
                 }
                 else
                 {
-                    dummy.Target = this.GetTargetSummary(fc.TargetId);
-                    targetSummaries.Add(fc.TargetId, dummy.Target);
+                    fragmentCoverage.Target = this.GetTargetSummary(fc.TargetId);
+                    targetSummaries.Add(fc.TargetId, fragmentCoverage.Target);
                 }
 
                 // map hits
@@ -128,7 +126,7 @@ namespace TopDown.Database
                         if (hit.Proteoform != null)
                         {
                             var proteoform = this.MapProteoform(hit.Proteoform, proteoforms, isoforms, entries);
-                            hit.MapAndAdd(dummy, proteoform);
+                            hit.MapAndAdd(fragmentCoverage, proteoform);
                         }
                     }
                 }
@@ -143,7 +141,7 @@ namespace TopDown.Database
                         TheoreticalMass = theoretical.TheoreticalMass,
                     };
 
-                    dummy.AddMatchingTheoreticalFragments(new[] { matchingTheoretical });
+                    fragmentCoverage.AddMatchingTheoreticalFragments(new[] { matchingTheoretical });
 
                     foreach (var match in theoretical.Matches)
                     {
@@ -154,7 +152,7 @@ namespace TopDown.Database
                     }
                 }
 
-                fragmentCoverages.Add(dummy);
+                fragmentCoverages.Add(fragmentCoverage);
             }
 
             return fragmentCoverages;
