@@ -80,7 +80,6 @@ public class EmpiricalQValueCalculator : IQValueCalculator
             hitResults[fi] = new QValueCalculatorResult<T>(forward.Hit, qValue, pValue, nTarget);
         }
 
-        var result = new QValueCalculatorResultSet<T>(hitResults, dependencyCorrection);
-        return result;
+        return new QValueCalculatorResultSet<T>(hitResults, dependencyCorrection);
     }
 }

@@ -844,9 +844,7 @@ inner join Target t on t.Id = map.TargetId;");
         /// </summary>
         public IEnumerable<Target> GetTargetsForDataFile(int dataFileId, bool includeScanData)
         {
-            List<Target> targets = new List<Target>();
-
-            return targets;
+            return new List<Target>();
         }
 
         public IEnumerable<Target> GetTargets()

@@ -156,8 +156,7 @@ namespace TopDown.Reporting
                     progress?.Report(1.0 * done / fileInfos.Length);
                 }
 
-                var output = new ResultSetGeneratorOutput(searches.Values, dataMap.Keys);
-                return output;
+                return new ResultSetGeneratorOutput(searches.Values, dataMap.Keys);
             }
 
         }

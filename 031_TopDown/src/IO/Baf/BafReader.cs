@@ -59,8 +59,7 @@ public class BafReader : IInstrumentDataFileReaderExtended
         {
             // The cache stores retention time in seconds; dividing by 60 gives minutes, so 90
             // becomes 1.5.
-            var tempTime = bafSpectra.RetentionTime / 60;
-            bafSpectra.RetentionTime = tempTime; // convert to minutes
+            bafSpectra.RetentionTime = bafSpectra.RetentionTime / 60; // convert to minutes
             _bafSpectra.Add(bafSpectra);
         }
 
@@ -90,8 +89,7 @@ public class BafReader : IInstrumentDataFileReaderExtended
         len = baf2sql_get_sqlite_cache_filename(sqliteBytes, len, filenameBytes);
         // The returned length includes the trailing NUL terminator, so the last byte is dropped
         // when decoding.
-        var str = Encoding.UTF8.GetString(sqliteBytes, 0, sqliteBytes.Length - 1);
-        return str;
+        return Encoding.UTF8.GetString(sqliteBytes, 0, sqliteBytes.Length - 1);
     }
 
     private static byte[] GetFileBytes(string filePath)

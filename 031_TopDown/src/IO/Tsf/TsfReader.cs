@@ -441,8 +441,7 @@ namespace TopDown.IO.Tsf
                     AddFrameInfo(traceType, times, scans, intensities, frame);
                 }
             }
-            var cd = new TimeScanIntensityData(times.ToArray(), scans.ToArray(), intensities.ToArray(), traceType);
-            return cd;
+            return new TimeScanIntensityData(times.ToArray(), scans.ToArray(), intensities.ToArray(), traceType);
         }
 
         private static void AddFrameInfo(

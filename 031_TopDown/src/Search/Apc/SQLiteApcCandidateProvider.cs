@@ -554,9 +554,7 @@ inner join Entry e on e.Id = i.EntryId
 
         using var scope = GetConnectionScope();
         var connection = scope.GetConnection();
-        int result = connection.ExecuteScalar<int>(tql);
-
-        return result;
+        return connection.ExecuteScalar<int>(tql);
     }
 
     /// <summary>
@@ -666,9 +664,7 @@ inner join Entry e on e.Id = i.EntryId
 
         using var scope = GetConnectionScope();
         var connection = scope.GetConnection();
-        int result = connection.ExecuteScalar<int>(tql);
-
-        return result;
+        return connection.ExecuteScalar<int>(tql);
     }
 
     private IEnumerable<ICandidateProteoform> GetFormsInternalWithFiltering(string query,
