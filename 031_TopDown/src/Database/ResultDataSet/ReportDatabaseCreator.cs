@@ -358,9 +358,9 @@ namespace TopDown.Database.ResultDataSet
 
                 foreach (var wrapper in searchNodeWrappers)
                 {
-                    var wrapper1 = new HitAggregate();
-                    wrapper1.AddHit(wrapper);
-                    proteins.Add(i.ToString(), wrapper1);
+                    var aggregate = new HitAggregate();
+                    aggregate.AddHit(wrapper);
+                    proteins.Add(i.ToString(), aggregate);
                     i++;
                     CheckDictionary(proteoform, wrapper.ProteoformHash.ToString(), wrapper);
                     CheckDictionary(isoforms, wrapper.IsoformAccession.ToString(), wrapper);
