@@ -559,11 +559,11 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 return;
             }
 
-            AveragineEntry entry3;
+            AveragineEntry averagineEntry;
             try
             {
-                entry3 = averagines.GetInterpolatedAveragineDistribution(dThisAveragineMass);
-                if(entry3 == null)
+                averagineEntry = averagines.GetInterpolatedAveragineDistribution(dThisAveragineMass);
+                if(averagineEntry == null)
                 {
                     return;
                 }
@@ -576,7 +576,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             }
 
             // keep at least this many points and possibly include all?
-            int limitEntriesByMinThreshold  = entry3.LimitEntriesByMinThreshold(5);
+            int limitEntriesByMinThreshold  = averagineEntry.LimitEntriesByMinThreshold(5);
             // get the charge state for later use
             int chargeState = thisXtractItem.ChargeState;
             // The isotope spacing of 1.0023 divided by the charge gives the m/z step between
@@ -603,8 +603,8 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             // within 0.005.
             if (massAbundantMz <= 0 || massAbundentIntensity <= 0)
             {
-                //  the entry3.IndexOfMostAbundantLimited is not needed since we overrode the limit test.
-                massAbundantMz = monoisotopicMeasuredMz + (entry3.IndexOfMostAbundant * 1.0023 / chargeState);
+                //  the averagineEntry.IndexOfMostAbundantLimited is not needed since we overrode the limit test.
+                massAbundantMz = monoisotopicMeasuredMz + (averagineEntry.IndexOfMostAbundant * 1.0023 / chargeState);
                 massAbundantMz = Math.Min(maxMz, massAbundantMz);
                 int massAbundantIndex = inputSpectrum.GetPeakIndex(massAbundantMz, true, true, 5.0e-3);
                 massAbundentIntensity = massAbundantIndex >= 0 ? inputSpectrum.GetIntensity(massAbundantIndex) : 0.0;
@@ -614,7 +614,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             // The window starts one isotope step below the monoisotopic peak and ends at the last
             // kept isotope after the most abundant one.
             double maxMz1 = massAbundantMz + ((limitEntriesByMinThreshold -
-            entry3.IndexOfMostAbundantLimited) * 1.0023 / chargeState);
+            averagineEntry.IndexOfMostAbundantLimited) * 1.0023 / chargeState);
             // now we want to make sure that we are getting enough input data for after a rescale
             double span = (maxMz1 - minMz1) * 1.5;
             // The window is widened 1.5 times about its centre. For example, 1000.0 to 1002.0
@@ -688,7 +688,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             // now we overwrite with a calculation based upon the VerticalOffsetMonoisotopic
             // first calculate total theoretical value, note that rather than dividing by total we're taking the most abundant value
             // as the total ratio is conserved and we want to set the monoisotopic peak to the max value only.
-            if(_xtractResults == null || entry3 == null)
+            if(_xtractResults == null || averagineEntry == null)
             {
                 throw new Exception("For some reason we don't have Xtract results or an Averagine entry.");
             }
@@ -697,12 +697,12 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             // intensity, a percentage, is scaled by the measured most-abundant intensity, so an
             // isotope at 50 with a peak of 2000 gives 1000.
             PeaksPoint[] points = new PeaksPoint[limitEntriesByMinThreshold];
-            int indexOfMostAbund = entry3.IndexOfMostAbundantLimited;
+            int indexOfMostAbund = averagineEntry.IndexOfMostAbundantLimited;
             // now overwrite with theoretical determination
             for (int i = 0; i < (limitEntriesByMinThreshold) ; i++)
             {
                 points[i].Position = massAbundantMz + ((i - indexOfMostAbund) * (1.0023 / chargeState));
-                points[i].Intensity = (entry3.GetLimitedIntensity(i) / 100.0) * massAbundentIntensity;
+                points[i].Intensity = (averagineEntry.GetLimitedIntensity(i) / 100.0) * massAbundentIntensity;
             }
             
             // now copy the points like points to initialize the spectrum storage
