@@ -756,20 +756,20 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 }
             }
 
-            double num2 = 0.0;
+            double intensityCutoff = 0.0;
             // The cutoff is a percentage of the largest group sum. Epsilon is subtracted so that a
             // group exactly at the cutoff is kept; for example, with a maximum of 5000 and a
             // threshold of 10, groups of 500 and above pass.
             if(0.0 < _methodXtract.RelativeAbundanceThreshold)
             {
-                num2 = (maxValue * _methodXtract.RelativeAbundanceThreshold) / 100.0;
-                num2 -= double.Epsilon;
+                intensityCutoff = (maxValue * _methodXtract.RelativeAbundanceThreshold) / 100.0;
+                intensityCutoff -= double.Epsilon;
             }
 
             double num3 = 0.0;
             foreach(ResultGroup resultGroup in (List<ResultGroup>)_xtractResults.ResultItems)
             {
-                if(resultGroup.SumIntensity < num2)
+                if(resultGroup.SumIntensity < intensityCutoff)
                 {
                     continue;
                 }
