@@ -766,7 +766,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                 intensityCutoff -= double.Epsilon;
             }
 
-            double num3 = 0.0;
+            double relativeAbundanceSum = 0.0;
             foreach(ResultGroup resultGroup in (List<ResultGroup>)_xtractResults.ResultItems)
             {
                 if(resultGroup.SumIntensity < intensityCutoff)
@@ -792,11 +792,11 @@ namespace ThermoFisher.ProteinDeconvolution.Access
 
 
                 // Relative abundance is 100 times the group sum divided by the largest sum, so the
-                // largest surviving group is always 100. num3 sums only the groups that were kept.
+                // largest surviving group is always 100. relativeAbundanceSum sums only the groups that were kept.
                 if(maxValue > 0.0)
                 {
                     resultData.RelativeAbundance = (100.0 * resultGroup.SumIntensity) / maxValue;
-                    num3 += resultData.RelativeAbundance;
+                    relativeAbundanceSum += resultData.RelativeAbundance;
                 }
 
                 for (int i = 0; i < ((List<ResultMatch>)resultGroup.Items).Count; i++)
@@ -849,11 +849,11 @@ namespace ThermoFisher.ProteinDeconvolution.Access
 
             for (int i = 0; i < ResultCollectionXtract.Count; i++)
             {
-                // Fractional abundances of the kept groups add up to 1; if num3 is 0 they keep
+                // Fractional abundances of the kept groups add up to 1; if relativeAbundanceSum is 0 they keep
                 // their default value.
-                if(num3 > 0.0)
+                if(relativeAbundanceSum > 0.0)
                 {
-                    ResultCollectionXtract[i].FractionalAbundance = ResultCollectionXtract[i].RelativeAbundance / num3;
+                    ResultCollectionXtract[i].FractionalAbundance = ResultCollectionXtract[i].RelativeAbundance / relativeAbundanceSum;
                 }
                 ResultCollectionXtract[i].ID = i;
                 ResultCollectionXtract[i].ComponentID = RunIDString + "_" + i;
