@@ -264,7 +264,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
             if (_respectAttribute.ResolutionAt400 <= 0)
             {
                 // A resolution of zero or less falls back to 15000.
-                _respectAttribute.ResolutionAt400 = (double)15000.0;
+                _respectAttribute.ResolutionAt400 = 15000.0;
             }
 
             switch (this.MethodReSpect.ChargeCarrier)
@@ -519,7 +519,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                     double fwhm = 0.17;
                     if (this.MethodReSpect.PeakModelType.ToLower().IndexOf("default") >= 0)
                     {
-                        fwhm = _respectAttribute.CalculateHalfWidth((double)dmz);
+                        fwhm = _respectAttribute.CalculateHalfWidth(dmz);
                     }
 
                     if (this.MethodReSpect.PeakModelClass.ToLower().IndexOf("nucleotide") >= 0)
@@ -1107,7 +1107,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
                     // that bound, Log never sees zero when xErr is positive.
                     double diffz = Math.Log(Math.Max(xErri[jj], Math.Abs(avemi[jj] - massUsed) / (z[jj])));
                     residual = residual + diffz;
-                    norm1 = (double)(norm1 + yi[jj]);
+                    norm1 = norm1 + yi[jj];
                     // This reads the unfiltered charge-state list by jj, while jj here counts only
                     // the points kept above the threshold.
                     double yii = ResultCollectionReSpect[ii].ItemResultDataList[jj].Intensity;
