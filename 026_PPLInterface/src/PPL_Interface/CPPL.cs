@@ -169,9 +169,7 @@ namespace PPL_Interface
         public unsafe PPL_Result
         Deconvolve(float fit, bool calcPWR, int* Peak_Count, float minMZ, float maxMZ)
         {
-            PPL_Result p;
-            p = PPL_Deconvolve(this.pInterface, fit, calcPWR, Peak_Count, minMZ, maxMZ);
-            return p;
+            return PPL_Deconvolve(this.pInterface, fit, calcPWR, Peak_Count, minMZ, maxMZ);
         }
         public unsafe PPL_Result
         Get_Peaks(PPL_PEAK_ITEM* returnedPeakArray)
