@@ -153,8 +153,7 @@ namespace TopDown.Thermo.Discoverer
                 if (spectra[0].Header.ScanNumbers[0] == spectra[1].Header.ScanNumbers[0])
                 {
                     _singleProtein = true;
-                    var sam = new MassSpectrumCollection {spectra[0]};
-                    spectra = sam;
+                    spectra = new MassSpectrumCollection {spectra[0]};
                 }
             }
             // This is cleared whether or not a spectrum arrived, so only the very first call can
