@@ -169,8 +169,7 @@ namespace TopDown.Thrash
             // The lock is static, so progress events from all instances are raised one at a time.
             lock (padlock)
             {
-                var ev = ProgressUpdated;
-                ev?.Invoke(this, new ProgressUpdatedEventArgs(mzProgress, total));
+                ProgressUpdated?.Invoke(this, new ProgressUpdatedEventArgs(mzProgress, total));
             }
         }
 
