@@ -352,7 +352,7 @@ namespace TopDown.Annotator.Shared
                         }
                         else if (custom.MonoMass.HasValue)
                         {
-                            modIdentifiers.Add(new IndexedModificationIdentifier(new CustomMassModification((double)custom.MonoMass.Value), aminoAcidViewModel.Index, 1));
+                            modIdentifiers.Add(new IndexedModificationIdentifier(new CustomMassModification(custom.MonoMass.Value), aminoAcidViewModel.Index, 1));
                         }
                     }
                 }

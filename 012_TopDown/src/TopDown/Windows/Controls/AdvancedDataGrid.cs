@@ -14,8 +14,8 @@ namespace TopDown.Windows.Controls
     {
         private TextBlock _txtCount;
         private Button _btnExcel;
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(AdvancedDataGrid), (PropertyMetadata)null);
-        public static readonly DependencyProperty TitleStyleProperty = DependencyProperty.Register("TitleStyle", typeof(System.Windows.Style), typeof(AdvancedDataGrid), (PropertyMetadata)null);
+        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(AdvancedDataGrid), null);
+        public static readonly DependencyProperty TitleStyleProperty = DependencyProperty.Register("TitleStyle", typeof(System.Windows.Style), typeof(AdvancedDataGrid), null);
         public static readonly DependencyProperty ButtonBarProperty = DependencyProperty.Register("ButtonBar", typeof(FrameworkElement), typeof(AdvancedDataGrid), new PropertyMetadata((object)null));
         public static readonly DependencyProperty SecondRowProperty = DependencyProperty.Register("SecondRow", typeof(FrameworkElement), typeof(AdvancedDataGrid), new PropertyMetadata((object)null));
         public static readonly DependencyProperty ExportStringFormatFloatingPointProperty = DependencyProperty.Register(nameof(ExportStringFormatFloatingPoint), typeof(bool), typeof(AdvancedDataGrid), new PropertyMetadata(true));
@@ -215,7 +215,7 @@ namespace TopDown.Windows.Controls
                 set { SetValue(ValueProperty, value); }
             }
 
-            public static readonly System.Windows.DependencyProperty ValueProperty = System.Windows.DependencyProperty.Register("Value", typeof(object), typeof(BindingValueRetriever), (PropertyMetadata)null);
+            public static readonly System.Windows.DependencyProperty ValueProperty = System.Windows.DependencyProperty.Register("Value", typeof(object), typeof(BindingValueRetriever), null);
         }
     }
 }
