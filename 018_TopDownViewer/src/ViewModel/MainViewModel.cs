@@ -43,8 +43,6 @@ namespace TopDown.Viewer.ViewModel
       // Initialize runs InitializeSync and then InitializeAsync, so commands and recent files
       // exist before a startup file is opened.
       Initialize();
-
-      var IsInDesignmode = IsInDesignMode;
     }
 
     protected override void InitializeSync()
