@@ -32,10 +32,10 @@ namespace TopDown.Annotator.Shared
                 TopDownProteomics.Biochemistry.IResidue residue = _provider.GetResidue(sequenceDisplayInfo.Sequence[i].Residue.Symbol);
                 sequenceDisplayAminoAcidInfoArray[i] = new SequenceDisplayAminoAcidInfo(residue, i + 1);
                 var converter = new System.Windows.Media.BrushConverter();
-                var brush2 = (System.Windows.Media.SolidColorBrush)converter.ConvertFrom("#aaffcd");
-                var brush1 = (System.Windows.Media.SolidColorBrush)converter.ConvertFrom("#ffaaea");
-                sequenceDisplayAminoAcidInfoArray[i].BackgroundBrush = brush1;
-                sequenceDisplayAminoAcidInfoArray[i].ModificationBrush = brush2;
+                var modificationBrush = (System.Windows.Media.SolidColorBrush)converter.ConvertFrom("#aaffcd");
+                var backgroundBrush = (System.Windows.Media.SolidColorBrush)converter.ConvertFrom("#ffaaea");
+                sequenceDisplayAminoAcidInfoArray[i].BackgroundBrush = backgroundBrush;
+                sequenceDisplayAminoAcidInfoArray[i].ModificationBrush = modificationBrush;
             }
             SequenceDisplayInfo sequenceDisplayInfoWithBrush = new SequenceDisplayInfo()
             {
