@@ -507,7 +507,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                     IsLoadingProteoforms = true;
                     // The query uses CurrentIsoformId as it was when the query was built, wrapping
                     // each result for display with the core information provider.
-                    var tmp = await Task.Run(() => CollectionViewSource.GetDefaultView(new ObservableCollection<ProteoformInfoViewModel>(Provider.GetProteoformResultSummary((int)CurrentIsoformId, GetSelectedDataFileIds(), GetSelectedResultSetIds(), SelectedFdrCutoff.Value, HasFalseDiscoveryEstimates).Select(x => new ProteoformInfoViewModel(x, Provider.CoreInformationProvider)))));
+                    var proteoformsView = await Task.Run(() => CollectionViewSource.GetDefaultView(new ObservableCollection<ProteoformInfoViewModel>(Provider.GetProteoformResultSummary((int)CurrentIsoformId, GetSelectedDataFileIds(), GetSelectedResultSetIds(), SelectedFdrCutoff.Value, HasFalseDiscoveryEstimates).Select(x => new ProteoformInfoViewModel(x, Provider.CoreInformationProvider)))));
 
                     // If another isoform was selected while this query ran, the result is
                     // discarded. This stops a slow earlier query from replacing the newer
@@ -515,7 +515,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                     if (isoformId != CurrentIsoformId)
                         return null;
 
-                    var results = (ObservableCollection<ProteoformInfoViewModel>)tmp.SourceCollection;
+                    var results = (ObservableCollection<ProteoformInfoViewModel>)proteoformsView.SourceCollection;
 
                     // An empty result clears the proteoform view and leaves the selected
                     // proteoform and its hits unchanged.
@@ -528,7 +528,7 @@ namespace TopDown.Viewer.Shared.ViewModel
                     // Selecting the first proteoform triggers the hit load and a
                     // HitContextChangedMessage.
                     SelectedProteoformResult = results.First();
-                    return tmp;
+                    return proteoformsView;
                 }
                 finally
                 {
