@@ -18,7 +18,7 @@ public class FragmentMapManualRender : Control
     /// before the template is applied are not forwarded then but picked up by the copy in
     /// OnApplyTemplate.
     /// </summary>
-    private FragmentMapManualRenderInternal _i = null!;
+    private FragmentMapManualRenderInternal _internal = null!;
 
     /// <summary>
     /// Alpha 76 of 255 is about 30% opacity (76 / 255 ≈ 0.30), so side marks are translucent black
@@ -107,32 +107,32 @@ public class FragmentMapManualRender : Control
     {
         // A template without a FragmentMapManualRenderInternal named PART_Internal fails here
         // rather than later inside a callback.
-        _i = GetTemplateChild("PART_Internal") as FragmentMapManualRenderInternal ?? throw new InvalidOperationException("PART_Internal not found");
+        _internal = GetTemplateChild("PART_Internal") as FragmentMapManualRenderInternal ?? throw new InvalidOperationException("PART_Internal not found");
 
         // Every current property value is copied, because changes made before the template existed
         // were skipped by the callbacks.
-        _i._parent = this;
-        _i._itemsPerRow = ItemsPerRow;
-        _i._disableCreateDialog = DisableCreateDialog;
-        _i._sequenceDisplayInfo = SequenceDisplayInfo;
-        _i._allowAminoAcidSelection = AllowAminoAcidSelection;
-        _i._allowTerminalSelection = AllowTerminalSelection;
-        _i._selectedAminoAcid = SelectedAminoAcid;
-        _i._selectedTerminus = SelectedTerminus;
-        _i._lightCysteineBrush = LightCysteineBrush;
-        _i._darkCysteineBrush = DarkCysteineBrush;
-        _i._fixedModificationBrush = FixedModificationBrush;
-        _i._autoColorModifiedResidues = AutoColorModifiedResidues;
-        _i._theoreticalMassFormat = TheoreticalMassFormat;
-        _i._observedMassFormat = ObservedMassFormat;
-        _i._massDifferenceFormat = MassDifferenceFormat;
-        _i._massDifferencePpmFormat = MassDifferencePpmFormat;
-        _i._isDarkMode = IsDarkMode;
+        _internal._parent = this;
+        _internal._itemsPerRow = ItemsPerRow;
+        _internal._disableCreateDialog = DisableCreateDialog;
+        _internal._sequenceDisplayInfo = SequenceDisplayInfo;
+        _internal._allowAminoAcidSelection = AllowAminoAcidSelection;
+        _internal._allowTerminalSelection = AllowTerminalSelection;
+        _internal._selectedAminoAcid = SelectedAminoAcid;
+        _internal._selectedTerminus = SelectedTerminus;
+        _internal._lightCysteineBrush = LightCysteineBrush;
+        _internal._darkCysteineBrush = DarkCysteineBrush;
+        _internal._fixedModificationBrush = FixedModificationBrush;
+        _internal._autoColorModifiedResidues = AutoColorModifiedResidues;
+        _internal._theoreticalMassFormat = TheoreticalMassFormat;
+        _internal._observedMassFormat = ObservedMassFormat;
+        _internal._massDifferenceFormat = MassDifferenceFormat;
+        _internal._massDifferencePpmFormat = MassDifferencePpmFormat;
+        _internal._isDarkMode = IsDarkMode;
 
         // Runs after the copy and before Render so the first render already has the brushes for
         // the current mode.
         SetLightDarkResources();
-        _i.Render();
+        _internal.Render();
     }
 
     /// <summary>
@@ -144,31 +144,31 @@ public class FragmentMapManualRender : Control
     {
         if (IsDarkMode)
         {
-            _i._textBrush = Brushes.White;
-            _i._sideBrush = _sideDarkBrush;
-            _i._cysteineBrush = DarkCysteineBrush;
-            _i._hoverBrush = _hoverDarkBrush;
-            _i._selectBrush = _selectDarkBrush;
-            _i._fragGreenBrush = _fragGreenDarkBrush;
-            _i._fragBlueBrush = _fragBlueDarkBrush;
-            _i._fragRedBrush = _fragRedDarkBrush;
+            _internal._textBrush = Brushes.White;
+            _internal._sideBrush = _sideDarkBrush;
+            _internal._cysteineBrush = DarkCysteineBrush;
+            _internal._hoverBrush = _hoverDarkBrush;
+            _internal._selectBrush = _selectDarkBrush;
+            _internal._fragGreenBrush = _fragGreenDarkBrush;
+            _internal._fragBlueBrush = _fragBlueDarkBrush;
+            _internal._fragRedBrush = _fragRedDarkBrush;
         }
         else
         {
-            _i._textBrush = Brushes.Black;
-            _i._sideBrush = _sideLightBrush;
-            _i._cysteineBrush = LightCysteineBrush;
-            _i._hoverBrush = _hoverLightBrush;
-            _i._selectBrush = _selectLightBrush;
-            _i._fragGreenBrush = _fragGreenLightBrush;
-            _i._fragBlueBrush = _fragBlueLightBrush;
-            _i._fragRedBrush = _fragRedLightBrush;
+            _internal._textBrush = Brushes.Black;
+            _internal._sideBrush = _sideLightBrush;
+            _internal._cysteineBrush = LightCysteineBrush;
+            _internal._hoverBrush = _hoverLightBrush;
+            _internal._selectBrush = _selectLightBrush;
+            _internal._fragGreenBrush = _fragGreenLightBrush;
+            _internal._fragBlueBrush = _fragBlueLightBrush;
+            _internal._fragRedBrush = _fragRedLightBrush;
         }
     }
 
     private void Render()
     {
-        _i.Render();
+        _internal.Render();
     }
 
     public int ItemsPerRow
@@ -181,10 +181,10 @@ public class FragmentMapManualRender : Control
     {
         // Also filters out senders of another type, since these callbacks are static and shared by
         // the type.
-        if (obj is FragmentMapManualRender ctl && ctl._i != null)
+        if (obj is FragmentMapManualRender ctl && ctl._internal != null)
         {
-            ctl._i._itemsPerRow = (int)args.NewValue;
-            ctl._i.RebuildAll();
+            ctl._internal._itemsPerRow = (int)args.NewValue;
+            ctl._internal.RebuildAll();
         }
     }
 
@@ -202,11 +202,11 @@ public class FragmentMapManualRender : Control
 
     private static void SequenceDisplayInfoChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
-        if (obj is FragmentMapManualRender ctl && ctl._i != null)
+        if (obj is FragmentMapManualRender ctl && ctl._internal != null)
         {
             // The "as" cast turns a null or a value of another type into null instead of throwing.
-            ctl._i._sequenceDisplayInfo = args.NewValue as SequenceDisplayInfo;
-            ctl._i.RebuildAll();
+            ctl._internal._sequenceDisplayInfo = args.NewValue as SequenceDisplayInfo;
+            ctl._internal.RebuildAll();
         }
     }
 
@@ -234,11 +234,11 @@ public class FragmentMapManualRender : Control
     /// </summary>
     private static void SelectedAminoAcidChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
-        if (obj is FragmentMapManualRender ctl && ctl._i != null)
+        if (obj is FragmentMapManualRender ctl && ctl._internal != null)
         {
             // A null or mismatched value clears the selection in the internal part.
             var newVal = args.NewValue as SequenceDisplayAminoAcidInfo;
-            ctl._i._selectedAminoAcid = newVal;
+            ctl._internal._selectedAminoAcid = newVal;
             ctl.Render();
         }
     }
@@ -251,10 +251,10 @@ public class FragmentMapManualRender : Control
 
     private static void SelectedTerminusChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
-        if (obj is FragmentMapManualRender ctl && ctl._i != null)
+        if (obj is FragmentMapManualRender ctl && ctl._internal != null)
         {
             var newVal = args.NewValue as SequenceDisplayTerminusInfo;
-            ctl._i._selectedTerminus = newVal;
+            ctl._internal._selectedTerminus = newVal;
             ctl.Render();
         }
     }
@@ -318,12 +318,12 @@ public class FragmentMapManualRender : Control
 
     private static void IsDarkModeChangedCallback(DependencyObject obj, DependencyPropertyChangedEventArgs args)
     {
-        if (obj is FragmentMapManualRender ctl && ctl._i != null)
+        if (obj is FragmentMapManualRender ctl && ctl._internal != null)
         {
             // Brushes must be swapped before RebuildAll, or the rebuild would still use the
             // previous mode's colours.
             ctl.SetLightDarkResources();
-            ctl._i.RebuildAll();
+            ctl._internal.RebuildAll();
         }
     }
 }
