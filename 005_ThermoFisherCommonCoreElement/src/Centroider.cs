@@ -350,10 +350,10 @@ namespace ThermoFisher.CommonCore.Element
             }
 
             // Process the input data
-            _mergeWidth = (double)(3 * mergeWidth);
+            _mergeWidth = 3 * mergeWidth;
             // _mergeWidth is in hundredths of an amu and _maxWidth is in samples; mergeWidth 10
             // gives 30 and 300.
-            _maxWidth = (double)(30 * mergeWidth);
+            _maxWidth = 30 * mergeWidth;
             _outputPoints = numberOfPoints;
             // A safe but wasteful technique
             // Could be avoided by good index manipulation
@@ -550,12 +550,12 @@ namespace ThermoFisher.CommonCore.Element
             {
                 // The cursor has also read the sample after the peak's last one (the lookahead
                 // that ended it), so the peak ends one sample before the cursor.
-                pp.Time = (double)(_profilePosition - 1 - pp.Moment / pp.Area);
+                pp.Time = _profilePosition - 1 - pp.Moment / pp.Area;
             }
             else
             {
                 // With no area, the cursor position itself is used.
-                pp.Time = (double)(_profilePosition);
+                pp.Time = _profilePosition;
             }
         }
 
@@ -602,13 +602,13 @@ namespace ThermoFisher.CommonCore.Element
                     // With no area at all, the time moves fully to peak 2.
                     if (sumArea != 0)
                     {
-                        timeCorrection *= ((double)(_peak2.Area)) / sumArea;
+                        timeCorrection *= _peak2.Area / sumArea;
                     }
 
-                    _peak1.Time += (double)(timeCorrection);
+                    _peak1.Time += timeCorrection;
 
                     // Merge peak 2 into peak 1
-                    _peak1.Area += (double)(_peak2.Area);
+                    _peak1.Area += _peak2.Area;
                 }
                 else
                 {
@@ -660,7 +660,7 @@ namespace ThermoFisher.CommonCore.Element
             {
                 inputAbundance = new double[_profileCount];
                 Array.Copy(_inputAbundances, inputAbundance, inputAbundance.Length);
-                SmoothData(inputAbundance, (int) _outputPoints, SmoothPoints, SmoothTimes);
+                SmoothData(inputAbundance, _outputPoints, SmoothPoints, SmoothTimes);
             }
 
             // A peak still rising, or with only one falling sample, when the data ends is not
@@ -1173,9 +1173,9 @@ namespace ThermoFisher.CommonCore.Element
                 if (IsPairExists(ref p1, ref p2, ref endOfData))
                 {
                     pp.PeakWidth = (uint)(2);
-                    pp.Area = (double)(p1 + p2);
+                    pp.Area = p1 + p2;
                     // Moment gains the running Area after each sample: here p1 + (p1 + p2).
-                    pp.Moment = (double)(p1 + pp.Area);
+                    pp.Moment = p1 + pp.Area;
 
                     if (!GetNextSample())
                     {
@@ -1196,8 +1196,8 @@ namespace ThermoFisher.CommonCore.Element
                         else
                         {
                             pp.PeakWidth++;
-                            pp.Area += (double)(p3);
-                            pp.Moment += (double)(pp.Area);
+                            pp.Area += p3;
+                            pp.Moment += pp.Area;
 
                             if (!GetNextSample())
                             {
@@ -1235,8 +1235,8 @@ namespace ThermoFisher.CommonCore.Element
                                                 // p4 is added only once p5 shows the peak goes on,
                                                 // so the last sample read always stays outside as
                                                 // the lookahead.
-                                                pp.Area += (double)(p4);
-                                                pp.Moment += (double)(pp.Area);
+                                                pp.Area += p4;
+                                                pp.Moment += pp.Area;
 
                                                 // Slide borders
                                                 p1 = p2;
@@ -1298,8 +1298,8 @@ namespace ThermoFisher.CommonCore.Element
                 if (IsPairExists(ref p1, ref p2, ref endOfData))
                 {
                     pp.PeakWidth = (uint)(2);
-                    pp.Area = (double)(p1 + p2);
-                    pp.Moment = (double)(p1 + pp.Area);
+                    pp.Area = p1 + p2;
+                    pp.Moment = p1 + pp.Area;
 
                     p4 = (double)(0);
             
@@ -1327,8 +1327,8 @@ namespace ThermoFisher.CommonCore.Element
                         else
                         {
                             pp.PeakWidth += (uint)(1);
-                            pp.Area += (double)(p3);
-                            pp.Moment += (double)(pp.Area);
+                            pp.Area += p3;
+                            pp.Moment += pp.Area;
                     
                             if (!GetNextSample())
                             {
@@ -1504,7 +1504,7 @@ namespace ThermoFisher.CommonCore.Element
 
             if (_profileCount == 0u)
             {
-                _rawSample = (double)(dblRet);
+                _rawSample = dblRet;
                 bRet = false;
             }
             else
@@ -1588,10 +1588,10 @@ namespace ThermoFisher.CommonCore.Element
             MinArea = (double)(0);
             Threshold = (double)(0);
             // Widths are whole samples, so a fragment needs a width of at least 2.
-            _minimumFragmentWidth = (double)(1.1);
+            _minimumFragmentWidth = 1.1;
             _maxWidth = (double)(30);
             // Spacing used when SetProfile gets fewer than two points.
-            _amuPerSample = (double)(0.1);
+            _amuPerSample = 0.1;
             _rawSample = (double)(0);
             _outputPoints = 0;
             _inputMasses = null;
@@ -1714,7 +1714,7 @@ namespace ThermoFisher.CommonCore.Element
 				return;
 			}
 
-            var dblRet = (double)(pp.Time - (double)idTime);
+            var dblRet = pp.Time - (double)idTime;
 
             var lngAdd = idTime + 1;
 			
@@ -1729,12 +1729,12 @@ namespace ThermoFisher.CommonCore.Element
 
             var diff = post - pre;
 
-            var dbltmp = (double)(pre + diff * dblRet);
+            var dbltmp = pre + diff * dblRet;
 
             var peakResult = new CentroidResult
                                      {
                                          Mass = dbltmp,
-                                         Intensity = (double)(pp.Area),
+                                         Intensity = pp.Area,
                                          Resolution = 0,
                                          Flags = pp.Flag
                                      };
@@ -1748,8 +1748,8 @@ namespace ThermoFisher.CommonCore.Element
         private void SetProfile(double[] masses, double[] abundances, int numberOfPoints, double mergeWidth)
         {
             // Process the input data
-            _mergeWidth = (double)(3 * mergeWidth);
-            _maxWidth = (double)(30 * mergeWidth);
+            _mergeWidth = 3 * mergeWidth;
+            _maxWidth = 30 * mergeWidth;
             _outputPoints = numberOfPoints;
 
             _inputMasses = masses;
