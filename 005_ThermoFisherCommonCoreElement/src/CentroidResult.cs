@@ -45,12 +45,12 @@ namespace ThermoFisher.CommonCore.Element
         /// <summary>
         /// Constant added to an instance variable of an object if it is a fragmented peak.
         /// </summary>
-        public const int FragmentedMask = (int)0x01;
+        public const int FragmentedMask = 0x01;
 
         /// <summary>
         ///  Constant added to an instance variable of an object if it is a merged peak.
         /// </summary>
-        public const int MergedMask = (int)0x02;
+        public const int MergedMask = 0x02;
 
         /// <summary>
         /// Returns the hash code of the centroided result

@@ -1158,7 +1158,7 @@ namespace ThermoFisher.CommonCore.Element
             double p2;
             double p4;
 
-            p4 = p2 = p1 = (double)(0);
+            p4 = p2 = p1 = 0;
 
             // Starting cursor, so that _profilePosition advances by every sample consumed,
             // including low leading ones and any given back.
@@ -1172,7 +1172,7 @@ namespace ThermoFisher.CommonCore.Element
             {
                 if (IsPairExists(ref p1, ref p2, ref endOfData))
                 {
-                    pp.PeakWidth = (uint)(2);
+                    pp.PeakWidth = 2;
                     pp.Area = p1 + p2;
                     // Moment gains the running Area after each sample: here p1 + (p1 + p2).
                     pp.Moment = p1 + pp.Area;
@@ -1182,7 +1182,7 @@ namespace ThermoFisher.CommonCore.Element
                         // End-of-data
                         // Skip centroid calculation
                         bIsPeakComplete = endOfData = true;
-                        p4 = (double)(0);
+                        p4 = 0;
                     }
                     else
                     {
@@ -1284,7 +1284,7 @@ namespace ThermoFisher.CommonCore.Element
             double p2;
             double p4;
 
-            p4 = p2 = p1 = (double)(0);
+            p4 = p2 = p1 = 0;
 
             var indexProfile = _profileIndex;
         
@@ -1297,11 +1297,11 @@ namespace ThermoFisher.CommonCore.Element
             {
                 if (IsPairExists(ref p1, ref p2, ref endOfData))
                 {
-                    pp.PeakWidth = (uint)(2);
+                    pp.PeakWidth = 2;
                     pp.Area = p1 + p2;
                     pp.Moment = p1 + pp.Area;
 
-                    p4 = (double)(0);
+                    p4 = 0;
             
                     // p1 and p2 exist
 
@@ -1326,7 +1326,7 @@ namespace ThermoFisher.CommonCore.Element
                         }
                         else
                         {
-                            pp.PeakWidth += (uint)(1);
+                            pp.PeakWidth += 1;
                             pp.Area += p3;
                             pp.Moment += pp.Area;
                     
@@ -1369,7 +1369,7 @@ namespace ThermoFisher.CommonCore.Element
                                             // Flag 1 is FragmentedMask. UpdatePeakInfo then steps
                                             // the cursor back two samples so they begin the next
                                             // peak.
-                                            pp.Flag = (byte)(1);
+                                            pp.Flag = 1;
 
                                         }
                                         else if (p3 < p2 && p4 >= p2 && p1 < p3)
@@ -1378,7 +1378,7 @@ namespace ThermoFisher.CommonCore.Element
                                             pk = true;
                                             // p2 stands above p3, with p1 below p3 and p4 back up
                                             // to at least p2.
-                                            pp.Flag = (byte)(1);
+                                            pp.Flag = 1;
                                         }
                                         else if( (3 * p2) < p1)
                                         {
@@ -1389,7 +1389,7 @@ namespace ThermoFisher.CommonCore.Element
                                                 // Add back datum points
 
                                                 // Make Area
-                                                pp.PeakWidth += (uint)(1);
+                                                pp.PeakWidth += 1;
                                                 // After a drop to under a third, the still-falling
                                                 // p4 joins this peak, and p5a joins too if it is
                                                 // lower again.
@@ -1406,7 +1406,7 @@ namespace ThermoFisher.CommonCore.Element
                                                 {
                                                     // Make width
                                                     
-                                                    pp.PeakWidth += (uint)(1);
+                                                    pp.PeakWidth += 1;
                                                 
                                                     // Make Area
                                                     pp.Area += p5a;
@@ -1432,7 +1432,7 @@ namespace ThermoFisher.CommonCore.Element
                                                 // included p3. Only now is p3 removed, undoing "Area
                                                 // += p3; Moment += Area" in reverse order.
                                                 pp.Area -= p3;
-                                                pp.PeakWidth -= (uint)(1);
+                                                pp.PeakWidth -= 1;
 
                                                 // Step the cursor back so p3 is read again by the
                                                 // next peak.
@@ -1446,7 +1446,7 @@ namespace ThermoFisher.CommonCore.Element
                                                     // Slide back consumed data 
                                                     pp.Moment -= pp.Area;
                                                     pp.Area -= p2;
-                                                    pp.PeakWidth -= (uint)(1);
+                                                    pp.PeakWidth -= 1;
 
                                                     _profileCount++;
                                                     _profileIndex--;
@@ -1457,7 +1457,7 @@ namespace ThermoFisher.CommonCore.Element
                                         else
                                         {
                                             // Account for this sample and slide along the peak
-                                            pp.PeakWidth += (uint)(1);
+                                            pp.PeakWidth += 1;
                                             // p4 joins only because p5a did not end the peak; p5a
                                             // becomes the new lookahead.
                                             pp.Area += p4;
@@ -1570,29 +1570,29 @@ namespace ThermoFisher.CommonCore.Element
         /// </summary>
         private void Initialize()
         {
-            _peak1.Area = (double)(0);
-            _peak1.Flag = (byte)(0);
-            _peak1.Moment = (double)(0);
-            _peak1.PeakWidth = (uint)(0);
-            _peak1.Time = (double)(0);
+            _peak1.Area = 0;
+            _peak1.Flag = 0;
+            _peak1.Moment = 0;
+            _peak1.PeakWidth = 0;
+            _peak1.Time = 0;
 
-            _peak2.Area = (double)(0);
-            _peak2.Flag = (byte)(0);
-            _peak2.Moment = (double)(0);
-            _peak2.PeakWidth = (uint)(0);
-            _peak2.Time = (double)(0);
+            _peak2.Area = 0;
+            _peak2.Flag = 0;
+            _peak2.Moment = 0;
+            _peak2.PeakWidth = 0;
+            _peak2.Time = 0;
 
             _profilePosition = 0;
 
-            _mergeWidth = (double)(10);
-            MinArea = (double)(0);
-            Threshold = (double)(0);
+            _mergeWidth = 10;
+            MinArea = 0;
+            Threshold = 0;
             // Widths are whole samples, so a fragment needs a width of at least 2.
             _minimumFragmentWidth = 1.1;
-            _maxWidth = (double)(30);
+            _maxWidth = 30;
             // Spacing used when SetProfile gets fewer than two points.
             _amuPerSample = 0.1;
-            _rawSample = (double)(0);
+            _rawSample = 0;
             _outputPoints = 0;
             _inputMasses = null;
             _inputAbundances = null;
@@ -1663,7 +1663,7 @@ namespace ThermoFisher.CommonCore.Element
             // With _minimumFragmentWidth at 1.1, this needs a width of 2 or more.
             if (p1 >= p4 && p2 < p5 && peakWidth >= _minimumFragmentWidth)
             {
-                flag = (byte)(1);
+                flag = 1;
 
                 // End the peak
                 return true;
@@ -1672,7 +1672,7 @@ namespace ThermoFisher.CommonCore.Element
             // Example: p1 100 and p2 40 end the peak as a fragment.
             if ((2 * p2) < p1)
             {
-                flag = (byte)(1);
+                flag = 1;
 
                 // End the peak
                 return true;
@@ -1681,7 +1681,7 @@ namespace ThermoFisher.CommonCore.Element
             // Example: p4 30 and p5 70 end the peak as a fragment.
             if ((2 * p4) < p5)
             {
-                flag = (byte)(1);
+                flag = 1;
 
                 // End the peak
                 // Save the leftover data sample p5
