@@ -569,7 +569,7 @@ namespace TopDown.Cadmium
             {
                 var mz = spectrum.Mz[i];
                 var intensity = spectrum.Intensity != null ? spectrum.Intensity[i] : 0;
-                var noise = spectrum.Noise != null ? (double)spectrum.Noise[i] : 0;
+                var noise = spectrum.Noise != null ? spectrum.Noise[i] : 0;
                 var baseline = spectrum.Baseline != null ? spectrum.Baseline[i] : 0;
                 var resolution = spectrum.Resolution != null ? spectrum.Resolution[i] : 0;
                 var freq = MzToFrequency(mz);

@@ -303,7 +303,7 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
             // The range reaches ±10% of the slope charge, and never less than ±2. The integer
             // division floors the 10%: z = 30 gives 3 (charges 27..33), and z = 10 gives max(2, 1)
             // = 2 (charges 8..12).
-            var chargeUnder = (int)Math.Max(2, z * 10 / 100);  // 10%, at least 2
+            var chargeUnder = Math.Max(2, z * 10 / 100);  // 10%, at least 2
             // Keeps the lowest candidate charge at 1 or above. For example, z = 2 gives the range
             // 1..4, not 0..4.
             var minCharge = Math.Max(1, z - chargeUnder);

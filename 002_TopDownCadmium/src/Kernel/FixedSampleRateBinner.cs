@@ -25,6 +25,6 @@ public class FixedSampleRateBinner: BinnerBase
 
     protected override double GetMassFromIndex(int index)
     {
-        return ((double)index * (double)_sampleRate) + _minMass;
+        return ((double)index * _sampleRate) + _minMass;
     }
 }

@@ -94,7 +94,7 @@ public class MultiIonEventFilter {
 
         // The work is done on a copy so that sorting and replacing ions never reorder the caller's
         // array. Only the element references are copied.
-        ISingleIon[] spikeMzSpectrum = new ISingleIon[(int)singleIons.Length];
+        ISingleIon[] spikeMzSpectrum = new ISingleIon[singleIons.Length];
         Array.Copy(singleIons, spikeMzSpectrum, singleIons.Length);
         if (token.IsCancellationRequested)
             return Array.Empty<ISingleIon>();
