@@ -583,7 +583,7 @@ namespace TopDown.Cadmium.ChargeAssignment
                     double sum = idxvt.Value.ChargeStateArray.Sum();
                     // The score is the winner's share of all votes in the bin. Example: [60,0,40]
                     // gives 0.6.
-                    double score = (double)dczs / sum;
+                    double score = dczs / sum;
                     ChargeState[idxvt.Key] = new KeyValuePair<int, double>(topArrayStartCharge, score);
                 }
                 return ChargeState;
