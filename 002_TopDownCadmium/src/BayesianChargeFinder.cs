@@ -24,8 +24,7 @@ public class BayesianChargeFinder(IChargeData chargeEmpiricalData) : IChargeFind
         {
             (item as ChargeFinderResult).NormalizeScoreToSum(sumOfScores);
         }
-        var result = new ChargeFinderResultSet(chargeFinderResults);
-        return result;
+        return new ChargeFinderResultSet(chargeFinderResults);
     }
 
     /// <summary>

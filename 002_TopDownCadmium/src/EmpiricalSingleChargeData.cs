@@ -54,8 +54,7 @@ public class EmpiricalSingleChargeData : ISingleChargeData
         if (lowBoundIdx < 0) lowBoundIdx = ~lowBoundIdx;
         var highBoundIdx = Array.BinarySearch(OrderedSlopes, highBound);
         if (highBoundIdx < 0) highBoundIdx = ~highBoundIdx;
-        var score = (highBoundIdx - lowBoundIdx) / (double)OrderedSlopes.Length;
-        return score;
+        return (highBoundIdx - lowBoundIdx) / (double)OrderedSlopes.Length;
     }
 
     /// <summary>
@@ -75,7 +74,6 @@ public class EmpiricalSingleChargeData : ISingleChargeData
         {
             lessThanSlope = idx;
         }
-        var score = lessThanSlope / (double)OrderedSlopes.Length;
-        return score;
+        return lessThanSlope / (double)OrderedSlopes.Length;
     }
 }

@@ -60,8 +60,7 @@ namespace TopDown.Cadmium
 
         public double FrequencyToIndexNoRound(double frequency)
         {
-            var increment = Increment;
-            return frequency / increment;
+            return frequency / Increment;
         }
 
         public void Dispose()

@@ -479,8 +479,7 @@ namespace TopDown.Cadmium
 
         public double FrequencyToIndexNoRound(double frequency)
         {
-            var inc = Increment;
-            return (frequency / inc);
+            return frequency / Increment;
         }
         /// <summary>
         /// The coefficients apply to frequency in kHz: m/z = C1/f² + C2/f⁴.

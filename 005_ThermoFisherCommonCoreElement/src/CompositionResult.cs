@@ -190,8 +190,7 @@ namespace ThermoFisher.CommonCore.Element
                         // This stores the digit value 0..9, not its character; the '0' offset is
                         // added later while reversing.
                         digitBuffer[dPos++] = (char)(ct % 10);
-                        int ot = ct / 10;
-                        ct = ot;
+                        ct = ct / 10;
                     }
                     while (ct != 0);
 

@@ -371,8 +371,7 @@ namespace ThermoFisher.CommonCore.Element
             if (UseCutoffTable)
             {
                 var basiccount = _currentElement.Quantity;
-                var multi = basiccount;
-                if (basiccount > 19 || (multi > 5 && _currentElement._numberOfIsotopes > 2))
+                if (basiccount > 19 || (basiccount > 5 && _currentElement._numberOfIsotopes > 2))
                 {
                     var key = _currentElement.Key;
                     if (CutoffTable.TryGetValue(key, out cutoffData))

@@ -1545,8 +1545,7 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
             for (var i = 0; i < ChargeStateArray.Length; i++)
             {
                 {
-                    var normval = ChargeStateArray[i] * factor;
-                    ChargeStateArray[i] = normval;
+                    ChargeStateArray[i] = ChargeStateArray[i] * factor;
                 }
             }
         }

@@ -535,8 +535,7 @@ namespace TopDown.Cadmium.Transients
             {
                 var (_, trueApex) = TrueApex;
                 var ionDuration = GetIonDuration(hz);
-                var slope = Complex.Abs(trueApex) / ionDuration;
-                return slope;
+                return Complex.Abs(trueApex) / ionDuration;
             }
 
             /// <summary>

@@ -82,8 +82,7 @@ namespace TopDown.Cadmium.Transients
         /// <returns></returns>
         public TransientInfo ReadFlatBuffer(string filePath)
         {
-            byte[] x = File.ReadAllBytes(filePath);
-            return ReadFlatBuffer(x);
+            return ReadFlatBuffer(File.ReadAllBytes(filePath));
         }
         
         public TransientInfo Read(IStoriBytesInfo info, bool needHeights = true, bool needNoise = true)
