@@ -58,7 +58,7 @@ namespace TopDown.Cadmium.SpectrumCreation
             // divides by lambda. Upper bounds scale with the start, e.g. scans 5 and lambda 0.2
             // give limits 500000 and 200000.
             var minimumResult = minimizer.FindMinimum(objectiveFunction, vectorBuilder.Dense(new double[] { 1.0, 0.0000000001 }),
-                    vectorBuilder.Dense(new double[] { (double)initialParameters[0] * 100000, (double)initialParameters[1] * 1000000.0 }), initialParameters);
+                    vectorBuilder.Dense(new double[] { initialParameters[0] * 100000, initialParameters[1] * 1000000.0 }), initialParameters);
             // This phase runs maxIterations minus (maxIterations-1)/2 times; with the default 9
             // that is 9 - 4 = 5 doubling restarts, reaching 32 times the starting lambda.
             while (i < _maxIterations - (int)(((double)_maxIterations - 1.0) / 2.0))
@@ -72,7 +72,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                 initialParameters = vectorBuilder.Dense(new double[] { initialParameters[0], initialParameters[1] * 2 });
                 i++;
                 var newResult = minimizer.FindMinimum(objectiveFunction, vectorBuilder.Dense(new double[] { 1.0, 0.0000000001 }),
-                    vectorBuilder.Dense(new double[] { (double)initialParameters[0] * 100000, (double)initialParameters[1] * 1000000.0 }), initialParameters);
+                    vectorBuilder.Dense(new double[] { initialParameters[0] * 100000, initialParameters[1] * 1000000.0 }), initialParameters);
                 // A restart that does no better is dropped, so the kept residual never increases.
                 if (newResult.FunctionInfoAtMinimum.Value < minimumResult.FunctionInfoAtMinimum.Value)
                 {
@@ -92,7 +92,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                 initialParameters = vectorBuilder.Dense(new double[] { initialParameters[0], initialParameters[1] / 2 });
                 i++;
                 var newResult = minimizer.FindMinimum(objectiveFunction, vectorBuilder.Dense(new double[] { 1.0, 0.0000000001 }),
-                   vectorBuilder.Dense(new double[] { (double)initialParameters[0] * 100000, (double)initialParameters[1] * 1000000.0 }), initialParameters);
+                   vectorBuilder.Dense(new double[] { initialParameters[0] * 100000, initialParameters[1] * 1000000.0 }), initialParameters);
                 if (newResult.FunctionInfoAtMinimum.Value < minimumResult.FunctionInfoAtMinimum.Value)
                 {
                     minimumResult = newResult;
@@ -119,7 +119,7 @@ namespace TopDown.Cadmium.SpectrumCreation
             // The first pass restricts both parameters to at most twice the initial guess; later
             // restarts widen the bounds to the same scale FitMultiIons uses.
             var minimumResult = minimizer.FindMinimum(objectiveFunction, vectorBuilder.Dense(new double[] { 1.0, 0.0000000001 }),
-                    vectorBuilder.Dense(new double[] { (double)initialParameters[0] * 2.0, (double)initialParameters[1] * 2.0 }), initialParameters);
+                    vectorBuilder.Dense(new double[] { initialParameters[0] * 2.0, initialParameters[1] * 2.0 }), initialParameters);
             while (i < _maxIterations)
             {
                 if (minimumResult.FunctionInfoAtMinimum.Value < _residualTolerance)
@@ -131,7 +131,7 @@ namespace TopDown.Cadmium.SpectrumCreation
                 initialParameters = minimumResult.MinimizingPoint;
                 i++;
                 var newResult = minimizer.FindMinimum(objectiveFunction, vectorBuilder.Dense(new double[] { 1.0, 0.0000000001 }),
-                   vectorBuilder.Dense(new double[] { (double)initialParameters[0] * 100000.0, (double)initialParameters[1] * 1000000.0 }), initialParameters);
+                   vectorBuilder.Dense(new double[] { initialParameters[0] * 100000.0, initialParameters[1] * 1000000.0 }), initialParameters);
                 if (newResult.FunctionInfoAtMinimum.Value < minimumResult.FunctionInfoAtMinimum.Value)
                 {
                     minimumResult = newResult;
