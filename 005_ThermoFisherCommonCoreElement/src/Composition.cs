@@ -565,7 +565,7 @@ namespace ThermoFisher.CommonCore.Element
         public bool CalculateComposition(double mass)
         {
             // Charge managment.
-            double isotopeCharge = SetInitMass();
+            double chargeMassCorrection = SetInitMass();
             SetNitrogenRule();
 
             // Make sure molecular weight is greater than zero.
@@ -624,7 +624,7 @@ namespace ThermoFisher.CommonCore.Element
                                                        };
             // The result list is replaced wholesale, so any copy that shares the old list
             // reference does not see the new results.
-            _resultList = elementCompositionCreator.Analyze(isotopeCharge, 1.0);
+            _resultList = elementCompositionCreator.Analyze(chargeMassCorrection, 1.0);
             return true;
         }
 
@@ -977,26 +977,26 @@ namespace ThermoFisher.CommonCore.Element
         {
             // Returns an electron-mass correction per charge, negative for positive ions because
             // electrons are removed. For example, charge 2 positive gives -0.0010968.
-            double isotoneMass;
+            double chargeMassCorrection;
             // Charges whose magnitude is below 1 truncate to 0 and are treated as neutral.
             if ((int)_charge == 0)
             {
-                isotoneMass = 0.0;
+                chargeMassCorrection = 0.0;
                 _chargeDivisor = 1;
             }
             else
             {
                 _chargeDivisor = Math.Abs(_charge);
-                isotoneMass = 0.0005484 * _charge;
+                chargeMassCorrection = 0.0005484 * _charge;
 
             }
 
             if (_chargeIsPositive)
             {
-                isotoneMass = -isotoneMass;
+                chargeMassCorrection = -chargeMassCorrection;
             }
 
-            return isotoneMass;
+            return chargeMassCorrection;
         }
 
         /// <summary>
