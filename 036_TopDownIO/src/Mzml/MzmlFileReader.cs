@@ -390,7 +390,7 @@ namespace TopDown.IO.Mzml
                     }
                     for (int i = 0; i < spectra.Count; i++)
                     {
-                        timesToFilter[i] = (double)(spectra[i].RetentionTime ?? throw new InvalidCastException("Retention time cannot be null."));
+                        timesToFilter[i] = spectra[i].RetentionTime ?? throw new InvalidCastException("Retention time cannot be null.");
                         scanNumbersToFilter[i] = spectra[i].ScanNumber;
                         if (!intensityLookup.TryGetValue(scanNumbersToFilter[i], out var intensity))
                         {
@@ -445,7 +445,7 @@ namespace TopDown.IO.Mzml
             await foreach (var spectrum in GetFilteredMzmlSpectrumElements(scanRange, dataArrayTypes, scanFilter, token))
             {
                 scans.Add(spectrum.ScanNumber);
-                times.Add((double)(spectrum.RetentionTime ?? throw new TopDownException("Retention time is required for chromatograms.")));
+                times.Add(spectrum.RetentionTime ?? throw new TopDownException("Retention time is required for chromatograms."));
 
                 double intensity = traceType switch
                 {

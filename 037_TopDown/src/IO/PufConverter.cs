@@ -86,7 +86,7 @@ namespace TopDown.IO
 								foreach (PufMatchingFragment pmf in ph.MatchingFragmentList.MatchingFragments)
 								{
 									MatchedTheoreticalFragment mtf = new MatchedTheoreticalFragment(pmf.Name,
-										(IIonType) this.GetIonType(pmf.Name.Substring(0, 1), informationProvider))
+										this.GetIonType(pmf.Name.Substring(0, 1), informationProvider))
 									{
 										TheoreticalMass = pmf.TheoreticalMass,
 										IonNumber = Convert.ToInt32(pmf.Name.Substring(1))
