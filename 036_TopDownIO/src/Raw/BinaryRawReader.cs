@@ -67,10 +67,8 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
 
         scanParam.PopulateData(reader);
 
-        var result = new BinaryRawReader(fileInfo, factory, runHeader, scanIndices, 1, (int)runHeader.ScanCount,
+        return new BinaryRawReader(fileInfo, factory, runHeader, scanIndices, 1, (int)runHeader.ScanCount,
             instrumentLog, errorLog, scanParam, tuneLog);
-
-        return result;
     }
 
     internal static string fr(long? bytes)

@@ -72,9 +72,7 @@ namespace TopDown.KernelDensityEstimation.Binner
     /// </summary>
     public double[] GetYValues()
     {
-      double[] yValues = _binndedArray;
-
-      return yValues;
+      return _binndedArray;
     }
   }
 
