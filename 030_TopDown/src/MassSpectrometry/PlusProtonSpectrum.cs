@@ -56,12 +56,11 @@ namespace TopDown.MassSpectrometry
     /// </summary>
     private static (double[] Mz, ISampledNoise? SampledNoise) CreateHelper(IMzSpectrum original)
     {
-      const double proton = 1.007276466;
-      var mz = original.GetMz().Select(m => m + proton).ToArray();
+      var mz = original.GetMz().Select(m => m + ProtonMass).ToArray();
       
       ISampledNoise? sampledNoise = null;
       if(original.SampledNoise != null)
-        sampledNoise = new SampledNoise(original.SampledNoise.GetMz().Select(m => m + proton).ToArray(),
+        sampledNoise = new SampledNoise(original.SampledNoise.GetMz().Select(m => m + ProtonMass).ToArray(),
         original.SampledNoise.GetIntensity(), original.SampledNoise.GetBaseline());
 
       return (mz, sampledNoise);
