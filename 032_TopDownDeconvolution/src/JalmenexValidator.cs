@@ -15,13 +15,13 @@ namespace TopDown.Deconvolution
         /// </summary>
         public List<JalmenexValidatorResult> Process(ICentroidSpectrumFullData spectrum, TheoreticalFragmentation fragmentation, IsotopicValidationParameters parameters, ICoreInformationProvider coreInfoProvider)
         {
-            var dolphin = new Mercury7(1e-10);
+            var isoCalc = new Mercury7(1e-10);
             var validator = new IsotopicDistributionQualityValidator();
             var bigResult = new List<JalmenexValidatorResult>();
             var hydroMass = coreInfoProvider.GetHydrogenMass(MassType.Monoisotopic);
             foreach (var name in fragmentation.TheoreticalChemicalFragments)
             {
-                var distribution = dolphin.GenerateIsotopicDistribution(name.ChemicalFormula);
+                var distribution = isoCalc.GenerateIsotopicDistribution(name.ChemicalFormula);
                 var result = new JalmenexValidatorResult
                 {
                     TheoreticalIon = name
