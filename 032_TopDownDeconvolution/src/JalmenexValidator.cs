@@ -19,15 +19,15 @@ namespace TopDown.Deconvolution
             var validator = new IsotopicDistributionQualityValidator();
             var bigResult = new List<JalmenexValidatorResult>();
             var hydroMass = coreInfoProvider.GetHydrogenMass(MassType.Monoisotopic);
-            foreach (var name in fragmentation.TheoreticalChemicalFragments)
+            foreach (var fragment in fragmentation.TheoreticalChemicalFragments)
             {
-                var distribution = isoCalc.GenerateIsotopicDistribution(name.ChemicalFormula);
+                var distribution = isoCalc.GenerateIsotopicDistribution(fragment.ChemicalFormula);
                 var result = new JalmenexValidatorResult
                 {
-                    TheoreticalIon = name
+                    TheoreticalIon = fragment
                 };
                 // Single() throws unless the fragment carries exactly one named fragment.
-                var ionType = name.NamedFragments.Single().IonType;
+                var ionType = fragment.NamedFragments.Single().IonType;
                 IIsotopicDistribution radicalDistribution = null;
                 // For CZ ion pairs a hydrogen-shifted distribution is also tried: minus one
                 // hydrogen mass for the N terminus, plus one for the C terminus.
