@@ -71,12 +71,12 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
             instrumentLog, errorLog, scanParam, tuneLog);
     }
 
-    internal static string fr(long? bytes)
+    internal static string FormatMegabytes(long? bytes)
     {
         return $"{(bytes / 1024.0 / 1024.0).GetValueOrDefault():n2} MB";
     }
 
-    internal static string fs(ulong bytes)
+    internal static string FormatMegabytes(ulong bytes)
     {
         return $"{((long)bytes / 1024.0 / 1024.0):n2} MB";
     }
@@ -86,17 +86,17 @@ public class BinaryRawReader : IInstrumentDataFileReader, IInstrumentSpectralAve
     {
         var totalLength = (await factory.GetTotalLength()).Value;
 
-        Console.WriteLine("Total Size:\t" + fr(totalLength));
+        Console.WriteLine("Total Size:\t" + FormatMegabytes(totalLength));
         Console.WriteLine(
-            $"File Start:\t{fr(rawFileInfo.MethodInfo?.StartLocation)}\t\t{(double?)rawFileInfo.MethodInfo?.StartLocation / totalLength:p2}");
+            $"File Start:\t{FormatMegabytes(rawFileInfo.MethodInfo?.StartLocation)}\t\t{(double?)rawFileInfo.MethodInfo?.StartLocation / totalLength:p2}");
         Console.WriteLine(
-            $"Method File:\t{fr(rawFileInfo.MethodInfo?.Size)}\t\t{(double?)rawFileInfo.MethodInfo?.Size / totalLength:p2}");
-        Console.WriteLine($"Data Payload:\t{fs(runHeader.OwnAddress - runHeader.DataAddress)}\t{(double)(long)(runHeader.OwnAddress - runHeader.DataAddress) / totalLength:p2}");
-        Console.WriteLine($"Run Header:\t{fs(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress)}\t\t{(double)(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress) / totalLength:p2}");
-        Console.WriteLine($"Status Log:\t{fs(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress)}\t\t{(double)(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress) / totalLength:p2}");
-        Console.WriteLine($"Err+Tune:\t{fs(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress)}\t\t{(double)(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress) / totalLength:p2}");
+            $"Method File:\t{FormatMegabytes(rawFileInfo.MethodInfo?.Size)}\t\t{(double?)rawFileInfo.MethodInfo?.Size / totalLength:p2}");
+        Console.WriteLine($"Data Payload:\t{FormatMegabytes(runHeader.OwnAddress - runHeader.DataAddress)}\t{(double)(long)(runHeader.OwnAddress - runHeader.DataAddress) / totalLength:p2}");
+        Console.WriteLine($"Run Header:\t{FormatMegabytes(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress)}\t\t{(double)(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress) / totalLength:p2}");
+        Console.WriteLine($"Status Log:\t{FormatMegabytes(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress)}\t\t{(double)(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress) / totalLength:p2}");
+        Console.WriteLine($"Err+Tune:\t{FormatMegabytes(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress)}\t\t{(double)(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress) / totalLength:p2}");
         Console.WriteLine(
-            $"Scan Index:\t{fr(totalLength - (long)runHeader.ScanIndexAddress)}\t\t{(double?)(totalLength - (long)runHeader.ScanIndexAddress) / totalLength:p2}");
+            $"Scan Index:\t{FormatMegabytes(totalLength - (long)runHeader.ScanIndexAddress)}\t\t{(double?)(totalLength - (long)runHeader.ScanIndexAddress) / totalLength:p2}");
     }
 
     private static async Task<RawFileInfo> ReadFileStart(ISubStreamFactory chunkProvider)
