@@ -77,11 +77,10 @@ namespace TopDown.Deconvolution
                     }
                 }
 
-                var extra = usefull;
                 // Clears the headers through the first mapping so the group ends up with only the
                 // covering MS1s found above.
                 precursorGroup.Mappings.First().Spectrum.ScanHeaders.Clear();
-                foreach (var scanNum in extra)
+                foreach (var scanNum in usefull)
                 {
                     var scan = reader.GetScanInfo(scanNum);
                     AddScanHeader(precursorSpectrum, dataFile, scan.ScanIndex);
