@@ -20,38 +20,17 @@ namespace TopDown.Tests
     /// core information provider.
     /// </summary>
     [Collection("DB_index")]
-    public class DatabaseLoaderTests : IDisposable
+    public class DatabaseLoaderTests : MySqlIndexTestBase
     {
-        private const string Server = "localhost";
-        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "topdown";
-        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "topdown";
-
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "mysqlload-" + Guid.NewGuid().ToString("N"));
-
-        public DatabaseLoaderTests()
-        {
-            Directory.CreateDirectory(_folder);
-            DropIndex();
-        }
-
-        public void Dispose()
+        public DatabaseLoaderTests() : base("mysqlload-")
         {
             DropIndex();
-            try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
-        private static void DropIndex()
+        public override void Dispose()
         {
-            using var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString(Server, User, Password, null));
-            connection.Open();
-            MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE IF EXISTS DB_index");
-        }
-
-        private string Write(string name, params string[] rows)
-        {
-            var path = Path.Combine(_folder, name);
-            File.WriteAllLines(path, rows);
-            return path;
+            DropIndex();
+            base.Dispose();
         }
 
         [Fact]

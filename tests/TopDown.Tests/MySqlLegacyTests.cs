@@ -15,22 +15,10 @@ namespace TopDown.Tests
     /// One class, so its tests never run at the same time (they share the DB_index database).
     /// </summary>
     [Collection("DB_index")]
-    public class MySqlLegacyTests : IDisposable
+    public class MySqlLegacyTests : MySqlIndexTestBase
     {
-        private const string Server = "localhost";
-        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "topdown";
-        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "topdown";
-
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "mysqlidx-" + Guid.NewGuid().ToString("N"));
-
-        public MySqlLegacyTests()
+        public MySqlLegacyTests() : base("mysqlidx-")
         {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(_folder, true); } catch (IOException) { }
         }
 
         private static MySqlConnection Open(string database = null)
@@ -44,13 +32,6 @@ namespace TopDown.Tests
         {
             using var command = new MySqlCommand("select count(*) from " + table, connection);
             return Convert.ToInt64(command.ExecuteScalar());
-        }
-
-        private string Write(string name, params string[] rows)
-        {
-            var path = Path.Combine(_folder, name);
-            File.WriteAllLines(path, rows);
-            return path;
         }
 
         [Fact]

@@ -16,37 +16,16 @@ namespace TopDown.Tests
     /// the other tests that rebuild that database).
     /// </summary>
     [Collection("DB_index")]
-    public class MySqlStandardInformationTests : IDisposable
+    public class MySqlStandardInformationTests : MySqlIndexTestBase
     {
-        private const string Server = "localhost";
-        private static readonly string User = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_USER") ?? "topdown";
-        private static readonly string Password = Environment.GetEnvironmentVariable("TOPDOWN_MYSQL_PASSWORD") ?? "topdown";
-
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "mysqlstd-" + Guid.NewGuid().ToString("N"));
-
-        public MySqlStandardInformationTests()
+        public MySqlStandardInformationTests() : base("mysqlstd-")
         {
-            Directory.CreateDirectory(_folder);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             DropIndex();
-            try { Directory.Delete(_folder, true); } catch (IOException) { }
-        }
-
-        private static void DropIndex()
-        {
-            using var connection = new MySqlConnection(MySqlLegacyUtility.GetMySqlConnectionString(Server, User, Password, null));
-            connection.Open();
-            MySqlLegacyUtility.ExecuteNonQuery(connection, "DROP DATABASE IF EXISTS DB_index");
-        }
-
-        private string Write(string name, params string[] rows)
-        {
-            var path = Path.Combine(_folder, name);
-            File.WriteAllLines(path, rows);
-            return path;
+            base.Dispose();
         }
 
         [Fact]
