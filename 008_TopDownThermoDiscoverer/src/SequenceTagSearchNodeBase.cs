@@ -190,7 +190,7 @@ namespace TopDown.Thermo.Discoverer
                     {
                         SearchSpectrum(thisSpectrum, searchParameters, lambdaModel, _informationProvider,
                             peptideHitsBySpectrum, cache, libPuExperiments, _psInfoProvider,
-                            candidateProteoformProvider, _informationProvider, compiler, onlyBasic);
+                            candidateProteoformProvider, _informationProvider, compiler, onlyBasic, isDecoy);
                     }
                     ShowProgressToUser(i, spectraSent.Count);
                 }
@@ -209,7 +209,7 @@ namespace TopDown.Thermo.Discoverer
                         {
                             SearchSpectrum(spectrum, searchParameters, lambdaModel, _informationProvider,
                             peptideHitsBySpectrum, cache, libPuExperiments, _psInfoProvider,
-                                candidateProteoformProvider, _informationProvider, compiler, onlyBasic);
+                                candidateProteoformProvider, _informationProvider, compiler, onlyBasic, isDecoy);
                         }
                     Interlocked.Increment(ref progressCounter);
                         ShowProgressToUser(progressCounter, spectraSent.Count);
@@ -258,7 +258,7 @@ namespace TopDown.Thermo.Discoverer
         /// nothing.
         /// </summary>
         private void SearchSpectrum(MassSpectrum spectrum, SearchParameters searchParameters, LambdaModel lambdaModel, IExtendedInformationProvider infoProvider, ConcurrentDictionary<int, ICollection<PeptideHitInfo>> peptideHitsBySpectrum, ProteinCache cache, ConcurrentBag<libPUF.Experiment> libPuExperiments,
-            IProSightExtendedCoreInformationProvider psInfoProvider, ICandidateProteoformProvider candidateProteoformProvider, ICoreInformationProvider standardInformationProvider, SequenceTagCompiler sequenceTagCompiler, bool onlyBasic)
+            IProSightExtendedCoreInformationProvider psInfoProvider, ICandidateProteoformProvider candidateProteoformProvider, ICoreInformationProvider standardInformationProvider, SequenceTagCompiler sequenceTagCompiler, bool onlyBasic, bool isDecoy)
         {
             Target target = ProteomeDiscovererUtility.CreateTarget(spectrum, FragmentationMethodEnumParameter2.Value, OutputPuf.Value);
             if (target.HasPrecursor())
@@ -266,7 +266,7 @@ namespace TopDown.Thermo.Discoverer
                 // The same core provider is passed both as the information provider and as the
                 // amino acid source.
                 List<SequenceTagHit> seqTagResults = GetSeqTagResults(target, sequenceTagCompiler, candidateProteoformProvider, standardInformationProvider, (IAminoAcidProvider)standardInformationProvider);
-                TargetFragmentCoveragesPair grTagResults = GetGRTagResults(seqTagResults, onlyBasic, spectrum, searchParameters, lambdaModel, target, cache, peptideHitsBySpectrum);
+                TargetFragmentCoveragesPair grTagResults = GetGRTagResults(seqTagResults, onlyBasic, spectrum, searchParameters, lambdaModel, target, cache, peptideHitsBySpectrum, isDecoy);
                 AddResultsToLibPufExperiments(target, libPuExperiments, seqTagResults, grTagResults);
             }
         }
@@ -294,7 +294,7 @@ namespace TopDown.Thermo.Discoverer
         /// Registers the spectrum's hit list before searching. Each spectrum ID must be unique in
         /// the batch, and a repeated ID throws.
         /// </summary>
-        private TargetFragmentCoveragesPair GetGRTagResults(List<SequenceTagHit> seqTagResults, bool onlyBasic, MassSpectrum spectrum, SearchParameters searchParameters, LambdaModel lambdaModel, Target target, ProteinCache cache, ConcurrentDictionary<int, ICollection<PeptideHitInfo>> peptideHitsBySpectrum)
+        private TargetFragmentCoveragesPair GetGRTagResults(List<SequenceTagHit> seqTagResults, bool onlyBasic, MassSpectrum spectrum, SearchParameters searchParameters, LambdaModel lambdaModel, Target target, ProteinCache cache, ConcurrentDictionary<int, ICollection<PeptideHitInfo>> peptideHitsBySpectrum, bool isDecoy)
         {
             ICollection<PeptideHitInfo> peptideHitInfos = new List<PeptideHitInfo>();
             if (!peptideHitsBySpectrum.TryAdd(spectrum.Header.SpectrumID, peptideHitInfos))
@@ -308,6 +308,11 @@ namespace TopDown.Thermo.Discoverer
                 geneIds.Add(seqTagResult.MatchingGeneId);
             }
             var candidateProteoformProvider = GetSQLiteCandidateProteoformProvider(_psInfoProvider, geneIds, onlyBasic);
+            // A decoy run scores shuffled forms of the matched genes, as the tag stage does.
+            if (isDecoy)
+            {
+                candidateProteoformProvider = new ShufflingCandidateProteoformProvider(candidateProteoformProvider, _informationProvider);
+            }
             // The search is given exactly one target, so First() returns that target's result.
             var basicResults = new BasicSearchRunner(searchParameters, _psInfoProvider, candidateProteoformProvider, lambdaModel).RunSearch(new[] { target });
             TargetFragmentCoveragesPair targetFragmentCoveragePair = basicResults.First();
