@@ -1,8 +1,13 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using EvleRen.OpenXml;
+using TopDown.ResultReport;
+using TopDown.Viewer.Shared.Providers;
+using TopDown.Viewer.Shared.Reports;
 using Xunit;
 
 namespace TopDown.Viewer.Tests
@@ -59,6 +64,29 @@ namespace TopDown.Viewer.Tests
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void ProteoformReportGivesTheBestScoreOfEachType()
+        {
+            // one proteoform whose hits have C-scores from 10 to 30, where higher C-scores are better
+            var file = new ProteoformReport(DispatchProxy.Create<IReadOnlyDataSetProvider, ReportProvider>()).Run(0.05);
+            try
+            {
+                var rows = ReadRows(file);
+                Assert.Equal(("Best C-score", "30"), (rows[0].Last(), rows[1].Last()));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        public class ReportProvider : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo method, object[] args) => method.Name == "GetResultSets"
+                ? new List<IResultSetSummary> { new ResultSetSummary(1, "Set", true, new List<IScoreType> { new ScoreType("C-score", "", "", "g4", 0, 40, false, ScoreDirection.HigherIsBetter, 4) }, 0, 0, new[] { true }) }
+                : new List<IList<object>> { new object[] { 7L, "P01234", "P01234-1", "", "PEPTIDE", 0L, 6L, 7L, null, null, null, null, 799.4, 799.9, 0.0, 4L, 10.0, 30.0, 1L } };
         }
 
         private static string[][] ReadRows(string file)

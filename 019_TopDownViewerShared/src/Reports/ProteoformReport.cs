@@ -165,9 +165,9 @@ order by GlobalQvalue;"
 
                 int scoreTypeId = sqlRow[15].GetSafe(0);
                 var scoreTypeIndex = MathUtility.FindIndex(distinctScoreTypeIds, x => x == scoreTypeId);
-                // For a score type that is maximized the MIN column is used, and for any other
-                // direction the MAX column is used.
-                row[numOtherFields + scoreTypeIndex] = scoreTypes[scoreTypeIndex].ScoreDirection == ScoreDirection.HigherIsBetter ? sqlRow[16].GetSafe(0.0) : sqlRow[17].GetSafe(0.0);
+                // For a score type that is maximized the MAX column is used, and for any other
+                // direction the MIN column is used.
+                row[numOtherFields + scoreTypeIndex] = scoreTypes[scoreTypeIndex].ScoreDirection == ScoreDirection.HigherIsBetter ? sqlRow[17].GetSafe(0.0) : sqlRow[16].GetSafe(0.0);
             }
 
             return CreateExcelFromData(rows, GetColumns(scoreTypes));
