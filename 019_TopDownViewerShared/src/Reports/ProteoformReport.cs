@@ -98,7 +98,7 @@ inner join HitScore s on s.HitId = h.Id
 inner join ResultSetToScoreType map on map.ResultSetId = h.ResultSetId and map.ScoreTypeId = s.ScoreTypeId and map.IsVisible = 1
 where q.AggregationLevel = {0} AND q.GlobalQValue <= {1}
 group by bio.Id, map.ScoreTypeId
-order by GlobalQvalue;"
+order by GlobalQvalue, bio.Id;"
                 
                 , 1, falseDiscoveryRateCutoff);
 
