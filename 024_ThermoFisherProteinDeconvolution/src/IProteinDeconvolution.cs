@@ -29,7 +29,7 @@ namespace ThermoFisher.ProteinDeconvolution.Interface
         bool SetDoChargeStateTraces(bool doChargeStateTracesIn);
         bool GenerateXICs(bool doRestrictRTRange);
         Dictionary<string, ComponentXICData> GetXICTraceDictionary();
-        Dictionary<string, ComponentXICData> PrepareXICs(IRawData rawDataIn, TInput resultCollectionIn, double mzToleranceIn);
+        Dictionary<string, ComponentXICData> PrepareXICs(IRawData rawDataIn, TOutput resultCollectionIn, double mzToleranceIn);
         bool ApplyScoreThreshold(double scoreThreshold, bool doApplyThreshold);
     }
 }

@@ -547,7 +547,7 @@ namespace ThermoFisher.ProteinDeconvolution.Access
         /// <param name="resultCollectionIn"></param>
         /// <param name="mzToleranceIn"></param>
         /// <returns></returns>
-        public Dictionary<string, ComponentXICData> PrepareXICs(IRawData rawDataIn, TInput resultCollectionIn, double mzToleranceIn)
+        public Dictionary<string, ComponentXICData> PrepareXICs(IRawData rawDataIn, TOutput resultCollectionIn, double mzToleranceIn)
         {
             // The argument must be the result collection matching the chosen algorithm; anything
             // else gives null rather than an exception.

@@ -98,5 +98,26 @@ namespace ThermoFisher.ProteinDeconvolution.Tests
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void PrepareXICs_TakesTheResultCollection()
+        {
+            string path = WriteRawFile(new[] { 5.8, 6.0, 6.2 });
+            try
+            {
+                using IRawDataExtended raw = RawFileReaderAdapter.FileFactory(path);
+                raw.SelectInstrument(Device.MS, 1);
+                var access = new ProteinDeconvolutionAccess<MethodReSpect, CollectionGroupResultData<ItemResultDataReSpect>>();
+                access.SetInputSpectrum(ScanAt(ApexTime));
+                access.SetParameters(new MethodReSpect { InputMzLow = 1000, InputMzHigh = 1600 });
+                access.Deconvolve();
+
+                Assert.Single(access.PrepareXICs(raw, access.GetDeconvolutionResults(), 0.5));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
     }
 }
