@@ -407,6 +407,7 @@ namespace TopDown.Annotator.Shared
                             isoform.AddModification(i - newStart, modificationRolePair.Modification!);
                         }
                     }
+                    proteoformViewModel.Modifications = isoform.Modifications;
 
                     var newDisulfideBonds = new ObservableCollection<RangeModificationViewModel>();
                     foreach (var disulfide in SelectedProteoformViewModel.DisulfideBonds)
