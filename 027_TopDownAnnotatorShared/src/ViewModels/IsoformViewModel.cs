@@ -85,8 +85,8 @@ namespace TopDown.Annotator.Shared.ViewModels
 
             ProteinEntry proteinEntry;
             ProteinIsoform proteinIsoform;
-            // With no source entry the fallback below still reads ProteinEntry.GeneName and throws
-            // NullReferenceException. The -9999 taxon marks an entry with no taxon.
+            // With no source entry the fallback below has no gene name, and the -9999 taxon marks
+            // an entry with no taxon.
             if (ProteinAnnotatorProteinIsoform.ProteinEntry != null)
             {
                 proteinEntry = new ProteinEntry(this.Accession, ProteinAnnotatorProteinIsoform.ProteinEntry.GeneName, this.Description, ProteinAnnotatorProteinIsoform.ProteinEntry.TaxonId);
@@ -106,7 +106,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 return proteinEntry;
             }
 
-            var pe = new ProteinEntry(this.Accession, ProteinAnnotatorProteinIsoform.ProteinEntry.GeneName, this.Description, -9999);
+            var pe = new ProteinEntry(this.Accession, null, this.Description, -9999);
             var pi = new ProteinIsoform(this.Accession, pe, this.Description, this.Sequence);
             if (this.Accession.Contains("-"))
             {
@@ -155,7 +155,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 return proteinEntry;
             }
 
-            var pe = new ProteinEntry(this.Accession, ProteinAnnotatorProteinIsoform.ProteinEntry.GeneName, this.Description, -9999);
+            var pe = new ProteinEntry(this.Accession, null, this.Description, -9999);
             var pi = new ProteinIsoform(this.Accession, pe, this.Description, this.Sequence);
             if (this.Accession.Contains("-"))
             {
@@ -203,7 +203,7 @@ namespace TopDown.Annotator.Shared.ViewModels
                 return proteinEntry;
             }
 
-            var pe = new ProteinEntry(this.Accession, ProteinAnnotatorProteinIsoform.ProteinEntry.GeneName, this.Description, -9999);
+            var pe = new ProteinEntry(this.Accession, null, this.Description, -9999);
             var pi = new ProteinIsoform(this.Accession, pe, this.Description, this.Sequence);
 
             if (this.Accession.Contains("-"))
