@@ -390,6 +390,10 @@ namespace TopDown.Annotator.Shared
         {
             var aodvm = new AddEditDialogViewModel("", "", selectedProteoformViewModel.Sequence);
             var proteoformViewModel = GenerateNewProteoform(aodvm);
+            if (proteoformViewModel == null)
+            {
+                return;
+            }
             var isoform = new ChemicalProteoform(proteoformViewModel.Sequence);
 
             if (SelectedProteoformViewModel.Sequence != proteoformViewModel.Sequence)
