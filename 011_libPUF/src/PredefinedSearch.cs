@@ -88,6 +88,8 @@ namespace libPUF
 
 					Search = ((Search) Serializer.Deserialize(reader));
 				}
+				else if (reader.NodeType != System.Xml.XmlNodeType.EndElement)
+					reader.Skip();
 				
 				while (reader.NodeType == System.Xml.XmlNodeType.Whitespace)
 					reader.Read();

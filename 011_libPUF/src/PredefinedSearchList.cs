@@ -261,7 +261,7 @@ namespace libPUF
 			reader.ReadStartElement("predefined_search_list");
 			XmlRootAttribute root = new XmlRootAttribute("predefined_search");
 			// Loops until the reader reaches the closing predefined_search_list tag, skipping
-			// whitespace around each item.
+			// whitespace around each item and any other node (a comment or another element).
 			while (reader.Name != "predefined_search_list")
 			{
 				while (reader.NodeType == System.Xml.XmlNodeType.Whitespace)
@@ -272,6 +272,8 @@ namespace libPUF
 					XmlSerializer Serializer = XmlSerialization.getSerializer(typeof(PredefinedSearch), root);
 					List.Add(((PredefinedSearch) Serializer.Deserialize(reader)));
 				}
+				else if (reader.NodeType != System.Xml.XmlNodeType.EndElement)
+					reader.Skip();
 
 				while (reader.NodeType == System.Xml.XmlNodeType.Whitespace)
 					reader.Read();

@@ -86,6 +86,24 @@ namespace libPUF.Tests
         }
 
         [Fact]
+        public void PredefinedSearchListReadsPastACommentBetweenItsSearches()
+        {
+            var list = new libPUF.HT.PredefinedSearchList();
+            list.AddPredefinedSearch(Step("only", ""));
+            KeepFromFinalizer(list);
+            string path = Path.Combine(_dir, "list.xml");
+            list.save(path);
+            string xml = File.ReadAllText(path).Replace("<predefined_search>", "<!-- note --><predefined_search>");
+            var serializer = XmlSerialization.getSerializer(typeof(libPUF.HT.PredefinedSearchList), "predefined_search_list");
+
+            var read = System.Threading.Tasks.Task.Run(() => (libPUF.HT.PredefinedSearchList)serializer.Deserialize(new StringReader(xml)));
+
+            Assert.True(read.Wait(10000), "the reader did not get past the comment");
+            KeepFromFinalizer(read.Result);
+            Assert.Equal("only", read.Result.FindRoot());
+        }
+
+        [Fact]
         public void PredefinedSearchListSavesAndOpensItsSearches()
         {
             var list = new libPUF.PredefinedSearchList();

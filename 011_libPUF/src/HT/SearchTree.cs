@@ -151,7 +151,7 @@ namespace libPUF.HT
                         Name = reader.ReadElementString();
 
                     //Search
-                    if (reader.Name == "analysis")
+                    else if (reader.Name == "analysis")
                     {
                         // The "type" attribute selects both the global hit type and the Search
                         // class. Setting the singleton is a side effect of loading, so after a
@@ -163,11 +163,13 @@ namespace libPUF.HT
                     }
 
                     //Rule who's sucess and failure branches to execute
-                    if (reader.Name == "rule")
+                    else if (reader.Name == "rule")
                     {
                         XmlSerializer rs = XmlSerialization.getSerializer(typeof(Rule), new XmlRootAttribute("rule"));
                         Rule = (Rule)rs.Deserialize(reader);
                     }
+                    else if (reader.NodeType != XmlNodeType.EndElement)
+                        reader.Skip();
                 }
 
                 //End of XML for the predefined search
@@ -553,6 +555,8 @@ namespace libPUF.HT
                             AddPredefinedSearch(ps);
                         continue;
                     }
+                    if (reader.NodeType != XmlNodeType.EndElement)
+                        reader.Skip();
                 }
                 reader.ReadEndElement();
             }
@@ -968,11 +972,13 @@ namespace libPUF.HT
                     }
 
                     //Predefined Search List
-                    if (reader.Name == "predefined_search_list")
+                    else if (reader.Name == "predefined_search_list")
                     {
                         XmlSerializer psXml = XmlSerialization.getSerializer(typeof(PredefinedSearchList), new XmlRootAttribute("predefined_search_list"));
                         this.PredefinedSearchList = (PredefinedSearchList)(psXml.Deserialize(reader));
                     }
+                    else if (reader.NodeType != XmlNodeType.EndElement)
+                        reader.Skip();
                 }
 
                 reader.ReadEndElement();
