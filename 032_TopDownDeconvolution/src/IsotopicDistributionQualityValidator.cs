@@ -133,12 +133,12 @@ namespace TopDown.Deconvolution
 
             int spectrumStartIndex = 0;
             IDictionary<int, IsotopicValidationResult> chargeStateValidationResultMap = new Dictionary<int, IsotopicValidationResult>(Math.Max(0, maxChargeState - minChargeState + 1));
-            for (int curChargeState = minChargeState; curChargeState <= maxChargeState; curChargeState++)
+            for (int curChargeState = maxChargeState; curChargeState >= minChargeState; curChargeState--)
             {
                 // change the starting index of the experimental spectrum stay away from the most intense peak
                 var result = Validate(spectrum, isotopicDistribution.CreateChargedDistribution(curChargeState, true), parameters, spectrumStartIndex);
-                // Each higher charge starts its search at the index where the previous window
-                // began, rather than at the start of the spectrum.
+                // Charges go from high to low, so each envelope lies at higher m/z than the one
+                // before and its search starts at the index where the previous window began.
                 spectrumStartIndex = result.SpectrumWindowStartIndex;
                 chargeStateValidationResultMap.Add(curChargeState, result);
             }

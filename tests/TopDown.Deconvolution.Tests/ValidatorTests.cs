@@ -55,6 +55,18 @@ public class ValidatorTests
     }
 
     [Fact]
+    public void IsotopicDistributionQualityValidator_Validate_ANeutralMassFindsItsEnvelopeAtEachCharge()
+    {
+        var formula = ChemicalFormula.ParseString("C60H98N16O20S", Provider);
+        var spectrum = Centroids((Isotopes.GenerateChargedIsotopicDistribution(formula, 1), 1000), (Isotopes.GenerateChargedIsotopicDistribution(formula, 2), 1000));
+
+        var result = new IsotopicDistributionQualityValidator().Validate(spectrum.GetFullCentroidData(), Isotopes.GenerateIsotopicDistribution(formula), Parameters, 1, 2);
+
+        Assert.All(result.ChargeStateResults, r => Assert.True(r.IsFragment));
+        Assert.True(result.Score > 0.9);
+    }
+
+    [Fact]
     public void ProteoformValidator_Validate_FindsTheFragmentsInTheSpectrumAtTheirCharges()
     {
         var fragmentation = TheoreticalFragmentation.CreateFromProteoform(new ChemicalProteoform("PEPTIDEKLMNQ"),
