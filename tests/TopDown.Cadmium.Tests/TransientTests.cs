@@ -66,6 +66,19 @@ public class TransientTests
     }
 
     [Fact]
+    public void MultiIonEventFilterSplitsDoubleIonsOfTheOnlyMzPeak()
+    {
+        // One m/z peak of 20 single ions (slope about 5e6) and 3 double ions (about 1e7).
+        var ions = Enumerable.Range(0, 23).Select(i => (ISingleIon)new SingleIon(1, 1, i, 1200.1 + i * 1e-5,
+            (i < 20 ? 5e6 : 1e7) + (i % 5 - 2) * 5e4)).ToArray();
+
+        var fixedIons = new MultiIonEventFilter(new MultiIonEventFilter.Parameters()).FindAndFixMultiIonEvents(ions, Serial);
+
+        Assert.Equal(26, fixedIons.Length);
+        Assert.Equal(6, fixedIons.Count(i => i.IsMultiIonProduct));
+    }
+
+    [Fact]
     public void IonBornAfterMaximumTimeOfBirthIsRejectedAndCounted()
     {
         var aggregator = new ThresholdAggregator();

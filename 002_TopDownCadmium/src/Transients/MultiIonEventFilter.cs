@@ -327,7 +327,7 @@ public class MultiIonEventFilter {
                     int ionStart = ionsWereSkipped;
                     // Ions are consumed in m/z order up to this minimum and belong to the region
                     // running from the previous minimum to this one. Ions past the last minimum
-                    // are never assigned to a peak.
+                    // form the final region, after the loop.
                     while (ions[ionsWereSkipped].Mz <= mz[i])
                         mzSpikeIons.Add(ions[ionsWereSkipped++]);
 
@@ -345,6 +345,14 @@ public class MultiIonEventFilter {
                     start = i;
                 }
             }
+        }
+        if (ionsWereSkipped < ions.Length) {
+            var max = 0.0;
+            for (int j = start; j < mz.Length; ++j)
+                if (inten[j] > max)
+                    max = inten[j];
+            if (max >= peakPickingFilterCutoff)
+                peaks.Add(new mzPeak(mz[start], mz[mz.Length - 1], max) { IonStartIndex = ionsWereSkipped, IonEndIndex = ions.Length });
         }
         return peaks;
     }
