@@ -120,9 +120,9 @@ namespace TopDown.FragmentMap.Controls
 
         private void MatchingFragments_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // Only additions trigger a redraw. After a removal, reset or replace, the polygons
-            // keep their state until the next addition or template application.
-            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+            // Additions, removals, replacements and resets redraw, so only the types still in the
+            // collection stay visible. A move changes no type.
+            if (e.Action != System.Collections.Specialized.NotifyCollectionChangedAction.Move)
             {
                 if (polyNTerminusAX != null && polyCTerminusAX != null && 
                     polyNTerminusBY != null && polyCTerminusBY != null && 
@@ -135,9 +135,10 @@ namespace TopDown.FragmentMap.Controls
 
         private void UpdateTerminusVisibility()
         {
-            // Hide every type first so that only types present in the collection end up visible.
-            // BaseStem is not reset here, so once shown it stays visible until the template is
-            // applied again.
+            // Hide every type and the stem first so that only types present in the collection end
+            // up visible.
+            if (BaseStem != null)
+                BaseStem.Visibility = Visibility.Collapsed;
             polyNTerminusAX.Visibility = Visibility.Collapsed;
             polyCTerminusAX.Visibility = Visibility.Collapsed;
             polyNTerminusBY.Visibility = Visibility.Collapsed;
