@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using TopDown.CoreInformation;
 using TopDown.Database;
 using TopDown.Mocks;
 using TopDown.Proteomics;
@@ -42,6 +45,30 @@ namespace TopDown.Tests
             Assert.True(form.BasicSequence);
             Assert.Equal(1, form.A);
             Assert.Equal(1, form.K);
+        }
+
+        [Fact]
+        public void ConvertProteinEntryToProteinForm_WritesASingleResidueModificationBeforeItsResidue()
+        {
+            // a core database with residues and water only: the RESID modification the feature becomes is unknown there
+            var embedded = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var path = Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N") + ".db");
+            new SQLiteCoreInformationDatabaseAdmin(path).CreateDatabase();
+            using (var loader = new SQLiteCoreInformationLoader(path))
+            {
+                loader.LoadElements(embedded.GetElements());
+                loader.LoadAminoAcids(embedded.GetResidues());
+                loader.LoadCommonMass("water", embedded.GetWaterMass(MassType.Monoisotopic), embedded.GetWaterMass(MassType.Average));
+                loader.Commit();
+            }
+            var sequence = new TestSequence { Sequence = "MAGK" };
+            sequence.Features.Add(ProteinFeature.CreateRangeProteinFeature(1, 1, TopDown.Proteomics.ProteinFeatureType.Modification));
+
+            var form = TopDownDataSource.ConvertProteinEntryToProteinForm(sequence, new SQLiteCoreInformationProvider(path));
+            File.Delete(path);
+
+            Assert.Equal("M(999)AGK", form.Sequence);
+            Assert.Equal(4, form.NumBases);
         }
 
         [Fact]

@@ -176,11 +176,11 @@ namespace TopDown.Database
 
                         //Modifications larger than an amino acid won't have start/stop in the same place.
                         //although we don't have features that large at this time, the logic is present here
-                        if (feature.StartIndex == position)
+                        if (feature.StartIndex == position && feature.EndIndex != position)
                         {
                             // Also registers the feature at its end index, so a modification
-                            // spanning several residues is visited again there. If the end index
-                            // equals the start index, Add throws, because the key already exists.
+                            // spanning several residues is visited again there. A single-residue
+                            // modification is already registered at its one index.
                             featuresByPos.Add(feature.EndIndex, feature);
                         }
                     }
