@@ -134,6 +134,16 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void PufLocator_FetchesEachExperimentAsSoonAsItsIdIsYielded()
+        {
+            new PufWriter().WriteExperiments(new[] { MakeExperiment(5, 8564.6), MakeExperiment(6, 9000.2) }, _path);
+
+            var locator = new PufLocator(_path);
+            foreach (var info in locator.GetExperimentIdsAndBuildIndex())
+                Assert.Equal(info.IntactMasses.Single(), locator.GetExperiment(info.Id).Intacts.Single().MonoisotopicMass, 6);
+        }
+
+        [Fact]
         public void PufLocator_IndexesTheExperimentsAndFetchesOneById()
         {
             using (var writer = new PufWriter())

@@ -140,6 +140,11 @@ namespace TopDown.IO
                                                 var id = new PufLocatorExperimentInfo(currentId);
                                                 id.IntactMasses = intacts.ToArray();
                                                 id.HasSearchResults = foundSearchResults;
+                                                // Set here so GetExperiment can read this experiment
+                                                // once its id is yielded: the end the next start
+                                                // gives in a file laid out as PufWriter writes it
+                                                // (this closing tag, a line break, two spaces).
+                                                previousBounds.EndPosition = tracker.Position + 16;
 
                                                 yield return id;
 
