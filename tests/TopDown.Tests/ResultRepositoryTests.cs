@@ -83,6 +83,23 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void RepositoryCommitsAgainAfterANewTransaction()
+        {
+            var path = Path.Combine(_folder, "twice.tdReport");
+            using (var repository = SQLiteResultRepositoryFactory.Create("project", path).GetResultRepository(true))
+            {
+                repository.SaveMetadata("first", "1");
+                repository.Commit();
+                repository.CreateTransaction();
+                repository.SaveMetadata("second", "2");
+                repository.Commit();
+            }
+
+            using var reopened = SQLiteResultRepositoryFactory.Open(path).GetResultRepository();
+            Assert.Equal("2", reopened.GetMetadata("second"));
+        }
+
+        [Fact]
         public void ReportWrittenByANewerVersionIsRefusedOnOpen()
         {
             var path = Path.Combine(_folder, "newer.tdReport");

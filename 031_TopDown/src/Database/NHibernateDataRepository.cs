@@ -1580,12 +1580,12 @@ inner join NeutralMass n on n.Id = q.NeutralMassId;");
 
 
         /// <summary>
-        /// Only one transaction is opened per repository, and later calls reuse it. It is opened on
-        /// the stateless session, which all writes here use.
+        /// A new transaction is opened only when none is active, so later calls reuse an active
+        /// one. It is opened on the stateless session, which all writes here use.
         /// </summary>
         public sealed override void CreateTransaction()
         {
-            if (this._transaction == null)
+            if (this._transaction == null || !this._transaction.IsActive)
             {
                 this._transaction = this.StatelessSession.BeginTransaction(IsolationLevel.ReadCommitted);
             }

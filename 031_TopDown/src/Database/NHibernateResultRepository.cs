@@ -72,9 +72,9 @@ namespace TopDown.Database
 		/// </summary>
 		public sealed override void CreateTransaction()
 		{
-			// Calling this again while a transaction is held keeps the first one, so repeated
-			// calls never open nested transactions on the stateless session.
-			if (_transaction == null)
+			// Calling this again while a transaction is active keeps it, so repeated calls never
+			// open nested transactions on the stateless session; a committed one is replaced.
+			if (_transaction == null || !_transaction.IsActive)
 				_transaction = StatelessSession.BeginTransaction(IsolationLevel.ReadCommitted);
 		}
 
