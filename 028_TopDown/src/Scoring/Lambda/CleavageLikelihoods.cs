@@ -24,13 +24,13 @@ namespace TopDown.Scoring.Lambda
         /// </summary>
         private readonly double[][] _originalLikelihoodsECD;
         /// <summary>
-        /// Keys are (ion short name, N-side symbol, C-side symbol). The stored ion keys are "C" and
-        /// "Z".
+        /// Keys are (ion short name, N-side symbol, C-side symbol). The stored ion keys are "B" and
+        /// "Y".
         /// </summary>
         private MultiKeyDictionary<string, char, char, double> _natureLikelihoodsCID;
         /// <summary>
-        /// Keys are (ion short name, N-side symbol, C-side symbol). The stored ion keys are "B" and
-        /// "Y".
+        /// Keys are (ion short name, N-side symbol, C-side symbol). The stored ion keys are "C" and
+        /// "Z".
         /// </summary>
         private MultiKeyDictionary<string, char, char, double> _natureLikelihoodsECD;
         /// <summary>
@@ -155,14 +155,14 @@ namespace TopDown.Scoring.Lambda
             {
                 // Only the ion-type key is checked before the lookup; the two residue symbols are
                 // not checked here. An ion type with no table returns a fixed floor instead of
-                // throwing. The ECD dictionary is keyed by "B" and "Y" only.
+                // throwing. The ECD dictionary is keyed by "C" and "Z" only.
                 if (!_natureLikelihoodsECD.ContainsKey(ionType.ShortName))
                 {
-                    // This constant is the same value stored for every O and U pair in the "B"
-                    // table. An unknown ion type therefore scores like the lowest entries of that
-                    // table, not like 0. It is also far below typical "Y" entries, which are on
-                    // the order of 0.001.
-                    return 0.000000616044256619396;
+                    // This constant is the same value stored for every O and U pair in the "C"
+                    // table. It is slightly lower than the "Z" table's own floor,
+                    // 0.0000000911830545411441. A caller comparing ion types should not expect the
+                    // fallback to match the "Z" floor.
+                    return 0.0000000865792620156864;
                 }
 
                 // The key order is ion short name, then the N-side symbol, then the C-side symbol,
@@ -171,18 +171,18 @@ namespace TopDown.Scoring.Lambda
                 return _natureLikelihoodsECD[ionType.ShortName, nAminoAcid.Symbol, cAminoAcid.Symbol];
             }
 
-            // The CID dictionary is keyed by "C" and "Z" only. Any other short name falls back to
+            // The CID dictionary is keyed by "B" and "Y" only. Any other short name falls back to
             // the floor below.
             if (!_natureLikelihoodsCID.ContainsKey(ionType.ShortName))
             {
-                // This constant is the same value stored for every O and U pair in the "C" table.
-                // It is slightly lower than the "Z" table's own floor, 0.0000000911830545411441. A
-                // caller comparing ion types should not expect the fallback to match the "Z"
-                // floor.
-                return 0.0000000865792620156864;
+                // This constant is the same value stored for every O and U pair in the "B" table.
+                // An unknown ion type therefore scores like the lowest entries of that table, not
+                // like 0. It is also far below typical "Y" entries, which are on the order of
+                // 0.001.
+                return 0.000000616044256619396;
             }
 
-            // Same key order as the ECD lookup. For example, ("C", 'D', 'P') and ("C", 'P', 'D')
+            // Same key order as the ECD lookup. For example, ("B", 'D', 'P') and ("B", 'P', 'D')
             // are separate entries with different values.
             return _natureLikelihoodsCID[ionType.ShortName, nAminoAcid.Symbol, cAminoAcid.Symbol];
         }
@@ -402,7 +402,7 @@ namespace TopDown.Scoring.Lambda
         /// two ion keys "C" and "Z". Residue letters follow the same 22-letter set as the product
         /// tables: B, J, X and Z are not stored as residues.
         /// </summary>
-        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureCID()
+        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureECD()
         {
             // Each call allocates a fresh dictionary; nothing is cached here.
             var natureLikelihoods = new MultiKeyDictionary<string, char, char, double>();
@@ -422,7 +422,7 @@ namespace TopDown.Scoring.Lambda
             natureLikelihoods.Add("C", 'A', 'M', 0.0000758720108152103);
             natureLikelihoods.Add("C", 'A', 'N', 0.000151570411561033);
             // Pairs with O or U on the C side hold the "C" floor value, the same number returned
-            // as the CID fallback.
+            // as the ECD fallback.
             natureLikelihoods.Add("C", 'A', 'O', 0.0000000865792620156864);
             natureLikelihoods.Add("C", 'A', 'P', 0.00000688088702890867);
             natureLikelihoods.Add("C", 'A', 'Q', 0.000123665051622232);
@@ -899,7 +899,7 @@ namespace TopDown.Scoring.Lambda
             natureLikelihoods.Add("C", 'Y', 'W', 0.0000000865792620156864);
             natureLikelihoods.Add("C", 'Y', 'Y', 0.0000217696078858228);
             // This starts the "Z" block, in the same ordering as "C". Its floor value for O, U and
-            // other sparse pairs is 0.0000000911830545411441, not the "C" floor used by the CID
+            // other sparse pairs is 0.0000000911830545411441, not the "C" floor used by the ECD
             // fallback.
             natureLikelihoods.Add("Z", 'A', 'A', 0.0000620906061018132);
             natureLikelihoods.Add("Z", 'A', 'C', 0.0000000911830545411441);
@@ -1394,15 +1394,15 @@ namespace TopDown.Scoring.Lambda
 
         /// <summary>
         /// This builds a new dictionary on each call, with 484 entries for each of the two ion keys
-        /// "B" and "Y", using the same residue ordering and 22-letter set as the CID builder.
+        /// "B" and "Y", using the same residue ordering and 22-letter set as the ECD builder.
         /// </summary>
-        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureECD()
+        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureCID()
         {
             // Each call allocates a fresh dictionary; nothing is cached here.
             var natureLikelihoods = new MultiKeyDictionary<string, char, char, double>();
 
             // This starts the "B" block. Its floor for O and U pairs is 0.000000616044256619396,
-            // the same value returned as the ECD fallback for an unknown ion type.
+            // the same value returned as the CID fallback for an unknown ion type.
             natureLikelihoods.Add("B", 'A', 'A', 0.00813489569034748);
             natureLikelihoods.Add("B", 'A', 'C', 0.0014704581062581700);
             natureLikelihoods.Add("B", 'A', 'D', 0.0018796065899821500);
@@ -1891,7 +1891,7 @@ namespace TopDown.Scoring.Lambda
             natureLikelihoods.Add("B", 'Y', 'W', 0.000351693232741505);
             natureLikelihoods.Add("B", 'Y', 'Y', 0.00114943529637144);
             // This starts the "Y" block, in the same ordering. Its floor for O and U pairs is
-            // 0.000000320882040553072, about half the "B" floor that the ECD fallback returns.
+            // 0.000000320882040553072, about half the "B" floor that the CID fallback returns.
             natureLikelihoods.Add("Y", 'A', 'A', 0.00185963931002455);
             natureLikelihoods.Add("Y", 'A', 'C', 0.00248546458668416);
             natureLikelihoods.Add("Y", 'A', 'D', 0.00231468086337596);

@@ -17,13 +17,13 @@ namespace TopDown.Scoring.Lambda
     public class NatureCleavageLikelihoods: ICleavageLikelihoods
     {
         /// <summary>
-        /// Collision-side table. It has two ion types, "C" and "Z", each with a full 22 x 22 grid
+        /// Collision-side table. It has two ion types, "B" and "Y", each with a full 22 x 22 grid
         /// of residue pairs, so 968 entries in all. It is used for every fragmentation method whose
         /// Id is not "ECD" or "ETD".
         /// </summary>
         private MultiKeyDictionary<string, char, char, double> _natureLikelihoodsCID;
         /// <summary>
-        /// Electron-side table. It has two ion types, "B" and "Y", each with a full 22 x 22 grid of
+        /// Electron-side table. It has two ion types, "C" and "Z", each with a full 22 x 22 grid of
         /// residue pairs, so 968 entries in all. It is used only when the fragmentation method Id
         /// is exactly "ECD" or "ETD".
         /// </summary>
@@ -31,8 +31,8 @@ namespace TopDown.Scoring.Lambda
 
         /// <summary>
         /// Largest value across both tables together, not per method. With the current numbers it
-        /// comes from the electron-side table ("Y", 'M', 'W', about 0.0244). That is roughly thirty
-        /// times the largest collision-side value (about 0.00077). So a collision-based likelihood
+        /// comes from the collision-side table ("Y", 'M', 'W', about 0.0244). That is roughly thirty
+        /// times the largest electron-side value (about 0.00077). So an electron-based likelihood
         /// divided by this maximum stays well below 1.
         /// </summary>
         private double _max;
@@ -62,19 +62,19 @@ namespace TopDown.Scoring.Lambda
 
         /// <summary>
         /// Returns the single cached maximum computed at construction. It does not depend on the
-        /// fragmentation method or ion type. Callers that normalise a collision-based likelihood by
-        /// this value get a ratio scaled against the electron-side peak.
+        /// fragmentation method or ion type. Callers that normalise an electron-based likelihood by
+        /// this value get a ratio scaled against the collision-side peak.
         /// </summary>
         public double GetHighestLikelihood()
         {
             return _max;
         }
         /// <summary>
-        /// Builds the collision-side table. Rows cover the residue letters A C D E F G H I K L M N
+        /// Builds the electron-side table. Rows cover the residue letters A C D E F G H I K L M N
         /// O P Q R S T U V W Y, for both the N-side and the C-side key. No other letters appear, so
         /// a residue whose Symbol is outside this set has no entry under either ion type.
         /// </summary>
-        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureCID()
+        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureECD()
         {
 // The local name is spelled likelihoodDictiondary in both builders; it is local only, so renaming
 // it affects nothing outside the method.
@@ -96,7 +96,7 @@ likelihoodDictiondary.Add("C", 'A', 'M', 7.58720108152103E-05);
 likelihoodDictiondary.Add("C", 'A', 'N', 0.000151570411561033);
 // 8.65792620156864E-08 is the smallest value in the "C" rows. It is used for pairs that involve
 // 'O' or 'U' and for many pairs with 'C', 'H', 'P' or 'W'. The same number is returned by
-// GetCleavageLikelihoodNature for an ion type missing from the collision-side table, so such ion
+// GetCleavageLikelihoodNature for an ion type missing from the electron-side table, so such ion
 // types score at this floor.
 likelihoodDictiondary.Add("C", 'A', 'O', 8.65792620156864E-08);
 likelihoodDictiondary.Add("C", 'A', 'P', 6.88088702890867E-06);
@@ -575,7 +575,7 @@ likelihoodDictiondary.Add("C", 'Y', 'V', 0.000152494940877299);
 likelihoodDictiondary.Add("C", 'Y', 'W', 8.65792620156864E-08);
 likelihoodDictiondary.Add("C", 'Y', 'Y', 2.17696078858228E-05);
 // "Z" ion type rows start here. They use their own floor, 9.11830545411441E-08, which is slightly
-// above the "C" floor. That "C" floor is also the value returned for unknown collision-side ion
+// above the "C" floor. That "C" floor is also the value returned for unknown electron-side ion
 // types.
 likelihoodDictiondary.Add("Z", 'A', 'A', 6.20906061018132E-05);
 likelihoodDictiondary.Add("Z", 'A', 'C', 9.11830545411441E-08);
@@ -1064,21 +1064,21 @@ likelihoodDictiondary.Add("Z", 'Y', 'U', 9.11830545411441E-08);
 likelihoodDictiondary.Add("Z", 'Y', 'V', 2.67896517757418E-05);
 likelihoodDictiondary.Add("Z", 'Y', 'W', 9.11830545411441E-08);
 likelihoodDictiondary.Add("Z", 'Y', 'Y', 9.11830545411441E-08);
-// The returned dictionary becomes _natureLikelihoodsCID and is never modified afterwards in this
+// The returned dictionary becomes _natureLikelihoodsECD and is never modified afterwards in this
 // class.
 return likelihoodDictiondary;
         }
         /// <summary>
-        /// Builds the electron-side table. It has the same 22-letter residue set as the
-        /// collision-side table, under ion types "B" and "Y". Values here are mostly one to two
-        /// orders of magnitude above the collision-side values. For example "B", 'A', 'A' is about
+        /// Builds the collision-side table. It has the same 22-letter residue set as the
+        /// electron-side table, under ion types "B" and "Y". Values here are mostly one to two
+        /// orders of magnitude above the electron-side values. For example "B", 'A', 'A' is about
         /// 8.1e-3, while "C", 'A', 'A' is about 5.3e-5.
         /// </summary>
-        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureECD()
+        private MultiKeyDictionary<string, char, char, double> GetLikelihoodsDictionaryNatureCID()
         {
              var likelihoodDictiondary = new MultiKeyDictionary<string, char, char, double>();
 // "B" ion type rows. Their floor is 6.16044256619396E-07, used for every pair involving 'O' or
-// 'U'. The same constant is returned for an ion type missing from the electron-side table.
+// 'U'. The same constant is returned for an ion type missing from the collision-side table.
 likelihoodDictiondary.Add("B", 'A', 'A', 0.00813489569034748);
 likelihoodDictiondary.Add("B", 'A', 'C', 0.00147045810625817);
 likelihoodDictiondary.Add("B", 'A', 'D', 0.00187960658998215);
@@ -1565,7 +1565,7 @@ likelihoodDictiondary.Add("B", 'Y', 'V', 0.00803895627516682);
 likelihoodDictiondary.Add("B", 'Y', 'W', 0.000351693232741505);
 likelihoodDictiondary.Add("B", 'Y', 'Y', 0.00114943529637144);
 // "Y" ion type rows. Their floor, 3.20882040553072E-07, is about half the "B" floor. So here an
-// 'O' or 'U' pair scores below what an unknown electron-side ion type receives.
+// 'O' or 'U' pair scores below what an unknown collision-side ion type receives.
 likelihoodDictiondary.Add("Y", 'A', 'A', 0.00185963931002455);
 likelihoodDictiondary.Add("Y", 'A', 'C', 0.00248546458668416);
 likelihoodDictiondary.Add("Y", 'A', 'D', 0.00231468086337596);
@@ -2054,7 +2054,7 @@ likelihoodDictiondary.Add("Y", 'Y', 'U', 3.20882040553072E-07);
 likelihoodDictiondary.Add("Y", 'Y', 'V', 0.000778960643940799);
 likelihoodDictiondary.Add("Y", 'Y', 'W', 0.00107776958420784);
 likelihoodDictiondary.Add("Y", 'Y', 'Y', 0.00132359215945802);  
-// The returned dictionary becomes _natureLikelihoodsECD and is never modified afterwards in this
+// The returned dictionary becomes _natureLikelihoodsCID and is never modified afterwards in this
 // class.
 return likelihoodDictiondary;
         }
@@ -2073,18 +2073,18 @@ return likelihoodDictiondary;
                 || fragmentationMethod.Id == "ETD")
             {
                 // An ion type absent from the electron-side table, which means anything other than
-                // "B" or "Y", gets a fixed value. That value equals the "B" table floor.
+                // "C" or "Z", gets a fixed value. That value equals the "C" table floor.
                 if(!_natureLikelihoodsECD.ContainsKey(ionType.ShortName))
-                    return 6.16044256619396E-07;
+                    return 8.65792620156864E-08;
                 return _natureLikelihoodsECD[ionType.ShortName, nAminoAcid.Symbol, cAminoAcid.Symbol];
             }
             else
             {
                 // An ion type absent from the collision-side table, which means anything other
-                // than "C" or "Z", gets a fixed value. That value equals the "C" table floor. This
-                // also applies to "B" and "Y" when the method is not ECD or ETD.
+                // than "B" or "Y", gets a fixed value. That value equals the "B" table floor. This
+                // also applies to "C" and "Z" when the method is not ECD or ETD.
                 if (!_natureLikelihoodsCID.ContainsKey(ionType.ShortName))
-                    return 8.65792620156864E-08;
+                    return 6.16044256619396E-07;
                 return _natureLikelihoodsCID[ionType.ShortName, nAminoAcid.Symbol, cAminoAcid.Symbol];
             }
         }
