@@ -123,9 +123,6 @@ namespace TopDown.Database
                 CTerminalModification = cTerminalModification
             };
             unmodificationProteoform.AddIsoform(proteinIsoform.Isoform, proteinIsoform.AppliedSequenceFeatures, startIndex);
-            // The candidate with no site modifications is created here from the proteoform's state
-            // at this point, before the terminal deltas below are added.
-            candidateProteoforms.Add(new CandidateProteoformForwardDecoyPair(CandidateProteoform.Create(unmodificationProteoform, _coreInformationProvider)));
 
             if (nTerminalModification != null)
             {
@@ -149,6 +146,9 @@ namespace TopDown.Database
                 unmodificationProteoform.MonoisotopicMass += modification.GetDeltaMass(residue, MassType.Monoisotopic);
             }
 
+            // The candidate with no site modifications is created once the terminal deltas above
+            // are added; the site-modified candidates take their masses from it.
+            candidateProteoforms.Add(new CandidateProteoformForwardDecoyPair(CandidateProteoform.Create(unmodificationProteoform, _coreInformationProvider)));
             candidateProteoforms.AddRange(tempCandidateProteoforms);
             tempCandidateProteoforms.Clear();
             // Each modification in a partition extends only the candidates that existed before
