@@ -113,6 +113,18 @@ public class ChargeTests
     }
 
     [Fact]
+    public void PpmCentroidSpectrumLeavesOutAFragmentBelowItsLowestMass()
+    {
+        // A 500 Da fragment at charge 1 next to the 12 kDa proteoform at charge 10.
+        var ions = new[] { (500.0, 1), (12000.0, 10) }.Select(m => (ISpectralIon)new WrappingChargeAssignedIon(
+            new SingleIon(1, 1, m.Item2, (m.Item1 + m.Item2 * CadmiumSimulation.Proton) / m.Item2, CadmiumSimulation.SlopePerCharge * m.Item2), m.Item2));
+
+        var spectrum = new PPMMassSpectrumCreator(Serial, null).CreateCentroidSpec(ions);
+
+        Assert.Equal(12000, Assert.Single(spectrum.GetMz()), 0.1);
+    }
+
+    [Fact]
     public void OriginalChargeAssignerChargesTheLastBatchToo()
     {
         var chargeData = EmpiricalChargeData.CreateFromCalibrationFile(WriteCalibrationFile());

@@ -129,8 +129,12 @@ namespace TopDown.Cadmium.SpectrumCreation
 
             foreach (IChargeAssignedIon ion in source)
             {
-                // Masses below 1000 give a negative bin and throw.
+                // Masses below 1000 fall below the first bin and are left out.
                 int massBin = (int)((Math.Log(ChargeAssignmentUtility.GetMass(ion)) - Math.Log(minMass)) / logSegmentSize);
+                if (massBin < 0)
+                {
+                    continue;
+                }
                 if(massBin == maxMass)
                 {
                     massBin--;
