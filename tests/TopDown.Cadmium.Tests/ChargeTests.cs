@@ -113,6 +113,21 @@ public class ChargeTests
     }
 
     [Fact]
+    public void KdeChargeAssignerWorksOnAFixedMzGridThatRunsOnPastTheIons()
+    {
+        var chargeData = EmpiricalChargeData.CreateFromCalibrationFile(WriteCalibrationFile());
+        var ions = ProteoformIons();
+        // An m/z grid of 400 to 2000 ends in zero intensity from past the highest ion to its end.
+        var creator = new KdeMassSpectrumCreator(new KdeMassSpectrumCreator.Parameters(), new NormalDistFactory(new ResolutionBandwidthCalculator(140000, 200, 10)),
+            new BinnerFactory((min, max, sigma) => new FixedSampleRateBinner(0.025, 400, 2000, sigma)), Serial);
+
+        var kde = new KdeChargeAssigner(new KdeChargeAssigner.Parameters(), chargeData, new TopDown.SpectralProcessing.Centroider(), creator, Serial).Assign(ions).ToArray();
+
+        Assert.NotEmpty(kde);
+        Assert.All(kde, a => Assert.InRange(ChargeAssignmentUtility.GetMass(a), 11999.9, 12004.1));
+    }
+
+    [Fact]
     public void PpmCentroidSpectrumLeavesOutAFragmentBelowItsLowestMass()
     {
         // A 500 Da fragment at charge 1 next to the 12 kDa proteoform at charge 10.

@@ -306,7 +306,6 @@ namespace TopDown.Cadmium.ChargeAssignment
         }
 
         /// <returns>The start and end Mz for the peaks and the ions in them.</returns>
-        /// <exception cref="IndexOutOfRangeException"></exception>
         private static MzPeakInfo[] FindMzPeaks(IProfileSpectrum mzSpec, IList<ISingleIon> ions)
         {
             var ionsSorted = ions.OrderBy(x => x.Mz).ToArray();
@@ -328,9 +327,8 @@ namespace TopDown.Cadmium.ChargeAssignment
                         j++;
                     }
 
-                    // If the plateau runs to the end, j equals the array length and this index
-                    // throws, as the doc comment notes.
-                    if (its[i] < its[j])
+                    // A plateau that runs to the end never rises, so it is no minimum.
+                    if (j < mzs.Length && its[i] < its[j])
                     {
                         List<ISingleIon> ionsInPeak = new();
                         // No bound check on ionCounter: this relies on ions lying inside the
