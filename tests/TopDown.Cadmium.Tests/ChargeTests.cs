@@ -123,7 +123,8 @@ public class ChargeTests
 
         var kde = new KdeChargeAssigner(new KdeChargeAssigner.Parameters(), chargeData, new TopDown.SpectralProcessing.Centroider(), creator, Serial).Assign(ions).ToArray();
 
-        Assert.NotEmpty(kde);
+        // The ions of the highest m/z peak, past the last minimum, are charged too.
+        Assert.Equal(ions.Count, kde.Length);
         Assert.All(kde, a => Assert.InRange(ChargeAssignmentUtility.GetMass(a), 11999.9, 12004.1));
     }
 

@@ -73,8 +73,8 @@ namespace TopDown.Cadmium.ChargeAssignment
         }
 
         /// <summary>
-        /// Ions in m/z ranges that hold no peak minimum of the spectrum get no output, so the
-        /// result can hold fewer ions than were passed in.
+        /// Each ion gets the charge of the m/z peak it lies in; the ions past the spectrum's last
+        /// minimum form its last peak.
         /// </summary>
         public IEnumerable<IChargeAssignedIon> Assign(IList<ISingleIon> ions, CancellationToken token = default(CancellationToken), IProgress<double>? progress = null)
         {
@@ -339,7 +339,7 @@ namespace TopDown.Cadmium.ChargeAssignment
                             ionCounter++;
                         }
 
-                        // Ions past the last minimum never join a peak.
+                        // Ions past the last minimum form the final peak, after the loop.
                         if (ionsInPeak.Count > 0)
                         {
                             peaks.Add(new(mzs[lastFoundStart], mzs[i])
@@ -350,6 +350,13 @@ namespace TopDown.Cadmium.ChargeAssignment
                         lastFoundStart = i;
                     }
                 }
+            }
+            if (ionCounter < ionsSorted.Length)
+            {
+                peaks.Add(new(mzs[lastFoundStart], mzs[mzs.Length - 1])
+                {
+                    IonsInPeak = ionsSorted.Skip(ionCounter).ToList()
+                });
             }
 
             return peaks.ToArray();
