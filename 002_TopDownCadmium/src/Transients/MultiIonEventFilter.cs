@@ -322,7 +322,7 @@ public class MultiIonEventFilter {
                 while (end < mz.Length && inten[i] == inten[end])
                     ++end;
 
-                if (inten[i] < inten[end]) {
+                if (end < mz.Length && inten[i] < inten[end]) {
                     var mzSpikeIons = new List<ISingleIon>();
                     int ionStart = ionsWereSkipped;
                     // Ions are consumed in m/z order up to this minimum and belong to the region
