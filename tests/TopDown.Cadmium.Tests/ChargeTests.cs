@@ -129,6 +129,17 @@ public class ChargeTests
     }
 
     [Fact]
+    public void RollingCentralLimitChargeAssignerTakesAFirstBatch()
+    {
+        var parameters = new RollingCentralLimitChargeAssigner.Parameters();
+        parameters.SetParameter(RollingCentralLimitChargeAssigner.Parameters.NumberOfAveragedIons, 5);
+        var assigner = new RollingCentralLimitChargeAssigner(parameters,
+            new MultiSampleChargeFinder(EmpiricalChargeData.CreateFromCalibrationFile(WriteCalibrationFile())));
+
+        Assert.Null(Record.Exception(() => assigner.AppendAndAssign(ProteoformIons().ToArray())));
+    }
+
+    [Fact]
     public void PpmCentroidSpectrumLeavesOutAFragmentBelowItsLowestMass()
     {
         // A 500 Da fragment at charge 1 next to the 12 kDa proteoform at charge 10.

@@ -185,7 +185,7 @@ public class RollingCentralLimitChargeAssigner : IChargeAssigner, IRollingCharge
         return ions;
     }
 
-    private class MzBin
+    private struct MzBin
     {
         public double Mz { get; set; }
     }
