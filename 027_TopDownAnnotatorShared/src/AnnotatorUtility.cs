@@ -599,9 +599,8 @@ namespace TopDown.Annotator.Shared
                             {
                                 if (psiLookup.ContainsKey(i))
                                 {
-                                    // The guard checks the value side, while Add inserts the key
-                                    // side. If the same key comes up twice, Add throws.
-                                    if(!psiLookup[i].ContainsKey(unimod.ModificationId))
+                                    // The guard checks the Unimod id that Add inserts as the key.
+                                    if(!psiLookup[i].ContainsKey(psimod.ModificationId))
                                     psiLookup[i].Add(psimod.ModificationId, unimod.ModificationId);
                                 }
                                 else

@@ -82,6 +82,48 @@ public class AnnotatorRoundTripTests
         }
     }
 
+    private static string MzIdentML(string modificationAccession) =>
+        "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
+        "<MzIdentML xmlns=\"http://psidev.info/psi/pi/mzIdentML/1.2\">\n" +
+        " <SequenceCollection>\n" +
+        "  <DBSequence id=\"DBSeq_1\" accession=\"P1\"><Seq>MPEPSIDEK</Seq></DBSequence>\n" +
+        "  <Peptide id=\"PEP_1\"><PeptideSequence>PEPSIDEK</PeptideSequence>\n" +
+        $"   <Modification location=\"4\"><cvParam accession=\"{modificationAccession}\"/></Modification>\n" +
+        "  </Peptide>\n" +
+        "  <PeptideEvidence id=\"PE_1\" dBSequence_ref=\"DBSeq_1\" peptide_ref=\"PEP_1\" start=\"2\" end=\"9\"/>\n" +
+        " </SequenceCollection>\n" +
+        "</MzIdentML>\n";
+
+    private static async Task<IsoformViewModel> LoadMzIdentML(string text, ICoreInformationProvider provider)
+    {
+        string path = TempPath(".mzid");
+        File.WriteAllText(path, text);
+        try
+        {
+            return (await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, null, true)).Single();
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public async Task MzIdentMLUnimodAccession_IsMappedWhenItsPsiModIdEqualsAnotherUnimodId()
+    {
+        // A PSI-MOD modification on S numbered 21 like Unimod 21 (Phospho); as the first
+        // post-translational PSI-MOD on S it is what Unimod 21 and Unimod 43 on S both map to.
+        var e = (InMemoryCoreInformationProvider)InMemoryCoreInformationProvider.CreateFromEmbedded();
+        var m = e.AllModifications.Single(x => x.ModificationSetId == "PSI-MOD" && x.ModificationId == 46);
+        var psiMod21 = new TopDown.Biochemistry.Modification("PSI-MOD", 21, m.Name, m.Formula, m.MonoisotopicMass, m.AverageMass, m.AllowedResidueSymbols, m.AllowedTermini, m.ModType);
+        var provider = new InMemoryCoreInformationProvider(e.AminoAcids, e.Elements, [psiMod21, .. e.AllModifications], e.ModificationGroups, e.ModificationsByGroup,
+            e.ModificationSets, e.IonTypes, e.FragmentationMethods, e.IonTypesMap, e.CleavageRules, e.ElectronMass, e.IsotopeDifferenceMass, e.NeutronMass, e.ProtonMass, e.HydrogenMass, e.WaterMass);
+
+        var viewModel = await LoadMzIdentML(MzIdentML("UNIMOD:43"), provider);
+
+        Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 21 && f.StartIndex == 4);
+    }
+
     [Fact]
     public async Task MzIdentMLFile_GivesItsDatabaseSequencesWithTheirModifications()
     {
