@@ -674,11 +674,14 @@ namespace TopDown.Annotator.Shared
                                 var asciiIndex = databaseSequenceMap[proteoformEvidence.DatabaseSequenceId].Sequence[proteoformModification.IsoformSequenceIndex - 1 + proteoformEvidence.Start - 1] - 65;
 
                                 // cvParam accessions are expected in the form "prefix:number".
-                                // Modifications with no mapping for that residue are dropped
-                                // without notice.
-                                if (psiLookup.ContainsKey(asciiIndex) && psiLookup[asciiIndex].ContainsKey(Convert.ToInt32(cvParamSplit[1])))
+                                // A PSI-MOD accession ("MOD:") names the PSI-MOD id itself; any
+                                // other number is read as a Unimod id and mapped through
+                                // psiLookup. Modifications with no PSI-MOD id for that residue
+                                // are dropped without notice.
+                                if (cvParamSplit[0] == "MOD" ? mods.ContainsKey(asciiIndex) && mods[asciiIndex].Any(x => x.ModificationId == Convert.ToInt32(cvParamSplit[1]))
+                                    : psiLookup.ContainsKey(asciiIndex) && psiLookup[asciiIndex].ContainsKey(Convert.ToInt32(cvParamSplit[1])))
                                 {
-                                    var psiLookupId = psiLookup[asciiIndex][Convert.ToInt32(cvParamSplit[1])];
+                                    var psiLookupId = cvParamSplit[0] == "MOD" ? Convert.ToInt32(cvParamSplit[1]) : psiLookup[asciiIndex][Convert.ToInt32(cvParamSplit[1])];
 
                                     // Features are stored on the database sequence using PSI-MOD
                                     // identifiers, whatever the accession prefix was.

@@ -109,6 +109,14 @@ public class AnnotatorRoundTripTests
     }
 
     [Fact]
+    public async Task MzIdentMLPsiModAccession_GivesThatPsiModModification()
+    {
+        var viewModel = await LoadMzIdentML(MzIdentML("MOD:00046"), InMemoryCoreInformationProvider.CreateFromEmbedded());
+
+        Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 46 && f.StartIndex == 4);
+    }
+
+    [Fact]
     public async Task MzIdentMLUnimodAccession_IsMappedWhenItsPsiModIdEqualsAnotherUnimodId()
     {
         // A PSI-MOD modification on S numbered 21 like Unimod 21 (Phospho); as the first
