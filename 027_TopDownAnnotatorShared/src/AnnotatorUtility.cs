@@ -328,6 +328,14 @@ namespace TopDown.Annotator.Shared
                                 // proteoform index 3 gives an offset of 7.
                                 var startOffset = startIndex - startIndexProt;
 
+                                // A proteoform that then reaches before the start or past the end
+                                // of the curated sequence has no place on it, so none of its
+                                // features are taken over.
+                                if (startOffset < 0 || startOffset + proteoformViewModel.Sequence.Length > curated.Value.Length)
+                                {
+                                    continue;
+                                }
+
                                 if (proteoformViewModel.Modifications != null)
                                 {
                                     foreach (var modificationIdentifier in proteoformViewModel.Modifications)
@@ -345,9 +353,8 @@ namespace TopDown.Annotator.Shared
                                 {
                                     // This compares residue by residue after alignment and records
                                     // each mismatch as a single-residue variant at the curated
-                                    // position. It assumes the shifted proteoform fits inside the
-                                    // curated sequence; an offset below zero or past the end
-                                    // throws here.
+                                    // position; the shifted proteoform fits inside the curated
+                                    // sequence, as checked above.
                                     if(proteoformViewModel.Sequence[i] != curated.Value[startOffset+i]){
                                         proteinFeatures.Add(ProteinFeature.CreateSnp(startOffset + i, proteoformViewModel.Sequence[i].ToString()));
                                     }

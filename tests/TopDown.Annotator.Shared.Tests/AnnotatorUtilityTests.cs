@@ -82,6 +82,24 @@ public class AnnotatorRoundTripTests
         }
     }
 
+    [Fact]
+    public async Task FastpProteoformReachingBeforeTheReferenceStart_IsLoaded()
+    {
+        string path = TempPath(".fastp");
+        File.WriteAllText(path, ">pd|P1|one Proforma=1\nMPEPTIDEK\n>pd|P1|one Proforma=2\nAAMPEPTIDEK\n");
+        try
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var viewModel = (await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, null, true)).Single();
+
+            Assert.Equal(("MPEPTIDEK", 2), (viewModel.Sequence, viewModel.ProteoformViewModels.Count));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
     private static string MzIdentML(string modificationAccession) =>
         "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
         "<MzIdentML xmlns=\"http://psidev.info/psi/pi/mzIdentML/1.2\">\n" +
