@@ -1103,12 +1103,9 @@ namespace TopDown.Annotator.Shared.ViewModels
                         // Selecting always present after selecting a modification but not always present destroys features from those modifications
                         UnselectAndDisableCustomModifications();
 
-                        // The first filter keeps every feature not at this residue, plus
-                        // multi-residue features at this index. The AddRange then appends the
-                        // features not at this residue a second time, so those entries appear
-                        // twice.
+                        // The filter keeps every feature not at this residue, plus
+                        // multi-residue features at this index.
                         var features = CurrentProteinFeatures.Where(x => x.StartIndex != SelectedAminoAcid.IonNumber - 1 || (x.StartIndex == x.EndIndex) == false).ToList();
-                        features.AddRange(CurrentProteinFeatures.Where(x => x.StartIndex != SelectedAminoAcid.IonNumber - 1));
                         CurrentProteinFeatures = features;
 
                         if (SelectedAminoAcidViewModel.SelectedModificationsCollection == null)
@@ -1217,7 +1214,6 @@ namespace TopDown.Annotator.Shared.ViewModels
                         UnselectAndDisableStandardModifications();
 
                         var features = CurrentProteinFeatures.Where(x => x.StartIndex != SelectedAminoAcid.IonNumber - 1 || (x.StartIndex == x.EndIndex) == false).ToList();
-                        features.AddRange(CurrentProteinFeatures.Where(x => x.StartIndex != SelectedAminoAcid.IonNumber - 1));
                         CurrentProteinFeatures = features;
 
                         if (SelectedAminoAcidViewModel.SelectedModificationsCollection == null)
