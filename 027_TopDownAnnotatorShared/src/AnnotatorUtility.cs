@@ -670,15 +670,19 @@ namespace TopDown.Annotator.Shared
                     {
                         foreach (var proteoformModification in proteoformMap[proteoformEvidence.ProteoformId].Modifications)
                         {
+                            // A terminal modification has location 0 (N-terminus) or the
+                            // proteoform length + 1 (C-terminus); it is placed on that terminal
+                            // residue.
+                            var location = Math.Clamp(proteoformModification.IsoformSequenceIndex, 1, proteoformMap[proteoformEvidence.ProteoformId].Sequence.Length);
                             foreach (var cvParam in proteoformModification.CvParams)
                             {
                                 var cvParamSplit = cvParam.Accession.Split(':');
 
-                                // The index is converted from one-based to zero-based and shifted
+                                // The location is converted from one-based to zero-based and shifted
                                 // by the evidence start, which is also one-based. For example,
-                                // modification index 5 with start 20 reads sequence position 23.
+                                // modification location 5 with start 20 reads sequence position 23.
                                 // The residue character minus 65 gives the lookup index.
-                                var asciiIndex = databaseSequenceMap[proteoformEvidence.DatabaseSequenceId].Sequence[proteoformModification.IsoformSequenceIndex - 1 + proteoformEvidence.Start - 1] - 65;
+                                var asciiIndex = databaseSequenceMap[proteoformEvidence.DatabaseSequenceId].Sequence[location - 1 + proteoformEvidence.Start - 1] - 65;
 
                                 // cvParam accessions are expected in the form "prefix:number".
                                 // A PSI-MOD accession ("MOD:") names the PSI-MOD id itself; any
@@ -692,7 +696,7 @@ namespace TopDown.Annotator.Shared
 
                                     // Features are stored on the database sequence using PSI-MOD
                                     // identifiers, whatever the accession prefix was.
-                                    isoformMap[proteoformEvidence.DatabaseSequenceId].Add(ProteinFeature.CreatePtm(proteoformModification.IsoformSequenceIndex - 1 + proteoformEvidence.Start - 1, new ModificationIdentifier("PSI-MOD", psiLookupId)));
+                                    isoformMap[proteoformEvidence.DatabaseSequenceId].Add(ProteinFeature.CreatePtm(location - 1 + proteoformEvidence.Start - 1, new ModificationIdentifier("PSI-MOD", psiLookupId)));
                                 }
                                 
                             }

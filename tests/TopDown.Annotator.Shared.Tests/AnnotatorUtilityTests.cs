@@ -100,15 +100,15 @@ public class AnnotatorRoundTripTests
         }
     }
 
-    private static string MzIdentML(string modificationAccession) =>
+    private static string MzIdentML(string modificationAccession, int location = 4, int start = 2) =>
         "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n" +
         "<MzIdentML xmlns=\"http://psidev.info/psi/pi/mzIdentML/1.2\">\n" +
         " <SequenceCollection>\n" +
         "  <DBSequence id=\"DBSeq_1\" accession=\"P1\"><Seq>MPEPSIDEK</Seq></DBSequence>\n" +
-        "  <Peptide id=\"PEP_1\"><PeptideSequence>PEPSIDEK</PeptideSequence>\n" +
-        $"   <Modification location=\"4\"><cvParam accession=\"{modificationAccession}\"/></Modification>\n" +
+        $"  <Peptide id=\"PEP_1\"><PeptideSequence>{"MPEPSIDEK".Substring(start - 1)}</PeptideSequence>\n" +
+        $"   <Modification location=\"{location}\"><cvParam accession=\"{modificationAccession}\"/></Modification>\n" +
         "  </Peptide>\n" +
-        "  <PeptideEvidence id=\"PE_1\" dBSequence_ref=\"DBSeq_1\" peptide_ref=\"PEP_1\" start=\"2\" end=\"9\"/>\n" +
+        $"  <PeptideEvidence id=\"PE_1\" dBSequence_ref=\"DBSeq_1\" peptide_ref=\"PEP_1\" start=\"{start}\" end=\"9\"/>\n" +
         " </SequenceCollection>\n" +
         "</MzIdentML>\n";
 
@@ -132,6 +132,14 @@ public class AnnotatorRoundTripTests
         var viewModel = await LoadMzIdentML(MzIdentML("MOD:00046"), InMemoryCoreInformationProvider.CreateFromEmbedded());
 
         Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 46 && f.StartIndex == 4);
+    }
+
+    [Fact]
+    public async Task MzIdentMLNTerminalModification_IsPlacedOnTheFirstResidue()
+    {
+        var viewModel = await LoadMzIdentML(MzIdentML("MOD:01458", location: 0, start: 1), InMemoryCoreInformationProvider.CreateFromEmbedded());
+
+        Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 1458 && f.StartIndex == 0);
     }
 
     [Fact]
