@@ -102,6 +102,7 @@ namespace TopDown.Deconvolution
                     var mass = new InferredMass();
                     mass.Mass = p;
                     mass.Intensity = intensity[k];
+                    mass.ChargeStates.Add(new ChargeState { Charge = charge, Mz = mz[k], Intensity = intensity[k] });
                     results.Add(mass);
                 }
             }

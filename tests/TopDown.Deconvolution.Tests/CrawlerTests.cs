@@ -93,6 +93,19 @@ public class CrawlerTests
     }
 
     [Fact]
+    public void SimpleCrawler_CreateTargets_WithTheTopPeakPicker_MapsTheTallestPrecursorPeaksMass()
+    {
+        var reader = Reader();
+        var parameters = Parameters();
+        parameters.PrecursorHiResAim = new TopPeakPicker(1, 1);
+        var crawler = new SimpleCrawler(parameters, Reduction(), new ParallelOptions { MaxDegreeOfParallelism = 1 });
+
+        var target = Assert.Single(crawler.CreateTargets(reader, reader.CreateDataFile(), CancellationToken.None).ToList());
+
+        Assert.Equal(new[] { 1000.5 }, target.Precursors.Select(p => Math.Round(p.Mass + 1.007276466, 2)));
+    }
+
+    [Fact]
     public void ThreadSafeSimpleCrawler_CreateTargets_ReadsThroughItsFactoryAndGivesTheSameTarget()
     {
         var reader = Reader();
