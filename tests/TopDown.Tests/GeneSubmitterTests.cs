@@ -72,6 +72,19 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void ConvertProteinEntryToProteinForm_KeepsTheResidueUnderAModificationOfAnotherSet()
+        {
+            var sequence = new TestSequence { Sequence = "MAGK" };
+            sequence.Features.Add(ProteinFeature.CreatePtm(0, "Unimod", 35));
+
+            var form = TopDownDataSource.ConvertProteinEntryToProteinForm(sequence, InMemoryCoreInformationProvider.CreateFromEmbedded());
+
+            Assert.Equal("MAGK", form.Sequence);
+            Assert.Equal(4, form.NumBases);
+            Assert.Equal(1, form.M);
+        }
+
+        [Fact]
         public void MultipleGeneSubmitter_SendsEveryCallToEachSubmitter()
         {
             var first = new MockGeneSubmitter();

@@ -185,25 +185,24 @@ namespace TopDown.Database
                         }
                     }
 
-                    // Features that are not RESID are skipped. This `continue` also skips adding
-                    // the residue's own mass and count, so that residue is missing from the mass,
-                    // the sequence and NumBases.
-                    if (setId != "RESID")
-                        continue;
-
-                    seqModified.Append(string.Format("({0})", modId));
-                    if (geneSubmitter != null)
+                    // Features that are not RESID are skipped; the residue itself is still added
+                    // below.
+                    if (setId == "RESID")
                     {
-                        geneSubmitter.CountPtm(modId);
-                    }
+                        seqModified.Append(string.Format("({0})", modId));
+                        if (geneSubmitter != null)
+                        {
+                            geneSubmitter.CountPtm(modId);
+                        }
 
-                    // If the modification is unknown, its "(id)" is still written into the
-                    // sequence, but no delta mass is added.
-                    var mod = infoProvider.GetModification(new ModificationIdentifier(setId, modId));
-                    if (mod != null)
-                    {
-                        monoMass += mod.GetDeltaMass(MassType.Monoisotopic);
-                        avgMass += mod.GetDeltaMass(MassType.Average);
+                        // If the modification is unknown, its "(id)" is still written into the
+                        // sequence, but no delta mass is added.
+                        var mod = infoProvider.GetModification(new ModificationIdentifier(setId, modId));
+                        if (mod != null)
+                        {
+                            monoMass += mod.GetDeltaMass(MassType.Monoisotopic);
+                            avgMass += mod.GetDeltaMass(MassType.Average);
+                        }
                     }
                 }
 
