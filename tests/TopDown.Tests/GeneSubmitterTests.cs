@@ -85,6 +85,20 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void ConvertProteinEntryToProteinForm_KeepsTheResidIdAndMassOfAModificationFeature()
+        {
+            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+            var sequence = new TestSequence { Sequence = "SAGK" };
+            sequence.Features.Add(new TopDown.Database.ProteoformMapping.ProteinFeatureNh { Type = TopDown.Proteomics.ProteinFeatureType.Modification, ModificationSetId = "RESID", ModificationId = 37 });
+
+            var form = TopDownDataSource.ConvertProteinEntryToProteinForm(sequence, provider);
+
+            var expected = provider.GetWaterMass(MassType.Monoisotopic) + "SAGK".Sum(c => provider.GetResidue(c).GetMass(MassType.Monoisotopic)) + 79.966331;
+            Assert.Equal("(37)SAGK", form.Sequence);
+            Assert.Equal(expected, form.MonoMass, 6);
+        }
+
+        [Fact]
         public void MultipleGeneSubmitter_SendsEveryCallToEachSubmitter()
         {
             var first = new MockGeneSubmitter();

@@ -169,10 +169,13 @@ namespace TopDown.Database
                     //got to special handle resid's becoming UniMods
                     if (feature.Type == Proteomics.ProteinFeatureType.Modification)
                     {
-                        // Every Modification feature is treated as RESID with id 999, whatever its
-                        // own ids are.
-                        setId = "RESID";
-                        modId = 999;
+                        // A Modification feature that names a RESID modification keeps its id; one
+                        // from another set (or none) is written as RESID 999.
+                        if (setId != "RESID")
+                        {
+                            setId = "RESID";
+                            modId = 999;
+                        }
 
                         //Modifications larger than an amino acid won't have start/stop in the same place.
                         //although we don't have features that large at this time, the logic is present here
