@@ -268,10 +268,10 @@ namespace ThermoFisher.CreatePSIFile
 
                     break;
 
-                // Only the type is set for MGF. No raw file, output file or scan range is copied
-                // into the job, so the queued job carries empty paths.
                 case "RAW to MGF":
                     conversionType = ConversionTypes.RawToMgfConversion;
+                    rawFile = this.InputFile;
+                    outputFile = this.OutputFile;
                     break;
 
                 case "RAW to mzML":
@@ -343,10 +343,10 @@ namespace ThermoFisher.CreatePSIFile
                     xmlFile = this.InputFile;
                     break;
 
-                // Like the MGF case, only the type is set and no file paths are carried into the
-                // job.
                 case "mzML to SRF":
                     conversionType = ConversionTypes.MzmlToSrfConversion;
+                    srfFile = this.OutputFile;
+                    xmlFile = this.InputFile;
                     break;
 
                 case "Copy RAW file":
