@@ -700,7 +700,7 @@ namespace ThermoFisher.UnifiedSearchFile
 						tmp += String.Format("{0,2:D}/{1,2:D}   {2,3:D}     ", e.IonsMatched, e.IonsTotal, e.Duplicates);
 
 						// cut description string at column number calculated above
-						string desc = new string(e.Description, 0, cLength);
+						string desc = new string(e.Description, 0, Math.Min(cLength, e.Description.Length));
 
 						// now trim trailing spaces
 						// some readers fail on tabs as delimiter so use spaces only
@@ -989,7 +989,7 @@ namespace ThermoFisher.UnifiedSearchFile
 						}
 
 						// cut description string at column number calculated above
-						string desc = new string(e.Description, 0, cLength);
+						string desc = new string(e.Description, 0, Math.Min(cLength, e.Description.Length));
 
 						// now trim trailing spaces
 						// some readers fail on tabs as delimiter so use spaces only

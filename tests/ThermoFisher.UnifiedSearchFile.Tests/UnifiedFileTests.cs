@@ -147,5 +147,21 @@ namespace ThermoFisher.UnifiedSearchFile.Tests
             // no precursor mass: nothing to write
             Assert.False(new Out(5).SaveOutFile(header, Path.Combine(dir, "none.1.1.1.out")));
         }
+
+        [Fact]
+        public void OutTextPadsADescriptionShorterThanItsColumn()
+        {
+            // type 2 and the SEQUEST layout; the column is 40 wide when no description holds a space
+            foreach (short searchType in new short[] { 2, 0 })
+            {
+                var result = new Out(5) { Header = OutHeaderFor(927.45, 2) };
+                result.Header.SearchType = searchType;
+                var peptide = Peptide("PEPTIDEK", 927.45, 2.5f);
+                peptide.Description = "sp|P1|TEST".ToCharArray();
+                result.PeptideList.Add(peptide);
+
+                Assert.Contains("sp|P1|TEST" + new string(' ', 30), result.ToString(new SRFHeader()));
+            }
+        }
     }
 }
