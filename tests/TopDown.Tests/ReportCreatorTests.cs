@@ -95,6 +95,21 @@ namespace TopDown.Tests
         }
 
         [Fact]
+        public void GenericResultsReportTheGlobalQValueOfTheirConfidence()
+        {
+            var path = Path.Combine(_folder, "generic.tdReport");
+            CreateReport(path, Hit("P10001-1", "PEPTIDEK", false, 60));
+
+            using (var repository = SQLiteResultRepositoryFactory.Open(path).GetResultRepository())
+            {
+                var set = Assert.Single(repository.GetResultSets());
+                var result = Assert.Single(repository.GetGenericResults(AggregationLevel.Proteoform, set.Id, 0.01));
+                Assert.Equal(60, result.ScoreForDecoy);
+                Assert.InRange(result.GlobalQValue, 0, 0.01);
+            }
+        }
+
+        [Fact]
         public void PassingHitOfAnUnregisteredDataFileStopsTheLoadAndNothingOfItIsStored()
         {
             var path = Path.Combine(_folder, "stopped.tdReport");

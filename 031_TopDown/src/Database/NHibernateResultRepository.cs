@@ -1870,7 +1870,7 @@ select h.Id as HitId,
   lq.ExternalId,
   {1},
   h.ScoreForDecoy,
-  h.ScoreForDecoy as GlobalQValue
+  q.GlobalQValue
 from Hit h
 inner join LocalQualitativeConfidence lq on lq.HitId = h.Id
 {0}
