@@ -5,8 +5,8 @@ using TopDownProteomics.MassSpectrometry;
 namespace TopDown.Cadmium
 {
     /// <summary>
-    /// Centroid counterpart of PlusProtonProfileSpectrum. Only m/z and sampled noise are shifted.
-    /// Resolution and full centroid data come from the original unshifted.
+    /// Centroid counterpart of PlusProtonProfileSpectrum. Only m/z (also in the full centroid data)
+    /// and sampled noise are shifted; resolution comes from the original unshifted.
     /// </summary>
     public class PlusProtonCentroidSpectrum : ICentroidSpectrum
     {
@@ -66,9 +66,9 @@ namespace TopDown.Cadmium
 
         public ICentroidSpectrumFullData GetFullCentroidData()
         {
-            // This data is passed through from the original, so any m/z it carries does not
-            // include the proton shift.
-            return _original.GetFullCentroidData();
+            // The original's data with its m/z values shifted as in GetMz.
+            var full = _original.GetFullCentroidData();
+            return new CentroidSpectrumFullData(_mz, full.Intensity, full.Baseline, full.Noise, full.Resolution);
         }
     }
 }

@@ -91,6 +91,19 @@ public class BinarySpectrumTests
     }
 }
 
+public class PlusProtonSpectrumTests
+{
+    [Fact]
+    public void ShiftedCentroidSpectrum_FullDataCarriesTheShiftedMz()
+    {
+        var original = new CentroidSpectrum(new[] { 500.0, 600.0 }, new[] { 10.0, 20.0 }, new[] { 1e5, 1e5 });
+
+        var shifted = PlusProtonSpectrum.Create(original);
+
+        Assert.Equal(shifted.GetMz(), shifted.GetFullCentroidData().Mz);
+    }
+}
+
 public class SlidingTests
 {
     [Fact]

@@ -103,11 +103,13 @@ namespace TopDown.MassSpectrometry
       }
 
       /// <summary>
-      /// The full data comes from the original, so its m/z values are not shifted.
+      /// The original's full data with its m/z values shifted as in GetMz; intensity, baseline, noise
+      /// and resolution are the original's.
       /// </summary>
       public ICentroidSpectrumFullData GetFullCentroidData()
       {
-        return _originalCentroid.GetFullCentroidData();
+        var full = _originalCentroid.GetFullCentroidData();
+        return new CentroidSpectrumFullData(_mz, full.Intensity, full.Baseline, full.Noise, full.Resolution);
       }
     }
   }
