@@ -51,6 +51,15 @@ public class DiagramAndMessagingTests
     }
 
     [Fact]
+    public void Kde_OfNegativeValuesPeaksWhereTheDataCluster()
+    {
+        var kde = KdeCreator.CreateKde(new[] { -10.0, -10.0, -9.9, -8.0 }, bandwidth: 0.3);
+
+        int top = Array.IndexOf(kde.YValues, kde.YValues.Max());
+        Assert.InRange(kde.XValues[top], -10.2, -9.7);
+    }
+
+    [Fact]
     public void Kde_DefaultBandwidthSeparatesTwoClusters()
     {
         var data = Enumerable.Repeat(10.0, 50).Concat(Enumerable.Repeat(12.0, 50)).ToArray();

@@ -24,9 +24,9 @@ namespace TopDown.KernelDensityEstimation
 
       var effectiveUpperBound = kernelFactory(max).GetUpperBound(cutOffSigma);
 
-      // Operator precedence divides only the lower bound by 100. Note that a zero step would
-      // divide by zero when the bin count is set.
-      var binner = new FixedSampleRateBinner(Math.Min(effectiveUpperBound - effectiveLowerBound / 100, mean * 3 / 20),
+      // The step is at most a hundredth of the range. Note that a zero step would divide by zero
+      // when the bin count is set.
+      var binner = new FixedSampleRateBinner(Math.Min((effectiveUpperBound - effectiveLowerBound) / 100, mean * 3 / 20),
         effectiveLowerBound, effectiveUpperBound, cutOffSigma);
       
       return CreateKde(data, binner, kernelFactory, normalizeByDatapoints);
