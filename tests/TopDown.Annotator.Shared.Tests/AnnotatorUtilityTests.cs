@@ -85,19 +85,10 @@ public class AnnotatorRoundTripTests
     [Fact]
     public async Task FastpProteoformReachingBeforeTheReferenceStart_IsLoaded()
     {
-        string path = TempPath(".fastp");
-        File.WriteAllText(path, ">pd|P1|one Proforma=1\nMPEPTIDEK\n>pd|P1|one Proforma=2\nAAMPEPTIDEK\n");
-        try
-        {
-            var provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
-            var viewModel = (await AnnotatorUtility.GenerateIsoformViewModelsInputFile(path, provider, null, true)).Single();
+        var viewModel = await LoadSingle(">pd|P1|one Proforma=1\nMPEPTIDEK\n>pd|P1|one Proforma=2\nAAMPEPTIDEK\n", ".fastp",
+            InMemoryCoreInformationProvider.CreateFromEmbedded());
 
-            Assert.Equal(("MPEPTIDEK", 2), (viewModel.Sequence, viewModel.ProteoformViewModels.Count));
-        }
-        finally
-        {
-            File.Delete(path);
-        }
+        Assert.Equal(("MPEPTIDEK", 2), (viewModel.Sequence, viewModel.ProteoformViewModels.Count));
     }
 
     private static string MzIdentML(string modificationAccession, int location = 4, int start = 2) =>
@@ -112,9 +103,9 @@ public class AnnotatorRoundTripTests
         " </SequenceCollection>\n" +
         "</MzIdentML>\n";
 
-    private static async Task<IsoformViewModel> LoadMzIdentML(string text, ICoreInformationProvider provider)
+    private static async Task<IsoformViewModel> LoadSingle(string text, string extension, ICoreInformationProvider provider)
     {
-        string path = TempPath(".mzid");
+        string path = TempPath(extension);
         File.WriteAllText(path, text);
         try
         {
@@ -129,7 +120,7 @@ public class AnnotatorRoundTripTests
     [Fact]
     public async Task MzIdentMLPsiModAccession_GivesThatPsiModModification()
     {
-        var viewModel = await LoadMzIdentML(MzIdentML("MOD:00046"), InMemoryCoreInformationProvider.CreateFromEmbedded());
+        var viewModel = await LoadSingle(MzIdentML("MOD:00046"), ".mzid", InMemoryCoreInformationProvider.CreateFromEmbedded());
 
         Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 46 && f.StartIndex == 4);
     }
@@ -137,7 +128,7 @@ public class AnnotatorRoundTripTests
     [Fact]
     public async Task MzIdentMLNTerminalModification_IsPlacedOnTheFirstResidue()
     {
-        var viewModel = await LoadMzIdentML(MzIdentML("MOD:01458", location: 0, start: 1), InMemoryCoreInformationProvider.CreateFromEmbedded());
+        var viewModel = await LoadSingle(MzIdentML("MOD:01458", location: 0, start: 1), ".mzid", InMemoryCoreInformationProvider.CreateFromEmbedded());
 
         Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 1458 && f.StartIndex == 0);
     }
@@ -153,7 +144,7 @@ public class AnnotatorRoundTripTests
         var provider = new InMemoryCoreInformationProvider(e.AminoAcids, e.Elements, [psiMod21, .. e.AllModifications], e.ModificationGroups, e.ModificationsByGroup,
             e.ModificationSets, e.IonTypes, e.FragmentationMethods, e.IonTypesMap, e.CleavageRules, e.ElectronMass, e.IsotopeDifferenceMass, e.NeutronMass, e.ProtonMass, e.HydrogenMass, e.WaterMass);
 
-        var viewModel = await LoadMzIdentML(MzIdentML("UNIMOD:43"), provider);
+        var viewModel = await LoadSingle(MzIdentML("UNIMOD:43"), ".mzid", provider);
 
         Assert.Contains(viewModel.ProteinAnnotatorProteinIsoform.Features, f => f.ModificationSetId == "PSI-MOD" && f.ModificationId == 21 && f.StartIndex == 4);
     }
