@@ -104,6 +104,27 @@ namespace libPUF.Tests
         }
 
         [Fact]
+        public void PredefinedSearchListOpenFindsItsSearchesByNameAndItsRoot()
+        {
+            var list = new libPUF.HT.PredefinedSearchList();
+            list.AddPredefinedSearch(Step("second", ""));
+            list.AddPredefinedSearch(Step("first", "second"));
+            KeepFromFinalizer(list);
+            string path = Path.Combine(_dir, "open.xml");
+            list.save(path);
+            var opened = new libPUF.HT.PredefinedSearchList();
+            GC.SuppressFinalize(opened);
+
+            // Open leaves the list it deserialized to the finalizer; this suite allocates too little
+            // for a collection to reach it.
+            opened.Open(path);
+
+            KeepFromFinalizer(opened);
+            Assert.Equal("first", opened.FindRoot());
+            Assert.Equal("second", opened["first"].SuccessName);
+        }
+
+        [Fact]
         public void PredefinedSearchListSavesAndOpensItsSearches()
         {
             var list = new libPUF.PredefinedSearchList();

@@ -281,8 +281,9 @@ namespace libPUF.HT
         #region Data & Properties
         /// <summary>
         /// _searchHash maps each name to its index in _predefinedSearches. Only AddPredefinedSearch
-        /// fills it. Assigning PredefinedSearches, using the int indexer's setter, or calling Open
-        /// leaves it unchanged, so name lookups then go by the old indices.
+        /// fills it; Open takes the one built while its file was read. Assigning
+        /// PredefinedSearches or using the int indexer's setter leaves it unchanged, so name
+        /// lookups then go by the old indices.
         /// </summary>
         private ArrayList _predefinedSearches = new ArrayList();
         private Hashtable _searchHash = new Hashtable();
@@ -362,9 +363,9 @@ namespace libPUF.HT
             {
                 if (xtr != null) xtr.Close();
             }
-            // Only the list is taken from the loaded object; this instance's name index is not
-            // rebuilt.
+            // The name index built while the list was read is taken along with the list.
             PredefinedSearches = got.PredefinedSearches;
+            _searchHash = got._searchHash;
         }
 
         /// <summary>
