@@ -369,8 +369,8 @@ namespace libPUF.HT
         }
 
         /// <summary>
-        /// Unlike SearchTree.SaveXML, a serialization failure other than a thread abort is not
-        /// reported to the caller. FileMode.Create truncates an existing file before writing.
+        /// As in SearchTree.SaveXML, a serialization failure is rethrown as InvalidSTException and a
+        /// thread abort unchanged. FileMode.Create truncates an existing file before writing.
         /// </summary>
         public void save(string path)
         {
@@ -388,7 +388,7 @@ namespace libPUF.HT
                 while (!(ex is XmlException) && ex.InnerException != null)
                     ex = ex.InnerException;
                 if (ex is System.Threading.ThreadAbortException) throw ex; //catching normal thread abort
-                return;
+                throw new InvalidSTException(ex.Message, ex);
             }
             finally
             {
