@@ -1403,8 +1403,8 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", isoformId);
 		}
 
 		/// <summary>
-		/// Builds hit ID to scores for the isoform's proteoform-level hits, filling a four-slot
-		/// array per hit in the order the rows are read.
+		/// Builds hit ID to scores for the isoform's proteoform-level hits, filling an array of at
+		/// least four slots per hit in score type order.
 		/// </summary>
 		private Dictionary<int, double[]> GetScoreMapByIsoform(int isoformId)
 		{
@@ -1415,7 +1415,8 @@ select s.HitId,
 from BiologicalProteoform p
 inner join GlobalQualitativeConfidence q on q.ExternalId = p.Id and q.AggregationLevel = 1
 inner join HitScore s on s.HitId = q.HitId
-where p.IsoformId = :isoformId;";
+where p.IsoformId = :isoformId
+order by s.HitId, s.ScoreTypeId;";
 
 			var query = StatelessSession.CreateSQLQuery(sql)
 				.AddScalar("HitId", NHibernateUtil.Int32)
@@ -1429,15 +1430,20 @@ where p.IsoformId = :isoformId;";
 				var hitId = cells[0].GetSafe(0);
 				if (!map.ContainsKey(hitId))
 				{
-					// The slot index restarts at 0 whenever a new hit ID is seen, so each hit's
-					// rows must come together to be counted from slot 0.
+					// The slot index restarts at 0 whenever a new hit ID is seen; the rows are
+					// ordered by hit, so each hit's rows come together and are counted from slot 0.
 					map.Add(hitId, new double[4]);
 					scoreIndex = 0;
 				}
 
+				// A hit with more scores than slots gets its array grown by one.
+				var scores = map[hitId];
+				if (scoreIndex == scores.Length)
+					Array.Resize(ref scores, scoreIndex + 1);
 				// The value is unboxed straight to double, which relies on the scalar being
 				// declared as Double above.
-				map[hitId][scoreIndex++] = (double)cells[1];
+				scores[scoreIndex++] = (double)cells[1];
+				map[hitId] = scores;
 			}
 
 			return map;
@@ -1480,8 +1486,8 @@ order by q2.GlobalQvalue;";
         }
 
         /// <summary>
-        /// The same four-slot fill as the isoform score map, limited to one proteoform at
-        /// aggregation level 0.
+        /// The same fill as the isoform score map, limited to one proteoform at aggregation
+        /// level 0.
         /// </summary>
         private Dictionary<int, double[]> GetScoreMapByProteoform(int proteoformId)
         {
@@ -1492,7 +1498,8 @@ select s.HitId,
 from BiologicalProteoform p
 inner join GlobalQualitativeConfidence q on q.ExternalId = p.Id and q.AggregationLevel = 0
 inner join HitScore s on s.HitId = q.HitId
-where p.Id = :proteoformId;";
+where p.Id = :proteoformId
+order by s.HitId, s.ScoreTypeId;";
 
             var query = StatelessSession.CreateSQLQuery(sql)
                 .AddScalar("HitId", NHibernateUtil.Int32)
@@ -1510,7 +1517,11 @@ where p.Id = :proteoformId;";
                     scoreIndex = 0;
                 }
 
-                map[hitId][scoreIndex++] = (double)cells[1];
+                var scores = map[hitId];
+                if (scoreIndex == scores.Length)
+                    Array.Resize(ref scores, scoreIndex + 1);
+                scores[scoreIndex++] = (double)cells[1];
+                map[hitId] = scores;
             }
 
             return map;
@@ -1627,8 +1638,8 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
         }
 
         /// <summary>
-        /// Returns at most one entry, the given hit's scores, in a four-slot array filled in read
-        /// order. No scores gives an empty map.
+        /// Returns at most one entry, the given hit's scores, in an array of at least four slots
+        /// filled in score type order. No scores gives an empty map.
         /// </summary>
         private Dictionary<int, double[]> GetScoreMapByHit(int hitId)
         {
@@ -1636,7 +1647,8 @@ order by ion.HitId, ion.IonTypeId, ion.CleavageSiteIndex;", hitId);
             const string sql = @"
 select s.Value
 from HitScore s
-where s.HitId = :hitId;";
+where s.HitId = :hitId
+order by s.ScoreTypeId;";
 
             var query = StatelessSession.CreateSQLQuery(sql)
                 .AddScalar("Value", NHibernateUtil.Double)
@@ -1652,7 +1664,11 @@ where s.HitId = :hitId;";
                     scoreIndex = 0;
                 }
 
-                map[hitId][scoreIndex++] = cells;
+                var scores = map[hitId];
+                if (scoreIndex == scores.Length)
+                    Array.Resize(ref scores, scoreIndex + 1);
+                scores[scoreIndex++] = cells;
+                map[hitId] = scores;
             }
 
             return map;
