@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using TopDown.Database;
 using TopDown.Database.ProteomicsDataSet;
 using TopDown.Database.ResultDataSet;
 using TopDown.Database.SQLite;
@@ -45,8 +46,8 @@ namespace TopDown.Tests
         };
 
         // A report holding data file run1.raw, and a creator's run over one result set of the given
-        // forward hits and seven decoys; no hit names scans, so neither the file readers nor the
-        // averager and centroider are reached.
+        // forward hits and seven decoys, with one score type per score the forward hits carry; no hit
+        // names scans, so neither the file readers nor the averager and centroider are reached.
         private void CreateReport(string path, params IMinimalHit[] forwardHits)
         {
             var factory = SQLiteResultRepositoryFactory.Create("project", path);
@@ -58,12 +59,13 @@ namespace TopDown.Tests
                 repository.Commit();
             }
 
-            var scoreType = new ScoreType("-LOG P-score", "-LOG P-score", "negLog_pScore", "g4", 4, 100, false, ScoreDirection.HigherIsBetter);
+            var scoreTypes = Enumerable.Range(0, forwardHits.Max(x => x.Scores.Length))
+                .Select(i => (IScoreType)new ScoreType(i == 0 ? "-LOG P-score" : "Score " + i, "-LOG P-score", "negLog_pScore", "g4", 4, 100, false, ScoreDirection.HigherIsBetter)).ToList();
             var hits = new List<IMinimalHit>(forwardHits);
             var decoyScores = new[] { 1.0, 1.5, 2.0, 2.5, 3.0, 1.2, 2.2 };
             hits.AddRange(decoyScores.Select((x, i) => Hit("DECOY_P2000" + i, "KEDITPEP", true, x)));
             var resultSet = new ResultSet("Absolute mass", true, new List<IHitHash>(), new List<IHitHash>(), false,
-                new List<IScoreType> { scoreType }, 0, 0, new List<bool> { true })
+                scoreTypes, 0, 0, scoreTypes.Select(x => true).ToList())
             {
                 Hits = hits,
                 Parameters = new List<IResultParameter>()
@@ -106,6 +108,24 @@ namespace TopDown.Tests
                 var result = Assert.Single(repository.GetGenericResults(AggregationLevel.Proteoform, set.Id, 0.01));
                 Assert.Equal(60, result.ScoreForDecoy);
                 Assert.InRange(result.GlobalQValue, 0, 0.01);
+            }
+        }
+
+        [Fact]
+        public void ProteoformResultOfAHitWithFiveScoresAndNoIonsHasAnEmptyIonList()
+        {
+            var path = Path.Combine(_folder, "detail.tdReport");
+            var hit = Hit("P10001-1", "PEPTIDEK", false, 60);
+            hit.Scores = new[] { 60.0, 1, 2, 3, 4 };
+            CreateReport(path, hit);
+
+            using (var repository = (NHibernateResultRepository)SQLiteResultRepositoryFactory.Open(path).GetResultRepository())
+            {
+                var set = Assert.Single(repository.GetResultSets());
+                var hitId = Assert.Single(repository.GetGenericResults(AggregationLevel.Proteoform, set.Id, 0.01)).HitId;
+                var result = repository.GetProteoformResult(hitId);
+                Assert.Equal(hitId, result.HitId);
+                Assert.Empty(result.MatchingFragmentIons);
             }
         }
 

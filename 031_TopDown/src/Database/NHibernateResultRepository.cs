@@ -1256,9 +1256,8 @@ order by GlobalQvalue;";
 		{
             foreach (var individualResult in results)
             {
-                // Every result's HitId must have an entry in ionMap, since the indexer throws for
-                // a missing key.
-                individualResult.MatchingFragmentIons = new ObservableCollection<IMatchingIon>(ionMap[individualResult.HitId]);
+                // A hit with no stored ions is missing from ionMap and gets an empty ion list.
+                individualResult.MatchingFragmentIons = new ObservableCollection<IMatchingIon>(ionMap.TryGetValue(individualResult.HitId, out var ions) ? ions : new List<IMatchingIon>());
                 // Difference is theoretical minus observed: 10000.5 theoretical and 10000.0
                 // observed give 0.5 Da.
                 individualResult.MassDifferenceDaltons = individualResult.TheoreticalMonoisotopicMass - individualResult.ObservedMonoisotopicMass;
