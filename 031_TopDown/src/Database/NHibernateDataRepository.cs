@@ -1280,12 +1280,12 @@ order by h.ProbabilityScore")
             // The columns are read by position, in the order of the select list.
             foreach (object[] item in query.List())
             {
-                int hitId = (int)item[0];
-                int? matchingPrecursorId = item[1] != null ? (int?)item[1] : null;
+                int hitId = Convert.ToInt32(item[0]);
+                int? matchingPrecursorId = item[1].GetSafeNullable<int>();
                 int totalIons = Convert.ToInt32(item[2]);
                 double massDiff = (double)item[3];
                 double probabilityScore = (double)item[4];
-                int proteoformId = (int)item[5];
+                int proteoformId = Convert.ToInt32(item[5]);
                 string sequence = (string)item[6];
                 string hashCode = (string)item[7];
                 int? nterm = item[8].GetSafeNullable<int>();
@@ -1294,7 +1294,7 @@ order by h.ProbabilityScore")
                 // any remaining null.
                 double globalQValue = item[10].GetSafe(0.0);
                 double expectedValue = item[11].GetSafe(0.0);
-                int fragmentCoverageId = (int)item[12];
+                int fragmentCoverageId = Convert.ToInt32(item[12]);
                 double cScore = item[13].GetSafe(0.0);
 
                 var hit = new SearchHitSummary
@@ -1352,11 +1352,11 @@ order by h.ProbabilityScore")
             int totalIons = Convert.ToInt32(item[2]);
             double massDiff = (double)item[3];
             double pScore = (double)item[4];
-            int proteoformId = (int)item[5];
+            int proteoformId = Convert.ToInt32(item[5]);
             string sequence = (string)item[6];
             string hashCode = (string)item[7];
-            int? nterm = item[8] != null ? (int?)item[8] : null;
-            int? cterm = item[9] != null ? (int?)item[9] : null;
+            int? nterm = item[8].GetSafeNullable<int>();
+            int? cterm = item[9].GetSafeNullable<int>();
 
             // GlobalQValue is filled from LambdaScore in this summary, and this cast requires it
             // to be non-null.
