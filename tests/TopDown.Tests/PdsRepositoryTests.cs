@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using SQLite;
+using TopDown.Database;
 using TopDown.Database.SQLite;
 using TopDown.InstrumentData;
+using TopDown.Results;
 using Xunit;
 
 namespace TopDown.Tests
@@ -46,6 +49,27 @@ namespace TopDown.Tests
             var read = Assert.Single(dataFiles);
             Assert.Equal("run1", read.Name);
             Assert.Equal(new[] { 1, 2 }, read.ScanHeaders.Select(x => x.ScanIndex).OrderBy(x => x).ToArray());
+        }
+
+        [Fact]
+        public void SearchHitSummaryCarriesTheTargetsGlobalQValue()
+        {
+            var path = Path.Combine(_folder, "hits.pds");
+            var factory = SQLiteRepositoryFactory.Create("project", path);
+            using (var conn = new SQLiteConnection(path))
+            {
+                conn.Execute("INSERT INTO ChemicalProteoform (Id, Sequence) VALUES (?, ?)", 1, "PEPTIDE");
+                conn.Execute("INSERT INTO FragmentCoverage (Id, TargetId, NTerminalIons, CTerminalIons) VALUES (?, ?, ?, ?)", 1, 7, 3, 4);
+                conn.Execute("INSERT INTO Hit (Id, FragmentCoverageId, ChemicalProteoformId, MassDifferenceDaltons, ProbabilityScore) VALUES (?, ?, ?, ?, ?)", 1, 1, 1, 0.0, 1e-5);
+            }
+
+            using (var repository = (NHibernateDataRepository)factory.GetDataRepository(true))
+            {
+                repository.BulkInsertQualitativeResults(new[] { new QualitativeResult { AggregationLevel = AggregationLevel.IndividualHit, ExternalId = 7, GlobalQvalue = 0.02 } });
+                repository.Commit();
+
+                Assert.Equal(0.02, repository.GetSearchHitSummary(1).GlobalQValue);
+            }
         }
 
         [Fact]

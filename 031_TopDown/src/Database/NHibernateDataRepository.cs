@@ -1336,13 +1336,14 @@ select h.Id as HitId,
 	   p.ModificationHash,
 	   p.NTerminalModificationId,
 	   p.CTerminalModificationId,
-       h.LambdaScore,
+       ifnull(r.GlobalQvalue,1) as GlobalQValue,
        h.ExpectedValueScore,
        f.Id as FragmentCoverageId,
        h.CScore
 from Hit h
 inner join FragmentCoverage f on f.Id = h.FragmentCoverageId
 inner join ChemicalProteoform p on p.Id = h.ChemicalProteoformId
+left outer join QualitativeResult r on r.ExternalId = f.TargetId AND r.AggregationLevel = 0
 where h.Id = :hitId
 order by h.ProbabilityScore")
                 .SetInt32("hitId", hitId)
@@ -1358,9 +1359,9 @@ order by h.ProbabilityScore")
             int? nterm = item[8].GetSafeNullable<int>();
             int? cterm = item[9].GetSafeNullable<int>();
 
-            // GlobalQValue is filled from LambdaScore in this summary, and this cast requires it
-            // to be non-null.
-            double lambdaScore = (double)item[10];
+            // A missing QualitativeResult already becomes 1 through ifnull, and GetSafe covers
+            // any remaining null.
+            double globalQValue = item[10].GetSafe(0.0);
             double expectedValue = item[11].GetSafe(0.0);
             int fragmentCoverageId = item[12].GetSafe(0);
             double cScore = item[13].GetSafe(0.0);
@@ -1379,7 +1380,7 @@ order by h.ProbabilityScore")
                 HashCode = hashCode,
                 NTerminalModificationId = nterm,
                 CTerminalModificationId = cterm,
-                GlobalQValue = lambdaScore,
+                GlobalQValue = globalQValue,
                 CScore = cScore
             };
 
