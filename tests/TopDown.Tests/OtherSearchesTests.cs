@@ -75,6 +75,31 @@ public class OtherSearchesTests
     }
 
     [Fact]
+    public void ModMinerRecursive_MineModifications_KeepsALaterCandidateAfterOneWithoutNetGain()
+    {
+        // Phosphate at 19: its shifted ions come with their unmodified twins, so it has the top
+        // Gross but no Net gain. Five acetylated b ions (no twins) give the acetyl a lower Gross
+        // and a positive Net.
+        static List<double> Masses(ChemicalProteoform p) => MakeTarget(p).FragmentSets.Single().Fragments.Select(f => f.Mass).ToList();
+        static bool In(List<double> masses, double m) => masses.Any(x => Math.Abs(x - m) < 1e-6);
+        var acetylAt0 = new ChemicalProteoform(Known);
+        acetylAt0.AddModification(0, Provider.GetModification(new ModificationIdentifier("PSI-MOD", 394)));
+        var unmodified = Masses(new ChemicalProteoform(Known));
+        var phospho = Masses(PhosphoAt(19));
+        var masses = phospho.Where(m => !In(unmodified, m))
+            .Concat(unmodified.Where(m => !In(phospho, m)))
+            .Concat(Masses(acetylAt0).Where(m => !In(unmodified, m)).OrderBy(m => m).Take(5));
+        var fragments = masses.Select(m => (IInferredNeutralMass)new Mass(m, 1000)).ToList();
+        var miner = new ModMinerRecursive(Tolerance.Create(10), 0, 200, fragments, Known, Provider.GetIonTypesByFragmentationMethodId("HCD").ToList(), 3000, MassType.Monoisotopic);
+
+        var found = miner.MineModifications(Provider, 1, new List<IModification> { Phospho, Provider.GetModification(new ModificationIdentifier("PSI-MOD", 394)) }).ToList();
+
+        var acetyl = Assert.Single(found);
+        Assert.Equal(5, acetyl.ScoredMod.Gross);
+        Assert.Equal(394, acetyl.Proteoform.Modifications.Single().ModificationId);
+    }
+
+    [Fact]
     public void NormalNormalBayesModel_GetUpdatedModel_TheTighterValuePullsHarder()
     {
         // Prior 0 with variance 1, observation 10 with variance 4: (4*0 + 1*10)/5 = 2.

@@ -125,13 +125,13 @@ namespace TopDown.Search.ModLocalizer
             }
             foreach (var hitWithMod in hitsWithMods)
             {
-                // The list is sorted by Gross then Net, yet this ends the whole loop at the first
-                // non-positive score, so later candidates with a positive Gross but zero Net are
-                // also dropped.
-                if (hitWithMod.Gross <= 0 || hitWithMod.Net <= 0) break;
+                // A candidate with a non-positive Gross or Net is skipped; later ones (sorted by
+                // Gross then Net) are still refined.
+                if (hitWithMod.Gross <= 0 || hitWithMod.Net <= 0) continue;
                 var posI = hitWithMod.Grossi;
                 // Only checks that the hit carries some modification; a hit without any ends the
-                // loop, like a bad score above.
+                // loop. Every candidate the miner generates carries its new modification, so this
+                // does not happen with them.
                 var indexedMod = hitWithMod.Hit?.Proteoform.Proteoform.Modifications?.FirstOrDefault();
                 if (indexedMod == null) break;
                 var cp = new ChemicalProteoform(_proteinSequence);
