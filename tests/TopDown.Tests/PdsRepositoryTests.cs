@@ -52,15 +52,19 @@ namespace TopDown.Tests
         }
 
         [Fact]
-        public void SearchHitSummaryCarriesTheTargetsGlobalQValue()
+        public void HitQueriesOfAProjectReadItsWholeNumberIdsAndTheTargetsGlobalQValue()
         {
             var path = Path.Combine(_folder, "hits.pds");
             var factory = SQLiteRepositoryFactory.Create("project", path);
             using (var conn = new SQLiteConnection(path))
             {
                 conn.Execute("INSERT INTO ChemicalProteoform (Id, Sequence) VALUES (?, ?)", 1, "PEPTIDE");
-                conn.Execute("INSERT INTO FragmentCoverage (Id, TargetId, NTerminalIons, CTerminalIons) VALUES (?, ?, ?, ?)", 1, 7, 3, 4);
+                conn.Execute("INSERT INTO NeutralMass (Id) VALUES (?)", 5);
+                conn.Execute("INSERT INTO FragmentCoverage (Id, TargetId, NTerminalIons, CTerminalIons, MatchingPrecursorId) VALUES (?, ?, ?, ?, ?)", 1, 7, 3, 4, 5);
                 conn.Execute("INSERT INTO Hit (Id, FragmentCoverageId, ChemicalProteoformId, MassDifferenceDaltons, ProbabilityScore) VALUES (?, ?, ?, ?, ?)", 1, 1, 1, 0.0, 1e-5);
+                conn.Execute("INSERT INTO Entry (Id, AccessionNumber, TaxonId) VALUES (?, ?, ?)", 3, "P10001", 9606);
+                conn.Execute("INSERT INTO Isoform (Id, EntryId) VALUES (?, ?)", 4, 3);
+                conn.Execute("INSERT INTO BiologicalProteoform (Id, IsoformId, ChemicalProteoformId) VALUES (?, ?, ?)", 6, 4, 1);
             }
 
             using (var repository = (NHibernateDataRepository)factory.GetDataRepository(true))
@@ -69,6 +73,9 @@ namespace TopDown.Tests
                 repository.Commit();
 
                 Assert.Equal(0.02, repository.GetSearchHitSummary(1).GlobalQValue);
+                Assert.Equal(0.02, Assert.Single(repository.GetTargetSearchSummaries(7).Hits).GlobalQValue);
+                Assert.Equal(5, Assert.Single(repository.GetBestHits()).MatchingPrecursorId);
+                Assert.Equal(9606, Assert.Single(repository.GetEntriesForProteoform(1)).TaxonId);
             }
         }
 

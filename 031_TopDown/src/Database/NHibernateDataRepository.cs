@@ -1400,11 +1400,11 @@ where pair.ChemicalProteoformId = :proteoformId")
             var proteoforms = new List<ProteinEntry>();
             foreach (object[] item in proteoformQuery.List())
             {
-                int id = (int)item[0];
+                int id = Convert.ToInt32(item[0]);
                 string uniprotId = (string)item[1];
                 string accessionNumber = (string)item[2];
                 string description = (string)item[3];
-                int taxonId = (int)item[4];
+                int taxonId = Convert.ToInt32(item[4]);
 
                 var isoform = new ProteinEntry(accessionNumber, "", description, taxonId) { Id = id };
                 isoform.UniProtId = uniprotId;
@@ -1518,7 +1518,7 @@ order by min(h.ProbabilityScore);";
             {
                 list.Add(new BestHitResult
                 {
-                    MatchingPrecursorId = (int)row[0],
+                    MatchingPrecursorId = Convert.ToInt32(row[0]),
                     BestScore = (double)row[1]
                 });
             }
